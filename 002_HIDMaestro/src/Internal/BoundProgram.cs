@@ -1,0 +1,37 @@
+using HIDMaestro.Internal.Programs;
+
+namespace HIDMaestro.Internal;
+
+/// <summary>
+/// A validated program, bound to its catalog kernel where one exists; otherwise the same program through the interpreter.
+/// </summary>
+internal sealed class BoundProgram
+{
+    private readonly unsafe delegate*<byte*, byte*, uint*, uint*, void> _kernel;
+    private readonly ReportProgram? _interpreted;
+
+    public ValidProgram Program { get; }
+    public unsafe BoundProgram(ValidProgram program, delegate*<byte*, byte*, uint*, uint*, void> kernel)
+    {
+        Program = program;
+        _kernel = kernel;
+        // Exactly one path is available: the kernel, or an interpreter built only when the kernel
+        // is missing.
+        _interpreted = kernel == default ? new(program, InterpMutation.None) : null;
+    }
+    /// <summary>
+    /// True only when a catalog kernel was supplied.
+    /// </summary>
+    public unsafe bool Generated => _kernel != default;
+}
+
+/// <summary>
+/// State decode, generated where a catalog kernel exists and interpreted otherwise.
+/// </summary>
+internal sealed partial class StateRunner
+{
+    private readonly StateProgram? _interpreted;
+
+    public ValidProgram Program { get; }
+    public unsafe bool Generated => _kernel != default;
+}

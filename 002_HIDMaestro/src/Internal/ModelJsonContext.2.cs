@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace HIDMaestro.Internal;
+
+/// <summary>
+/// Source-generated <see cref="JsonSerializerContext"/> for the model/profile types.
+/// </summary>
+[JsonSourceGenerationOptions(
+    UnmappedMemberHandling = JsonUnmappedMemberHandling.Disallow,
+    AllowDuplicateProperties = false,
+    ReadCommentHandling = JsonCommentHandling.Skip,
+    AllowTrailingCommas = true,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
+[JsonSerializable(typeof(ProtocolSpec))]
+[JsonSerializable(typeof(StateBlockSpec))]
+[JsonSerializable(typeof(List<InputReportSpec>))]
+[JsonSerializable(typeof(List<LiveFeatureReportSpec>))]
+internal sealed partial class ModelJsonContext : JsonSerializerContext;
