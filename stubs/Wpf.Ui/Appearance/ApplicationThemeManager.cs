@@ -30,11 +30,11 @@ public static class ApplicationThemeManager
     /// is replaced by the one of that theme, the main window gets <paramref name="backgroundEffect"/>,
     /// and, when <paramref name="updateAccent"/> is set, the accent colours are taken from the system.
     /// </summary>
-    public static void Apply(ApplicationTheme applicationTheme, WindowBackdropType backgroundEffect = WindowBackdropType.Mica, bool updateAccent = true)
-        => Apply(applicationTheme, (WindowBackdropType?)backgroundEffect, updateAccent);
+    public static void Apply(ApplicationTheme applicationTheme, WindowBackdropType backgroundEffect, bool updateAccent)
+        => ApplyCore(applicationTheme, backgroundEffect, updateAccent);
 
     /// <summary>Applies the theme that Windows uses for apps (light or dark), keeping the backdrop as it is.</summary>
-    public static void ApplySystemTheme() => Apply(GetSystemTheme(), null, true);
+    public static void ApplySystemTheme() => ApplyCore(GetSystemTheme(), null, true);
 
     /// <summary>The theme now in force in the application resources.</summary>
     public static ApplicationTheme GetAppTheme()
@@ -43,7 +43,7 @@ public static class ApplicationThemeManager
         return dictionary?.Theme ?? _appliedTheme;
     }
 
-    private static void Apply(ApplicationTheme theme, WindowBackdropType? backdrop, bool updateAccent)
+    private static void ApplyCore(ApplicationTheme theme, WindowBackdropType? backdrop, bool updateAccent)
     {
         if (theme == ApplicationTheme.Unknown)
             return;
