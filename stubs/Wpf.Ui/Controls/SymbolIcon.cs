@@ -21,15 +21,6 @@ public class SymbolIcon : IconElement
         DefaultStyleKeyProperty.OverrideMetadata(typeof(SymbolIcon), new FrameworkPropertyMetadata(typeof(SymbolIcon)));
     }
 
-    public SymbolIcon()
-    {
-    }
-
-    public SymbolIcon(SymbolRegular symbol)
-    {
-        Symbol = symbol;
-    }
-
     public SymbolRegular Symbol
     {
         get => (SymbolRegular)GetValue(SymbolProperty);
