@@ -23,6 +23,13 @@ internal sealed class BoundProgram
     /// True only when a catalog kernel was supplied.
     /// </summary>
     public unsafe bool Generated => _kernel != default;
+
+    /// <summary>Builds the program's report from state block s into d, over registers r and counters c.</summary>
+    public unsafe void Run(byte* s, byte* d, uint* r, uint* c)
+    {
+        if (_kernel != default) _kernel(s, d, r, c);
+        else _interpreted!.Run(s, d, r, c);
+    }
 }
 
 /// <summary>

@@ -239,6 +239,143 @@ internal sealed unsafe class ReportProgram
         _keep = a.keep.ToArray();
     }
 
+    /// <summary>
+    /// Builds one report: the template, then the remapped bits ORed over it, then every other
+    /// unconditional op, then the blocks whose condition holds. s is the state block (readable
+    /// three bytes past its end), d the report, r the registers, c the counter slots.
+    /// </summary>
+    public void Run(byte* s, byte* d, uint* r, uint* c)
+    {
+        Unsafe.CopyBlockUnaligned(d, _template, (uint)Size);
+        for (int i = 0; i < _nRemaps; i++)
+        {
+            ref readonly RemapE e = ref _remaps[i];
+            d[e.Dst] |= _tables[e.Table + s[e.Src]];
+        }
+        for (int i = 0; i < _nCopies; i++)
+        {
+            ref readonly CopyE e = ref _copies[i];
+            Unsafe.CopyBlockUnaligned(d + e.Dst, s + e.Src, (uint)e.Len);
+        }
+        for (int i = 0; i < _nSwaps; i++)
+        {
+            ref readonly CopyE e = ref _swaps[i];
+            for (int w = 0; w < e.Len; w++)
+            {
+                d[e.Dst + 2 * w] = s[e.Src + 2 * w + 1];
+                d[e.Dst + 2 * w + 1] = s[e.Src + 2 * w];
+            }
+        }
+        for (int i = 0; i < _nFields; i++)
+        {
+            ref readonly FieldE f = ref _fields[i];
+            int v = (int)Read(s, f) - f.Center;
+            if (f.Negate != 0) v = -v;
+            // The product is taken in long, which gives the kernels' int result wherever theirs
+            // cannot overflow; division truncates toward zero in both.
+            if (f.Num != 1 || f.Den != 1) v = (int)((long)v * f.Num / f.Den);
+            v += f.Offset;
+            v = f.Wrap16 != 0 ? v & 0xFFFF : Math.Clamp(v, f.Min, f.Max);
+            if (f.OutBytes == 1) d[f.Dst] = (byte)v;
+            else if (f.OutBigEndian == 0) { d[f.Dst] = (byte)v; d[f.Dst + 1] = (byte)(v >> 8); }
+            else { d[f.Dst] = (byte)(v >> 8); d[f.Dst + 1] = (byte)v; }
+        }
+        for (int i = 0; i < _nPacks; i++)
+        {
+            ref readonly PackE e = ref _packs[i];
+            uint x = Unsafe.ReadUnaligned<ushort>(s + e.X), y = Unsafe.ReadUnaligned<ushort>(s + e.Y);
+            d[e.Dst] = (byte)x;
+            d[e.Dst + 1] = (byte)(((x >> 8) & 0x0F) | ((y & 0x0F) << 4));
+            d[e.Dst + 2] = (byte)(y >> 4);
+        }
+        for (int i = 0; i < _nCounters; i++)
+        {
+            ref readonly CounterE e = ref _counters[i];
+            Counter(d, c, e.Slot, e.Dst, e.Width, e.BigEndian, e.Scale, e.Add);
+        }
+        for (int i = 0; i < _nHats; i++)
+        {
+            ref readonly HatE h = ref _hats[i];
+            int x = (int)Read(s, h.X) - h.Center, y = (int)Read(s, h.Y) - h.Center;
+            if (h.YUp == 0) y = -y;
+            int sector;
+            if ((long)x * x + (long)y * y <= h.Dz2) sector = 8;
+            else
+            {
+                // tan(22.5°) and tan(67.5°) in millionths split the circle into eight sectors,
+                // clockwise from up.
+                int ax = x < 0 ? -x : x, ay = y < 0 ? -y : y;
+                bool mostlyY = (long)ax * 1000000 < (long)ay * 2414214;
+                bool mostlyX = (long)ay * 1000000 < (long)ax * 2414214;
+                if (mostlyY && (long)ax * 1000000 <= (long)ay * 414214) sector = y > 0 ? 0 : 4;
+                else if (mostlyX && (long)ay * 1000000 <= (long)ax * 414214) sector = x > 0 ? 2 : 6;
+                else sector = x > 0 ? (y > 0 ? 1 : 3) : (y > 0 ? 7 : 5);
+            }
+            d[h.Dst] = _tables[h.Table + sector];
+        }
+        for (int i = 0; i < _nMaxes; i++)
+        {
+            ref readonly MaxE m = ref _maxes[i];
+            uint best = 0;
+            for (int t = m.TermStart; t < m.TermStart + m.TermCount; t++)
+            {
+                ref readonly DTermE term = ref _dterms[t];
+                uint index = 0;
+                int at = 0;
+                for (int p = term.PartStart; p < term.PartStart + term.PartCount; p++)
+                {
+                    index |= Read(s, _dparts[p]) << at;
+                    at += _dparts[p].Bits;
+                }
+                best = Math.Max(best, _tables[term.Table + (int)index]);
+            }
+            d[m.Dst] = (byte)best;
+        }
+        for (int b = 0; b < _nBlocks; b++)
+        {
+            ref readonly BlockE block = ref _blocks[b];
+            if (!Holds(block, r)) continue;
+            for (int o = block.OpStart; o < block.OpStart + block.OpCount; o++)
+            {
+                ref readonly BlockOpE op = ref _blockOps[o];
+                switch (op.Kind)
+                {
+                    case 0: Unsafe.CopyBlockUnaligned(d + op.Dst, _constArena + op.Src, (uint)op.Len); break;
+                    case 1: Unsafe.CopyBlockUnaligned(d + op.Dst, s + op.Src, (uint)op.Len); break;
+                    default: Counter(d, c, op.Slot, op.Dst, op.Len, op.BigEndian, op.Scale, op.Add); break;
+                }
+            }
+        }
+    }
+
+    /// <summary>The groups are ORed and each group's terms ANDed.</summary>
+    private bool Holds(in BlockE block, uint* r)
+    {
+        for (int g = block.GroupStart; g < block.GroupStart + block.GroupCount; g++)
+        {
+            bool all = true;
+            for (int t = _groupStart[g]; t < _groupStart[g] + _groupCount[g] && all; t++)
+            {
+                ref readonly TermE term = ref _terms[t];
+                uint reg = r[term.Register] & term.Mask;
+                bool hit = term.InCount == 0 && reg == term.Value;
+                for (int k = term.InStart; k < term.InStart + term.InCount && !hit; k++)
+                    hit = reg == _inValues[k];
+                all = hit != (term.NotEqual != 0);
+            }
+            if (all) return true;
+        }
+        return false;
+    }
+
+    /// <summary>The slot times Scale plus Add, wrapping in 32 bits; the low Width bytes are written.</summary>
+    private static void Counter(byte* d, uint* c, int slot, int dst, int width, int bigEndian, uint scale, uint add)
+    {
+        uint v = unchecked(c[slot] * scale + add);
+        for (int i = 0; i < width; i++)
+            d[dst + i] = (byte)(v >> 8 * (bigEndian != 0 ? width - 1 - i : i));
+    }
+
     private static FieldE Field(Src s, FieldOp? f)
     {
         var e = new FieldE

@@ -41,8 +41,7 @@ internal static class Emitter
             if (mutation == PathMutation.ReadOneBitNarrower && !narrowed && !s.BigEndianWord && s.Bits > 1)
             {
                 narrowed = true;
-                var shorter = s;
-                shorter.Bits = s.Bits - 1;
+                var shorter = s with { Bits = s.Bits - 1 };
                 return Read(shorter);
             }
             return Read(s);
