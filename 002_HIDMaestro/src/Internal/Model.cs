@@ -4,6 +4,7 @@ using System.Text.Json.Serialization;
 
 namespace HIDMaestro.Internal;
 
+#if HANDWRITTEN_REPEATS // repeats of HexNumber.cs, the HexNumber that is built
 /// <summary>
 /// A hex literal as it appeared in JSON: either a bare number (255) or a 0x-prefixed string ("0xFF"),
 /// so a round-trip preserves the authoring style.
@@ -15,6 +16,7 @@ internal readonly struct HexNumber
     public long Value { get; }
     public bool Prefixed { get; }
 }
+#endif
 
 internal sealed class RecordKeySpec
 {
@@ -37,6 +39,7 @@ internal sealed class RegisterSpec
     [JsonPropertyName("keepOnPortReset")] public bool? KeepOnPortReset { get; set; }
 }
 
+#if HANDWRITTEN_REPEATS // repeats of the generated-shape model records (ModelSpecs.cs) and of ModelJsonContext.cs
 internal sealed class StateBlockSpec
 {
     public string? Copies { get; set; }
@@ -105,3 +108,4 @@ internal sealed class ProtocolSpec
 [JsonSerializable(typeof(List<InputReportSpec>))]
 [JsonSerializable(typeof(List<LiveFeatureReportSpec>))]
 internal sealed partial class ModelJsonContext : JsonSerializerContext { }
+#endif

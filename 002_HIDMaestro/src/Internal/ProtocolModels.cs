@@ -6,6 +6,7 @@ namespace HIDMaestro.Internal;
 // ── Program VM models ────────────────────────────────────────────────────────
 // Deserialize from JSON via ModelJsonContext source generation.
 
+#if HANDWRITTEN_REPEATS // repeats of the generated-shape ProgramOpSpec (Programs)
 /// <summary>JSON-deserializable program op.</summary>
 public sealed class ProgramOpSpec
 {
@@ -17,6 +18,7 @@ public sealed class ProgramOpSpec
     [JsonPropertyName("val")]   public int?    Val   { get; set; }
     [JsonPropertyName("data")]  public List<int>? Data { get; set; }
 }
+#endif
 
 /// <summary>JSON-deserializable memory write descriptor.</summary>
 public sealed class MemoryWriteSpec

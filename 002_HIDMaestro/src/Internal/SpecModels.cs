@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace HIDMaestro.Internal;
 
+#if HANDWRITTEN_REPEATS // repeats of the generated-shape InputReportSpec (ModelSpecs.cs)
 /// <summary>
 /// This is read through ModelJsonContext, so a JSON key that matches no JsonPropertyName and a
 /// repeated key both fail. Comments and trailing commas are accepted.
@@ -16,6 +17,7 @@ public sealed class InputReportSpec
     /// Every <see cref="PackedPartSpec"/> must populate its own <c>frames</c> list — a per-part field.</summary>
     [JsonPropertyName("parts")] public List<PackedPartSpec> Parts { get; set; } = new();
 }
+#endif
 
 /// <summary>
 /// Keys here are camelCase and matched exactly, unlike the snake_case "report_id" above.
@@ -41,6 +43,7 @@ public sealed class LiveOutputReportSpec
     [JsonPropertyName("reportIdPrefixed")] public bool ReportIdPrefixed { get; set; }
 }
 
+#if HANDWRITTEN_REPEATS // repeats of the generated-shape LiveFeatureReportSpec (ModelSpecs.cs) and of ModelJsonContext.cs
 public sealed class LiveFeatureReportSpec
 {
     [JsonPropertyName("collection")] public string Collection { get; set; } = "";
@@ -67,3 +70,4 @@ public sealed class LiveFeatureReportSpec
 [JsonSerializable(typeof(ProtocolSpec))]
 [JsonSerializable(typeof(StateBlockSpec))]
 internal sealed partial class ModelJsonContext : JsonSerializerContext;
+#endif
