@@ -1,0 +1,35 @@
+namespace PadForge.Engine.Common.Mapping;
+
+/// <summary>
+/// The legacy descriptor prefixes. A legacy per-target descriptor carries its read flags glued in
+/// front of the input's name: "I" for inverted, then "H" for half axis, e.g. "IHAxis 1". Each
+/// flag is one capital letter directly followed by the capital that starts the name.
+/// </summary>
+public static class SourceCoercion
+{
+    /// <summary>
+    /// The descriptor without its legacy flags, with the flags it carried. A descriptor without
+    /// flags comes back unchanged.
+    /// </summary>
+    public static string StripLegacyPrefix(string descriptor, out bool negative, out bool halfAxis)
+    {
+        negative = false;
+        halfAxis = false;
+        if (string.IsNullOrEmpty(descriptor)) return descriptor ?? "";
+        int at = 0;
+        if (IsFlag(descriptor, at, 'I')) { negative = true; at++; }
+        if (IsFlag(descriptor, at, 'H')) { halfAxis = true; at++; }
+        return descriptor[at..];
+    }
+
+    /// <summary>
+    /// True for a descriptor that cannot carry legacy flags: an empty one, or one whose own name
+    /// already reads as flagged ("HID …", "IR …"), which a prefix would make ambiguous.
+    /// </summary>
+    public static bool IsPrefixExemptDescriptor(string? descriptor)
+        => string.IsNullOrEmpty(descriptor)
+           || StripLegacyPrefix(descriptor, out _, out _).Length != descriptor.Length;
+
+    private static bool IsFlag(string text, int at, char flag)
+        => at + 1 < text.Length && text[at] == flag && char.IsUpper(text[at + 1]);
+}

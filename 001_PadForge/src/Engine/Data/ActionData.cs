@@ -1,0 +1,63 @@
+using System.Xml.Serialization;
+
+namespace PadForge.Engine.Data;
+
+/// <summary>
+/// One stored macro action. Which fields count depends on <see cref="Type"/>; the others keep
+/// their defaults.
+/// </summary>
+public class ActionData
+{
+    [XmlAttribute] public MacroActionType Type { get; set; }
+
+    // Keys, mouse and pad buttons.
+    [XmlAttribute] public int KeyCode { get; set; }
+    /// <summary>A key sequence, e.g. "{LControlKey}{C}".</summary>
+    [XmlAttribute] public string KeyString { get; set; } = "";
+    [XmlAttribute] public int MouseButton { get; set; }
+    [XmlAttribute] public ushort ButtonFlags { get; set; }
+    [XmlAttribute] public MacroLatchDirection LatchDirection { get; set; }
+
+    // Axes.
+    [XmlAttribute] public string AxisTarget { get; set; } = "";
+    [XmlAttribute] public short AxisValue { get; set; }
+
+    /// <summary>Delay length, or how long the action holds.</summary>
+    [XmlAttribute] public int DurationMs { get; set; }
+
+    // Cursor clamp (MouseLimitRegion).
+    [XmlAttribute] public CursorClampMode CursorClampMode { get; set; }
+    [XmlAttribute] public int CursorClampInsetX { get; set; }
+    [XmlAttribute] public int CursorClampInsetY { get; set; }
+    [XmlAttribute] public int CursorClampOffsetX { get; set; }
+    [XmlAttribute] public int CursorClampOffsetY { get; set; }
+
+    // Layers, profiles, programs, overlays, gyro, disconnect.
+    [XmlAttribute] public string SwitchLayerMask { get; set; } = "";
+    [XmlAttribute] public SwitchProfileMode ProfileShortcutMode { get; set; }
+    [XmlAttribute] public string ProgramPath { get; set; } = "";
+    [XmlAttribute] public string ProgramArgs { get; set; } = "";
+    [XmlAttribute] public string ProgramWorkingDir { get; set; } = "";
+    [XmlAttribute] public int ScreenOverlayNumber { get; set; }
+    [XmlAttribute] public MacroSetGyroEngagedMode SetGyroEngagedMode { get; set; }
+    [XmlAttribute] public MacroDisconnectTarget DisconnectTarget { get; set; }
+
+    // Lightbar.
+    [XmlAttribute] public byte LightbarR { get; set; }
+    [XmlAttribute] public byte LightbarG { get; set; }
+    [XmlAttribute] public byte LightbarB { get; set; }
+    [XmlAttribute] public MacroLightbarColorSource LightbarColorSource { get; set; }
+    [XmlAttribute] public MacroLightbarHoldMode LightbarHoldMode { get; set; }
+    [XmlAttribute] public int LightbarHoldMs { get; set; }
+    [XmlAttribute] public int LightbarFadeMs { get; set; }
+
+    // Rumble.
+    [XmlAttribute] public int RumbleStrengthLeft { get; set; }
+    [XmlAttribute] public int RumbleStrengthRight { get; set; }
+    [XmlAttribute] public MacroRumbleHoldMode RumbleHoldMode { get; set; }
+    [XmlAttribute] public int RumbleHoldMs { get; set; }
+    [XmlAttribute] public int RumbleFadeMs { get; set; }
+
+    /// <summary>A copy of this action.</summary>
+    public ActionData Clone() => (ActionData)MemberwiseClone();
+}

@@ -1,0 +1,118 @@
+using System.Xml.Serialization;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Engine.Data;
+
+/// <summary>
+/// The app-wide part of the settings file: slot topology and order, the active profile, the
+/// window, the options of the Settings page, and the app-wide lists.
+/// </summary>
+public class AppSettingsData
+{
+    // ----- Slots -----
+
+    public bool[]? SlotCreated { get; set; }
+    public bool[]? SlotEnabled { get; set; }
+    /// <summary>Each slot's <see cref="VirtualControllerType"/>, as its number.</summary>
+    public int[]? SlotControllerTypes { get; set; }
+    public string[]? SlotProfileIds { get; set; }
+    public string[]? SlotModel3DAppearances { get; set; }
+    /// <summary>Slot indices in the order the slots are shown and numbered.</summary>
+    public int[]? SlotOrder { get; set; }
+
+    [XmlArray("DeviceSlotConfigs"), XmlArrayItem("DeviceSlotConfig")]
+    public DeviceSlotConfigData[]? DeviceSlotConfigs { get; set; }
+    [XmlArray("KbmSlotConfigs"), XmlArrayItem("KbmSlotConfig")]
+    public KbmSlotConfigData[]? KbmSlotConfigs { get; set; }
+
+    /// <summary>The loaded profile; empty when the default settings are in use.</summary>
+    public string? ActiveProfileId { get; set; }
+
+    // ----- Window -----
+
+    public double MainWindowLeft { get; set; } = double.NaN;
+    public double MainWindowTop { get; set; } = double.NaN;
+    public double MainWindowWidth { get; set; }
+    public double MainWindowHeight { get; set; }
+    public int MainWindowState { get; set; }
+    public bool MainWindowFullScreen { get; set; }
+    public bool FirstRunTourCompleted { get; set; }
+
+    // ----- Settings page -----
+
+    public bool AutoStartEngine { get; set; }
+    public bool StartMinimized { get; set; }
+    public bool MinimizeToTray { get; set; }
+    public bool CloseToTray { get; set; }
+    public bool AlwaysShowTrayIcon { get; set; }
+    public int SelectedThemeIndex { get; set; }
+    public int PollingRateMs { get; set; } = 1;
+    public bool EnablePollingOnFocusLoss { get; set; } = true;
+    public bool EnableAutoProfileSwitching { get; set; }
+    public bool EnableInputHiding { get; set; }
+    public bool KeepHidHideCloaksBetweenLaunches { get; set; }
+    public bool EnableExternalControl { get; set; }
+    public bool EnableCommunityConfigLookup { get; set; }
+    public bool ShowLegacyWorkshopConfigs { get; set; }
+    public bool Use2DControllerView { get; set; }
+    public bool DiagnosticsLoggingEnabled { get; set; }
+    public bool CheckForUpdatesAutomatically { get; set; } = true;
+    public bool InstallUpdatesAutomatically { get; set; }
+    public bool IncludePreReleaseUpdates { get; set; }
+    public bool BatteryNotifyEnabled { get; set; }
+    public bool BatteryNotifyFull { get; set; }
+    public int BatteryNotifyThreshold { get; set; } = 20;
+    public int BatteryNotifyRepeatMinutes { get; set; }
+    public bool BatteryNotifyVibrate { get; set; }
+    public int HmInactivityDestroyTimeoutSeconds { get; set; }
+    public bool AnalogKeyboardsEnabled { get; set; }
+    public bool KeyboardScreensEnabled { get; set; }
+    public bool GKeysEnabled { get; set; }
+    public bool HandheldButtonsEnabled { get; set; }
+    public bool BlissBoxEnabled { get; set; }
+    public bool NovintFalconEnabled { get; set; }
+    public bool FlydigiEnhancedProtocol { get; set; }
+    public string? UsioLayout { get; set; }
+    public string? FalconLibraryPath { get; set; }
+    public string? Strike7LibraryPath { get; set; }
+    public string? SteamVrInstallDir { get; set; }
+    public string? DjiRemoteHosts { get; set; }
+    public string? DefaultProfileKeyboardScreenPicture { get; set; }
+    public string? DefaultProfileDreamcastPicture { get; set; }
+
+    /// <summary>The keyboard-map folder, as <c>SettingsManager.MakeKeyboardMapStoredPath</c> stores it.</summary>
+    public string? KeyboardMapRoot { get; set; }
+    /// <summary>The keyboard map used last.</summary>
+    public string? KeyboardMapLastUse { get; set; }
+
+    // ----- App-wide lists -----
+
+    [XmlArray("WinUsbOptIns"), XmlArrayItem("Id")] public string[]? WinUsbOptIns { get; set; }
+    [XmlArray("ICadePads"), XmlArrayItem("Pad")] public string[]? ICadePads { get; set; }
+    [XmlArray("HidHideWhitelistPaths"), XmlArrayItem("Path")] public string[]? HidHideWhitelistPaths { get; set; }
+    [XmlArray("SoundPackages"), XmlArrayItem("Package")] public SoundPackageData[]? SoundPackages { get; set; }
+    [XmlArray("IconPackages"), XmlArrayItem("Package")] public IconPackageData[]? IconPackages { get; set; }
+    [XmlArray("NfcTags"), XmlArrayItem("Tag")] public NfcTagData[]? NfcTags { get; set; }
+    [XmlArray("LearnedKeyMaps"), XmlArrayItem("Map")] public LearnedKeyMapData[]? LearnedKeyMaps { get; set; }
+    [XmlArray("KeyboardProfileBackups"), XmlArrayItem("Backup")] public KeyboardProfileBackupData[]? KeyboardProfileBackups { get; set; }
+    [XmlArray("ChatCommands"), XmlArrayItem("Command")] public ChatCommandData[]? ChatCommands { get; set; }
+    [XmlArray("VoicePhrases"), XmlArrayItem("Phrase")] public VoicePhraseData[]? VoicePhrases { get; set; }
+
+    /// <summary>
+    /// Brings the slot arrays of an older file to the current schema: see
+    /// <see cref="SlotTopology.Migrate"/>.
+    /// </summary>
+    public void MigrateLegacySchema()
+    {
+        var created = SlotCreated;
+        var enabled = SlotEnabled;
+        var types = SlotControllerTypes;
+        var ids = SlotProfileIds;
+        SlotTopology.Migrate(ref created, ref enabled, ref types, ref ids);
+        SlotCreated = created;
+        SlotEnabled = enabled;
+        SlotControllerTypes = types;
+        SlotProfileIds = ids;
+    }
+}
