@@ -1,0 +1,146 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using PadForge.Engine;
+using SDL;
+using static SDL.SDL3;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// SDL's own virtual joystick stands in for a controller: the tests set its controls through SDL and read
+/// them back through <see cref="SdlDeviceWrapper"/>, as the engine does.
+/// </summary>
+public sealed unsafe class SdlDeviceTests : IDisposable
+{
+    private static int s_rumbleLow = -1, s_rumbleHigh = -1;
+    private readonly List<SDL_JoystickID> _attached = new();
+    private readonly List<nint> _names = new();
+
+    public SdlDeviceTests() => Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnRumble(nint userdata, ushort low, ushort high)
+    {
+        s_rumbleLow = low;
+        s_rumbleHigh = high;
+        return true;
+    }
+
+    private SDL_JoystickID Attach(SDL_JoystickType type, int axes, int buttons, int hats, bool rumble)
+    {
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)type;
+        desc.vendor_id = 0x1209;
+        desc.product_id = 0x0001;
+        desc.naxes = (ushort)axes;
+        desc.nbuttons = (ushort)buttons;
+        desc.nhats = (ushort)hats;
+        nint name = Marshal.StringToCoTaskMemUTF8("Test stick");
+        _names.Add(name);
+        desc.name = (byte*)name;
+        if (rumble)
+            desc.Rumble = &OnRumble;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        Assert.True((uint)id != 0, SDL_GetError());
+        _attached.Add(id);
+        return id;
+    }
+
+    [Fact]
+    public void A_joysticks_axes_buttons_and_hats_reach_the_state_in_its_own_layout()
+    {
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_FLIGHT_STICK, axes: 3, buttons: 6, hats: 1, rumble: false);
+        Assert.Contains((uint)id, SdlEventPump.GetJoystickIds());
+        using var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(device.Open());
+        Assert.False(device.IsGamepad);
+        Assert.Equal((3, 6, 1), (device.NumAxes, device.NumButtons, device.NumHats));
+        Assert.Equal((int)SdlDeviceType.Flight, device.GetInputDeviceType());
+        Assert.Equal(3 + 1 + 6, device.GetDeviceObjects().Length);
+
+        SDL_Joystick* stick = SDL_GetJoystickFromID(id);
+        SDL_SetJoystickVirtualAxis(stick, 0, -32768);
+        SDL_SetJoystickVirtualAxis(stick, 2, 16384);
+        SDL_SetJoystickVirtualButton(stick, 4, true);
+        SDL_SetJoystickVirtualHat(stick, 0, (byte)(SDL_HAT_DOWN | SDL_HAT_LEFT));
+        SdlEventPump.UpdateDevices();
+
+        CustomInputState? state = device.GetCurrentState();
+        Assert.NotNull(state);
+        Assert.Equal(0, state.Axis[0]);
+        Assert.Equal(32768, state.Axis[1]);
+        Assert.Equal(16384 + 32768, state.Axis[2]);
+        Assert.True(state.Buttons[4]);
+        Assert.False(state.Buttons[3]);
+        Assert.Equal(22500, state.Povs[0]);
+    }
+
+    [Fact]
+    public void A_gamepad_is_read_in_sdls_gamepad_layout_with_triggers_stretched_to_the_full_range()
+    {
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: false);
+        using var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(device.Open());
+        Assert.True(device.IsGamepad);
+
+        SDL_Joystick* stick = SDL_GetJoystickFromID(id);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHTX, 32767);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER, 32767);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
+        SdlEventPump.UpdateDevices();
+
+        CustomInputState state = device.GetCurrentState()!;
+        Assert.Equal(65535, state.Axis[2]);
+        Assert.Equal(65535, state.Axis[5]);
+        Assert.Equal(0, state.Axis[4]);
+        Assert.True(state.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST]);
+        Assert.Contains(device.GetDeviceObjects(), o => o.IsButton && o.Name == "East");
+    }
+
+    [Fact]
+    public void Rumble_sent_through_the_wrapper_reaches_the_device_and_stops()
+    {
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: true);
+        using var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(device.Open());
+        Assert.True(device.HasRumble);
+
+        Assert.True(device.SetRumble(0x1234, 0xABCD));
+        Assert.Equal((0x1234, 0xABCD), (s_rumbleLow, s_rumbleHigh));
+        Assert.True(device.StopRumble());
+        Assert.Equal((0, 0), (s_rumbleLow, s_rumbleHigh));
+    }
+
+    [Fact]
+    public void A_device_that_is_gone_reads_no_state_and_takes_no_rumble()
+    {
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: true);
+        using var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(device.Open());
+        SDL_DetachVirtualJoystick(id);
+        _attached.Remove(id);
+        SdlEventPump.Pump();
+
+        Assert.False(device.IsAttached);
+        Assert.Null(device.GetCurrentState());
+        Assert.False(device.SetRumble(1, 1));
+    }
+
+    [Theory]
+    [InlineData(0, -1)]
+    [InlineData(1, 0)]            // up
+    [InlineData(1 | 2, 4500)]     // up and right
+    [InlineData(4 | 8, 22500)]    // down and left
+    [InlineData(1 | 4, -1)]       // up and down cancel
+    [InlineData(1 | 4 | 8, 27000)]
+    public void Hats_become_point_of_view_angles(byte hat, int pov) =>
+        Assert.Equal(pov, SdlDeviceWrapper.HatToPov(hat));
+
+    public void Dispose()
+    {
+        foreach (var id in _attached)
+            SDL_DetachVirtualJoystick(id);
+        foreach (var name in _names)
+            Marshal.FreeCoTaskMem(name);
+    }
+}
