@@ -5,1417 +5,1417 @@ namespace PadForge.Resources.Strings {
     public partial class Strings : global::System.ComponentModel.INotifyPropertyChanged {
         public string Pad_ResetTouchpadMouseInvertX {
             get {
-                return this.Get("Pad_ResetTouchpadMouseInvertX");
+                return Get("Pad_ResetTouchpadMouseInvertX");
             }
         }
         
         public string Pad_ResetTouchpadMouseInvertY {
             get {
-                return this.Get("Pad_ResetTouchpadMouseInvertY");
+                return Get("Pad_ResetTouchpadMouseInvertY");
             }
         }
         
         public string Pad_Touchpad_MouseJitterReduction {
             get {
-                return this.Get("Pad_Touchpad_MouseJitterReduction");
+                return Get("Pad_Touchpad_MouseJitterReduction");
             }
         }
         
         public string Pad_Touchpad_MouseAcceleration {
             get {
-                return this.Get("Pad_Touchpad_MouseAcceleration");
+                return Get("Pad_Touchpad_MouseAcceleration");
             }
         }
         
         public string Pad_Touchpad_PointerResponse {
             get {
-                return this.Get("Pad_Touchpad_PointerResponse");
+                return Get("Pad_Touchpad_PointerResponse");
             }
         }
         
         public string Pad_Touchpad_PointerResponse_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PointerResponse_Tooltip");
+                return Get("Pad_Touchpad_PointerResponse_Tooltip");
             }
         }
         
         public string Pad_Touchpad_PointerResponse_Simple {
             get {
-                return this.Get("Pad_Touchpad_PointerResponse_Simple");
+                return Get("Pad_Touchpad_PointerResponse_Simple");
             }
         }
         
         public string Pad_Touchpad_PointerResponse_Trackpad {
             get {
-                return this.Get("Pad_Touchpad_PointerResponse_Trackpad");
+                return Get("Pad_Touchpad_PointerResponse_Trackpad");
             }
         }
         
         public string Pad_Touchpad_TrackpadThreshold {
             get {
-                return this.Get("Pad_Touchpad_TrackpadThreshold");
+                return Get("Pad_Touchpad_TrackpadThreshold");
             }
         }
         
         public string Pad_Touchpad_TrackpadThreshold_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_TrackpadThreshold_Tooltip");
+                return Get("Pad_Touchpad_TrackpadThreshold_Tooltip");
             }
         }
         
         public string Pad_Touchpad_TrackpadPadWidth {
             get {
-                return this.Get("Pad_Touchpad_TrackpadPadWidth");
+                return Get("Pad_Touchpad_TrackpadPadWidth");
             }
         }
         
         public string Pad_Touchpad_TrackpadPadWidth_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_TrackpadPadWidth_Tooltip");
+                return Get("Pad_Touchpad_TrackpadPadWidth_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadPointerResponse {
             get {
-                return this.Get("Pad_ResetTouchpadPointerResponse");
+                return Get("Pad_ResetTouchpadPointerResponse");
             }
         }
         
         public string Pad_ResetTouchpadTrackpadThreshold {
             get {
-                return this.Get("Pad_ResetTouchpadTrackpadThreshold");
+                return Get("Pad_ResetTouchpadTrackpadThreshold");
             }
         }
         
         public string Pad_ResetTouchpadTrackpadPadWidth {
             get {
-                return this.Get("Pad_ResetTouchpadTrackpadPadWidth");
+                return Get("Pad_ResetTouchpadTrackpadPadWidth");
             }
         }
         
         public string Pad_Touchpad_MouseAcceleration_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_MouseAcceleration_Tooltip");
+                return Get("Pad_Touchpad_MouseAcceleration_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadMouseAcceleration {
             get {
-                return this.Get("Pad_ResetTouchpadMouseAcceleration");
+                return Get("Pad_ResetTouchpadMouseAcceleration");
             }
         }
         
         public string Pad_Touchpad_MouseJitterReduction_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_MouseJitterReduction_Tooltip");
+                return Get("Pad_Touchpad_MouseJitterReduction_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadMouseJitterReduction {
             get {
-                return this.Get("Pad_ResetTouchpadMouseJitterReduction");
+                return Get("Pad_ResetTouchpadMouseJitterReduction");
             }
         }
         
         public string Pad_Touchpad_MouseMomentum {
             get {
-                return this.Get("Pad_Touchpad_MouseMomentum");
+                return Get("Pad_Touchpad_MouseMomentum");
             }
         }
         
         public string Pad_Touchpad_MouseMomentum_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_MouseMomentum_Tooltip");
+                return Get("Pad_Touchpad_MouseMomentum_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadMouseMomentum {
             get {
-                return this.Get("Pad_ResetTouchpadMouseMomentum");
+                return Get("Pad_ResetTouchpadMouseMomentum");
             }
         }
         
         public string Pad_Touchpad_MouseMomentumDecay {
             get {
-                return this.Get("Pad_Touchpad_MouseMomentumDecay");
+                return Get("Pad_Touchpad_MouseMomentumDecay");
             }
         }
         
         public string Pad_Touchpad_MouseMomentumDecay_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_MouseMomentumDecay_Tooltip");
+                return Get("Pad_Touchpad_MouseMomentumDecay_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadMouseMomentumDecay {
             get {
-                return this.Get("Pad_ResetTouchpadMouseMomentumDecay");
+                return Get("Pad_ResetTouchpadMouseMomentumDecay");
             }
         }
         
         public string Pad_Touchpad_TapMaxMotion {
             get {
-                return this.Get("Pad_Touchpad_TapMaxMotion");
+                return Get("Pad_Touchpad_TapMaxMotion");
             }
         }
         
         public string Pad_Touchpad_TapMaxMotion_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_TapMaxMotion_Tooltip");
+                return Get("Pad_Touchpad_TapMaxMotion_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadTapMaxMotion {
             get {
-                return this.Get("Pad_ResetTouchpadTapMaxMotion");
+                return Get("Pad_ResetTouchpadTapMaxMotion");
             }
         }
         
         public string Pad_Touchpad_LongPressMaxMotion {
             get {
-                return this.Get("Pad_Touchpad_LongPressMaxMotion");
+                return Get("Pad_Touchpad_LongPressMaxMotion");
             }
         }
         
         public string Pad_Touchpad_LongPressMaxMotion_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_LongPressMaxMotion_Tooltip");
+                return Get("Pad_Touchpad_LongPressMaxMotion_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadLongPressMaxMotion {
             get {
-                return this.Get("Pad_ResetTouchpadLongPressMaxMotion");
+                return Get("Pad_ResetTouchpadLongPressMaxMotion");
             }
         }
         
         public string Pad_Touchpad_TwoFingerAngle {
             get {
-                return this.Get("Pad_Touchpad_TwoFingerAngle");
+                return Get("Pad_Touchpad_TwoFingerAngle");
             }
         }
         
         public string Pad_Touchpad_TwoFingerAngle_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_TwoFingerAngle_Tooltip");
+                return Get("Pad_Touchpad_TwoFingerAngle_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadTwoFingerSwipeAngularTolerance {
             get {
-                return this.Get("Pad_ResetTouchpadTwoFingerSwipeAngularTolerance");
+                return Get("Pad_ResetTouchpadTwoFingerSwipeAngularTolerance");
             }
         }
         
         public string Pad_Touchpad_PinchThreshold {
             get {
-                return this.Get("Pad_Touchpad_PinchThreshold");
+                return Get("Pad_Touchpad_PinchThreshold");
             }
         }
         
         public string Pad_Touchpad_PinchThreshold_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PinchThreshold_Tooltip");
+                return Get("Pad_Touchpad_PinchThreshold_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadPinchThreshold {
             get {
-                return this.Get("Pad_ResetTouchpadPinchThreshold");
+                return Get("Pad_ResetTouchpadPinchThreshold");
             }
         }
         
         public string Pad_Touchpad_RotateThreshold {
             get {
-                return this.Get("Pad_Touchpad_RotateThreshold");
+                return Get("Pad_Touchpad_RotateThreshold");
             }
         }
         
         public string Pad_Touchpad_RotateThreshold_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_RotateThreshold_Tooltip");
+                return Get("Pad_Touchpad_RotateThreshold_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadRotateThresholdDegrees {
             get {
-                return this.Get("Pad_ResetTouchpadRotateThresholdDegrees");
+                return Get("Pad_ResetTouchpadRotateThresholdDegrees");
             }
         }
         
         public string Pad_Touchpad_Pointer_Header {
             get {
-                return this.Get("Pad_Touchpad_Pointer_Header");
+                return Get("Pad_Touchpad_Pointer_Header");
             }
         }
         
         public string Pad_Touchpad_Pointer_Subtitle {
             get {
-                return this.Get("Pad_Touchpad_Pointer_Subtitle");
+                return Get("Pad_Touchpad_Pointer_Subtitle");
             }
         }
         
         public string Pad_Touchpad_PointerRegionSizeX {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionSizeX");
+                return Get("Pad_Touchpad_PointerRegionSizeX");
             }
         }
         
         public string Pad_Touchpad_PointerRegionSizeX_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionSizeX_Tooltip");
+                return Get("Pad_Touchpad_PointerRegionSizeX_Tooltip");
             }
         }
         
         public string Pad_Touchpad_PointerRegionSizeY {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionSizeY");
+                return Get("Pad_Touchpad_PointerRegionSizeY");
             }
         }
         
         public string Pad_Touchpad_PointerRegionSizeY_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionSizeY_Tooltip");
+                return Get("Pad_Touchpad_PointerRegionSizeY_Tooltip");
             }
         }
         
         public string Pad_Touchpad_PointerRegionCenterX {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionCenterX");
+                return Get("Pad_Touchpad_PointerRegionCenterX");
             }
         }
         
         public string Pad_Touchpad_PointerRegionCenterX_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionCenterX_Tooltip");
+                return Get("Pad_Touchpad_PointerRegionCenterX_Tooltip");
             }
         }
         
         public string Pad_Touchpad_PointerRegionCenterY {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionCenterY");
+                return Get("Pad_Touchpad_PointerRegionCenterY");
             }
         }
         
         public string Pad_Touchpad_PointerRegionCenterY_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_PointerRegionCenterY_Tooltip");
+                return Get("Pad_Touchpad_PointerRegionCenterY_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadPointer {
             get {
-                return this.Get("Pad_ResetTouchpadPointer");
+                return Get("Pad_ResetTouchpadPointer");
             }
         }
         
         public string Pad_ResetTouchpadPointerRegionSizeX {
             get {
-                return this.Get("Pad_ResetTouchpadPointerRegionSizeX");
+                return Get("Pad_ResetTouchpadPointerRegionSizeX");
             }
         }
         
         public string Pad_ResetTouchpadPointerRegionSizeY {
             get {
-                return this.Get("Pad_ResetTouchpadPointerRegionSizeY");
+                return Get("Pad_ResetTouchpadPointerRegionSizeY");
             }
         }
         
         public string Pad_ResetTouchpadPointerRegionCenterX {
             get {
-                return this.Get("Pad_ResetTouchpadPointerRegionCenterX");
+                return Get("Pad_ResetTouchpadPointerRegionCenterX");
             }
         }
         
         public string Pad_ResetTouchpadPointerRegionCenterY {
             get {
-                return this.Get("Pad_ResetTouchpadPointerRegionCenterY");
+                return Get("Pad_ResetTouchpadPointerRegionCenterY");
             }
         }
         
         public string Pad_Touchpad_SwipeHaptics_Header {
             get {
-                return this.Get("Pad_Touchpad_SwipeHaptics_Header");
+                return Get("Pad_Touchpad_SwipeHaptics_Header");
             }
         }
         
         public string Pad_Touchpad_SwipeHaptics_Subtitle {
             get {
-                return this.Get("Pad_Touchpad_SwipeHaptics_Subtitle");
+                return Get("Pad_Touchpad_SwipeHaptics_Subtitle");
             }
         }
         
         public string Pad_Touchpad_SwipeHapticsEnabled {
             get {
-                return this.Get("Pad_Touchpad_SwipeHapticsEnabled");
+                return Get("Pad_Touchpad_SwipeHapticsEnabled");
             }
         }
         
         public string Pad_Touchpad_SwipeHapticsEnabled_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_SwipeHapticsEnabled_Tooltip");
+                return Get("Pad_Touchpad_SwipeHapticsEnabled_Tooltip");
             }
         }
         
         public string Pad_Touchpad_SwipeHapticsIntensity {
             get {
-                return this.Get("Pad_Touchpad_SwipeHapticsIntensity");
+                return Get("Pad_Touchpad_SwipeHapticsIntensity");
             }
         }
         
         public string Pad_Touchpad_SwipeHapticsIntensity_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_SwipeHapticsIntensity_Tooltip");
+                return Get("Pad_Touchpad_SwipeHapticsIntensity_Tooltip");
             }
         }
         
         public string Pad_Touchpad_SyntheticPressure_Header {
             get {
-                return this.Get("Pad_Touchpad_SyntheticPressure_Header");
+                return Get("Pad_Touchpad_SyntheticPressure_Header");
             }
         }
         
         public string Pad_Touchpad_SyntheticPressure_Subtitle {
             get {
-                return this.Get("Pad_Touchpad_SyntheticPressure_Subtitle");
+                return Get("Pad_Touchpad_SyntheticPressure_Subtitle");
             }
         }
         
         public string Pad_Touchpad_SyntheticPressureEnabled {
             get {
-                return this.Get("Pad_Touchpad_SyntheticPressureEnabled");
+                return Get("Pad_Touchpad_SyntheticPressureEnabled");
             }
         }
         
         public string Pad_Touchpad_SyntheticPressureEnabled_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_SyntheticPressureEnabled_Tooltip");
+                return Get("Pad_Touchpad_SyntheticPressureEnabled_Tooltip");
             }
         }
         
         public string Pad_Touchpad_SyntheticTouchLevel {
             get {
-                return this.Get("Pad_Touchpad_SyntheticTouchLevel");
+                return Get("Pad_Touchpad_SyntheticTouchLevel");
             }
         }
         
         public string Pad_Touchpad_SyntheticTouchLevel_Tooltip {
             get {
-                return this.Get("Pad_Touchpad_SyntheticTouchLevel_Tooltip");
+                return Get("Pad_Touchpad_SyntheticTouchLevel_Tooltip");
             }
         }
         
         public string Pad_ResetTouchpadSwipeHaptics {
             get {
-                return this.Get("Pad_ResetTouchpadSwipeHaptics");
+                return Get("Pad_ResetTouchpadSwipeHaptics");
             }
         }
         
         public string Pad_ResetTouchpadSwipeHapticsEnabled {
             get {
-                return this.Get("Pad_ResetTouchpadSwipeHapticsEnabled");
+                return Get("Pad_ResetTouchpadSwipeHapticsEnabled");
             }
         }
         
         public string Pad_ResetTouchpadSwipeHapticsIntensity {
             get {
-                return this.Get("Pad_ResetTouchpadSwipeHapticsIntensity");
+                return Get("Pad_ResetTouchpadSwipeHapticsIntensity");
             }
         }
         
         public string Pad_ResetTouchpadSyntheticPressure {
             get {
-                return this.Get("Pad_ResetTouchpadSyntheticPressure");
+                return Get("Pad_ResetTouchpadSyntheticPressure");
             }
         }
         
         public string Pad_ResetTouchpadSyntheticPressureEnabled {
             get {
-                return this.Get("Pad_ResetTouchpadSyntheticPressureEnabled");
+                return Get("Pad_ResetTouchpadSyntheticPressureEnabled");
             }
         }
         
         public string Pad_ResetTouchpadSyntheticTouchLevel {
             get {
-                return this.Get("Pad_ResetTouchpadSyntheticTouchLevel");
+                return Get("Pad_ResetTouchpadSyntheticTouchLevel");
             }
         }
         
         public string Recorder_Title {
             get {
-                return this.Get("Recorder_Title");
+                return Get("Recorder_Title");
             }
         }
         
         public string Recorder_Subtitle {
             get {
-                return this.Get("Recorder_Subtitle");
+                return Get("Recorder_Subtitle");
             }
         }
         
         public string Recorder_Waiting {
             get {
-                return this.Get("Recorder_Waiting");
+                return Get("Recorder_Waiting");
             }
         }
         
         public string Recorder_Waiting_Device {
             get {
-                return this.Get("Recorder_Waiting_Device");
+                return Get("Recorder_Waiting_Device");
             }
         }
         
         public string Recorder_TargetDevice_Format {
             get {
-                return this.Get("Recorder_TargetDevice_Format");
+                return Get("Recorder_TargetDevice_Format");
             }
         }
         
         public string Recorder_TargetDevice_UnknownName {
             get {
-                return this.Get("Recorder_TargetDevice_UnknownName");
+                return Get("Recorder_TargetDevice_UnknownName");
             }
         }
         
         public string Recorder_TargetDevice_None {
             get {
-                return this.Get("Recorder_TargetDevice_None");
+                return Get("Recorder_TargetDevice_None");
             }
         }
         
         public string Recorder_Drawing {
             get {
-                return this.Get("Recorder_Drawing");
+                return Get("Recorder_Drawing");
             }
         }
         
         public string Recorder_Complete {
             get {
-                return this.Get("Recorder_Complete");
+                return Get("Recorder_Complete");
             }
         }
         
         public string Recorder_NextSample_Format {
             get {
-                return this.Get("Recorder_NextSample_Format");
+                return Get("Recorder_NextSample_Format");
             }
         }
         
         public string Recorder_Samples_Format {
             get {
-                return this.Get("Recorder_Samples_Format");
+                return Get("Recorder_Samples_Format");
             }
         }
         
         public string Recorder_SampleCount_Label {
             get {
-                return this.Get("Recorder_SampleCount_Label");
+                return Get("Recorder_SampleCount_Label");
             }
         }
         
         public string Recorder_SampleCount_Hint {
             get {
-                return this.Get("Recorder_SampleCount_Hint");
+                return Get("Recorder_SampleCount_Hint");
             }
         }
         
         public string Recorder_NameLabel {
             get {
-                return this.Get("Recorder_NameLabel");
+                return Get("Recorder_NameLabel");
             }
         }
         
         public string Recorder_TryAgain {
             get {
-                return this.Get("Recorder_TryAgain");
+                return Get("Recorder_TryAgain");
             }
         }
         
         public string Recorder_Error_NameEmpty {
             get {
-                return this.Get("Recorder_Error_NameEmpty");
+                return Get("Recorder_Error_NameEmpty");
             }
         }
         
         public string Recorder_Error_NameTooLong {
             get {
-                return this.Get("Recorder_Error_NameTooLong");
+                return Get("Recorder_Error_NameTooLong");
             }
         }
         
         public string Recorder_Error_NameInvalidChar {
             get {
-                return this.Get("Recorder_Error_NameInvalidChar");
+                return Get("Recorder_Error_NameInvalidChar");
             }
         }
         
         public string Recorder_Error_FingerCountMismatch {
             get {
-                return this.Get("Recorder_Error_FingerCountMismatch");
+                return Get("Recorder_Error_FingerCountMismatch");
             }
         }
         
         public string Recorder_Error_NoEngine {
             get {
-                return this.Get("Recorder_Error_NoEngine");
+                return Get("Recorder_Error_NoEngine");
             }
         }
         
         public string Recorder_Error_BadSample {
             get {
-                return this.Get("Recorder_Error_BadSample");
+                return Get("Recorder_Error_BadSample");
             }
         }
         
         public string Mapping_MotionGyro {
             get {
-                return this.Get("Mapping_MotionGyro");
+                return Get("Mapping_MotionGyro");
             }
         }
         
         public string Mapping_MotionAccel {
             get {
-                return this.Get("Mapping_MotionAccel");
+                return Get("Mapping_MotionAccel");
             }
         }
         
         public string Mapping_MotionPitch {
             get {
-                return this.Get("Mapping_MotionPitch");
+                return Get("Mapping_MotionPitch");
             }
         }
         
         public string Mapping_MotionYaw {
             get {
-                return this.Get("Mapping_MotionYaw");
+                return Get("Mapping_MotionYaw");
             }
         }
         
         public string Mapping_MotionRoll {
             get {
-                return this.Get("Mapping_MotionRoll");
+                return Get("Mapping_MotionRoll");
             }
         }
         
         public string Mapping_MotionLean {
             get {
-                return this.Get("Mapping_MotionLean");
+                return Get("Mapping_MotionLean");
             }
         }
         
         public string Mapping_NunchukLean {
             get {
-                return this.Get("Mapping_NunchukLean");
+                return Get("Mapping_NunchukLean");
             }
         }
         
         public string Mapping_MotionShake {
             get {
-                return this.Get("Mapping_MotionShake");
+                return Get("Mapping_MotionShake");
             }
         }
         
         public string Mapping_NunchukShake {
             get {
-                return this.Get("Mapping_NunchukShake");
+                return Get("Mapping_NunchukShake");
             }
         }
         
         public string Mapping_LeftJoyConShake {
             get {
-                return this.Get("Mapping_LeftJoyConShake");
+                return Get("Mapping_LeftJoyConShake");
             }
         }
         
         public string Mapping_AuxMotionShake {
             get {
-                return this.Get("Mapping_AuxMotionShake");
+                return Get("Mapping_AuxMotionShake");
             }
         }
         
         public string Mapping_LeftJoyConLean {
             get {
-                return this.Get("Mapping_LeftJoyConLean");
+                return Get("Mapping_LeftJoyConLean");
             }
         }
         
         public string Mapping_AuxMotionLean {
             get {
-                return this.Get("Mapping_AuxMotionLean");
+                return Get("Mapping_AuxMotionLean");
             }
         }
         
         public string Mapping_NunchukAccel {
             get {
-                return this.Get("Mapping_NunchukAccel");
+                return Get("Mapping_NunchukAccel");
             }
         }
         
         public string Mapping_LeftJoyConAccel {
             get {
-                return this.Get("Mapping_LeftJoyConAccel");
+                return Get("Mapping_LeftJoyConAccel");
             }
         }
         
         public string Mapping_AuxMotionAccel {
             get {
-                return this.Get("Mapping_AuxMotionAccel");
+                return Get("Mapping_AuxMotionAccel");
             }
         }
         
         public string Pad_Mouse {
             get {
-                return this.Get("Pad_Mouse");
+                return Get("Pad_Mouse");
             }
         }
         
         public string Pad_MouseGestures_Header {
             get {
-                return this.Get("Pad_MouseGestures_Header");
+                return Get("Pad_MouseGestures_Header");
             }
         }
         
         public string Pad_MouseGestures_Desc {
             get {
-                return this.Get("Pad_MouseGestures_Desc");
+                return Get("Pad_MouseGestures_Desc");
             }
         }
         
         public string Pad_MouseGestures_Enabled {
             get {
-                return this.Get("Pad_MouseGestures_Enabled");
+                return Get("Pad_MouseGestures_Enabled");
             }
         }
         
         public string Pad_MouseGestures_Enabled_Tooltip {
             get {
-                return this.Get("Pad_MouseGestures_Enabled_Tooltip");
+                return Get("Pad_MouseGestures_Enabled_Tooltip");
             }
         }
         
         public string Pad_MouseGestures_Button {
             get {
-                return this.Get("Pad_MouseGestures_Button");
+                return Get("Pad_MouseGestures_Button");
             }
         }
         
         public string Pad_MouseGestures_Button_Tooltip {
             get {
-                return this.Get("Pad_MouseGestures_Button_Tooltip");
+                return Get("Pad_MouseGestures_Button_Tooltip");
             }
         }
         
         public string Pad_MouseGestures_FlickThreshold {
             get {
-                return this.Get("Pad_MouseGestures_FlickThreshold");
+                return Get("Pad_MouseGestures_FlickThreshold");
             }
         }
         
         public string Pad_MouseGestures_FlickThreshold_Tooltip {
             get {
-                return this.Get("Pad_MouseGestures_FlickThreshold_Tooltip");
+                return Get("Pad_MouseGestures_FlickThreshold_Tooltip");
             }
         }
         
         public string Pad_MouseGestures_Cooldown {
             get {
-                return this.Get("Pad_MouseGestures_Cooldown");
+                return Get("Pad_MouseGestures_Cooldown");
             }
         }
         
         public string Pad_ResetMouseGestures {
             get {
-                return this.Get("Pad_ResetMouseGestures");
+                return Get("Pad_ResetMouseGestures");
             }
         }
         
         public string Pad_ResetMouseGesturesEnabled {
             get {
-                return this.Get("Pad_ResetMouseGesturesEnabled");
+                return Get("Pad_ResetMouseGesturesEnabled");
             }
         }
         
         public string Pad_ResetMouseGestureButton {
             get {
-                return this.Get("Pad_ResetMouseGestureButton");
+                return Get("Pad_ResetMouseGestureButton");
             }
         }
         
         public string Pad_ResetMouseGestureFlickThreshold {
             get {
-                return this.Get("Pad_ResetMouseGestureFlickThreshold");
+                return Get("Pad_ResetMouseGestureFlickThreshold");
             }
         }
         
         public string Pad_ResetMouseGestureCooldown {
             get {
-                return this.Get("Pad_ResetMouseGestureCooldown");
+                return Get("Pad_ResetMouseGestureCooldown");
             }
         }
         
         public string Mapping_MouseGestureLeft {
             get {
-                return this.Get("Mapping_MouseGestureLeft");
+                return Get("Mapping_MouseGestureLeft");
             }
         }
         
         public string Mapping_MouseGestureRight {
             get {
-                return this.Get("Mapping_MouseGestureRight");
+                return Get("Mapping_MouseGestureRight");
             }
         }
         
         public string Mapping_MouseGestureUp {
             get {
-                return this.Get("Mapping_MouseGestureUp");
+                return Get("Mapping_MouseGestureUp");
             }
         }
         
         public string Mapping_MouseGestureDown {
             get {
-                return this.Get("Mapping_MouseGestureDown");
+                return Get("Mapping_MouseGestureDown");
             }
         }
         
         public string Mapping_MouseGestureClick {
             get {
-                return this.Get("Mapping_MouseGestureClick");
+                return Get("Mapping_MouseGestureClick");
             }
         }
         
         public string Mapping_MouseGestureCustom {
             get {
-                return this.Get("Mapping_MouseGestureCustom");
+                return Get("Mapping_MouseGestureCustom");
             }
         }
         
         public string Mapping_MouseGesture_Format {
             get {
-                return this.Get("Mapping_MouseGesture_Format");
+                return Get("Mapping_MouseGesture_Format");
             }
         }
         
         public string Pad_MouseGestures_Custom_Tooltip {
             get {
-                return this.Get("Pad_MouseGestures_Custom_Tooltip");
+                return Get("Pad_MouseGestures_Custom_Tooltip");
             }
         }
         
         public string Pad_MouseGestures_CustomInput {
             get {
-                return this.Get("Pad_MouseGestures_CustomInput");
+                return Get("Pad_MouseGestures_CustomInput");
             }
         }
         
         public string Pad_MouseGestures_CustomInput_Tooltip {
             get {
-                return this.Get("Pad_MouseGestures_CustomInput_Tooltip");
+                return Get("Pad_MouseGestures_CustomInput_Tooltip");
             }
         }
         
         public string Pad_ResetMouseGestureCustomInput {
             get {
-                return this.Get("Pad_ResetMouseGestureCustomInput");
+                return Get("Pad_ResetMouseGestureCustomInput");
             }
         }
         
         public string Devices_AccelAux {
             get {
-                return this.Get("Devices_AccelAux");
+                return Get("Devices_AccelAux");
             }
         }
         
         public string Devices_GyroAux {
             get {
-                return this.Get("Devices_GyroAux");
+                return Get("Devices_GyroAux");
             }
         }
         
         public string Pad_Audio {
             get {
-                return this.Get("Pad_Audio");
+                return Get("Pad_Audio");
             }
         }
         
         public string Pad_Pointer {
             get {
-                return this.Get("Pad_Pointer");
+                return Get("Pad_Pointer");
             }
         }
         
         public string Pad_Pointer_Header {
             get {
-                return this.Get("Pad_Pointer_Header");
+                return Get("Pad_Pointer_Header");
             }
         }
         
         public string Pad_Pointer_Subtitle {
             get {
-                return this.Get("Pad_Pointer_Subtitle");
+                return Get("Pad_Pointer_Subtitle");
             }
         }
         
         public string Pad_Pointer_TuningTitle {
             get {
-                return this.Get("Pad_Pointer_TuningTitle");
+                return Get("Pad_Pointer_TuningTitle");
             }
         }
         
         public string Pad_Pointer_SensorBar {
             get {
-                return this.Get("Pad_Pointer_SensorBar");
+                return Get("Pad_Pointer_SensorBar");
             }
         }
         
         public string Pad_Pointer_SensorBar_Centered {
             get {
-                return this.Get("Pad_Pointer_SensorBar_Centered");
+                return Get("Pad_Pointer_SensorBar_Centered");
             }
         }
         
         public string Pad_Pointer_SensorBar_Above {
             get {
-                return this.Get("Pad_Pointer_SensorBar_Above");
+                return Get("Pad_Pointer_SensorBar_Above");
             }
         }
         
         public string Pad_Pointer_SensorBar_Below {
             get {
-                return this.Get("Pad_Pointer_SensorBar_Below");
+                return Get("Pad_Pointer_SensorBar_Below");
             }
         }
         
         public string Pad_Pointer_Compensation {
             get {
-                return this.Get("Pad_Pointer_Compensation");
+                return Get("Pad_Pointer_Compensation");
             }
         }
         
         public string Pad_Pointer_Smoothing {
             get {
-                return this.Get("Pad_Pointer_Smoothing");
+                return Get("Pad_Pointer_Smoothing");
             }
         }
         
         public string Pad_Pointer_ModeTitle {
             get {
-                return this.Get("Pad_Pointer_ModeTitle");
+                return Get("Pad_Pointer_ModeTitle");
             }
         }
         
         public string Pad_Pointer_Mode_Tooltip {
             get {
-                return this.Get("Pad_Pointer_Mode_Tooltip");
+                return Get("Pad_Pointer_Mode_Tooltip");
             }
         }
         
         public string Pad_Pointer_Mode_Mouse {
             get {
-                return this.Get("Pad_Pointer_Mode_Mouse");
+                return Get("Pad_Pointer_Mode_Mouse");
             }
         }
         
         public string Pad_Pointer_Mode_FpsMouse {
             get {
-                return this.Get("Pad_Pointer_Mode_FpsMouse");
+                return Get("Pad_Pointer_Mode_FpsMouse");
             }
         }
         
         public string Pad_Pointer_Mode_43 {
             get {
-                return this.Get("Pad_Pointer_Mode_43");
+                return Get("Pad_Pointer_Mode_43");
             }
         }
         
         public string Pad_Pointer_Mode_169 {
             get {
-                return this.Get("Pad_Pointer_Mode_169");
+                return Get("Pad_Pointer_Mode_169");
             }
         }
         
         public string Pad_Pointer_FpsSpeed {
             get {
-                return this.Get("Pad_Pointer_FpsSpeed");
+                return Get("Pad_Pointer_FpsSpeed");
             }
         }
         
         public string Pad_Pointer_FpsSpeed_Tooltip {
             get {
-                return this.Get("Pad_Pointer_FpsSpeed_Tooltip");
+                return Get("Pad_Pointer_FpsSpeed_Tooltip");
             }
         }
         
         public string Pad_Pointer_ModeNote {
             get {
-                return this.Get("Pad_Pointer_ModeNote");
+                return Get("Pad_Pointer_ModeNote");
             }
         }
         
         public string Pad_ResetPointerMode {
             get {
-                return this.Get("Pad_ResetPointerMode");
+                return Get("Pad_ResetPointerMode");
             }
         }
         
         public string Pad_ResetPointerFpsSpeed {
             get {
-                return this.Get("Pad_ResetPointerFpsSpeed");
+                return Get("Pad_ResetPointerFpsSpeed");
             }
         }
         
         public string Mapping_IrOffscreen {
             get {
-                return this.Get("Mapping_IrOffscreen");
+                return Get("Mapping_IrOffscreen");
             }
         }
         
         public string Mapping_GunAimX {
             get {
-                return this.Get("Mapping_GunAimX");
+                return Get("Mapping_GunAimX");
             }
         }
         
         public string Mapping_GunAimY {
             get {
-                return this.Get("Mapping_GunAimY");
+                return Get("Mapping_GunAimY");
             }
         }
         
         public string Mapping_GunOffscreen {
             get {
-                return this.Get("Mapping_GunOffscreen");
+                return Get("Mapping_GunOffscreen");
             }
         }
         
         public string MacroAction_Type_PointerModeCycle {
             get {
-                return this.Get("MacroAction_Type_PointerModeCycle");
+                return Get("MacroAction_Type_PointerModeCycle");
             }
         }
         
         public string MacroAction_PointerModeCycle_Format {
             get {
-                return this.Get("MacroAction_PointerModeCycle_Format");
+                return Get("MacroAction_PointerModeCycle_Format");
             }
         }
         
         public string MacroAction_PointerModeCycle_Tooltip {
             get {
-                return this.Get("MacroAction_PointerModeCycle_Tooltip");
+                return Get("MacroAction_PointerModeCycle_Tooltip");
             }
         }
         
         public string Macro_PointerCycleModes_Hint {
             get {
-                return this.Get("Macro_PointerCycleModes_Hint");
+                return Get("Macro_PointerCycleModes_Hint");
             }
         }
         
         public string MacroAction_Type_PointerModeSet {
             get {
-                return this.Get("MacroAction_Type_PointerModeSet");
+                return Get("MacroAction_Type_PointerModeSet");
             }
         }
         
         public string MacroAction_PointerModeSet_Format {
             get {
-                return this.Get("MacroAction_PointerModeSet_Format");
+                return Get("MacroAction_PointerModeSet_Format");
             }
         }
         
         public string MacroAction_PointerModeSet_Tooltip {
             get {
-                return this.Get("MacroAction_PointerModeSet_Tooltip");
+                return Get("MacroAction_PointerModeSet_Tooltip");
             }
         }
         
         public string Macro_PointerSetMode_Hint {
             get {
-                return this.Get("Macro_PointerSetMode_Hint");
+                return Get("Macro_PointerSetMode_Hint");
             }
         }
         
         public string Macro_PointerSetModeName {
             get {
-                return this.Get("Macro_PointerSetModeName");
+                return Get("Macro_PointerSetModeName");
             }
         }
         
         public string Macro_SwitchLayerName {
             get {
-                return this.Get("Macro_SwitchLayerName");
+                return Get("Macro_SwitchLayerName");
             }
         }
         
         public string Macro_GuideLedBrightnessName {
             get {
-                return this.Get("Macro_GuideLedBrightnessName");
+                return Get("Macro_GuideLedBrightnessName");
             }
         }
         
         public string MacroAction_Type_SwitchLayer {
             get {
-                return this.Get("MacroAction_Type_SwitchLayer");
+                return Get("MacroAction_Type_SwitchLayer");
             }
         }
         
         public string MacroAction_Type_SetChromaColor {
             get {
-                return this.Get("MacroAction_Type_SetChromaColor");
+                return Get("MacroAction_Type_SetChromaColor");
             }
         }
         
         public string MacroAction_SetChromaColor_Tooltip {
             get {
-                return this.Get("MacroAction_SetChromaColor_Tooltip");
+                return Get("MacroAction_SetChromaColor_Tooltip");
             }
         }
         
         public string MacroAction_SetChromaColor_Hint {
             get {
-                return this.Get("MacroAction_SetChromaColor_Hint");
+                return Get("MacroAction_SetChromaColor_Hint");
             }
         }
         
         public string MacroAction_Type_ShowDreamcastScreen {
             get {
-                return this.Get("MacroAction_Type_ShowDreamcastScreen");
+                return Get("MacroAction_Type_ShowDreamcastScreen");
             }
         }
         
         public string MacroAction_ShowDreamcastScreen_Tooltip {
             get {
-                return this.Get("MacroAction_ShowDreamcastScreen_Tooltip");
+                return Get("MacroAction_ShowDreamcastScreen_Tooltip");
             }
         }
         
         public string MacroAction_ShowDreamcastScreen_Format {
             get {
-                return this.Get("MacroAction_ShowDreamcastScreen_Format");
+                return Get("MacroAction_ShowDreamcastScreen_Format");
             }
         }
         
         public string MacroAction_ShowDreamcastScreen_Hint {
             get {
-                return this.Get("MacroAction_ShowDreamcastScreen_Hint");
+                return Get("MacroAction_ShowDreamcastScreen_Hint");
             }
         }
         
         public string Macro_Dreamcast_Pictures {
             get {
-                return this.Get("Macro_Dreamcast_Pictures");
+                return Get("Macro_Dreamcast_Pictures");
             }
         }
         
         public string Macro_Dreamcast_AddPicture {
             get {
-                return this.Get("Macro_Dreamcast_AddPicture");
+                return Get("Macro_Dreamcast_AddPicture");
             }
         }
         
         public string Macro_Dreamcast_RemoveTooltip {
             get {
-                return this.Get("Macro_Dreamcast_RemoveTooltip");
+                return Get("Macro_Dreamcast_RemoveTooltip");
             }
         }
         
         public string Macro_Dreamcast_FrameTime {
             get {
-                return this.Get("Macro_Dreamcast_FrameTime");
+                return Get("Macro_Dreamcast_FrameTime");
             }
         }
         
         public string Macro_Dreamcast_Repeat {
             get {
-                return this.Get("Macro_Dreamcast_Repeat");
+                return Get("Macro_Dreamcast_Repeat");
             }
         }
         
         public string MacroAction_SetChromaColor_Format {
             get {
-                return this.Get("MacroAction_SetChromaColor_Format");
+                return Get("MacroAction_SetChromaColor_Format");
             }
         }
         
         public string MacroAction_SwitchLayer_Format {
             get {
-                return this.Get("MacroAction_SwitchLayer_Format");
+                return Get("MacroAction_SwitchLayer_Format");
             }
         }
         
         public string Macro_SwitchLayer_Hint {
             get {
-                return this.Get("Macro_SwitchLayer_Hint");
+                return Get("Macro_SwitchLayer_Hint");
             }
         }
         
         public string Pad_Lighting_GuideLed {
             get {
-                return this.Get("Pad_Lighting_GuideLed");
+                return Get("Pad_Lighting_GuideLed");
             }
         }
         
         public string Pad_Lighting_GuideLed_Subtitle {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Subtitle");
+                return Get("Pad_Lighting_GuideLed_Subtitle");
             }
         }
         
         public string Pad_Lighting_GuideLed_Mode_Tooltip {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Mode_Tooltip");
+                return Get("Pad_Lighting_GuideLed_Mode_Tooltip");
             }
         }
         
         public string Pad_Lighting_GuideLed_DeviceDefault {
             get {
-                return this.Get("Pad_Lighting_GuideLed_DeviceDefault");
+                return Get("Pad_Lighting_GuideLed_DeviceDefault");
             }
         }
         
         public string Pad_Lighting_GuideLed_Fixed {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Fixed");
+                return Get("Pad_Lighting_GuideLed_Fixed");
             }
         }
         
         public string Pad_Lighting_GuideLed_Battery {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Battery");
+                return Get("Pad_Lighting_GuideLed_Battery");
             }
         }
         
         public string Pad_Lighting_GuideLed_Brightness {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Brightness");
+                return Get("Pad_Lighting_GuideLed_Brightness");
             }
         }
         
         public string Pad_Lighting_GuideLed_Brightness_Tooltip {
             get {
-                return this.Get("Pad_Lighting_GuideLed_Brightness_Tooltip");
+                return Get("Pad_Lighting_GuideLed_Brightness_Tooltip");
             }
         }
         
         public string Pad_ResetGuideLed {
             get {
-                return this.Get("Pad_ResetGuideLed");
+                return Get("Pad_ResetGuideLed");
             }
         }
         
         public string Pad_ResetGuideLedMode {
             get {
-                return this.Get("Pad_ResetGuideLedMode");
+                return Get("Pad_ResetGuideLedMode");
             }
         }
         
         public string Pad_ResetGuideLedBrightness {
             get {
-                return this.Get("Pad_ResetGuideLedBrightness");
+                return Get("Pad_ResetGuideLedBrightness");
             }
         }
         
         public string MacroAction_Type_GuideLedBrightness {
             get {
-                return this.Get("MacroAction_Type_GuideLedBrightness");
+                return Get("MacroAction_Type_GuideLedBrightness");
             }
         }
         
         public string MacroAction_GuideLedBrightness_Format {
             get {
-                return this.Get("MacroAction_GuideLedBrightness_Format");
+                return Get("MacroAction_GuideLedBrightness_Format");
             }
         }
         
         public string MacroAction_GuideLedBrightness_Tooltip {
             get {
-                return this.Get("MacroAction_GuideLedBrightness_Tooltip");
+                return Get("MacroAction_GuideLedBrightness_Tooltip");
             }
         }
         
         public string Macro_GuideLedBrightness_Hint {
             get {
-                return this.Get("Macro_GuideLedBrightness_Hint");
+                return Get("Macro_GuideLedBrightness_Hint");
             }
         }
         
         public string Pad_ResetPointerModeCard {
             get {
-                return this.Get("Pad_ResetPointerModeCard");
+                return Get("Pad_ResetPointerModeCard");
             }
         }
         
         public string Pad_ResetPointerTuning {
             get {
-                return this.Get("Pad_ResetPointerTuning");
+                return Get("Pad_ResetPointerTuning");
             }
         }
         
         public string Pad_ResetSensorBarPos {
             get {
-                return this.Get("Pad_ResetSensorBarPos");
+                return Get("Pad_ResetSensorBarPos");
             }
         }
         
         public string Pad_ResetSensorBarComp {
             get {
-                return this.Get("Pad_ResetSensorBarComp");
+                return Get("Pad_ResetSensorBarComp");
             }
         }
         
         public string Pad_ResetIrSmoothing {
             get {
-                return this.Get("Pad_ResetIrSmoothing");
+                return Get("Pad_ResetIrSmoothing");
             }
         }
         
         public string Pad_ResetAudioMirror {
             get {
-                return this.Get("Pad_ResetAudioMirror");
+                return Get("Pad_ResetAudioMirror");
             }
         }
         
         public string Pad_Audio_Header {
             get {
-                return this.Get("Pad_Audio_Header");
+                return Get("Pad_Audio_Header");
             }
         }
         
         public string Pad_Audio_Subtitle {
             get {
-                return this.Get("Pad_Audio_Subtitle");
+                return Get("Pad_Audio_Subtitle");
             }
         }
         
         public string Pad_Audio_Output_Header {
             get {
-                return this.Get("Pad_Audio_Output_Header");
+                return Get("Pad_Audio_Output_Header");
             }
         }
         
         public string Pad_Audio_Output_Desc {
             get {
-                return this.Get("Pad_Audio_Output_Desc");
+                return Get("Pad_Audio_Output_Desc");
             }
         }
         
         public string Pad_Audio_MirrorSource_Label {
             get {
-                return this.Get("Pad_Audio_MirrorSource_Label");
+                return Get("Pad_Audio_MirrorSource_Label");
             }
         }
         
         public string Pad_Audio_MirrorSource_Tooltip {
             get {
-                return this.Get("Pad_Audio_MirrorSource_Tooltip");
+                return Get("Pad_Audio_MirrorSource_Tooltip");
             }
         }
         
         public string Pad_Audio_SystemDefault {
             get {
-                return this.Get("Pad_Audio_SystemDefault");
+                return Get("Pad_Audio_SystemDefault");
             }
         }
         
         public string Pad_Audio_SourceUnavailable {
             get {
-                return this.Get("Pad_Audio_SourceUnavailable");
+                return Get("Pad_Audio_SourceUnavailable");
             }
         }
         
         public string Pad_Audio_MasterVolume {
             get {
-                return this.Get("Pad_Audio_MasterVolume");
+                return Get("Pad_Audio_MasterVolume");
             }
         }
         
         public string Pad_Audio_Reset_MasterVolume {
             get {
-                return this.Get("Pad_Audio_Reset_MasterVolume");
+                return Get("Pad_Audio_Reset_MasterVolume");
             }
         }
         
         public string Pad_Audio_Test {
             get {
-                return this.Get("Pad_Audio_Test");
+                return Get("Pad_Audio_Test");
             }
         }
         
         public string Pad_Audio_Packages_Header {
             get {
-                return this.Get("Pad_Audio_Packages_Header");
+                return Get("Pad_Audio_Packages_Header");
             }
         }
         
         public string Pad_Audio_Packages_Desc {
             get {
-                return this.Get("Pad_Audio_Packages_Desc");
+                return Get("Pad_Audio_Packages_Desc");
             }
         }
         
         public string Pad_Audio_Packages_Add {
             get {
-                return this.Get("Pad_Audio_Packages_Add");
+                return Get("Pad_Audio_Packages_Add");
             }
         }
         
         public string Pad_Audio_Packages_Add_Tooltip {
             get {
-                return this.Get("Pad_Audio_Packages_Add_Tooltip");
+                return Get("Pad_Audio_Packages_Add_Tooltip");
             }
         }
         
         public string Pad_Audio_Packages_Create {
             get {
-                return this.Get("Pad_Audio_Packages_Create");
+                return Get("Pad_Audio_Packages_Create");
             }
         }
         
         public string Pad_Audio_Packages_Create_Tooltip {
             get {
-                return this.Get("Pad_Audio_Packages_Create_Tooltip");
+                return Get("Pad_Audio_Packages_Create_Tooltip");
             }
         }
         
         public string Pad_Audio_Packages_Remove_Tooltip {
             get {
-                return this.Get("Pad_Audio_Packages_Remove_Tooltip");
+                return Get("Pad_Audio_Packages_Remove_Tooltip");
             }
         }
         
         public string Pad_Audio_Packages_Empty {
             get {
-                return this.Get("Pad_Audio_Packages_Empty");
+                return Get("Pad_Audio_Packages_Empty");
             }
         }
         
         public string Pad_Audio_Packages_PickSounds {
             get {
-                return this.Get("Pad_Audio_Packages_PickSounds");
+                return Get("Pad_Audio_Packages_PickSounds");
             }
         }
         
         public string Menu_Binding_Macro {
             get {
-                return this.Get("Menu_Binding_Macro");
+                return Get("Menu_Binding_Macro");
             }
         }
         
         public string Menu_MacroPicker_Tip {
             get {
-                return this.Get("Menu_MacroPicker_Tip");
+                return Get("Menu_MacroPicker_Tip");
             }
         }
         
         public string Menu_ChooseIcon_Tip {
             get {
-                return this.Get("Menu_ChooseIcon_Tip");
+                return Get("Menu_ChooseIcon_Tip");
             }
         }
         
         public string Menu_Icon_None {
             get {
-                return this.Get("Menu_Icon_None");
+                return Get("Menu_Icon_None");
             }
         }
     }

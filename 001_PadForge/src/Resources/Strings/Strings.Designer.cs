@@ -4,10 +4,6 @@ namespace PadForge.Resources.Strings {
     using System.Collections.Generic;
 
     public partial class Strings : INotifyPropertyChanged {
-        public static System.Resources.ResourceManager ResourceManager {
-            get { return _rm; }
-        }
-
         public event PropertyChangedEventHandler PropertyChanged;
 
         public static event Action CultureChanged {
