@@ -22,6 +22,7 @@ using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Resources;
+using Strings = PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 using PadForge.Views;

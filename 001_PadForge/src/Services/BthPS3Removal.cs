@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using Microsoft.Win32;
 using PadForge.Engine;
 using P = PadForge.Resources.Strings;

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using PadForge.Common.Input;
 
 namespace PadForge.Services;

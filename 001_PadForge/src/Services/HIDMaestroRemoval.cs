@@ -5,6 +5,7 @@ using HIDMaestro;
 using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Resources;
+using Strings = PadForge.Resources.Strings;
 
 namespace PadForge.Services;
 

@@ -41,8 +41,8 @@ public sealed class TelemetryFormatEdit : CommunityToolkit.Mvvm.ComponentModel.O
 
             OnPropertyChanged(nameof(IsBinary));
             OnPropertyChanged(nameof(IsJson));
-            foreach (TelemetryFieldEdit field in Fields)
-                field.Kind = value;
+            foreach (TelemetryFieldEdit edit in Fields)
+                edit.Kind = value;
         }
     }
 

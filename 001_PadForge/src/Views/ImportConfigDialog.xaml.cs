@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using PadForge.Common.ConfigImport;
 using PadForge.Resources;
+using Strings = PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.SteamWorkshop.Translation;
 

@@ -322,4 +322,14 @@ public partial class Strings : INotifyPropertyChanged
     public string BthPS3Uninstall_KindPackage => Get("BthPS3Uninstall_KindPackage");
     public string BthPS3Uninstall_KindWinUsb => Get("BthPS3Uninstall_KindWinUsb");
     public string BthPS3Uninstall_KindCertificate => Get("BthPS3Uninstall_KindCertificate");
+    public string Calibration_Recentering => Get("Calibration_Recentering");
+    public string Calibration_Success => Get("Calibration_Success");
+    public string Dashboard_ChooseScreen_DialogTitle => Get("Dashboard_ChooseScreen_DialogTitle");
+    public string Keyboard_DialogTitle => Get("Keyboard_DialogTitle");
+    public string Pad_Kbm_Device_SameAsKeyboard => Get("Pad_Kbm_Device_SameAsKeyboard");
+    public string Pad_Kbm_Device_SameAsMouse => Get("Pad_Kbm_Device_SameAsMouse");
+    public string Pad_Kbm_Device_WindowsInput => Get("Pad_Kbm_Device_WindowsInput");
+    public string Status_InstallingStrike7Runtime => Get("Status_InstallingStrike7Runtime");
+    public string Status_Strike7Folder_NoDll_Format => Get("Status_Strike7Folder_NoDll_Format");
+    public string Strike7Library_GitHub => Get("Strike7Library_GitHub");
 }
