@@ -1033,7 +1033,7 @@ public sealed partial class OskEngine
         {
             // Ordinal keys keep "a" and "A" apart, each mapped to its own level.
             _reverse = new Dictionary<string, (ushort, OskMods)>(StringComparer.Ordinal);
-            var codes = OskLayoutFrame.CharRows.SelectMany(r => r).Concat([86, 125, 115]);
+            var codes = OskLayoutFrame.CharRows.SelectMany(r => r).Concat<ushort>([86, 125, 115]);
             // plain first, so where two keys produce one character the unshifted key wins
             (Func<OskKeyText, string?> Lvl, Func<OskKeyText, bool> Dead, OskMods Mods)[] order =
             {
