@@ -37,6 +37,11 @@ internal sealed class ModelRegistry
     private static readonly Lazy<(Dictionary<string, (Lazy<DeviceModelFile> Model, string Origin)> Models,
             List<(string File, IdentityDefaultsFile Table, bool Catalog)> Tables)>
         s_embedded = new(ReadEmbedded, LazyThreadSafetyMode.ExecutionAndPublication);
+    /// <summary>A registry with no models, no identity tables and no profiles to name.</summary>
+    internal static readonly ModelRegistry Empty = new(
+        new Dictionary<string, (Lazy<DeviceModelFile> Model, string Origin)>(StringComparer.OrdinalIgnoreCase),
+        [], _ => null);
+
     internal static ModelRegistry ForCatalog(IReadOnlyList<ControllerProfile> catalog)
     {
         // Ids are keyed case-insensitively. Two catalog profiles whose Ids differ only by case

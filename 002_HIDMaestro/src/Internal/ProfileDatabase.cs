@@ -43,7 +43,7 @@ public sealed class ProfileDatabase
     /// <summary>
     /// In ordinal id order, without the refused profiles.
     /// </summary>
-    public IReadOnlyList<ControllerProfile> All => _profiles;
+    internal IReadOnlyList<ControllerProfile> All => _profiles;
 
     /// <summary>Files that could not be loaded, and why.</summary>
     internal IReadOnlyList<HMProfileLoadIssue> Issues => _issues;

@@ -1,12 +1,11 @@
 using System.Text.Json;
-using HIDMaestro.Internal.Models;
 using HIDMaestro.Internal.Programs;
 
 namespace HIDMaestro.Internal;
 
 // The reader of the protocol file (.hmprotocol.json): the device
 // model groups at the root of the document.
-public static class ProfilePrograms
+internal static class ProfilePrograms
 {
     // The keys of the four device model groups, in their canonical
     // order. A root key matching one of them only case-insensitively

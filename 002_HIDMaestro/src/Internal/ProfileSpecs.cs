@@ -201,9 +201,9 @@ internal sealed class AnswerPatchSpec
     /// <summary>serial, index, or the name of a value source.</summary>
     [JsonPropertyName("source")] public string Source { get; set; } = null!;
     [JsonPropertyName("key")] public string? Key { get; set; }
-    [JsonPropertyName("length")] public int? Length { get; set; }
+    [JsonPropertyName("length")] public int Length { get; set; }
     [JsonPropertyName("encoding")] public string? Encoding { get; set; }
-    [JsonPropertyName("add")] public int? Add { get; set; }
+    [JsonPropertyName("add")] public int Add { get; set; }
 }
 
 /// <summary>Where a named value comes from: a file under one of a list of roots.</summary>

@@ -462,6 +462,73 @@ internal static partial class ValueSources
         return file is null ? null : ReadPath(file);
     }
 
+    /// <summary>
+    /// Checks an instanceSerial patch: it counts up the decimal digits the captured answer holds
+    /// at the window's end, so it is ascii text with no add and no key, over a window whose last
+    /// captured byte is a digit.
+    /// </summary>
+    private static void CheckInstanceSerial(string? data, AnswerPatchSpec p, string at)
+    {
+        if (p.Encoding != "ascii")
+        {
+            throw new ProfileDefectException($"{at}.encoding", "the instance serial counts up captured text, so its encoding is ascii.");
+        }
+        if (p.Add != 0)
+        {
+            throw new ProfileDefectException($"{at}.add", "the instance serial takes no add: its variant is the controller's own.");
+        }
+        if (p.Key is not null)
+        {
+            throw new ProfileDefectException($"{at}.key", "only a keyedHexFile source takes a key.");
+        }
+        // Validate has checked the window lies inside the data's whole bytes.
+        int last = p.At + p.Length - 1;
+        if (!byte.TryParse(data.AsSpan(last * 2, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out byte b)
+            || b is < (byte)'0' or > (byte)'9')
+        {
+            throw new ProfileDefectException($"{at}.at", "the window's last captured byte is not a decimal digit, so the variant has nothing to count up.");
+        }
+    }
+
+    /// <summary>
+    /// A file's text, kept while its last write time and length stay the same. A file written
+    /// within <see cref="Settled"/> may still be changing, so it is read each time until it
+    /// settles. A file that cannot be read gives null.
+    /// </summary>
+    private static string? ReadPath(string path)
+    {
+        try
+        {
+            var info = new FileInfo(path);
+            if (!info.Exists)
+            {
+                return null;
+            }
+            DateTime mtime = info.LastWriteTimeUtc;
+            long length = info.Length;
+            lock (s_cache)
+            {
+                if (s_cache.TryGetValue(path, out var kept) && kept.Mtime == mtime && kept.Length == length)
+                {
+                    return kept.Text;
+                }
+            }
+            string text = File.ReadAllText(path);
+            if (DateTime.UtcNow - mtime >= Settled)
+            {
+                lock (s_cache)
+                {
+                    s_cache[path] = (mtime, length, text);
+                }
+            }
+            return text;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return null;
+        }
+    }
+
     /// <summary>Per-path cache of a file's last write time, length and text.</summary>
     private static readonly Dictionary<string, (DateTime Mtime, long Length, string Text)> s_cache = new(StringComparer.OrdinalIgnoreCase);
     private static readonly TimeSpan Settled = TimeSpan.FromSeconds(2);
