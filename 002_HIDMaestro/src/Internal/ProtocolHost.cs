@@ -108,7 +108,7 @@ internal sealed class ProtocolHost : IDisposable
         // 40,000. The floor of 1 keeps a tiny period from becoming zero.
         long period = Math.Max(1, (long)Math.Round(
             Protocol.ClockPeriodMs * Stopwatch.Frequency / 1000.0));
-        _clock = new DeviceClock<HostTick>(new HostTick(this, period), MissedTick.Skip,
+        _clock = new DeviceClock<HostTick>(new HostTick(this, period), MissedTick.Drop,
             $"HMProtocolClock_{_index}", false);
         _clock.Start();
     }
