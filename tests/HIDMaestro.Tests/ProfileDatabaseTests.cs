@@ -24,7 +24,8 @@ public class ProfileDatabaseTests : IDisposable
     {
         ProfileDatabase db = ProfileDatabase.LoadEmbedded();
         Assert.Empty(db.Issues);
-        Assert.Equal(["dualshock-4-v2", "keyboard", "mouse", "xbox-360-wired"], db.All.Select(p => p.Id));
+        Assert.Equal(["dualshock-3", "dualshock-4-v2", "keyboard", "mouse", "switch-pro", "xbox-360-wired", "xbox-one-s-bt"],
+            db.All.Select(p => p.Id));
 
         // Each descriptor parses to the device's own input report.
         HidReportMap ds4 = HMProfile.FromCatalog("dualshock-4-v2")!.Inner.GetOrBuildReportMap();
@@ -32,6 +33,9 @@ public class ProfileDatabaseTests : IDisposable
         Assert.Equal(32, ds4.Find(HidReportKind.Output, 0x05).FrameBytes);
         Assert.Equal(14, HMProfile.FromCatalog("xbox-360-wired")!.Inner.GetOrBuildReportMap()
             .Find(HidReportKind.Input, 0).FrameBytes);
+        Assert.Equal(49, HMProfile.FromCatalog("dualshock-3")!.Inner.GetOrBuildReportMap().Find(HidReportKind.Input, 0x01).FrameBytes);
+        Assert.Equal(64, HMProfile.FromCatalog("switch-pro")!.Inner.GetOrBuildReportMap().Find(HidReportKind.Input, 0x30).FrameBytes);
+        Assert.Equal(17, HMProfile.FromCatalog("xbox-one-s-bt")!.Inner.GetOrBuildReportMap().Find(HidReportKind.Input, 0x01).FrameBytes);
 
         // The keyboard and mouse profiles pack through their own descriptors.
         var keyboard = new KeyboardMousePacker(HMProfile.FromCatalog("keyboard")!.GetDescriptorBytes());
