@@ -74,7 +74,20 @@ sealed class HMLayoutJsonConverter : JsonConverter<HMLayout>
             HMLayoutKind.Remote => typeof(HMRemoteLayout),
             _ => typeof(HMControllerAdapterLayout),
         };
-        return (HMLayout?)root.Deserialize(options.GetTypeInfo(type));
+        try
+        {
+            return (HMLayout?)root.Deserialize(options.GetTypeInfo(type));
+        }
+        catch (JsonException e)
+        {
+            // The record is read from its own document, so the fault's path starts again at "$".
+            // It is carried over to be appended to the layout's own path (ProfileDefects.Locate).
+            string message = e.Message;
+            int at = message.IndexOf(" Path: ", StringComparison.Ordinal);
+            var outer = new JsonException(at > 0 ? message[..at] : message, e);
+            if (e.Path is { Length: > 1 } inner) outer.Data[ProfileDefects.InnerPathKey] = inner[1..];
+            throw outer;
+        }
     }
 
     public override void Write(Utf8JsonWriter writer, HMLayout value, JsonSerializerOptions options)
