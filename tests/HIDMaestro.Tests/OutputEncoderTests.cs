@@ -9,11 +9,7 @@ public unsafe class OutputEncoderTests
 {
     private static List<FieldSpec> Fields(string json) => JsonSerializer.Deserialize<List<FieldSpec>>(json)!;
 
-    private static ExtendedReportSpec Rumble() => new()
-    {
-        ReportId = "0x05",
-        Size = 10,
-        Fields = Fields("""
+    private const string RumbleFields = """
         [
           { "byte": 1, "type": "uint8", "semantic": "leftMotor" },
           { "byte": 2, "type": "uint8", "semantic": "rightMotor" },
@@ -21,17 +17,31 @@ public unsafe class OutputEncoderTests
           { "byte": 4, "type": "uint16-le", "semantic": "duration" },
           { "byte": 6, "type": "crc32-le", "scope": { "start": 0 } }
         ]
-        """),
-    };
+        """;
+
+    private static ExtendedReportSpec Rumble() => new() { ReportId = "0x05", Size = 10, Fields = Fields(RumbleFields) };
 
     [Fact]
-    public void EncodesNamedValuesIntoTheOutputReport()
+    public void EncodesNamedValuesIntoTheProfilesOutputReport()
     {
+        string profile = """
+        {
+          "id": "rumble-pad", "name": "Rumble pad", "type": "gamepad", "vendorId": "0x1209", "productId": "0x0002",
+          "descriptor": "05 01 09 05 A1 01 85 01 09 30 15 00 26 FF 00 75 08 95 01 81 02 85 05 09 01 95 09 91 02 C0",
+          "extendedOutputReport": { "reportId": "0x05", "size": 10, "fields": FIELDS }
+        }
+        """.Replace("FIELDS", RumbleFields);
+        var db = ProfileDatabase.LoadTexts([("rumble-pad.json", profile)], ModelRegistry.Empty);
+        Assert.Empty(db.Issues);
         var values = new Dictionary<string, object> { ["leftMotor"] = 0x80, ["rightMotor"] = (byte)0x40, ["led"] = 3, ["duration"] = 300 };
-        byte[] report = VendorBlobCodec.EncodeOutput(Rumble(), values, null);
+        byte[] report = HMOutputEncoder.Encode(new HMProfile(db.All[0]), values);
         // The id, the motors, the LED in bits 4-5, the duration little-endian, and the CRC-32 of
         // bytes 0 to 5 after them.
         Assert.Equal(new byte[] { 0x05, 0x80, 0x40, 0x30, 0x2C, 0x01, 0x17, 0x66, 0xA0, 0xA1 }, report);
+
+        string without = profile[..profile.IndexOf(",\n  \"extendedOutputReport", StringComparison.Ordinal)] + "\n}";
+        var plain = ProfileDatabase.LoadTexts([("p.json", without)], ModelRegistry.Empty);
+        Assert.Throws<InvalidOperationException>(() => HMOutputEncoder.Encode(new HMProfile(plain.All[0]), values));
     }
 
     [Fact]
