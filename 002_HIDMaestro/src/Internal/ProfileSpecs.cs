@@ -32,7 +32,7 @@ internal sealed class ExtendedReportSpec
         : throw new InvalidOperationException($"reportId \"{ReportId}\" is not a hex byte.");
 
     /// <summary>The port layout built from <see cref="Ports"/>, kept once built.</summary>
-    [JsonIgnore] internal object? PortLayoutCache { get; set; }
+    [JsonIgnore] internal PortLayout? PortLayoutCache { get; set; }
 }
 
 /// <summary>An output report that arms the vendor report.</summary>
