@@ -109,6 +109,19 @@ public class ModelRegistryTests : IDisposable
     }
 
     [Fact]
+    public void AProfileMayNameACatalogProfileForItsModel()
+    {
+        Write(_dir, "clone.json", Profile("clone", """, "deviceModelFrom": "xbox-one-s-bt" """));
+
+        ProfileDatabase db = ProfileDatabase.Load(_dir);
+
+        Assert.Empty(db.Issues);
+        ResolvedModel r = Assert.Single(db.All).Resolved;
+        Assert.Equal("named:xbox-one-s-bt", r.Sources["presentation"]);
+        Assert.Equal("xinputhid", r.Model.XInput!.Via);
+    }
+
+    [Fact]
     public void DeviceModelNoneAndANameRefuseTheProfile()
     {
         var db = ProfileDatabase.LoadTexts(
