@@ -52,12 +52,14 @@ internal enum GpFloat : byte
     GyroDpsY,
     GyroDpsZ,
 
-    AccelX = AccelGX,
-    AccelerometerX = AccelGX,
+    // The emitter writes a motion source by its name, which must come out as the state's own
+    // member (AccelGX, not AccelX): in this order the runtime names each value by it.
     AccelY = AccelGY,
     AccelZ = AccelGZ,
-    GyroX = GyroDpsX,
+    AccelerometerX = AccelGX,
+    AccelX = AccelGX,
     GyroY = GyroDpsY,
+    GyroX = GyroDpsX,
     GyroZ = GyroDpsZ,
 }
 
