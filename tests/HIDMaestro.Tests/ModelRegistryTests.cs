@@ -51,10 +51,11 @@ public class ModelRegistryTests : IDisposable
     {
         Write(_models, "pad-answers.json", AnswerModel);
         Write(_models, "identity-defaults.json",
-            """{ "entries": [ { "name": "pads", "match": { "vid": "0x1234", "pid": [ "0x5678" ], "keys": { "connection": "usb" } }, "model": "pad-answers" } ] }""");
-        Write(_dir, "usb.json", Profile("usb", """, "connection": "usb" """));
-        Write(_dir, "bt.json", Profile("bt", """, "connection": "bluetooth" """));
-        Write(_dir, "none.json", Profile("none", """, "connection": "usb", "deviceModel": "none" """));
+            """{ "entries": [ { "name": "pads", "match": { "vid": "0x1234", "pid": [ "0x5678" ], "keys": { "connection": "usb", "builtInCode": false, "versionNumber": "0x0100" } }, "model": "pad-answers" } ] }""");
+        Write(_dir, "usb.json", Profile("usb", """, "connection": "usb", "versionNumber": 256 """));
+        Write(_dir, "bt.json", Profile("bt", """, "connection": "bluetooth", "versionNumber": 256 """));
+        Write(_dir, "rev.json", Profile("rev", """, "connection": "usb", "versionNumber": 257 """));
+        Write(_dir, "none.json", Profile("none", """, "connection": "usb", "versionNumber": 256, "deviceModel": "none" """));
 
         ProfileDatabase db = ProfileDatabase.Load(_dir, ModelRegistry.Empty);
 
@@ -64,6 +65,7 @@ public class ModelRegistryTests : IDisposable
         Assert.Equal(entry, byId["usb"].Resolved.Sources["answers"]);
         Assert.Equal("pad-answers", byId["usb"].Resolved.IdentityModel);
         Assert.Equal("none", byId["bt"].Resolved.Sources["answers"]);
+        Assert.Equal("none", byId["rev"].Resolved.Sources["answers"]);
         Assert.Null(byId["none"].Resolved.IdentityEntry);
         Assert.Null(byId["none"].Resolved.Model.FeatureStubs);
     }

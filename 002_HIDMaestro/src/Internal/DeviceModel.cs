@@ -167,7 +167,7 @@ internal sealed class IdentityMatchSpec
     [JsonPropertyName("pid")] public List<string>? Pid { get; set; }
     [JsonPropertyName("connection")] public string? Connection { get; set; }
     /// <summary>Profile keys and the value each must hold.</summary>
-    [JsonPropertyName("keys")] public Dictionary<string, string>? Keys { get; set; }
+    [JsonPropertyName("keys")] public Dictionary<string, JsonElement>? Keys { get; set; }
     [JsonPropertyName("textContains")] public string? TextContains { get; set; }
     /// <summary>Which of id, name and productString textContains looks in.</summary>
     [JsonPropertyName("textFields")] public List<string>? TextFields { get; set; }
@@ -195,23 +195,27 @@ internal static class ProfileKeys
     public static PropertyInfo? Find(string key) => s_byKey.TryGetValue(key, out var p) ? p : null;
 
     /// <summary>
-    /// Whether <paramref name="actual"/> holds <paramref name="expected"/>: numbers compare by value
-    /// (hex with 0x, or decimal), flags and text case-insensitively.
+    /// Whether <paramref name="actual"/> holds <paramref name="expected"/>: a flag as true or false,
+    /// a number as a JSON number or hex text ("0x045E"), text case-insensitively.
     /// </summary>
-    public static bool Holds(object actual, Type type, string expected)
+    public static bool Holds(object actual, Type type, JsonElement expected)
     {
         Type t = Nullable.GetUnderlyingType(type) ?? type;
         if (t == typeof(bool))
-            return bool.TryParse(expected, out bool b) && b == (bool)actual;
+            return expected.ValueKind is JsonValueKind.True or JsonValueKind.False
+                && expected.GetBoolean() == (bool)actual;
         if (t == typeof(byte) || t == typeof(ushort) || t == typeof(int) || t == typeof(uint))
         {
             long value = Convert.ToInt64(actual, System.Globalization.CultureInfo.InvariantCulture);
-            if (expected.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-                return ModelText.TryParseHex(expected, out uint hex) && hex == value;
-            return long.TryParse(expected, System.Globalization.NumberStyles.None,
-                System.Globalization.CultureInfo.InvariantCulture, out long dec) && dec == value;
+            return expected.ValueKind switch
+            {
+                JsonValueKind.Number => expected.TryGetInt64(out long n) && n == value,
+                JsonValueKind.String => ModelText.TryParseHex(expected.GetString()!, out uint hex) && hex == value,
+                _ => false,
+            };
         }
-        return string.Equals(actual.ToString(), expected, StringComparison.OrdinalIgnoreCase);
+        return expected.ValueKind == JsonValueKind.String
+            && string.Equals(actual.ToString(), expected.GetString(), StringComparison.OrdinalIgnoreCase);
     }
 }
 
