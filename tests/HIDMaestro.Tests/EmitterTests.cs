@@ -182,4 +182,17 @@ public unsafe class EmitterTests
             Assert.Equal(expected, actual);
         }
     }
+
+    [Fact]
+    public void TheBuiltCatalogIsWhatTheEmitterWritesForTheShippedProfiles()
+    {
+        // No shipped profile carries a report program yet, so the catalog holds no kernel.
+        string emitted = Emitter.EmitFile([], [], "HIDMaestro.Internal.Programs", "CatalogKernels", null, []);
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "PadForge.sln"))) root = Path.GetDirectoryName(root)!;
+        string built = File.ReadAllText(Path.Combine(root, "002_HIDMaestro/src/Internal/Programs/CatalogKernels.Emitted.cs"));
+        Assert.Equal(emitted, built);
+        Assert.Empty(CatalogKernels.ByHash);
+        Assert.False(CatalogKernels.TryBindSet("any", null!, out _));
+    }
 }
