@@ -170,7 +170,8 @@ public partial class MainWindow : FluentWindow
         {
             // A missing native library is reported separately with a sticky status. Any other
             // failure only shows the unknown text.
-            var (major, minor, patch) = SDL3.SDL.SDL_Linked_Version();
+            int version = global::SDL.SDL3.SDL_GetVersion();
+            var (major, minor, patch) = (version / 1000000, version / 1000 % 1000, version % 1000);
             _viewModel.Settings.SdlVersion = $"SDL {major}.{minor}.{patch}";
         }
         catch (DllNotFoundException)

@@ -126,6 +126,22 @@ public sealed unsafe class SdlDeviceTests : IDisposable
         Assert.False(device.SetRumble(1, 1));
     }
 
+    [Fact]
+    public void The_keyboard_row_reports_each_held_key_as_the_button_of_its_virtual_key()
+    {
+        var held = new HashSet<int> { 0x41, 0xA2 };   // A and left Ctrl
+        using var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", held.Contains);
+        Assert.Null(keyboard.GetCurrentState());
+        Assert.True(keyboard.Open());
+        Assert.Equal(SdlKeyboardWrapper.BuildGuid("aggregate://keyboards"), keyboard.InstanceGuid);
+
+        CustomInputState state = keyboard.GetCurrentState()!;
+        Assert.True(state.Buttons[0x41]);
+        Assert.True(state.Buttons[0xA2]);
+        Assert.Equal(2, state.Buttons.Count(b => b));
+        Assert.Contains(keyboard.GetDeviceObjects(), o => o.InputIndex == 0x41 && o.Name == "A");
+    }
+
     [Theory]
     [InlineData(0, -1)]
     [InlineData(1, 0)]            // up
