@@ -1,4 +1,5 @@
 using static PadForge.Services.VendorUsbDriverInstaller;
+using PadForge.Common.Input.KeyboardScreens;
 
 namespace PadForge.Common.Input;
 

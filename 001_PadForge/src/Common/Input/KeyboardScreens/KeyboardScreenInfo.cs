@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using PadForge.Engine;
-using PadForge.Engine.Common.Hid;
 
 namespace PadForge.Common.Input.KeyboardScreens;
 

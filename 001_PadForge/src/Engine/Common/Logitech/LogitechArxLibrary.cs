@@ -1,0 +1,132 @@
+using System.Runtime.InteropServices;
+
+namespace PadForge.Engine.Common.Logitech;
+
+/// <summary>
+/// The Logitech Arx library loaded at run time. Each call goes to the library export named
+/// <c>LogiArx</c> plus the member name. Where the library is absent, <see cref="TryLoad"/> returns
+/// null with the reason, and nothing else is touched.
+/// </summary>
+internal sealed class LogitechArxLibrary : ILogitechArx
+{
+    /// <summary>The file names the library is looked for under, beside the program and on the search path.</summary>
+    internal static readonly string[] LibraryNames = ["LogitechArx.dll", "LogitechGArxControlEnginesWrapper.dll"];
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate void EventFn(uint eventType, uint eventValue, nint argument, nint context);
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct CallbackInfo
+    {
+        public nint Callback;
+        public nint Context;
+    }
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private delegate bool InitFn(string identifier, string friendlyName, ref CallbackInfo callback);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private delegate bool AddContentFn(byte[] content, int size, string fileName, string mimeType);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private delegate bool AddImageFn(byte[] bgra, int width, int height, string fileName);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private delegate bool SetIndexFn(string fileName);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private delegate bool SetTagPropertyFn(string tagId, string property, string value);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate int LastErrorFn();
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate void VoidFn();
+
+    private readonly InitFn _init;
+    private readonly AddContentFn _addContent;
+    private readonly AddImageFn _addImage;
+    private readonly SetIndexFn _setIndex;
+    private readonly SetTagPropertyFn _setTagProperty;
+    private readonly LastErrorFn _lastError;
+    private readonly VoidFn _shutdown;
+
+    /// <summary>The session's event callback, held so the collector leaves it while the library may call it.</summary>
+    private EventFn? _events;
+
+    private LogitechArxLibrary(nint module)
+    {
+        _init = Export<InitFn>(module, "LogiArxInit");
+        _addContent = Export<AddContentFn>(module, "LogiArxAddContent");
+        _addImage = Export<AddImageFn>(module, "LogiArxAddImage");
+        _setIndex = Export<SetIndexFn>(module, "LogiArxSetIndex");
+        _setTagProperty = Export<SetTagPropertyFn>(module, "LogiArxSetTagProperty");
+        _lastError = Export<LastErrorFn>(module, "LogiArxGetLastError");
+        _shutdown = Export<VoidFn>(module, "LogiArxShutdown");
+    }
+
+    /// <summary>
+    /// Loads the library, or returns null with <paramref name="reason"/>: "platform" off Windows,
+    /// "missing" when no file loads, "exports" when an entry point is absent; empty on success.
+    /// </summary>
+    public static LogitechArxLibrary? TryLoad(out string reason)
+    {
+        if (!OperatingSystem.IsWindows())
+        {
+            reason = "platform";
+            return null;
+        }
+
+        nint module = 0;
+        foreach (string name in LibraryNames)
+        {
+            if (NativeLibrary.TryLoad(name, typeof(LogitechArxLibrary).Assembly, null, out module))
+                break;
+        }
+
+        if (module == 0)
+        {
+            reason = "missing";
+            return null;
+        }
+
+        try
+        {
+            var library = new LogitechArxLibrary(module);
+            reason = string.Empty;
+            return library;
+        }
+        catch (EntryPointNotFoundException)
+        {
+            NativeLibrary.Free(module);
+            reason = "exports";
+            return null;
+        }
+    }
+
+    private static T Export<T>(nint module, string name) where T : Delegate =>
+        Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(module, name));
+
+    public bool Init(string identifier, string friendlyName, Action<uint, uint> onEvent)
+    {
+        EventFn events = (type, value, _, _) => onEvent?.Invoke(type, value);
+        _events = events;
+        var info = new CallbackInfo { Callback = Marshal.GetFunctionPointerForDelegate(events) };
+        return _init(identifier, friendlyName, ref info);
+    }
+
+    public bool AddContent(byte[] content, string fileName, string mimeType) =>
+        _addContent(content, content.Length, fileName, mimeType);
+
+    public bool AddImage(byte[] bgra, int width, int height, string fileName) =>
+        _addImage(bgra, width, height, fileName);
+
+    public bool SetIndex(string fileName) => _setIndex(fileName);
+
+    public bool SetTagProperty(string tagId, string property, string value) =>
+        _setTagProperty(tagId, property, value);
+
+    public int LastError => _lastError();
+
+    public void Shutdown() => _shutdown();
+}
