@@ -18,7 +18,6 @@ using PadForge.Engine.Data;
 using PadForge.Services;
 using PadForge.ViewModels;
 using PadMapping = PadForge.Engine.Data.PadSetting;
-using Microsoft.Windows.Devices.Midi2;
 using PadForge.Resources.Strings;
 
 namespace PadForge;

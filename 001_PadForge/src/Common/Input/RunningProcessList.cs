@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace PadForge.Engine.Common.Logitech;
+namespace PadForge.Common.Input;
 
 /// <summary>The processes running now, by id and name (the name without ".exe").</summary>
 internal static class RunningProcessList
