@@ -39,3 +39,21 @@ public enum VirtualControllerType
     /// <summary>DualSense output; kept apart from PlayStation where the two are told apart.</summary>
     DualSense = 7,
 }
+
+/// <summary>
+/// The order in which the slot groups are shown and numbered: each group holds the slots of one
+/// controller type.
+/// </summary>
+public static class VirtualControllerGroups
+{
+    public static readonly IReadOnlyList<VirtualControllerType> InOrder = new[]
+    {
+        VirtualControllerType.Xbox,
+        VirtualControllerType.PlayStation,
+        VirtualControllerType.Nintendo,
+        VirtualControllerType.Extended,
+        VirtualControllerType.KeyboardMouse,
+        VirtualControllerType.MIDI,
+        VirtualControllerType.VR,
+    };
+}

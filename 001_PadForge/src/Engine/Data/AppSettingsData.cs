@@ -18,8 +18,9 @@ public class AppSettingsData
     public int[]? SlotControllerTypes { get; set; }
     public string[]? SlotProfileIds { get; set; }
     public string[]? SlotModel3DAppearances { get; set; }
-    /// <summary>Slot indices in the order the slots are shown and numbered.</summary>
-    public int[]? SlotOrder { get; set; }
+    /// <summary>Per controller type, its slots in the order they are shown and numbered.</summary>
+    [XmlArray("SlotOrders"), XmlArrayItem("Order")]
+    public SlotOrderData[]? SlotOrders { get; set; }
 
     [XmlArray("DeviceSlotConfigs"), XmlArrayItem("DeviceSlotConfig")]
     public DeviceSlotConfigData[]? DeviceSlotConfigs { get; set; }
@@ -115,4 +116,12 @@ public class AppSettingsData
         SlotControllerTypes = types;
         SlotProfileIds = ids;
     }
+}
+
+/// <summary>The stored order of one controller type's slots.</summary>
+public class SlotOrderData
+{
+    [XmlAttribute] public VirtualControllerType Type { get; set; }
+    /// <summary>Comma-separated slot indices.</summary>
+    [XmlAttribute] public string Slots { get; set; } = "";
 }
