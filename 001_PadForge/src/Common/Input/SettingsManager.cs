@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Services;
 
 namespace PadForge.Common.Input;
 

@@ -1,8 +1,10 @@
 using System;
 using System.Xml.Serialization;
 using PadForge.ViewModels;
+using PadForge.Engine;
+using PadForge.Engine.Data;
 
-namespace PadForge.Engine.Data;
+namespace PadForge.Services;
 
 /// <summary>
 /// A saved controller profile: the slots it creates and their types, their mapping sets, the

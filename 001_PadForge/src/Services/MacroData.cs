@@ -1,7 +1,9 @@
 using System.Linq;
 using System.Xml.Serialization;
+using PadForge.Engine;
+using PadForge.Engine.Data;
 
-namespace PadForge.Engine.Data;
+namespace PadForge.Services;
 
 /// <summary>
 /// One stored macro: what triggers it, how it repeats and the actions it runs.

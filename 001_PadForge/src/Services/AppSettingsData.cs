@@ -1,8 +1,9 @@
 using System.Xml.Serialization;
-using PadForge.Services;
 using PadForge.ViewModels;
+using PadForge.Engine;
+using PadForge.Engine.Data;
 
-namespace PadForge.Engine.Data;
+namespace PadForge.Services;
 
 /// <summary>
 /// The app-wide part of the settings file: slot topology and order, the active profile, the
