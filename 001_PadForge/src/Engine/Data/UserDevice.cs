@@ -36,6 +36,12 @@ public class UserDevice
     /// <summary>Whether the device is attached now; never saved.</summary>
     [XmlIgnore] public bool IsOnline { get; set; }
 
+    /// <summary>The attached device's axes, buttons and hats; null while it is not attached.</summary>
+    [XmlIgnore] public DeviceObjectItem[]? DeviceObjects { get; set; }
+
+    /// <summary>The attached device's latest reading; null while it is not attached.</summary>
+    [XmlIgnore] public CustomInputState? InputState { get; set; }
+
     /// <summary>The name to show: the instance name, else the product name, else the GUID.</summary>
     [XmlIgnore]
     public string ResolvedName =>
