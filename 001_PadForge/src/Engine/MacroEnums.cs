@@ -118,3 +118,12 @@ public enum SwitchProfileMode
     ToggleWindow,
     ToggleVCsDisabled,
 }
+
+/// <summary>How macro editors label the output controller's buttons.</summary>
+public enum MacroButtonStyle
+{
+    Xbox360,
+    DualShock4,
+    DualShock3,
+    Numbered,
+}

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using PadForge.Common.Input.Macro;
 
 namespace PadForge.Engine.Data;
 
@@ -19,7 +20,7 @@ public class ActionData
     [XmlAttribute] public MacroLatchDirection LatchDirection { get; set; }
 
     // Axes.
-    [XmlAttribute] public string AxisTarget { get; set; } = "";
+    [XmlAttribute] public MacroAxisTarget AxisTarget { get; set; }
     [XmlAttribute] public short AxisValue { get; set; }
 
     /// <summary>Delay length, or how long the action holds.</summary>
