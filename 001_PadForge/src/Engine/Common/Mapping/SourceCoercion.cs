@@ -1,3 +1,5 @@
+using PadForge.Engine.Data;
+
 namespace PadForge.Engine.Common.Mapping;
 
 /// <summary>
@@ -29,6 +31,12 @@ public static class SourceCoercion
     public static bool IsPrefixExemptDescriptor(string? descriptor)
         => string.IsNullOrEmpty(descriptor)
            || StripLegacyPrefix(descriptor, out _, out _).Length != descriptor.Length;
+
+    /// <summary>
+    /// True where the source's read uses its Invert flag itself: a half-axis read takes Invert to pick
+    /// the lower half of the axis, so the row's output direction lives in InvertOutput instead.
+    /// </summary>
+    public static bool InvertConsumedByHalfAxisRead(MappingSource source) => source.HalfAxis;
 
     private static bool IsFlag(string text, int at, char flag)
         => at + 1 < text.Length && text[at] == flag && char.IsUpper(text[at + 1]);
