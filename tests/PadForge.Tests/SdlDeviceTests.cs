@@ -142,6 +142,39 @@ public sealed unsafe class SdlDeviceTests : IDisposable
         Assert.Contains(keyboard.GetDeviceObjects(), o => o.InputIndex == 0x41 && o.Name == "A");
     }
 
+    [Fact]
+    public void Discovery_opens_a_joystick_that_comes_puts_it_online_in_the_roster_and_drops_it_when_it_goes()
+    {
+        var roster = new PadForge.Common.Input.DeviceCollection();
+        using var discovery = new DeviceDiscovery(roster);
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: false);
+
+        Assert.True(discovery.Refresh());
+        var pad = Assert.Single(discovery.Devices, d => d.SdlInstanceId == (uint)id);
+        Assert.True(pad.IsAttached);
+        var entry = Assert.Single(roster.Items, u => u.InstanceGuid == pad.InstanceGuid);
+        Assert.True(entry.IsOnline);
+        Assert.Equal((0x1209, 0x0001), (entry.VendorId, entry.ProdId));
+        Assert.Equal((int)SdlDeviceType.Gamepad, entry.CapType);
+        Assert.False(discovery.Refresh());
+
+        var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        Assert.Same(keyboard, discovery.Find(keyboard.InstanceGuid));
+
+        SDL_DetachVirtualJoystick(id);
+        _attached.Remove(id);
+        Assert.True(discovery.Refresh());
+        Assert.DoesNotContain(discovery.Devices, d => d.SdlInstanceId == (uint)id);
+        Assert.False(pad.IsAttached);
+        Assert.False(entry.IsOnline);
+        Assert.True(roster.Items.Single(u => u.InstanceGuid == keyboard.InstanceGuid).IsOnline);
+
+        Assert.True(discovery.RemoveRow(keyboard.InstanceGuid));
+        Assert.False(keyboard.IsAttached);
+        Assert.All(roster.Items, u => Assert.False(u.IsOnline));
+    }
+
     [Theory]
     [InlineData(0, -1)]
     [InlineData(1, 0)]            // up
