@@ -8,7 +8,7 @@ namespace PadForge.Engine;
 /// <summary>
 /// One SDL joystick as an input device. A joystick SDL knows as a gamepad is opened as one and read in
 /// SDL's gamepad layout: axes left X, left Y, right X, right Y, left trigger, right trigger, and the
-/// buttons by SDL_GamepadButton. Any other joystick is read in its own layout: its axes, buttons and
+/// buttons by SDL_GamepadButton; stick Y grows downward, as SDL gives it. Any other joystick is read in its own layout: its axes, buttons and
 /// hats. Rumble goes to the joystick's own motors, or through SDL's haptic API where it has none.
 /// </summary>
 public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
