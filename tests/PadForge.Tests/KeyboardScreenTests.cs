@@ -188,6 +188,136 @@ public class KeyboardScreenTests
         Assert.True(screen.Active);
     }
 
+    /// <summary>A G510's HID collections in memory: one screen collection and one key collection.</summary>
+    private sealed class MemoryG510
+    {
+        public const string ScreenPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col02#1";
+        public const string KeysPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col01#1";
+        public const string ScreenId = "hid:046d:c22d:5ab1c2d3-0000-4000-8000-00000000f00d";
+
+        public bool Present = true;
+        public bool Accepts = true;
+        public int Scans;
+        public readonly List<(string Path, byte[] Report)> Writes = [];
+        public readonly List<string> Resets = [];
+        public Action<byte[], int>? Keys;
+        public bool ReaderAttached = true;
+
+        private sealed class Reader(MemoryG510 owner) : G15HidScreens.IKeyReader
+        {
+            public bool IsAttached => owner.ReaderAttached;
+            public void Dispose() { }
+        }
+
+        public G15HidScreens.Hid Hid => new()
+        {
+            Paths = () =>
+            {
+                Scans++;
+                return Present
+                    ? [(ScreenPath, (ushort)0xC22D, "5AB1C2D3-0000-4000-8000-00000000F00D"),
+                       (KeysPath, (ushort)0xC22D, "5AB1C2D3-0000-4000-8000-00000000F00D")]
+                    : [];
+            },
+            ReadCaps = path => path == ScreenPath
+                ? new G15HidScreens.Caps(992, 0, 0xFF00, 0x0001)
+                : new G15HidScreens.Caps(0, 5, 0xFF00, 0x0002),
+            OpenReader = (path, pid, length, onReport) =>
+            {
+                Keys = onReport;
+                return new Reader(this);
+            },
+            Write = (path, report) =>
+            {
+                if (Accepts) Writes.Add((path, report));
+                return Accepts;
+            },
+            Reset = path => Resets.Add(path),
+        };
+    }
+
+    [Fact]
+    public void Monochrome_keyboard_becomes_one_screen_its_frame_reaches_the_screen_collection_and_its_keys_come_back()
+    {
+        KeyboardScreenKeys.ClearAll();
+        var g510 = new MemoryG510();
+        using var screens = new G15HidScreens(g510.Hid);
+
+        byte[] frame = Canvas(KeyboardScreenFormats.MonoWidth, KeyboardScreenFormats.MonoHeight, 255);
+        // The top-left pixel is dark.
+        frame[0] = frame[1] = frame[2] = 0;
+        long version = 1;
+        (byte[]? Frame, long Version) FrameOf(string id) => id == MemoryG510.ScreenId ? (frame, version) : (null, 0);
+
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 0);
+
+        // Both collections belong to one keyboard, listed once by its container.
+        KeyboardScreenInfo info = Assert.Single(screens.Screens);
+        Assert.Equal(MemoryG510.ScreenId, info.Id);
+        Assert.Equal(KeyboardScreenKind.Monochrome, info.Kind);
+        Assert.Equal("G510", info.Model);
+
+        (string path, byte[] report) = Assert.Single(g510.Writes);
+        Assert.Equal(MemoryG510.ScreenPath, path);
+        Assert.Equal(KeyboardScreenFormats.G15ReportLength, report.Length);
+        Assert.Equal(KeyboardScreenFormats.G15ReportId, report[0]);
+        Assert.Equal(0x01, report[KeyboardScreenFormats.G15PixelOffset]);
+        Assert.Equal(0x00, report[KeyboardScreenFormats.G15PixelOffset + 1]);
+
+        // The same frame version is not written again.
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 20);
+        Assert.Single(g510.Writes);
+
+        // The first screen key, from the key collection, is a pressed button of that screen.
+        g510.Keys!([3, 0, 0, 0, 0x02], 5);
+        var buttons = new bool[8];
+        KeyboardScreenKeys.Read(MemoryG510.ScreenId, buttons, Environment.TickCount64);
+        Assert.True(buttons[0]);
+        Assert.True(screens.KeyRecentlyDown(MemoryG510.ScreenId, 0, Environment.TickCount64, 350));
+
+        // With the frame gone the screen is blanked once.
+        frame = null!;
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 40);
+        Assert.Equal(2, g510.Writes.Count);
+        Assert.Equal(0, g510.Writes[1].Report[KeyboardScreenFormats.G15PixelOffset]);
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 60);
+        Assert.Equal(2, g510.Writes.Count);
+    }
+
+    [Fact]
+    public void Monochrome_screen_hands_back_a_rejecting_collection_passes_only_the_applet_key_and_forgets_a_keyboard_that_left()
+    {
+        KeyboardScreenKeys.ClearAll();
+        var g510 = new MemoryG510 { Accepts = false };
+        using var screens = new G15HidScreens(g510.Hid);
+        byte[] frame = Canvas(KeyboardScreenFormats.MonoWidth, KeyboardScreenFormats.MonoHeight, 0);
+        (byte[]? Frame, long Version) FrameOf(string id) => (frame, 1);
+
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 0);
+        Assert.Equal([MemoryG510.ScreenPath], g510.Resets);
+        // A rejected write looks for the devices again on the next pass, before ScanMs is up.
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 1);
+        Assert.Equal(2, g510.Scans);
+        g510.Accepts = true;
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 2);
+        Assert.Single(g510.Writes);
+
+        // While the applet owns the panel only its key (bit 4) reaches the screen's buttons.
+        screens.Step(FrameOf, draw: false, appletKeyOnly: true, now: 3);
+        g510.Keys!([3, 0, 0, 0, 0x03], 5);
+        var buttons = new bool[8];
+        KeyboardScreenKeys.Read(MemoryG510.ScreenId, buttons, 0);
+        Assert.Equal([false, false, false, false, true, false, false, false], buttons);
+        // The key itself is still seen as down for the applet's dealing.
+        Assert.True(screens.KeyRecentlyDown(MemoryG510.ScreenId, 0, Environment.TickCount64, 350));
+
+        g510.Present = false;
+        screens.Step(FrameOf, draw: true, appletKeyOnly: false, now: 3 + G15HidScreens.ScanMs);
+        Assert.Empty(screens.Screens);
+        KeyboardScreenKeys.Read(MemoryG510.ScreenId, buttons, 0);
+        Assert.All(buttons, Assert.False);
+    }
+
     [Fact]
     public void Vendor_libraries_that_are_not_there_load_as_null_with_a_reason()
     {

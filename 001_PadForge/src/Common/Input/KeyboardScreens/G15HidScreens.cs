@@ -1,7 +1,7 @@
 using System.Buffers.Binary;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
-using static SonyHeadsetHid;
+using static PadForge.Common.Input.SonyHeadsetHid;
 
 namespace PadForge.Common.Input.KeyboardScreens;
 
