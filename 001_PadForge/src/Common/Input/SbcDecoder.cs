@@ -167,6 +167,76 @@ internal sealed class SbcDecoder
         return f.Bitpool <= max;
     }
 
+    // MARK: - Decode
+
+    /// <summary>
+    /// Decodes one SBC or mSBC frame into 16-bit PCM, channels interleaved. Returns the number of
+    /// samples written (blocks × subbands × channels), or 0 when the frame is short, its header
+    /// is not SBC, its CRC does not match, or <paramref name="pcm"/> cannot hold it.
+    /// </summary>
+    public int Decode(ReadOnlySpan<byte> frame, Span<short> pcm, out SbcFrameInfo info)
+    {
+        if (!TryReadHeader(frame, out info) || frame.Length < info.FrameLength) return 0;
+        int sb = info.Subbands, nch = info.Channels, blocks = info.Blocks;
+        if (pcm.Length < blocks * sb * nch) return 0;
+
+        var bits = new BitReader(frame[4..]);
+        bool joint = info.Mode == SbcChannelMode.JointStereo;
+        if (joint)
+        {
+            // One join flag per subband but the last, whose bit is reserved.
+            for (int i = 0; i < sb - 1; i++) _join[i] = bits.Read(1) != 0;
+            bits.Read(1);
+            _join[sb - 1] = false;
+        }
+        for (int ch = 0; ch < nch; ch++)
+            for (int i = 0; i < sb; i++)
+                _scf[ch, i] = bits.Read(4);
+
+        // The CRC covers the join flags and the scale factors.
+        if (Crc8(frame, (joint ? sb : 0) + 4 * sb * nch) != frame[3]) return 0;
+
+        // Mono and dual channel allocate each channel on its own bitpool; stereo shares one.
+        if (info.Mode is SbcChannelMode.Mono or SbcChannelMode.DualChannel)
+            for (int ch = 0; ch < nch; ch++) Allocate(in info, ch, 1);
+        else
+            Allocate(in info, 0, 2);
+
+        for (int blk = 0; blk < blocks; blk++)
+            for (int ch = 0; ch < nch; ch++)
+                for (int i = 0; i < sb; i++)
+                {
+                    int b = _bits[ch, i];
+                    if (b == 0) { _sb[blk, ch, i] = 0; continue; }
+                    // Levels 2^b - 1 spread over ±2^(scf+1), each sample at the middle of its step.
+                    double levels = (1 << b) - 1;
+                    _sb[blk, ch, i] = (1 << (_scf[ch, i] + 1)) * ((bits.Read(b) * 2.0 + 1.0) / levels - 1.0);
+                }
+
+        if (joint)
+            for (int blk = 0; blk < blocks; blk++)
+                for (int i = 0; i < sb; i++)
+                {
+                    if (!_join[i]) continue;
+                    // A joined subband carries mid and side: left = m + s, right = m - s.
+                    double m = _sb[blk, 0, i], d = _sb[blk, 1, i];
+                    _sb[blk, 0, i] = m + d;
+                    _sb[blk, 1, i] = m - d;
+                }
+
+        // A change of subband count starts the synthesis history over.
+        if (_stateSubbands != sb) { Reset(); _stateSubbands = sb; }
+
+        Span<double> s = stackalloc double[8];
+        for (int blk = 0; blk < blocks; blk++)
+            for (int ch = 0; ch < nch; ch++)
+            {
+                for (int i = 0; i < sb; i++) s[i] = _sb[blk, ch, i];
+                Synthesize(_v[ch], s[..sb], sb, pcm, blk * sb * nch + ch, nch);
+            }
+        return blocks * sb * nch;
+    }
+
     // MARK: - Synthesis
 
     private static void Synthesize(double[] v, ReadOnlySpan<double> s, int m,
