@@ -354,12 +354,3 @@ internal static class ScreenColorSource
         }
     }
 }
-
-/// <summary>A screen grab that tried and may try again on its own: the screen has not completed its first grab yet, or the same grab failed now and may succeed later.</summary>
-internal sealed class ScreenGrabberWaiting(string message) : Exception(message);
-
-/// <summary>
-/// The screen cannot be grabbed this way at all, so the caller falls back to
-/// another way of grabbing it.
-/// </summary>
-internal sealed class ScreenGrabberUnavailable(string message) : Exception(message);
