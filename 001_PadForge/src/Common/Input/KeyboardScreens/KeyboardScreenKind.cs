@@ -1,15 +1,20 @@
 namespace PadForge.Common.Input.KeyboardScreens;
 
-/// <summary>
-/// What kind of screen a <see cref="KeyboardScreenInfo"/> is: a Logitech G15-family monochrome
-/// panel, the G19's colour screen, the Arx Control page, a screen overlay, or the Mad Catz
-/// S.T.R.I.K.E. 7's touch screen.
-/// </summary>
+/// <summary>The kinds of keyboard screen a picture is drawn for.</summary>
 internal enum KeyboardScreenKind
 {
+    /// <summary>The 160x43 one-bit display (G15, G510, G13, Z-10).</summary>
     Monochrome,
+
+    /// <summary>The G19's 320x240 colour display.</summary>
     Color,
+
+    /// <summary>The Arx screen on a phone.</summary>
     Arx,
+
+    /// <summary>The on-screen overlay drawn in place of a hardware screen.</summary>
     Overlay,
+
+    /// <summary>The Strike 7's touch screen.</summary>
     Strike7,
 }
