@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PadForge.Common.Services;
 using PadForge.Common.Input;
 
 namespace PadForge.Common.Input.Peripherals;

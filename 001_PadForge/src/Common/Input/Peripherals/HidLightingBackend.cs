@@ -1023,7 +1023,7 @@ internal sealed class HidLightingBackend : IDirectUnitBackend, IDisposable
     catch (Exception) { painted = HidLightingPaint.Failed; }
     // Only a finished paint sets the budget for pictures sent beside, so a deferred or failed one
     // leaves the last measure in place.
-    if (painted == HidLightingPaint.Done) unit.PaintTookMs = MsSince(tookAt);
+    if (painted == HidLightingPaint.Sent) unit.PaintTookMs = MsSince(tookAt);
     Track(unit);
     if (painted == HidLightingPaint.Failed) return false;
     if (painted == HidLightingPaint.Later)

@@ -132,9 +132,9 @@ internal static partial class LampArrayProtocol
         // ending at byte 22, hence 23 bytes. The count is not held to MaxLamps here.
         attributes = new LampArrayAttributes(
             LampCount: BinaryPrimitives.ReadUInt16LittleEndian(report[1..]),
-            BoundingBoxX: BinaryPrimitives.ReadUInt32LittleEndian(report[3..]),
-            BoundingBoxY: BinaryPrimitives.ReadUInt32LittleEndian(report[7..]),
-            BoundingBoxZ: BinaryPrimitives.ReadUInt32LittleEndian(report[11..]),
+            WidthUm: BinaryPrimitives.ReadUInt32LittleEndian(report[3..]),
+            HeightUm: BinaryPrimitives.ReadUInt32LittleEndian(report[7..]),
+            DepthUm: BinaryPrimitives.ReadUInt32LittleEndian(report[11..]),
             MinUpdateIntervalUs: BinaryPrimitives.ReadUInt32LittleEndian(report[15..]),
             Kind: BinaryPrimitives.ReadUInt32LittleEndian(report[19..]));
         return true;
@@ -183,11 +183,11 @@ internal static partial class LampArrayProtocol
 
         lamp = new LampDescription(
             lampId,
-            PositionX: BinaryPrimitives.ReadUInt32LittleEndian(report[3..]),
-            PositionY: BinaryPrimitives.ReadUInt32LittleEndian(report[7..]),
-            PositionZ: BinaryPrimitives.ReadUInt32LittleEndian(report[11..]),
+            X: BinaryPrimitives.ReadUInt32LittleEndian(report[3..]),
+            Y: BinaryPrimitives.ReadUInt32LittleEndian(report[7..]),
+            Z: BinaryPrimitives.ReadUInt32LittleEndian(report[11..]),
             Purposes: BinaryPrimitives.ReadUInt32LittleEndian(report[15..]),
-            UpdateLatencyUs: BinaryPrimitives.ReadUInt32LittleEndian(report[19..]),
+            LatencyUs: BinaryPrimitives.ReadUInt32LittleEndian(report[19..]),
             Levels: levels,
             InputBinding: inputBinding);
         return true;

@@ -9,31 +9,31 @@ namespace PadForge.Common.Input.Peripherals;
 /// One settable light on a device. It holds the light's address, kind and usage, and where its key-letter came from.
 /// It can also hold where the light sits and what it is labelled.
 /// </summary>
-internal readonly record struct LightInfo(int Address, LightKind Kind, ushort Usage, LightKeySource KeySource)
+internal record struct LightInfo(int Address, LightKind Kind, ushort Usage = 0, LightKeySource KeySource = LightKeySource.None)
 {
     /// <summary>Left edge.</summary>
-    public float X { get; init; }
+    public float X { get; set; }
 
     /// <summary>Top edge.</summary>
-    public float Y { get; init; }
+    public float Y { get; set; }
 
     /// <summary>Width.</summary>
-    public float Width { get; init; }
+    public float Width { get; set; }
 
     /// <summary>Height.</summary>
-    public float Height { get; init; }
+    public float Height { get; set; }
 
     /// <summary>True when this entry has a real position.</summary>
-    public bool HasPosition { get; init; }
+    public bool HasPosition { get; set; }
 
     /// <summary>The zone number for a Zone light.</summary>
-    public int Zone { get; init; }
+    public int Zone { get; set; }
 
     /// <summary>What this one is named for on its own, where it has a name.</summary>
-    public LightLabel Label { get; init; }
+    public LightLabel Label { get; set; }
 
     /// <summary>The number on an ordinal label, where there is one.</summary>
-    public int LabelNumber { get; init; }
+    public int LabelNumber { get; set; }
 
     /// <summary>
     /// Its UI page. It is derived from the kind and not stored. Null is the keyboard page.

@@ -83,17 +83,6 @@ namespace PadForge.Common.Input.Peripherals
         private static LightInfo SocMacro(int i) =>
             new LightInfo(i, LightKind.Other, 0, LightKeySource.None) { Label = LightLabel.MacroKey, LabelNumber = i + 1 };
 
-        /// <summary>One frame carrying twelve colors, three bytes each from byte 8.</summary>
-        private static IEnumerable<PluginStep> RamaPicture(int[] colors)
-        {
-            // Twelve colors fill bytes 8 to 43, with the last at 8 + 11 * 3 = 41. colors must hold
-            // at least twelve entries.
-            byte[] frame = Frame(65, 0x00, AnswerMs, 0x2C, 0x00, 0x01, 0x00, 0x4B, 0x00);
-            for (int i = 0; i < 12; i++)
-                PutRgb(frame, 8 + i * 3, colors[i]);
-            return new[] { PluginStep.Output(frame) };
-        }
-
         /// <summary>A select frame and a config frame, both with the first color, then a short wait.</summary>
         private static IEnumerable<PluginStep> SeasonsPicture(int[] colors)
         {

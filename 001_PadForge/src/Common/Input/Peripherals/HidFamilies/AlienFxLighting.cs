@@ -1,4 +1,4 @@
-using static PadForge.Common.Input.Peripherals.HidFamilies.LightMap;
+using static PadForge.Common.Input.Peripherals.LightMap;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
 

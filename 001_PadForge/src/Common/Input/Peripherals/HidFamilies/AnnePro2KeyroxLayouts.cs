@@ -1,5 +1,5 @@
 using static PadForge.Common.Input.Peripherals.HidFamilies.AnneLighting;
-using static PadForge.Common.Input.Peripherals.HidFamilies.LightMap;
+using static PadForge.Common.Input.Peripherals.LightMap;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
 

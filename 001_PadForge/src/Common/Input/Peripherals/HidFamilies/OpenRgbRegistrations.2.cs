@@ -6,7 +6,7 @@ namespace PadForge.Common.Input.Peripherals.HidFamilies;
 /// described on All below holds only because each row was written to keep it, so a new row must be
 /// checked against those rules by hand.
 /// </summary>
-internal static class OpenRgbRegistrations
+internal static partial class OpenRgbRegistrations
 {
     /// <summary>
     /// Each row's columns, in order: family, product name, detector routine, registration macro,

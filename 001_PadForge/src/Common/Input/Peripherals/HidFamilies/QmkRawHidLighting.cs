@@ -1,5 +1,4 @@
 using System.Linq;
-using PadForge.Common.Input.Peripherals.Lighting;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
 
