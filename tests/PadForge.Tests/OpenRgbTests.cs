@@ -1,0 +1,176 @@
+using System.Buffers.Binary;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using PadForge.Common.Input.Peripherals;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// The OpenRGB client against a small SDK server on the loopback address: the protocol
+/// handshake, reading a controller, and sending its LEDs.
+/// </summary>
+public sealed class OpenRgbTests
+{
+    /// <summary>A one-controller SDK server speaking protocol version 5 on a port of its own.</summary>
+    private sealed class SdkServer : IDisposable
+    {
+        private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+        private readonly Thread _thread;
+        public readonly List<(uint Device, uint Id, byte[] Data)> Received = new();
+        public readonly ManualResetEventSlim LedsArrived = new();
+        public string ClientName = "";
+
+        public SdkServer()
+        {
+            _listener.Start();
+            _thread = new Thread(Serve) { IsBackground = true };
+            _thread.Start();
+        }
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        private void Serve()
+        {
+            try
+            {
+                using var client = _listener.AcceptTcpClient();
+                var stream = client.GetStream();
+                var header = new byte[16];
+                while (ReadAll(stream, header))
+                {
+                    Assert.Equal("ORGB", Encoding.ASCII.GetString(header, 0, 4));
+                    var device = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(4));
+                    var id = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(8));
+                    var data = new byte[BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(12))];
+                    if (!ReadAll(stream, data)) return;
+                    lock (Received) Received.Add((device, id, data));
+                    switch (id)
+                    {
+                        case 40: Reply(stream, 0, 40, U32(5)); break;
+                        case 50: ClientName = Encoding.UTF8.GetString(data).TrimEnd('\0'); break;
+                        case 0: Reply(stream, 0, 0, U32(1)); break;
+                        case 1: Reply(stream, device, 1, Controller()); break;
+                        case 1050: LedsArrived.Set(); break;
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        private static bool ReadAll(NetworkStream stream, byte[] buffer)
+        {
+            for (var at = 0; at < buffer.Length;)
+            {
+                var n = stream.Read(buffer, at, buffer.Length - at);
+                if (n <= 0) return false;
+                at += n;
+            }
+            return true;
+        }
+
+        private static void Reply(NetworkStream stream, uint device, uint id, byte[] data)
+        {
+            var packet = new byte[16 + data.Length];
+            Encoding.ASCII.GetBytes("ORGB").CopyTo(packet, 0);
+            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(4), device);
+            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(8), id);
+            BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(12), (uint)data.Length);
+            data.CopyTo(packet, 16);
+            stream.Write(packet);
+        }
+
+        private static byte[] U32(uint v) { var b = new byte[4]; BinaryPrimitives.WriteUInt32LittleEndian(b, v); return b; }
+
+        /// <summary>A version-5 controller block: a keyboard with one direct mode, one zone, three LEDs.</summary>
+        private static byte[] Controller()
+        {
+            var b = new List<byte>();
+            void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
+            void U(uint v) => b.AddRange(U32(v));
+            void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+            U(0); // the block's length, set below
+            U(5); // keyboard
+            S("Test Keyboard"); S("Maker"); S("A keyboard"); S("1.0"); S("SN1"); S("HID: /dev/test");
+            U16(1); U(0); // one mode, the active one
+            S("Direct"); U(0); U(0x20); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(1); U16(0); // name, value, flags, speeds, brightnesses, colour counts, speed, brightness, direction, colour mode
+            U16(1); S("Keys"); U(1); U(3); U(3); U(3); U16(0); U16(0); U(0); // one linear zone of 3
+            U16(3); S("Key: A"); U(0); S("Key: B"); U(0); S("Key: C"); U(0); // names and values
+            U16(3); U(0); U(0); U(0);
+            U16(0); U(0); // no alternate names, no flags
+            var block = b.ToArray();
+            BinaryPrimitives.WriteUInt32LittleEndian(block, (uint)block.Length);
+            return block;
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            _thread.Join(2000);
+        }
+    }
+
+    [Fact]
+    public void Session_OverLoopback_ReadsTheControllerAndSendsItsLeds()
+    {
+        using var server = new SdkServer();
+        var address = new OpenRgbServerAddress(IPAddress.Loopback, server.Port);
+
+        using var session = OpenRgbSession.Begin(OpenRgbTcpLink.Connect(address, 2000));
+        Assert.NotNull(session);
+        Assert.Equal(5u, session!.Version);
+
+        var controllers = session.ReadControllers();
+        Assert.NotNull(controllers);
+        var keyboard = Assert.Single(controllers!);
+        Assert.Equal("Test Keyboard", keyboard.Name);
+        Assert.Equal(OpenRgbProtocol.DeviceKeyboard, keyboard.Type);
+        Assert.Equal(new[] { "Key: A", "Key: B", "Key: C" }, keyboard.Leds);
+        Assert.Equal("Direct", Assert.Single(keyboard.Modes).Name);
+        Assert.Equal(3u, Assert.Single(keyboard.Zones).LedsCount);
+
+        var colors = new[] { 0xFF0000, 0x00FF00, 0x0000FF }.Select(OpenRgbProtocol.ToRgbColor).ToArray();
+        Assert.True(session.UpdateLeds(0, colors));
+        Assert.True(server.LedsArrived.Wait(2000));
+
+        Assert.Equal("PadForge", server.ClientName);
+        (uint device, uint id, byte[] data) leds;
+        lock (server.Received) leds = server.Received.Last();
+        Assert.Equal((0u, 1050u), (leds.device, leds.id));
+        // Block size 18, three colours, each red-green-blue-pad: OpenRGB's RGBColor byte order.
+        Assert.Equal(new byte[] { 18, 0, 0, 0, 3, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0 }, leds.data);
+    }
+
+    [Fact]
+    public void Controller_WhoseMatrixSizeDisagreesWithItsCells_IsRefused()
+    {
+        var b = new List<byte>();
+        void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
+        void U(uint v) { b.Add((byte)v); b.Add((byte)(v >> 8)); b.Add((byte)(v >> 16)); b.Add((byte)(v >> 24)); }
+        void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+        U(0); U(5); S("K"); S("V"); S("D"); S("1"); S("S"); S("L");
+        U16(0); U(0);
+        // A matrix zone announcing 2x2 cells (24 bytes) in a 40-byte matrix field.
+        U16(1); S("Z"); U(2); U(4); U(4); U(4); U16(40); U(2); U(2); U(0); U(1); U(2); U(3);
+        U16(0); U(0);
+        U16(0); U16(0); U16(0); U(0);
+
+        Assert.Null(OpenRgbProtocol.ReadController(b.ToArray(), 5));
+    }
+
+    [Fact]
+    public void Session_WhenTheServerCloses_DoesNotBegin()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var closer = new Thread(() => { try { listener.AcceptTcpClient().Dispose(); } catch (Exception) { } }) { IsBackground = true };
+        closer.Start();
+
+        var session = OpenRgbSession.Begin(OpenRgbTcpLink.Connect(new OpenRgbServerAddress(IPAddress.Loopback, port), 2000));
+
+        closer.Join(2000);
+        listener.Stop();
+        Assert.Null(session);
+    }
+}
