@@ -4,86 +4,13 @@ using System.Runtime.InteropServices;
 
 namespace PadForge.Common.Input;
 
-/// <summary>
-/// The processes running now, from one system snapshot: each one's id, its executable's file name
-/// ("lgs.exe") and that name without the extension ("lgs").
-/// </summary>
+/// <summary>The processes running now, read in one snapshot.</summary>
 internal static class RunningProcessList
 {
-    internal readonly record struct Entry(uint Id, string Name, string FileName);
+    /// <summary>One process: its name (the image without <c>.exe</c>), its image file name and its id.</summary>
+    internal sealed record Entry(string Name, string FileName, uint Id);
 
-    /// <summary>The running processes, or null when the snapshot fails.</summary>
-    public static List<Entry>? Read() => OperatingSystem.IsWindows() ? ReadSnapshot() : ReadProcesses();
-
-    /// <summary>Every running process id, or null when the snapshot fails.</summary>
-    public static uint[]? Ids() => Read()?.Select(entry => entry.Id).ToArray();
-
-    private static List<Entry>? ReadSnapshot()
-    {
-        nint snapshot;
-        try
-        {
-            snapshot = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
-        }
-        catch (Exception)
-        {
-            return null;
-        }
-
-        if (snapshot == InvalidHandle)
-            return null;
-
-        try
-        {
-            var list = new List<Entry>();
-            var entry = new PROCESSENTRY32W { dwSize = (uint)Marshal.SizeOf<PROCESSENTRY32W>() };
-            for (bool more = Process32FirstW(snapshot, ref entry); more; more = Process32NextW(snapshot, ref entry))
-            {
-                string file = entry.szExeFile ?? string.Empty;
-                list.Add(new Entry(entry.th32ProcessID, Path.GetFileNameWithoutExtension(file), file));
-            }
-
-            return list;
-        }
-        finally
-        {
-            CloseHandle(snapshot);
-        }
-    }
-
-    private static List<Entry>? ReadProcesses()
-    {
-        Process[] processes;
-        try
-        {
-            processes = Process.GetProcesses();
-        }
-        catch (Exception)
-        {
-            return null;
-        }
-
-        var list = new List<Entry>(processes.Length);
-        foreach (Process process in processes)
-        {
-            using (process)
-            {
-                try
-                {
-                    list.Add(new Entry((uint)process.Id, process.ProcessName, process.ProcessName));
-                }
-                catch (InvalidOperationException)
-                {
-                    // The process ended while the list was read.
-                }
-            }
-        }
-
-        return list;
-    }
-
-    private const uint TH32CS_SNAPPROCESS = 0x00000002;
-    private static readonly nint InvalidHandle = new(-1);
+    private const uint Th32csSnapProcess = 0x00000002;
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     private struct PROCESSENTRY32W
@@ -91,7 +18,7 @@ internal static class RunningProcessList
         public uint dwSize;
         public uint cntUsage;
         public uint th32ProcessID;
-        public nint th32DefaultHeapID;
+        public IntPtr th32DefaultHeapID;
         public uint th32ModuleID;
         public uint cntThreads;
         public uint th32ParentProcessID;
@@ -102,14 +29,60 @@ internal static class RunningProcessList
     }
 
     [DllImport("kernel32.dll", SetLastError = true)]
-    private static extern nint CreateToolhelp32Snapshot(uint flags, uint processId);
+    private static extern IntPtr CreateToolhelp32Snapshot(uint flags, uint processId);
 
-    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-    private static extern bool Process32FirstW(nint snapshot, ref PROCESSENTRY32W entry);
+    [DllImport("kernel32.dll", EntryPoint = "Process32FirstW", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern bool Process32First(IntPtr snapshot, ref PROCESSENTRY32W entry);
 
-    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-    private static extern bool Process32NextW(nint snapshot, ref PROCESSENTRY32W entry);
+    [DllImport("kernel32.dll", EntryPoint = "Process32NextW", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern bool Process32Next(IntPtr snapshot, ref PROCESSENTRY32W entry);
 
-    [DllImport("kernel32.dll", SetLastError = true)]
-    private static extern bool CloseHandle(nint handle);
+    [DllImport("kernel32.dll")]
+    private static extern bool CloseHandle(IntPtr handle);
+
+    /// <summary>Every process; null when the snapshot could not be taken.</summary>
+    internal static List<Entry>? Read()
+    {
+        try { return OperatingSystem.IsWindows() ? Snapshot() : FromProcesses(); }
+        catch (Exception) { return null; }
+    }
+
+    /// <summary>The ids of every process, ascending; null when they could not be read.</summary>
+    internal static uint[]? Ids()
+    {
+        var entries = Read();
+        if (entries == null) return null;
+        var ids = entries.Select(e => e.Id).ToArray();
+        Array.Sort(ids);
+        return ids;
+    }
+
+    private static List<Entry>? Snapshot()
+    {
+        var snapshot = CreateToolhelp32Snapshot(Th32csSnapProcess, 0);
+        if (snapshot == IntPtr.Zero || snapshot == new IntPtr(-1)) return null;
+        try
+        {
+            var entries = new List<Entry>();
+            var entry = new PROCESSENTRY32W { dwSize = (uint)Marshal.SizeOf<PROCESSENTRY32W>() };
+            if (!Process32First(snapshot, ref entry)) return null;
+            do
+            {
+                var file = entry.szExeFile ?? string.Empty;
+                entries.Add(new Entry(Path.GetFileNameWithoutExtension(file), file, entry.th32ProcessID));
+            }
+            while (Process32Next(snapshot, ref entry));
+            return entries;
+        }
+        finally { CloseHandle(snapshot); }
+    }
+
+    private static List<Entry> FromProcesses()
+    {
+        var entries = new List<Entry>();
+        foreach (var process in Process.GetProcesses())
+            using (process)
+                entries.Add(new Entry(process.ProcessName, process.ProcessName, (uint)process.Id));
+        return entries;
+    }
 }
