@@ -126,6 +126,55 @@ public sealed unsafe class SdlDeviceTests : IDisposable
         Assert.False(device.SetRumble(1, 1));
     }
 
+    [Fact]
+    public void The_keyboard_row_reports_each_held_key_as_the_button_of_its_virtual_key()
+    {
+        var held = new HashSet<int> { 0x41, 0xA2 };   // A and left Ctrl
+        using var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", held.Contains);
+        Assert.Null(keyboard.GetCurrentState());
+        Assert.True(keyboard.Open());
+        Assert.Equal(SdlKeyboardWrapper.BuildGuid("aggregate://keyboards"), keyboard.InstanceGuid);
+
+        CustomInputState state = keyboard.GetCurrentState()!;
+        Assert.True(state.Buttons[0x41]);
+        Assert.True(state.Buttons[0xA2]);
+        Assert.Equal(2, state.Buttons.Count(b => b));
+        Assert.Contains(keyboard.GetDeviceObjects(), o => o.InputIndex == 0x41 && o.Name == "A");
+    }
+
+    [Fact]
+    public void Discovery_opens_a_joystick_that_comes_puts_it_online_in_the_roster_and_drops_it_when_it_goes()
+    {
+        var roster = new PadForge.Common.Input.DeviceCollection();
+        using var discovery = new DeviceDiscovery(roster);
+        SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: false);
+
+        Assert.True(discovery.Refresh());
+        var pad = Assert.Single(discovery.Devices, d => d.SdlInstanceId == (uint)id);
+        Assert.True(pad.IsAttached);
+        var entry = Assert.Single(roster.Items, u => u.InstanceGuid == pad.InstanceGuid);
+        Assert.True(entry.IsOnline);
+        Assert.Equal((0x1209, 0x0001), (entry.VendorId, entry.ProdId));
+        Assert.Equal((int)SdlDeviceType.Gamepad, entry.CapType);
+        Assert.False(discovery.Refresh());
+
+        var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        Assert.Same(keyboard, discovery.Find(keyboard.InstanceGuid));
+
+        SDL_DetachVirtualJoystick(id);
+        _attached.Remove(id);
+        Assert.True(discovery.Refresh());
+        Assert.DoesNotContain(discovery.Devices, d => d.SdlInstanceId == (uint)id);
+        Assert.False(pad.IsAttached);
+        Assert.False(entry.IsOnline);
+        Assert.True(roster.Items.Single(u => u.InstanceGuid == keyboard.InstanceGuid).IsOnline);
+
+        Assert.True(discovery.RemoveRow(keyboard.InstanceGuid));
+        Assert.False(keyboard.IsAttached);
+        Assert.All(roster.Items, u => Assert.False(u.IsOnline));
+    }
+
     [Theory]
     [InlineData(0, -1)]
     [InlineData(1, 0)]            // up
