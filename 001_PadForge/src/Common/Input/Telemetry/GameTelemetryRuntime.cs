@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 
 namespace PadForge.Common.Input.Telemetry;
 
@@ -80,6 +81,27 @@ internal static class GameTelemetryRuntime
             _port = clamped;
             // Only bumps while enabled. Changes made while disabled are picked up by the bump that
             // comes with enabling.
+            if (_enabled)
+                _version++;
+        }
+    }
+
+    private static volatile IPAddress _bindAddress = IPAddress.Any;
+
+    /// <summary>
+    /// The local address the UDP port is bound on: every interface, so a console on the network
+    /// can send, or loopback for games on this machine only.
+    /// </summary>
+    public static IPAddress BindAddress
+    {
+        get => _bindAddress;
+        set
+        {
+            var address = value ?? IPAddress.Any;
+            if (_bindAddress.Equals(address))
+                return;
+
+            _bindAddress = address;
             if (_enabled)
                 _version++;
         }
@@ -278,7 +300,7 @@ internal static class GameTelemetryRuntime
         {
             foreach (var field in format.Fields)
             {
-                if (field != null && field.Target == TelemetryTarget.Variable && field.Axis >= 0
+                if (field != null && field.Target == CustomTelemetryTarget.Variable && field.Axis >= 0
                     && string.Equals(field.Name?.Trim(), name, StringComparison.OrdinalIgnoreCase))
                 {
                     return field.Axis;
@@ -307,7 +329,7 @@ internal static class GameTelemetryRuntime
 
             foreach (var field in format.Fields)
             {
-                if (field == null || field.Target != TelemetryTarget.Variable)
+                if (field == null || field.Target != CustomTelemetryTarget.Variable)
                     continue;
 
                 // Trimmed the same way BuildVariables trims, so names with surrounding spaces
@@ -373,7 +395,7 @@ internal static class GameTelemetryRuntime
         {
             foreach (var field in format.Fields)
             {
-                if (field == null || field.Target != TelemetryTarget.Variable)
+                if (field == null || field.Target != CustomTelemetryTarget.Variable)
                     continue;
 
                 string name = field.Name?.Trim() ?? string.Empty;
@@ -535,6 +557,7 @@ internal static class GameTelemetryRuntime
     {
         _enabled = false;
         _port = DefaultPort;
+        _bindAddress = IPAddress.Any;
         _format = GameTelemetryFormat.Auto;
         _customFormatName = string.Empty;
         _forwardPort = 0;

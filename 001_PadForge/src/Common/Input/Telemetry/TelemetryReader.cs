@@ -146,7 +146,7 @@ internal sealed class TelemetryReader
             case GameTelemetryFormat.Custom:
                 // A pinned custom format reads strictly; with no compiled format, every packet is
                 // rejected.
-                return Bool(Pinned is { } c && c.TryRead(p, f, strict: true));
+                return Bool(Pinned is { } c && c.TryRead(p, f, pinned: true));
             case GameTelemetryFormat.Auto:
                 return DecodeAuto(p, f);
             default:
@@ -161,7 +161,7 @@ internal sealed class TelemetryReader
         // whatever it wrote before the next one is tried.
         foreach (var compiled in Detectable)
         {
-            if (compiled.TryRead(p, f, strict: false))
+            if (compiled.TryRead(p, f, pinned: false))
                 return TelemetryDecode.Frame;
             f.Reset(VariableCount);
         }
