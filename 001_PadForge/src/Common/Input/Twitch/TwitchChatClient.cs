@@ -8,7 +8,8 @@ using PadForge.Engine.Common;
 /// One anonymous Twitch chat read over a WebSocket on port 443, logged in as a <c>justinfan</c> number
 /// with no account.
 /// <para>
-/// It listens and never posts to the channel, and only the fixed <see cref="Host"/> is ever contacted.
+/// It listens and never posts to the channel, and only <see cref="Host"/>, the chat server the settings
+/// name, is ever contacted.
 /// </para>
 /// <para>
 /// A watchdog closes a socket that falls silent, because a dead TCP link can sit half open without
@@ -17,11 +18,14 @@ using PadForge.Engine.Common;
 /// </summary>
 sealed class TwitchChatClient : IDisposable
 {
-    /// <summary>Twitch's chat server, fixed.</summary>
-    public const string Host = "irc-ws.chat.twitch.tv";
+    /// <summary>Twitch's chat server, the default for <see cref="TwitchChatRuntime.Server"/>.</summary>
+    public static readonly Uri DefaultEndpoint = new("wss://irc-ws.chat.twitch.tv:443");
 
-    /// <summary>The WebSocket address of <see cref="Host"/>.</summary>
-    public static readonly Uri Endpoint = new("wss://irc-ws.chat.twitch.tv:443");
+    /// <summary>The chat server's host.</summary>
+    public string Host => Endpoint.IdnHost;
+
+    /// <summary>The WebSocket address of the chat server.</summary>
+    public Uri Endpoint { get; }
 
     /// <summary>How often a PING is sent while the link is otherwise quiet.</summary>
     public const int KeepAliveMs = 60_000;
@@ -65,9 +69,11 @@ sealed class TwitchChatClient : IDisposable
     /// whether they are the streamer, and the message text.</summary>
     public event Action<string, string, bool, bool, string>? Message;
 
-    public TwitchChatClient(string channel, Func<IChatSocket>? newSocket = null)
+    /// <summary><paramref name="endpoint"/> null reads the server from <see cref="TwitchChatRuntime.Server"/>.</summary>
+    public TwitchChatClient(string channel, Func<IChatSocket>? newSocket = null, Uri? endpoint = null)
     {
         _channel = channel ?? throw new ArgumentNullException(nameof(channel));
+        Endpoint = endpoint ?? TwitchChatRuntime.Server;
         _newSocket = newSocket ?? (() => new WebChatSocket());
     }
 

@@ -303,10 +303,10 @@ internal sealed partial class TwitchChatDevice : ISdlInputDevice, IDisposable
     }
 
     /// <summary>Stops the current play and drops the rest.</summary>
-    internal void StopAll() => _player.Skip(allRequests: true);
+    internal void StopAll() => _player.Skip(all: true);
 
     /// <summary>Skips the current play.</summary>
-    internal bool SkipCurrent() => _player.Skip(allRequests: false);
+    internal bool SkipCurrent() => _player.Skip(all: false);
 
     /// <summary>
     /// Drops every chat play not yet played; the one in progress keeps

@@ -49,7 +49,24 @@ static class TwitchChatRuntime
         }
     }
 
-    /// <summary>Bumped whenever either of the above changes, so the loop resyncs without polling.</summary>
+    private static volatile Uri _server = TwitchChatClient.DefaultEndpoint;
+
+    /// <summary>The chat server's WebSocket address.</summary>
+    public static Uri Server
+    {
+        get => _server;
+        set
+        {
+            var server = value ?? TwitchChatClient.DefaultEndpoint;
+            if (_server == server)
+                return;
+            _server = server;
+            if (_enabled)
+                _version++;
+        }
+    }
+
+    /// <summary>Bumped whenever any of the above changes, so the loop resyncs without polling.</summary>
     public static int Version => _version;
 
     /// <summary>Holds the chat line; pausing stops what the live device is doing.</summary>
@@ -117,6 +134,7 @@ static class TwitchChatRuntime
     {
         _enabled = false;
         _channel = string.Empty;
+        _server = TwitchChatClient.DefaultEndpoint;
         _paused = false;
         _claimApproval = TwitchClaimApproval.Streamer;
         Volatile.Write(ref _live, null);
