@@ -77,7 +77,7 @@ internal sealed partial class FalconDevice : ISdlInputDevice, IDisposable
             && ReferenceEquals(handoff.Settings, settings)
             && ReferenceEquals(handoff.Game, game))
             return;
-        _handoff = new FalconHandoff(settings, game, assigned: true);
+        _handoff = new FalconHandoff(settings, game, Assigned: true);
     }
 
     /// <summary>
