@@ -127,4 +127,23 @@ public sealed class FalconDeviceTests
         Assert.Equal(0.5, set.Overall);
         Assert.Equal(set, FalconSettings.FromWire(FalconSettings.ToWire(new PadSetting { FalconFeel = "1", FalconSpring = "250", FalconKick = "abc", FalconForceCap = "NaN", ForceOverall = "50" })));
     }
+
+    [Fact]
+    public void TheSdkLibraryThatIsNotThereLoadsAsNullWithItsReason()
+    {
+        Assert.Null(ForceDimensionLibrary.TryLoad(Path.Combine(Path.GetTempPath(), "no-such-dir", "dhd64.dll"), out string reason));
+        Assert.Equal("missing", reason);
+
+        string notALibrary = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(notALibrary, "not a library");
+            Assert.Null(ForceDimensionLibrary.TryLoad(notALibrary, out reason));
+            Assert.Equal("load", reason);
+        }
+        finally
+        {
+            File.Delete(notALibrary);
+        }
+    }
 }

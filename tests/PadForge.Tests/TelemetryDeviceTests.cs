@@ -174,4 +174,25 @@ public sealed class TelemetryDeviceTests : IDisposable
         row.Dispose();
         Assert.False(PadForge.Engine.Common.TelemetryHub.IsYielded(port));
     }
+
+    [Fact]
+    public void EveryPacketIsForwardedToTheForwardPortEvenOnesTheReaderRejects()
+    {
+        using var other = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int forwardPort = ((IPEndPoint)other.Client.LocalEndPoint!).Port;
+        GameTelemetryRuntime.ForwardPort = forwardPort;
+        GameTelemetryRuntime.Port = FreeUdpPort();
+        GameTelemetryRuntime.BindAddress = IPAddress.Loopback;
+        GameTelemetryRuntime.Format = GameTelemetryFormat.OutGauge;
+
+        using var row = GameTelemetryDevice.FromCurrentSettings();
+        Assert.True(row.Open());
+        Assert.Equal(forwardPort, row.Status.ForwardPort);
+
+        row.InjectUdp([1, 2, 3], "127.0.0.1");
+        other.Client.ReceiveTimeout = 5000;
+        var from = new IPEndPoint(IPAddress.Any, 0);
+        Assert.Equal(new byte[] { 1, 2, 3 }, other.Receive(ref from));
+        Assert.Equal(0, row.GetCurrentState()!.Axis[0]);            // not an OutGauge packet
+    }
 }

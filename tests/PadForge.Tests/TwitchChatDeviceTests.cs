@@ -156,4 +156,26 @@ public sealed class TwitchChatDeviceTests : IDisposable
         Assert.Equal(2, skips.Count);
         Assert.Contains("nothing is playing", turns.Notice);
     }
+
+    [Fact]
+    public void TheClientAnswersPingsDropsRepeatedMessagesAndSeesAChannelWithoutChat()
+    {
+        using var client = new TwitchChatClient("somestreamer", () => new FakeChatSocket());
+        var said = new List<string>();
+        client.Message += (login, user, mod, streamer, text) => said.Add($"{user}:{mod}:{streamer}:{text}");
+
+        Assert.Equal(TwitchChatClient.LineOutcome.None, client.Handle(IrcLine.Parse("PING :tmi.twitch.tv"), "justinfan1", out string? pong));
+        Assert.Equal("PONG :tmi.twitch.tv", pong);
+
+        const string line = "@display-name=Viewer;id=abc;mod=0 :viewer!v@v.tmi.twitch.tv PRIVMSG #somestreamer :!a";
+        Assert.Equal(TwitchChatClient.LineOutcome.Message, client.Handle(IrcLine.Parse(line), "justinfan1", out _));
+        Assert.Equal(TwitchChatClient.LineOutcome.None, client.Handle(IrcLine.Parse(line), "justinfan1", out _));
+        client.Handle(IrcLine.Parse("@id=def :somestreamer!s@s.tmi.twitch.tv PRIVMSG #somestreamer :!b"), "justinfan1", out _);
+        Assert.Equal(["Viewer:False:False:!a", "somestreamer:True:True:!b"], said);
+
+        Assert.Equal(TwitchChatClient.LineOutcome.Left,
+            client.Handle(IrcLine.Parse("@msg-id=msg_channel_suspended :tmi.twitch.tv NOTICE #somestreamer :gone"), "justinfan1", out _));
+        Assert.Equal(TwitchChatState.NoChat, client.State);
+        Assert.Equal(TwitchChatClient.LineOutcome.Reconnect, client.Handle(IrcLine.Parse(":tmi.twitch.tv RECONNECT"), "justinfan1", out _));
+    }
 }
