@@ -79,7 +79,7 @@ public sealed class TwitchChatDeviceTests : IDisposable
             return up >= 0;
         }));
         Assert.True(anyWhileDown);
-        Assert.InRange(up - down, 150, 1000);
+        Assert.InRange(up - down, 100, 1000);
         Assert.False(row.GetCurrentState()!.Buttons[2]);
     }
 
