@@ -75,6 +75,161 @@ internal static class ScreenDxgi
         Release(ref extra);
     }
 
+    public const int DXGI_ERROR_NOT_FOUND = unchecked((int)0x887A0002);
+    public const int DXGI_ERROR_ACCESS_LOST = unchecked((int)0x887A0026);
+    public const int E_ACCESSDENIED = unchecked((int)0x80070005);
+
+    /// <summary>The SDR white level Windows assumes where it reports none: 80 nits.</summary>
+    public const float DefaultSdrWhite = 80f;
+
+    /// <summary>
+    /// The adapter and output that show the screen, what is known about that output, and the
+    /// DXGI factory they came from. An empty name, or a screen that is not attached now, gives the
+    /// primary output (the one at the desktop's origin), else the first attached one; the caller
+    /// compares <see cref="OutputInfo.Name"/> to see which it got.
+    /// </summary>
+    public static unsafe void FindOutput(string display, out IntPtr adapter, out IntPtr output, out OutputInfo info,
+        out IntPtr factory)
+    {
+        adapter = output = 0;
+        info = default;
+        var iid = IID_IDXGIFactory1;
+        int hr = CreateDXGIFactory1(&iid, out factory);
+        if (hr != 0)
+            throw new ScreenGrabberUnavailable($"CreateDXGIFactory1 0x{hr:X8}");
+
+        IntPtr spareAdapter = 0, spareOutput = 0;
+        OutputInfo spareInfo = default;
+        bool sparePrimary = false;
+        var desc = stackalloc byte[96]; // DXGI_OUTPUT_DESC
+        try
+        {
+            for (uint a = 0; ; a++)
+            {
+                IntPtr ad;
+                // IDXGIFactory1::EnumAdapters1; DXGI_ERROR_NOT_FOUND ends the list.
+                if (((delegate* unmanaged[Stdcall]<IntPtr, uint, IntPtr*, int>)Slot(factory, 12))(factory, a, &ad) != 0)
+                    break;
+                for (uint o = 0; ; o++)
+                {
+                    IntPtr op;
+                    // IDXGIAdapter::EnumOutputs
+                    if (((delegate* unmanaged[Stdcall]<IntPtr, uint, IntPtr*, int>)Slot(ad, 7))(ad, o, &op) != 0)
+                        break;
+                    // IDXGIOutput::GetDesc: DeviceName[32], DesktopCoordinates, AttachedToDesktop, Rotation, Monitor.
+                    if (((delegate* unmanaged[Stdcall]<IntPtr, byte*, int>)Slot(op, 7))(op, desc) != 0
+                        || *(int*)(desc + 80) == 0)
+                    {
+                        Release(ref op);
+                        continue;
+                    }
+                    var found = new OutputInfo
+                    {
+                        Name = Marshal.PtrToStringUni((IntPtr)desc) ?? string.Empty,
+                        Rotation = *(int*)(desc + 84),
+                        Monitor = *(IntPtr*)(desc + 88),
+                    };
+                    bool primary = *(int*)(desc + 64) == 0 && *(int*)(desc + 68) == 0;
+                    if (display.Length > 0 && string.Equals(found.Name, display, StringComparison.OrdinalIgnoreCase))
+                    {
+                        Marshal.AddRef(ad);
+                        (adapter, output, info) = (ad, op, found);
+                        Release(ref ad);
+                        return;
+                    }
+                    // The primary output wins the spare place; otherwise the first attached one keeps it.
+                    if (spareOutput == 0 || (primary && !sparePrimary))
+                    {
+                        Release(ref spareOutput);
+                        Release(ref spareAdapter);
+                        Marshal.AddRef(ad);
+                        (spareAdapter, spareOutput, spareInfo, sparePrimary) = (ad, op, found, primary);
+                    }
+                    else
+                    {
+                        Release(ref op);
+                    }
+                }
+                Release(ref ad);
+            }
+
+            if (spareOutput == 0)
+                throw new ScreenGrabberUnavailable("No output is attached to the desktop.");
+            (adapter, output, info) = (spareAdapter, spareOutput, spareInfo);
+            spareAdapter = spareOutput = 0;
+        }
+        catch
+        {
+            Release(ref factory);
+            throw;
+        }
+        finally
+        {
+            Release(ref spareOutput);
+            Release(ref spareAdapter);
+        }
+    }
+
+    /// <summary>IDXGIFactory1::IsCurrent: false once the adapters or outputs changed since the
+    /// factory was made.</summary>
+    public static unsafe bool IsCurrent(IntPtr factory) =>
+        factory != 0 && ((delegate* unmanaged[Stdcall]<IntPtr, int>)Slot(factory, 13))(factory) != 0;
+
+    /// <summary>Whether the output shows HDR now (IDXGIOutput6 reports the HDR10 colour space).</summary>
+    public static unsafe bool IsHdr(IntPtr output)
+    {
+        if (output == 0) return false;
+        var iid = IID_IDXGIOutput6;
+        // An output without IDXGIOutput6 predates HDR.
+        if (Marshal.QueryInterface(output, in iid, out var output6) != 0) return false;
+        try
+        {
+            var desc = stackalloc byte[152]; // DXGI_OUTPUT_DESC1; ColorSpace at 100
+            return ((delegate* unmanaged[Stdcall]<IntPtr, byte*, int>)Slot(output6, 27))(output6, desc) == 0
+                && *(int*)(desc + 100) == COLOR_SPACE_HDR;
+        }
+        finally
+        {
+            Release(ref output6);
+        }
+    }
+
+    /// <summary>The screen's SDR white level in nits, as Windows composes SDR content on an HDR
+    /// screen; <see cref="DefaultSdrWhite"/> where it cannot be read.</summary>
+    public static unsafe float SdrWhite(string display)
+    {
+        const uint QDC_ONLY_ACTIVE_PATHS = 2;
+        const uint GET_SOURCE_NAME = 1, GET_SDR_WHITE_LEVEL = 11;
+        const int PathSize = 72, ModeSize = 64;
+        if (string.IsNullOrEmpty(display)
+            || GetDisplayConfigBufferSizes(QDC_ONLY_ACTIVE_PATHS, out var paths, out var modes) != 0)
+            return DefaultSdrWhite;
+        var pathArray = new byte[paths * PathSize];
+        var modeArray = new byte[modes * ModeSize];
+        fixed (byte* p = pathArray)
+        fixed (byte* m = modeArray)
+        {
+            if (QueryDisplayConfig(QDC_ONLY_ACTIVE_PATHS, ref paths, p, ref modes, m, 0) != 0)
+                return DefaultSdrWhite;
+            var source = stackalloc byte[84];  // header + viewGdiDeviceName[32]
+            var white = stackalloc byte[24];   // header + SDRWhiteLevel
+            for (uint i = 0; i < paths; i++)
+            {
+                // DISPLAYCONFIG_PATH_INFO: the source's LUID and id at 0 and 8, the target's at 20 and 28.
+                byte* path = p + i * PathSize;
+                Header(source, GET_SOURCE_NAME, 84, path, *(uint*)(path + 8));
+                if (DisplayConfigGetDeviceInfo(source) != 0
+                    || !string.Equals(Marshal.PtrToStringUni((IntPtr)(source + 20)), display, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                Header(white, GET_SDR_WHITE_LEVEL, 24, path + 20, *(uint*)(path + 28));
+                // The level counts thousandths of 80 nits.
+                if (DisplayConfigGetDeviceInfo(white) == 0)
+                    return *(uint*)(white + 20) * 80f / 1000f;
+            }
+        }
+        return DefaultSdrWhite;
+    }
+
     /// <summary>Creates the hardware D3D11 device for an adapter with the default feature levels. D3D11_SDK_VERSION is 7.</summary>
     public static unsafe void CreateDevice(IntPtr adapter, out IntPtr device, out IntPtr context)
     {
@@ -160,6 +315,103 @@ internal sealed class ScreenDownscaler(IntPtr device, IntPtr context) : IDisposa
     IntPtr _staging;
     uint _width, _height, _format, _mip, _cols, _rows;
 
+    /// <summary>
+    /// Reads a texture back as a grid of at most <see cref="MaxCols"/> columns: the picture is
+    /// copied into a mipmapped texture, the GPU averages it down, and the first mip level narrow
+    /// enough is read through a staging copy. 8-bit BGRA is read as it is; half-float scRGB is
+    /// scaled to <paramref name="sdrWhite"/>. Null for any other format.
+    /// </summary>
+    public unsafe int[]? Read(IntPtr texture, float sdrWhite, out int cols, out int rows)
+    {
+        cols = rows = 0;
+        var desc = stackalloc uint[11]; // D3D11_TEXTURE2D_DESC
+        // ID3D11Texture2D::GetDesc
+        ((delegate* unmanaged[Stdcall]<IntPtr, uint*, void>)ScreenDxgi.Slot(texture, 10))(texture, desc);
+        uint width = desc[0], height = desc[1], format = desc[4];
+        if (format != ScreenDxgi.FORMAT_B8G8R8A8_UNORM && format != ScreenDxgi.FORMAT_R16G16B16A16_FLOAT)
+            return null;
+        if (width != _width || height != _height || format != _format)
+        {
+            DisposeTextures();
+            Build(width, height, format);
+        }
+
+        // ID3D11DeviceContext::CopySubresourceRegion into mip 0, GenerateMips, then the chosen mip
+        // to the staging texture.
+        var copy = (delegate* unmanaged[Stdcall]<IntPtr, IntPtr, uint, uint, uint, uint, IntPtr, uint, void*, void>)ScreenDxgi.Slot(_context, 46);
+        copy(_context, _scale, 0, 0, 0, 0, texture, 0, null);
+        ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, void>)ScreenDxgi.Slot(_context, 54))(_context, _view);
+        copy(_context, _staging, 0, 0, 0, 0, _scale, _mip, null);
+
+        var mapped = stackalloc byte[16]; // D3D11_MAPPED_SUBRESOURCE: pData, RowPitch, DepthPitch
+        // ID3D11DeviceContext::Map for reading.
+        int hr = ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, uint, int, uint, byte*, int>)ScreenDxgi.Slot(_context, 14))(
+            _context, _staging, 0, 1 /*D3D11_MAP_READ*/, 0, mapped);
+        if (hr != 0) return null;
+        try
+        {
+            byte* data = *(byte**)mapped;
+            uint pitch = *(uint*)(mapped + 8);
+            cols = (int)_cols;
+            rows = (int)_rows;
+            var cells = new int[cols * rows];
+            for (int y = 0; y < rows; y++)
+            {
+                byte* line = data + y * pitch;
+                for (int x = 0; x < cols; x++)
+                {
+                    if (_format == ScreenDxgi.FORMAT_B8G8R8A8_UNORM)
+                    {
+                        byte* px = line + x * 4;
+                        cells[y * cols + x] = px[2] << 16 | px[1] << 8 | px[0];
+                    }
+                    else
+                    {
+                        var px = (Half*)(line + x * 8);
+                        cells[y * cols + x] = ScreenColorMath.ScRgbToRgb((float)px[0], (float)px[1], (float)px[2], sdrWhite);
+                    }
+                }
+            }
+            return cells;
+        }
+        finally
+        {
+            // ID3D11DeviceContext::Unmap
+            ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, uint, void>)ScreenDxgi.Slot(_context, 15))(_context, _staging, 0);
+        }
+    }
+
+    /// <summary>The mipmapped copy, its view, and the staging texture of the first mip level no
+    /// wider than <see cref="MaxCols"/>.</summary>
+    unsafe void Build(uint width, uint height, uint format)
+    {
+        uint mip = 0;
+        while ((width >> (int)mip) > MaxCols) mip++;
+        var desc = stackalloc uint[11]
+        {
+            width, height, mip + 1, 1, format, 1, 0,
+            0 /*DEFAULT*/, 0x8 | 0x20 /*SHADER_RESOURCE | RENDER_TARGET*/, 0, 0x1 /*GENERATE_MIPS*/,
+        };
+        IntPtr scale, view, staging;
+        // ID3D11Device::CreateTexture2D and CreateShaderResourceView
+        var create = (delegate* unmanaged[Stdcall]<IntPtr, uint*, void*, IntPtr*, int>)ScreenDxgi.Slot(_device, 5);
+        int hr = create(_device, desc, null, &scale);
+        if (hr != 0) throw new ScreenGrabberWaiting($"CreateTexture2D 0x{hr:X8}");
+        _scale = scale;
+        hr = ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, void*, IntPtr*, int>)ScreenDxgi.Slot(_device, 7))(_device, _scale, null, &view);
+        if (hr != 0) throw new ScreenGrabberWaiting($"CreateShaderResourceView 0x{hr:X8}");
+        _view = view;
+
+        _cols = Math.Max(1, width >> (int)mip);
+        _rows = Math.Max(1, height >> (int)mip);
+        desc[0] = _cols; desc[1] = _rows; desc[2] = 1;
+        desc[7] = 3 /*STAGING*/; desc[8] = 0; desc[9] = 0x20000 /*CPU_ACCESS_READ*/; desc[10] = 0;
+        hr = create(_device, desc, null, &staging);
+        if (hr != 0) throw new ScreenGrabberWaiting($"CreateTexture2D 0x{hr:X8}");
+        _staging = staging;
+        (_width, _height, _format, _mip) = (width, height, format, mip);
+    }
+
     void DisposeTextures()
     {
         // The view is released before the texture it was made from.
@@ -188,6 +440,106 @@ internal sealed class DesktopDuplicationGrabber : IScreenGrabber, IDisposable
     public string Kind => "Desktop Duplication";
     public string Output { get; }
     public long LastWorkMs { get; private set; }
+
+    /// <summary>
+    /// Duplicates the screen's output on a device of its own adapter, asking for half-float
+    /// frames where the output is HDR. An output that cannot be duplicated at all throws
+    /// <see cref="ScreenGrabberUnavailable"/>; one that is busy or behind the secure desktop throws
+    /// <see cref="ScreenGrabberWaiting"/>.
+    /// </summary>
+    public unsafe DesktopDuplicationGrabber(string display)
+    {
+        ScreenDxgi.FindOutput(display, out var adapter, out var output, out var info);
+        try
+        {
+            Output = info.Name;
+            _rotation = info.Rotation;
+            _sdrWhite = ScreenDxgi.SdrWhite(info.Name);
+            _frequency = System.Diagnostics.Stopwatch.Frequency;
+            ScreenDxgi.CreateDevice(adapter, out _device, out _context);
+
+            IntPtr duplication;
+            int hr;
+            var iid5 = ScreenDxgi.IID_IDXGIOutput5;
+            var iid1 = ScreenDxgi.IID_IDXGIOutput1;
+            if (Marshal.QueryInterface(output, in iid5, out var output5) == 0)
+            {
+                // IDXGIOutput5::DuplicateOutput1 with the formats this reader takes, HDR first.
+                var formats = stackalloc uint[] { ScreenDxgi.FORMAT_R16G16B16A16_FLOAT, ScreenDxgi.FORMAT_B8G8R8A8_UNORM };
+                hr = ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, uint, uint, uint*, IntPtr*, int>)ScreenDxgi.Slot(output5, 26))(
+                    output5, _device, 0, 2, formats, &duplication);
+                ScreenDxgi.Release(ref output5);
+            }
+            else if (Marshal.QueryInterface(output, in iid1, out var output1) == 0)
+            {
+                // IDXGIOutput1::DuplicateOutput
+                hr = ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, IntPtr*, int>)ScreenDxgi.Slot(output1, 22))(
+                    output1, _device, &duplication);
+                ScreenDxgi.Release(ref output1);
+            }
+            else
+            {
+                throw new ScreenGrabberUnavailable("The output has no IDXGIOutput1.");
+            }
+
+            if (hr == ScreenDxgi.ERROR_NOT_CURRENTLY_AVAILABLE || hr == ScreenDxgi.E_ACCESSDENIED)
+                throw new ScreenGrabberWaiting($"DuplicateOutput 0x{hr:X8}");
+            if (hr != 0)
+                throw new ScreenGrabberUnavailable($"DuplicateOutput 0x{hr:X8}");
+            _duplication = duplication;
+            _downscaler = new ScreenDownscaler(_device, _context);
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        finally
+        {
+            ScreenDxgi.Release(ref output);
+            ScreenDxgi.Release(ref adapter);
+        }
+    }
+
+    public unsafe ScreenGrabResult Grab(int timeoutMs, out ScreenFrame? frame)
+    {
+        frame = null;
+        var frameInfo = stackalloc byte[48]; // DXGI_OUTDUPL_FRAME_INFO; LastPresentTime first
+        IntPtr resource;
+        // IDXGIOutputDuplication::AcquireNextFrame
+        int hr = ((delegate* unmanaged[Stdcall]<IntPtr, uint, byte*, IntPtr*, int>)ScreenDxgi.Slot(_duplication, 8))(
+            _duplication, (uint)Math.Max(timeoutMs, 0), frameInfo, &resource);
+        if (hr == ScreenDxgi.ERROR_WAIT_TIMEOUT) return ScreenGrabResult.NoChange;
+        // Access lost (a mode change, the secure desktop) or any other failure ends this duplication.
+        if (hr != 0) return ScreenGrabResult.Ended;
+
+        long started = System.Diagnostics.Stopwatch.GetTimestamp();
+        try
+        {
+            // A frame that only moved the pointer has no new desktop image.
+            if (*(long*)frameInfo == 0) return ScreenGrabResult.NoChange;
+            var iid = ScreenDxgi.IID_ID3D11Texture2D;
+            if (Marshal.QueryInterface(resource, in iid, out var texture) != 0) return ScreenGrabResult.Ended;
+            try
+            {
+                var cells = _downscaler.Read(texture, _sdrWhite, out var cols, out var rows);
+                if (cells is null) return ScreenGrabResult.Ended;
+                frame = ScreenColorMath.Oriented(cols, rows, cells, _rotation);
+                return ScreenGrabResult.Frame;
+            }
+            finally
+            {
+                ScreenDxgi.Release(ref texture);
+            }
+        }
+        finally
+        {
+            ScreenDxgi.Release(ref resource);
+            // IDXGIOutputDuplication::ReleaseFrame
+            ((delegate* unmanaged[Stdcall]<IntPtr, int>)ScreenDxgi.Slot(_duplication, 14))(_duplication);
+            LastWorkMs = (System.Diagnostics.Stopwatch.GetTimestamp() - started) * 1000 / _frequency;
+        }
+    }
 
     public void Dispose()
     {

@@ -51,6 +51,111 @@ internal sealed class WindowsCaptureGrabber : IScreenGrabber, IDisposable
     // Set when the capture item closes; volatile for a prompt read on the worker thread.
     private volatile bool _closed;
 
+    /// <summary>
+    /// Starts a free-threaded capture of the screen's monitor on a device of its own adapter,
+    /// in half-float where the output is HDR. Where the system has no Windows.Graphics.Capture
+    /// the screen cannot be grabbed this way and <see cref="ScreenGrabberUnavailable"/> is thrown.
+    /// </summary>
+    public unsafe WindowsCaptureGrabber(string display)
+    {
+        _frequency = System.Diagnostics.Stopwatch.Frequency;
+        ScreenDxgi.FindOutput(display, out var adapter, out _output, out var info, out _factory);
+        IntPtr dxgiDevice = 0, inspectable = 0, item = 0;
+        try
+        {
+            Output = info.Name;
+            if (!GraphicsCaptureSession.IsSupported())
+                throw new ScreenGrabberUnavailable("Windows.Graphics.Capture is not supported here.");
+            ScreenDxgi.CreateDevice(adapter, out _device, out _context);
+
+            // The WinRT device over the same D3D11 device.
+            var iidDevice = ScreenDxgi.IID_IDXGIDevice;
+            Marshal.ThrowExceptionForHR(Marshal.QueryInterface(_device, in iidDevice, out dxgiDevice));
+            Marshal.ThrowExceptionForHR(ScreenDxgi.CreateDirect3D11DeviceFromDXGIDevice(dxgiDevice, out inspectable));
+            _captureDevice = WinRT.MarshalInterface<IDirect3DDevice>.FromAbi(inspectable);
+
+            // IGraphicsCaptureItemInterop::CreateForMonitor
+            var interop = WinRT.ActivationFactory.Get("Windows.Graphics.Capture.GraphicsCaptureItem", s_iidInterop);
+            var iidItem = s_iidItem;
+            int hr = ((delegate* unmanaged[Stdcall]<IntPtr, IntPtr, Guid*, IntPtr*, int>)ScreenDxgi.Slot(interop.ThisPtr, 4))(
+                interop.ThisPtr, info.Monitor, &iidItem, &item);
+            if (hr != 0) throw new ScreenGrabberWaiting($"CreateForMonitor 0x{hr:X8}");
+            var captureItem = WinRT.MarshalInspectable<GraphicsCaptureItem>.FromAbi(item);
+            captureItem.Closed += OnClosed;
+
+            bool hdr = OutputIsHdr();
+            var (format, white) = PoolFormat(hdr, () => ScreenDxgi.SdrWhite(info.Name));
+            _size = captureItem.Size;
+            _pool = Direct3D11CaptureFramePool.CreateFreeThreaded(_captureDevice, format, 2, _size);
+            _session = _pool.CreateCaptureSession(captureItem);
+            TurnOffBorderAndPointer();
+            _session.StartCapture();
+            _watch = new ScreenModeWatch(hdr, white, FactoryIsCurrent, OutputIsHdr,
+                () => ScreenDxgi.SdrWhite(info.Name), () => Environment.TickCount64);
+            _downscaler = new ScreenDownscaler(_device, _context);
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        finally
+        {
+            ScreenDxgi.Release(ref item);
+            ScreenDxgi.Release(ref inspectable);
+            ScreenDxgi.Release(ref dxgiDevice);
+            ScreenDxgi.Release(ref adapter);
+        }
+    }
+
+    /// <summary>
+    /// The newest frame the pool holds, waiting up to <paramref name="timeoutMs"/> for one. A closed
+    /// item, a resized monitor or a changed display mode ends the capture.
+    /// </summary>
+    public unsafe ScreenGrabResult Grab(int timeoutMs, out ScreenFrame? frame)
+    {
+        frame = null;
+        long deadline = Environment.TickCount64 + Math.Max(timeoutMs, 0);
+        Direct3D11CaptureFrame? next;
+        while (true)
+        {
+            if (_closed || _watch.Changed()) return ScreenGrabResult.Ended;
+            next = Newest(_pool.TryGetNextFrame);
+            if (next != null) break;
+            if (Environment.TickCount64 >= deadline) return ScreenGrabResult.NoChange;
+            Thread.Sleep(2);
+        }
+
+        long started = System.Diagnostics.Stopwatch.GetTimestamp();
+        IntPtr surface = 0, access = 0, texture = 0;
+        using (next)
+        {
+            try
+            {
+                if (next.ContentSize.Width != _size.Width || next.ContentSize.Height != _size.Height)
+                    return ScreenGrabResult.Ended;
+                // IDirect3DDxgiInterfaceAccess::GetInterface reaches the D3D11 texture.
+                surface = WinRT.MarshalInterface<IDirect3DSurface>.FromManaged(next.Surface);
+                if (Marshal.QueryInterface(surface, in s_iidAccess, out access) != 0) return ScreenGrabResult.Ended;
+                var iidTexture = ScreenDxgi.IID_ID3D11Texture2D;
+                if (((delegate* unmanaged[Stdcall]<IntPtr, Guid*, IntPtr*, int>)ScreenDxgi.Slot(access, 3))(access, &iidTexture, &texture) != 0)
+                    return ScreenGrabResult.Ended;
+                var cells = _downscaler.Read(texture, _watch.SdrWhite, out var cols, out var rows);
+                if (cells is null) return ScreenGrabResult.Ended;
+                // The capture comes in the display's own orientation.
+                frame = ScreenColorMath.Oriented(cols, rows, cells, IdentityRotation);
+                return ScreenGrabResult.Frame;
+            }
+            finally
+            {
+                ScreenDxgi.Release(ref texture);
+                ScreenDxgi.Release(ref access);
+                ScreenDxgi.Release(ref surface);
+                LastWorkMs = (System.Diagnostics.Stopwatch.GetTimestamp() - started) * 1000 / _frequency;
+            }
+        }
+    }
+
     public void Dispose()
     {
         // Objects that draw on the capture device go first, so the session, pool and downscaler
