@@ -183,3 +183,43 @@ public class OskEngineTests
         Assert.Single(output.Taps);
     }
 }
+
+public class KbmDeviceCapsTests
+{
+    private static byte[] Hex(string s) => s.Split(' ').Select(b => Convert.ToByte(b, 16)).ToArray();
+
+    [Fact]
+    public void ABootKeyboardHoldsSixKeysBesideItsModifierBits()
+    {
+        var caps = PadForge.Common.Input.KbmDeviceCaps.FromDescriptor(Hex(
+            "05 01 09 06 A1 01 05 07 19 E0 29 E7 15 00 25 01 75 01 95 08 81 02 95 01 75 08 81 01 " +
+            "95 05 75 01 05 08 19 01 29 05 91 02 95 01 75 03 91 01 " +
+            "95 06 75 08 15 00 25 65 05 07 19 00 29 65 81 00 C0"));
+
+        Assert.True(caps.HasKeyboard);
+        Assert.True(caps.HasKeyboardLeds);
+        Assert.Equal(6, caps.KeyArraySlots);
+        Assert.False(caps.NKeyRollover);
+        Assert.True(caps.CanSendKey(0x04));     // A, in the array
+        Assert.False(caps.IsKeyBit(0x04));
+        Assert.True(caps.IsKeyBit(0xE0));       // Left Control, a bit of its own
+        Assert.False(caps.CanSendKey(0x66));    // past the array's logical maximum
+        Assert.False(caps.HasMouse);
+    }
+
+    [Fact]
+    public void AThreeButtonWheelMouse()
+    {
+        var caps = PadForge.Common.Input.KbmDeviceCaps.FromDescriptor(Hex(
+            "05 01 09 02 A1 01 09 01 A1 00 05 09 19 01 29 03 15 00 25 01 95 03 75 01 81 02 " +
+            "95 01 75 05 81 01 05 01 09 30 09 31 09 38 15 81 25 7F 75 08 95 03 81 06 C0 C0"));
+
+        Assert.True(caps.HasMouse);
+        Assert.Equal(3, caps.MouseButtonCount);
+        Assert.True(caps.CanSendMouseButton(2));
+        Assert.False(caps.CanSendMouseButton(3));
+        Assert.True(caps.HasWheel);
+        Assert.False(caps.HasPan);
+        Assert.False(caps.HasKeyboard);
+    }
+}
