@@ -247,7 +247,7 @@ public sealed class SettingsRoundTripTests : IDisposable
     [Fact]
     public void MarkDirty_SavesOnceAfterTheLastChangeAndRaisesAutoSaved()
     {
-        using var service = new SettingsService(_tmp.File) { AutoSaveDelay = TimeSpan.FromMilliseconds(150) };
+        using var service = new SettingsService(_tmp.File) { AutoSaveDelay = TimeSpan.FromMilliseconds(400) };
         int saved = 0;
         using var done = new ManualResetEventSlim();
         service.AutoSaved += (_, _) => { Interlocked.Increment(ref saved); done.Set(); };
@@ -255,12 +255,12 @@ public sealed class SettingsRoundTripTests : IDisposable
         for (int i = 0; i < 5; i++)
         {
             service.MarkDirty();
-            Thread.Sleep(40);
+            Thread.Sleep(20);
         }
         Assert.False(System.IO.File.Exists(_tmp.File));
 
         Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
-        Thread.Sleep(300);
+        Thread.Sleep(600);
         Assert.Equal(1, saved);
         Assert.False(service.IsDirty);
         Assert.True(System.IO.File.Exists(_tmp.File));

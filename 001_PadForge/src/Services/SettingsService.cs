@@ -195,7 +195,7 @@ public partial class SettingsService : IDisposable
             SettingsManager.SlotControllerTypes[i] = app.SlotControllerTypes != null && i < app.SlotControllerTypes.Length
                 ? (VirtualControllerType)app.SlotControllerTypes[i] : VirtualControllerType.Xbox;
             SettingsManager.SlotProfileIds[i] = app.SlotProfileIds != null && i < app.SlotProfileIds.Length
-                ? app.SlotProfileIds[i] : null;
+                && !string.IsNullOrEmpty(app.SlotProfileIds[i]) ? app.SlotProfileIds[i] : null;
             SettingsManager.SlotMappingSets[i] = data.SlotMappingSets != null && i < data.SlotMappingSets.Length
                 ? data.SlotMappingSets[i] : null!;
         }
