@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Xml.Serialization;
 using PadForge.Engine;
 using PadForge.Engine.Data;
@@ -44,12 +43,4 @@ public class MacroData
 
     [XmlArray("Actions"), XmlArrayItem("Action")]
     public ActionData[] Actions { get; set; } = System.Array.Empty<ActionData>();
-
-    /// <summary>A copy with copies of the actions.</summary>
-    public MacroData Clone()
-    {
-        var copy = (MacroData)MemberwiseClone();
-        copy.Actions = Actions?.Select(a => a?.Clone()!).ToArray() ?? System.Array.Empty<ActionData>();
-        return copy;
-    }
 }

@@ -58,7 +58,4 @@ public class ActionData
     [XmlAttribute] public MacroRumbleHoldMode RumbleHoldMode { get; set; }
     [XmlAttribute] public int RumbleHoldMs { get; set; }
     [XmlAttribute] public int RumbleFadeMs { get; set; }
-
-    /// <summary>A copy of this action.</summary>
-    public ActionData Clone() => (ActionData)MemberwiseClone();
 }

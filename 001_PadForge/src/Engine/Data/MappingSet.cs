@@ -39,16 +39,6 @@ public class MappingSet
     [XmlAttribute] public string WorkshopGyroEngageDescriptor { get; set; } = "";
     [XmlAttribute] public bool WorkshopGyroEngageInvert { get; set; }
     [XmlAttribute] public bool WorkshopGyroEngageToggle { get; set; }
-
-    /// <summary>A copy sharing nothing with this set.</summary>
-    public MappingSet CloneDeep()
-    {
-        var copy = (MappingSet)MemberwiseClone();
-        copy.Rows = Rows?.ConvertAll(r => r?.Clone()!) ?? new();
-        copy.Menus = Menus?.ConvertAll(m => m?.Clone()!) ?? new();
-        copy.ShiftActivators = ShiftActivators?.ConvertAll(a => a?.Clone()!) ?? new();
-        return copy;
-    }
 }
 
 /// <summary>
