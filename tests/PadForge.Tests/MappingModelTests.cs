@@ -36,19 +36,19 @@ public sealed class MappingModelTests : IDisposable
     public void KeyboardMenu_KeepsOnlyBindingsThatDifferFromTheDefault()
     {
         var menu = new MenuDefinitionEntry { Kind = MenuKind.Keyboard };
-        var fallback = KeyboardMenuDefaults.DefaultInput(KeyboardLayout.Grid, KeyboardControlAction.Press);
+        var fallback = KeyboardMenuDefaults.DefaultInput(KeyboardLayout.Grid, KeyboardControlAction.Type);
         Assert.False(fallback.IsEmpty);
 
-        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Press, KeyboardInput.None);
-        Assert.True(KeyboardMenuDefaults.Effective(menu, KeyboardLayout.Grid, KeyboardControlAction.Press).IsEmpty);
+        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Type, KeyboardInput.None);
+        Assert.True(KeyboardMenuDefaults.Effective(menu, KeyboardLayout.Grid, KeyboardControlAction.Type).IsEmpty);
 
-        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Press, fallback);
+        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Type, fallback);
         Assert.Empty(menu.KeyboardBindings);
 
         var tuned = fallback;
         tuned.Threshold = 80;
-        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Press, tuned);
-        Assert.Equal(80, KeyboardMenuDefaults.Effective(menu, KeyboardLayout.Grid, KeyboardControlAction.Press).ThresholdPercent);
+        KeyboardMenuDefaults.Set(menu, KeyboardLayout.Grid, KeyboardControlAction.Type, tuned);
+        Assert.Equal(80, KeyboardMenuDefaults.Effective(menu, KeyboardLayout.Grid, KeyboardControlAction.Type).ThresholdPercent);
 
         KeyboardMenuDefaults.SetOpenInput(menu, new KeyboardInput("Button 2"));
         Assert.Equal("Button 2", KeyboardMenuDefaults.OpenInput(menu).Descriptor);

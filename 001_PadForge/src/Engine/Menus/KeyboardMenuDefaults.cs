@@ -13,53 +13,74 @@ public static class KeyboardMenuDefaults
     private static KeyboardInput Pad(string name, string and = "")
         => new("Gamepad " + name, "", and.Length > 0 ? "Gamepad " + and : "");
 
+    // The actions each layout's keyboard reads (see OskEngine), with their default inputs. Every
+    // layout also reads the common editing actions and MoveKeyboard; an action without a default
+    // starts unbound.
     private static readonly Dictionary<KeyboardLayout, (KeyboardControlAction Action, KeyboardInput Input)[]> s_layouts = new()
     {
-        // Each stick steers over one half of the keyboard and its trigger types there.
-        [KeyboardLayout.Split] = new[]
-        {
-            (KeyboardControlAction.TypeLeft, Pad("LeftStickX", "LeftTrigger")),
-            (KeyboardControlAction.TypeRight, Pad("RightStickX", "RightTrigger")),
-            (KeyboardControlAction.Backspace, Pad("ButtonX")),
-            (KeyboardControlAction.Space, Pad("ButtonY")),
-            (KeyboardControlAction.Shift, Pad("LeftShoulder")),
-            (KeyboardControlAction.ShiftLock, Pad("LeftStick")),
-            (KeyboardControlAction.Symbols, Pad("RightShoulder")),
-            (KeyboardControlAction.Enter, Pad("ButtonStart")),
-            (KeyboardControlAction.Close, Pad("ButtonB")),
-            (KeyboardControlAction.Move, Pad("DPadUp")),
-        },
-        // The stick picks a wheel sector and the face buttons type its four letters.
-        [KeyboardLayout.Wheel] = new[]
-        {
-            (KeyboardControlAction.WheelWest, Pad("ButtonX")),
-            (KeyboardControlAction.WheelNorth, Pad("ButtonY")),
-            (KeyboardControlAction.WheelEast, Pad("ButtonB")),
-            (KeyboardControlAction.WheelSouth, Pad("ButtonA")),
-            (KeyboardControlAction.Backspace, Pad("LeftShoulder")),
-            (KeyboardControlAction.Space, Pad("RightShoulder")),
-            (KeyboardControlAction.Capitals, Pad("LeftTrigger")),
-            (KeyboardControlAction.Numbers, Pad("RightTrigger")),
-            (KeyboardControlAction.Enter, Pad("ButtonStart")),
-            (KeyboardControlAction.Close, Pad("ButtonBack")),
-            (KeyboardControlAction.Move, Pad("RightStickX")),
-        },
-        // A pointer moves over a key grid and presses the key under it.
+        // A focus moves over one key board and the type button presses the key under it.
         [KeyboardLayout.Grid] = new[]
         {
-            (KeyboardControlAction.Move, Pad("LeftStickX")),
-            (KeyboardControlAction.Press, Pad("ButtonA")),
+            (KeyboardControlAction.Up, Pad("DPadUp")),
+            (KeyboardControlAction.Down, Pad("DPadDown")),
+            (KeyboardControlAction.Left, Pad("DPadLeft")),
+            (KeyboardControlAction.Right, Pad("DPadRight")),
+            (KeyboardControlAction.Type, Pad("ButtonA")),
+            (KeyboardControlAction.Shift, Pad("LeftStick")),
+            (KeyboardControlAction.TogglePage, Pad("RightStick")),
             (KeyboardControlAction.Backspace, Pad("ButtonX")),
             (KeyboardControlAction.Space, Pad("ButtonY")),
-            (KeyboardControlAction.Enter, Pad("ButtonStart")),
             (KeyboardControlAction.CursorLeft, Pad("LeftShoulder")),
             (KeyboardControlAction.CursorRight, Pad("RightShoulder")),
-            (KeyboardControlAction.Shift, Pad("LeftStick")),
-            (KeyboardControlAction.Symbols, Pad("RightStick")),
-            (KeyboardControlAction.SuggestionPrevious, Pad("DPadLeft")),
-            (KeyboardControlAction.SuggestionAccept, Pad("DPadUp")),
-            (KeyboardControlAction.SuggestionNext, Pad("DPadRight")),
-            (KeyboardControlAction.Close, Pad("ButtonB")),
+            (KeyboardControlAction.Enter, Pad("ButtonStart")),
+            (KeyboardControlAction.ExitAction, Pad("ButtonB")),
+            (KeyboardControlAction.Suggestion0, KeyboardInput.None),
+            (KeyboardControlAction.Suggestion1, KeyboardInput.None),
+            (KeyboardControlAction.Suggestion2, KeyboardInput.None),
+            (KeyboardControlAction.MoveKeyboard, Pad("ButtonBack")),
+        },
+        // Each stick steers over its half of the keyboard and that side's trigger types there.
+        [KeyboardLayout.Split] = new[]
+        {
+            (KeyboardControlAction.TypeLeft, Pad("LeftTrigger")),
+            (KeyboardControlAction.TypeRight, Pad("RightTrigger")),
+            (KeyboardControlAction.Shift, Pad("LeftShoulder")),
+            (KeyboardControlAction.Caps, Pad("LeftStick")),
+            (KeyboardControlAction.TogglePage, Pad("RightShoulder")),
+            (KeyboardControlAction.ArrowUp, Pad("DPadUp")),
+            (KeyboardControlAction.ArrowDown, Pad("DPadDown")),
+            (KeyboardControlAction.ArrowLeft, Pad("DPadLeft")),
+            (KeyboardControlAction.ArrowRight, Pad("DPadRight")),
+            (KeyboardControlAction.Backspace, Pad("ButtonX")),
+            (KeyboardControlAction.Space, Pad("ButtonY")),
+            (KeyboardControlAction.CursorLeft, KeyboardInput.None),
+            (KeyboardControlAction.CursorRight, KeyboardInput.None),
+            (KeyboardControlAction.Enter, Pad("ButtonStart")),
+            (KeyboardControlAction.ExitAction, Pad("ButtonB")),
+            (KeyboardControlAction.MoveKeyboard, Pad("ButtonBack")),
+        },
+        // The stick picks a petal, the held set buttons pick its characters, and the four face
+        // actions type them.
+        [KeyboardLayout.Wheel] = new[]
+        {
+            (KeyboardControlAction.Action0, Pad("ButtonX")),
+            (KeyboardControlAction.Action1, Pad("ButtonY")),
+            (KeyboardControlAction.Action2, Pad("ButtonB")),
+            (KeyboardControlAction.Action3, Pad("ButtonA")),
+            (KeyboardControlAction.MoveLeft, Pad("LeftTrigger")),
+            (KeyboardControlAction.MoveRight, Pad("RightTrigger")),
+            (KeyboardControlAction.MoveUp, Pad("DPadUp")),
+            (KeyboardControlAction.MoveDown, Pad("DPadDown")),
+            (KeyboardControlAction.Backspace, Pad("LeftShoulder")),
+            (KeyboardControlAction.Space, Pad("RightShoulder")),
+            (KeyboardControlAction.CursorLeft, Pad("DPadLeft")),
+            (KeyboardControlAction.CursorRight, Pad("DPadRight")),
+            (KeyboardControlAction.Enter, Pad("ButtonStart")),
+            (KeyboardControlAction.ExitAction, Pad("ButtonBack")),
+            (KeyboardControlAction.Suggestion0, KeyboardInput.None),
+            (KeyboardControlAction.Suggestion1, KeyboardInput.None),
+            (KeyboardControlAction.Suggestion2, KeyboardInput.None),
+            (KeyboardControlAction.MoveKeyboard, Pad("RightStick")),
         },
     };
 
@@ -106,7 +127,7 @@ public static class KeyboardMenuDefaults
 
     /// <summary>Whether the action is recorded as a stick position rather than a press.</summary>
     public static bool IsPointerAxis(KeyboardControlAction action)
-        => action is KeyboardControlAction.Move or KeyboardControlAction.MoveKeyboard;
+        => action is KeyboardControlAction.Move;
 
     /// <summary>
     /// Whether the action steers: a stick picks where and its "And" input presses, so the main
