@@ -102,4 +102,22 @@ public sealed class MappingModelTests : IDisposable
         Assert.Equal("Flying", SettingsManager.UniqueProfileName("Flying"));
         Assert.Equal("Profile", SettingsManager.UniqueProfileName("  "));
     }
+
+    [Fact]
+    public void ProfileTopology_CountsCreatedSlotsByGroup()
+    {
+        var item = new PadForge.ViewModels.ProfileListItem();
+        var created = new[] { true, true, false, true, true, true };
+        var types = new[] { 1, (int)VirtualControllerType.DualSense, 6, 99, (int)VirtualControllerType.Xbox360, 1 };
+
+        SettingsService.UpdateTopologyCounts(item, created, types);
+
+        Assert.Equal((1, 3, 1, 0), (item.XboxCount, item.PlayStationCount, item.ExtendedCount, item.VrCount));
+        Assert.False(item.HasNoSlots);
+        Assert.Equal("1 Xbox, 3 PlayStation, 1 Extended", item.TopologyLabel);
+
+        SettingsService.UpdateTopologyCounts(item, new bool[16], null);
+        Assert.True(item.HasNoSlots);
+        Assert.Equal("", item.TopologyLabel);
+    }
 }

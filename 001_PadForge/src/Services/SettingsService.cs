@@ -10,6 +10,8 @@ using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
+using PadForge.ViewModels;
 
 namespace PadForge.Services;
 
@@ -401,6 +403,46 @@ public partial class SettingsService : IDisposable
             if (row.Sources.Count == 0 && !row.NoInherit) set.Rows.RemoveAt(i);
         }
         return removed;
+    }
+
+    /// <summary>
+    /// Sets a profile item's per-type slot counts from a profile's created slots and their types,
+    /// then its topology label ("2 Xbox, 1 PlayStation"; empty without slots). A DualSense slot
+    /// counts as PlayStation; a type number that names no type counts as Xbox.
+    /// </summary>
+    public static void UpdateTopologyCounts(ProfileListItem item, bool[]? created, int[]? types)
+    {
+        var counts = VirtualControllerGroups.InOrder.ToDictionary(t => t, _ => 0);
+        for (int i = 0; created != null && i < created.Length; i++)
+        {
+            if (!created[i]) continue;
+            var type = types != null && i < types.Length && Enum.IsDefined(typeof(VirtualControllerType), types[i])
+                ? (VirtualControllerType)types[i] : VirtualControllerType.Xbox;
+            if (type == VirtualControllerType.DualSense) type = VirtualControllerType.PlayStation;
+            counts[type]++;
+        }
+        item.XboxCount = counts[VirtualControllerType.Xbox];
+        item.PlayStationCount = counts[VirtualControllerType.PlayStation];
+        item.NintendoCount = counts[VirtualControllerType.Nintendo];
+        item.ExtendedCount = counts[VirtualControllerType.Extended];
+        item.KbmCount = counts[VirtualControllerType.KeyboardMouse];
+        item.MidiCount = counts[VirtualControllerType.MIDI];
+        item.VrCount = counts[VirtualControllerType.VR];
+
+        var s = Strings.Instance;
+        string Name(VirtualControllerType t) => t switch
+        {
+            VirtualControllerType.Xbox => s.ControllerType_Xbox,
+            VirtualControllerType.PlayStation => s.ControllerType_PlayStation,
+            VirtualControllerType.Nintendo => s.ControllerType_Nintendo,
+            VirtualControllerType.Extended => s.ControllerType_Extended,
+            VirtualControllerType.KeyboardMouse => s.ControllerType_KeyboardMouse,
+            VirtualControllerType.MIDI => s.ControllerType_MIDI,
+            _ => s.ControllerType_VR,
+        };
+        item.TopologyLabel = string.Join(", ", VirtualControllerGroups.InOrder
+            .Where(t => counts[t] > 0)
+            .Select(t => string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} {1}", counts[t], Name(t))));
     }
 
     /// <summary>The clipboard payload of copied macros.</summary>
