@@ -76,6 +76,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         reader.Dispose();
 
         Assert.Equal(SettingsLoadOutcome.Loaded, reader.LastLoadOutcome);
+        Assert.Null(reader.LastMessage);
         var device = Assert.Single(SettingsManager.UserDevices.Items);
         Assert.Equal(("Left pad", (ushort)0x0CE6, 21), (device.InstanceName, device.ProdId, device.CapType));
         Assert.False(device.IsOnline);
@@ -193,12 +194,12 @@ public sealed class SettingsRoundTripTests : IDisposable
         SettingsManager.SlotCreated[3] = true;
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
 
         service.Initialize();
 
         Assert.Equal(SettingsLoadOutcome.Missing, service.LastLoadOutcome);
-        Assert.Null(problem);
+        Assert.Contains(_tmp.File, problem);
         Assert.False(SettingsManager.SlotCreated[3]);
         Assert.All(SettingsManager.SlotEnabled, Assert.True);
         Assert.Empty(SettingsManager.UserDevices.Items);
@@ -217,7 +218,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         SettingsManager.SlotCreated[0] = true;
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
 
         service.Initialize();
 
@@ -234,7 +235,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         Directory.CreateDirectory(_tmp.File);
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
         service.MarkDirty();
 
         service.Save();

@@ -88,14 +88,17 @@ public partial class SettingsService : IDisposable
     /// <summary>How the last load went.</summary>
     public SettingsLoadOutcome LastLoadOutcome { get; private set; }
 
-    /// <summary>What went wrong in the last load or save, for the status line; null when nothing did.</summary>
+    /// <summary>
+    /// What the user should know about the last load or save, for the status line: the defaults
+    /// in use because the file was missing or unreadable, or a failed save; null when all went well.
+    /// </summary>
     public string? LastMessage { get; private set; }
 
     /// <summary>Raised after an auto-save wrote the file.</summary>
     public event EventHandler? AutoSaved;
 
-    /// <summary>Raised with a message for the user when a load falls back to the defaults or a save fails.</summary>
-    public event EventHandler<string>? Problem;
+    /// <summary>Raised with <see cref="LastMessage"/> when a load falls back to the defaults or a save fails.</summary>
+    public event EventHandler<string>? Message;
 
     // ----- Load -----
 
@@ -113,6 +116,7 @@ public partial class SettingsService : IDisposable
         if (!File.Exists(SettingsFilePath))
         {
             LastLoadOutcome = SettingsLoadOutcome.Missing;
+            Report($"No settings file was found at {SettingsFilePath}; the default settings are in use.");
         }
         else
         {
@@ -356,7 +360,7 @@ public partial class SettingsService : IDisposable
     private void Report(string message)
     {
         LastMessage = message;
-        Problem?.Invoke(this, message);
+        Message?.Invoke(this, message);
     }
 
     // ----- View-model seams -----
