@@ -282,4 +282,26 @@ public sealed class SettingsRoundTripTests : IDisposable
         Assert.Empty(data.Profiles);
         Assert.DoesNotContain(true, data.AppSettings.SlotCreated!);
     }
+
+    [Fact]
+    public void SettingsFile_IsBesideTheProgramUnlessTheVariableNamesAnother()
+    {
+        var before = Environment.GetEnvironmentVariable(SettingsService.SettingsFileVariable);
+        try
+        {
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, null);
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PadForge.xml"),
+                new SettingsService().SettingsFilePath);
+
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, _tmp.File);
+            var service = new SettingsService();
+            Assert.Equal(_tmp.File, service.SettingsFilePath);
+            service.Save();
+            Assert.True(System.IO.File.Exists(_tmp.File));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, before);
+        }
+    }
 }
