@@ -1,3 +1,5 @@
+using PadForge.Engine.Data;
+
 namespace PadForge.Engine.Common.Mapping;
 
 /// <summary>
@@ -29,6 +31,12 @@ public static class SourceCoercion
     public static bool IsPrefixExemptDescriptor(string? descriptor)
         => string.IsNullOrEmpty(descriptor)
            || StripLegacyPrefix(descriptor, out _, out _).Length != descriptor.Length;
+
+    /// <summary>
+    /// True when the source's invert flag is spent on its read: a half-axis read uses Invert to
+    /// pick the lower half, so the row's output direction has to go through InvertOutput.
+    /// </summary>
+    public static bool InvertConsumedByHalfAxisRead(MappingSource? source) => source is { HalfAxis: true };
 
     private static bool IsFlag(string text, int at, char flag)
         => at + 1 < text.Length && text[at] == flag && char.IsUpper(text[at + 1]);
