@@ -16,7 +16,7 @@ public class UserSetting
     /// <summary>Checksum of the pad setting this device uses.</summary>
     [XmlAttribute] public Guid PadSettingChecksum { get; set; }
 
-    [XmlIgnore] private PadSetting? _padSetting;
+    private PadSetting? _padSetting;
 
     /// <summary>The pad setting this device uses; null until one is set or loaded.</summary>
     public PadSetting? GetPadSetting() => _padSetting;
