@@ -10,6 +10,8 @@ using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
+using PadForge.ViewModels;
 
 namespace PadForge.Services;
 
@@ -86,14 +88,17 @@ public partial class SettingsService : IDisposable
     /// <summary>How the last load went.</summary>
     public SettingsLoadOutcome LastLoadOutcome { get; private set; }
 
-    /// <summary>What went wrong in the last load or save, for the status line; null when nothing did.</summary>
+    /// <summary>
+    /// What the user should know about the last load or save, for the status line: the defaults
+    /// in use because the file was missing or unreadable, or a failed save; null when all went well.
+    /// </summary>
     public string? LastMessage { get; private set; }
 
     /// <summary>Raised after an auto-save wrote the file.</summary>
     public event EventHandler? AutoSaved;
 
-    /// <summary>Raised with a message for the user when a load falls back to the defaults or a save fails.</summary>
-    public event EventHandler<string>? Problem;
+    /// <summary>Raised with <see cref="LastMessage"/> when a load falls back to the defaults or a save fails.</summary>
+    public event EventHandler<string>? Message;
 
     // ----- Load -----
 
@@ -111,6 +116,7 @@ public partial class SettingsService : IDisposable
         if (!File.Exists(SettingsFilePath))
         {
             LastLoadOutcome = SettingsLoadOutcome.Missing;
+            Report($"No settings file was found at {SettingsFilePath}; the default settings are in use.");
         }
         else
         {
@@ -195,7 +201,7 @@ public partial class SettingsService : IDisposable
             SettingsManager.SlotControllerTypes[i] = app.SlotControllerTypes != null && i < app.SlotControllerTypes.Length
                 ? (VirtualControllerType)app.SlotControllerTypes[i] : VirtualControllerType.Xbox;
             SettingsManager.SlotProfileIds[i] = app.SlotProfileIds != null && i < app.SlotProfileIds.Length
-                ? app.SlotProfileIds[i] : null;
+                && !string.IsNullOrEmpty(app.SlotProfileIds[i]) ? app.SlotProfileIds[i] : null;
             SettingsManager.SlotMappingSets[i] = data.SlotMappingSets != null && i < data.SlotMappingSets.Length
                 ? data.SlotMappingSets[i] : null!;
         }
@@ -354,7 +360,7 @@ public partial class SettingsService : IDisposable
     private void Report(string message)
     {
         LastMessage = message;
-        Problem?.Invoke(this, message);
+        Message?.Invoke(this, message);
     }
 
     // ----- View-model seams -----
@@ -401,6 +407,46 @@ public partial class SettingsService : IDisposable
             if (row.Sources.Count == 0 && !row.NoInherit) set.Rows.RemoveAt(i);
         }
         return removed;
+    }
+
+    /// <summary>
+    /// Sets a profile item's per-type slot counts from a profile's created slots and their types,
+    /// then its topology label ("2 Xbox, 1 PlayStation"; empty without slots). A DualSense slot
+    /// counts as PlayStation; a type number that names no type counts as Xbox.
+    /// </summary>
+    public static void UpdateTopologyCounts(ProfileListItem item, bool[]? created, int[]? types)
+    {
+        var counts = VirtualControllerGroups.InOrder.ToDictionary(t => t, _ => 0);
+        for (int i = 0; created != null && i < created.Length; i++)
+        {
+            if (!created[i]) continue;
+            var type = types != null && i < types.Length && Enum.IsDefined(typeof(VirtualControllerType), types[i])
+                ? (VirtualControllerType)types[i] : VirtualControllerType.Xbox;
+            if (type == VirtualControllerType.DualSense) type = VirtualControllerType.PlayStation;
+            counts[type]++;
+        }
+        item.XboxCount = counts[VirtualControllerType.Xbox];
+        item.PlayStationCount = counts[VirtualControllerType.PlayStation];
+        item.NintendoCount = counts[VirtualControllerType.Nintendo];
+        item.ExtendedCount = counts[VirtualControllerType.Extended];
+        item.KbmCount = counts[VirtualControllerType.KeyboardMouse];
+        item.MidiCount = counts[VirtualControllerType.MIDI];
+        item.VrCount = counts[VirtualControllerType.VR];
+
+        var s = Strings.Instance;
+        string Name(VirtualControllerType t) => t switch
+        {
+            VirtualControllerType.Xbox => s.ControllerType_Xbox,
+            VirtualControllerType.PlayStation => s.ControllerType_PlayStation,
+            VirtualControllerType.Nintendo => s.ControllerType_Nintendo,
+            VirtualControllerType.Extended => s.ControllerType_Extended,
+            VirtualControllerType.KeyboardMouse => s.ControllerType_KeyboardMouse,
+            VirtualControllerType.MIDI => s.ControllerType_MIDI,
+            _ => s.ControllerType_VR,
+        };
+        item.TopologyLabel = string.Join(", ", VirtualControllerGroups.InOrder
+            .Where(t => counts[t] > 0)
+            .Select(t => string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} {1}", counts[t], Name(t))));
     }
 
     /// <summary>The clipboard payload of copied macros.</summary>
