@@ -1,0 +1,128 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using PadForge.Resources.Strings;
+
+namespace PadForge.ViewModels;
+
+/// <summary>
+/// View model of the Dashboard page: the engine's state, the active slots, and the settings of
+/// the services the dashboard switches on (motion server, game telemetry, overlays, web
+/// controller, head tracking, remote link, Twitch chat).
+/// </summary>
+public partial class DashboardViewModel : ViewModelBase
+{
+    public DashboardViewModel()
+    {
+        Title = Strings.Instance.Dashboard_Title;
+    }
+
+    protected override void OnCultureChanged() => Title = Strings.Instance.Dashboard_Title;
+
+    // ----- Engine and slots -----
+
+    /// <summary>The engine state as a key the page's styles pick on, e.g. "Running" or "Stopping".</summary>
+    [ObservableProperty] private string _engineStateKey = string.Empty;
+
+    /// <summary>The engine state as text.</summary>
+    [ObservableProperty] private string _engineStatus = string.Empty;
+
+    /// <summary>The created slots, in their groups' order.</summary>
+    public ObservableCollection<int> ActiveSlots { get; } = new();
+
+    /// <summary>Whether a slot is still free to add a controller to.</summary>
+    [ObservableProperty] private bool _canAddController;
+
+    /// <summary>The slot whose pad page is shown, or -1.</summary>
+    [ObservableProperty] private int _selectedPadIndex = -1;
+
+    [ObservableProperty] private bool _isHidHideInstalled;
+    [ObservableProperty] private bool _isMidiAvailable;
+    [ObservableProperty] private bool _isSteamVrInstalled;
+
+    /// <summary>Takes the created slots, in order, and whether a slot is still free.</summary>
+    public void RefreshActiveSlots(IEnumerable<int> active, bool anySlotFree)
+    {
+        ActiveSlots.Clear();
+        foreach (int padIndex in active)
+            ActiveSlots.Add(padIndex);
+        CanAddController = anySlotFree;
+    }
+
+    /// <summary>Marks the slot whose pad page is shown; -1 for none.</summary>
+    public void SetSelectedPad(int padIndex) => SelectedPadIndex = padIndex;
+
+    // ----- Services (all saved) -----
+
+    [ObservableProperty] private bool _autoReconnect;
+
+    [ObservableProperty] private bool _enableDsuMotionServer;
+    [ObservableProperty] private int _dsuMotionServerPort = 26760;
+
+    [ObservableProperty] private bool _enableGameModServer;
+    [ObservableProperty] private int _gameModServerPort;
+    [ObservableProperty] private bool _gameModDsxStandIn;
+
+    [ObservableProperty] private bool _enableGameTelemetry;
+    [ObservableProperty] private string _gameTelemetryFormat = string.Empty;
+    [ObservableProperty] private string _gameTelemetryCustomFormat = string.Empty;
+    [ObservableProperty] private int _gameTelemetryPort;
+    [ObservableProperty] private int _gameTelemetryForwardPort;
+    [ObservableProperty] private bool _gameTelemetryFullSpeed;
+
+    [ObservableProperty] private bool _enableMenuOverlay;
+    [ObservableProperty] private bool _enableProfileOverlay;
+    [ObservableProperty] private bool _enableShiftLayerFlyout;
+
+    [ObservableProperty] private bool _enableTouchpadOverlay;
+    [ObservableProperty] private int _touchpadOverlayMonitor;
+    private double _touchpadOverlayLeft;
+    private double _touchpadOverlayTop;
+    private double _touchpadOverlayWidth;
+    private double _touchpadOverlayHeight;
+    private double _touchpadOverlayOpacity = 1;
+
+    public double TouchpadOverlayLeft { get => _touchpadOverlayLeft; set => SetProperty(ref _touchpadOverlayLeft, value); }
+    public double TouchpadOverlayTop { get => _touchpadOverlayTop; set => SetProperty(ref _touchpadOverlayTop, value); }
+    public double TouchpadOverlayWidth { get => _touchpadOverlayWidth; set => SetProperty(ref _touchpadOverlayWidth, value); }
+    public double TouchpadOverlayHeight { get => _touchpadOverlayHeight; set => SetProperty(ref _touchpadOverlayHeight, value); }
+    public double TouchpadOverlayOpacity { get => _touchpadOverlayOpacity; set => SetProperty(ref _touchpadOverlayOpacity, Math.Clamp(value, 0d, 1d)); }
+
+    [ObservableProperty] private bool _enableWebController;
+    [ObservableProperty] private int _webControllerPort;
+    [ObservableProperty] private string _webControllerAccessCode = string.Empty;
+    [ObservableProperty] private bool _enableWebControllerPlainHttp;
+    [ObservableProperty] private int _webControllerPlainHttpPort;
+    [ObservableProperty] private bool _webControllerPlainHttpLocalOnly = true;
+
+    [ObservableProperty] private bool _enableRemoteLink;
+    [ObservableProperty] private int _remoteLinkPort;
+
+    [ObservableProperty] private bool _enableTwitchChat;
+    [ObservableProperty] private string _twitchChatChannel = string.Empty;
+    [ObservableProperty] private int _twitchChatClaimApprovalIndex;
+
+    // ----- Head tracking -----
+
+    [ObservableProperty] private bool _headTrackingEnabled;
+    [ObservableProperty] private bool _headTrackingFreeTrack;
+    [ObservableProperty] private bool _headTrackingOpenXr;
+    [ObservableProperty] private string _selectedOpenXrRuntime = string.Empty;
+    [ObservableProperty] private int _headTrackingUdpPort;
+    private double _headTrackingRangeYaw;
+    private double _headTrackingRangePitch;
+    private double _headTrackingRangeRoll;
+    private double _headTrackingRangeX;
+    private double _headTrackingRangeY;
+    private double _headTrackingRangeZ;
+    private double _headTrackingRotationRange;
+    private double _headTrackingTranslationRange;
+
+    public double HeadTrackingRangeYaw { get => _headTrackingRangeYaw; set => SetProperty(ref _headTrackingRangeYaw, value); }
+    public double HeadTrackingRangePitch { get => _headTrackingRangePitch; set => SetProperty(ref _headTrackingRangePitch, value); }
+    public double HeadTrackingRangeRoll { get => _headTrackingRangeRoll; set => SetProperty(ref _headTrackingRangeRoll, value); }
+    public double HeadTrackingRangeX { get => _headTrackingRangeX; set => SetProperty(ref _headTrackingRangeX, value); }
+    public double HeadTrackingRangeY { get => _headTrackingRangeY; set => SetProperty(ref _headTrackingRangeY, value); }
+    public double HeadTrackingRangeZ { get => _headTrackingRangeZ; set => SetProperty(ref _headTrackingRangeZ, value); }
+    public double HeadTrackingRotationRange { get => _headTrackingRotationRange; set => SetProperty(ref _headTrackingRotationRange, value); }
+    public double HeadTrackingTranslationRange { get => _headTrackingTranslationRange; set => SetProperty(ref _headTrackingTranslationRange, value); }
+}

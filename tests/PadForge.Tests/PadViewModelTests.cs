@@ -1,0 +1,101 @@
+using PadForge.Common.Input;
+using PadForge.Engine.Data;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class PadViewModelTests : IDisposable
+{
+    private readonly SettingsTestFolder _tmp = new();
+    public void Dispose() => _tmp.Dispose();
+
+    private static readonly Guid First = Guid.Parse("aaaaaaaa-0000-0000-0000-000000000001");
+    private static readonly Guid Second = Guid.Parse("aaaaaaaa-0000-0000-0000-000000000002");
+
+    private static PadSetting Assign(Guid device, int slot, PadSetting ps)
+    {
+        var us = new UserSetting { InstanceGuid = device, MapTo = slot };
+        us.SetPadSetting(ps);
+        lock (SettingsManager.UserSettings.SyncRoot) SettingsManager.UserSettings.Items.Add(us);
+        return ps;
+    }
+
+    [Fact]
+    public void SlotEdits_ReachTheSelectedDevicesPadSettingAndLoadBack()
+    {
+        var first = Assign(First, 2, new PadSetting { LeftDeadZoneX = "10", ForceOverall = "80" });
+        var second = Assign(Second, 2, new PadSetting { LeftDeadZoneX = "30" });
+        var pad = new PadViewModel(2);
+
+        pad.SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = First };
+        Assert.Equal("10", pad.LeftDeadZoneX);
+        Assert.Equal("80", pad.ForceOverallGain);
+
+        pad.LeftDeadZoneX = "25";
+        pad.ForceOverallGain = "60";
+        Assert.Equal("25", first.LeftDeadZoneX);
+        Assert.Equal("60", first.ForceOverall);
+
+        // Another device shows its own values, and loading them writes nothing into either setting.
+        pad.SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = Second };
+        Assert.Equal("30", pad.LeftDeadZoneX);
+        Assert.Null(pad.ForceOverallGain);
+        Assert.Equal("25", first.LeftDeadZoneX);
+        Assert.Null(second.ForceOverall);
+
+        pad.SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = First };
+        Assert.Equal("25", pad.LeftDeadZoneX);
+    }
+
+    [Fact]
+    public void EditsWithoutASelectedDevice_StayInThePageOnly()
+    {
+        var ps = Assign(First, 1, new PadSetting { LeftDeadZoneX = "10" });
+        var pad = new PadViewModel(0);
+
+        // The device is mapped to slot 1, not to this slot 0.
+        pad.SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = First };
+        Assert.Null(pad.CurrentPadSetting);
+        pad.LeftDeadZoneX = "50";
+
+        Assert.Equal("10", ps.LeftDeadZoneX);
+    }
+
+    [Fact]
+    public void MouseGestures_AreKeptPerLayerInThePadSetting()
+    {
+        var ps = Assign(First, 0, new PadSetting());
+        var pad = new PadViewModel(0) { SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = First } };
+
+        pad.MouseGesturesEnabled = true;
+        pad.MouseGestureCooldownMs = 250;
+        pad.SyncMouseGestureSettingsToActiveDevice();
+
+        pad.ActiveLayerMask = "Shift1";
+        Assert.False(pad.MouseGesturesEnabled);
+        pad.MouseGestureButtons = "Right";
+        pad.SyncMouseGestureSettingsToActiveDevice();
+
+        pad.ActiveLayerMask = "";
+        Assert.True(pad.MouseGesturesEnabled);
+        Assert.Equal(250, pad.MouseGestureCooldownMs);
+        Assert.Equal(2, ps.MouseGestureSettings!.Length);
+        Assert.Equal("Right", ps.MouseGestureSettings.Single(l => l.LayerMask == "Shift1").Settings.Buttons);
+    }
+
+    [Fact]
+    public void MapAll_WalksEveryTargetAndEndsAfterTheLast()
+    {
+        var pad = new PadViewModel(0) { MapAllCount = 3 };
+        pad.MapAllCommand.Execute(null);
+
+        pad.OnMapAllItemCompleted();
+        pad.OnMapAllItemCompleted();
+        Assert.True(pad.IsMapAllActive);
+        Assert.Equal(2, pad.MapAllCurrentIndex);
+
+        pad.OnMapAllItemCompleted();
+        Assert.False(pad.IsMapAllActive);
+    }
+}

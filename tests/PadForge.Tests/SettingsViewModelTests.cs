@@ -1,0 +1,126 @@
+using System.Reflection;
+using CommunityToolkit.Mvvm.Input;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class SettingsViewModelTests : IDisposable
+{
+    private readonly SettingsTestFolder _tmp = new();
+    public void Dispose() => _tmp.Dispose();
+
+    private SettingsService NewService(MainViewModel vm) =>
+        new(vm, _tmp.File) { AutoSaveDelay = TimeSpan.FromMilliseconds(30) };
+
+    [Fact]
+    public void SettingChange_MarksDirtyAndAutoSavesIntoTheFile()
+    {
+        var vm = new MainViewModel();
+        using var service = NewService(vm);
+        service.Initialize();
+        // As the main window does for the names on its auto-save list.
+        vm.Settings.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName is nameof(SettingsViewModel.AutoStartEngine) or nameof(SettingsViewModel.PollingRateMs))
+                service.MarkDirty();
+        };
+        using var saved = new ManualResetEventSlim();
+        service.AutoSaved += (_, _) => saved.Set();
+
+        vm.Settings.AutoStartEngine = true;
+        vm.Settings.PollingRateMs = 4;
+
+        Assert.True(service.IsDirty);
+        Assert.True(saved.Wait(TimeSpan.FromSeconds(5)));
+        Assert.False(service.IsDirty);
+
+        var reloaded = new MainViewModel();
+        using var again = NewService(reloaded);
+        again.Initialize();
+        Assert.True(reloaded.Settings.AutoStartEngine);
+        Assert.Equal(4, reloaded.Settings.PollingRateMs);
+    }
+
+    [Fact]
+    public void SaveAndLoad_CarryWindowBoundsWhitelistAndHostsAndMarkAnUnplacedWindow()
+    {
+        var vm = new MainViewModel();
+        using (var service = NewService(vm))
+        {
+            service.Initialize();
+            // A file without a window position reads as the window's "never placed" value.
+            Assert.Equal(SettingsViewModel.UnsetWindowBound, vm.Settings.MainWindowLeft);
+            Assert.Equal(SettingsViewModel.UnsetWindowBound, vm.Settings.MainWindowTop);
+
+            vm.Settings.MainWindowLeft = 120;
+            vm.Settings.MainWindowTop = 80;
+            vm.Settings.MainWindowWidth = 1280;
+            vm.Settings.HidHideWhitelistPaths.Add(@"C:\Games\game.exe");
+            vm.Settings.AddDjiRemoteHostCommand.Execute(" 127.0.0.1 ");
+            vm.Settings.AddDjiRemoteHostCommand.Execute("not a host");
+            service.Save();
+        }
+
+        var reloaded = new MainViewModel();
+        using var again = NewService(reloaded);
+        again.Initialize();
+        Assert.Equal(120, reloaded.Settings.MainWindowLeft);
+        Assert.Equal(80, reloaded.Settings.MainWindowTop);
+        Assert.Equal(1280, reloaded.Settings.MainWindowWidth);
+        Assert.Equal(new[] { @"C:\Games\game.exe" }, reloaded.Settings.HidHideWhitelistPaths);
+        Assert.Equal(new[] { "127.0.0.1:40007" }, reloaded.Settings.DjiRemoteHosts);
+    }
+
+    [Theory]
+    [InlineData(double.NaN)]
+    [InlineData(double.PositiveInfinity)]
+    [InlineData(double.NegativeInfinity)]
+    public void NonFiniteDouble_IsRefusedAndRaisesNoChange(double bad)
+    {
+        var settings = new SettingsViewModel { MainWindowWidth = 900 };
+        var raised = new List<string?>();
+        settings.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        settings.MainWindowWidth = bad;
+
+        Assert.Equal(900, settings.MainWindowWidth);
+        Assert.Empty(raised);
+    }
+
+    [Fact]
+    public void EveryRequestedEvent_IsRaisedByItsCommand()
+    {
+        var settings = new SettingsViewModel();
+        var events = typeof(SettingsViewModel).GetEvents().Where(e => e.Name.EndsWith("Requested")).ToList();
+        Assert.NotEmpty(events);
+        foreach (var ev in events)
+        {
+            string name = ev.Name[..^"Requested".Length];
+            var command = (IRelayCommand?)typeof(SettingsViewModel).GetProperty(name + "Command")?.GetValue(settings);
+            Assert.True(command != null, $"{ev.Name} has no {name}Command");
+
+            int count = 0;
+            EventHandler handler = (_, _) => count++;
+            ev.AddEventHandler(settings, handler);
+            command!.Execute(null);
+            ev.RemoveEventHandler(settings, handler);
+            Assert.True(count == 1, $"{name}Command did not raise {ev.Name}");
+        }
+    }
+
+    [Fact]
+    public void ThemeChoice_RaisesThemeChangedWithTheIndexOnlyWhenItChanges()
+    {
+        var settings = new SettingsViewModel();
+        var seen = new List<int>();
+        settings.ThemeChanged += (_, index) => seen.Add(index);
+
+        settings.SelectedThemeIndex = 2;
+        settings.SelectedThemeIndex = 2;
+        settings.SelectedThemeIndex = 0;
+
+        Assert.Equal(new[] { 2, 0 }, seen);
+    }
+}
