@@ -98,4 +98,75 @@ public sealed class PadViewModelTests : IDisposable
         pad.OnMapAllItemCompleted();
         Assert.False(pad.IsMapAllActive);
     }
+
+    [Fact]
+    public void LayerTabs_FollowTheShiftActivatorsAndDropAVanishedActiveLayer()
+    {
+        var pad = new PadViewModel(0);
+        pad.RebuildLayerTabs(new[]
+        {
+            new ShiftActivator { LayerMask = "Shift1", LayerName = "Aim" },
+            new ShiftActivator { LayerMask = "Shift1" },
+            new ShiftActivator { LayerMask = "Shift2" },
+        });
+        Assert.Equal(new[] { "Base", "Shift1", "Shift2" }, pad.LayerTabs.Select(t => t.LayerMask));
+        Assert.Equal("Aim", pad.LayerTabs[1].LayerName);
+
+        pad.ActiveLayerMask = "Shift2";
+        Assert.True(pad.LayerTabs[2].IsActive);
+        Assert.False(pad.LayerTabs[0].IsActive);
+
+        pad.RebuildLayerTabs(new[] { new ShiftActivator { LayerMask = "Shift1" } });
+        Assert.Equal("", pad.ActiveLayerMask);
+        Assert.True(pad.LayerTabs[0].IsActive);
+    }
+
+    [Fact]
+    public void SocdEdits_ReachTheSlotsKeyboardConfigAndLoadBack()
+    {
+        int dirty = 0;
+        var pad = new PadViewModel(3) { ConfigItemDirtyCallback = () => dirty++ };
+        pad.ReloadSocd();
+        Assert.Equal(0, dirty);
+
+        pad.SocdMode = "Neutral";
+        var config = Assert.Single(SettingsManager.Settings.KbmSlotConfigs!);
+        Assert.Equal(3, config.SlotIndex);
+        Assert.Equal("Neutral", config.SocdMode);
+        Assert.Equal(1, dirty);
+
+        config.SocdPairs = "65:68";
+        pad.ReloadSocd();
+        Assert.Equal("65:68", pad.SocdPairs);
+        Assert.Equal(1, dirty);
+    }
+
+    [Fact]
+    public void RecordedNegativeDirection_BecomesAnInvertedExtraSourceOfThePrimaryDevice()
+    {
+        var item = new MappingItem("LeftThumbAxisX", "Left Stick X", "LeftThumbAxisXNeg");
+        int changes = 0;
+        item.AllSourcesChanged += (_, _) => changes++;
+
+        item.LoadDescriptor("IHAxis 0");
+        Assert.Equal("Axis 0", item.SourceDescriptor);
+        Assert.True(item.IsInverted);
+        Assert.True(item.IsHalfAxis);
+
+        item.PrimarySourceDeviceGuid = First.ToString();
+        item.MappingDeadZone = 0.1;
+        item.NegSourceDescriptor = "Button 4";
+        item.PromoteNegDescriptorToExtraSource();
+
+        var extra = Assert.Single(item.ExtraSources);
+        Assert.Same(extra, item.AdditionalSources[0]);
+        Assert.Equal("Button 4", extra.Descriptor);
+        Assert.Equal(First.ToString(), extra.DeviceGuid);
+        Assert.True(extra.Invert);
+        Assert.Equal(0.1, extra.DeadZone);
+        Assert.Equal("", item.NegSourceDescriptor);
+
+        extra.Sensitivity = 2;
+        Assert.Equal(1, changes);
+    }
 }

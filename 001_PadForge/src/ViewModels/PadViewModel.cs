@@ -88,6 +88,7 @@ public partial class PadViewModel : ViewModelBase
 
     partial void OnActiveLayerMaskChanged(string value)
     {
+        MarkActiveLayerTab();
         _loadingPadSetting = true;
         try { LoadMouseGestureValues(CurrentPadSetting); }
         finally { _loadingPadSetting = false; }
