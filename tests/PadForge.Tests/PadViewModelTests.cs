@@ -85,18 +85,45 @@ public sealed class PadViewModelTests : IDisposable
     }
 
     [Fact]
-    public void MapAll_WalksEveryTargetAndEndsAfterTheLast()
+    public void MapAll_AsksForEveryMappingRowInTurnAndEndsAfterTheLast()
     {
-        var pad = new PadViewModel(0) { MapAllCount = 3 };
+        var pad = new PadViewModel(0);
         pad.MapAllCommand.Execute(null);
+        Assert.False(pad.IsMapAllActive);
 
+        foreach (var target in new[] { "ButtonA", "ButtonB", "LeftTrigger" })
+            pad.Mappings.Add(new MappingItem(target, target));
+        var asked = new List<string>();
+        pad.MapAllRecordRequested += (_, m) => asked.Add(m.TargetSettingName);
+
+        pad.MapAllCommand.Execute(null);
+        Assert.Equal("ButtonA", pad.CurrentRecordingTarget);
         pad.OnMapAllItemCompleted();
         pad.OnMapAllItemCompleted();
         Assert.True(pad.IsMapAllActive);
-        Assert.Equal(2, pad.MapAllCurrentIndex);
+        Assert.Contains("(3 of 3)", pad.MapAllPromptText);
 
         pad.OnMapAllItemCompleted();
+        Assert.Equal(new[] { "ButtonA", "ButtonB", "LeftTrigger" }, asked);
         Assert.False(pad.IsMapAllActive);
+        Assert.Null(pad.CurrentRecordingTarget);
+        Assert.Equal("", pad.MapAllPromptText);
+    }
+
+    [Fact]
+    public void AcceptedAssignOffer_IsRaisedOnceWithTheOfferedDevice()
+    {
+        var pad = new PadViewModel(0);
+        var accepted = new List<Guid>();
+        pad.AssignOfferAccepted += (_, g) => accepted.Add(g);
+
+        pad.AcceptAssignOfferCommand.Execute(null);
+        pad.AssignOfferDeviceGuid = First;
+        pad.AcceptAssignOfferCommand.Execute(null);
+        pad.AcceptAssignOfferCommand.Execute(null);
+
+        Assert.Equal(new[] { First }, accepted);
+        Assert.Null(pad.AssignOfferDeviceGuid);
     }
 
     [Fact]

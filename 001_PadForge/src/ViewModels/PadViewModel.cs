@@ -5,6 +5,7 @@ using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Engine.Mouse;
+using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
 
@@ -178,31 +179,49 @@ public partial class PadViewModel : ViewModelBase
 
     [ObservableProperty] private string _mapAllPromptText = string.Empty;
 
-    /// <summary>How many targets "map all" walks.</summary>
-    public int MapAllCount { get; set; } = PadSetting.MappingTargets.Length;
+    /// <summary>Raised with the mapping row "map all" asks to record next.</summary>
+    public event EventHandler<MappingItem>? MapAllRecordRequested;
 
-    /// <summary>Starts "map all" at the first target.</summary>
+    /// <summary>Starts "map all" at the first mapping row.</summary>
     [RelayCommand]
     private void MapAll()
     {
+        if (Mappings.Count == 0) return;
         MapAllCurrentIndex = 0;
-        MapAllRecordingNeg = false;
         IsMapAllActive = true;
+        RecordMapAllItem();
     }
 
-    /// <summary>Moves "map all" to the next target, or ends it after the last.</summary>
+    /// <summary>Moves "map all" to the next mapping row, or ends it after the last.</summary>
     public void OnMapAllItemCompleted()
     {
         if (!IsMapAllActive) return;
-        MapAllRecordingNeg = false;
-        if (MapAllCurrentIndex + 1 >= MapAllCount)
+        if (MapAllCurrentIndex + 1 >= Mappings.Count)
         {
-            IsMapAllActive = false;
-            MapAllPromptText = string.Empty;
-            CurrentRecordingTarget = null;
+            EndMapAll();
             return;
         }
         MapAllCurrentIndex++;
+        RecordMapAllItem();
+    }
+
+    private void RecordMapAllItem()
+    {
+        var mapping = Mappings[MapAllCurrentIndex];
+        MapAllRecordingNeg = false;
+        SelectedConfigTab = 0;
+        CurrentRecordingTarget = mapping.TargetSettingName;
+        MapAllPromptText = string.Format(Strings.Instance.Status_MapPrompt_Format,
+            mapping.TargetLabel, string.Empty, MapAllCurrentIndex + 1, Mappings.Count).Replace("  ", " ");
+        MapAllRecordRequested?.Invoke(this, mapping);
+    }
+
+    private void EndMapAll()
+    {
+        IsMapAllActive = false;
+        MapAllRecordingNeg = false;
+        MapAllPromptText = string.Empty;
+        CurrentRecordingTarget = null;
     }
 
     public event EventHandler? MapAllCancelRequested;
@@ -210,11 +229,27 @@ public partial class PadViewModel : ViewModelBase
     [RelayCommand]
     private void MapAllCancel()
     {
-        IsMapAllActive = false;
-        MapAllRecordingNeg = false;
-        MapAllPromptText = string.Empty;
+        EndMapAll();
         MapAllCancelRequested?.Invoke(this, EventArgs.Empty);
     }
+
+    // ----- Assign offer -----
+
+    /// <summary>A device just attached that the page offers to assign to this slot; null when none.</summary>
+    [ObservableProperty] private Guid? _assignOfferDeviceGuid;
+
+    /// <summary>Raised with the offered device when the user takes the offer.</summary>
+    public event EventHandler<Guid>? AssignOfferAccepted;
+
+    [RelayCommand]
+    private void AcceptAssignOffer()
+    {
+        if (AssignOfferDeviceGuid is not { } guid) return;
+        AssignOfferDeviceGuid = null;
+        AssignOfferAccepted?.Invoke(this, guid);
+    }
+
+    [RelayCommand] private void DismissAssignOffer() => AssignOfferDeviceGuid = null;
 
     /// <summary>Ends the menu-host and keyboard-row recordings of the page.</summary>
     public void ClearMenuRecordings()

@@ -82,6 +82,15 @@ public partial class SettingsViewModel : ViewModelBase
     /// <summary>The phones allowed to drive the DJI remote link, as <c>IP[:Port]</c>.</summary>
     public ObservableCollection<string> DjiRemoteHosts { get; } = new();
 
+    /// <summary>The profiles listed on the Profiles page and in the profile switcher.</summary>
+    public ObservableCollection<ProfileListItem> ProfileItems { get; } = new();
+
+    /// <summary>Devices the user moved onto the WinUSB driver, by bind id; restored at start if left bound.</summary>
+    public ObservableCollection<string> WinUsbOptIns { get; } = new();
+
+    /// <summary>iCade devices read as pads rather than keyboards, as vendor:product entries.</summary>
+    public ObservableCollection<string> ICadePads { get; } = new();
+
     /// <summary>The profile shortcuts shown on the Profiles page.</summary>
     public ObservableCollection<string> ProfileShortcuts { get; } = new();
 
@@ -339,9 +348,10 @@ public partial class SettingsViewModel : ViewModelBase
         MainWindowFullScreen = d.MainWindowFullScreen;
         FirstRunTourCompleted = d.FirstRunTourCompleted;
 
-        HidHideWhitelistPaths.Clear();
-        foreach (var path in d.HidHideWhitelistPaths ?? Array.Empty<string>())
-            HidHideWhitelistPaths.Add(path);
+        Refill(HidHideWhitelistPaths, d.HidHideWhitelistPaths);
+
+        Refill(WinUsbOptIns, d.WinUsbOptIns);
+        Refill(ICadePads, d.ICadePads);
 
         DjiRemoteHosts.Clear();
         foreach (var host in (d.DjiRemoteHosts ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
@@ -400,6 +410,16 @@ public partial class SettingsViewModel : ViewModelBase
         d.FirstRunTourCompleted = FirstRunTourCompleted;
 
         d.HidHideWhitelistPaths = HidHideWhitelistPaths.ToArray();
+        d.WinUsbOptIns = WinUsbOptIns.ToArray();
+        d.ICadePads = ICadePads.ToArray();
         d.DjiRemoteHosts = string.Join(";", DjiRemoteHosts);
+    }
+
+    private static void Refill(ObservableCollection<string> list, string[]? items)
+    {
+        list.Clear();
+        foreach (var item in items ?? Array.Empty<string>())
+            if (!string.IsNullOrEmpty(item))
+                list.Add(item);
     }
 }
