@@ -1,3 +1,4 @@
+using PadForge.Engine;
 using PadForge.Common.Input;
 using PadForge.Engine.Data;
 using PadForge.ViewModels;
@@ -195,5 +196,55 @@ public sealed class PadViewModelTests : IDisposable
 
         extra.Sensitivity = 2;
         Assert.Equal(1, changes);
+    }
+
+    [Fact]
+    public void SidebarCards_FollowTheCreatedSlotsInGroupOrderAndKeepTheirObjects()
+    {
+        var vm = new MainViewModel();
+        int refreshed = 0;
+        vm.NavControllerItemsRefreshed += (_, _) => refreshed++;
+        SettingsManager.SlotCreated[5] = true;
+        SettingsManager.SlotControllerTypes[5] = VirtualControllerType.DualSense;
+        SettingsManager.SlotOrders.Place(5, VirtualControllerType.PlayStation);
+        SettingsManager.SlotCreated[1] = true;
+        SettingsManager.SlotEnabled[1] = false;
+        SettingsManager.SlotOrders.Place(1, VirtualControllerType.Xbox);
+        SettingsManager.SlotCreated[9] = true;
+        SettingsManager.SlotOrders.Place(9, VirtualControllerType.Xbox);
+
+        vm.RefreshNavControllerItems();
+
+        Assert.Equal(new[] { 1, 9, 5 }, vm.NavControllerItems.Select(n => n.PadIndex));
+        Assert.Equal(new[] { 1, 2, 3 }, vm.NavControllerItems.Select(n => n.SlotNumber));
+        Assert.Equal(new[] { "#1", "#2", "#1" }, vm.NavControllerItems.Select(n => n.InstanceLabel));
+        Assert.Equal("Pad6", vm.NavControllerItems[2].Tag);
+        Assert.Equal("DS4ControllerIcon", vm.NavControllerItems[2].IconKey);
+        Assert.False(vm.NavControllerItems[0].IsEnabled);
+        Assert.True(vm.HasActiveSlots);
+        Assert.Equal(1, refreshed);
+
+        var kept = vm.NavControllerItems[2];
+        SettingsManager.SlotCreated[9] = false;
+        vm.RefreshNavControllerItems();
+        Assert.Equal(new[] { 1, 5 }, vm.NavControllerItems.Select(n => n.PadIndex));
+        Assert.Same(kept, vm.NavControllerItems[1]);
+        Assert.Equal(2, kept.SlotNumber);
+    }
+
+    [Fact]
+    public void SelectedPad_FollowsThePadPageTag()
+    {
+        var vm = new MainViewModel();
+        Assert.Null(vm.SelectedPad);
+
+        vm.SelectedNavTag = "Pad3";
+        Assert.Equal(2, vm.SelectedPadIndex);
+        Assert.Same(vm.Pads[2], vm.SelectedPad);
+
+        vm.SelectedNavTag = "Pad17";
+        Assert.Equal(-1, vm.SelectedPadIndex);
+        vm.SelectedNavTag = "Settings";
+        Assert.Null(vm.SelectedPad);
     }
 }

@@ -108,7 +108,8 @@ public partial class MainViewModel : ViewModelBase
                 var item = old.TryGetValue(padIndex, out var kept) ? kept : new NavControllerItemViewModel();
                 var slotType = SettingsManager.SlotControllerTypes[padIndex];
                 item.PadIndex = padIndex;
-                item.SlotNumber = number;
+                item.SlotNumber = SettingsManager.SlotOrders.GetGlobalSlotNumber(padIndex);
+                item.InstanceLabel = "#" + number;
                 item.Tag = "Pad" + (padIndex + 1);
                 item.IconKey = IconKeyOf(slotType);
                 item.IsEnabled = SettingsManager.SlotEnabled[padIndex];

@@ -11,7 +11,7 @@ public partial class NavControllerItemViewModel : ObservableObject
     /// <summary>The slot's index, 0..15.</summary>
     [ObservableProperty] private int _padIndex;
 
-    /// <summary>The number shown on the card: the slot's place within its type's group, from 1.</summary>
+    /// <summary>The number shown on the card: the slot's place across all created slots, from 1.</summary>
     [ObservableProperty] private int _slotNumber;
 
     /// <summary>The navigation tag of the slot's page, "Pad" and the slot index plus one.</summary>
@@ -29,7 +29,7 @@ public partial class NavControllerItemViewModel : ObservableObject
     /// <summary>The battery gauge's fill, 0..1; null when no mapped device reports a charge.</summary>
     [ObservableProperty] private double? _chargeFill;
 
-    /// <summary>The device instance line, e.g. "Xbox #2".</summary>
+    /// <summary>The slot's place within its type's group, e.g. "#2".</summary>
     [ObservableProperty] private string? _instanceLabel;
 
     /// <summary>The controller preset's name.</summary>
