@@ -7,7 +7,6 @@ namespace PadForge.ViewModels;
 // as it is edited; LoadPadSettingValues reads them all back.
 public partial class PadViewModel
 {
-
     private string? _atVibrationToImpulse;
     private string? _audioRumbleCutoffHz;
     private string? _audioRumbleEnabled;
