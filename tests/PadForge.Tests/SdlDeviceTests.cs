@@ -98,6 +98,45 @@ public sealed unsafe class SdlDeviceTests : IDisposable
     }
 
     [Fact]
+    public void A_gamepads_gyro_accelerometer_and_touchpad_reach_the_state()
+    {
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        var touchpad = new SDL_VirtualJoystickTouchpadDesc { nfingers = 2 };
+        SDL_VirtualJoystickSensorDesc* sensors = stackalloc SDL_VirtualJoystickSensorDesc[2];
+        sensors[0] = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
+        sensors[1] = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_ACCEL, rate = 250 };
+        desc.ntouchpads = 1;
+        desc.touchpads = &touchpad;
+        desc.nsensors = 2;
+        desc.sensors = sensors;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        Assert.True((uint)id != 0, SDL_GetError());
+        _attached.Add(id);
+
+        using var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(device.Open());
+        Assert.True(device.HasGyro && device.HasAccel && device.HasTouchpad);
+
+        SDL_Joystick* stick = SDL_GetJoystickFromID(id);
+        float* gyro = stackalloc float[] { 0.5f, -1f, 2f };
+        float* accel = stackalloc float[] { 0f, 9.81f, 0f };
+        SDL_SendJoystickVirtualSensorData(stick, SDL_SensorType.SDL_SENSOR_GYRO, 1, gyro, 3);
+        SDL_SendJoystickVirtualSensorData(stick, SDL_SensorType.SDL_SENSOR_ACCEL, 1, accel, 3);
+        SDL_SetJoystickVirtualTouchpad(stick, 0, 1, true, 0.25f, 0.75f, 1f);
+        SdlEventPump.UpdateDevices();
+
+        CustomInputState state = device.GetCurrentState()!;
+        Assert.Equal(new[] { 0.5f, -1f, 2f }, state.Gyro);
+        Assert.Equal(9.81f, state.Accel[1]);
+        Assert.False(state.TouchDown[0]);
+        Assert.True(state.TouchDown[1]);
+        Assert.Equal((0.25f, 0.75f), (state.TouchX[1], state.TouchY[1]));
+    }
+
+    [Fact]
     public void Rumble_sent_through_the_wrapper_reaches_the_device_and_stops()
     {
         SDL_JoystickID id = Attach(SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD, axes: 6, buttons: 15, hats: 0, rumble: true);
