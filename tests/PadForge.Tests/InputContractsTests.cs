@@ -1,5 +1,6 @@
 using PadForge.Engine;
 using PadForge.Engine.Common;
+using PadForge.ViewModels;
 
 namespace PadForge.Tests;
 
@@ -82,6 +83,21 @@ public class InputContractsTests
         window.CountsPerSecond(out x, out y, out scroll);
         Assert.Equal(0f, x);
         Assert.Equal(0f, scroll);
+    }
+
+    [Fact]
+    public void A_slot_configs_strip_length_change_is_announced_and_read_back_fresh()
+    {
+        var config = new DeviceSlotConfig { LedStripCounts = "4,0,6" };
+        Assert.Equal(new[] { 4, 0, 6 }, config.LedStripCountsParsed);
+        var changed = new List<string?>();
+        config.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        config.SetLedStripCount(2, 5);
+
+        Assert.Equal("4,5,6", config.LedStripCounts);
+        Assert.Equal(new[] { 4, 5, 6 }, config.LedStripCountsParsed);
+        Assert.Equal(new[] { nameof(DeviceSlotConfig.LedStripCounts) }, changed);
     }
 
     [Fact]
