@@ -139,11 +139,43 @@ internal sealed class ControllerProfile
             Internal.DeviceModel.OwnOf(this).Programs?.CheckFits(this);
     }
 
+    private CompiledModel? _model;
+    private ReportBuilder? _reportBuilder;
+
+    /// <summary>
+    /// The resolved protocol group compiled, built once: registers, state block and report
+    /// programs. Throws <see cref="FormException"/> at the key a form error names.
+    /// </summary>
+    public CompiledModel GetOrCompileModel() => _model ??= ModelCompiler.Compile(
+        Resolved.Model.Programs ?? Internal.DeviceModel.OwnOf(this).Programs ?? new DeviceModelGroups());
+
+    /// <summary>The profile's built input report, sized from its descriptor, built once.</summary>
+    public ReportBuilder GetOrBuildReportBuilder() => _reportBuilder ??= new ReportBuilder(GetOrBuildReportMap());
+
+    /// <summary>
+    /// The state block of a controller at rest: what the model's state program writes for a
+    /// neutral state (sticks centred, triggers released), or zeros when it has none.
+    /// </summary>
+    public unsafe byte[] StateBlockAtRest()
+    {
+        CompiledModel model = GetOrCompileModel();
+        if (model.StateProgram is not { } program) return new byte[model.StateSize];
+        var block = new byte[model.StateSize + Programs.ProgramForm.Slack + 1];
+        float* slots = stackalloc float[] { 0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f };
+        uint* counters = stackalloc uint[Programs.ProgramForm.MaxCounters];
+        HMGamepadState rest = default;
+        fixed (byte* d = block)
+            new StateRunner(program).Run(in rest, slots, d, counters);
+        return block.AsSpan(0, model.StateSize).ToArray();
+    }
+
     /// <summary>Drops what was built from the profile, so the next use builds it from its resolved models.</summary>
     public void ForgetCompiled()
     {
         _reportMap = null;
         _descriptor = null;
+        _model = null;
+        _reportBuilder = null;
     }
 }
 

@@ -117,7 +117,7 @@ internal sealed partial class ProtocolEngine
                 // A segment without literal bytes is drawn from its value source, the serial and
                 // the index. Two instances with different serials can therefore hold different
                 // bytes at the same address.
-                parsed[i] = (s.At, s.Bytes ?? CompiledProtocol.ValueBytes(s.ValueSource!, s.Encoding, s.Width, s.Add, serial, index));
+                parsed[i] = (s.At, s.Hex ?? CompiledProtocol.ValueBytes(s.Value!, s.Encoding, s.Length, s.Add, serial, index));
             }
             _segments[memoryIndex] = parsed;
             if (!stored[memoryIndex])
