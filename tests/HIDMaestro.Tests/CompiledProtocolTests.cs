@@ -1,4 +1,6 @@
+using HIDMaestro;
 using HIDMaestro.Internal;
+using HIDMaestro.Internal.Programs;
 using HIDMaestro.Internal.Usbip;
 
 namespace HIDMaestro.Tests;
@@ -151,5 +153,49 @@ public class CompiledProtocolTests
         Assert.Null(raw.GetOrCompileModel().StateProgram);
         Assert.Contains("fields[2] is a uint8-mystery", raw.GetOrCompileModel().StateCodecReason);
         Assert.Equal(new byte[3], raw.StateBlockAtRest());
+    }
+}
+
+public unsafe class ExtendedFieldShapeTests
+{
+    [Fact]
+    public void AProfilesExtendedReportFieldsReadAlikeInTheCodecAndTheStateLowering()
+    {
+        // The CRC's scope, the trigger threshold and the motion scale in the one shape both read.
+        const string fields = """
+            [
+              { "byte": 1, "type": "button-mask", "bits": "0-2", "buttons": ["A", "LT_DIGITAL", "RT_DIGITAL"], "triggerThreshold": { "max": 100, "at": 40 } },
+              { "byte": 2, "type": "int16-le", "semantic": "accelGX", "scale": [8192, 3] },
+              { "byte": 4, "type": "crc32-le", "scope": { "prefix": [161, 2], "from": 0, "to": 3 } }
+            ]
+            """;
+        var db = ProfileDatabase.LoadTexts(
+        [
+            ("ext.json", $$"""
+                { "id": "ext", "vendorId": "0x1209", "productId": "0x0004", "descriptor": "{{ProtocolProfiles.Descriptor}}",
+                  "extendedReport": { "reportId": "0x01", "size": 8, "fields": {{fields}} } }
+                """),
+        ], ModelRegistry.Empty);
+        Assert.Empty(db.Issues);
+        ExtendedReportSpec spec = Assert.Single(db.All).ExtendedReport!;
+        ProgramSpec? lowered = StateLowering.Lower(System.Text.Json.JsonDocument.Parse(fields).RootElement, 8, 0x01, false, out _, out string reason);
+        Assert.True(lowered != null, reason);
+        var runner = new StateRunner(ProgramForm.Validate(lowered), interpretOnly: true);
+
+        // The left trigger past 40 of 100, the right one short of it, and a tilt of a third of a g.
+        var st = new HMGamepadState { Buttons = HMButton.A, AccelX = 1000 };
+        float[] slots = [0.5f, 0.5f, 0.5f, 0.5f, 0.45f, 0.35f];
+        var program = new byte[8 + ProgramForm.Slack + 1];
+        var counters = new uint[8];
+        fixed (float* sl = slots)
+        fixed (byte* d = program)
+        fixed (uint* c = counters)
+            runner.Run(in st, sl, d, c);
+        var codec = new byte[8];
+        codec[0] = 0x01;
+        VendorBlobCodec.EncodeInput(spec, in st, slots[0], slots[1], slots[2], slots[3], slots[4], slots[5], codec, new VendorBlobCodec.EncoderState());
+
+        Assert.Equal(program[..8], codec);
+        Assert.Equal(0b011, codec[1]);
     }
 }

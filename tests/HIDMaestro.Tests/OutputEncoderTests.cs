@@ -15,7 +15,7 @@ public unsafe class OutputEncoderTests
           { "byte": 2, "type": "uint8", "semantic": "rightMotor" },
           { "byte": 3, "bits": "4-5", "type": "uint8", "semantic": "led" },
           { "byte": 4, "type": "uint16-le", "semantic": "duration" },
-          { "byte": 6, "type": "crc32-le", "scope": { "start": 0 } }
+          { "byte": 6, "type": "crc32-le", "scope": { "from": 0, "to": 5 } }
         ]
         """;
 

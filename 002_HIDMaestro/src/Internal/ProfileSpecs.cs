@@ -76,23 +76,23 @@ public sealed class FieldSpec
     [JsonPropertyName("triggerThreshold")] public TriggerThresholdSpec? TriggerThreshold { get; set; }
 }
 
-/// <summary>The bytes a CRC field covers, from <see cref="Start"/> up to (not including) <see cref="End"/>.</summary>
+/// <summary>What a CRC field covers: the <see cref="Prefix"/> bytes, then report bytes <see cref="From"/> to <see cref="To"/>.</summary>
 public sealed class CrcScope
 {
-    [JsonPropertyName("start")] public int Start { get; set; }
-    /// <summary>Absent: up to the CRC field itself.</summary>
-    [JsonPropertyName("end")] public int? End { get; set; }
+    [JsonPropertyName("prefix")] public List<byte>? Prefix { get; set; }
+    [JsonPropertyName("from")] public int From { get; set; }
+    [JsonPropertyName("to")] public int To { get; set; }
 }
 
-/// <summary>A trigger's pull at which a digital trigger bit sets, and its bit.</summary>
+/// <summary>The count of a trigger's 0 to <see cref="Max"/> pull at which its digital bit sets.</summary>
 public sealed class TriggerThresholdSpec
 {
+    [JsonPropertyName("max")] public int Max { get; set; }
     [JsonPropertyName("at")] public int At { get; set; }
-    [JsonPropertyName("bit")] public int Bit { get; set; }
 }
 
 /// <summary>
-/// A rational scale, written as a number (2) or as "num/den" ("3/4").
+/// A rational scale, written as a number (2) or as [num, den] ([3, 4]).
 /// </summary>
 [JsonConverter(typeof(ScaleSpecJsonConverter))]
 public readonly record struct ScaleSpec(int Num, int Den);
@@ -103,24 +103,24 @@ public sealed class ScaleSpecJsonConverter : JsonConverter<ScaleSpec>
     {
         if (reader.TokenType == JsonTokenType.Number && reader.TryGetInt32(out int whole))
             return new ScaleSpec(whole, 1);
-        if (reader.TokenType == JsonTokenType.String)
-        {
-            string text = (reader.GetString() ?? "").Trim();
-            int slash = text.IndexOf('/');
-            if (slash > 0
-                && int.TryParse(text.AsSpan(0, slash), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out int num)
-                && int.TryParse(text.AsSpan(slash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out int den)
-                && den > 0)
-                return new ScaleSpec(num, den);
-        }
-        throw new JsonException("A scale is a whole number or \"num/den\" with a positive den.");
+        if (reader.TokenType == JsonTokenType.StartArray
+            && reader.Read() && reader.TokenType == JsonTokenType.Number && reader.TryGetInt32(out int num)
+            && reader.Read() && reader.TokenType == JsonTokenType.Number && reader.TryGetInt32(out int den) && den > 0
+            && reader.Read() && reader.TokenType == JsonTokenType.EndArray)
+            return new ScaleSpec(num, den);
+        throw new JsonException("A scale is a whole number or [num, den] with a positive den.");
     }
 
     public override void Write(Utf8JsonWriter writer, ScaleSpec value, JsonSerializerOptions options)
     {
         if (value.Den == 1) writer.WriteNumberValue(value.Num);
-        else writer.WriteStringValue(value.Num.ToString(CultureInfo.InvariantCulture) + "/" +
-                                     value.Den.ToString(CultureInfo.InvariantCulture));
+        else
+        {
+            writer.WriteStartArray();
+            writer.WriteNumberValue(value.Num);
+            writer.WriteNumberValue(value.Den);
+            writer.WriteEndArray();
+        }
     }
 }
 

@@ -318,14 +318,14 @@ internal static class VendorBlobCodec
         }
     }
 
-    /// <summary>Every CRC field with a scope, over Start up to End (or up to the CRC itself).</summary>
+    /// <summary>Every CRC field with a scope, over its prefix and then report bytes From to To.</summary>
     private static void Crcs(byte[] d, VendorBlobProgram blob)
     {
         foreach (ref readonly var f in blob.Fields.AsSpan())
         {
             if (f.Op != FieldOp.Crc32 || f.CrcDst < 0) continue;
-            int start = f.Src.Scope.Start, end = f.Src.Scope.End ?? f.CrcDst;
-            uint crc = Crc32.Update(0xFFFFFFFFu, d.AsSpan(start, Math.Max(0, end - start))) ^ 0xFFFFFFFFu;
+            int start = f.Src.Scope.From, end = Math.Min(f.Src.Scope.To, d.Length - 1) + 1;
+            uint crc = Crc32.Update(Crc32.Update(0xFFFFFFFFu, [.. f.Src.Scope.Prefix ?? []]), d.AsSpan(start, Math.Max(0, end - start))) ^ 0xFFFFFFFFu;
             for (int i = 0; i < 4; i++) d[f.CrcDst + i] = (byte)(crc >> 8 * i);
         }
     }
@@ -335,12 +335,12 @@ internal static class VendorBlobCodec
         ResolveDpad(in st, out bool up, out bool down, out bool left, out bool right);
         switch (name)
         {
-            // With a threshold the bit sets at that count of the trigger's 0 to 255 pull;
+            // With a threshold the bit sets at that count of the trigger's 0 to max pull;
             // without one at any pull at all.
             case "LT_DIGITAL":
-                return f.TriggerThreshold is { } lt ? WireArith.Linear(sl[4], 0, 255, false, 0) >= lt.At : sl[4] * 255d > 0.5;
+                return f.TriggerThreshold is { } lt ? WireArith.Linear(sl[4], 0, lt.Max, false, 0) >= lt.At : sl[4] * 255d > 0.5;
             case "RT_DIGITAL":
-                return f.TriggerThreshold is { } rt ? WireArith.Linear(sl[5], 0, 255, false, 0) >= rt.At : sl[5] * 255d > 0.5;
+                return f.TriggerThreshold is { } rt ? WireArith.Linear(sl[5], 0, rt.Max, false, 0) >= rt.At : sl[5] * 255d > 0.5;
             case "DPAD_UP": return up;
             case "DPAD_DOWN": return down;
             case "DPAD_LEFT": return left;
