@@ -131,8 +131,9 @@ public class CompiledProtocolTests
         Assert.Equal("$.inputReports[0].program[1]", Path(Model("\"to\": 1", "\"to\": 2")));
         Assert.Equal("$.inputReports[0].program[1].at", Path(Model("\"to\": 1", "\"to\": 1, \"at\": 1")));
         Assert.Equal("$.inputReports[0].program[1].counter", Path(Model("{ \"copy\": \"0-2\", \"to\": 1 }", "{ \"counter\": \"frames\", \"to\": 1 }")));
-        Assert.Equal("$.inputReports[0].program[1].ops[0]", Path(Model("{ \"copy\": \"0-2\", \"to\": 1 }",
-            "{ \"when\": \"mode == 1\", \"ops\": [ { \"bits\": [[0, 8]] } ] }")));
+        // A block's const of two offsets is two ops, and the op after it keeps its own place.
+        Assert.Equal("$.inputReports[0].program[1].ops[1]", Path(Model("{ \"copy\": \"0-2\", \"to\": 1 }",
+            "{ \"when\": \"mode == 1\", \"ops\": [ { \"const\": { \"1\": \"02\", \"2\": \"03\" } }, { \"bits\": [[0, 8]] } ] }")));
         Assert.Equal("$.inputReports[0].program[1].when", Path(Model("{ \"copy\": \"0-2\", \"to\": 1 }",
             "{ \"when\": \"speed == 1\", \"ops\": [ { \"copy\": \"0-2\", \"to\": 1 } ] }")));
         Assert.Equal("$.inputReports[0].send", Path(Model("\"send\": \"clock\"", "\"send\": \"often\"")));
