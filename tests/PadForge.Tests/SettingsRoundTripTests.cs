@@ -76,6 +76,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         reader.Dispose();
 
         Assert.Equal(SettingsLoadOutcome.Loaded, reader.LastLoadOutcome);
+        Assert.Null(reader.LastMessage);
         var device = Assert.Single(SettingsManager.UserDevices.Items);
         Assert.Equal(("Left pad", (ushort)0x0CE6, 21), (device.InstanceName, device.ProdId, device.CapType));
         Assert.False(device.IsOnline);
@@ -193,12 +194,12 @@ public sealed class SettingsRoundTripTests : IDisposable
         SettingsManager.SlotCreated[3] = true;
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
 
         service.Initialize();
 
         Assert.Equal(SettingsLoadOutcome.Missing, service.LastLoadOutcome);
-        Assert.Null(problem);
+        Assert.Contains(_tmp.File, problem);
         Assert.False(SettingsManager.SlotCreated[3]);
         Assert.All(SettingsManager.SlotEnabled, Assert.True);
         Assert.Empty(SettingsManager.UserDevices.Items);
@@ -217,7 +218,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         SettingsManager.SlotCreated[0] = true;
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
 
         service.Initialize();
 
@@ -234,7 +235,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         Directory.CreateDirectory(_tmp.File);
         var service = new SettingsService(_tmp.File);
         string? problem = null;
-        service.Problem += (_, m) => problem = m;
+        service.Message += (_, m) => problem = m;
         service.MarkDirty();
 
         service.Save();
@@ -247,7 +248,7 @@ public sealed class SettingsRoundTripTests : IDisposable
     [Fact]
     public void MarkDirty_SavesOnceAfterTheLastChangeAndRaisesAutoSaved()
     {
-        using var service = new SettingsService(_tmp.File) { AutoSaveDelay = TimeSpan.FromMilliseconds(150) };
+        using var service = new SettingsService(_tmp.File) { AutoSaveDelay = TimeSpan.FromMilliseconds(400) };
         int saved = 0;
         using var done = new ManualResetEventSlim();
         service.AutoSaved += (_, _) => { Interlocked.Increment(ref saved); done.Set(); };
@@ -255,12 +256,12 @@ public sealed class SettingsRoundTripTests : IDisposable
         for (int i = 0; i < 5; i++)
         {
             service.MarkDirty();
-            Thread.Sleep(40);
+            Thread.Sleep(20);
         }
         Assert.False(System.IO.File.Exists(_tmp.File));
 
         Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
-        Thread.Sleep(300);
+        Thread.Sleep(600);
         Assert.Equal(1, saved);
         Assert.False(service.IsDirty);
         Assert.True(System.IO.File.Exists(_tmp.File));
@@ -280,5 +281,27 @@ public sealed class SettingsRoundTripTests : IDisposable
         var data = SettingsService.Read(_tmp.File);
         Assert.Empty(data.Profiles);
         Assert.DoesNotContain(true, data.AppSettings.SlotCreated!);
+    }
+
+    [Fact]
+    public void SettingsFile_IsBesideTheProgramUnlessTheVariableNamesAnother()
+    {
+        var before = Environment.GetEnvironmentVariable(SettingsService.SettingsFileVariable);
+        try
+        {
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, null);
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PadForge.xml"),
+                new SettingsService().SettingsFilePath);
+
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, _tmp.File);
+            var service = new SettingsService();
+            Assert.Equal(_tmp.File, service.SettingsFilePath);
+            service.Save();
+            Assert.True(System.IO.File.Exists(_tmp.File));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(SettingsService.SettingsFileVariable, before);
+        }
     }
 }

@@ -33,10 +33,10 @@ public static class SourceCoercion
            || StripLegacyPrefix(descriptor, out _, out _).Length != descriptor.Length;
 
     /// <summary>
-    /// True where the source's read uses its Invert flag itself: a half-axis read takes Invert to pick
-    /// the lower half of the axis, so the row's output direction lives in InvertOutput instead.
+    /// True when the source's invert flag is spent on its read: a half-axis read uses Invert to
+    /// pick the lower half, so the row's output direction has to go through InvertOutput.
     /// </summary>
-    public static bool InvertConsumedByHalfAxisRead(MappingSource source) => source.HalfAxis;
+    public static bool InvertConsumedByHalfAxisRead(MappingSource? source) => source is { HalfAxis: true };
 
     private static bool IsFlag(string text, int at, char flag)
         => at + 1 < text.Length && text[at] == flag && char.IsUpper(text[at + 1]);
