@@ -1,5 +1,4 @@
 using PadForge.Common.Input;
-using PadForge.Common.Preview;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Engine.Menus;
@@ -239,7 +238,7 @@ internal sealed class ImportBuilder
         var src = input.ToSource();
         // Only these output kinds take their direction from Negative; other kinds leave the
         // source's invert settings untouched.
-        if (output.Kind is ImportOutputKind.Button or ImportOutputKind.TriggerValue or ImportOutputKind.PadStick)
+        if (output.Kind is ImportOutputKind.PadButton or ImportOutputKind.TriggerValue or ImportOutputKind.StickX or ImportOutputKind.StickY)
             SetOutputDirection(src, output.Negative);
         var reads = new List<(string, string)> { (input.Descriptor, input.Label) };
         if (gates != null)
@@ -497,11 +496,11 @@ internal sealed class ImportBuilder
         });
     }
 
-    public void Clean(string path, string binding, string emitted) =>
+    public void Clean(string path, string binding, string emitted = "") =>
         Report.Add(TranslationStatus.Clean, "", path, binding, emitted, []);
 
-    public void Partial(string reasonKey, string path, string binding, string emitted, params string[] args) =>
-        Report.Add(TranslationStatus.Partial, reasonKey, path, binding, emitted, args);
+    public void Partial(string reasonKey, string path, string binding = "", string emitted = "", params string[] extras) =>
+        Report.Add(TranslationStatus.Partial, reasonKey, path, binding, emitted, extras);
 
     public void Skipped(string reasonKey, string path, string binding, params string[] args) =>
         Report.Add(TranslationStatus.Skipped, reasonKey, path, binding, "", args);
