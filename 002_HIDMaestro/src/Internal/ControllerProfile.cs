@@ -86,6 +86,7 @@ internal sealed class ControllerProfile
 
     private byte[]? _descriptor;
     private HidReportMap? _reportMap;
+    private ReportBuilder? _reportBuilder;
 
     /// <summary>The HID report descriptor's bytes.</summary>
     public byte[] GetDescriptorBytes()
@@ -101,6 +102,9 @@ internal sealed class ControllerProfile
 
     /// <summary>The descriptor parsed, built once.</summary>
     public HidReportMap GetOrBuildReportMap() => _reportMap ??= HidReportMap.Parse(GetDescriptorBytes());
+
+    /// <summary>The gamepad input report builder over the descriptor and layout, built once.</summary>
+    public ReportBuilder GetOrBuildReportBuilder() => _reportBuilder ??= new ReportBuilder(GetOrBuildReportMap(), Layout);
 
     /// <summary>
     /// Reads the device model groups of the file's root through their strict form; a form error
@@ -139,10 +143,28 @@ internal sealed class ControllerProfile
             Internal.DeviceModel.OwnOf(this).Programs?.CheckFits(this);
     }
 
+    /// <summary>
+    /// The checks a profile's hub ports pass before a controller uses them: each port that takes
+    /// host output is also a port of the input report, so output ports need the input ports and
+    /// as many of them.
+    /// </summary>
+    public void ValidatePorts()
+    {
+        PortsSpec? output = ExtendedOutputReport?.Ports;
+        if (output is null) return;
+        PortsSpec? input = ExtendedReport?.Ports;
+        if (input is null)
+            throw new ProfileDefectException("$.extendedOutputReport.ports", "output ports need the input ports of extendedReport.ports.");
+        if (output.Count != input.Count)
+            throw new ProfileDefectException("$.extendedOutputReport.ports.count",
+                $"{output.Count} output ports for {input.Count} input ports: every port has one of each.");
+    }
+
     /// <summary>Drops what was built from the profile, so the next use builds it from its resolved models.</summary>
     public void ForgetCompiled()
     {
         _reportMap = null;
+        _reportBuilder = null;
         _descriptor = null;
     }
 }

@@ -1,0 +1,119 @@
+using HIDMaestro;
+using HIDMaestro.Internal;
+
+namespace HIDMaestro.Tests;
+
+/// <summary>A device that keeps the input reports written to it and lets a test play the host's
+/// side of output.</summary>
+internal sealed class RecordingDevice : IVirtualDevice
+{
+    public readonly List<byte[]> Inputs = new();
+    public IVirtualDeviceOwner Owner = null!;
+    public bool Disposed;
+
+    public static VirtualDeviceFactory Into(List<RecordingDevice> made) => (profile, owner) =>
+    {
+        var device = new RecordingDevice { Owner = owner };
+        made.Add(device);
+        return device;
+    };
+
+    public void WriteInput(ReadOnlySpan<byte> report) => Inputs.Add(report.ToArray());
+    public void Dispose() => Disposed = true;
+}
+
+public class HMControllerTests
+{
+    internal static (HMController Controller, RecordingDevice Device) Open(HMProfile profile)
+    {
+        var made = new List<RecordingDevice>();
+        var controller = HMController.Create(profile, RecordingDevice.Into(made));
+        return (controller, made.Single());
+    }
+
+    private static HMProfile Catalog(string id) => HMProfile.FromCatalog(id) ?? throw new InvalidOperationException(id);
+
+    [Fact]
+    public void ASubmittedStateArrivesAtTheDeviceAsTheProfilesInputReport()
+    {
+        var (controller, device) = Open(Catalog("xbox-360-wired"));
+        var state = new HMGamepadState
+        {
+            Buttons = HMButton.A, Hat = HMHat.North,
+            LeftStickX = 1, LeftStickY = 1, LeftTrigger = 1,
+        };
+        controller.SubmitState(in state);
+        // X full right; Y full up, which HID reads as its minimum; Rx and Ry at rest; the shared
+        // Z axis pulled to its maximum by the left trigger; button 1 (A); the hat's North (1) in
+        // bits 2-5 of byte 11.
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0x00, 0x00, 0x00, 0x80, 0x00, 0x80, 0xFF, 0xFF, 0x01, 0x04, 0x00, 0x00 },
+            device.Inputs.Single());
+
+        controller.Dispose();
+        Assert.True(device.Disposed);
+        Assert.Throws<ObjectDisposedException>(() => controller.SubmitState(in state));
+    }
+
+    [Fact]
+    public void TheLayoutPlacesLabelledButtonsTriggerClicksAndACentredHat()
+    {
+        var (controller, device) = Open(Catalog("dualshock-4-v2"));
+        controller.SubmitState(new HMGamepadState { Buttons = HMButton.A, LeftTrigger = 0.75f, RightTrigger = 0.25f });
+        byte[] report = device.Inputs.Single();
+        Assert.Equal(1, report[0]);
+        // The hat's null state is 8 (its range is 0-7), and Cross, the layout's A, is button 2:
+        // bit 5 of the byte the hat shares with the first buttons.
+        Assert.Equal(0x28, report[5]);
+        // L2 (button 7) is held once the left trigger is past half way; R2 (button 8) is not.
+        Assert.Equal(0x04, report[6] & 0x0C);
+        // The triggers ride on Rx and Ry.
+        Assert.Equal(191, report[8]);
+        Assert.Equal(64, report[9]);
+
+        // Right trigger alone pulls the Xbox 360's shared Z axis below its centre.
+        var (xbox, pad) = Open(Catalog("xbox-360-wired"));
+        xbox.SubmitState(new HMGamepadState { RightTrigger = 1, Hat = HMHat.None });
+        Assert.Equal(new byte[] { 0x00, 0x00 }, pad.Inputs.Single()[8..10]);
+        // A centred hat whose range starts at 1 is sent as 0.
+        Assert.Equal(0, pad.Inputs.Single()[11] & 0x3C);
+    }
+
+    [Fact]
+    public void HostOutputComesBackAsAnOutputEventAndAsKeyboardLeds()
+    {
+        var (controller, device) = Open(Catalog("keyboard"));
+        var packets = new List<HMOutputPacket>();
+        var leds = new List<HMKeyboardLeds>();
+        controller.OutputReceived += (c, p) => packets.Add(p);
+        controller.KeyboardLedsChanged += (c, l) => leds.Add(l);
+        Assert.Null(controller.KeyboardLeds);
+
+        controller.SubmitKeyboard(HMKeyModifiers.LeftShift, [HMKey.A]);
+        Assert.Equal(new byte[] { 0x01, 0x02, 0x00, 0x04, 0, 0, 0, 0, 0 }, device.Inputs.Single());
+
+        device.Owner.OnOutput(HMOutputSource.OutputReport, 0x01, [0x02]);
+        device.Owner.OnOutput(HMOutputSource.OutputReport, 0x01, [0x02]);
+        var packet = Assert.Single(packets.Take(1));
+        Assert.Equal((HMOutputSource.OutputReport, (byte)0x01), (packet.Source, packet.ReportId));
+        Assert.Equal(new byte[] { 0x02 }, packet.Data.ToArray());
+        Assert.Equal(2, packets.Count);
+        Assert.NotEqual(packets[0].SeqNo, packets[1].SeqNo);
+        // The same LEDs twice raise one change.
+        Assert.Equal(new[] { HMKeyboardLeds.CapsLock }, leds);
+        Assert.Equal(HMKeyboardLeds.CapsLock, controller.KeyboardLeds);
+
+        // A feature report is an output event, never an LED change.
+        device.Owner.OnOutput(HMOutputSource.FeatureReport, 0x01, [0x01]);
+        Assert.Equal(3, packets.Count);
+        Assert.Single(leds);
+    }
+
+    [Fact]
+    public void AProfileWithoutAKeyboardOrAGamepadReportRefusesWhatItCannotSend()
+    {
+        var (mouse, _) = Open(Catalog("mouse"));
+        Assert.Throws<InvalidOperationException>(() => mouse.SubmitKeyboard(HMKeyModifiers.None, [HMKey.A]));
+        var (pad, _) = Open(Catalog("xbox-360-wired"));
+        Assert.Throws<InvalidOperationException>(() => pad.SubmitMouse(new HMMouseState { X = 1 }));
+    }
+}
