@@ -23,15 +23,15 @@ internal static partial class DeviceManager
             || (parts[0].Equals("SWD", StringComparison.OrdinalIgnoreCase) && PresentationPlan.IsSwdParentEnumerator(parts[1]));
     }
 
-    /// <summary>"VID_vvvv&amp;PID_dddd" out of a HIDMaestro instance id, or null.</summary>
-    internal static string? VidPidOf(string instanceId)
+    /// <summary>The vendor and product ids a HIDMaestro instance id carries (VID_vvvv, PID_dddd), or null.</summary>
+    internal static (ushort Vid, ushort Pid)? VidPidOf(string instanceId)
     {
-        int at = instanceId.IndexOf("VID_", StringComparison.OrdinalIgnoreCase);
-        if (at < 0 || instanceId.Length < at + 17) return null;
-        string vid = instanceId.Substring(at + 4, 4);
-        int pid = instanceId.IndexOf("PID_", at, StringComparison.OrdinalIgnoreCase);
+        int vid = instanceId.IndexOf("VID_", StringComparison.OrdinalIgnoreCase);
+        int pid = vid < 0 ? -1 : instanceId.IndexOf("PID_", vid, StringComparison.OrdinalIgnoreCase);
         if (pid < 0 || instanceId.Length < pid + 8) return null;
-        return $"VID_{vid}&PID_{instanceId.Substring(pid + 4, 4)}".ToUpperInvariant();
+        return ushort.TryParse(instanceId.AsSpan(vid + 4, 4), System.Globalization.NumberStyles.AllowHexSpecifier, null, out ushort v)
+            && ushort.TryParse(instanceId.AsSpan(pid + 4, 4), System.Globalization.NumberStyles.AllowHexSpecifier, null, out ushort p)
+            ? (v, p) : null;
     }
 
     /// <summary>Every HIDMaestro device in the tree, present or not, each with its children.</summary>

@@ -83,8 +83,15 @@ internal sealed class OwnerCensus
         return !MachineClaims.ReadRecords().Any(r => r.Live && r.Controllers.Any(c => c.TransportIndex == index));
     }
 
-    /// <summary>The GameInput table keys (VID/PID pairs) the live controllers of the census use.</summary>
-    internal static HashSet<string> GameInputKeysInUse(OwnerCensus census) =>
-        new(census.Devices.Where(d => d.Owner is Owner.Self or Owner.Live or Owner.Legacy)
-            .SelectMany(d => d.InstanceIds).Select(DeviceManager.VidPidOf).OfType<string>(), StringComparer.OrdinalIgnoreCase);
+    /// <summary>The GameInput table keys (<see cref="GameInputMapping.KeyName"/>) of the devices
+    /// the live owners of the census still use.</summary>
+    internal static HashSet<string> GameInputKeysInUse(OwnerCensus census)
+    {
+        var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var group in census.Devices.Where(d => d.Owner is Owner.Self or Owner.Live or Owner.Legacy))
+            foreach (var id in group.InstanceIds)
+                if (DeviceManager.VidPidOf(id) is (ushort vid, ushort pid))
+                    keys.Add(GameInputMapping.KeyName(vid, pid));
+        return keys;
+    }
 }
