@@ -1,4 +1,6 @@
 using HIDMaestro.Internal;
+using HIDMaestro.Internal.Programs;
+using HIDMaestro.Internal.Usbip;
 
 namespace HIDMaestro;
 
@@ -24,6 +26,11 @@ public sealed class HMController : IDisposable
     private int _leds = -1;
     private int _outputSeq;
     private int _disposed;
+    /// <summary>The protocol host of a profile that declares a protocol, null otherwise.</summary>
+    private readonly ProtocolHost? _host;
+    private readonly StateRunner? _stateRunner;
+    private readonly byte[] _block = [];
+    private readonly uint[] _counters = [];
 
     /// <summary>Held by every submit, so each report is built and written whole.</summary>
     internal readonly object SubmitLock = new();
@@ -34,6 +41,9 @@ public sealed class HMController : IDisposable
 
     /// <summary>The profile the device presents.</summary>
     public HMProfile Profile { get; }
+
+    /// <summary>The device's declared protocol, observed; null for a profile that declares none.</summary>
+    public HMDeviceProtocol? Protocol { get; }
 
     /// <summary>The hub's ports; empty for a profile that declares none.</summary>
     public HMPortSet Ports { get; }
@@ -64,14 +74,37 @@ public sealed class HMController : IDisposable
         var kbm = new KeyboardMousePacker(_inner.GetOrBuildReportMap());
         _kbm = kbm.HasKeyboard || kbm.HasMouse || kbm.HasConsumer ? kbm : null;
         Ports = new HMPortSet(this, _inner);
+        CompiledProtocol? protocol = null;
+        if (_inner.Protocol != null)
+        {
+            // A device on the USB/IP backend presents a USB configuration the backend builds; that
+            // backend is not part of this library, so only a HID-driver protocol runs here.
+            if (_inner.RequiresUsbipBackend)
+                throw new NotSupportedException(
+                    $"Profile '{Profile.Id}' is served by the USB/IP backend, which this library does not carry.");
+            protocol = CompiledProtocol.Compile(_inner, null!);
+            if (protocol!.Model.StateProgram is { } program)
+            {
+                _stateRunner = new StateRunner(program);
+                _block = new byte[protocol.Model.StateSize + ProgramForm.Slack + 1];
+                _counters = new uint[ProgramForm.MaxCounters];
+            }
+        }
         _device = factory(profile, new Owner(this));
         try
         {
+            if (protocol != null)
+            {
+                _host = new ProtocolHost(_inner, protocol, 0, new DeviceChannel(_device), SubmitLock);
+                Protocol = new HMDeviceProtocol(_host.Engine);
+                _host.Start();
+            }
             lock (SubmitLock)
                 Ports.PublishInitialLocked();
         }
         catch
         {
+            _host?.Dispose();
             _device.Dispose();
             throw;
         }
@@ -105,7 +138,7 @@ public sealed class HMController : IDisposable
     public void SubmitState(in HMGamepadState state)
     {
         ThrowIfDisposedInternal();
-        if (_builder.Report == null)
+        if (_host == null && _builder.Report == null)
             throw new InvalidOperationException($"Profile '{Profile.Id}' declares no input report for a gamepad state.");
         var submitted = OnSubmitLatencyMicros;
         long t0 = submitted != null ? System.Diagnostics.Stopwatch.GetTimestamp() : 0;
@@ -113,8 +146,13 @@ public sealed class HMController : IDisposable
         {
             ThrowIfDisposedInternal();
             ResolveSlots(in state, out _slots[0], out _slots[1], out _slots[2], out _slots[3], out _slots[4], out _slots[5]);
-            _builder.Build(in state, _slots, _frame);
-            _device.WriteInput(_frame);
+            if (_host != null)
+                SubmitToProtocolLocked(in state);
+            else
+            {
+                _builder.Build(in state, _slots, _frame);
+                _device.WriteInput(_frame);
+            }
         }
         if (submitted != null)
             submitted((System.Diagnostics.Stopwatch.GetTimestamp() - t0) * 1_000_000 / System.Diagnostics.Stopwatch.Frequency);
@@ -169,6 +207,18 @@ public sealed class HMController : IDisposable
         }
     }
 
+    /// <summary>A protocol device takes the state as its state block, which its report programs
+    /// read; a model without a state program keeps the block it has.</summary>
+    private unsafe void SubmitToProtocolLocked(in HMGamepadState state)
+    {
+        if (_stateRunner == null) return;
+        fixed (byte* d = _block)
+        fixed (float* sl = _slots)
+        fixed (uint* c = _counters)
+            _stateRunner.Run(in state, sl, d, c);
+        _host!.OnState(_block.AsSpan(0, _block.Length - ProgramForm.Slack - 1));
+    }
+
     private KeyboardMousePacker RequireKbm()
     {
         ThrowIfDisposedInternal();
@@ -217,6 +267,19 @@ public sealed class HMController : IDisposable
     private void OnOutput(HMOutputSource source, byte reportId, ReadOnlySpan<byte> data)
     {
         if (Volatile.Read(ref _disposed) != 0) return;
+        if (_host != null && source == HMOutputSource.OutputReport)
+        {
+            // The protocol sees the report as the host wrote it, its id first; it passes on the
+            // bytes it does not consume, which are what the events carry.
+            int idBytes = reportId != 0 ? 1 : 0;
+            var command = new byte[Math.Max(64, idBytes + data.Length)];
+            if (idBytes != 0) command[0] = reportId;
+            data.CopyTo(command.AsSpan(idBytes));
+            int passed = _host.OnOutput(command, idBytes + data.Length, ProtocolHost.DeliveryTimeoutMs);
+            if (passed <= 0) return;
+            reportId = idBytes != 0 ? command[0] : (byte)0;
+            data = command.AsSpan(idBytes, Math.Max(0, passed - idBytes));
+        }
         uint seq = (uint)Interlocked.Increment(ref _outputSeq);
         var output = OutputReceived;
         if (output != null)
@@ -232,8 +295,28 @@ public sealed class HMController : IDisposable
     public void Dispose()
     {
         if (Interlocked.Exchange(ref _disposed, 1) != 0) return;
+        _host?.Dispose();
+        _host?.DeviceRemoved();
         lock (SubmitLock)
             _device.Dispose();
+    }
+
+    /// <summary>The protocol host's writes, delivered to the device: the live feature it answers
+    /// with and the input report. The device takes each write at once and acknowledges none.</summary>
+    private sealed class DeviceChannel(IVirtualDevice device) : IHostChannel
+    {
+        private uint _ticket;
+
+        public bool AcknowledgesDelivery => false;
+
+        public uint Write(byte[] feature, int featureLength, byte[] report, int reportLength)
+        {
+            if (featureLength > 0) device.WriteFeature(feature.AsSpan(0, featureLength));
+            if (reportLength > 0) device.WriteInput(report.AsSpan(0, reportLength));
+            return ++_ticket;
+        }
+
+        public bool Delivered(uint ticket, int waitMs) => true;
     }
 
     /// <summary>The controller's side of its device, kept apart so the callbacks stay internal.</summary>

@@ -43,6 +43,11 @@ public sealed class StandInDevice : IVirtualDevice
         InputReceived?.Invoke(this, copy);
     }
 
+    /// <summary>The feature report the device answers with now (a protocol's live feature), or null.</summary>
+    public byte[]? Feature { get; private set; }
+
+    void IVirtualDevice.WriteFeature(ReadOnlySpan<byte> report) => Feature = report.ToArray();
+
     /// <summary>The host writes an output report (id 0 when the descriptor numbers none; data without the id).</summary>
     public void SendOutput(byte reportId, ReadOnlySpan<byte> data) => _owner.OnOutput(HMOutputSource.OutputReport, reportId, data);
 

@@ -8,6 +8,7 @@ namespace HIDMaestro.Tests;
 internal sealed class RecordingDevice : IVirtualDevice
 {
     public readonly List<byte[]> Inputs = new();
+    public byte[]? Feature;
     public IVirtualDeviceOwner Owner = null!;
     public bool Disposed;
 
@@ -18,7 +19,8 @@ internal sealed class RecordingDevice : IVirtualDevice
         return device;
     };
 
-    public void WriteInput(ReadOnlySpan<byte> report) => Inputs.Add(report.ToArray());
+    public void WriteInput(ReadOnlySpan<byte> report) { lock (Inputs) Inputs.Add(report.ToArray()); }
+    public void WriteFeature(ReadOnlySpan<byte> report) => Feature = report.ToArray();
     public void Dispose() => Disposed = true;
 }
 
@@ -115,5 +117,37 @@ public class HMControllerTests
         Assert.Throws<InvalidOperationException>(() => mouse.SubmitKeyboard(HMKeyModifiers.None, [HMKey.A]));
         var (pad, _) = Open(Catalog("xbox-360-wired"));
         Assert.Throws<InvalidOperationException>(() => pad.SubmitMouse(new HMMouseState { X = 1 }));
+    }
+
+    private static bool Arrives(RecordingDevice device, byte[] report)
+    {
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 3000; Thread.Sleep(5))
+            lock (device.Inputs)
+                if (device.Inputs.Any(r => r.AsSpan().SequenceEqual(report)))
+                    return true;
+        return false;
+    }
+
+    [Fact]
+    public void AProtocolProfileRunsItsStateAndOutputThroughTheProtocolHost()
+    {
+        var (controller, device) = Open(new HMProfile(ProtocolProfiles.Load(ProtocolProfiles.ClockedModel)));
+        using (controller)
+        {
+            Assert.Equal(["mode"], controller.Protocol!.StateNames);
+            var packets = new List<HMOutputPacket>();
+            controller.OutputReceived += (_, p) => packets.Add(p);
+
+            // The state goes into the state block, and the clock sends the report its program builds.
+            controller.SubmitState(new HMGamepadState { LeftStickX = 1, RightTrigger = 1 });
+            Assert.True(Arrives(device, [0x01, 0xFF, 0x80, 0xFF]));
+
+            // Output report 02 is answered with input report 01 echoing its byte, and passed on.
+            device.Owner.OnOutput(HMOutputSource.OutputReport, 0x02, [0x42]);
+            Assert.True(Arrives(device, [0x01, 0x42, 0x00, 0x00]));
+            var packet = Assert.Single(packets);
+            Assert.Equal((byte)0x02, packet.ReportId);
+            Assert.Equal(new byte[] { 0x42 }, packet.Data.ToArray());
+        }
     }
 }

@@ -10,6 +10,10 @@ internal interface IVirtualDevice : IDisposable
     /// <summary>Delivers one input report to the host; the report id is its first byte when the
     /// descriptor numbers its reports.</summary>
     void WriteInput(ReadOnlySpan<byte> report);
+
+    /// <summary>Sets the feature report the device answers the host's reads of its id with, from
+    /// now on (a protocol's live feature); the id is its first byte.</summary>
+    void WriteFeature(ReadOnlySpan<byte> report);
 }
 
 /// <summary>What a device hands back to the controller that created it.</summary>
