@@ -20,8 +20,11 @@ public sealed class HMController : IDisposable
     private readonly KeyboardMouseBuffers _kbmBuffers = new();
     private uint _lastExtraButtons;
     private bool _extraSent;
-    /// <summary>The hub report as last written, kept so a stream can repeat it.</summary>
-    private byte[]? _portsReport;
+    /// <summary>The last gamepad or hub frame, which a stream repeats between submits, and when it went out.</summary>
+    private byte[]? _lastFrame;
+    private long _lastFrameAt;
+    /// <summary>The stream's heartbeat, for a profile that asks for a repeat.</summary>
+    private readonly DeviceClock<StreamTick>? _stream;
     /// <summary>The host's last LED report, -1 until it sends one.</summary>
     private int _leds = -1;
     private int _outputSeq;
@@ -99,11 +102,21 @@ public sealed class HMController : IDisposable
                 Protocol = new HMDeviceProtocol(_host.Engine);
                 _host.Start();
             }
+            if (StreamClock.Compile(_inner, protocol?.Model.Registers ?? RegisterTable.Empty) is { } stream)
+            {
+                _stream = new DeviceClock<StreamTick>(
+                    new StreamTick(stream, _host?.Engine.RegisterWords ?? [], RepeatLastFrame, () => Volatile.Read(ref _lastFrameAt)),
+                    MissedTick.Drop, "HMStream_" + Profile.Id, false);
+                // A register the stream reads may start or stop it.
+                if (_host != null) _host.Engine.RegistersChanged += _stream.Wake;
+                _stream.Start();
+            }
             lock (SubmitLock)
                 Ports.PublishInitialLocked();
         }
         catch
         {
+            _stream?.Stop(2000);
             _host?.Dispose();
             _device.Dispose();
             throw;
@@ -152,6 +165,7 @@ public sealed class HMController : IDisposable
             {
                 _builder.Build(in state, _slots, _frame);
                 _device.WriteInput(_frame);
+                FrameSentLocked(_frame, true);
             }
         }
         if (submitted != null)
@@ -249,16 +263,39 @@ public sealed class HMController : IDisposable
     /// reads the ports' initial status.</summary>
     internal void WritePortsReportLocked(byte[] report, bool direct)
     {
-        RememberPortsReportLocked(report);
         _device.WriteInput(report);
+        FrameSentLocked(report, direct);
     }
 
-    /// <summary>Keeps a copy of the hub report as the one to repeat, without writing it.</summary>
+    /// <summary>Keeps a copy of the hub report as the one a stream repeats, without writing it.</summary>
     internal void RememberPortsReportLocked(byte[] report)
     {
-        if (_portsReport == null || _portsReport.Length != report.Length)
-            _portsReport = new byte[report.Length];
-        report.CopyTo(_portsReport, 0);
+        if (_lastFrame == null || _lastFrame.Length != report.Length)
+            _lastFrame = new byte[report.Length];
+        report.CopyTo(_lastFrame, 0);
+    }
+
+    /// <summary>Notes a frame written: a stream repeats it, and a direct write (a submit) restarts
+    /// the stream's period from now.</summary>
+    private void FrameSentLocked(byte[] frame, bool direct)
+    {
+        if (_stream == null) return;
+        RememberPortsReportLocked(frame);
+        if (!direct) return;
+        long now = System.Diagnostics.Stopwatch.GetTimestamp();
+        Volatile.Write(ref _lastFrameAt, now);
+        _stream.FrameSent(now);
+    }
+
+    /// <summary>One beat of the stream: the last frame again.</summary>
+    private void RepeatLastFrame()
+    {
+        lock (SubmitLock)
+        {
+            if (Volatile.Read(ref _disposed) != 0 || _lastFrame == null) return;
+            _device.WriteInput(_lastFrame);
+            Volatile.Write(ref _lastFrameAt, System.Diagnostics.Stopwatch.GetTimestamp());
+        }
     }
 
     internal void ThrowIfDisposedInternal() =>
@@ -295,6 +332,7 @@ public sealed class HMController : IDisposable
     public void Dispose()
     {
         if (Interlocked.Exchange(ref _disposed, 1) != 0) return;
+        _stream?.Stop(2000);
         _host?.Dispose();
         _host?.DeviceRemoved();
         lock (SubmitLock)

@@ -150,4 +150,35 @@ public class HMControllerTests
             Assert.Equal(new byte[] { 0x42 }, packet.Data.ToArray());
         }
     }
+
+    [Fact]
+    public void AStreamRepeatsTheLastFrameBetweenSubmits()
+    {
+        var db = ProfileDatabase.LoadTexts([("streamed.json", $$"""
+            { "id": "streamed", "name": "Streamed pad", "type": "gamepad", "vendorId": "0x1209", "productId": "0x0004",
+              "descriptor": "{{ProtocolProfiles.Descriptor}}", "stream": { "periodMs": 4 } }
+            """)], ModelRegistry.Empty);
+        Assert.Empty(db.Issues);
+        var (controller, device) = Open(new HMProfile(db.All[0]));
+        using (controller)
+        {
+            // Nothing is repeated before the first frame.
+            Thread.Sleep(40);
+            lock (device.Inputs) Assert.Empty(device.Inputs);
+
+            controller.SubmitState(new HMGamepadState { LeftStickX = 1 });
+            byte[] frame = [0x01, 0xFF, 0x80, 0x00];
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 3000; Thread.Sleep(5))
+                lock (device.Inputs)
+                    if (device.Inputs.Count >= 4) break;
+            lock (device.Inputs)
+                Assert.All(device.Inputs, r => Assert.Equal(frame, r));
+            Assert.True(device.Inputs.Count >= 4);
+        }
+        // Disposed, the stream stops.
+        int count;
+        lock (device.Inputs) count = device.Inputs.Count;
+        Thread.Sleep(40);
+        lock (device.Inputs) Assert.Equal(count, device.Inputs.Count);
+    }
 }
