@@ -11,6 +11,7 @@ internal sealed class FakeDeployMachine : DriverDeploy.DeployMachine
     public readonly Dictionary<string, DriverStamp> Build = new(StringComparer.OrdinalIgnoreCase);
     public OwnerCensus CensusNow = new([], []);
     public bool Fast;
+    public bool DeployLosesCompanion;
     public readonly List<string> Done = new();
 
     public static DriverStamp V(int major, int minor, int day = 1) => new(new DateTime(2025, 1, day), new Version(major, minor, 0, 0));
@@ -27,6 +28,7 @@ internal sealed class FakeDeployMachine : DriverDeploy.DeployMachine
     {
         Done.Add("deploy");
         foreach (var inf in DriverBuilder.PackageInfs) Store[inf] = [Build[inf]];
+        if (DeployLosesCompanion) Store.Remove("hidmaestro_xusb.inf");
     }
     internal override void AddPackages(IReadOnlyCollection<string> infs)
     {
@@ -117,5 +119,30 @@ public class DriverDeployTests
         // A later release wins over a later date; within one release the date decides.
         Assert.True(FakeDeployMachine.V(2, 1, 1).CompareTo(FakeDeployMachine.V(2, 0, 28)) > 0);
         Assert.True(FakeDeployMachine.V(2, 1, 2).CompareTo(FakeDeployMachine.V(2, 1, 1)) > 0);
+    }
+
+    [Fact]
+    public void ACreateDeploysWhatTheStoreLacksAndRefusesWhenItStillLacksIt()
+    {
+        var saved = DriverDeploy.Machine;
+        try
+        {
+            var build = FakeDeployMachine.V(2, 1);
+            var empty = Machine(build);
+            DriverDeploy.Machine = empty;
+            Assert.True(DriverDeploy.EnsureForCreate("token"));
+            Assert.Contains("deploy", empty.Done);
+            // Current now: the next create installs nothing.
+            Assert.False(DriverDeploy.EnsureForCreate("token"));
+
+            var broken = Machine(build);
+            broken.DeployLosesCompanion = true;
+            DriverDeploy.Machine = broken;
+            Assert.Throws<InvalidOperationException>(() => DriverDeploy.EnsureForCreate("token"));
+        }
+        finally
+        {
+            DriverDeploy.Machine = saved;
+        }
     }
 }
