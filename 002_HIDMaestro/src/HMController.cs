@@ -65,7 +65,7 @@ public sealed class HMController : IDisposable
     public event Action<HMController, HMKeyboardLeds>? KeyboardLedsChanged;
 
     /// <summary>Raised for every output or feature report the host writes (rumble, force feedback,
-    /// LEDs), on the device's thread. The packet's data is valid only during the call.</summary>
+    /// LEDs), on the device's thread. The packet carries its own copy of the data.</summary>
     public event Action<HMController, HMOutputPacket>? OutputReceived;
 
     private HMController(HMProfile profile, VirtualDeviceFactory factory)

@@ -78,6 +78,15 @@ public class HMControllerTests
         Assert.Equal(new byte[] { 0x00, 0x00 }, pad.Inputs.Single()[8..10]);
         // A centred hat whose range starts at 1 is sent as 0.
         Assert.Equal(0, pad.Inputs.Single()[11] & 0x3C);
+
+        // A trigger the layout puts on a stick's axis rides on its side's pedal: the left on
+        // Brake (10 bits from byte 9), while the right stick's Rz stays centred.
+        var (bt, link) = Open(Catalog("xbox-one-s-bt"));
+        bt.SubmitState(new HMGamepadState { LeftTrigger = 1 });
+        byte[] frame = link.Inputs.Single();
+        Assert.Equal((0x00, 0x80), (frame[7], frame[8]));
+        Assert.Equal((0xFF, 0x03), (frame[9], frame[10] & 0x03));
+        Assert.Equal((0x00, 0x00), (frame[11], frame[12] & 0x03));
     }
 
     [Fact]
