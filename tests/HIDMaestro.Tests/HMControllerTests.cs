@@ -120,6 +120,13 @@ public class HMControllerTests
     }
 
     [Fact]
+    public void WithoutADeviceHostACreateAsksForTheDriverThisBuildLacks()
+    {
+        var missing = Assert.Throws<HMPayloadMissingException>(() => HMController.Create(Catalog("xbox-360-wired")));
+        Assert.Equal(HMPayload.Driver, missing.Payload);
+    }
+
+    [Fact]
     public void AProfileWithoutAKeyboardOrAGamepadReportRefusesWhatItCannotSend()
     {
         var (mouse, _) = Open(Catalog("mouse"));
