@@ -4,6 +4,8 @@ namespace HIDMaestro.Internal;
 /// One look at the machine: every owner record and every HIDMaestro device group, each group
 /// attributed to the owner that holds it. Every program keeps an owner record, so a group no
 /// record lists is a v1.12.0 program's: live while that program holds its index, dead otherwise.
+/// While another program runs, such a group cannot be told from one of its devices whose record
+/// names no readable token, so it counts as live then and nothing removes it.
 /// </summary>
 internal sealed class OwnerCensus
 {
@@ -54,6 +56,7 @@ internal sealed class OwnerCensus
     internal static OwnerCensus Take()
     {
         var records = MachineClaims.ReadRecords();
+        bool othersRun = records.Any(r => r.Live && !r.Self);
         var groups = new List<DeviceGroup>();
         foreach (var device in DeviceManager.HmDevices())
         {
@@ -61,7 +64,7 @@ internal sealed class OwnerCensus
                 r.Controllers.Any(c => string.Equals(c.Token, device.Token, StringComparison.OrdinalIgnoreCase)));
             Owner owner = record != null
                 ? record.Self ? Owner.Self : record.Live ? Owner.Live : Owner.Dead
-                : LegacyOwnerRuns(device.ControllerIndex, device.InstanceIds) ? Owner.Legacy : Owner.DeadLegacy;
+                : othersRun || LegacyOwnerRuns(device.ControllerIndex, device.InstanceIds) ? Owner.Legacy : Owner.DeadLegacy;
             groups.Add(new DeviceGroup
             {
                 Key = device.Token ?? "#" + device.InstanceIds[0],
