@@ -13,15 +13,15 @@ internal static class DirectBackends
         // The list keeps this order, and a backend that fails to construct is dropped without
         // reordering the rest.
         Add(backends, OutputFamily.LampArrayUnit, () => new LampArrayBackend());
-        Add(backends, OutputFamily.SteelSeriesUnit, () => new SteelSeriesDirectBackend());
+        // Add(backends, OutputFamily.SteelSeriesUnit, () => new SteelSeriesDirectBackend()); (not built yet; README, peripherals)
         Add(backends, OutputFamily.HidLightingUnit, () => new HidLightingBackend());
         Add(backends, OutputFamily.OpenRgbDevice, () => new OpenRgbBackend());
-        Add(backends, OutputFamily.AuraSdkType, () => new AuraSdkBackend());
-        Add(backends, OutputFamily.MysticLightType, () => new MysticLightBackend());
-        Add(backends, OutputFamily.IcueDevice, () => new IcueBackend());
-        Add(backends, OutputFamily.WootingRgbSdk, () => new WootingRgbSdkBackend());
-        Add(backends, OutputFamily.RazerUnit, () => new RazerDirectBackend());
-        Add(backends, OutputFamily.TouchSenseUnit, () => new TouchSenseBackend());
+        // Add(backends, OutputFamily.AuraSdkType, () => new AuraSdkBackend()); (not built yet; README, peripherals)
+        // Add(backends, OutputFamily.MysticLightType, () => new MysticLightBackend()); (not built yet; README, peripherals)
+        // Add(backends, OutputFamily.IcueDevice, () => new IcueBackend()); (not built yet; README, peripherals)
+        // Add(backends, OutputFamily.WootingRgbSdk, () => new WootingRgbSdkBackend()); (not built yet; README, peripherals)
+        // Add(backends, OutputFamily.RazerUnit, () => new RazerDirectBackend()); (not built yet; README, peripherals)
+        // Add(backends, OutputFamily.TouchSenseUnit, () => new TouchSenseBackend()); (not built yet; README, peripherals)
         return backends;
     }
 

@@ -13,122 +13,122 @@ internal static class HidLightingFamilies
     public static readonly IReadOnlyList<IHidLightingFamily> All =
     [
         RoccatKoneEmpLighting.Instance,
-        LenovoLegionLighting.Instance,
-        LenovoLegionUsbLighting.Instance,
-        Lenovo4ZoneLighting.Instance,
-        LenovoK500Lighting.Instance,
-        LenovoK510Lighting.Instance,
-        LenovoM300Lighting.Instance,
-        AsusTufLaptopLighting.Instance,
-        HpOmenLaptopLighting.Instance,
-        DygmaRaiseLighting.Instance,
-        CoolerMasterLighting.Instance,
-        HyperXKeyboardLighting.Instance,
-        CougarLighting.Instance,
-        DuckyKeyboardLighting.Instance,
-        MsiKeyboardLighting.Instance,
-        MsiLaptopLighting.Instance,
-        Msi3ZoneLighting.Instance,
-        MsiVigorLighting.Instance,
+        // LenovoLegionLighting.Instance, (not built yet; README, peripherals)
+        // LenovoLegionUsbLighting.Instance, (not built yet; README, peripherals)
+        // Lenovo4ZoneLighting.Instance, (not built yet; README, peripherals)
+        // LenovoK500Lighting.Instance, (not built yet; README, peripherals)
+        // LenovoK510Lighting.Instance, (not built yet; README, peripherals)
+        // LenovoM300Lighting.Instance, (not built yet; README, peripherals)
+        // AsusTufLaptopLighting.Instance, (not built yet; README, peripherals)
+        // HpOmenLaptopLighting.Instance, (not built yet; README, peripherals)
+        // DygmaRaiseLighting.Instance, (not built yet; README, peripherals)
+        // CoolerMasterLighting.Instance, (not built yet; README, peripherals)
+        // HyperXKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // CougarLighting.Instance, (not built yet; README, peripherals)
+        // DuckyKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // MsiKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // MsiLaptopLighting.Instance, (not built yet; README, peripherals)
+        // Msi3ZoneLighting.Instance, (not built yet; README, peripherals)
+        // MsiVigorLighting.Instance, (not built yet; README, peripherals)
         AlienwareLighting.Instance,
-        AlienwareKeyboardLighting.Instance,
-        AcerNitroLighting.Instance,
-        IonicoLighting.Instance,
-        ClevoLighting.Instance,
+        // AlienwareKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // AcerNitroLighting.Instance, (not built yet; README, peripherals)
+        // IonicoLighting.Instance, (not built yet; README, peripherals)
+        // ClevoLighting.Instance, (not built yet; README, peripherals)
         GigabyteAorusLaptopLighting.Instance,
-        EvgaLighting.Instance,
-        A4TechLighting.Instance,
-        RoccatLighting.Instance,
-        RoccatVulcanLighting.Instance,
-        CherryKeyboardLighting.Instance,
-        EVisionKeyboardLighting.Instance,
-        DasKeyboardLighting.Instance,
-        AsusAuraUsbLighting.Instance,
-        AsusAuraCoreLighting.Instance,
-        AsusLegacyUsbLighting.Instance,
-        MountainKeyboardLighting.Instance,
-        MintakaKeyboardLighting.Instance,
-        SkyloongKeyboardLighting.Instance,
-        WitmodKeyboardLighting.Instance,
-        WinbondKeyboardLighting.Instance,
-        ZetKeyboardLighting.Instance,
-        XpgSummonerLighting.Instance,
-        OksKeyboardLighting.Instance,
-        LightSaltLighting.Instance,
-        DarkProjectKeyboardLighting.Instance,
-        MntKeyboardLighting.Instance,
-        FnaticStreakLighting.Instance,
-        PoseidonZRgbLighting.Instance,
+        // EvgaLighting.Instance, (not built yet; README, peripherals)
+        // A4TechLighting.Instance, (not built yet; README, peripherals)
+        // RoccatLighting.Instance, (not built yet; README, peripherals)
+        // RoccatVulcanLighting.Instance, (not built yet; README, peripherals)
+        // CherryKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // EVisionKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // DasKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // AsusAuraUsbLighting.Instance, (not built yet; README, peripherals)
+        // AsusAuraCoreLighting.Instance, (not built yet; README, peripherals)
+        // AsusLegacyUsbLighting.Instance, (not built yet; README, peripherals)
+        // MountainKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // MintakaKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // SkyloongKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // WitmodKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // WinbondKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // ZetKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // XpgSummonerLighting.Instance, (not built yet; README, peripherals)
+        // OksKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // LightSaltLighting.Instance, (not built yet; README, peripherals)
+        // DarkProjectKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // MntKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // FnaticStreakLighting.Instance, (not built yet; README, peripherals)
+        // PoseidonZRgbLighting.Instance, (not built yet; README, peripherals)
         SayoDeviceLighting.Instance,
-        HyteKeyboardLighting.Instance,
-        AocKeyboardLighting.Instance,
-        CorsairPeripheralLighting.Instance,
-        CorsairPeripheralV2Lighting.Instance,
-        WootingKeyboardLighting.Instance,
-        SinowealthLighting.Instance,
-        SinowealthMouseLighting.Instance,
-        QmkLighting.Instance,
-        ValkyrieKeyboardLighting.Instance,
-        GaiZhongGaiLighting.Instance,
-        AnnePro2Lighting.Instance,
-        RedSquareKeyroxLighting.Instance,
-        RoyuanLighting.Instance,
-        KeychronKeyboardLighting.Instance,
+        // HyteKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // AocKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // CorsairPeripheralLighting.Instance, (not built yet; README, peripherals)
+        // CorsairPeripheralV2Lighting.Instance, (not built yet; README, peripherals)
+        // WootingKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // SinowealthLighting.Instance, (not built yet; README, peripherals)
+        // SinowealthMouseLighting.Instance, (not built yet; README, peripherals)
+        // QmkLighting.Instance, (not built yet; README, peripherals)
+        // ValkyrieKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // GaiZhongGaiLighting.Instance, (not built yet; README, peripherals)
+        // AnnePro2Lighting.Instance, (not built yet; README, peripherals)
+        // RedSquareKeyroxLighting.Instance, (not built yet; README, peripherals)
+        // RoyuanLighting.Instance, (not built yet; README, peripherals)
+        // KeychronKeyboardLighting.Instance, (not built yet; README, peripherals)
         LogitechG600Lighting.Instance,
-        LogitechX56Lighting.Instance,
-        HyperXMouseLighting.Instance,
-        HyperXMousematLighting.Instance,
-        HyperXMicrophoneLighting.Instance,
-        HyperXMicrophoneV2Lighting.Instance,
-        RedragonMouseLighting.Instance,
-        AresonLighting.Instance,
-        InstantMouseLighting.Instance,
-        HoltekLighting.Instance,
-        TrustLighting.Instance,
+        // LogitechX56Lighting.Instance, (not built yet; README, peripherals)
+        // HyperXMouseLighting.Instance, (not built yet; README, peripherals)
+        // HyperXMousematLighting.Instance, (not built yet; README, peripherals)
+        // HyperXMicrophoneLighting.Instance, (not built yet; README, peripherals)
+        // HyperXMicrophoneV2Lighting.Instance, (not built yet; README, peripherals)
+        // RedragonMouseLighting.Instance, (not built yet; README, peripherals)
+        // AresonLighting.Instance, (not built yet; README, peripherals)
+        // InstantMouseLighting.Instance, (not built yet; README, peripherals)
+        // HoltekLighting.Instance, (not built yet; README, peripherals)
+        // TrustLighting.Instance, (not built yet; README, peripherals)
         AocMouseLighting.Instance,
         AocMousematLighting.Instance,
         GigabyteAorusMouseLighting.Instance,
-        LaviewTechnologyLighting.Instance,
-        LexipMouseLighting.Instance,
-        MsiClutchLighting.Instance,
-        N5312ALighting.Instance,
-        NzxtMouseLighting.Instance,
-        PatriotViperMouseLighting.Instance,
-        TecknetLighting.Instance,
-        GameSirLighting.Instance,
-        TurtleBeachKP7Lighting.Instance,
-        LegoDimensionsToypadLighting.Instance,
+        // LaviewTechnologyLighting.Instance, (not built yet; README, peripherals)
+        // LexipMouseLighting.Instance, (not built yet; README, peripherals)
+        // MsiClutchLighting.Instance, (not built yet; README, peripherals)
+        // N5312ALighting.Instance, (not built yet; README, peripherals)
+        // NzxtMouseLighting.Instance, (not built yet; README, peripherals)
+        // PatriotViperMouseLighting.Instance, (not built yet; README, peripherals)
+        // TecknetLighting.Instance, (not built yet; README, peripherals)
+        // GameSirLighting.Instance, (not built yet; README, peripherals)
+        // TurtleBeachKP7Lighting.Instance, (not built yet; README, peripherals)
+        // LegoDimensionsToypadLighting.Instance, (not built yet; README, peripherals)
         CreativeSoundBlasterLighting.Instance,
         EdifierHaloLighting.Instance,
-        SkydimoHidLighting.Instance,
-        SkydimoSerialLighting.Instance,
-        BlinkyTapeLighting.Instance,
-        HyteMousematLighting.Instance,
+        // SkydimoHidLighting.Instance, (not built yet; README, peripherals)
+        // SkydimoSerialLighting.Instance, (not built yet; README, peripherals)
+        // BlinkyTapeLighting.Instance, (not built yet; README, peripherals)
+        // HyteMousematLighting.Instance, (not built yet; README, peripherals)
         DreamCheekyLighting.Instance,
-        LuxaforLighting.Instance,
-        MadCatzCyborgLighting.Instance,
-        ThingMBlinkLighting.Instance,
-        StreamDeckLighting.Instance,
-        WushiDockLighting.Instance,
-        RobobloqLightStripLighting.Instance,
-        ClevoLightbarLighting.Instance,
+        // LuxaforLighting.Instance, (not built yet; README, peripherals)
+        // MadCatzCyborgLighting.Instance, (not built yet; README, peripherals)
+        // ThingMBlinkLighting.Instance, (not built yet; README, peripherals)
+        // StreamDeckLighting.Instance, (not built yet; README, peripherals)
+        // WushiDockLighting.Instance, (not built yet; README, peripherals)
+        // RobobloqLightStripLighting.Instance, (not built yet; README, peripherals)
+        // ClevoLightbarLighting.Instance, (not built yet; README, peripherals)
         AlienwareMonitorLighting.Instance,
-        AsusMonitorLighting.Instance,
+        // AsusMonitorLighting.Instance, (not built yet; README, peripherals)
         LgMonitorLighting.Instance,
-        MsiMonitorLighting.Instance,
-        MsiOptixLighting.Instance,
-        ViewSonicMonitorLighting.Instance,
-        RazerKrakenLighting.Instance,
-        RazerKrakenV3Lighting.Instance,
-        RazerKrakenV4Lighting.Instance,
-        RazerHanboLighting.Instance,
-        RazerArgbLighting.Instance,
-        RazerChargingPadLighting.Instance,
+        // MsiMonitorLighting.Instance, (not built yet; README, peripherals)
+        // MsiOptixLighting.Instance, (not built yet; README, peripherals)
+        // ViewSonicMonitorLighting.Instance, (not built yet; README, peripherals)
+        // RazerKrakenLighting.Instance, (not built yet; README, peripherals)
+        // RazerKrakenV3Lighting.Instance, (not built yet; README, peripherals)
+        // RazerKrakenV4Lighting.Instance, (not built yet; README, peripherals)
+        // RazerHanboLighting.Instance, (not built yet; README, peripherals)
+        // RazerArgbLighting.Instance, (not built yet; README, peripherals)
+        // RazerChargingPadLighting.Instance, (not built yet; README, peripherals)
         CorsairVoidLighting.Instance,
-        CorsairLightingNodeLighting.Instance,
-        PluginDeviceLighting.Instance,
+        // CorsairLightingNodeLighting.Instance, (not built yet; README, peripherals)
+        // PluginDeviceLighting.Instance, (not built yet; README, peripherals)
         AlienFxLighting.Instance,
-        QmkRawHidLighting.Instance,
+        // QmkRawHidLighting.Instance, (not built yet; README, peripherals)
     ];
 
     /// <summary>Claim the collection. First match ends.</summary>

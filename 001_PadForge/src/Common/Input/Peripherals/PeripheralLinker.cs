@@ -11,6 +11,9 @@ internal static class PeripheralLinker
     /// </summary>
     public static readonly Guid LocalMachineContainer = new("00000000-0000-0000-ffff-ffffffffffff");
 
+    /// <summary>The device types the Logitech LED SDK's rows stand for, keyed as the links name them.</summary>
+    public static readonly string[] LedSdkTypes = ["keyboard", "mouse", "mousemat", "headset", "speaker"];
+
     /// <summary>DirectInput's device type for a keyboard (DI8DEVTYPE_KEYBOARD).</summary>
     internal const int KeyboardCapType = 0x13;
 

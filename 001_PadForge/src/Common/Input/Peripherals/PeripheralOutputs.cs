@@ -22,6 +22,7 @@ internal static class PeripheralOutputs
 
     private static readonly object s_sync = new();
     private static LinkTable s_links = LinkTable.Empty;
+    private static HidppSnapshot s_hidpp = HidppSnapshot.Empty;
     private static PeripheralPresence s_presence = PeripheralPresence.None;
     private static Dictionary<Guid, RowLight> s_lights = new();
     private static Dictionary<OutputPath, KeyFrame> s_probes = new();
@@ -55,6 +56,9 @@ internal static class PeripheralOutputs
 
     public static PeripheralPresence Presence => Volatile.Read(ref s_presence);
 
+    /// <summary>The HID++ devices the last pass read.</summary>
+    public static HidppSnapshot Hidpp => Volatile.Read(ref s_hidpp);
+
     /// <summary>The OpenRGB server port the backend last tried, for the UI.</summary>
     public static int OpenRgbPortTried
     {
@@ -79,6 +83,18 @@ internal static class PeripheralOutputs
     public static void SetPresence(PeripheralPresence presence)
     {
         Volatile.Write(ref s_presence, presence ?? PeripheralPresence.None);
+        LinksChanged?.Invoke();
+    }
+
+    /// <summary>Replaces the HID++ facts; nothing is raised when they read the same.</summary>
+    public static void SetHidpp(HidppSnapshot hidpp)
+    {
+        hidpp ??= HidppSnapshot.Empty;
+        lock (s_sync)
+        {
+            if (hidpp.SameAs(s_hidpp)) return;
+            Volatile.Write(ref s_hidpp, hidpp);
+        }
         LinksChanged?.Invoke();
     }
 
@@ -288,6 +304,7 @@ internal static class PeripheralOutputs
         {
             s_links = LinkTable.Empty;
             s_presence = PeripheralPresence.None;
+            s_hidpp = HidppSnapshot.Empty;
             s_lights = new();
             s_probes = new();
             s_amplitudes = new();
