@@ -1,10 +1,149 @@
+using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
 
 namespace PadForge.Tests;
 
-/// <summary>What a keyboard held before the program took it over: backups kept, saved and loaded.</summary>
+/// <summary>
+/// HID lighting through the real backend and family over an in-memory device, the output hub's
+/// colour resolution, and what a keyboard held before the program took it over.
+/// </summary>
+[Collection("PeripheralOutputs")]
 public sealed class PeripheralLightingTests
 {
+    /// <summary>A HID collection held in memory: it answers feature reads from a table and records every write.</summary>
+    private sealed class MemoryChannel : IHidReportChannel
+    {
+        public readonly Dictionary<byte, byte[]> Answers = new();
+        public readonly List<byte[]> Written = new();
+        public bool Disposed;
+
+        public string Path { get; init; } = "";
+        public bool FeatureOnly => false;
+        public int InputReportLength => 0;
+        public int OutputReportLength => 0;
+        public int FeatureReportLength { get; init; }
+
+        public bool SetFeature(byte[] report) { lock (Written) Written.Add((byte[])report.Clone()); return true; }
+
+        public bool GetFeature(byte reportId, byte[] buffer)
+        {
+            if (!Answers.TryGetValue(reportId, out var answer)) return false;
+            Array.Clear(buffer);
+            answer.AsSpan(0, Math.Min(answer.Length, buffer.Length)).CopyTo(buffer);
+            return true;
+        }
+
+        public bool WriteOutput(byte[] report, int timeoutMs = 1000) => false;
+        public int ReadInput(byte[] buffer, int timeoutMs) => 0;
+        public void Dispose() => Disposed = true;
+
+        public byte[][] Frames() { lock (Written) return Written.ToArray(); }
+    }
+
+    private static bool WaitFor(Func<bool> done, int ms = 5000)
+    {
+        var until = Environment.TickCount64 + ms;
+        while (!done())
+        {
+            if (Environment.TickCount64 > until) return false;
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    [Fact]
+    public void HidLighting_MatchesTheFamily_PaintsRepaintsOnAChange_AndHandsBackOnStop()
+    {
+        PeripheralOutputs.ResetForTest();
+        LearnedKeyMaps.ResetForTest();
+        const string path = @"\\?\hid#vid_046d&pid_c24a&mi_01#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+        var collection = new HidCollectionInfo
+        {
+            Path = path, VendorId = 0x046D, ProductId = 0xC24A, UsagePage = 0xFF80, Usage = 0x80,
+            InterfaceNumber = 1, FeatureReportLength = 154,
+        };
+        var device = new MemoryChannel { Path = path, FeatureReportLength = 154 };
+        device.Answers[0xF0] = new byte[] { 0xF0, 0x10 };                              // profile 1 is active
+        device.Answers[0xF4] = new byte[] { 0xF4, 0x11, 0x22, 0x33, 0x01, 0x02 };      // and shows this
+        var row = Guid.NewGuid();
+        PeripheralOutputs.SetLinks(new LinkTable(new[]
+        {
+            new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, path) } },
+        }));
+        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
+
+        var backend = new HidLightingBackend(new IHidLightingFamily[] { LogitechG600Lighting.Instance },
+            open: p => p == path ? device : null, containerOf: _ => Guid.Empty, ticks: null,
+            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
+            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == path ? device : null);
+        try
+        {
+            backend.Start();
+            backend.Rescan(new[] { collection });
+
+            var first = new byte[] { 0xF1, 0xFF, 0x80, 0x00, 0, 0, 0, 0 };
+            Assert.True(WaitFor(() => device.Frames().Any(f => f.SequenceEqual(first))), "first paint");
+            Assert.True(WaitFor(() => backend.Snapshot.Units.Any(u => u.VendorId == 0x046D && u.ProductId == 0xC24A)), "listed");
+
+            PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0x0000FF));
+            var second = new byte[] { 0xF1, 0x00, 0x00, 0xFF, 0, 0, 0, 0 };
+            Assert.True(WaitFor(() => device.Frames().Any(f => f.SequenceEqual(second))), "repaint");
+        }
+        finally { backend.Stop(); }
+
+        // The profile the mouse showed goes back once the program lets go.
+        var handBack = new byte[] { 0xF1, 0x11, 0x22, 0x33, 0x01, 0x02, 0, 0 };
+        Assert.True(WaitFor(() => device.Frames().Length > 0 && device.Frames()[^1].SequenceEqual(handBack)), "hand back");
+        PeripheralOutputs.ResetForTest();
+    }
+
+    [Fact]
+    public void Hub_ResolvesThePathsFirstLitRow_AndAProbeOverridesIt()
+    {
+        PeripheralOutputs.ResetForTest();
+        var path = new OutputPath(OutputFamily.HidLightingUnit, "p");
+        Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+        PeripheralOutputs.SetLinks(new LinkTable(new[]
+        {
+            new DeviceLinks { Device = first, Lighting = new[] { path } },
+            new DeviceLinks { Device = second, Lighting = new[] { path } },
+        }));
+        PeripheralOutputs.SetLight(second, new PeripheralOutputs.RowLight(0x123456));
+
+        Assert.True(PeripheralOutputs.TryResolveColor(path, out var rgb, out var claimant));
+        Assert.Equal((0x123456, second), (rgb, claimant.Device));
+
+        PeripheralOutputs.SetLight(first, new PeripheralOutputs.RowLight(0x00FF00));
+        Assert.True(PeripheralOutputs.TryResolveColor(path, out rgb, out claimant));
+        Assert.Equal((0x00FF00, first), (rgb, claimant.Device));
+
+        var probe = new KeyFrame(null, null, new Dictionary<int, int> { [4] = 0xFFFFFF }, 0);
+        PeripheralOutputs.SetProbe(path, probe);
+        Assert.True(PeripheralOutputs.TryResolveColor(path, out rgb, out claimant));
+        Assert.Equal((0, Guid.Empty), (rgb, claimant.Device));
+        Assert.Same(probe, claimant.Keys);
+
+        PeripheralOutputs.SetProbe(path, null);
+        PeripheralOutputs.SetLight(first, null);
+        PeripheralOutputs.SetLight(second, null);
+        Assert.False(PeripheralOutputs.TryResolveColor(path, out _, out _));
+        PeripheralOutputs.ResetForTest();
+    }
+
+    [Fact]
+    public void Hub_ChromaMacro_PlaysUntilItsLapse()
+    {
+        PeripheralOutputs.ResetForTest();
+        PeripheralOutputs.SetChromaMacro(3, 0xABCDEF, until: 1000);
+
+        Assert.True(PeripheralOutputs.TryGetChromaMacro(3, 999, out var rgb));
+        Assert.Equal(0xABCDEF, rgb);
+        Assert.Equal(1000, PeripheralOutputs.NextChromaMacroLapse(500));
+        Assert.False(PeripheralOutputs.AnyChromaMacro(1000));
+        Assert.Equal(long.MaxValue, PeripheralOutputs.NextChromaMacroLapse(1000));
+        PeripheralOutputs.ResetForTest();
+    }
+
     [Fact]
     public void Backup_IsSavedAndLoaded_AndCountsAsPersistedOnlyOnceSaved()
     {
