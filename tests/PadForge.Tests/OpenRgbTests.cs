@@ -10,6 +10,7 @@ namespace PadForge.Tests;
 /// The OpenRGB client against a small SDK server on the loopback address: the protocol
 /// handshake, reading a controller, and sending its LEDs.
 /// </summary>
+[Collection("PeripheralOutputs")]
 public sealed class OpenRgbTests
 {
     /// <summary>A one-controller SDK server speaking protocol version 5 on a port of its own.</summary>
@@ -19,6 +20,7 @@ public sealed class OpenRgbTests
         private readonly Thread _thread;
         public readonly List<(uint Device, uint Id, byte[] Data)> Received = new();
         public readonly ManualResetEventSlim LedsArrived = new();
+        public readonly ManualResetEventSlim ModeArrived = new();
         public string ClientName = "";
 
         public SdkServer()
@@ -34,8 +36,17 @@ public sealed class OpenRgbTests
         {
             try
             {
-                using var client = _listener.AcceptTcpClient();
-                var stream = client.GetStream();
+                while (true)
+                    using (var client = _listener.AcceptTcpClient())
+                        Talk(client.GetStream());
+            }
+            catch (Exception) { }
+        }
+
+        private void Talk(NetworkStream stream)
+        {
+            try
+            {
                 var header = new byte[16];
                 while (ReadAll(stream, header))
                 {
@@ -52,6 +63,7 @@ public sealed class OpenRgbTests
                         case 0: Reply(stream, 0, 0, U32(1)); break;
                         case 1: Reply(stream, device, 1, Controller()); break;
                         case 1050: LedsArrived.Set(); break;
+                        case 1101: ModeArrived.Set(); break;
                     }
                 }
             }
@@ -92,7 +104,8 @@ public sealed class OpenRgbTests
             U(0); // the block's length, set below
             U(5); // keyboard
             S("Test Keyboard"); S("Maker"); S("A keyboard"); S("1.0"); S("SN1"); S("HID: /dev/test");
-            U16(1); U(0); // one mode, the active one
+            U16(2); U(0); // two modes, the first active
+            S("Static"); U(1); U(0x20); U(0); U(0); U(0); U(0); U(1); U(1); U(0); U(0); U(0); U(2); U16(1); U(0x000080);
             S("Direct"); U(0); U(0x20); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(1); U16(0); // name, value, flags, speeds, brightnesses, colour counts, speed, brightness, direction, colour mode
             U16(1); S("Keys"); U(1); U(3); U(3); U(3); U16(0); U16(0); U(0); // one linear zone of 3
             U16(3); S("Key: A"); U(0); S("Key: B"); U(0); S("Key: C"); U(0); // names and values
@@ -126,7 +139,7 @@ public sealed class OpenRgbTests
         Assert.Equal("Test Keyboard", keyboard.Name);
         Assert.Equal(OpenRgbProtocol.DeviceKeyboard, keyboard.Type);
         Assert.Equal(new[] { "Key: A", "Key: B", "Key: C" }, keyboard.Leds);
-        Assert.Equal("Direct", Assert.Single(keyboard.Modes).Name);
+        Assert.Equal(new[] { "Static", "Direct" }, keyboard.Modes.Select(m => m.Name));
         Assert.Equal(3u, Assert.Single(keyboard.Zones).LedsCount);
 
         var colors = new[] { 0xFF0000, 0x00FF00, 0x0000FF }.Select(OpenRgbProtocol.ToRgbColor).ToArray();
@@ -139,6 +152,56 @@ public sealed class OpenRgbTests
         Assert.Equal((0u, 1050u), (leds.device, leds.id));
         // Block size 18, three colours, each red-green-blue-pad: OpenRGB's RGBColor byte order.
         Assert.Equal(new byte[] { 18, 0, 0, 0, 3, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0 }, leds.data);
+    }
+
+    private static List<(uint Device, uint Id, byte[] Data)> Sent(SdkServer server, uint id)
+    {
+        lock (server.Received) return server.Received.Where(p => p.Id == id).ToList();
+    }
+
+    private static bool WaitFor(Func<bool> done, int ms = 5000)
+    {
+        var until = Environment.TickCount64 + ms;
+        while (!done())
+        {
+            if (Environment.TickCount64 > until) return false;
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    [Fact]
+    public void Backend_LightsALinkedController_InDirectMode_AndHandsItBackOnStop()
+    {
+        PeripheralOutputs.ResetForTest();
+        LearnedKeyMaps.ResetForTest();
+        OpenRgbBackend.ForgetCarriedForTest();
+        using var server = new SdkServer();
+        var row = Guid.NewGuid();
+        var path = new OutputPath(OutputFamily.OpenRgbDevice, "HID: /dev/test");
+        PeripheralOutputs.SetLinks(new LinkTable(new[] { new DeviceLinks { Device = row, Lighting = new[] { path } } }));
+        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
+
+        var backend = new OpenRgbBackend(connect: null, containerOf: _ => Guid.Empty, ticks: null, runs: () => true,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
+        try
+        {
+            backend.Start();
+            // Direct mode first, then every LED in the row's colour (RGBColor bytes: red, green, blue, pad).
+            Assert.True(WaitFor(() => Sent(server, 1050).Count > 0), "leds");
+            var mode = Sent(server, 1101).First();
+            Assert.Equal(0u, mode.Device);
+            Assert.Equal(1u, BinaryPrimitives.ReadUInt32LittleEndian(mode.Data.AsSpan(4)));
+            Assert.Equal(new byte[] { 18, 0, 0, 0, 3, 0, 0xFF, 0x80, 0, 0, 0xFF, 0x80, 0, 0, 0xFF, 0x80, 0, 0 },
+                Sent(server, 1050)[0].Data);
+            Assert.True(WaitFor(() => backend.Snapshot.Units.Count == 1), "listed");
+        }
+        finally { backend.Stop(); }
+
+        // Let go: the mode the controller had (Static, index 0) is set again.
+        Assert.True(WaitFor(() => Sent(server, 1101).Count >= 2), "hand back");
+        Assert.Equal(0u, BinaryPrimitives.ReadUInt32LittleEndian(Sent(server, 1101).Last().Data.AsSpan(4)));
+        PeripheralOutputs.ResetForTest();
     }
 
     [Fact]
