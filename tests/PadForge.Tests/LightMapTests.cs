@@ -2,9 +2,88 @@ using PadForge.Common.Input.Peripherals;
 
 namespace PadForge.Tests;
 
-/// <summary>Learned key maps: what the user taught lays over a device's indicator lights, and it saves and loads.</summary>
+/// <summary>
+/// Light maps for the UI: published per output path, found for a device row and rendered from a
+/// key frame; and learned key maps, which lay what the user taught over indicator lights and save
+/// and load.
+/// </summary>
+[Collection("PeripheralOutputs")]
 public sealed class LightMapTests
 {
+    [Fact]
+    public void KeyboardMap_IsPublishedForItsPath_FoundForTheRow_AndRendered()
+    {
+        PeripheralLightMaps.ResetForTest();
+        var path = new OutputPath(OutputFamily.LampArrayUnit, "lamp");
+        var map = new LightMap(new[]
+        {
+            new LightInfo(0, LightKind.Key, 0x04, LightKeySource.Device),   // A
+            new LightInfo(1, LightKind.Key, 0x16, LightKeySource.Device),   // S
+            new LightInfo(2, LightKind.Logo),
+        }, "test");
+        var raised = 0;
+        Action count = () => raised++;
+        PeripheralLightMaps.Changed += count;
+        try
+        {
+            PeripheralLightMaps.Publish(path, map);
+            PeripheralLightMaps.Publish(path, map);
+            Assert.Equal(1, raised);
+
+            var row = new DeviceLinks { Device = Guid.NewGuid(), Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, "none"), path } };
+            Assert.Same(map, PeripheralLightMaps.ForRow(row, out var found));
+            Assert.Equal(path, found);
+
+            var frame = new KeyFrame(new Dictionary<ushort, int> { [0x04] = 0xFF0000 },
+                new Dictionary<string, int> { [LightGroups.Logo] = 0x00FF00 }, null, 0x0000FF);
+            Assert.Equal(new[] { 0xFF0000, 0x0000FF, 0x00FF00 }, LightRenderer.Render(PeripheralLightMaps.For(path), 0x123456, frame));
+
+            PeripheralLightMaps.Remove(path);
+            Assert.Null(PeripheralLightMaps.For(path));
+            Assert.Equal(2, raised);
+        }
+        finally { PeripheralLightMaps.Changed -= count; PeripheralLightMaps.ResetForTest(); }
+    }
+
+    [Fact]
+    public void Render_ALayerUnderneath_FillsWhatTheTopLeavesOut()
+    {
+        var map = new LightMap(new[]
+        {
+            new LightInfo(7, LightKind.Key, 0x04, LightKeySource.Device),
+            new LightInfo(8, LightKind.Zone) { Zone = 2 },
+        }, "test");
+        var under = new KeyFrame(new Dictionary<ushort, int> { [0x04] = 0x111111 }, null, new Dictionary<int, int> { [8] = 0x222222 }, null);
+        var top = new KeyFrame(null, null, new Dictionary<int, int> { [7] = 0x333333 }, null, under);
+
+        Assert.Equal(new[] { 0x333333, 0x222222 }, LightRenderer.Render(map, 0x444444, top));
+        Assert.Equal(new[] { 0x444444, 0x444444 }, LightRenderer.Render(map, 0x444444, null));
+    }
+
+    [Fact]
+    public void LedSdkKeyboardSeat_ShowsThePartTheRowsHidppKeyboardLights()
+    {
+        PeripheralLightMaps.ResetForTest();
+        PeripheralOutputs.ResetForTest();
+        var seat = new OutputPath(OutputFamily.LedSdkType, "keyboard");
+        PeripheralLightMaps.Publish(seat, LogiLedKeys.MapOf("keyboard")!);
+        PeripheralOutputs.SetHidpp(new HidppSnapshot(new[]
+        {
+            new HidppUnit { Key = "kb", HasRgb = true, IsKeyboardKind = true, PerKeyFeatureId = 0x8081 },
+        }, Array.Empty<Guid>()));
+        var row = new DeviceLinks { Device = Guid.NewGuid(), Lighting = new[] { seat }, HidppUnits = new[] { "kb" } };
+        try
+        {
+            var map = PeripheralLightMaps.ForRow(row, out var found);
+
+            Assert.Equal(seat, found);
+            Assert.NotNull(map);
+            Assert.All(map!.Lights, l => Assert.True(LogiLedKeys.IsKey(l)));
+            Assert.True(map.Lights.Count < LogiLedKeys.MapOf("keyboard")!.Lights.Count);
+        }
+        finally { PeripheralLightMaps.ResetForTest(); PeripheralOutputs.ResetForTest(); }
+    }
+
     private static LightMap Keyboard() => new(new[]
     {
         new LightInfo(10, LightKind.Indicator),
