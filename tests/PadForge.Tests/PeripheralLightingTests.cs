@@ -97,6 +97,61 @@ public sealed class PeripheralLightingTests
         PeripheralOutputs.ResetForTest();
     }
 
+    /// <summary>A backend that records what the executor asks of it.</summary>
+    private sealed class RecordingBackend : IDirectUnitBackend
+    {
+        private readonly List<string> _log;
+        public RecordingBackend(OutputFamily family, List<string> log) { Family = family; _log = log; }
+        public OutputFamily Family { get; }
+        public DirectBackendSnapshot Snapshot { get; set; } = DirectBackendSnapshot.NotScanned;
+        public event Action? SnapshotChanged;
+        public event Action? RescanRequested;
+        public void Report(DirectBackendSnapshot snapshot) { Snapshot = snapshot; SnapshotChanged?.Invoke(); }
+        public void AskRescan() => RescanRequested?.Invoke();
+        private void Note(string what) { lock (_log) _log.Add(Family + " " + what); }
+        public void Start() => Note("start");
+        public void Stop() => Note("stop");
+        public void Rescan(IReadOnlyList<HidCollectionInfo> present) => Note("rescan " + present.Count);
+        public void SignalStop() => Note("signal");
+        public void ReleaseClaimedNow(long deadline) => Note("release " + deadline);
+        public void Dispose() => Note("dispose");
+    }
+
+    [Fact]
+    public void Executor_HandsEachBackendThePresentCollections_AndReleasesAllBeforeStoppingAny()
+    {
+        var log = new List<string>();
+        var lamp = new RecordingBackend(OutputFamily.LampArrayUnit, log);
+        var hid = new RecordingBackend(OutputFamily.HidLightingUnit, log);
+        var walks = 0;
+        var present = new[] { new HidCollectionInfo { Path = "a" }, new HidCollectionInfo { Path = "b" } };
+        var executor = new PeripheralExecutor(() => new IDirectUnitBackend[] { lamp, hid },
+            () => { Interlocked.Increment(ref walks); return present; }, () => 100);
+
+        executor.Start();
+        Assert.Equal(new[] { "LampArrayUnit start", "HidLightingUnit start", "LampArrayUnit rescan 2", "HidLightingUnit rescan 2" }, log);
+
+        hid.Report(new DirectBackendSnapshot(new[] { new DirectUnit(OutputFamily.HidLightingUnit, "a", Guid.Empty, 1, 2) }));
+        Assert.False(executor.Snapshot.Scanned); // the LampArray backend has not scanned yet
+        lamp.Report(new DirectBackendSnapshot(Array.Empty<DirectUnit>()));
+        Assert.True(executor.Snapshot.Scanned);
+        Assert.Equal("a", Assert.Single(executor.Snapshot.Units).Key);
+
+        hid.AskRescan();
+        Assert.True(WaitFor(() => Volatile.Read(ref walks) == 2));
+        Assert.True(WaitFor(() => { lock (log) return log.Count(l => l == "LampArrayUnit rescan 2") == 2; }));
+
+        lock (log) log.Clear();
+        executor.Stop();
+        Assert.Equal(new[]
+        {
+            "LampArrayUnit signal", "HidLightingUnit signal",
+            "LampArrayUnit release 2100", "HidLightingUnit release 2100",
+            "LampArrayUnit stop", "LampArrayUnit dispose", "HidLightingUnit stop", "HidLightingUnit dispose",
+        }, log);
+        Assert.Empty(executor.Snapshot.Units);
+    }
+
     [Fact]
     public void Hub_ResolvesThePathsFirstLitRow_AndAProbeOverridesIt()
     {
