@@ -1,4 +1,5 @@
 using System.Buffers.Binary;
+using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
 
 namespace PadForge.Tests;
@@ -7,8 +8,123 @@ namespace PadForge.Tests;
 /// The LampArray protocol (HID page 0x59): the attributes and lamp reports read into a light
 /// map, and a frame sent as a multi-update.
 /// </summary>
+[Collection("PeripheralOutputs")]
 public sealed class LampArrayTests
 {
+    /// <summary>A LampArray device in memory: attributes, lamps answered in turn from the last request, every write kept.</summary>
+    private sealed class MemoryLampArray : IHidReportChannel
+    {
+        public readonly byte[][] Lamps;
+        public readonly byte[] AttributesReport;
+        private int _next;
+        public readonly List<byte[]> Written = new();
+
+        public MemoryLampArray(byte[] attributes, byte[][] lamps) { AttributesReport = attributes; Lamps = lamps; }
+
+        public string Path => "lamp";
+        public bool FeatureOnly => false;
+        public int InputReportLength => 0;
+        public int OutputReportLength => 0;
+        public int FeatureReportLength => 64;
+
+        public bool SetFeature(byte[] report)
+        {
+            lock (Written) Written.Add((byte[])report.Clone());
+            if (report[0] == 2) _next = report[1] | report[2] << 8; // a lamp attributes request
+            return true;
+        }
+
+        public bool GetFeature(byte reportId, byte[] buffer)
+        {
+            Array.Clear(buffer);
+            var answer = reportId switch { 1 => AttributesReport, 3 => _next < Lamps.Length ? Lamps[_next++] : null, _ => null };
+            if (answer == null) return false;
+            answer.CopyTo(buffer, 0);
+            return true;
+        }
+
+        public bool WriteOutput(byte[] report, int timeoutMs = 1000) => false;
+        public int ReadInput(byte[] buffer, int timeoutMs) => 0;
+        public void Dispose() { }
+        public byte[][] Frames() { lock (Written) return Written.ToArray(); }
+    }
+
+    /// <summary>What hid.dll would say of the device: its report ids, eight multi-update slots.</summary>
+    private sealed class Descriptors : ILampArrayDescriptors
+    {
+        public LampArrayLayout? Read(string path, out string? rejection)
+        {
+            rejection = null;
+            return new LampArrayLayout(1, 2, 3, 4, 6, true, 64)
+            {
+                MultiUpdateSlots = 8, MultiId = 5, InputBindingBits = 8, DescribesLamps = true,
+            };
+        }
+
+        public bool? AttributesAgree(string path, LampArrayLayout layout, byte[] report, LampArrayAttributes parsed) => true;
+        public string? ProductName(string path) => "Test lamps";
+    }
+
+    private static bool WaitFor(Func<bool> done, int ms = 5000)
+    {
+        var until = Environment.TickCount64 + ms;
+        while (!done())
+        {
+            if (Environment.TickCount64 > until) return false;
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    [Fact]
+    public void Backend_ReadsTheLamps_PaintsALinkedKeyboardWithAMultiUpdate_AndHandsItBack()
+    {
+        PeripheralOutputs.ResetForTest();
+        PeripheralLightMaps.ResetForTest();
+        LearnedKeyMaps.ResetForTest();
+        var device = new MemoryLampArray(Attributes(3, 1_000, LampArrayProtocol.KindKeyboard), new[]
+        {
+            Lamp(0, 1000, LampArrayProtocol.PurposeControl, 0x04),
+            Lamp(1, 2000, LampArrayProtocol.PurposeControl, 0x16),
+            Lamp(2, 3000, LampArrayProtocol.PurposeBranding, 0),
+        });
+        var path = new OutputPath(OutputFamily.LampArrayUnit, "lamp");
+        var row = Guid.NewGuid();
+        PeripheralOutputs.SetLinks(new LinkTable(new[] { new DeviceLinks { Device = row, Lighting = new[] { path } } }));
+        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0x00FF00,
+            new KeyFrame(new Dictionary<ushort, int> { [0x04] = 0xFF0000 }, null, null, null)));
+
+        var backend = new LampArrayBackend(new LampArrayBackend.Seams
+        {
+            Descriptors = new Descriptors(), OpenQuery = _ => device, OpenClaim = _ => device,
+            ContainerOf = _ => Guid.Empty, WindowsLit = _ => false, SetFeatureOnce = (_, _, _) => false,
+            Pause = ms => Thread.Sleep(Math.Min(ms, 5)), IdleTickMs = 10,
+        });
+        try
+        {
+            backend.Start();
+            backend.Rescan(new[] { new HidCollectionInfo { Path = "lamp", VendorId = 0x1234, ProductId = 0x5678, UsagePage = 0x59, Usage = 0x01 } });
+
+            Assert.True(WaitFor(() => device.Frames().Any(f => f[0] == 5)), "multi-update");
+            var map = PeripheralLightMaps.For(path);
+            Assert.NotNull(map);
+            Assert.Equal(new[] { LightKind.Key, LightKind.Key, LightKind.Logo }, map!.Lights.Select(l => l.Kind));
+            Assert.Equal(new byte[] { 6, 0 }, device.Frames().First(f => f[0] == 6)); // taken from autonomous mode first
+
+            // The A key red, the rest the row's green: three lamps in one report.
+            var multi = device.Frames().First(f => f[0] == 5);
+            Assert.Equal(3, multi[1]);
+            Assert.Equal(new byte[] { 0, 0, 1, 0, 2, 0 }, multi[3..9]);
+            Assert.Equal(new byte[] { 0xFF, 0, 0 }, multi[19..22]);      // red
+            Assert.Equal(new byte[] { 0, 0xFF, 0xFF }, multi[27..30]);   // green
+        }
+        finally { backend.Stop(); }
+
+        Assert.True(WaitFor(() => device.Frames()[^1].SequenceEqual(new byte[] { 6, 1 })), "back to autonomous");
+        PeripheralOutputs.ResetForTest();
+        PeripheralLightMaps.ResetForTest();
+    }
+
     private static byte[] Attributes(int lamps, uint minUpdateUs, uint kind)
     {
         var report = new byte[LampArrayProtocol.AttributesLength];
