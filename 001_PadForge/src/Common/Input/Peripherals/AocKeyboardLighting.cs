@@ -64,7 +64,7 @@ sealed class AocKeyboardLighting : IHidLightingFamily
     /// The keys from the layout table <c>aoc_keyboard_offset_values</c>.
     /// </summary>
     internal static List<LightInfo> Lights() =>
-        KeyboardLedNames.FromLayout(KeyboardLayouts.Build("aoc_keyboard_offset_values"));
+        KeyboardLedNames.FromLayout(KeyboardLayouts.Build("aoc_keyboard_offset_values", KeyboardLayout.AnsiQwerty));
 
     static HidLightingModel Model(string name, ushort productId) => new()
     {

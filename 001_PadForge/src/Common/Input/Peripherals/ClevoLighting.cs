@@ -121,7 +121,7 @@ internal sealed class ClevoLighting : IHidLightingFamily
             Family = this,
             Name = name,
             // "clevo:048D:8910", or "clevo:048D:600B:STELLARIS16A07" with a layout key.
-            Map = new LightMap(Lights(key), "OpenRGB ClevoKeyboardController")
+            Map = new LightMap(Lights(productId, key), "OpenRGB ClevoKeyboardController")
             {
                 Product = $"clevo:048D:{productId:X4}"
                     + ((key.Length > 0 && !ite829x) ? ":" + key : ""),
@@ -133,9 +133,9 @@ internal sealed class ClevoLighting : IHidLightingFamily
 
     /// <summary>The lights of the layout family's first model with this key, one per
     /// address.</summary>
-    internal static IReadOnlyList<LightInfo> Lights(string key)
+    internal static IReadOnlyList<LightInfo> Lights(ushort productId, string key)
     {
-        foreach (KeyboardLayoutModel model in KeyboardLayouts.ModelsOf(LayoutFamily)
+        foreach (KeyboardLayoutModel model in KeyboardLayouts.ModelsOf(LayoutFamily, productId)
             .Where(m => m.Key == key))
         {
             List<LightInfo> lights = [];

@@ -81,7 +81,7 @@ internal sealed class CorsairLightingNodeLighting : IHidLightingFamily
                 lights.Add(new LightInfo(StripAddress(zone, led), LightKind.Edge, 0, LightKeySource.None) { Zone = zone });
         }
         return new LightMap(lights,
-            Source: "OpenRGB RGBController_CorsairLightingNode.cpp")
+            source: "OpenRGB RGBController_CorsairLightingNode.cpp")
         {
             Product = $"corsair:{(ushort)0x1b1c:X4}:{productId:X4}",
             Strips = strips,

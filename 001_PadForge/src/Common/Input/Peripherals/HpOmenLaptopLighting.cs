@@ -65,10 +65,10 @@ internal sealed class HpOmenLaptopLighting : IOwnLookFamily, IHidLightingFamily
 
     internal static IReadOnlyList<LightInfo> Lights() => new LightInfo[]
     {
-        new(index: 3, kind: LightKind.Zone, key: 0, keySource: LightKeySource.None),
-        new(index: 2, kind: LightKind.Zone, key: 0, keySource: LightKeySource.None),
-        new(index: 1, kind: LightKind.Zone, key: 0, keySource: LightKeySource.None),
-        new(index: 0, kind: LightKind.Zone, key: 0, keySource: LightKeySource.None)
+        new(Address: 3, Kind: LightKind.Zone, Usage: 0, KeySource: LightKeySource.None),
+        new(Address: 2, Kind: LightKind.Zone, Usage: 0, KeySource: LightKeySource.None),
+        new(Address: 1, Kind: LightKind.Zone, Usage: 0, KeySource: LightKeySource.None),
+        new(Address: 0, Kind: LightKind.Zone, Usage: 0, KeySource: LightKeySource.None)
     };
 
     public IReadOnlyList<OwnDevice> Look()
@@ -207,7 +207,7 @@ internal sealed class HpOmenLaptopLighting : IOwnLookFamily, IHidLightingFamily
             if (KeyboardProfileBackups.Get(Product) == null) KeyboardProfileBackups.Take(Product, 0, _original);
             // Painting waits until the original colors are persisted. Until then it asks to be
             // called again after RepaintMs (100 ms), and nothing is written to the keyboard.
-            if (!KeyboardProfileBackups.IsPersisted(Product)) { LaterMs = RepaintMs; return HidLightingPaint.Later; }
+            if (!KeyboardProfileBackups.IsPersisted(Product)) { LaterMs = HpOmenLaptopLighting.RepaintMs; return HidLightingPaint.Later; }
             var now = _bios.Call(KeyboardCommand, GetColorTable, Array.Empty<byte>());
             if (!IsTable(now)) return HidLightingPaint.Failed;
             // The crash frame is armed only once painting starts, so handing back an unpainted

@@ -20,7 +20,7 @@ internal sealed class IcueBackend : IDirectUnitBackend, IDisposable
         StatePollMs = 100, DeviceReadMs = 5000, RepaintMs = 33;
 
     // The refusal shown while iCUE refuses the SDK's connection.
-    static readonly ProgramRefusal SdkOff = new(null, SdkRequest: true);
+    static readonly ProgramRefusal SdkOff = new(null, SettingOff: true);
 
     // The process's one CorsairConnect is handed from worker to worker: a replacement worker
     // waits for its predecessor, and only the worker still in charge may reach the SDK's state.
@@ -57,7 +57,7 @@ internal sealed class IcueBackend : IDirectUnitBackend, IDisposable
 
     // Nothing is claimed and there is no worker to win back (docs/UNIT_PLUMBING.md item 5), so
     // whether there is a snapshot to retract is not a question this backend holds.
-    public DirectBackendSnapshot Snapshot { get; } = new(Array.Empty<DirectUnit>(), transient: true);
+    public DirectBackendSnapshot Snapshot { get; } = new(Array.Empty<DirectUnit>(), scanned: true);
     /// <summary>
     /// Handlers are neither stored nor raised.
     /// </summary>

@@ -105,10 +105,10 @@ internal static class IcueRoute
         if (device == 0)
         {
             foreach (var k in IcueLeds.KeyboardKeys)
-                if (k.Code == code)
+                if (k.Id == code)
                 {
-                    light = k.Hid != 0
-                        ? new(unchecked((int)led.Id), LightKind.Key, k.Hid, LightKeySource.Vendor)
+                    light = k.HidCode != 0
+                        ? new(unchecked((int)led.Id), LightKind.Key, k.HidCode, LightKeySource.Vendor)
                         : new LightInfo(unchecked((int)led.Id), LightKind.Other, 0, LightKeySource.None) { Label = k.Label };
                     break;
                 }

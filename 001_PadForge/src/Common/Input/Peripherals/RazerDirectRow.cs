@@ -18,22 +18,22 @@ internal sealed class RazerDirectRow
     public required RazerFamily Family { get; init; }
 
     /// <summary>Primary transaction ID used by every command in the session.</summary>
-    public required byte TransactionId { get; init; }
+    public byte TransactionId { get; init; }
 
     /// <summary>Alternate transaction IDs.</summary>
     public byte[] OtherTransactionIds { get; init; } = System.Array.Empty<byte>();
 
     /// <summary>Row count.</summary>
-    public required byte Rows { get; init; }
+    public byte Rows { get; init; }
 
     /// <summary>Column count.</summary>
-    public required byte Columns { get; init; }
+    public byte Columns { get; init; }
 
     /// <summary>Transaction ID for row writes (matrix cells).</summary>
-    public required byte RowTransactionId { get; init; }
+    public byte RowTransactionId { get; init; }
 
     /// <summary>Transaction ID for Show (commit to display).</summary>
-    public required byte ShowTransactionId { get; init; }
+    public byte ShowTransactionId { get; init; }
 
     /// <summary>Mouse-style RGB probe used to discover Columns.</summary>
     public RazerProbe Probe { get; init; }

@@ -78,7 +78,7 @@ internal sealed class SkydimoHidLighting : IHidLightingFamily
         Programs = [VendorPrograms.Skydimo],
         RepaintMs = RepaintMs,
         Begin = static (output, started) => new ReportsSession(
-            assumeOk: false,
+            feature: false,
             LedCount,
             static colors => Frames(colors)),
     };

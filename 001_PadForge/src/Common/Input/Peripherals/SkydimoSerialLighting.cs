@@ -425,6 +425,6 @@ internal sealed class SkydimoSerialLighting : IOwnLookFamily, IHidLightingFamily
             ? colors => Frame(Enumerable.Repeat(colors.Length != 0 ? colors[0] : 0, leds).ToArray(), leds)
             : colors => Frame(colors, leds);
         // The last frame argument is an all-black frame of the full LED count.
-        return new SerialFramesSession(port, zone ? 1 : leds, encode, frame: null, Frame(null, leds), map, "Skydimo " + model);
+        return new SerialFramesSession(port, zone ? 1 : leds, encode, opening: null, Frame(null, leds), map, "Skydimo " + model);
     }
 }
