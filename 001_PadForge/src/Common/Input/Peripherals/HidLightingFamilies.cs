@@ -20,8 +20,8 @@ internal static class HidLightingFamilies
         // LenovoK510Lighting.Instance, (not built yet; README, peripherals)
         // LenovoM300Lighting.Instance, (not built yet; README, peripherals)
         // AsusTufLaptopLighting.Instance, (not built yet; README, peripherals)
-        // HpOmenLaptopLighting.Instance, (not built yet; README, peripherals)
-        // DygmaRaiseLighting.Instance, (not built yet; README, peripherals)
+        HpOmenLaptopLighting.Instance,
+        DygmaRaiseLighting.Instance,
         // CoolerMasterLighting.Instance, (not built yet; README, peripherals)
         // HyperXKeyboardLighting.Instance, (not built yet; README, peripherals)
         // CougarLighting.Instance, (not built yet; README, peripherals)
@@ -100,8 +100,8 @@ internal static class HidLightingFamilies
         // LegoDimensionsToypadLighting.Instance, (not built yet; README, peripherals)
         CreativeSoundBlasterLighting.Instance,
         EdifierHaloLighting.Instance,
-        // SkydimoHidLighting.Instance, (not built yet; README, peripherals)
-        // SkydimoSerialLighting.Instance, (not built yet; README, peripherals)
+        SkydimoHidLighting.Instance,
+        SkydimoSerialLighting.Instance,
         // BlinkyTapeLighting.Instance, (not built yet; README, peripherals)
         // HyteMousematLighting.Instance, (not built yet; README, peripherals)
         DreamCheekyLighting.Instance,
@@ -125,7 +125,7 @@ internal static class HidLightingFamilies
         // RazerArgbLighting.Instance, (not built yet; README, peripherals)
         // RazerChargingPadLighting.Instance, (not built yet; README, peripherals)
         CorsairVoidLighting.Instance,
-        // CorsairLightingNodeLighting.Instance, (not built yet; README, peripherals)
+        CorsairLightingNodeLighting.Instance,
         // PluginDeviceLighting.Instance, (not built yet; README, peripherals)
         AlienFxLighting.Instance,
         // QmkRawHidLighting.Instance, (not built yet; README, peripherals)
