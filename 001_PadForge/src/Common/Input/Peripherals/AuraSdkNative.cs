@@ -7,6 +7,22 @@ namespace PadForge.Common.Input.Peripherals;
 /// <summary>One Aura Sync device as the SDK lists it - the atoms the decision is made of.</summary>
 internal sealed record AuraDevice(int Index, uint Type, string Name, int LightCount, IReadOnlyList<ushort> KeyCodes);
 
+/// <summary>The ASUS Aura SDK's COM objects.</summary>
+internal interface IAuraSdkNative
+{
+    bool Open(out string detail);
+
+    IReadOnlyList<AuraDevice> Devices { get; }
+
+    void SetLight(int device, int index, int rgb);
+
+    void SetKey(int device, ushort code, int rgb);
+
+    void Apply(int device);
+
+    void Close();
+}
+
 /// <summary>The Aura Sync SDK reached through its COM interfaces: the SDK object, its device
 /// collection, each device's lights and, on per-key keyboards, its keys.</summary>
 internal sealed class AuraSdkNative : IAuraSdkNative

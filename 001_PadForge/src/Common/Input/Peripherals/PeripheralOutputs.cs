@@ -254,7 +254,7 @@ internal static class PeripheralOutputs
     /// <summary>Whether a device row wants a colour shown.</summary>
     public static bool IsLit(Guid device) => Volatile.Read(ref s_lights).ContainsKey(device);
 
-    /// <summary>The strongest amplitude the rows linked to a haptic device ask for.</summary>
+    /// <summary>The haptic amplitude a device row asks for (0 to 1); 0 when it asks for none.</summary>
     public static float AmplitudeOf(Guid device) => Volatile.Read(ref s_amplitudes).TryGetValue(device, out var a) ? a : 0f;
 
     public static bool AnyChromaMacro(long now)
