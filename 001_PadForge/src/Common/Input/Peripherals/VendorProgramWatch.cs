@@ -122,3 +122,21 @@ internal static class RunningProcesses
     /// <summary>Every running process id.</summary>
     internal static uint[]? ProcessIds() => RunningProcessList.Ids();
 }
+
+/// <summary>What the watch reads first: the vendor SDKs installed on this machine.</summary>
+internal sealed partial class PeripheralPresence
+{
+    /// <summary>The installed SDKs, no programs running.</summary>
+    public static PeripheralPresence ReadInstalled() => new()
+    {
+        AsusAuraSdk = Safe(AuraSdkNative.Registered),
+        CorsairIcueSdk = Safe(PadForge.Services.IcueSdkNative.Installed),
+        MsiMysticLightSdk = Safe(MysticLightNative.Installed),
+    };
+
+    private static bool Safe(Func<bool> check)
+    {
+        try { return check(); }
+        catch (Exception) { return false; }
+    }
+}
