@@ -153,6 +153,20 @@ public sealed class PeripheralLightingTests
     }
 
     [Fact]
+    public void DirectBackends_ABackendThatCannotBeMade_IsLeftOut_AndTheRestKeepTheirOrder()
+    {
+        var log = new List<string>();
+        var backends = new List<IDirectUnitBackend>();
+
+        DirectBackends.Add(backends, OutputFamily.LampArrayUnit, () => new RecordingBackend(OutputFamily.LampArrayUnit, log));
+        DirectBackends.Add(backends, OutputFamily.RazerUnit, () => throw new DllNotFoundException());
+        DirectBackends.Add(backends, OutputFamily.IcueDevice, () => null!);
+        DirectBackends.Add(backends, OutputFamily.HidLightingUnit, () => new RecordingBackend(OutputFamily.HidLightingUnit, log));
+
+        Assert.Equal(new[] { OutputFamily.LampArrayUnit, OutputFamily.HidLightingUnit }, backends.Select(b => b.Family));
+    }
+
+    [Fact]
     public void Hub_ResolvesThePathsFirstLitRow_AndAProbeOverridesIt()
     {
         PeripheralOutputs.ResetForTest();
