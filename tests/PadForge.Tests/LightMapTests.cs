@@ -92,6 +92,33 @@ public sealed class LightMapTests
     }, "test") { Product = "test:1234" };
 
     [Fact]
+    public void KeyLighting_ReadsBackWhatItWrites_AndAHeldMaskDrawsOverTheBase()
+    {
+        var text = "Base>bg=off,k04=FF0000,glogo=00FF00|Shift>k16=0000FF,l7=123456";
+        var settings = KeyLightingSettings.Parse(text);
+
+        Assert.Equal(text, settings.Format());
+        var map = new LightMap(new[]
+        {
+            new LightInfo(0, LightKind.Key, 0x04, LightKeySource.Device),
+            new LightInfo(1, LightKind.Key, 0x16, LightKeySource.Device),
+            new LightInfo(2, LightKind.Logo),
+            new LightInfo(7, LightKind.Other),
+        }, "test");
+        Assert.Equal(new[] { 0xFF0000, 0x000000, 0x00FF00, 0x000000 }, LightRenderer.Render(map, 0xFFFFFF, settings.FrameFor(null)));
+        // A mask with no background of its own shows the base layer where it says nothing.
+        Assert.Equal(new[] { 0xFF0000, 0x0000FF, 0x00FF00, 0x123456 }, LightRenderer.Render(map, 0xFFFFFF, settings.FrameFor("Shift")));
+    }
+
+    [Fact]
+    public void KeyLighting_SkipsEntriesItCannotRead()
+    {
+        var settings = KeyLightingSettings.Parse("Base>k00=FF0000,kZZ=FF0000,l-1=FF0000,k05=FFF,bg=pink,k06=00ff00|Bad=mask>k04=FF0000");
+
+        Assert.Equal("Base>k06=00FF00", settings.Format());
+    }
+
+    [Fact]
     public void Learned_Names_AreAppliedToIndicators_AndSurviveASaveAndLoad()
     {
         LearnedKeyMaps.ResetForTest();
