@@ -167,6 +167,25 @@ public sealed class PeripheralLightingTests
     }
 
     [Fact]
+    public void Presence_KnowsTheVendorProgramsFromImageNames_AndAFailedSnapshotKeepsTheLast()
+    {
+        var installed = new PeripheralPresence { CorsairIcueSdk = true };
+        var seen = PeripheralPresence.WithSnapshot(installed, new[] { "explorer.exe", "RAZERAPPENGINE.EXE", "OpenRGB.exe" }, null);
+
+        Assert.True(seen.RazerSoftwareRunning);
+        Assert.False(seen.SteelSeriesGGRunning);
+        Assert.True(seen.CorsairIcueSdk);
+        // The first of the family's own list that runs, in the list's order.
+        Assert.Same(VendorPrograms.OpenRgb, seen.Programs.FirstOf(new[] { VendorPrograms.SteelSeriesGG, VendorPrograms.OpenRgb }));
+        Assert.Null(seen.Programs.FirstOf(VendorPrograms.Logitech));
+
+        var failed = PeripheralPresence.WithSnapshot(installed, null, seen);
+        Assert.True(failed.RazerSoftwareRunning);
+        var gone = PeripheralPresence.WithSnapshot(installed, Array.Empty<string>(), seen);
+        Assert.False(gone.RazerSoftwareRunning);
+    }
+
+    [Fact]
     public void Hub_ResolvesThePathsFirstLitRow_AndAProbeOverridesIt()
     {
         PeripheralOutputs.ResetForTest();
