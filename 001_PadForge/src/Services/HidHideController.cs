@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Microsoft.Win32.SafeHandles;
+
+namespace PadForge.Services;
+
+/// <summary>
+/// HidHide's control device: reads and writes its list of hidden device instances.
+/// </summary>
+internal static class HidHideController
+{
+    private const string ControlDevice = @"\\.\HidHide";
+
+    // CTL_CODE(32769, 2050/2051, METHOD_BUFFERED, FILE_READ_DATA)
+    private const uint IoctlGetBlacklist = 0x80016008;
+    private const uint IoctlSetBlacklist = 0x8001600C;
+
+    /// <summary>
+    /// Opens the control device. False with the Windows error in <paramref name="error"/> when it does not
+    /// open; 2 (file not found) means no HidHide driver answers.
+    /// </summary>
+    internal static bool TryProbe(out int error)
+    {
+        using SafeFileHandle handle = Open(out error);
+        return handle != null;
+    }
+
+    /// <summary>
+    /// Takes the given instance ids off the hidden list; <paramref name="withdrawn"/> lists those that were on it.
+    /// False when the list could not be read or written.
+    /// </summary>
+    internal static bool RemoveFromBlacklist(IEnumerable<string> instanceIds, out List<string> withdrawn)
+    {
+        withdrawn = new List<string>();
+        using SafeFileHandle handle = Open(out _);
+        if (handle == null || !TryGetList(handle, IoctlGetBlacklist, out List<string> listed)) return false;
+
+        var drop = new HashSet<string>(instanceIds ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
+        withdrawn = listed.Where(drop.Contains).ToList();
+        if (withdrawn.Count == 0) return true;
+        return TrySetList(handle, IoctlSetBlacklist, listed.Where(id => !drop.Contains(id)).ToList());
+    }
+
+    /// <summary>Whether a device path or instance id names this vendor and product id.</summary>
+    internal static bool NamesVidPid(string path, ushort vendorId, ushort productId)
+    {
+        if (string.IsNullOrEmpty(path)) return false;
+        return path.Contains($"VID_{vendorId:X4}", StringComparison.OrdinalIgnoreCase)
+            && path.Contains($"PID_{productId:X4}", StringComparison.OrdinalIgnoreCase);
+    }
+
+    private static SafeFileHandle Open(out int error)
+    {
+        error = 0;
+        if (!OperatingSystem.IsWindows())
+        {
+            error = 2;
+            return null;
+        }
+        // Read and write access, read and write sharing, OPEN_EXISTING.
+        SafeFileHandle handle = CreateFile(ControlDevice, 0xC0000000, 3, IntPtr.Zero, 3, 0, IntPtr.Zero);
+        if (!handle.IsInvalid) return handle;
+        error = Marshal.GetLastWin32Error();
+        handle.Dispose();
+        return null;
+    }
+
+    private static bool TryGetList(SafeFileHandle handle, uint ioctl, out List<string> list)
+    {
+        list = new List<string>();
+        DeviceIoControl(handle, ioctl, null, 0, null, 0, out int needed, IntPtr.Zero);
+        if (needed <= 0) return Marshal.GetLastWin32Error() == 0;
+        var buffer = new char[(needed + 1) / 2];
+        if (!DeviceIoControl(handle, ioctl, null, 0, buffer, buffer.Length * 2, out _, IntPtr.Zero)) return false;
+        list = new string(buffer).Split('\0', StringSplitOptions.RemoveEmptyEntries).ToList();
+        return true;
+    }
+
+    private static bool TrySetList(SafeFileHandle handle, uint ioctl, List<string> list)
+    {
+        // A multi-string: each entry ends in a NUL, and one more NUL ends the list.
+        char[] buffer = (string.Concat(list.Select(id => id + "\0")) + "\0").ToCharArray();
+        return DeviceIoControl(handle, ioctl, buffer, buffer.Length * 2, null, 0, out _, IntPtr.Zero);
+    }
+
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern SafeFileHandle CreateFile(string name, uint access, uint share, IntPtr security,
+        uint creation, uint flags, IntPtr template);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool DeviceIoControl(SafeFileHandle device, uint code, char[] inBuffer, int inSize,
+        char[] outBuffer, int outSize, out int returned, IntPtr overlapped);
+}
