@@ -1,6 +1,7 @@
 using System.Globalization;
 using PadForge;
 using PadForge.Common;
+using PadForge.Services;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using PadForge.Engine.Common.MadCatz;
+using PadForge.Services;
 
 namespace PadForge.Common.Input.KeyboardScreens;
 
