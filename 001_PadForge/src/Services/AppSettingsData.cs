@@ -62,6 +62,8 @@ public class AppSettingsData
     public bool CheckForUpdatesAutomatically { get; set; } = true;
     public bool InstallUpdatesAutomatically { get; set; }
     public bool IncludePreReleaseUpdates { get; set; }
+    /// <summary>The address of the release list the update check reads; no check is made while it is empty.</summary>
+    public string? UpdateSource { get; set; }
     public bool BatteryNotifyEnabled { get; set; }
     public bool BatteryNotifyFull { get; set; }
     public int BatteryNotifyThreshold { get; set; } = 20;
