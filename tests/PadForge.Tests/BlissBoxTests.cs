@@ -1,3 +1,5 @@
+using PadForge.Engine.Common.BlissBox;
+using PadForge.Engine.Data;
 using PadForge.Services;
 
 namespace PadForge.Tests;
@@ -77,5 +79,44 @@ public sealed class BlissBoxTests
         Assert.Null(picture);
         Assert.False(DreamcastScreenService.TryDecode("@@@", out _));
         Assert.False(DreamcastScreenService.TryDecode(null!, out _));
+    }
+
+    [Fact]
+    public async Task A_port_runs_its_jobs_one_at_a_time_and_a_closed_session_ends_what_is_left()
+    {
+        var port = new BlissBoxPort(Pad, player: 1);
+        BlissBoxRuntime.Register(port);
+        try
+        {
+            Assert.Same(port, BlissBoxRuntime.Find(new UserDevice { InstanceGuid = Pad }));
+            Assert.Null(BlissBoxRuntime.Find(new UserDevice { InstanceGuid = OtherPad }));
+
+            var player = new BlissBoxPlayerJob(2, null);
+            var backup = new BlissBoxPakBackupJob(null);
+            port.Session.Enqueue(player);
+            port.Session.Enqueue(backup);
+            Assert.True(port.Session.Busy);
+
+            Assert.True(port.Session.TryTake(out var first));
+            Assert.Same(player, first);
+            Assert.False(port.Session.TryTake(out _));
+            first!.Finish(new BlissBoxJobResult(BlissBoxJobError.None));
+            Assert.True((await player.Completion).Ok);
+
+            Assert.True(port.Session.TryTake(out var second));
+            Assert.Same(backup, second);
+
+            // The adapter brings the port back as the same device: the old port's session closes.
+            BlissBoxRuntime.Register(new BlissBoxPort(Pad, player: 2));
+            Assert.Equal(BlissBoxJobError.SessionClosed, (await backup.Completion).Error);
+            var late = new BlissBoxPakBackupJob(null);
+            port.Session.Enqueue(late);
+            Assert.Equal(BlissBoxJobError.SessionClosed, (await late.Completion).Error);
+            Assert.False(port.Session.Busy);
+        }
+        finally
+        {
+            BlissBoxRuntime.Unregister(BlissBoxRuntime.Find(new UserDevice { InstanceGuid = Pad })!);
+        }
     }
 }
