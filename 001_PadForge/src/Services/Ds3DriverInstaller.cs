@@ -98,7 +98,8 @@ internal static class Ds3DriverInstaller
             uint flags = CM_GETIDLIST_FILTER_ENUMERATOR | CM_GETIDLIST_FILTER_PRESENT;
             uint cr = CM_Get_Device_ID_List_Size(out uint length, "BTHPS3BUS", flags);
             // No such enumerator: BthPS3 is not loaded and has no children.
-            if (cr == 0x1E /* CR_INVALID_DATA */ || cr == 0x0D /* CR_NO_SUCH_VALUE */) return true;
+            if (cr is 0x0D /* CR_NO_SUCH_DEVNODE */ or 0x1E /* CR_INVALID_DEVICE_ID */
+                or 0x1F /* CR_INVALID_DATA */ or 0x25 /* CR_NO_SUCH_VALUE */) return true;
             if (cr != 0) { failure = $"CM error {cr}"; return false; }
             var buffer = new char[length];
             cr = CM_Get_Device_ID_List("BTHPS3BUS", buffer, length, flags);
