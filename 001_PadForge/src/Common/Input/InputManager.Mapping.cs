@@ -1,0 +1,410 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using PadForge.Engine;
+using PadForge.Engine.Common.Mapping;
+using PadForge.Engine.Data;
+using PadForge.Services;
+
+namespace PadForge.Common.Input;
+
+// The mapping pass: one slot's devices through its mapping set, shift layers, macros and tuning.
+public sealed partial class InputManager
+{
+    /// <summary>The base layer's mask; a row with no layer belongs to it too.</summary>
+    public const string BaseLayer = "Base";
+
+    /// <summary>What the engine keeps per slot between polls.</summary>
+    private sealed class SlotRuntime
+    {
+        public Gamepad Output;
+        public string ActiveLayer = BaseLayer;
+        /// <summary>The layer a macro switched to; null while none did.</summary>
+        public string? MacroLayer;
+        public readonly Dictionary<ShiftActivator, bool> ActivatorWasDown = new();
+        public readonly HashSet<ShiftActivator> ToggledOn = new();
+        public readonly Dictionary<MacroData, MacroRun> Macros = new();
+        public ushort LatchedButtons;
+        public bool ConnectFailureLogged;
+    }
+
+    /// <summary>One macro's trigger state and, while it runs, its place in its actions.</summary>
+    private sealed class MacroRun
+    {
+        public bool WasDown;
+        public bool ToggledOn;
+        public bool Running;
+        public int Next;
+        public long WaitUntil;
+        public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
+    }
+
+    private enum TargetKind { Digital, Trigger, Stick }
+
+    private static readonly (string Target, ushort Mask)[] s_buttonTargets =
+    {
+        (nameof(PadSetting.ButtonA), Gamepad.A), (nameof(PadSetting.ButtonB), Gamepad.B),
+        (nameof(PadSetting.ButtonX), Gamepad.X), (nameof(PadSetting.ButtonY), Gamepad.Y),
+        (nameof(PadSetting.ButtonBack), Gamepad.Back), (nameof(PadSetting.ButtonStart), Gamepad.Start),
+        (nameof(PadSetting.ButtonGuide), Gamepad.Guide),
+        (nameof(PadSetting.LeftShoulder), Gamepad.LeftShoulder), (nameof(PadSetting.RightShoulder), Gamepad.RightShoulder),
+        (nameof(PadSetting.LeftThumbButton), Gamepad.LeftThumb), (nameof(PadSetting.RightThumbButton), Gamepad.RightThumb),
+        (nameof(PadSetting.DPadUp), Gamepad.DPadUp), (nameof(PadSetting.DPadDown), Gamepad.DPadDown),
+        (nameof(PadSetting.DPadLeft), Gamepad.DPadLeft), (nameof(PadSetting.DPadRight), Gamepad.DPadRight),
+    };
+
+    private static readonly Dictionary<string, PropertyInfo?> s_legacyProperties =
+        PadSetting.MappingTargets.ToDictionary(t => t, t => typeof(PadSetting).GetProperty(t));
+
+    /// <summary>Maps the slot's devices into the state its virtual controller gets.</summary>
+    private Gamepad MapSlot(int slot, long now)
+    {
+        var rt = _slots[slot];
+        var set = SettingsManager.SlotMappingSets[slot] ?? new MappingSet();
+        var devices = SlotDevices(slot);
+        var ctx = new ReadContext(this, devices);
+
+        rt.ActiveLayer = ResolveLayer(set, rt, ctx);
+
+        var gp = new Gamepad();
+        foreach (var (target, mask) in s_buttonTargets)
+            if (Digital(set, rt.ActiveLayer, target, ctx))
+                gp.Buttons |= mask;
+        gp.Share = Digital(set, rt.ActiveLayer, nameof(PadSetting.ButtonShare), ctx);
+        gp.LeftTrigger = (ushort)Math.Round(Trigger(set, rt.ActiveLayer, nameof(PadSetting.LeftTrigger), ctx) * 65535);
+        gp.RightTrigger = (ushort)Math.Round(Trigger(set, rt.ActiveLayer, nameof(PadSetting.RightTrigger), ctx) * 65535);
+        double lx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisX), ctx);
+        double ly = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisY), ctx);
+        double rx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisX), ctx);
+        double ry = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisY), ctx);
+
+        var tuning = devices.Count > 0 ? devices[0].Setting : null;
+        if (tuning != null)
+        {
+            lx = Shape(lx, tuning.LeftDeadZoneX, tuning.LeftAntiDeadZoneX, tuning.LeftMaxRangeX);
+            ly = Shape(ly, tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
+            rx = Shape(rx, tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
+            ry = Shape(ry, tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
+            gp.LeftTrigger = (ushort)Math.Round(Shape(gp.LeftTrigger / 65535.0, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange) * 65535);
+            gp.RightTrigger = (ushort)Math.Round(Shape(gp.RightTrigger / 65535.0, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange) * 65535);
+        }
+        gp.ThumbLX = ToShort(lx);
+        gp.ThumbLY = ToShort(ly);
+        gp.ThumbRX = ToShort(rx);
+        gp.ThumbRY = ToShort(ry);
+
+        RunMacros(slot, rt, ref gp, now);
+        gp.Buttons |= rt.LatchedButtons;
+        return gp;
+    }
+
+    private static short ToShort(double v) => (short)Math.Clamp(Math.Round(v * 32767), -32768, 32767);
+
+    /// <summary>
+    /// Dead zone, anti-dead zone and maximum range of one axis, each in percent of its travel:
+    /// travel inside the dead zone reads 0, travel past the maximum range reads full, and what
+    /// lies between starts at the anti-dead zone.
+    /// </summary>
+    internal static double Shape(double v, string? deadZone, string? antiDeadZone, string? maxRange)
+    {
+        double dz = Math.Clamp(Percent(deadZone, 0) / 100, 0, 1);
+        double max = Math.Clamp(Percent(maxRange, 100) / 100, 0, 1);
+        double anti = Math.Clamp(Percent(antiDeadZone, 0) / 100, 0, 1);
+        double m = Math.Abs(v);
+        if (m <= dz) return 0;
+        m = max > dz ? Math.Min(1, (m - dz) / (max - dz)) : 1;
+        m = anti + m * (1 - anti);
+        return Math.Sign(v) * m;
+    }
+
+    // ----- Layers -----
+
+    private static bool IsBase(string? layer) => string.IsNullOrEmpty(layer) || layer == BaseLayer;
+
+    /// <summary>
+    /// The layer in effect: a held "Hold" activator's layer (the last one listed wins), else a
+    /// "Toggle" activator toggled on, else the layer a macro switched to, else the base layer.
+    /// An activator works only on its host layer when it names one, and only while its gates are held.
+    /// </summary>
+    private static string ResolveLayer(MappingSet set, SlotRuntime rt, ReadContext ctx)
+    {
+        string? held = null, toggled = null;
+        string previous = rt.ActiveLayer;
+        foreach (var a in set.ShiftActivators)
+        {
+            if (a == null || string.IsNullOrEmpty(a.Descriptor) || string.Equals(a.Mode, "Passive", StringComparison.OrdinalIgnoreCase))
+                continue;
+            bool down = ActivatorDown(a, ctx);
+            bool wasDown = rt.ActivatorWasDown.TryGetValue(a, out bool w) && w;
+            rt.ActivatorWasDown[a] = down;
+            bool onHost = string.IsNullOrEmpty(a.HostLayerMask) || a.HostLayerMask == previous || a.HostLayerMask == a.LayerMask;
+            if (string.Equals(a.Mode, "Toggle", StringComparison.OrdinalIgnoreCase))
+            {
+                if (down && !wasDown && onHost && !rt.ToggledOn.Remove(a))
+                    rt.ToggledOn.Add(a);
+                if (rt.ToggledOn.Contains(a)) toggled = a.LayerMask;
+            }
+            else if (down && onHost)
+            {
+                held = a.LayerMask;
+            }
+        }
+        return held ?? toggled ?? rt.MacroLayer ?? BaseLayer;
+    }
+
+    private static bool ActivatorDown(ShiftActivator a, ReadContext ctx)
+    {
+        if (!GatesHeld(a.GateDescriptor, a.Gate2Descriptor, a.DeviceGuid, ctx)) return false;
+        if (string.Equals(a.Kind, "Axis", StringComparison.OrdinalIgnoreCase))
+        {
+            double threshold = a.AxisThreshold > 0 ? a.AxisThreshold / 100 : 0.5;
+            double v = ctx.Read(a.Descriptor, a.DeviceGuid, r => Magnitude(r, a.AxisInvert, a.AxisHalf));
+            return v >= threshold;
+        }
+        bool first = ctx.Pressed(a.Descriptor, a.DeviceGuid);
+        if (string.Equals(a.Kind, "Chord", StringComparison.OrdinalIgnoreCase))
+            return first && ctx.Pressed(a.ChordSecondDescriptor, string.IsNullOrEmpty(a.ChordSecondDeviceGuid) ? a.DeviceGuid : a.ChordSecondDeviceGuid);
+        return first;
+    }
+
+    private static bool GatesHeld(string? gate, string? gate2, string? deviceGuid, ReadContext ctx) =>
+        (string.IsNullOrEmpty(gate) || ctx.Pressed(gate, deviceGuid)) && (string.IsNullOrEmpty(gate2) || ctx.Pressed(gate2, deviceGuid));
+
+    /// <summary>
+    /// The sources feeding a target on the layer: the layer's own row; on a shift layer with no
+    /// row of its own, the base row unless the layer's activator keeps unmapped targets unmapped;
+    /// a layer row marked NoInherit with no sources leaves the target unmapped. Null when the set
+    /// has no row for the target at all.
+    /// </summary>
+    private static List<MappingSource>? SourcesFor(MappingSet set, string layer, string target)
+    {
+        MappingRow? baseRow = null, layerRow = null;
+        bool any = false;
+        foreach (var row in set.Rows)
+        {
+            if (row == null || row.Target != target) continue;
+            any = true;
+            if (IsBase(row.LayerMask)) baseRow ??= row;
+            else if (row.LayerMask == layer) layerRow ??= row;
+        }
+        if (!any) return null;
+        if (IsBase(layer)) return baseRow?.Sources ?? new List<MappingSource>();
+        if (layerRow != null && (layerRow.Sources.Count > 0 || layerRow.NoInherit))
+            return layerRow.Sources;
+        var activator = set.ShiftActivators.FirstOrDefault(a => a != null && a.LayerMask == layer);
+        bool inherit = activator?.InheritUnmapped ?? true;
+        return inherit ? baseRow?.Sources ?? new List<MappingSource>() : new List<MappingSource>();
+    }
+
+    // ----- Targets -----
+
+    private static bool Digital(MappingSet set, string layer, string target, ReadContext ctx)
+    {
+        var sources = SourcesFor(set, layer, target);
+        if (sources != null)
+        {
+            foreach (var s in sources)
+                if (s != null && SourceValue(s, TargetKind.Digital, ctx) >= 0.5) return true;
+            return false;
+        }
+        if (set.Authoritative) return false;
+        return LegacyValue(target, TargetKind.Digital, ctx) >= 0.5;
+    }
+
+    private static double Trigger(MappingSet set, string layer, string target, ReadContext ctx)
+    {
+        var sources = SourcesFor(set, layer, target);
+        if (sources != null)
+            return Math.Clamp(Combine(set, layer, target, sources, TargetKind.Trigger, ctx), 0, 1);
+        return set.Authoritative ? 0 : Math.Clamp(LegacyValue(target, TargetKind.Trigger, ctx), 0, 1);
+    }
+
+    /// <summary>A stick axis: its own row pushes positive, its "Neg" row pushes negative.</summary>
+    private static double StickAxis(MappingSet set, string layer, string target, ReadContext ctx)
+    {
+        string neg = target + "Neg";
+        double pos = 0, negative = 0;
+        var sources = SourcesFor(set, layer, target);
+        if (sources != null) pos = Combine(set, layer, target, sources, TargetKind.Stick, ctx);
+        else if (!set.Authoritative) pos = LegacyValue(target, TargetKind.Stick, ctx);
+        var negSources = SourcesFor(set, layer, neg);
+        if (negSources != null) negative = Combine(set, layer, neg, negSources, TargetKind.Trigger, ctx);
+        else if (!set.Authoritative) negative = LegacyValue(neg, TargetKind.Trigger, ctx);
+        return Math.Clamp(pos - negative, -1, 1);
+    }
+
+    /// <summary>Several sources of one row: the strongest, or their sum on a "Sum" row.</summary>
+    private static double Combine(MappingSet set, string layer, string target, List<MappingSource> sources, TargetKind kind, ReadContext ctx)
+    {
+        var row = set.Rows.FirstOrDefault(r => r != null && r.Target == target && r.Sources == sources);
+        bool sum = string.Equals(row?.CombineMode, "Sum", StringComparison.OrdinalIgnoreCase);
+        double result = 0;
+        foreach (var s in sources)
+        {
+            if (s == null) continue;
+            double v = SourceValue(s, kind, ctx);
+            if (sum) result += v;
+            else if (Math.Abs(v) > Math.Abs(result)) result = v;
+        }
+        return result;
+    }
+
+    /// <summary>The legacy descriptor of the target on each of the slot's devices, strongest first.</summary>
+    private static double LegacyValue(string target, TargetKind kind, ReadContext ctx)
+    {
+        if (!s_legacyProperties.TryGetValue(target, out var property) || property == null) return 0;
+        double best = 0;
+        foreach (var (device, setting) in ctx.Devices)
+        {
+            if (setting == null) continue;
+            if (property.GetValue(setting) is not string descriptor || descriptor.Length == 0) continue;
+            var source = new MappingSource { Descriptor = descriptor, DeviceGuid = device.InstanceGuid.ToString() };
+            double v = SourceValue(source, kind, ctx);
+            if (Math.Abs(v) > Math.Abs(best)) best = v;
+        }
+        return best;
+    }
+
+    /// <summary>
+    /// One source's contribution to a target of the kind: 0/1 for a digital target, 0..1 for a
+    /// trigger, -1..1 for a stick. A legacy "I"/"H" prefix on the descriptor adds to the source's
+    /// Invert and HalfAxis. A half-axis read takes the upper half of the axis, or the lower one
+    /// when inverted; InvertOutput turns the result round. DeadZone (percent of the travel) and
+    /// Sensitivity (a factor) shape analog reads; the source counts only while its gates are held.
+    /// </summary>
+    private static double SourceValue(MappingSource s, TargetKind kind, ReadContext ctx)
+    {
+        if (string.IsNullOrEmpty(s.Descriptor)) return 0;
+        string descriptor = SourceCoercion.StripLegacyPrefix(s.Descriptor, out bool prefixInvert, out bool prefixHalf);
+        bool invert = s.Invert || prefixInvert;
+        bool half = s.HalfAxis || prefixHalf;
+        if (!GatesHeld(s.GateDescriptor, s.Gate2Descriptor, s.DeviceGuid, ctx)) return 0;
+        string? device = !string.IsNullOrEmpty(s.DescriptorDeviceGuid) ? s.DescriptorDeviceGuid : s.DeviceGuid;
+        double v = ctx.Read(descriptor, device, r =>
+        {
+            if (r.Kind != ReadKind.Axis)
+            {
+                return invert ? 1 - r.Value : r.Value;
+            }
+            if (half) return Magnitude(r, invert, true);
+            return kind switch
+            {
+                TargetKind.Stick => invert ? -r.Value : r.Value,
+                TargetKind.Trigger => invert ? (1 - r.Value) / 2 : (r.Value + 1) / 2,
+                _ => (invert ? -r.Value : r.Value) >= 0.5 ? 1 : 0,
+            };
+        });
+        if (kind != TargetKind.Digital)
+        {
+            double m = Math.Abs(v);
+            double dz = Math.Clamp(s.DeadZone / 100, 0, 1);
+            m = m <= dz ? 0 : dz > 0 ? (m - dz) / (1 - dz) : m;
+            m = Math.Min(1, m * (s.Sensitivity > 0 ? s.Sensitivity : 1));
+            v = Math.Sign(v) * m;
+        }
+        if (s.InvertOutput)
+            v = kind == TargetKind.Stick ? -v : 1 - v;
+        return v;
+    }
+
+    /// <summary>A read as 0..1: a button or hat direction as is, an axis by its upper half (lower when inverted) or, not halved, over its full travel.</summary>
+    private static double Magnitude(InputRead r, bool invert, bool half)
+    {
+        if (r.Kind != ReadKind.Axis) return invert ? 1 - r.Value : r.Value;
+        if (half) return Math.Max(0, invert ? -r.Value : r.Value);
+        return invert ? (1 - r.Value) / 2 : (r.Value + 1) / 2;
+    }
+
+    // ----- Reading descriptors -----
+
+    internal enum ReadKind { None, Button, Axis, Pov }
+
+    /// <summary>One input's reading: a button or hat direction 0 or 1, an axis -1..1 from its centre.</summary>
+    internal readonly record struct InputRead(ReadKind Kind, double Value);
+
+    private static readonly string[] s_povDirections = { "Up", "Right", "Down", "Left" };
+
+    /// <summary>
+    /// Reads a descriptor on a state: "Button N", "Axis N" (0..65535 with 32768 at centre, read
+    /// as -1..1) and "POV N Up|Right|Down|Left" (a hat's direction, diagonals count for both).
+    /// Any other descriptor reads nothing.
+    /// </summary>
+    internal static InputRead ReadDescriptor(CustomInputState state, string descriptor)
+    {
+        if (string.IsNullOrEmpty(descriptor)) return default;
+        var parts = descriptor.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index) || index < 0)
+            return default;
+        switch (parts[0])
+        {
+            case "Button" when parts.Length == 2:
+                return index < state.Buttons.Length ? new InputRead(ReadKind.Button, state.Buttons[index] ? 1 : 0) : default;
+            case "Axis" when parts.Length == 2:
+                return index < state.Axis.Length
+                    ? new InputRead(ReadKind.Axis, Math.Clamp((state.Axis[index] - 32768) / 32767.0, -1, 1))
+                    : default;
+            case "POV" when parts.Length == 3:
+                int dir = Array.IndexOf(s_povDirections, parts[2]);
+                if (dir < 0 || index >= state.Povs.Length) return default;
+                int pov = state.Povs[index];
+                if (pov < 0) return new InputRead(ReadKind.Pov, 0);
+                double diff = Math.Abs(((pov / 100.0 - dir * 90) % 360 + 540) % 360 - 180);
+                return new InputRead(ReadKind.Pov, diff < 67.5 ? 1 : 0);
+        }
+        return default;
+    }
+
+    /// <summary>Reads descriptors on the slot's devices for one poll.</summary>
+    private sealed class ReadContext
+    {
+        private readonly InputManager _owner;
+        public readonly List<(ISdlInputDevice Device, PadSetting? Setting)> Devices;
+
+        public ReadContext(InputManager owner, List<(ISdlInputDevice, PadSetting?)> devices)
+        {
+            _owner = owner;
+            Devices = devices;
+        }
+
+        /// <summary>
+        /// The descriptor read on the named device, or, with no device named, on each of the
+        /// slot's devices, the strongest value after <paramref name="shape"/>.
+        /// </summary>
+        public double Read(string? descriptor, string? deviceGuid, Func<InputRead, double> shape)
+        {
+            if (string.IsNullOrEmpty(descriptor)) return 0;
+            double best = 0;
+            if (!string.IsNullOrEmpty(deviceGuid) && Guid.TryParse(deviceGuid, out var guid))
+            {
+                var state = State(guid);
+                if (state == null) return 0;
+                var r = ReadDescriptor(state, descriptor);
+                return r.Kind == ReadKind.None ? 0 : shape(r);
+            }
+            foreach (var (device, _) in Devices)
+            {
+                var state = State(device.InstanceGuid);
+                if (state == null) continue;
+                var r = ReadDescriptor(state, descriptor);
+                if (r.Kind == ReadKind.None) continue;
+                double v = shape(r);
+                if (Math.Abs(v) > Math.Abs(best)) best = v;
+            }
+            return best;
+        }
+
+        /// <summary>Whether the input counts as pressed: a button or hat direction held, an axis past half its travel.</summary>
+        public bool Pressed(string? descriptor, string? deviceGuid)
+        {
+            string bare = SourceCoercion.StripLegacyPrefix(descriptor ?? "", out bool invert, out bool half);
+            return Read(bare, deviceGuid, r => r.Kind == ReadKind.Axis && !half
+                ? (invert ? -r.Value : r.Value)
+                : Magnitude(r, invert, half)) >= 0.5;
+        }
+
+        private CustomInputState? State(Guid guid) =>
+            _owner._states.TryGetValue(guid, out var s) ? s : null;
+    }
+}

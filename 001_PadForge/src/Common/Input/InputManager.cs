@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using HIDMaestro;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+
+namespace PadForge.Common.Input;
+
+/// <summary>
+/// The engine: finds the input devices (<see cref="DeviceDiscovery"/>: SDL's joysticks and the
+/// rows added to it), reads them every poll, maps each created slot's devices through the slot's
+/// mapping set, shift layers, macros and pad settings into one <see cref="Gamepad"/>, and submits
+/// it to the slot's virtual controller. Rumble the host sends a virtual controller goes back to
+/// the devices that feed its slot.
+/// </summary>
+public sealed partial class InputManager : IDisposable
+{
+    /// <summary>The engine that runs now, or null while none does.</summary>
+    public static InputManager? Current { get; private set; }
+
+    private readonly DeviceDiscovery _discovery;
+    private readonly bool _ownsDiscovery;
+    private readonly HMaestroVirtualController?[] _controllers = new HMaestroVirtualController?[SettingsManager.MaxSlots];
+    private readonly SlotRuntime[] _slots = new SlotRuntime[SettingsManager.MaxSlots];
+    private readonly Dictionary<Guid, CustomInputState> _states = new();
+    private readonly object _stateLock = new();
+    private Thread? _thread;
+    private volatile bool _running;
+
+    /// <summary>An engine over <paramref name="discovery"/>, or a discovery of its own when null.</summary>
+    public InputManager(DeviceDiscovery? discovery = null)
+    {
+        _ownsDiscovery = discovery == null;
+        _discovery = discovery ?? new DeviceDiscovery();
+        for (int i = 0; i < _slots.Length; i++)
+            _slots[i] = new SlotRuntime();
+    }
+
+    /// <summary>The devices the engine reads.</summary>
+    public DeviceDiscovery Discovery => _discovery;
+
+    public bool IsRunning => _running;
+
+    /// <summary>How long the poll thread waits between polls.</summary>
+    public int PollIntervalMs { get; set; } = 1;
+
+    /// <summary>While true every virtual controller is removed and no state is submitted.</summary>
+    public bool VirtualControllersDisabled { get; private set; }
+
+    /// <summary>Raised after each poll, on the poll thread.</summary>
+    public event Action<InputManager>? Polled;
+
+    /// <summary>Raised when a slot's devices were sent rumble: slot, low and high motor.</summary>
+    public event Action<int, ushort, ushort>? RumbleForwarded;
+
+    // ----- Running -----
+
+    /// <summary>Starts SDL, finds the devices and starts the poll thread; this engine becomes <see cref="Current"/>.</summary>
+    public void Start()
+    {
+        if (_running) return;
+        try { SdlEventPump.Initialize(); }
+        catch (DllNotFoundException ex) { SdlDiagLog.WriteLine("Engine: SDL not available: " + ex.Message); }
+        _discovery.Refresh();
+        _running = true;
+        Current = this;
+        _thread = new Thread(Run) { IsBackground = true, Name = "PadForge engine" };
+        _thread.Start();
+        SdlDiagLog.WriteLine("Engine: started");
+    }
+
+    /// <summary>Stops the poll thread and removes every virtual controller.</summary>
+    public void Stop()
+    {
+        bool wasRunning = _running;
+        _running = false;
+        if (_thread != null && _thread != Thread.CurrentThread)
+            _thread.Join(2000);
+        _thread = null;
+        for (int i = 0; i < _controllers.Length; i++)
+            DestroyController(i);
+        if (Current == this) Current = null;
+        if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
+    }
+
+    private void Run()
+    {
+        while (_running)
+        {
+            try { Poll(); }
+            catch (Exception ex) { SdlDiagLog.WriteLine("Engine: poll failed: " + ex.Message); }
+            Thread.Sleep(Math.Max(1, PollIntervalMs));
+        }
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        if (_ownsDiscovery) _discovery.Dispose();
+    }
+
+    /// <summary>Removes every virtual controller, or lets them be created again; returns the new state.</summary>
+    public bool ToggleVirtualControllersDisabled()
+    {
+        VirtualControllersDisabled = !VirtualControllersDisabled;
+        if (VirtualControllersDisabled)
+            for (int i = 0; i < _controllers.Length; i++)
+                DestroyController(i);
+        return VirtualControllersDisabled;
+    }
+
+    // ----- One poll -----
+
+    /// <summary>
+    /// One pass: brings the devices' states up to date, maps every created, enabled slot and
+    /// submits the result to its virtual controller, then sends the queued keyboard output.
+    /// </summary>
+    public void Poll()
+    {
+        SdlEventPump.UpdateDevices();
+        var devices = _discovery.Devices;
+        lock (_stateLock)
+        {
+            foreach (var device in devices)
+            {
+                var state = device.GetCurrentState();
+                if (state == null) continue;
+                if (!_states.TryGetValue(device.InstanceGuid, out var copy))
+                    _states[device.InstanceGuid] = copy = new CustomInputState();
+                state.CopyInto(copy);
+            }
+            foreach (var gone in _states.Keys.Where(g => !devices.Any(d => d.InstanceGuid == g)).ToArray())
+                _states.Remove(gone);
+        }
+
+        long now = Environment.TickCount64;
+        for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
+        {
+            if (!SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
+            {
+                DestroyController(slot);
+                continue;
+            }
+            Gamepad gp = MapSlot(slot, now);
+            _slots[slot].Output = gp;
+            if (VirtualControllersDisabled) continue;
+            var controller = EnsureController(slot);
+            controller?.Submit(in gp);
+        }
+        FlushKeyboardOutputs();
+        Polled?.Invoke(this);
+    }
+
+    /// <summary>A copy of the device's latest reading, or null when it was not read.</summary>
+    public CustomInputState? GetDeviceState(Guid instanceGuid)
+    {
+        lock (_stateLock)
+        {
+            if (!_states.TryGetValue(instanceGuid, out var state)) return null;
+            var copy = new CustomInputState();
+            state.CopyInto(copy);
+            return copy;
+        }
+    }
+
+    /// <summary>The slot's mapped state of the last poll.</summary>
+    public Gamepad GetOutputState(int slot) => _slots[slot].Output;
+
+    /// <summary>The slot's layer in effect: "Base" or a shift layer's mask.</summary>
+    public string GetActiveLayer(int slot) => _slots[slot].ActiveLayer;
+
+    /// <summary>The slot's virtual controller, or null while it has none.</summary>
+    public HMaestroVirtualController? GetController(int slot) => _controllers[slot];
+
+    // ----- Virtual controllers -----
+
+    private HMaestroVirtualController? EnsureController(int slot)
+    {
+        var type = SettingsManager.SlotControllerTypes[slot];
+        string profileId = SettingsManager.SlotProfileIds[slot] is { Length: > 0 } id ? id : GetDefaultProfileId(type);
+        var current = _controllers[slot];
+        if (current != null && current.Type == type && string.Equals(current.Profile.Id, profileId, StringComparison.OrdinalIgnoreCase))
+            return current;
+        DestroyController(slot);
+        // Only gamepad profiles take a mapped gamepad state; keyboard-and-mouse, MIDI and VR
+        // slots have no HIDMaestro gamepad.
+        var profile = HMaestroProfileCatalog.GetProfileById(profileId);
+        if (profile == null || !string.Equals(profile.Type, "gamepad", StringComparison.OrdinalIgnoreCase))
+            return null;
+        var controller = new HMaestroVirtualController(type, profile, slot);
+        try
+        {
+            controller.Connect();
+        }
+        catch (Exception ex) when (ex is PlatformNotSupportedException or HMPayloadMissingException or InvalidOperationException)
+        {
+            if (!_slots[slot].ConnectFailureLogged)
+                SdlDiagLog.WriteLine($"Virtual controller {slot + 1}: {ex.Message}");
+            _slots[slot].ConnectFailureLogged = true;
+            return null;
+        }
+        _slots[slot].ConnectFailureLogged = false;
+        controller.RumbleReceived += OnControllerRumble;
+        _controllers[slot] = controller;
+        return controller;
+    }
+
+    private void DestroyController(int slot)
+    {
+        var controller = _controllers[slot];
+        if (controller == null) return;
+        _controllers[slot] = null;
+        controller.RumbleReceived -= OnControllerRumble;
+        controller.Dispose();
+    }
+
+    /// <summary>Removes and recreates the slot's virtual controller at the next poll (after a type or profile change).</summary>
+    public void ResetController(int slot) => DestroyController(slot);
+
+    private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
+        SendRumbleToSlot(controller.PadIndex, low, high);
+
+    /// <summary>
+    /// Sends rumble to every device that feeds the slot, scaled by each device's pad setting
+    /// (ForceOverall, LeftMotorStrength, RightMotorStrength in percent; SwapMotors "1" swaps
+    /// them). Returns how many devices took it.
+    /// </summary>
+    public int SendRumbleToSlot(int slot, ushort low, ushort high)
+    {
+        int sent = 0;
+        foreach (var (device, setting) in SlotDevices(slot))
+        {
+            ushort l = low, h = high;
+            if (setting != null)
+            {
+                if (setting.SwapMotors == "1") (l, h) = (h, l);
+                double overall = Percent(setting.ForceOverall, 100);
+                l = (ushort)Math.Clamp(l * overall / 100 * Percent(setting.LeftMotorStrength, 100) / 100, 0, 65535);
+                h = (ushort)Math.Clamp(h * overall / 100 * Percent(setting.RightMotorStrength, 100) / 100, 0, 65535);
+            }
+            bool ok = l == 0 && h == 0 ? device.StopRumble() : device.SetRumble(l, h);
+            if (ok) sent++;
+        }
+        RumbleForwarded?.Invoke(slot, low, high);
+        return sent;
+    }
+
+    /// <summary>The open devices assigned to the slot, with their pad settings, in assignment order.</summary>
+    public List<(ISdlInputDevice Device, PadSetting? Setting)> SlotDevices(int slot)
+    {
+        var list = new List<(ISdlInputDevice, PadSetting?)>();
+        lock (SettingsManager.UserSettings.SyncRoot)
+        {
+            foreach (var us in SettingsManager.UserSettings.Items)
+            {
+                if (us == null || us.MapTo != slot) continue;
+                var device = _discovery.Find(us.InstanceGuid);
+                if (device != null) list.Add((device, us.GetPadSetting()));
+            }
+        }
+        return list;
+    }
+
+    // ----- Static helpers the app calls -----
+
+    /// <summary>The HIDMaestro profile a new slot of this type presents.</summary>
+    public static string GetDefaultProfileId(VirtualControllerType type) => HMaestroProfileCatalog.DefaultProfileId(type);
+
+    /// <summary>Whether the pipe-separated list holds the item (ordinal).</summary>
+    public static bool PipeListContains(string? pipeList, string? item)
+    {
+        if (string.IsNullOrEmpty(pipeList) || string.IsNullOrEmpty(item)) return false;
+        foreach (var part in pipeList.Split('|'))
+            if (string.Equals(part, item, StringComparison.Ordinal)) return true;
+        return false;
+    }
+
+    private static readonly object s_keyboardLock = new();
+    private static readonly List<(ushort Vk, ushort Scan, uint Flags)> s_keyboardQueue = new();
+
+    /// <summary>
+    /// Where queued keyboard events go; by default Windows' SendInput. One call per batch, in the
+    /// order they were queued.
+    /// </summary>
+    public static Action<(ushort Vk, ushort Scan, uint Flags)[]> KeyboardOutputSink { get; set; } = SendKeyboardInput;
+
+    /// <summary>
+    /// Queues keyboard events (virtual key, scancode, KEYEVENTF_* flags) to be sent together at
+    /// the end of the engine's next poll, or at once while no engine runs.
+    /// </summary>
+    public static void QueueKeyboardOutputs(ReadOnlySpan<(ushort Vk, ushort Scan, uint Flags)> inputs)
+    {
+        if (inputs.IsEmpty) return;
+        lock (s_keyboardLock)
+            foreach (var input in inputs)
+                s_keyboardQueue.Add(input);
+        if (Current is not { IsRunning: true })
+            FlushKeyboardOutputs();
+    }
+
+    private static void FlushKeyboardOutputs()
+    {
+        (ushort, ushort, uint)[] batch;
+        lock (s_keyboardLock)
+        {
+            if (s_keyboardQueue.Count == 0) return;
+            batch = s_keyboardQueue.ToArray();
+            s_keyboardQueue.Clear();
+        }
+        KeyboardOutputSink(batch);
+    }
+
+    private const uint INPUT_KEYBOARD = 1;
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct KEYBDINPUT
+    {
+        public ushort wVk;
+        public ushort wScan;
+        public uint dwFlags;
+        public uint time;
+        public nint dwExtraInfo;
+    }
+
+    [StructLayout(LayoutKind.Explicit, Size = 40)]
+    private struct INPUT
+    {
+        [FieldOffset(0)] public uint type;
+        [FieldOffset(8)] public KEYBDINPUT ki;
+    }
+
+    [DllImport("user32.dll", SetLastError = true)]
+    private static extern uint SendInput(uint count, INPUT[] inputs, int size);
+
+    private static void SendKeyboardInput((ushort Vk, ushort Scan, uint Flags)[] batch)
+    {
+        if (!OperatingSystem.IsWindows()) return;
+        var inputs = new INPUT[batch.Length];
+        for (int i = 0; i < batch.Length; i++)
+            inputs[i] = new INPUT { type = INPUT_KEYBOARD, ki = new KEYBDINPUT { wVk = batch[i].Vk, wScan = batch[i].Scan, dwFlags = batch[i].Flags } };
+        SendInput((uint)inputs.Length, inputs, Marshal.SizeOf<INPUT>());
+    }
+
+    internal static double Percent(string? value, double fallback) =>
+        double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : fallback;
+}

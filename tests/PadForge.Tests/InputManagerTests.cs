@@ -1,0 +1,303 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using HIDMaestro;
+using HIDMaestro.Device;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+using SDL;
+using static SDL.SDL3;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// The engine end to end: an SDL virtual gamepad or the keyboard row feeds a slot, the slot's
+/// mapping set, shift layers and macros make its state, and the state reaches the slot's
+/// HIDMaestro controller (on the stand-in device host).
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed unsafe class InputManagerTests : IDisposable
+{
+    private static int s_rumbleLow = -1, s_rumbleHigh = -1;
+    private readonly List<SDL_JoystickID> _attached = new();
+    private readonly DeviceDiscovery _discovery = new(new DeviceCollection());
+    private readonly InputManager _engine;
+    private readonly HashSet<int> _keys = new();
+    private readonly List<(ushort Vk, ushort Scan, uint Flags)[]> _keyboardOut = new();
+    private readonly Action<(ushort, ushort, uint)[]> _sink;
+
+    public InputManagerTests()
+    {
+        SettingsManager.Clear();
+        StandInHost.Install();
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        _engine = new InputManager(_discovery);
+        _sink = InputManager.KeyboardOutputSink;
+        InputManager.KeyboardOutputSink = batch => _keyboardOut.Add(batch);
+    }
+
+    public void Dispose()
+    {
+        InputManager.KeyboardOutputSink = _sink;
+        _engine.Dispose();
+        _discovery.Dispose();
+        foreach (var id in _attached) SDL_DetachVirtualJoystick(id);
+        StandInHost.Uninstall();
+        SettingsManager.Clear();
+    }
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnRumble(nint userdata, ushort low, ushort high)
+    {
+        s_rumbleLow = low;
+        s_rumbleHigh = high;
+        return true;
+    }
+
+    private (nint Stick, SdlDeviceWrapper Device) AttachGamepad()
+    {
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        desc.Rumble = &OnRumble;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        Assert.True((uint)id != 0, SDL_GetError());
+        _attached.Add(id);
+        var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(_discovery.AddRow(device));
+        return ((nint)SDL_GetJoystickFromID(id), device);
+    }
+
+    private SdlKeyboardWrapper AddKeyboard()
+    {
+        var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", _keys.Contains);
+        Assert.True(_discovery.AddRow(keyboard));
+        return keyboard;
+    }
+
+    private static void Slot(int slot, VirtualControllerType type, ISdlInputDevice device, MappingSet set)
+    {
+        SettingsManager.SlotCreated[slot] = true;
+        SettingsManager.SlotControllerTypes[slot] = type;
+        SettingsManager.SlotMappingSets[slot] = set;
+        var setting = new UserSetting { InstanceGuid = device.InstanceGuid, MapTo = slot };
+        setting.SetPadSetting(new PadSetting());
+        SettingsManager.UserSettings.Items.Add(setting);
+    }
+
+    private static MappingRow Row(string target, string descriptor, string? layer = null) =>
+        new() { Target = target, LayerMask = layer, Sources = { new MappingSource { Descriptor = descriptor } } };
+
+    private static StandInDevice DeviceOf(string profileId) =>
+        StandInHost.Devices.Last(d => d.Profile.Id == profileId && !d.Removed);
+
+    [Fact]
+    public void A_gamepads_state_mapped_through_the_slots_rows_reaches_its_hidmaestro_controller()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows =
+            {
+                Row(nameof(PadSetting.ButtonA), "Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST),
+                Row(nameof(PadSetting.DPadUp), "Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_DPAD_UP),
+                Row(nameof(PadSetting.LeftThumbAxisX), "Axis 0"),
+                // SDL's Y grows downward: the row reads it inverted, as XInput's Y grows upward.
+                Row(nameof(PadSetting.LeftThumbAxisY), "IAxis 1"),
+                Row(nameof(PadSetting.LeftTrigger), "HAxis " + (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER),
+            },
+        });
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_DPAD_UP, true);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTY, -32768);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, 32767);
+
+        _engine.Poll();
+
+        var pad = _engine.GetOutputState(0);
+        Assert.Equal(Gamepad.A | Gamepad.DPadUp, pad.Buttons);
+        Assert.Equal((32767, 32767, 65535), (pad.ThumbLX, pad.ThumbLY, pad.LeftTrigger));
+        // The wired Xbox 360 report: X full right, Y full up (HID's minimum), Rx/Ry at rest, the
+        // shared Z pulled to its maximum by the left trigger, A, and the hat's North.
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0x00, 0x00, 0x00, 0x80, 0x00, 0x80, 0xFF, 0xFF, 0x01, 0x04, 0x00, 0x00 },
+            DeviceOf("xbox-360-wired").InputReports.Last());
+
+        // A slot that is not created has no controller; deleting it removes the device.
+        SettingsManager.SlotCreated[0] = false;
+        _engine.Poll();
+        Assert.Null(_engine.GetController(0));
+        Assert.DoesNotContain(StandInHost.Devices, d => d.Profile.Id == "xbox-360-wired" && !d.Removed);
+    }
+
+    [Fact]
+    public void The_pad_settings_dead_zone_and_the_legacy_descriptors_shape_the_slot_when_the_set_has_no_row()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        var setting = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        setting.LeftThumbAxisX = "Axis 0";
+        setting.ButtonB = "Button 0";
+        setting.LeftDeadZoneX = "50";
+
+        SDL_SetJoystickVirtualAxis(stick, 0, 8192);   // a quarter of the way: inside the dead zone
+        SDL_SetJoystickVirtualButton(stick, 0, true);
+        _engine.Poll();
+        Assert.Equal(0, _engine.GetOutputState(0).ThumbLX);
+        Assert.Equal(Gamepad.B, _engine.GetOutputState(0).Buttons);
+
+        SDL_SetJoystickVirtualAxis(stick, 0, 24576);  // three quarters: half way past the dead zone
+        _engine.Poll();
+        Assert.InRange(_engine.GetOutputState(0).ThumbLX, 16000, 16800);
+
+        // An authoritative set leaves targets without a row unmapped.
+        SettingsManager.SlotMappingSets[0].Authoritative = true;
+        _engine.Poll();
+        Assert.Equal((0, (ushort)0), ((int)_engine.GetOutputState(0).ThumbLX, _engine.GetOutputState(0).Buttons));
+    }
+
+    [Fact]
+    public void A_macro_fires_on_its_trigger_and_takes_the_trigger_off_the_output()
+    {
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button 32"), Row(nameof(PadSetting.ButtonB), "Button 66") },
+        });
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = Gamepad.A,
+            TriggerMode = MacroTriggerMode.OnPress,
+            ConsumeTriggerButtons = true,
+            Actions = new[] { new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x51 } },
+        });
+
+        _keys.Add(32);   // space → A
+        _engine.Poll();
+        var pressAndRelease = Assert.Single(_keyboardOut);
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x51, 0, 0), (0x51, 0, 2) }, pressAndRelease);
+        Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+
+        // Held: it does not fire again, and other buttons still pass.
+        _keys.Add(66);
+        _engine.Poll();
+        Assert.Single(_keyboardOut);
+        Assert.Equal(Gamepad.B, _engine.GetOutputState(0).Buttons);
+
+        _keys.Clear();
+        _engine.Poll();
+        _keys.Add(32);
+        _engine.Poll();
+        Assert.Equal(2, _keyboardOut.Count);
+    }
+
+    [Fact]
+    public void A_held_shift_layer_changes_the_mapping_and_inherits_what_it_does_not_map()
+    {
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet
+        {
+            Rows =
+            {
+                Row(nameof(PadSetting.ButtonA), "Button 65"),
+                Row(nameof(PadSetting.ButtonA), "Button 66", "Shift1"),
+                Row(nameof(PadSetting.ButtonX), "Button 67"),
+                new MappingRow { Target = nameof(PadSetting.ButtonY), LayerMask = "Shift1", NoInherit = true },
+                Row(nameof(PadSetting.ButtonY), "Button 68"),
+            },
+            ShiftActivators = { new ShiftActivator { Descriptor = "Button 16", Mode = "Hold", LayerMask = "Shift1" } },
+        });
+
+        _keys.UnionWith(new[] { 65, 67, 68 });
+        _engine.Poll();
+        Assert.Equal("Base", _engine.GetActiveLayer(0));
+        Assert.Equal(Gamepad.A | Gamepad.X | Gamepad.Y, _engine.GetOutputState(0).Buttons);
+
+        _keys.Add(16);   // shift held
+        _engine.Poll();
+        Assert.Equal("Shift1", _engine.GetActiveLayer(0));
+        Assert.Equal(Gamepad.X, _engine.GetOutputState(0).Buttons);
+        _keys.Add(66);
+        _engine.Poll();
+        Assert.Equal(Gamepad.A | Gamepad.X, _engine.GetOutputState(0).Buttons);
+
+        _keys.Remove(16);
+        _keys.Remove(65);
+        _engine.Poll();
+        Assert.Equal("Base", _engine.GetActiveLayer(0));
+        Assert.Equal(Gamepad.X | Gamepad.Y, _engine.GetOutputState(0).Buttons);
+    }
+
+    [Fact]
+    public void A_toggle_layer_stays_until_pressed_again_and_a_macro_can_switch_layers()
+    {
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button 65"), Row(nameof(PadSetting.ButtonB), "Button 65", "T") },
+            ShiftActivators =
+            {
+                new ShiftActivator { Descriptor = "Button 84", Mode = "Toggle", LayerMask = "T", InheritUnmapped = false },
+                new ShiftActivator { Mode = "Passive", LayerMask = "M" },
+            },
+        });
+        _keys.Add(84);
+        _engine.Poll();
+        _keys.Remove(84);
+        _keys.Add(65);
+        _engine.Poll();
+        Assert.Equal("T", _engine.GetActiveLayer(0));
+        Assert.Equal(Gamepad.B, _engine.GetOutputState(0).Buttons);
+        _keys.Add(84);
+        _engine.Poll();
+        Assert.Equal("Base", _engine.GetActiveLayer(0));
+
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = Gamepad.A,
+            TriggerMode = MacroTriggerMode.OnPress,
+            Actions = new[] { new ActionData { Type = MacroActionType.SwitchLayer, SwitchLayerMask = "M" } },
+        });
+        _keys.Clear();
+        _engine.Poll();
+        _keys.Add(65);
+        _engine.Poll();
+        _engine.Poll();
+        Assert.Equal("M", _engine.GetActiveLayer(0));
+    }
+
+    [Fact]
+    public void Rumble_the_host_writes_to_the_virtual_controller_reaches_the_slots_device()
+    {
+        var (_, device) = AttachGamepad();
+        Slot(2, VirtualControllerType.PlayStation, device, new MappingSet());
+        var setting = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        setting.LeftMotorStrength = "50";
+        _engine.Poll();
+        Assert.NotNull(_engine.GetController(2));
+        s_rumbleLow = s_rumbleHigh = -1;
+
+        // The DualShock 4's output report 0x05: flags (motors), two bytes, weak then strong motor.
+        var report = new byte[31];
+        report[0] = 0x01;
+        report[3] = 0x40;
+        report[4] = 0xFF;
+        DeviceOf("dualshock-4-v2").SendOutput(0x05, report);
+        Assert.Equal((65535 / 2, 0x40 * 257), (s_rumbleLow, s_rumbleHigh));
+
+        // A report without the motor flag is not rumble.
+        s_rumbleLow = -1;
+        report[0] = 0x02;
+        DeviceOf("dualshock-4-v2").SendOutput(0x05, report);
+        Assert.Equal(-1, s_rumbleLow);
+    }
+}
