@@ -277,6 +277,16 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
             state.Povs[h] = HatToPov(SDL_GetJoystickHat(_joystick, h));
     }
 
+    /// <summary>Starts the trigger motors (left, right); false when the device has none.</summary>
+    public bool SetRumbleTriggers(ushort left, ushort right, uint durationMs = uint.MaxValue)
+    {
+        if (!IsAttached || !HasRumbleTriggers)
+            return false;
+        return _gamepad != null
+            ? SDL_RumbleGamepadTriggers(_gamepad, left, right, durationMs)
+            : SDL_RumbleJoystickTriggers(_joystick, left, right, durationMs);
+    }
+
     /// <summary>
     /// SDL's hat bits as a point-of-view angle: hundredths of a degree clockwise from up, -1 when centred.
     /// Opposite directions held together count as centred on that axis.

@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.ViewModels;
+
+namespace PadForge.Services;
+
+/// <summary>
+/// Device assignment and the slot lifecycle: which device feeds which slot, and deleting or
+/// switching a slot on and off.
+/// </summary>
+public sealed class DeviceService
+{
+    private readonly MainViewModel _viewModel;
+    private readonly SettingsService? _settingsService;
+
+    public DeviceService(MainViewModel viewModel, SettingsService? settingsService)
+    {
+        _viewModel = viewModel;
+        _settingsService = settingsService;
+    }
+
+    /// <summary>Raised after a device was assigned to a slot.</summary>
+    public event EventHandler? DeviceAssignmentChanged;
+
+    /// <summary>
+    /// Assigns the device to the slot: its existing setting moves there, or a new one with an
+    /// empty pad setting is made.
+    /// </summary>
+    public void AssignDeviceToSlot(Guid instanceGuid, int padIndex)
+    {
+        if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots) return;
+        lock (SettingsManager.UserSettings.SyncRoot)
+        {
+            var setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid);
+            if (setting == null)
+            {
+                setting = new UserSetting { InstanceGuid = instanceGuid };
+                var device = SettingsManager.FindDeviceByInstanceGuid(instanceGuid);
+                if (device != null) setting.ProductGuid = device.ProductGuid;
+                var pad = new PadSetting();
+                pad.UpdateChecksum();
+                setting.SetPadSetting(pad);
+                SettingsManager.UserSettings.Items.Add(setting);
+            }
+            setting.MapTo = padIndex;
+        }
+        _settingsService?.MarkDirty();
+        DeviceAssignmentChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Deletes the slot: it is no longer created, leaves its group's order, and loses its
+    /// mapping set, macros and device assignments. Returns its type and the place it had in its group.
+    /// </summary>
+    public SlotDeletionInfo DeleteSlot(int padIndex)
+    {
+        if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots) return new SlotDeletionInfo(VirtualControllerType.Xbox, -1);
+        var type = SettingsManager.SlotControllerTypes[padIndex];
+        int position = SettingsManager.SlotOrders.GetOrderFor(type).IndexOf(padIndex);
+
+        SettingsManager.SlotCreated[padIndex] = false;
+        SettingsManager.SlotEnabled[padIndex] = true;
+        SettingsManager.SlotProfileIds[padIndex] = null;
+        SettingsManager.SlotMappingSets[padIndex] = null!;
+        SettingsManager.SlotOrders.Remove(padIndex);
+        lock (SettingsManager.UserSettings.SyncRoot)
+            SettingsManager.UserSettings.Items.RemoveAll(u => u != null && u.MapTo == padIndex);
+        lock (SettingsManager.Macros)
+            SettingsManager.Macros.RemoveAll(m => m != null && m.PadIndex == padIndex);
+
+        _settingsService?.MarkDirty();
+        _viewModel.RefreshNavControllerItems();
+        return new SlotDeletionInfo(type, position);
+    }
+
+    /// <summary>Switches the slot's virtual controller on or off; the engine follows at its next poll.</summary>
+    public void SetSlotEnabled(int padIndex, bool enabled)
+    {
+        if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots) return;
+        if (SettingsManager.SlotEnabled[padIndex] == enabled) return;
+        SettingsManager.SlotEnabled[padIndex] = enabled;
+        _settingsService?.MarkDirty();
+    }
+}

@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.ViewModels;
+
+namespace PadForge.Services;
+
+/// <summary>
+/// What the main window asks of the engine: starting and stopping it, the slots' order and
+/// lifecycle, profiles, test rumble, the device list, and the hotkeys the engine's macros raise.
+/// </summary>
+public sealed class InputService : IDisposable
+{
+    private readonly MainViewModel _viewModel;
+    private InputManager? _engine;
+
+    public InputService(MainViewModel viewModel) => _viewModel = viewModel;
+
+    public SettingsService? SettingsService { get; set; }
+
+    /// <summary>The device assignments and slot lifecycle.</summary>
+    public DeviceService? DeviceAssignments { get; set; }
+
+    /// <summary>The running engine, or null while it is stopped.</summary>
+    public InputManager? Engine => _engine;
+
+    /// <summary>Shows or hides the main window; a macro's ToggleWindow shortcut calls it.</summary>
+    public Action? ToggleMainWindow { get; set; }
+
+    /// <summary>Switches every virtual controller off or back on; a macro's ToggleVCsDisabled shortcut calls it.</summary>
+    public Action? ToggleVCsDisabled { get; set; }
+
+    // ----- Engine -----
+
+    /// <summary>Starts the engine, with the keyboard row (read through Windows' key state) added to its devices on Windows.</summary>
+    public void Start()
+    {
+        if (_engine != null) return;
+        RefreshProfileTopology();
+        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs) };
+        engine.ProfileShortcutRequested += OnProfileShortcut;
+        if (OperatingSystem.IsWindows())
+            engine.Discovery.AddRow(new SdlKeyboardWrapper());
+        engine.Start();
+        _engine = engine;
+        _viewModel.IsEngineRunning = true;
+    }
+
+    /// <summary>Stops the engine; its virtual controllers are removed.</summary>
+    public void Stop()
+    {
+        var engine = _engine;
+        if (engine == null) return;
+        _engine = null;
+        engine.ProfileShortcutRequested -= OnProfileShortcut;
+        engine.Dispose();
+        _viewModel.IsEngineRunning = false;
+    }
+
+    private void OnProfileShortcut(int slot, SwitchProfileMode mode)
+    {
+        switch (mode)
+        {
+            case SwitchProfileMode.ToggleWindow: ToggleMainWindow?.Invoke(); break;
+            case SwitchProfileMode.ToggleVCsDisabled: ToggleVCsDisabled?.Invoke(); break;
+        }
+    }
+
+    /// <summary>Pumps SDL's events (the main window's timer calls it); a device that came or went refreshes the device list.</summary>
+    public void PumpSdlEvents()
+    {
+        if (SdlEventPump.Pump() > 0)
+            RefreshDeviceList();
+    }
+
+    /// <summary>Opens the devices that came and drops those that went.</summary>
+    public void RefreshDeviceList() => _engine?.Discovery.Refresh();
+
+    /// <summary>Stops rumble, macros and latched outputs and sends every controller its rest state.</summary>
+    public void PanicQuiesceOutputs() => _engine?.PanicQuiesce();
+
+    /// <summary>Whether the slot has a HIDMaestro virtual controller connected now.</summary>
+    public bool IsHmVcAt(int padIndex) =>
+        padIndex >= 0 && padIndex < SettingsManager.MaxSlots && _engine?.GetController(padIndex)?.IsConnected == true;
+
+    /// <summary>Copies the pads' output types and profiles into the slots the engine reads.</summary>
+    public void RefreshProfileTopology()
+    {
+        for (int i = 0; i < SettingsManager.MaxSlots && i < _viewModel.Pads.Count; i++)
+        {
+            if (!SettingsManager.SlotCreated[i]) continue;
+            var pad = _viewModel.Pads[i];
+            SettingsManager.SlotControllerTypes[i] = pad.OutputType;
+            if (!string.IsNullOrEmpty(pad.ProfileId)) SettingsManager.SlotProfileIds[i] = pad.ProfileId;
+        }
+    }
+
+    // ----- Slots -----
+
+    /// <summary>
+    /// Creates a slot of the type in the first free place: enabled, with the type's default
+    /// profile and an empty mapping set, at the tail of its group. Returns the slot, or -1 when
+    /// no place is free or the type is refused.
+    /// </summary>
+    public int CreateSlot(VirtualControllerType type)
+    {
+        int slot = Array.IndexOf(SettingsManager.SlotCreated, false);
+        if (slot < 0) return -1;
+        if (!SettingsManager.CanSlotTakeType(type, p => SettingsManager.SlotControllerTypes[p], slot)) return -1;
+        string profileId = InputManager.GetDefaultProfileId(type);
+        SettingsManager.SlotCreated[slot] = true;
+        SettingsManager.SlotEnabled[slot] = true;
+        SettingsManager.SlotControllerTypes[slot] = type;
+        SettingsManager.SlotProfileIds[slot] = profileId.Length > 0 ? profileId : null;
+        SettingsManager.SlotMappingSets[slot] = new MappingSet();
+        SettingsManager.SlotOrders.Place(slot, type);
+        if (slot < _viewModel.Pads.Count)
+        {
+            _viewModel.Pads[slot].OutputType = type;
+            _viewModel.Pads[slot].ProfileId = profileId;
+        }
+        SettingsService?.MarkDirty();
+        _viewModel.RefreshNavControllerItems();
+        return slot;
+    }
+
+    /// <summary>Exchanges two slots' places in their group's order (they number and show in that order).</summary>
+    public void SwapSlots(int first, int second)
+    {
+        var order = OrderHolding(first, second);
+        if (order == null) return;
+        int a = order.IndexOf(first), b = order.IndexOf(second);
+        (order[a], order[b]) = (order[b], order[a]);
+        _viewModel.RefreshNavControllerItems();
+    }
+
+    /// <summary>Moves the slot into the other slot's place in their group's order; the slots between shift along.</summary>
+    public void MoveSlot(int source, int target)
+    {
+        var order = OrderHolding(source, target);
+        if (order == null) return;
+        int to = order.IndexOf(target);
+        order.Remove(source);
+        order.Insert(to, source);
+        _viewModel.RefreshNavControllerItems();
+    }
+
+    private static List<int>? OrderHolding(int first, int second)
+    {
+        if (first == second) return null;
+        foreach (var type in VirtualControllerGroups.InOrder)
+        {
+            var order = SettingsManager.SlotOrders.GetOrderFor(type);
+            if (order.Contains(first) && order.Contains(second)) return order;
+        }
+        return null;
+    }
+
+    /// <summary>Puts the slot at the tail of its (new) type's group.</summary>
+    public void MoveSlotToGroupTail(int padIndex)
+    {
+        if (padIndex < 0 || padIndex >= _viewModel.Pads.Count) return;
+        var type = _viewModel.Pads[padIndex].OutputType;
+        SettingsManager.SlotControllerTypes[padIndex] = type;
+        SettingsManager.SlotOrders.Place(padIndex, type);
+        _engine?.ResetController(padIndex);
+        _viewModel.RefreshNavControllerItems();
+    }
+
+    /// <summary>After <see cref="DeviceService.DeleteSlot"/>: removes the slot's virtual controller.</summary>
+    public void OnSlotDeleted(int padIndex, VirtualControllerType type, int oldGroupPosition, bool wasHmVc)
+    {
+        _engine?.ResetController(padIndex);
+        _viewModel.RefreshNavControllerItems();
+    }
+
+    // ----- Test rumble -----
+
+    /// <summary>Rumbles the named device, or every device of the slot, on the chosen motors for a second.</summary>
+    public void SendTestRumble(int padIndex, Guid? deviceGuid, bool testLeft = true, bool testRight = true)
+    {
+        foreach (var device in TestDevices(padIndex, deviceGuid))
+            device.SetRumble(testLeft ? ushort.MaxValue : (ushort)0, testRight ? ushort.MaxValue : (ushort)0, TestMs);
+    }
+
+    /// <summary>Gives the chosen trigger motors of the named device, or of every device of the slot, an impulse.</summary>
+    public void SendTestImpulseTrigger(int padIndex, Guid? deviceGuid, bool testLeft, bool testRight)
+    {
+        foreach (var device in TestDevices(padIndex, deviceGuid))
+            if (device is SdlDeviceWrapper sdl)
+                sdl.SetRumbleTriggers(testLeft ? ushort.MaxValue : (ushort)0, testRight ? ushort.MaxValue : (ushort)0, TestMs);
+    }
+
+    private const uint TestMs = 1000;
+
+    private IEnumerable<ISdlInputDevice> TestDevices(int padIndex, Guid? deviceGuid)
+    {
+        var engine = _engine;
+        if (engine == null) return Array.Empty<ISdlInputDevice>();
+        if (deviceGuid is { } guid && guid != Guid.Empty)
+            return engine.Discovery.Find(guid) is { } one ? new[] { one } : Array.Empty<ISdlInputDevice>();
+        return engine.SlotDevices(padIndex).Select(d => d.Device).ToArray();
+    }
+
+    // ----- Profiles -----
+
+    /// <summary>
+    /// Adds a profile with no slots, named uniquely, for the given executables ("|"-separated).
+    /// The profile model has no polling setting, so <paramref name="pollingOverrideMs"/> is not kept.
+    /// </summary>
+    public ProfileData CreateEmptyProfile(string name, string executablePaths, int pollingOverrideMs)
+    {
+        var profile = new ProfileData
+        {
+            Name = SettingsManager.UniqueProfileName(name),
+            ExecutableNames = executablePaths ?? "",
+            SlotCreated = new bool[SettingsManager.MaxSlots],
+            SlotEnabled = Enumerable.Repeat(true, SettingsManager.MaxSlots).ToArray(),
+            SlotControllerTypes = new int[SettingsManager.MaxSlots],
+            SlotProfileIds = new string[SettingsManager.MaxSlots],
+            SlotMappingSets = new MappingSet[SettingsManager.MaxSlots],
+            Entries = Array.Empty<ProfileEntry>(),
+            PadSettings = Array.Empty<PadSetting>(),
+            Macros = Array.Empty<MacroData>(),
+        };
+        SettingsManager.Profiles.Add(profile);
+        SettingsService?.MarkDirty();
+        return profile;
+    }
+
+    /// <summary>The executables of a "|"-separated path list, by file name, comma-separated.</summary>
+    public static string FormatExePaths(string? paths) =>
+        string.Join(", ", (paths ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Select(p => p[(p.LastIndexOfAny(s_separators) + 1)..]));
+
+    private static readonly char[] s_separators = { '\\', '/' };
+
+    /// <summary>
+    /// Loads a saved profile's slots, assignments, pad settings and macros. Leaving the default
+    /// settings keeps them as <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
+    /// </summary>
+    public void LoadProfile(string id)
+    {
+        var profile = SettingsManager.Profiles.Find(p => p.Id == id);
+        if (profile == null) return;
+        if (SettingsManager.ActiveProfileId == null)
+            SettingsManager.PendingDefaultSnapshot = Snapshot();
+        ApplyProfile(profile);
+        SettingsManager.ActiveProfileId = profile.Id;
+        for (int i = 0; i < SettingsManager.MaxSlots; i++)
+            _engine?.ResetController(i);
+        _viewModel.RefreshNavControllerItems();
+    }
+
+    /// <summary>Takes the current (default) settings as the snapshot a profile switch returns to.</summary>
+    public void RefreshDefaultSnapshot() => SettingsManager.PendingDefaultSnapshot = Snapshot();
+
+    /// <summary>The slots, assignments, pad settings and macros in use, as a profile.</summary>
+    internal static ProfileData Snapshot()
+    {
+        var pads = new Dictionary<Guid, PadSetting>();
+        List<ProfileEntry> entries = new();
+        lock (SettingsManager.UserSettings.SyncRoot)
+            foreach (var us in SettingsManager.UserSettings.Items)
+            {
+                if (us == null) continue;
+                if (us.GetPadSetting() is { } ps)
+                {
+                    ps.UpdateChecksum();
+                    us.PadSettingChecksum = ps.PadSettingChecksum;
+                    pads.TryAdd(ps.PadSettingChecksum, ps.CloneDeep());
+                }
+                entries.Add(new ProfileEntry { InstanceGuid = us.InstanceGuid, ProductGuid = us.ProductGuid, MapTo = us.MapTo, PadSettingChecksum = us.PadSettingChecksum });
+            }
+        List<MacroData> macros;
+        lock (SettingsManager.Macros) macros = SettingsManager.Macros.ToList();
+        return new ProfileData
+        {
+            Name = "Default",
+            SlotCreated = SettingsManager.SlotCreated.ToArray(),
+            SlotEnabled = SettingsManager.SlotEnabled.ToArray(),
+            SlotControllerTypes = SettingsManager.SlotControllerTypes.Select(t => (int)t).ToArray(),
+            SlotProfileIds = SettingsManager.SlotProfileIds.Select(p => p ?? "").ToArray(),
+            SlotMappingSets = SettingsManager.SlotMappingSets.ToArray(),
+            Entries = entries.ToArray(),
+            PadSettings = pads.Values.ToArray(),
+            Macros = macros.ToArray(),
+        };
+    }
+
+    /// <summary>Puts a profile's slots, assignments (with their pad settings) and macros in place.</summary>
+    internal static void ApplyProfile(ProfileData profile)
+    {
+        for (int i = 0; i < SettingsManager.MaxSlots; i++)
+        {
+            SettingsManager.SlotCreated[i] = profile.SlotCreated != null && i < profile.SlotCreated.Length && profile.SlotCreated[i];
+            SettingsManager.SlotEnabled[i] = profile.SlotEnabled == null || i >= profile.SlotEnabled.Length || profile.SlotEnabled[i];
+            SettingsManager.SlotControllerTypes[i] = profile.SlotControllerTypes != null && i < profile.SlotControllerTypes.Length
+                ? (VirtualControllerType)profile.SlotControllerTypes[i] : VirtualControllerType.Xbox;
+            SettingsManager.SlotProfileIds[i] = profile.SlotProfileIds != null && i < profile.SlotProfileIds.Length
+                && !string.IsNullOrEmpty(profile.SlotProfileIds[i]) ? profile.SlotProfileIds[i] : null;
+            SettingsManager.SlotMappingSets[i] = profile.SlotMappingSets != null && i < profile.SlotMappingSets.Length
+                ? profile.SlotMappingSets[i] : null!;
+        }
+        SettingsManager.SlotOrders.Clear();
+        foreach (var type in VirtualControllerGroups.InOrder)
+            for (int i = 0; i < SettingsManager.MaxSlots; i++)
+                if (SettingsManager.SlotCreated[i] && SettingsManager.SlotControllerTypes[i] == type)
+                    SettingsManager.SlotOrders.Place(i, type);
+
+        var pads = (profile.PadSettings ?? Array.Empty<PadSetting>()).Where(p => p != null)
+            .GroupBy(p => p.PadSettingChecksum).ToDictionary(g => g.Key, g => g.First());
+        lock (SettingsManager.UserSettings.SyncRoot)
+        {
+            SettingsManager.UserSettings.Items.Clear();
+            foreach (var entry in profile.Entries ?? Array.Empty<ProfileEntry>())
+            {
+                if (entry == null) continue;
+                var us = new UserSetting { InstanceGuid = entry.InstanceGuid, ProductGuid = entry.ProductGuid, MapTo = entry.MapTo, PadSettingChecksum = entry.PadSettingChecksum };
+                if (pads.TryGetValue(entry.PadSettingChecksum, out var ps)) us.SetPadSetting(ps.CloneDeep());
+                SettingsManager.UserSettings.Items.Add(us);
+            }
+        }
+        lock (SettingsManager.Macros)
+        {
+            SettingsManager.Macros.Clear();
+            SettingsManager.Macros.AddRange((profile.Macros ?? Array.Empty<MacroData>()).Where(m => m != null));
+        }
+    }
+
+    public void Dispose() => Stop();
+}

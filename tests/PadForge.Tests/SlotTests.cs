@@ -1,0 +1,133 @@
+using HIDMaestro.Device;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>Slots through the services the main window uses: added, reordered, switched off and deleted, with the engine following.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class SlotTests : IDisposable
+{
+    private readonly MainViewModel _viewModel = new();
+    private readonly InputService _input;
+    private readonly DeviceService _devices;
+
+    public SlotTests()
+    {
+        SettingsManager.Clear();
+        StandInHost.Install();
+        _input = new InputService(_viewModel);
+        _devices = new DeviceService(_viewModel, null);
+        _input.DeviceAssignments = _devices;
+    }
+
+    public void Dispose()
+    {
+        _input.Dispose();
+        StandInHost.Uninstall();
+        SettingsManager.Clear();
+    }
+
+    private static bool WaitFor(Func<bool> condition)
+    {
+        var until = DateTime.UtcNow.AddSeconds(5);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) return false;
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    [Fact]
+    public void Slots_are_added_swapped_and_deleted_and_the_engine_follows()
+    {
+        _input.Start();
+        Assert.True(_viewModel.IsEngineRunning);
+        Assert.Equal(0, _input.CreateSlot(VirtualControllerType.Xbox));
+        Assert.Equal(1, _input.CreateSlot(VirtualControllerType.Xbox));
+        Assert.Equal(2, _input.CreateSlot(VirtualControllerType.PlayStation));
+        Assert.Equal("dualshock-4-v2", SettingsManager.SlotProfileIds[2]);
+        Assert.Equal(3, _viewModel.NavControllerItems.Count);
+        Assert.True(WaitFor(() => _input.IsHmVcAt(0) && _input.IsHmVcAt(1) && _input.IsHmVcAt(2)));
+
+        // Swapping exchanges the two slots' numbers; slots of different groups do not swap.
+        _input.SwapSlots(0, 1);
+        Assert.Equal((1, 2), (SettingsManager.SlotOrders.GetGlobalSlotNumber(1), SettingsManager.SlotOrders.GetGlobalSlotNumber(0)));
+        _input.SwapSlots(0, 2);
+        Assert.Equal(3, SettingsManager.SlotOrders.GetGlobalSlotNumber(2));
+
+        // A slot switched off loses its virtual controller, and gets it back when switched on.
+        _devices.SetSlotEnabled(1, false);
+        Assert.True(WaitFor(() => !_input.IsHmVcAt(1)));
+        _devices.SetSlotEnabled(1, true);
+        Assert.True(WaitFor(() => _input.IsHmVcAt(1)));
+
+        // Deleting: the slot, its place, its assignments and its macros go, and so does its device.
+        _devices.AssignDeviceToSlot(Guid.NewGuid(), 0);
+        SettingsManager.Macros.Add(new MacroData { PadIndex = 0 });
+        var device = StandInHost.Devices.Last(d => d.Profile.Id == "xbox-360-wired" && !d.Removed);
+        var info = _devices.DeleteSlot(0);
+        _input.OnSlotDeleted(0, info.Type, info.OldGroupPosition, true);
+        Assert.Equal(new SlotDeletionInfo(VirtualControllerType.Xbox, 1), info);
+        Assert.False(SettingsManager.SlotCreated[0]);
+        Assert.Empty(SettingsManager.UserSettings.Items);
+        Assert.Empty(SettingsManager.Macros);
+        Assert.Equal(new[] { 1 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.Xbox));
+        Assert.Equal(2, _viewModel.NavControllerItems.Count);
+        Assert.True(WaitFor(() => !_input.IsHmVcAt(0)));
+        Assert.Contains(StandInHost.Devices, d => d.Removed);
+
+        // The freed place is the next slot's.
+        Assert.Equal(0, _input.CreateSlot(VirtualControllerType.Nintendo));
+
+        _input.Stop();
+        Assert.False(_viewModel.IsEngineRunning);
+        Assert.False(_input.IsHmVcAt(1));
+    }
+
+    [Fact]
+    public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
+    {
+        foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);
+        _input.MoveSlot(2, 0);
+        Assert.Equal(new[] { 2, 0, 1 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.Xbox));
+        _input.MoveSlot(2, 1);
+        Assert.Equal(new[] { 0, 1, 2 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.Xbox));
+    }
+
+    [Fact]
+    public void Only_one_vr_slot_is_created_and_a_full_table_creates_none()
+    {
+        Assert.Equal(0, _input.CreateSlot(VirtualControllerType.VR));
+        Assert.Equal(-1, _input.CreateSlot(VirtualControllerType.VR));
+        for (int i = 1; i < SettingsManager.MaxSlots; i++) Assert.Equal(i, _input.CreateSlot(VirtualControllerType.Xbox));
+        Assert.Equal(-1, _input.CreateSlot(VirtualControllerType.Xbox));
+    }
+
+    [Fact]
+    public void Loading_a_profile_keeps_the_default_settings_to_return_to()
+    {
+        _input.CreateSlot(VirtualControllerType.PlayStation);
+        _devices.AssignDeviceToSlot(Guid.NewGuid(), 0);
+        var profile = _input.CreateEmptyProfile("Racing", @"C:\Games\race.exe|D:\kart.exe", 0);
+        Assert.Equal("race.exe, kart.exe", InputService.FormatExePaths(profile.ExecutableNames));
+
+        _input.LoadProfile(profile.Id);
+        Assert.Equal(profile.Id, SettingsManager.ActiveProfileId);
+        Assert.False(SettingsManager.SlotCreated[0]);
+        Assert.Empty(SettingsManager.UserSettings.Items);
+
+        var snapshot = SettingsManager.PendingDefaultSnapshot!;
+        Assert.True(snapshot.SlotCreated![0]);
+        InputService.ApplyProfile(snapshot);
+        Assert.True(SettingsManager.SlotCreated[0]);
+        Assert.Equal(VirtualControllerType.PlayStation, SettingsManager.SlotControllerTypes[0]);
+        Assert.Equal(0, Assert.Single(SettingsManager.UserSettings.Items).MapTo);
+        Assert.NotNull(SettingsManager.UserSettings.Items[0].GetPadSetting());
+        Assert.Equal(new[] { 0 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.PlayStation));
+    }
+}
