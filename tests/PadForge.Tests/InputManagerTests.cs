@@ -3,6 +3,9 @@ using System.Runtime.InteropServices;
 using HIDMaestro;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Touchpads;
+using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -299,5 +302,58 @@ public sealed unsafe class InputManagerTests : IDisposable
         report[0] = 0x02;
         DeviceOf("dualshock-4-v2").SendOutput(0x05, report);
         Assert.Equal(-1, s_rumbleLow);
+    }
+
+    [Fact]
+    public void A_common_rows_state_maps_into_the_slot_like_any_device()
+    {
+        const string touchpad = @"\\?\hid#vid_06cb&pid_cd40&col02#touchpad";
+        using var reader = new PrecisionTouchpadReader();
+        reader.CaptureForTest(touchpad);
+        var row = new TouchpadMouseDevice(touchpad, @"\\?\hid#vid_06cb&pid_cd40&col01#mouse", Guid.NewGuid(), "Touchpad", 0x06CB, 0xCD40, reader);
+        Assert.True(_discovery.AddRow(row));
+        Slot(0, VirtualControllerType.Xbox360, row, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.RightThumbAxisX), "Axis 0"), Row(nameof(PadSetting.ButtonB), "Button 2") },
+        });
+
+        // A finger travels 30 to the right with the right button held.
+        reader.Feed(touchpad, [new PrecisionTouchpadReader.Contact(0, true, 100, 100)], 0);
+        reader.Feed(touchpad, [new PrecisionTouchpadReader.Contact(0, true, 130, 100)], 0b10);
+        _engine.Poll();
+
+        var pad = _engine.GetOutputState(0);
+        Assert.Equal((int)(30 * 10 * 2.048f), pad.ThumbRX);
+        Assert.Equal(Gamepad.B, pad.Buttons);
+    }
+
+    private sealed class StillFalcon : IFalconLink
+    {
+        public int GetPosition(int id, ref double x, ref double y, ref double z) { Thread.Sleep(1); return 0; }
+        public int SetForce(int id, double fx, double fy, double fz) => 0;
+        public int EnableForce(int id, bool on) => 0;
+        public int SetGravityCompensation(int id, bool on) => 0;
+        public int SetMaxForce(int id, double newtons) => 0;
+        public int SetStandardGravity(int id, double gravity) => 0;
+        public uint ButtonMask(int id) => 0;
+        public double ComFrequency(int id) => 1.0;
+        public int Close(int id) => 0;
+        public string LastErrorText() => "";
+    }
+
+    [Fact]
+    public void A_falcon_takes_its_slots_pad_setting_while_a_slot_reads_it_and_lets_go_after()
+    {
+        var falcon = new FalconDevice(new StillFalcon(), 0, 0, 4321);
+        Assert.True(_discovery.AddRow(falcon));
+        Slot(1, VirtualControllerType.Xbox360, falcon, new MappingSet());
+        Assert.False(falcon.Handoff.Assigned);
+
+        _engine.Poll();
+        Assert.True(falcon.Handoff.Assigned);
+
+        SettingsManager.UserSettings.Items[0].MapTo = -1;
+        _engine.Poll();
+        Assert.Same(FalconHandoff.Unassigned, falcon.Handoff);
     }
 }

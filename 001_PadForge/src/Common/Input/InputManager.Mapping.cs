@@ -27,6 +27,8 @@ public sealed partial class InputManager
         public readonly HashSet<ShiftActivator> ToggledOn = new();
         public readonly Dictionary<MacroData, MacroRun> Macros = new();
         public ushort LatchedButtons;
+        /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
+        public ushort RumbleLow, RumbleHigh;
         public bool ConnectFailureLogged;
     }
 

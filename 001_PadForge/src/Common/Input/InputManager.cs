@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
+using PadForge.Common.Input.Falcon;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -16,7 +17,8 @@ namespace PadForge.Common.Input;
 /// rows added to it), reads them every poll, maps each created slot's devices through the slot's
 /// mapping set, shift layers, macros and pad settings into one <see cref="Gamepad"/>, and submits
 /// it to the slot's virtual controller. Rumble the host sends a virtual controller goes back to
-/// the devices that feed its slot.
+/// the devices that feed its slot; a Falcon of a slot gets its slot's pad setting and motor
+/// levels every poll, and goes back to its unassigned feel once no slot reads it.
 /// </summary>
 public sealed partial class InputManager : IDisposable
 {
@@ -139,6 +141,7 @@ public sealed partial class InputManager : IDisposable
         }
 
         long now = Environment.TickCount64;
+        var falconsFed = new HashSet<FalconDevice>();
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
             if (!SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
@@ -146,12 +149,19 @@ public sealed partial class InputManager : IDisposable
                 DestroyController(slot);
                 continue;
             }
+            foreach (var (device, setting) in SlotDevices(slot))
+                if (device is FalconDevice falcon && falconsFed.Add(falcon))
+                    falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
             if (VirtualControllersDisabled) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
+        // A Falcon no slot reads goes back to following its handle without force.
+        foreach (var device in devices)
+            if (device is FalconDevice falcon && !falconsFed.Contains(falcon) && falcon.Handoff.Assigned)
+                falcon.Handoff = FalconHandoff.Unassigned;
         FlushKeyboardOutputs();
         Polled?.Invoke(this);
     }
@@ -228,10 +238,13 @@ public sealed partial class InputManager : IDisposable
     /// <summary>
     /// Sends rumble to every device that feeds the slot, scaled by each device's pad setting
     /// (ForceOverall, LeftMotorStrength, RightMotorStrength in percent; SwapMotors "1" swaps
-    /// them). Returns how many devices took it.
+    /// them). A Falcon of the slot takes the levels with its pad setting at the next poll.
+    /// Returns how many devices took it.
     /// </summary>
     public int SendRumbleToSlot(int slot, ushort low, ushort high)
     {
+        _slots[slot].RumbleLow = low;
+        _slots[slot].RumbleHigh = high;
         int sent = 0;
         foreach (var (device, setting) in SlotDevices(slot))
         {
