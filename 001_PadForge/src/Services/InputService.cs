@@ -19,6 +19,12 @@ public sealed class InputService : IDisposable
 
     public InputService(MainViewModel viewModel) => _viewModel = viewModel;
 
+    /// <summary>While set, edits of the pads' mapping items are not pushed into the slots' mapping sets.</summary>
+    public static bool SuppressMappingEditPush { get; set; }
+
+    /// <summary>Set while the pads' mapping items no longer show the slots' mapping sets (until they are loaded again).</summary>
+    public static bool VmMappingsStale { get; set; }
+
     public SettingsService? SettingsService { get; set; }
 
     /// <summary>The device assignments and slot lifecycle.</summary>
