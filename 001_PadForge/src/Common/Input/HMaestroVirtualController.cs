@@ -72,6 +72,9 @@ public sealed class HMaestroVirtualController : IDisposable
 
     public void Dispose() => Disconnect();
 
+    /// <summary>Removes HIDMaestro's devices and driver from the machine (the engine is stopped first by the caller).</summary>
+    public static HMUninstallReport RemoveHIDMaestro(HMUninstallOptions options) => HMUninstall.Run(options);
+
     private void OnOutput(HMController controller, HMOutputPacket packet)
     {
         if (TryDecodeRumble(Profile, packet, out ushort low, out ushort high))
