@@ -356,4 +356,40 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.Same(FalconHandoff.Unassigned, falcon.Handoff);
     }
+
+    [Fact]
+    public void Panic_stops_rumble_releases_the_keys_macros_hold_and_clears_latched_buttons()
+    {
+        var (_, pad) = AttachGamepad();
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet { Rows = { Row(nameof(PadSetting.ButtonA), "Button 32") } });
+        SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = pad.InstanceGuid, MapTo = 0 });
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = Gamepad.A,
+            TriggerMode = MacroTriggerMode.OnPress,
+            Actions = new[]
+            {
+                new ActionData { Type = MacroActionType.ToggleVcButton, ButtonFlags = Gamepad.Y },
+                new ActionData { Type = MacroActionType.Rumble, RumbleStrengthLeft = 100, RumbleStrengthRight = 100 },
+                new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x10, DurationMs = 60_000 },
+            },
+        });
+        _keys.Add(32);
+        _engine.Poll();
+        Assert.Equal((65535, 65535), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x10, 0, 0) }, Assert.Single(_keyboardOut));
+        _keys.Clear();
+        _engine.Poll();
+        Assert.Equal(Gamepad.Y, _engine.GetOutputState(0).Buttons);
+
+        _engine.PanicQuiesce();
+        Assert.Equal((0, 0), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x10, 0, 2) }, _keyboardOut[^1]);
+        _engine.Poll();
+        Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+        Assert.Equal(2, _keyboardOut.Count);
+    }
 }

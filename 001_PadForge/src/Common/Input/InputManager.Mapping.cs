@@ -30,6 +30,8 @@ public sealed partial class InputManager
         /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
         public ushort RumbleLow, RumbleHigh;
         public bool ConnectFailureLogged;
+        /// <summary>Set by another thread: the poll removes the slot's controller before it maps.</summary>
+        public volatile bool ResetRequested;
     }
 
     /// <summary>One macro's trigger state and, while it runs, its place in its actions.</summary>

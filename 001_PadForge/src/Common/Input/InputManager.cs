@@ -51,9 +51,6 @@ public sealed partial class InputManager : IDisposable
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
 
-    /// <summary>While true every virtual controller is removed and no state is submitted.</summary>
-    public bool VirtualControllersDisabled { get; private set; }
-
     /// <summary>Raised after each poll, on the poll thread.</summary>
     public event Action<InputManager>? Polled;
 
@@ -106,16 +103,6 @@ public sealed partial class InputManager : IDisposable
         if (_ownsDiscovery) _discovery.Dispose();
     }
 
-    /// <summary>Removes every virtual controller, or lets them be created again; returns the new state.</summary>
-    public bool ToggleVirtualControllersDisabled()
-    {
-        VirtualControllersDisabled = !VirtualControllersDisabled;
-        if (VirtualControllersDisabled)
-            for (int i = 0; i < _controllers.Length; i++)
-                DestroyController(i);
-        return VirtualControllersDisabled;
-    }
-
     // ----- One poll -----
 
     /// <summary>
@@ -125,6 +112,7 @@ public sealed partial class InputManager : IDisposable
     public void Poll()
     {
         SdlEventPump.UpdateDevices();
+        if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
         lock (_stateLock)
         {
@@ -144,6 +132,11 @@ public sealed partial class InputManager : IDisposable
         var falconsFed = new HashSet<FalconDevice>();
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
+            if (_slots[slot].ResetRequested)
+            {
+                _slots[slot].ResetRequested = false;
+                DestroyController(slot);
+            }
             if (!SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
             {
                 DestroyController(slot);
@@ -154,7 +147,6 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
-            if (VirtualControllersDisabled) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
@@ -229,8 +221,12 @@ public sealed partial class InputManager : IDisposable
         controller.Dispose();
     }
 
-    /// <summary>Removes and recreates the slot's virtual controller at the next poll (after a type or profile change).</summary>
-    public void ResetController(int slot) => DestroyController(slot);
+    /// <summary>Removes the slot's virtual controller at the next poll, which makes it again for a created slot (after a type or profile change).</summary>
+    public void ResetController(int slot)
+    {
+        if (_running) _slots[slot].ResetRequested = true;
+        else DestroyController(slot);
+    }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
         SendRumbleToSlot(controller.PadIndex, low, high);
