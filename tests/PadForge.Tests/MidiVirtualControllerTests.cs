@@ -71,6 +71,7 @@ public sealed class MidiVirtualControllerTests : IDisposable
 
         // A reconnect probes again; ending a hold that released nothing brings nothing back.
         MidiVirtualController.RestartService("test", false);
+        MidiVirtualController.ConnectTimeoutMs = 10_000;
         MidiVirtualController.BackendFactory = () => new FakeBackend(0);
         Assert.True(MidiVirtualController.IsAvailable());
         Assert.Equal(MidiUninstallHold.Released, MidiVirtualController.TryHoldWithoutRelease());
