@@ -392,4 +392,55 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(0, _engine.GetOutputState(0).Buttons);
         Assert.Equal(2, _keyboardOut.Count);
     }
+
+    [Fact]
+    public void Timed_triggers_fire_on_a_double_press_a_long_hold_and_repeat_until_release()
+    {
+        long now = 1000;
+        _engine.Clock = () => now;
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button 65"), Row(nameof(PadSetting.ButtonB), "Button 66") },
+        });
+        MacroData Key(ushort trigger, MacroTriggerMode mode, int vk, MacroRepeatMode repeat = MacroRepeatMode.Once) => new()
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = trigger,
+            TriggerMode = mode,
+            TriggerHoldMs = 500,
+            TriggerDoublePressMs = 300,
+            RepeatMode = repeat,
+            RepeatDelayMs = 100,
+            Actions = new[] { new ActionData { Type = MacroActionType.KeyPress, KeyCode = vk } },
+        };
+        SettingsManager.Macros.Add(Key(Gamepad.A, MacroTriggerMode.DoublePress, 0x31));
+        SettingsManager.Macros.Add(Key(Gamepad.B, MacroTriggerMode.HoldForMs, 0x32, MacroRepeatMode.UntilRelease));
+        int Fired(int vk) => _keyboardOut.Count(b => b[0].Vk == vk);
+        void Step(int key, bool down, long ms)
+        {
+            if (down) _keys.Add(key); else _keys.Remove(key);
+            now += ms;
+            _engine.Poll();
+        }
+
+        // Two presses 200 ms apart are a double press; a third 400 ms later starts again.
+        Step(65, true, 0); Step(65, false, 100); Step(65, true, 100);
+        Assert.Equal(1, Fired(0x31));
+        Step(65, false, 100); Step(65, true, 400); Step(65, false, 100);
+        Assert.Equal(1, Fired(0x31));
+
+        // B fires once held 500 ms, then repeats every 100 ms until released.
+        Step(66, true, 0); Step(66, true, 400);
+        Assert.Equal(0, Fired(0x32));
+        Step(66, true, 100);
+        Assert.Equal(1, Fired(0x32));
+        Step(66, true, 50);
+        Assert.Equal(1, Fired(0x32));
+        Step(66, true, 60);
+        Assert.Equal(2, Fired(0x32));
+        Step(66, false, 200); Step(66, false, 200);
+        Assert.Equal(2, Fired(0x32));
+    }
 }

@@ -42,6 +42,13 @@ public sealed partial class InputManager
         public bool Running;
         public int Next;
         public long WaitUntil;
+        /// <summary>When the trigger was last pressed, and how many presses came each within the double-press time of the one before.</summary>
+        public long PressedAt, LastPressAt = long.MinValue / 2;
+        public int Presses;
+        public bool HoldFired, SinglePending;
+        /// <summary>A fired macro that repeats: until its trigger is released, or until it is pressed again.</summary>
+        public bool Repeating;
+        public long RepeatAt;
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
     }
 

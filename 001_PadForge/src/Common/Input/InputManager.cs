@@ -48,6 +48,9 @@ public sealed partial class InputManager : IDisposable
 
     public bool IsRunning => _running;
 
+    /// <summary>The engine's clock in milliseconds (macro timing); tests set their own.</summary>
+    internal Func<long> Clock { get; set; } = () => Environment.TickCount64;
+
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
 
@@ -128,7 +131,7 @@ public sealed partial class InputManager : IDisposable
                 _states.Remove(gone);
         }
 
-        long now = Environment.TickCount64;
+        long now = Clock();
         var falconsFed = new HashSet<FalconDevice>();
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
