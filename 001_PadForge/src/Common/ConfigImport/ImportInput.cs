@@ -1,3 +1,4 @@
+using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
 
 namespace PadForge.Common.ConfigImport;
@@ -40,6 +41,14 @@ internal sealed partial class ImportInput
     /// <summary>A bounded read (a sector or zone of the input) that must hold; empty for none. It takes
     /// the place of <see cref="Gate"/> on the source.</summary>
     public string Band { get; set; } = "";
+
+    /// <summary>Reads the input only below <paramref name="limit"/> percent, its dead zone being the
+    /// lower edge; 0 leaves it open upward.</summary>
+    public ImportInput Below(int limit)
+    {
+        Band = limit > 0 ? BoundedReads.Below(Descriptor, limit) : "";
+        return this;
+    }
 
     /// <summary>The mapping source that reads this input.</summary>
     public MappingSource ToSource() => new()
