@@ -1,6 +1,7 @@
 using HIDMaestro;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
+using PadForge.Common.Input.WinUsbKeyboards;
 
 namespace PadForge.Tests;
 
@@ -67,6 +68,28 @@ public sealed class KbmHidPadTests : IDisposable
         // The host turns Caps Lock on through output report 1.
         _device.SendOutput(0x01, [0x02]);
         Assert.Equal(HMKeyboardLeds.CapsLock, _keyboard.Leds);
+    }
+
+    [Fact]
+    public void TheSentReportReadsBackThroughTheProfilesDescriptor()
+    {
+        Hold(VkLeftShift, VkA);
+        AwaitReport(0x01, 0x02, 0x00, 0x04);
+        var report = _device.InputReports.Last(r => r[1] == 0x02);
+
+        // The keyboard's own descriptor, as a taken-over keyboard's channel parses it.
+        var layout = HidKeyboardReports.Parse(_profile.GetDescriptorBytes())!;
+        Assert.True(layout.UsesReportIds);
+        Assert.Equal(report.Length, layout.LongestInputReport);
+        var held = new List<uint>();
+        foreach (var field in layout.Fields.Where(f => f.ReportId == report[0]))
+            for (int i = 0; i < field.Count; i++)
+            {
+                int value = HidKeyboardReports.Extract(report.AsSpan(1), field.BitOffset + i * field.Size, field.Size, field.LogicalMinimum < 0);
+                if (field.IsVariable) { if (value != 0) held.Add(field.Usages[i]); }
+                else if (value > 0) held.Add(field.Usages[value - field.LogicalMinimum]);
+            }
+        Assert.Equal([0x0007_00E1u, 0x0007_0004u], held);
     }
 
     [Fact]
