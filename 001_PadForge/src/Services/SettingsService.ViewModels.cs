@@ -1,3 +1,6 @@
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
 using PadForge.ViewModels;
 
 namespace PadForge.Services;
@@ -20,6 +23,15 @@ public partial class SettingsService
     partial void ApplyToViewModels(SettingsFileData data)
     {
         _viewModel?.Settings.LoadFrom(data.AppSettings ?? new AppSettingsData());
+        if (_viewModel == null) return;
+        foreach (var pad in _viewModel.Pads)
+        {
+            pad.Macros.Clear();
+            foreach (var m in (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
+                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
+            pad.SelectedMacro = pad.Macros.FirstOrDefault();
+            pad.ReloadMenus();
+        }
     }
 
     partial void CollectFromViewModels(SettingsFileData data)
@@ -27,5 +39,164 @@ public partial class SettingsService
         if (_viewModel == null) return;
         data.AppSettings ??= new AppSettingsData();
         _viewModel.Settings.SaveTo(data.AppSettings);
+
+        // The pads' macros are the slots' macros: they go to the file and to the engine.
+        var macros = _viewModel.Pads
+            .SelectMany(pad => pad.Macros.Where(m => m != null).Select(m => BuildMacroDataForMacro(m, pad.PadIndex)))
+            .ToList();
+        data.Macros = macros.ToArray();
+        SettingsManager.Macros = macros;
     }
+
+    /// <summary>The stored form of <paramref name="macro"/>, as a macro of slot <paramref name="padIndex"/>.</summary>
+    public static MacroData BuildMacroDataForMacro(MacroItem macro, int padIndex)
+    {
+        var entries = macro.GetTriggerInputEntries();
+        bool anyRaw = entries.Any(e => e.RawButton >= 0);
+        bool anyPov = entries.Any(e => !string.IsNullOrEmpty(e.Pov));
+        return new MacroData
+        {
+            Name = macro.Name ?? "",
+            IsEnabled = macro.IsEnabled,
+            PadIndex = padIndex,
+            LayerMask = macro.LayerMask ?? "",
+            PairId = macro.PairId,
+            TriggerSource = macro.TriggerSource,
+            TriggerMode = macro.TriggerMode,
+            TriggerButtons = macro.TriggerButtons,
+            TriggerInputs = entries.Count > 0 ? string.Join("|", entries.Select(e => e.Spec)) : null,
+            // Kept beside TriggerInputs, one value a spec, only when some entry has one.
+            TriggerRawButtons = anyRaw ? string.Join("|", entries.Select(e => e.RawButton >= 0 ? e.RawButton.ToString() : "")) : null,
+            TriggerPovs = anyPov ? string.Join("|", entries.Select(e => e.Pov ?? "")) : null,
+            TriggerAxisTargets = string.IsNullOrEmpty(macro.TriggerAxisTargets) ? null : macro.TriggerAxisTargets,
+            TriggerExpressionVariables = string.IsNullOrEmpty(macro.TriggerExpressionSpecs) ? null : macro.TriggerExpressionSpecs,
+            ConsumeTriggerButtons = macro.ConsumeTriggerButtons,
+            TriggerHoldMs = macro.TriggerHoldMs,
+            TriggerDoublePressMs = macro.TriggerDoublePressMs,
+            RepeatMode = macro.RepeatMode,
+            RepeatDelayMs = macro.RepeatDelayMs,
+            Actions = macro.Actions.Where(a => a != null).Select(ToActionData).ToArray(),
+        };
+    }
+
+    /// <summary>
+    /// The editor's macro for stored <paramref name="data"/>. The slot's output type, button count
+    /// and profile only change how the editor names buttons, not what is loaded. A trigger spec
+    /// that does not parse is left out.
+    /// </summary>
+    public static MacroItem LoadMacroFromData(MacroData data, VirtualControllerType outputType, int? extendedButtonCount, string? profileId)
+    {
+        var macro = new MacroItem
+        {
+            Name = data.Name ?? "",
+            IsEnabled = data.IsEnabled,
+            PadIndex = data.PadIndex,
+            LayerMask = data.LayerMask ?? "",
+            PairId = data.PairId,
+            TriggerSource = data.TriggerSource,
+            TriggerMode = data.TriggerMode,
+            TriggerButtons = data.TriggerButtons,
+            TriggerAxisTargets = data.TriggerAxisTargets,
+            TriggerExpressionSpecs = data.TriggerExpressionVariables,
+            ConsumeTriggerButtons = data.ConsumeTriggerButtons,
+            TriggerHoldMs = data.TriggerHoldMs,
+            TriggerDoublePressMs = data.TriggerDoublePressMs,
+            RepeatMode = data.RepeatMode,
+            RepeatDelayMs = data.RepeatDelayMs,
+        };
+
+        var specs = string.IsNullOrEmpty(data.TriggerInputs) ? Array.Empty<string>() : data.TriggerInputs.Split('|');
+        var raws = data.TriggerRawButtons?.Split('|');
+        var povs = data.TriggerPovs?.Split('|');
+        var entries = new List<MacroItem.TriggerInputEntry>();
+        for (int i = 0; i < specs.Length; i++)
+        {
+            if (MacroItem.TriggerInputEntry.Parse(specs[i]) is not { } entry) continue;
+            // The side lists are read only when they line up with the specs.
+            if (raws != null && raws.Length == specs.Length && int.TryParse(raws[i], out int raw)) entry.RawButton = raw;
+            if (povs != null && povs.Length == specs.Length && povs[i].Length > 0) entry.Pov = povs[i];
+            entries.Add(entry);
+        }
+        macro.SetTriggerInputEntries(entries);
+
+        foreach (var a in data.Actions ?? Array.Empty<ActionData>())
+            if (a != null) macro.Actions.Add(FromActionData(a));
+        return macro;
+    }
+
+    private static ActionData ToActionData(MacroAction a) => new()
+    {
+        Type = a.Type,
+        KeyCode = a.KeyCode,
+        KeyString = a.KeyString ?? "",
+        MouseButton = a.MouseButton,
+        ButtonFlags = a.ButtonFlags,
+        LatchDirection = a.LatchDirection,
+        AxisTarget = a.AxisTarget,
+        AxisValue = a.AxisValue,
+        DurationMs = a.DurationMs,
+        CursorClampMode = a.CursorClampMode,
+        CursorClampInsetX = a.CursorClampInsetX,
+        CursorClampInsetY = a.CursorClampInsetY,
+        CursorClampOffsetX = a.CursorClampOffsetX,
+        CursorClampOffsetY = a.CursorClampOffsetY,
+        SwitchLayerMask = a.SwitchLayerMask ?? "",
+        ProfileShortcutMode = a.ProfileShortcutMode,
+        ProgramPath = a.ProgramPath ?? "",
+        ProgramArgs = a.ProgramArgs ?? "",
+        ProgramWorkingDir = a.ProgramWorkingDir ?? "",
+        ScreenOverlayNumber = a.ScreenOverlayNumber,
+        SetGyroEngagedMode = a.SetGyroEngagedMode,
+        DisconnectTarget = a.DisconnectTarget,
+        LightbarR = a.LightbarR,
+        LightbarG = a.LightbarG,
+        LightbarB = a.LightbarB,
+        LightbarColorSource = a.LightbarColorSource,
+        LightbarHoldMode = a.LightbarHoldMode,
+        LightbarHoldMs = a.LightbarHoldMs,
+        LightbarFadeMs = a.LightbarFadeMs,
+        RumbleStrengthLeft = a.RumbleStrengthLeft,
+        RumbleStrengthRight = a.RumbleStrengthRight,
+        RumbleHoldMode = a.RumbleHoldMode,
+        RumbleHoldMs = a.RumbleHoldMs,
+        RumbleFadeMs = a.RumbleFadeMs,
+    };
+
+    private static MacroAction FromActionData(ActionData d) => new()
+    {
+        Type = d.Type,
+        KeyCode = d.KeyCode,
+        KeyString = d.KeyString ?? "",
+        MouseButton = d.MouseButton,
+        ButtonFlags = d.ButtonFlags,
+        LatchDirection = d.LatchDirection,
+        AxisTarget = d.AxisTarget,
+        AxisValue = d.AxisValue,
+        DurationMs = d.DurationMs,
+        CursorClampMode = d.CursorClampMode,
+        CursorClampInsetX = d.CursorClampInsetX,
+        CursorClampInsetY = d.CursorClampInsetY,
+        CursorClampOffsetX = d.CursorClampOffsetX,
+        CursorClampOffsetY = d.CursorClampOffsetY,
+        SwitchLayerMask = d.SwitchLayerMask ?? "",
+        ProfileShortcutMode = d.ProfileShortcutMode,
+        ProgramPath = d.ProgramPath ?? "",
+        ProgramArgs = d.ProgramArgs ?? "",
+        ProgramWorkingDir = d.ProgramWorkingDir ?? "",
+        ScreenOverlayNumber = d.ScreenOverlayNumber,
+        SetGyroEngagedMode = d.SetGyroEngagedMode,
+        DisconnectTarget = d.DisconnectTarget,
+        LightbarR = d.LightbarR,
+        LightbarG = d.LightbarG,
+        LightbarB = d.LightbarB,
+        LightbarColorSource = d.LightbarColorSource,
+        LightbarHoldMode = d.LightbarHoldMode,
+        LightbarHoldMs = d.LightbarHoldMs,
+        LightbarFadeMs = d.LightbarFadeMs,
+        RumbleStrengthLeft = d.RumbleStrengthLeft,
+        RumbleStrengthRight = d.RumbleStrengthRight,
+        RumbleHoldMode = d.RumbleHoldMode,
+        RumbleHoldMs = d.RumbleHoldMs,
+        RumbleFadeMs = d.RumbleFadeMs,
+    };
 }

@@ -167,4 +167,21 @@ public partial class MappingItem : FiniteObservableObject
 
     /// <summary>Whether the row has extra sources.</summary>
     public bool HasExtraSources => AdditionalSources.Count > 0;
+
+    /// <summary>
+    /// Whether a reading read as a button takes a press threshold: a position reading (an
+    /// axis), which presses once it passes the threshold.
+    /// </summary>
+    public static bool ButtonReadThresholds(string? descriptor) => MenuEditorItem.IsPositionDescriptor(descriptor);
+
+    /// <summary>
+    /// Whether a reading read as a button can never press: an empty one, or a full-travel axis
+    /// (no half-axis flag), which has no resting side to press away from.
+    /// </summary>
+    public static bool ButtonReadPressesNothing(string? descriptor)
+    {
+        if (string.IsNullOrWhiteSpace(descriptor)) return true;
+        string bare = SourceCoercion.StripLegacyPrefix(descriptor.Trim(), out _, out bool halfAxis);
+        return !halfAxis && bare.StartsWith("Axis ", StringComparison.Ordinal);
+    }
 }

@@ -1,0 +1,153 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using PadForge.Engine;
+using PadForge.Resources.Strings;
+
+namespace PadForge.ViewModels;
+
+/// <summary>
+/// One macro of a slot in the macro editor: its trigger, how it repeats and its actions. Its
+/// saved form is <see cref="PadForge.Services.MacroData"/> (SettingsService.BuildMacroDataForMacro
+/// and LoadMacroFromData).
+/// </summary>
+public partial class MacroItem : ObservableObject
+{
+    [ObservableProperty] private string _name = "";
+    [ObservableProperty] private bool _isEnabled = true;
+
+    /// <summary>The slot the macro belongs to.</summary>
+    [ObservableProperty] private int _padIndex;
+
+    /// <summary>The layer the macro works on; empty for every layer.</summary>
+    [ObservableProperty] private string _layerMask = "";
+
+    /// <summary>Ties a press macro to its release macro; 0 for none.</summary>
+    [ObservableProperty] private int _pairId;
+
+    // Trigger.
+    [ObservableProperty] private MacroTriggerSource _triggerSource;
+    [ObservableProperty] private MacroTriggerMode _triggerMode;
+
+    /// <summary>Output-controller buttons that trigger the macro.</summary>
+    [ObservableProperty] private ushort _triggerButtons;
+
+    /// <summary>Pipe-separated axis targets the trigger reads, kept as stored.</summary>
+    [ObservableProperty] private string? _triggerAxisTargets;
+
+    /// <summary>
+    /// The trigger expression's variables in their stored form (pipe-separated specs), kept as
+    /// stored so a save writes back what was loaded.
+    /// </summary>
+    [ObservableProperty] private string? _triggerExpressionSpecs;
+
+    [ObservableProperty] private bool _consumeTriggerButtons;
+    [ObservableProperty] private int _triggerHoldMs = 500;
+    [ObservableProperty] private int _triggerDoublePressMs = 300;
+
+    // Repeat.
+    [ObservableProperty] private MacroRepeatMode _repeatMode;
+    [ObservableProperty] private int _repeatDelayMs;
+
+    /// <summary>The actions the macro runs, in order.</summary>
+    public ObservableCollection<MacroAction> Actions { get; } = new();
+
+    private readonly List<TriggerInputEntry> _triggerInputs = new();
+
+    /// <summary>The inputs that trigger the macro (any of them fires it), in order.</summary>
+    public List<TriggerInputEntry> GetTriggerInputEntries() => new(_triggerInputs);
+
+    /// <summary>Replaces the inputs that trigger the macro; null entries are left out.</summary>
+    public void SetTriggerInputEntries(IEnumerable<TriggerInputEntry>? entries)
+    {
+        _triggerInputs.Clear();
+        if (entries != null)
+            _triggerInputs.AddRange(entries.Where(e => e != null));
+        OnPropertyChanged(nameof(TriggerInputCount));
+    }
+
+    /// <summary>How many inputs trigger the macro.</summary>
+    public int TriggerInputCount => _triggerInputs.Count;
+
+    /// <summary>
+    /// The shown name of a device's raw button: the device's own name for it, else
+    /// "Button N".
+    /// </summary>
+    public static string ButtonLabel(DeviceObjectItem? item, int rawButton)
+        => !string.IsNullOrEmpty(item?.Name)
+            ? item!.Name
+            : string.Format(Strings.Instance.Macro_Button_Format, rawButton);
+
+    /// <summary>
+    /// The shown name of a hat trigger stored as "&lt;direction&gt;:&lt;pressed 0/1&gt;": "POV"
+    /// and its direction.
+    /// </summary>
+    public static string FormatPovTrigger(string? pov)
+    {
+        string dir = (pov ?? "").Split(':')[0];
+        return string.Format(Strings.Instance.Macro_POV_Format, dir);
+    }
+
+    /// <summary>
+    /// One input that triggers a macro: a reading (descriptor) on a device (empty for the
+    /// slot's own devices), with the raw button or hat it came from where one did, and the
+    /// press threshold of an analog reading.
+    /// </summary>
+    public sealed partial class TriggerInputEntry : ObservableObject
+    {
+        /// <summary>The reading, e.g. "Button 3", "POV 0 Up", "HAxis 1".</summary>
+        [ObservableProperty] private string _sourceDescriptor = "";
+
+        /// <summary>The device's instance guid as text; empty for the slot's own devices.</summary>
+        [ObservableProperty] private string _deviceGuid = "";
+
+        /// <summary>The device's raw button index; -1 for none.</summary>
+        [ObservableProperty] private int _rawButton = -1;
+
+        /// <summary>The hat reading as "&lt;direction&gt;:&lt;pressed 0/1&gt;", or null.</summary>
+        [ObservableProperty] private string? _pov;
+
+        /// <summary>
+        /// The press threshold of an analog reading in percent, 1..99; 0 keeps the default
+        /// (half travel).
+        /// </summary>
+        [ObservableProperty] private int _threshold;
+
+        /// <summary>Whether the reading is a position (an axis) rather than a button.</summary>
+        public bool IsAxis => MenuEditorItem.IsPositionDescriptor(SourceDescriptor);
+
+        /// <summary>The threshold in effect: <see cref="Threshold"/>, or 50 when unset.</summary>
+        public int ThresholdPercent => Threshold > 0 ? Threshold : 50;
+
+        partial void OnSourceDescriptorChanged(string value) => OnPropertyChanged(nameof(IsAxis));
+        partial void OnThresholdChanged(int value) => OnPropertyChanged(nameof(ThresholdPercent));
+
+        /// <summary>
+        /// The stored form: "&lt;device guid&gt;:&lt;threshold&gt;:&lt;descriptor&gt;" (the guid
+        /// empty for the slot's own devices, the threshold 0 for the default). Empty when there
+        /// is no reading.
+        /// </summary>
+        public string Spec => string.IsNullOrEmpty(SourceDescriptor)
+            ? ""
+            : $"{DeviceGuid ?? ""}:{Threshold}:{SourceDescriptor}";
+
+        /// <summary>
+        /// The entry a <see cref="Spec"/> stores, or null when the text is not one: fewer than
+        /// three parts, a device part that is not a guid, a threshold that is not a number or an
+        /// empty reading. The descriptor is everything after the second colon.
+        /// </summary>
+        public static TriggerInputEntry? Parse(string? spec)
+        {
+            if (string.IsNullOrEmpty(spec)) return null;
+            var parts = spec.Split(':', 3);
+            if (parts.Length < 3 || parts[2].Length == 0) return null;
+            if (parts[0].Length > 0 && !Guid.TryParse(parts[0], out _)) return null;
+            if (!int.TryParse(parts[1], out int threshold)) return null;
+            return new TriggerInputEntry
+            {
+                DeviceGuid = parts[0],
+                Threshold = threshold,
+                SourceDescriptor = parts[2],
+            };
+        }
+    }
+}
