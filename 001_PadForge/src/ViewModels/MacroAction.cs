@@ -22,6 +22,14 @@ public enum MacroKeyColorRest
     Color,
 }
 
+/// <summary>Which trigger a trigger-effect action works on.</summary>
+public enum MacroTriggerEffectSide
+{
+    Both,
+    Left,
+    Right,
+}
+
 /// <summary>
 /// One action of a macro in the macro editor. Its saved form is the engine's
 /// <see cref="PadForge.Engine.Data.ActionData"/>: every field that has a place there travels
