@@ -186,4 +186,27 @@ public sealed class MacroViewModelTests : IDisposable
         Assert.True(menu.TryApplyRecorded(MenuRecordTarget.CustomX, "Gamepad RightStickX"));
         Assert.False(menu.TryApplyRecorded(MenuRecordTarget.Click, " "));
     }
+
+    [Fact]
+    public void EditsInsideAMacro_AnnounceTheMacroChanged_UntilThePartIsRemoved()
+    {
+        var macro = new MacroItem();
+        var entry = new MacroItem.TriggerInputEntry { SourceDescriptor = "HAxis 0" };
+        var action = new MacroAction();
+        macro.SetTriggerInputEntries(new[] { entry });
+        macro.Actions.Add(action);
+        var changed = new List<string?>();
+        macro.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        entry.Threshold = 80;
+        action.DurationMs = 20;
+        Assert.Equal(new[] { nameof(MacroItem.TriggerInputs), nameof(MacroItem.Actions) }, changed.Distinct().ToArray());
+
+        macro.Actions.Remove(action);
+        macro.SetTriggerInputEntries(Array.Empty<MacroItem.TriggerInputEntry>());
+        changed.Clear();
+        entry.Threshold = 10;
+        action.DurationMs = 30;
+        Assert.Empty(changed);
+    }
 }

@@ -48,25 +48,45 @@ public partial class MacroItem : ObservableObject
     [ObservableProperty] private MacroRepeatMode _repeatMode;
     [ObservableProperty] private int _repeatDelayMs;
 
-    /// <summary>The actions the macro runs, in order.</summary>
+    public MacroItem()
+    {
+        Actions.CollectionChanged += (_, e) =>
+        {
+            if (e.OldItems != null)
+                foreach (MacroAction old in e.OldItems) old.PropertyChanged -= OnPartChanged;
+            if (e.NewItems != null)
+                foreach (MacroAction added in e.NewItems) added.PropertyChanged += OnPartChanged;
+            OnPropertyChanged(nameof(Actions));
+        };
+    }
+
+    /// <summary>The actions the macro runs, in order. An edit of an action is announced as a change of Actions.</summary>
     public ObservableCollection<MacroAction> Actions { get; } = new();
 
     private readonly List<TriggerInputEntry> _triggerInputs = new();
 
-    /// <summary>The inputs that trigger the macro (any of them fires it), in order.</summary>
+    /// <summary>
+    /// The inputs that trigger the macro (any of them fires it), in order. An edit of an entry
+    /// is announced as a change of this list.
+    /// </summary>
+    public IReadOnlyList<TriggerInputEntry> TriggerInputs => _triggerInputs;
+
+    /// <summary>A copy of the inputs that trigger the macro.</summary>
     public List<TriggerInputEntry> GetTriggerInputEntries() => new(_triggerInputs);
 
     /// <summary>Replaces the inputs that trigger the macro; null entries are left out.</summary>
     public void SetTriggerInputEntries(IEnumerable<TriggerInputEntry>? entries)
     {
+        foreach (var old in _triggerInputs) old.PropertyChanged -= OnPartChanged;
         _triggerInputs.Clear();
         if (entries != null)
             _triggerInputs.AddRange(entries.Where(e => e != null));
-        OnPropertyChanged(nameof(TriggerInputCount));
+        foreach (var entry in _triggerInputs) entry.PropertyChanged += OnPartChanged;
+        OnPropertyChanged(nameof(TriggerInputs));
     }
 
-    /// <summary>How many inputs trigger the macro.</summary>
-    public int TriggerInputCount => _triggerInputs.Count;
+    private void OnPartChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        => OnPropertyChanged(sender is MacroAction ? nameof(Actions) : nameof(TriggerInputs));
 
     /// <summary>
     /// The shown name of a device's raw button: the device's own name for it, else
