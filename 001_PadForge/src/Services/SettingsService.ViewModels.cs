@@ -7,7 +7,8 @@ namespace PadForge.Services;
 
 /// <summary>
 /// The view models' share of the settings file: the settings page's values travel with
-/// <see cref="AppSettingsData"/>.
+/// <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
+/// reloads each pad's menus from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
