@@ -62,6 +62,25 @@ public sealed class FamilyRegistryTests
     }
 
     [Fact]
+    public void Registry_GivesAnAnnePro2ItsKeysByName()
+    {
+        var model = HidLightingFamilies.Match(new HidCollectionInfo
+        {
+            Path = @"\\?\hid#vid_04d9&pid_8008&mi_01#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}",
+            VendorId = 0x04D9, ProductId = 0x8008, InterfaceNumber = 1, OutputReportLength = 65,
+        });
+
+        Assert.Same(AnnePro2Lighting.Instance, model!.Family);
+        var lights = model.Map!.Lights;
+        Assert.Equal(61, lights.Count);
+        Assert.Equal((ushort)0x29, lights[0].Usage);                 // Key: Escape at place 0
+        Assert.Equal(LightKind.Key, lights[0].Kind);
+        Assert.Equal((ushort)0x2C, lights.Single(l => l.Address == 56).Usage); // Space
+        // Right Fn names no usage: it stays a light of its own, not a key.
+        Assert.Equal(LightKind.Other, lights.Single(l => l.Address == 58).Kind);
+    }
+
+    [Fact]
     public void Registry_ListsEachFamilyOnce()
     {
         Assert.Equal(HidLightingFamilies.All.Count, HidLightingFamilies.All.Distinct().Count());

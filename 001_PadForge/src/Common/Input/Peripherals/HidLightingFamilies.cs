@@ -34,8 +34,8 @@ internal static class HidLightingFamilies
         // CorsairPeripheralLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralV2Lighting.Instance, (not built yet; README, peripherals)
         // QmkLighting.Instance, (not built yet; README, peripherals)
-        // AnnePro2Lighting.Instance, (not built yet; README, peripherals)
-        // RoyuanLighting.Instance, (not built yet; README, peripherals)
+        AnnePro2Lighting.Instance,
+        RoyuanLighting.Instance,
         LogitechG600Lighting.Instance,
         // AresonLighting.Instance, (not built yet; README, peripherals)
         // HoltekLighting.Instance, (not built yet; README, peripherals)

@@ -1,4 +1,3 @@
-using static PadForge.Common.Input.Peripherals.HidFamilies.AnneLighting;
 using static PadForge.Common.Input.Peripherals.LightMap;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
