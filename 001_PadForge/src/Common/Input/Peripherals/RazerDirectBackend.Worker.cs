@@ -1149,8 +1149,8 @@ internal sealed partial class RazerDirectBackend
 
         switch (row.Family)
         {
-            case RazerFamily.OldClassic:
-            case RazerFamily.NewClassic:
+            case RazerFamily.Extended:
+            case RazerFamily.ExtendedFrame:
             case RazerFamily.ExtendedMatrix:
             {
                 bool missing = false;

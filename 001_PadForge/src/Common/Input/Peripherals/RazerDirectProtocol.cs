@@ -626,7 +626,7 @@ internal static partial class RazerDirectProtocol
         IReadOnlyList<int> colors, int fill)
     {
         // One colour per led, through the same reports a plain paint takes
-        if (plan.Plan == RazerPlan.Simple)
+        if (plan.Plan == RazerLightPlan.PerLed)
         {
             // On this path each led number is looked up as a light address.
             var flat = new List<byte[]>();
