@@ -33,7 +33,7 @@ internal static class HidLightingFamilies
         // AocKeyboardLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralV2Lighting.Instance, (not built yet; README, peripherals)
-        // QmkLighting.Instance, (not built yet; README, peripherals)
+        QmkLighting.Instance,
         AnnePro2Lighting.Instance,
         RoyuanLighting.Instance,
         LogitechG600Lighting.Instance,
@@ -57,9 +57,9 @@ internal static class HidLightingFamilies
         // RazerChargingPadLighting.Instance, (not built yet; README, peripherals)
         CorsairVoidLighting.Instance,
         CorsairLightingNodeLighting.Instance,
-        // PluginDeviceLighting.Instance, (not built yet; README, peripherals)
+        PluginDeviceLighting.Instance,
         AlienFxLighting.Instance,
-        // QmkRawHidLighting.Instance, (not built yet; README, peripherals)
+        QmkRawHidLighting.Instance,
     ];
 
     /// <summary>Claim the collection. First match ends.</summary>

@@ -100,26 +100,6 @@ namespace PadForge.Common.Input.Peripherals
         /// <summary>The Alienware laptop and the monitors driven through the Gen2 controller.</summary>
         private static IEnumerable<PluginDevice> AlienwareDevices()
         {
-            // Slots must equal the thirteen lights listed.
-            yield return new PluginDevice
-            {
-                Name = "Alienware 15 R3",
-                VendorId = 6268,
-                ProductId = 1328,
-                Plugin = "Alienware/Alienware_15_R3_Laptop.js",
-                Interface = 0,
-                OutputLength = 12,
-                Lights = new LightInfo[]
-                {
-                    Zone(0, 4), Zone(1, 3), Zone(2, 2), Zone(3, 1),
-                    Logo(4), Logo(5), Edge(6), Status(7), Edge(8),
-                    Edge(9), Edge(10), Edge(11), Edge(12),
-                },
-                Slots = 13,
-                Programs = new[] { VendorPrograms.AlienwareCommandCenter },
-                Picture = Alienware15Picture,
-            };
-
             // The bit order differs per monitor. Each Bits array is the same length as its lights,
             // and Slots is taken from lights.Length.
             var monitors = new (string Name, ushort Pid, byte[] Bits, LightInfo[] Edges)[]
@@ -235,41 +215,6 @@ namespace PadForge.Common.Input.Peripherals
                         0x28, (byte)zone, 0x00, 0x00, 0x04,
                         R(colors[zone]), G(colors[zone]), B(colors[zone])))),
             };
-
-            // The same keyboard is listed once under each product id, with identical settings.
-            foreach (ushort pid in new ushort[] { 0x196B, 0x1934 })
-            {
-                // PictureWith always assumes the right-hand layout. AskVariant instead asks the
-                // device through ClaymoreStartsLeft which layout to use, and HandBack sends
-                // ClaymoreOwnEffect.
-                yield return new PluginDevice
-                {
-                    Name = "ASUS ROG Claymore II",
-                    VendorId = 2821,
-                    ProductId = pid,
-                    Plugin = HidFamilies.PluginKeyTables.ClaymoreIiRight.Plugin,
-                    Interface = 1,
-                    UsagePage = 0xFF00,
-                    Usage = 1,
-                    OutputLength = 65,
-                    Lights = HidFamilies.PluginKeyNames.Lights(HidFamilies.PluginKeyTables.ClaymoreIiRight,
-                        0, null),
-                    Slots = ClaymoreSlots,
-                    Programs = new[] { VendorPrograms.ArmouryCrate },
-                    Siblings = new[]
-                    {
-                        new HidSibling(2, 0xFFC0),
-                    },
-                    PictureWith = siblings => ClaymorePictureWith(siblings, false),
-                    AskVariant = (io, siblings, _) => new PluginVariant(
-                        HidFamilies.PluginKeyNames.Lights(HidFamilies.PluginKeyTables.ClaymoreIiRight,
-                            0, null),
-                        ClaymoreSlots,
-                        ClaymorePictureWith(siblings, ClaymoreStartsLeft(io)),
-                        false),
-                    HandBack = new[] { PluginStep.Output(ClaymoreOwnEffect) },
-                };
-            }
         }
     }
 }

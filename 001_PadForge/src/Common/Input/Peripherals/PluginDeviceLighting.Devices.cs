@@ -476,83 +476,9 @@ internal sealed partial class PluginDeviceLighting : IHidLightingFamily
     }
 
     // -------------------------------------------------------------------
-    // HID Sinowealth Keyboard Controller 2 (Sinowealth/Sinowealth_Keyboard_Controller2.js)
-    // -------------------------------------------------------------------
-
-    private static IEnumerable<PluginDevice> Sinowealth2() => [
-        new()
-    {
-        Name = "Sinowealth keyboard", VendorId = 0x258A,
-        ProductId = 0x0049, Plugin = "Sinowealth/Sinowealth_Keyboard_Controller2.js",
-        Interface = 1, UsagePage = 0xFF00, Usage = 0x1,
-        FeatureLength = Sinowealth2Length,
-        BuildLights = FirstBoardLights(PluginLibraryTables.Sinowealth2),
-        Slots = 256,
-        Siblings = [new HidSibling(1, 0xFF00) { FeatureBelow = Sinowealth2Length }],
-        PictureWith = _ => null,
-        AskVariant = (_, siblings, wait) =>
-        {
-            // The board's id, read back over the sibling channel, names its table.
-            var channel = siblings[0];
-            // The query goes out on report 5 and its answer is read back from report 5 after a
-            // short wait.
-            if (!channel.SetFeature(Frame(6, 0x05, 0x05, 0x81)))
-                return null;
-            wait?.Invoke(1);
-            var answer = new byte[Math.Max(channel.FeatureReportLength, 8)];
-            if (!channel.GetFeature(0x05, answer))
-                return null;
-            wait?.Invoke(1);
-            // The id is byte 6 times 255 plus byte 7, compared as decimal text: bytes 1 and 2 give
-            // "257". The buffer is at least 8 bytes, so both bytes exist.
-            var board = BoardNamed(PluginLibraryTables.Sinowealth2, ((answer[6] * 255)
-                + answer[7]).ToString());
-            return board is null ? null
-                : VariantOf(board.Table(), colors => Sinowealth2Picture(colors));
-        },
-    }];
-
-    internal static IEnumerable<PluginStep> Sinowealth2Picture(int[] colors)
-    {
-        var frame = Frame(Sinowealth2Length, 0x08, 0x0A, 0x7A, 0x01);
-        // Colors are written from byte 4 while the bound tests byte 6, the last byte of that same
-        // color, so no color runs past the frame. Colors beyond that point are dropped.
-        for (var led = 0; led < colors.Length && 6 + (led * 3) < Sinowealth2Length; led++)
-            PutRgb(frame, 4 + (led * 3), colors[led]);
-        yield return PluginStep.Feature(frame);
-        yield return PluginStep.Wait(1);
-    }
-
-    // -------------------------------------------------------------------
     // HID ASUS keyboards and mice
     // (Asus/ASUS_Keyboard.js, Asus/Asus_Mouse.js)
     // -------------------------------------------------------------------
-
-    private static IEnumerable<PluginDevice> AsusKeyboards()
-    {
-        foreach (var (name, product, model) in new[]
-        {
-            ("ASUS ROG Strix Scope", (ushort)0x18F6, "ROG Strix Scope"),
-            ("ASUS ROG Strix Scope RX", (ushort)0x1A55, "ROG Strix Scope RX"),
-            ("ASUS ROG Falchion Ace", (ushort)0x1A64, "ROG Falchion"),
-            ("ASUS ROG Falchion RX", (ushort)0x1B04, "ROG Falchion RX"),
-            ("ASUS ROG Falchion Ace HFX", (ushort)0x1B7E, "ROG Falchion Ace HFX"),
-        })
-        {
-            var board = BoardNamed(PluginLibraryTables.AsusKeyboard, model);
-            yield return new PluginDevice
-            {
-                Name = name, VendorId = 0x0B05,
-                ProductId = product, Plugin = "Asus/ASUS_Keyboard.js",
-                Programs = [VendorPrograms.ArmouryCrate],
-                Interface = 1, UsagePage = 0xFF00, Usage = 0x1, OutputLength = 65,
-                BuildLights = () => board.Table().Lights(),
-                Slots = 256,
-                Picture = colors => AsusKeyboardPicture(board.Table().Indexes, colors),
-                HandBack = [PluginStep.Output(ClaymoreOwnEffect)],
-            };
-        }
-    }
 
     /// <summary>
     /// Fifteen leds a frame, each written as its index followed by its color.
@@ -626,10 +552,6 @@ internal sealed partial class PluginDeviceLighting : IHidLightingFamily
     // Devices outside the plugin list: the GHelper mice, dock and headsets,
     // the libratbag mice and the Tuxedo lights
     // -------------------------------------------------------------------
-
-    private static IEnumerable<PluginDevice> OtherProjectDevices() =>
-        GHelperMice().Concat(GHelperDock()).Concat(GHelperHeadsets())
-            .Concat(LibratbagMice()).Concat(TuxedoLights());
 
     internal static byte[] GHelperMouseFrame(int length, byte report, byte zone, int color)
         => Frame(length, report, RamaLeds, 0x28, zone, 0x00, 0x00, 0x64, R(color), G(color), B(color));
