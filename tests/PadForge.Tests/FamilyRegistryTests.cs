@@ -81,6 +81,23 @@ public sealed class FamilyRegistryTests
     }
 
     [Fact]
+    public void Registry_PassesAMonitorTheMonitorFamilyDoesNotKnow_OnToThePluginDevices()
+    {
+        var monitor = new HidCollectionInfo
+        {
+            Path = @"\\?\hid#vid_187c&pid_100b&mi_00#7&4d5e6f70&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}",
+            VendorId = 0x187C, ProductId = 0x100B, UsagePage = 0xFF00, Usage = 1, InterfaceNumber = 0,
+            OutputReportLength = 65,
+        };
+
+        Assert.Null(AlienwareMonitorLighting.Instance.Match(monitor));
+        var model = HidLightingFamilies.Match(monitor);
+        Assert.Same(PluginDeviceLighting.Instance, model!.Family);
+        Assert.Equal("Alienware AW3423DW", model.Name);
+        Assert.Equal(4, model.Map!.Lights.Count);
+    }
+
+    [Fact]
     public void Registry_ListsEachFamilyOnce()
     {
         Assert.Equal(HidLightingFamilies.All.Count, HidLightingFamilies.All.Distinct().Count());
