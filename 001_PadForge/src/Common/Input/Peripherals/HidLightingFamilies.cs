@@ -14,110 +14,41 @@ internal static class HidLightingFamilies
     [
         RoccatKoneEmpLighting.Instance,
         // LenovoLegionLighting.Instance, (not built yet; README, peripherals)
-        // LenovoLegionUsbLighting.Instance, (not built yet; README, peripherals)
-        // Lenovo4ZoneLighting.Instance, (not built yet; README, peripherals)
-        // LenovoK500Lighting.Instance, (not built yet; README, peripherals)
-        // LenovoK510Lighting.Instance, (not built yet; README, peripherals)
-        // LenovoM300Lighting.Instance, (not built yet; README, peripherals)
-        // AsusTufLaptopLighting.Instance, (not built yet; README, peripherals)
         HpOmenLaptopLighting.Instance,
         DygmaRaiseLighting.Instance,
         // CoolerMasterLighting.Instance, (not built yet; README, peripherals)
-        // HyperXKeyboardLighting.Instance, (not built yet; README, peripherals)
         // CougarLighting.Instance, (not built yet; README, peripherals)
         // DuckyKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // MsiKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // MsiLaptopLighting.Instance, (not built yet; README, peripherals)
-        // Msi3ZoneLighting.Instance, (not built yet; README, peripherals)
-        // MsiVigorLighting.Instance, (not built yet; README, peripherals)
         AlienwareLighting.Instance,
-        // AlienwareKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // AcerNitroLighting.Instance, (not built yet; README, peripherals)
-        // IonicoLighting.Instance, (not built yet; README, peripherals)
         // ClevoLighting.Instance, (not built yet; README, peripherals)
         GigabyteAorusLaptopLighting.Instance,
-        // EvgaLighting.Instance, (not built yet; README, peripherals)
-        // A4TechLighting.Instance, (not built yet; README, peripherals)
-        // RoccatLighting.Instance, (not built yet; README, peripherals)
         // RoccatVulcanLighting.Instance, (not built yet; README, peripherals)
-        // CherryKeyboardLighting.Instance, (not built yet; README, peripherals)
         // EVisionKeyboardLighting.Instance, (not built yet; README, peripherals)
         // DasKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // AsusAuraUsbLighting.Instance, (not built yet; README, peripherals)
-        // AsusAuraCoreLighting.Instance, (not built yet; README, peripherals)
         // AsusLegacyUsbLighting.Instance, (not built yet; README, peripherals)
-        // MountainKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // MintakaKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // SkyloongKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // WitmodKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // WinbondKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // ZetKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // XpgSummonerLighting.Instance, (not built yet; README, peripherals)
-        // OksKeyboardLighting.Instance, (not built yet; README, peripherals)
         // LightSaltLighting.Instance, (not built yet; README, peripherals)
         // DarkProjectKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // MntKeyboardLighting.Instance, (not built yet; README, peripherals)
         // FnaticStreakLighting.Instance, (not built yet; README, peripherals)
-        // PoseidonZRgbLighting.Instance, (not built yet; README, peripherals)
         SayoDeviceLighting.Instance,
-        // HyteKeyboardLighting.Instance, (not built yet; README, peripherals)
         // AocKeyboardLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralV2Lighting.Instance, (not built yet; README, peripherals)
-        // WootingKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // SinowealthLighting.Instance, (not built yet; README, peripherals)
-        // SinowealthMouseLighting.Instance, (not built yet; README, peripherals)
-        // QmkLighting.Instance, (not built yet; README, peripherals)
-        // ValkyrieKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // GaiZhongGaiLighting.Instance, (not built yet; README, peripherals)
-        // AnnePro2Lighting.Instance, (not built yet; README, peripherals)
-        // RedSquareKeyroxLighting.Instance, (not built yet; README, peripherals)
-        // RoyuanLighting.Instance, (not built yet; README, peripherals)
-        // KeychronKeyboardLighting.Instance, (not built yet; README, peripherals)
+        QmkLighting.Instance,
+        AnnePro2Lighting.Instance,
+        RoyuanLighting.Instance,
         LogitechG600Lighting.Instance,
-        // LogitechX56Lighting.Instance, (not built yet; README, peripherals)
-        // HyperXMouseLighting.Instance, (not built yet; README, peripherals)
-        // HyperXMousematLighting.Instance, (not built yet; README, peripherals)
-        // HyperXMicrophoneLighting.Instance, (not built yet; README, peripherals)
-        // HyperXMicrophoneV2Lighting.Instance, (not built yet; README, peripherals)
-        // RedragonMouseLighting.Instance, (not built yet; README, peripherals)
         // AresonLighting.Instance, (not built yet; README, peripherals)
-        // InstantMouseLighting.Instance, (not built yet; README, peripherals)
         // HoltekLighting.Instance, (not built yet; README, peripherals)
-        // TrustLighting.Instance, (not built yet; README, peripherals)
         AocMouseLighting.Instance,
         AocMousematLighting.Instance,
         GigabyteAorusMouseLighting.Instance,
-        // LaviewTechnologyLighting.Instance, (not built yet; README, peripherals)
-        // LexipMouseLighting.Instance, (not built yet; README, peripherals)
-        // MsiClutchLighting.Instance, (not built yet; README, peripherals)
-        // N5312ALighting.Instance, (not built yet; README, peripherals)
-        // NzxtMouseLighting.Instance, (not built yet; README, peripherals)
-        // PatriotViperMouseLighting.Instance, (not built yet; README, peripherals)
-        // TecknetLighting.Instance, (not built yet; README, peripherals)
-        // GameSirLighting.Instance, (not built yet; README, peripherals)
-        // TurtleBeachKP7Lighting.Instance, (not built yet; README, peripherals)
-        // LegoDimensionsToypadLighting.Instance, (not built yet; README, peripherals)
         CreativeSoundBlasterLighting.Instance,
         EdifierHaloLighting.Instance,
         SkydimoHidLighting.Instance,
         SkydimoSerialLighting.Instance,
-        // BlinkyTapeLighting.Instance, (not built yet; README, peripherals)
-        // HyteMousematLighting.Instance, (not built yet; README, peripherals)
         DreamCheekyLighting.Instance,
-        // LuxaforLighting.Instance, (not built yet; README, peripherals)
-        // MadCatzCyborgLighting.Instance, (not built yet; README, peripherals)
-        // ThingMBlinkLighting.Instance, (not built yet; README, peripherals)
-        // StreamDeckLighting.Instance, (not built yet; README, peripherals)
-        // WushiDockLighting.Instance, (not built yet; README, peripherals)
-        // RobobloqLightStripLighting.Instance, (not built yet; README, peripherals)
-        // ClevoLightbarLighting.Instance, (not built yet; README, peripherals)
         AlienwareMonitorLighting.Instance,
-        // AsusMonitorLighting.Instance, (not built yet; README, peripherals)
         LgMonitorLighting.Instance,
-        // MsiMonitorLighting.Instance, (not built yet; README, peripherals)
-        // MsiOptixLighting.Instance, (not built yet; README, peripherals)
-        // ViewSonicMonitorLighting.Instance, (not built yet; README, peripherals)
         // RazerKrakenLighting.Instance, (not built yet; README, peripherals)
         // RazerKrakenV3Lighting.Instance, (not built yet; README, peripherals)
         // RazerKrakenV4Lighting.Instance, (not built yet; README, peripherals)
@@ -126,9 +57,9 @@ internal static class HidLightingFamilies
         // RazerChargingPadLighting.Instance, (not built yet; README, peripherals)
         CorsairVoidLighting.Instance,
         CorsairLightingNodeLighting.Instance,
-        // PluginDeviceLighting.Instance, (not built yet; README, peripherals)
+        PluginDeviceLighting.Instance,
         AlienFxLighting.Instance,
-        // QmkRawHidLighting.Instance, (not built yet; README, peripherals)
+        QmkRawHidLighting.Instance,
     ];
 
     /// <summary>Claim the collection. First match ends.</summary>
