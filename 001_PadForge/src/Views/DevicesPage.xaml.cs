@@ -1,17 +1,35 @@
+using System.Windows;
 using System.Windows.Controls;
+using PadForge.Services;
+using PadForge.ViewModels;
 
 namespace PadForge.Views;
 
 /// <summary>
 /// The Devices page: the attached devices, the slots the selected one is assigned to, and its
 /// actions (driver switch and restore, iCade and USIO reading, Falcon calibration, keyboard
-/// screen). Every button runs a command of <see cref="ViewModels.DevicesViewModel"/>, whose
-/// requests the main window carries out.
+/// screen). The action buttons run commands of <see cref="DevicesViewModel"/>, whose requests the
+/// main window carries out; a slot button assigns the selected device to that slot.
 /// </summary>
 public partial class DevicesPage : UserControl
 {
     public DevicesPage()
     {
         InitializeComponent();
+    }
+
+    /// <summary>The input service, set by the main window; its device assignments take the slot buttons' clicks.</summary>
+    public static InputService? InputService { get; set; }
+
+    private void SlotButton_Click(object sender, RoutedEventArgs e)
+    {
+        // The button shows the assignment; the click asks for it, and the refresh puts the
+        // button's state back to what the settings say.
+        if (DataContext is not DevicesViewModel vm || sender is not FrameworkElement { DataContext: SlotButtonItem slot })
+            return;
+        if (vm.SelectedDevice is { } device)
+            InputService?.DeviceAssignments?.AssignDeviceToSlot(device.InstanceGuid, slot.SlotIndex);
+        vm.RefreshSlotButtons();
+        vm.RefreshAllSlotBadges();
     }
 }

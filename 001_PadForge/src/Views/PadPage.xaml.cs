@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using PadForge.Services;
 using PadForge.ViewModels;
 
 namespace PadForge.Views;
@@ -22,6 +23,12 @@ public partial class PadPage : UserControl
         InitializeComponent();
         DataContextChanged += OnDataContextChanged;
     }
+
+    /// <summary>The recorder, set by the main window.</summary>
+    public static RecorderService? Recorder { get; set; }
+
+    /// <summary>The input service, set by the main window.</summary>
+    public static InputService? InputService { get; set; }
 
     /// <summary>
     /// Raised with the target setting name of the element to record; a name ending in "Neg"

@@ -23,13 +23,13 @@ public partial class ProfileDialog : FluentWindow
     /// <summary>A new profile: the default name, no executables, the default polling rate.</summary>
     public ProfileDialog()
         : this(Strings.Instance.Profiles_New, Strings.Instance.Profiles_Description,
-            Strings.Instance.ProfileDialog_DefaultName, Enumerable.Empty<string>(), null)
+            Strings.Instance.ProfileDialog_DefaultName, Enumerable.Empty<string>(), 0)
     {
     }
 
-    /// <summary>Edits or saves a profile under the given heading, starting from its values.</summary>
+    /// <summary>Edits or saves a profile under the given heading, starting from its values (polling 0: the default).</summary>
     public ProfileDialog(string title, string description, string name,
-        IEnumerable<string> executablePaths, int? pollingOverrideMs)
+        IEnumerable<string> executablePaths, int pollingOverrideMs)
     {
         InitializeComponent();
         MouseLeftButtonDown += (_, _) => { try { DragMove(); } catch { } };
@@ -53,7 +53,7 @@ public partial class ProfileDialog : FluentWindow
         PollingBox.Items.Add(s.ProfileDialog_PollingDefault);
         foreach (var ms in PollingChoices)
             PollingBox.Items.Add(ms.ToString(CultureInfo.CurrentCulture) + " ms");
-        int index = pollingOverrideMs is int chosen ? System.Array.IndexOf(PollingChoices, chosen) + 1 : 0;
+        int index = System.Array.IndexOf(PollingChoices, pollingOverrideMs) + 1;
         PollingBox.SelectedIndex = index > 0 ? index : 0;
 
         Loaded += (_, _) => { NameBox.Focus(); NameBox.SelectAll(); };
@@ -66,8 +66,8 @@ public partial class ProfileDialog : FluentWindow
     /// <summary>The executables that switch to the profile, full paths.</summary>
     public IReadOnlyList<string> ExecutablePaths => _paths.ToList();
 
-    /// <summary>The profile's own polling rate in milliseconds, or null for the app's default.</summary>
-    public int? PollingOverrideMs => PollingBox.SelectedIndex > 0 ? PollingChoices[PollingBox.SelectedIndex - 1] : null;
+    /// <summary>The profile's own polling rate in milliseconds, or 0 for the app's default.</summary>
+    public int PollingOverrideMs => PollingBox.SelectedIndex > 0 ? PollingChoices[PollingBox.SelectedIndex - 1] : 0;
 
     private void UpdateOk() => OkButton.IsEnabled = ProfileName.Length > 0;
 

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using PadForge.Services;
 using PadForge.ViewModels;
 
 namespace PadForge.Views;
@@ -18,6 +19,9 @@ public partial class ProfilesPage : UserControl
     {
         InitializeComponent();
     }
+
+    /// <summary>The input service, set by the main window.</summary>
+    public InputService? InputService { get; set; }
 
     /// <summary>Called after the profile shortcuts were edited, so they are saved.</summary>
     public Action? OnShortcutsChanged { get; set; }

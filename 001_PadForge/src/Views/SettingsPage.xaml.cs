@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using PadForge.Services;
 
 namespace PadForge.Views;
 
@@ -13,4 +14,7 @@ public partial class SettingsPage : UserControl
     {
         InitializeComponent();
     }
+
+    /// <summary>The input service, set by the main window.</summary>
+    public static InputService? InputService { get; set; }
 }
