@@ -4,6 +4,7 @@ using HIDMaestro;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Macro;
 using PadForge.Common.Input.Touchpads;
 using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine;
@@ -442,5 +443,52 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(2, Fired(0x32));
         Step(66, false, 200); Step(66, false, 200);
         Assert.Equal(2, Fired(0x32));
+    }
+
+    [Fact]
+    public void Macro_axis_actions_scale_a_stick_on_their_layer_and_latch_an_axis_until_released()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.LeftThumbAxisX), "Axis 0"), Row(nameof(PadSetting.ButtonA), "Button 0"), Row(nameof(PadSetting.ButtonB), "Button 1") },
+            ShiftActivators = { new ShiftActivator { Descriptor = "Button 2", Mode = "Hold", LayerMask = "Aim" } },
+        });
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0, LayerMask = "Base", TriggerMode = MacroTriggerMode.Always,
+            Actions = new[] { new ActionData { Type = MacroActionType.AxisScale, AxisTarget = MacroAxisTarget.LeftStickX, AxisValue = -8192, DurationMs = int.MaxValue } },
+        });
+        MacroData OnPress(ushort trigger, params ActionData[] actions) => new()
+        {
+            PadIndex = 0, TriggerSource = MacroTriggerSource.OutputController, TriggerButtons = trigger,
+            TriggerMode = MacroTriggerMode.OnPress, ConsumeTriggerButtons = true, Actions = actions,
+        };
+        SettingsManager.Macros.Add(OnPress(Gamepad.A,
+            new ActionData { Type = MacroActionType.AxisSetLatched, AxisTarget = MacroAxisTarget.RightTrigger, AxisValue = 32767, LatchDirection = MacroLatchDirection.On },
+            new ActionData { Type = MacroActionType.ToggleKey, KeyCode = 0x11 }));
+        SettingsManager.Macros.Add(OnPress(Gamepad.B,
+            new ActionData { Type = MacroActionType.AxisLatchRelease, AxisTarget = MacroAxisTarget.RightTrigger },
+            new ActionData { Type = MacroActionType.ToggleKey, KeyCode = 0x11 }));
+
+        SDL_SetJoystickVirtualAxis(stick, 0, 32767);
+        _engine.Poll();
+        Assert.Equal(24575, _engine.GetOutputState(0).ThumbLX);   // three quarters on the base layer
+        SDL_SetJoystickVirtualButton(stick, 2, true);
+        _engine.Poll();
+        Assert.Equal(32767, _engine.GetOutputState(0).ThumbLX);   // the full stick on the aim layer
+        SDL_SetJoystickVirtualButton(stick, 2, false);
+
+        SDL_SetJoystickVirtualButton(stick, 0, true);
+        _engine.Poll();
+        SDL_SetJoystickVirtualButton(stick, 0, false);
+        _engine.Poll();
+        Assert.Equal((ushort)65535, _engine.GetOutputState(0).RightTrigger);
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x11, 0, 0) }, _keyboardOut[^1]);
+        SDL_SetJoystickVirtualButton(stick, 1, true);
+        _engine.Poll();
+        Assert.Equal((ushort)0, _engine.GetOutputState(0).RightTrigger);
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x11, 0, 2) }, _keyboardOut[^1]);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using PadForge.Common.Input.Macro;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
@@ -27,6 +28,10 @@ public sealed partial class InputManager
         public readonly HashSet<ShiftActivator> ToggledOn = new();
         public readonly Dictionary<MacroData, MacroRun> Macros = new();
         public ushort LatchedButtons;
+        /// <summary>Axes a macro set and keeps set until it releases them.</summary>
+        public readonly Dictionary<MacroAxisTarget, short> LatchedAxes = new();
+        /// <summary>Keys a macro holds down.</summary>
+        public readonly HashSet<ushort> HeldKeys = new();
         /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
         public ushort RumbleLow, RumbleHigh;
         public bool ConnectFailureLogged;
@@ -49,6 +54,10 @@ public sealed partial class InputManager
         /// <summary>A fired macro that repeats: until its trigger is released, or until it is pressed again.</summary>
         public bool Repeating;
         public long RepeatAt;
+        /// <summary>Whether the macro works on the slot's layer now.</summary>
+        public bool OnLayer;
+        /// <summary>Axis scales the macro applies, each until its time runs out.</summary>
+        public readonly Dictionary<MacroAxisTarget, (double Factor, long Until)> Scales = new();
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
     }
 
@@ -108,6 +117,7 @@ public sealed partial class InputManager
 
         RunMacros(slot, rt, ref gp, now);
         gp.Buttons |= rt.LatchedButtons;
+        ApplyAxisActions(rt, ref gp, now);
         return gp;
     }
 
