@@ -83,7 +83,7 @@ public sealed class InputService : IDisposable
     }
 
     /// <summary>Opens the devices that came and drops those that went.</summary>
-    public void RefreshDeviceList() => _engine?.Discovery.Refresh();
+    public void RefreshDeviceList() => _engine?.RefreshDevices();
 
     /// <summary>Stops rumble, macros and latched outputs and sends every controller its rest state.</summary>
     public void PanicQuiesceOutputs() => _engine?.PanicQuiesce();

@@ -114,6 +114,11 @@ public sealed partial class InputManager : IDisposable
     /// </summary>
     public void Poll()
     {
+        if (_refreshRequested)
+        {
+            _refreshRequested = false;
+            _discovery.Refresh();
+        }
         SdlEventPump.UpdateDevices();
         if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
@@ -159,6 +164,18 @@ public sealed partial class InputManager : IDisposable
                 falcon.Handoff = FalconHandoff.Unassigned;
         FlushKeyboardOutputs();
         Polled?.Invoke(this);
+    }
+
+    private volatile bool _refreshRequested;
+
+    /// <summary>
+    /// Brings the device list up to date: at the next poll while the engine runs (so no device is
+    /// closed while the poll reads it), at once while it does not.
+    /// </summary>
+    public void RefreshDevices()
+    {
+        if (_running) _refreshRequested = true;
+        else _discovery.Refresh();
     }
 
     /// <summary>A copy of the device's latest reading, or null when it was not read.</summary>
