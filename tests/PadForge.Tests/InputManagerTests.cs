@@ -159,6 +159,15 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.InRange(_engine.GetOutputState(0).ThumbLX, 16000, 16800);
 
+        // The "Neg" descriptor pushes the other way: a button fully, a half axis by its travel.
+        setting.LeftThumbAxisX = null;
+        setting.LeftThumbAxisXNeg = "Button 0";
+        _engine.Poll();
+        Assert.Equal(-32767, _engine.GetOutputState(0).ThumbLX);
+        setting.LeftThumbAxisXNeg = "HAxis 0";
+        _engine.Poll();
+        Assert.InRange(_engine.GetOutputState(0).ThumbLX, -16800, -16000);
+
         // An authoritative set leaves targets without a row unmapped.
         SettingsManager.SlotMappingSets[0].Authoritative = true;
         _engine.Poll();

@@ -242,7 +242,10 @@ public sealed partial class InputManager
         return set.Authoritative ? 0 : Math.Clamp(LegacyValue(target, TargetKind.Trigger, ctx), 0, 1);
     }
 
-    /// <summary>A stick axis: its own row pushes positive, its "Neg" row pushes negative.</summary>
+    /// <summary>
+    /// A stick axis: its own row pushes positive, its "Neg" row pushes negative (a whole axis on
+    /// the "Neg" row reads inverted).
+    /// </summary>
     private static double StickAxis(MappingSet set, string layer, string target, ReadContext ctx)
     {
         string neg = target + "Neg";
@@ -251,8 +254,8 @@ public sealed partial class InputManager
         if (sources != null) pos = Combine(set, layer, target, sources, TargetKind.Stick, ctx);
         else if (!set.Authoritative) pos = LegacyValue(target, TargetKind.Stick, ctx);
         var negSources = SourcesFor(set, layer, neg);
-        if (negSources != null) negative = Combine(set, layer, neg, negSources, TargetKind.Trigger, ctx);
-        else if (!set.Authoritative) negative = LegacyValue(neg, TargetKind.Trigger, ctx);
+        if (negSources != null) negative = Combine(set, layer, neg, negSources, TargetKind.Stick, ctx);
+        else if (!set.Authoritative) negative = LegacyValue(neg, TargetKind.Stick, ctx);
         return Math.Clamp(pos - negative, -1, 1);
     }
 
