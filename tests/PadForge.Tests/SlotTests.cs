@@ -19,7 +19,8 @@ public sealed class SlotTests : IDisposable
     {
         SettingsManager.Clear();
         StandInHost.Install();
-        _input = new InputService(_viewModel);
+        // The chat and telemetry rows follow static settings other tests change.
+        _input = new InputService(_viewModel) { SweepsCommonRows = false };
         _devices = new DeviceService(_viewModel, null);
         _input.DeviceAssignments = _devices;
     }

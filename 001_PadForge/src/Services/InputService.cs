@@ -41,12 +41,15 @@ public sealed class InputService : IDisposable
 
     // ----- Engine -----
 
+    /// <summary>Whether the engine keeps the chat and telemetry rows in step with their settings (tests switch it off).</summary>
+    internal bool SweepsCommonRows { get; set; } = true;
+
     /// <summary>Starts the engine, with the keyboard row (read through Windows' key state) added to its devices on Windows.</summary>
     public void Start()
     {
         if (_engine != null) return;
         RefreshProfileTopology();
-        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs) };
+        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows };
         engine.ProfileShortcutRequested += OnProfileShortcut;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());

@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Telemetry;
+using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -119,6 +121,7 @@ public sealed partial class InputManager : IDisposable
             _refreshRequested = false;
             _discovery.Refresh();
         }
+        if (SweepsCommonRows) SweepCommonRows();
         SdlEventPump.UpdateDevices();
         if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
@@ -167,6 +170,34 @@ public sealed partial class InputManager : IDisposable
     }
 
     private volatile bool _refreshRequested;
+
+    /// <summary>Whether each poll keeps the chat and telemetry rows in step with their settings.</summary>
+    public bool SweepsCommonRows { get; set; }
+
+    /// <summary>
+    /// The Twitch chat and game telemetry rows follow their settings: a row is opened while its
+    /// runtime is enabled, made again when its settings changed (their version moved), and
+    /// closed once it is disabled.
+    /// </summary>
+    private void SweepCommonRows()
+    {
+        SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
+        SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
+    }
+
+    private void SweepRow<T>(bool enabled, int version, Func<T, int> versionOf, Func<T> create) where T : ISdlInputDevice
+    {
+        T? open = default;
+        foreach (var device in _discovery.Devices)
+            if (device is T row) { open = row; break; }
+        if (open != null && (!enabled || versionOf(open) != version))
+        {
+            _discovery.RemoveRow(open.InstanceGuid);
+            open = default;
+        }
+        if (open == null && enabled)
+            _discovery.AddRow(create());
+    }
 
     /// <summary>
     /// Brings the device list up to date: at the next poll while the engine runs (so no device is
