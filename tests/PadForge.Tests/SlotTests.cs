@@ -18,6 +18,7 @@ public sealed class SlotTests : IDisposable
     public SlotTests()
     {
         SettingsManager.Clear();
+        SettingsManager.Settings.PollingRateMs = 10;
         StandInHost.Install();
         // The chat and telemetry rows follow static settings other tests change.
         _input = new InputService(_viewModel) { SweepsCommonRows = false };
