@@ -1,4 +1,8 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using HIDMaestro.Device;
+using SDL;
+using static SDL.SDL3;
 using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
@@ -9,7 +13,7 @@ namespace PadForge.Tests;
 
 /// <summary>Slots through the services the main window uses: added, reordered, switched off and deleted, with the engine following.</summary>
 [Collection(SettingsCollectionDefinition.Name)]
-public sealed class SlotTests : IDisposable
+public sealed unsafe class SlotTests : IDisposable
 {
     private readonly MainViewModel _viewModel = new();
     private readonly InputService _input;
@@ -131,5 +135,53 @@ public sealed class SlotTests : IDisposable
         Assert.Equal(0, Assert.Single(SettingsManager.UserSettings.Items).MapTo);
         Assert.NotNull(SettingsManager.UserSettings.Items[0].GetPadSetting());
         Assert.Equal(new[] { 0 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.PlayStation));
+    }
+
+    private static int s_low = -1, s_high = -1, s_leftTrigger = -1, s_rightTrigger = -1;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnRumble(nint userdata, ushort low, ushort high)
+    {
+        (s_low, s_high) = (low, high);
+        return true;
+    }
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnTriggers(nint userdata, ushort left, ushort right)
+    {
+        (s_leftTrigger, s_rightTrigger) = (left, right);
+        return true;
+    }
+
+    [Fact]
+    public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
+    {
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        desc.Rumble = &OnRumble;
+        desc.RumbleTriggers = &OnTriggers;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            _input.Start();
+            _input.RefreshDeviceList();
+            ISdlInputDevice? pad = null;
+            Assert.True(WaitFor(() => (pad = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)id)) != null));
+            int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+            _devices.AssignDeviceToSlot(pad!.InstanceGuid, slot);
+
+            _input.SendTestRumble(slot, null, testLeft: true, testRight: false);
+            Assert.Equal((65535, 0), (s_low, s_high));
+            _input.SendTestImpulseTrigger(slot, pad.InstanceGuid, testLeft: false, testRight: true);
+            Assert.Equal((0, 65535), (s_leftTrigger, s_rightTrigger));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
     }
 }
