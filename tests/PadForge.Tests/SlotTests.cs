@@ -122,10 +122,14 @@ public sealed unsafe class SlotTests : IDisposable
         var profile = _input.CreateEmptyProfile("Racing", @"C:\Games\race.exe|D:\kart.exe", 0);
         Assert.Equal("race.exe, kart.exe", InputService.FormatExePaths(profile.ExecutableNames));
 
+        profile.SlotCreated![3] = true;
+        profile.SlotControllerTypes![3] = (int)VirtualControllerType.Nintendo;
         _input.LoadProfile(profile.Id);
         Assert.Equal(profile.Id, SettingsManager.ActiveProfileId);
         Assert.False(SettingsManager.SlotCreated[0]);
         Assert.Empty(SettingsManager.UserSettings.Items);
+        Assert.Equal(new[] { 3 }, SettingsManager.SlotOrders.GetOrderFor(VirtualControllerType.Nintendo));
+        Assert.Equal((VirtualControllerType.Nintendo, "switch-pro"), (_viewModel.Pads[3].OutputType, _viewModel.Pads[3].ProfileId));
 
         var snapshot = SettingsManager.PendingDefaultSnapshot!;
         Assert.True(snapshot.SlotCreated![0]);

@@ -48,7 +48,6 @@ public sealed class InputService : IDisposable
     public void Start()
     {
         if (_engine != null) return;
-        RefreshProfileTopology();
         var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows };
         engine.ProfileShortcutRequested += OnProfileShortcut;
         if (OperatingSystem.IsWindows())
@@ -95,15 +94,22 @@ public sealed class InputService : IDisposable
     public bool IsHmVcAt(int padIndex) =>
         padIndex >= 0 && padIndex < SettingsManager.MaxSlots && _engine?.GetController(padIndex)?.IsConnected == true;
 
-    /// <summary>Copies the pads' output types and profiles into the slots the engine reads.</summary>
+    /// <summary>
+    /// After the slots' types or profiles changed: each virtual controller that no longer
+    /// presents its slot's type and profile is made again at the engine's next poll.
+    /// </summary>
     public void RefreshProfileTopology()
     {
-        for (int i = 0; i < SettingsManager.MaxSlots && i < _viewModel.Pads.Count; i++)
+        var engine = _engine;
+        if (engine == null) return;
+        for (int i = 0; i < SettingsManager.MaxSlots; i++)
         {
-            if (!SettingsManager.SlotCreated[i]) continue;
-            var pad = _viewModel.Pads[i];
-            SettingsManager.SlotControllerTypes[i] = pad.OutputType;
-            if (!string.IsNullOrEmpty(pad.ProfileId)) SettingsManager.SlotProfileIds[i] = pad.ProfileId;
+            var controller = engine.GetController(i);
+            if (controller == null) continue;
+            string profileId = SettingsManager.SlotProfileIds[i] is { Length: > 0 } id ? id : InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
+            if (controller.Type != SettingsManager.SlotControllerTypes[i]
+                || !string.Equals(controller.Profile.Id, profileId, StringComparison.OrdinalIgnoreCase))
+                engine.ResetController(i);
         }
     }
 
@@ -248,8 +254,9 @@ public sealed class InputService : IDisposable
     private static readonly char[] s_separators = { '\\', '/' };
 
     /// <summary>
-    /// Loads a saved profile's slots, assignments, pad settings and macros. Leaving the default
-    /// settings keeps them as <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
+    /// Loads a saved profile's slots, assignments, pad settings and macros, and shows its slots'
+    /// types and profiles on the pads. Leaving the default settings keeps them as
+    /// <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
     /// </summary>
     public void LoadProfile(string id)
     {
@@ -260,7 +267,14 @@ public sealed class InputService : IDisposable
         ApplyProfile(profile);
         SettingsManager.ActiveProfileId = profile.Id;
         for (int i = 0; i < SettingsManager.MaxSlots; i++)
+        {
             _engine?.ResetController(i);
+            if (i < _viewModel.Pads.Count && SettingsManager.SlotCreated[i])
+            {
+                _viewModel.Pads[i].OutputType = SettingsManager.SlotControllerTypes[i];
+                _viewModel.Pads[i].ProfileId = SettingsManager.SlotProfileIds[i] ?? InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
+            }
+        }
         _viewModel.RefreshNavControllerItems();
     }
 
