@@ -78,7 +78,7 @@ public sealed class FalconDeviceTests
         falcon.Publish(new PadSetting(), game, 0, 0);
 
         // Once the fade is in, the centring spring pulls the handle back left and the game pushes down.
-        Assert.True(WaitFor(() => link.LastForce.Z < -3.99));
+        Assert.True(WaitFor(() => link.LastForce.Z < -3.995));
         var (fx, fy, fz) = link.LastForce;
         double spring = FalconJoystickFeel.SpringN * 0.5 / FalconJoystickFeel.FullDeflection;
         Assert.Equal(0, fx, 3);
