@@ -17,7 +17,7 @@ internal static class DirectBackends
         Add(backends, OutputFamily.HidLightingUnit, () => new HidLightingBackend());
         Add(backends, OutputFamily.OpenRgbDevice, () => new OpenRgbBackend());
         // Add(backends, OutputFamily.AuraSdkType, () => new AuraSdkBackend()); (not built yet; README, peripherals)
-        // Add(backends, OutputFamily.MysticLightType, () => new MysticLightBackend()); (not built yet; README, peripherals)
+        Add(backends, OutputFamily.MysticLightType, () => new MysticLightBackend());
         // Add(backends, OutputFamily.IcueDevice, () => new IcueBackend()); (not built yet; README, peripherals)
         // Add(backends, OutputFamily.WootingRgbSdk, () => new WootingRgbSdkBackend()); (not built yet; README, peripherals)
         // Add(backends, OutputFamily.RazerUnit, () => new RazerDirectBackend()); (not built yet; README, peripherals)
