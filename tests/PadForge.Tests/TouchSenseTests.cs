@@ -170,4 +170,45 @@ public sealed class TouchSenseTests
         Assert.NotNull(channel);
         Assert.False(channel.ReadsPointer);
     }
+
+    /// <summary>A channel in memory for the mouse row: it only says whether it reads the pointer.</summary>
+    private sealed class PointerChannel : ITouchSenseChannel
+    {
+        public string Path => TouchSenseTests.Path;
+        public bool ReadsPointer { get; init; }
+        public bool IsOpen { get; set; } = true;
+        public bool Send(byte[] frame) => true;
+        public bool TryRead(Span<byte> report, out int length) { length = 0; return false; }
+        public void Dispose() => IsOpen = false;
+    }
+
+    [Fact]
+    public void TouchSenseMouseRow_ReadsButtonsAndMotionFromItsReports_OnlyWhereTheChannelReadsThePointer()
+    {
+        var mouse = new TouchSenseMouse(Path, TouchSenseProtocol.LogitechVid, TouchSenseProtocol.IFeelMousePid);
+        long now = 0;
+        using var row = new TouchSenseMouseDevice(mouse, new PointerChannel { ReadsPointer = true }, start: false,
+            timestamp: () => now += System.Diagnostics.Stopwatch.Frequency / 100);
+        Assert.Equal("Logitech iFeel Mouse", row.Name);
+
+        // Right button (bit 1) and X2 (bit 4), moving right and up.
+        row.Feed(new byte[] { 0x12, 40, unchecked((byte)-40), 0 });
+        var state = row.GetCurrentState()!;
+        Assert.True(state.Buttons[2]);
+        Assert.True(state.Buttons[4]);
+        Assert.False(state.Buttons[0] || state.Buttons[1] || state.Buttons[3]);
+        Assert.True(state.Axis[0] > TouchSenseMouseDevice.AxisCenter);
+        Assert.True(state.Axis[1] < TouchSenseMouseDevice.AxisCenter);
+        Assert.Equal(40, state.MouseRawDX);
+
+        // A report of the wrong length is not a pointer report.
+        row.Feed(new byte[] { 0x01, 5, 5 });
+        Assert.False(row.GetCurrentState()!.Buttons[0]);
+
+        using var deaf = new TouchSenseMouseDevice(mouse, new PointerChannel { ReadsPointer = false }, start: false);
+        deaf.Feed(new byte[] { 0x01, 40, 0, 0 });
+        var still = deaf.GetCurrentState()!;
+        Assert.False(still.Buttons[0]);
+        Assert.Equal(0, still.MouseRawDX);
+    }
 }
