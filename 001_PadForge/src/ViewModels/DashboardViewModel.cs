@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using PadForge.Common.Input.Telemetry;
 using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
@@ -68,6 +69,9 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private int _gameTelemetryPort;
     [ObservableProperty] private int _gameTelemetryForwardPort;
     [ObservableProperty] private bool _gameTelemetryFullSpeed;
+
+    /// <summary>The user's custom telemetry formats, as the formats dialog saves them; replaced whole.</summary>
+    [ObservableProperty] private CustomTelemetryFormat[] _gameTelemetryFormats = [];
 
     [ObservableProperty] private bool _enableMenuOverlay;
     [ObservableProperty] private bool _enableProfileOverlay;
