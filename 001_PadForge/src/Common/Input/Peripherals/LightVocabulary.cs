@@ -79,7 +79,7 @@ internal enum LightLabel
 }
 
 /// <summary>What the keys a key layer does not colour show.</summary>
-internal enum KeyBackgroundRule
+public enum KeyBackgroundRule
 {
     /// <summary>The same colour as the rest of the device.</summary>
     Same,
