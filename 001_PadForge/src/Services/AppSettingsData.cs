@@ -102,6 +102,8 @@ public class AppSettingsData
     [XmlArray("KeyboardProfileBackups"), XmlArrayItem("Backup")] public KeyboardProfileBackupData[]? KeyboardProfileBackups { get; set; }
     [XmlArray("ChatCommands"), XmlArrayItem("Command")] public ChatCommandData[]? ChatCommands { get; set; }
     [XmlArray("VoicePhrases"), XmlArrayItem("Phrase")] public VoicePhraseData[]? VoicePhrases { get; set; }
+    /// <summary>What each keyboard screen shows, one entry per screen row.</summary>
+    [XmlArray("KeyboardScreens"), XmlArrayItem("Screen")] public KeyboardScreenData[]? KeyboardScreens { get; set; }
 
     /// <summary>
     /// Brings the slot arrays of an older file to the current schema: see

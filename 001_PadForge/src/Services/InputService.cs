@@ -337,5 +337,26 @@ public sealed class InputService : IDisposable
         }
     }
 
-    public void Dispose() => Stop();
+    // ----- Keyboard screens -----
+
+    private KeyboardScreenService? _keyboardScreens;
+
+    /// <summary>The keyboard screens; their rows are kept in the settings, and a change marks them dirty.</summary>
+    public KeyboardScreenService KeyboardScreens =>
+        _keyboardScreens ??= new KeyboardScreenService(() => SettingsManager.Settings, () => SettingsService?.MarkDirty());
+
+    /// <summary>Starts or stops the keyboard screens as the Settings page's switch says.</summary>
+    public void KeyboardScreensSwitched(bool enabled)
+    {
+        if (enabled)
+            KeyboardScreens.Start();
+        else
+            _keyboardScreens?.Stop();
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        _keyboardScreens?.Dispose();
+    }
 }

@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Resources.Strings;
 
@@ -17,7 +19,12 @@ public partial class DashboardViewModel : ViewModelBase
         Title = Strings.Instance.Dashboard_Title;
     }
 
-    protected override void OnCultureChanged() => Title = Strings.Instance.Dashboard_Title;
+    protected override void OnCultureChanged()
+    {
+        Title = Strings.Instance.Dashboard_Title;
+        foreach (ScreenOverlayItem overlay in ScreenOverlays)
+            overlay.RefreshText();
+    }
 
     // ----- Engine and slots -----
 
@@ -76,6 +83,74 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private bool _enableMenuOverlay;
     [ObservableProperty] private bool _enableProfileOverlay;
     [ObservableProperty] private bool _enableShiftLayerFlyout;
+
+    // ----- Screen overlays (saved) -----
+
+    /// <summary>The screen overlays, in the order they were added; an edit to any of them is
+    /// announced as a change of this list.</summary>
+    public ObservableCollection<ScreenOverlayItem> ScreenOverlays { get; } = new();
+
+    /// <summary>Raised when an overlay's Choose is clicked, for the window to pick what it shows.</summary>
+    public event EventHandler<ScreenOverlayItem>? ChooseScreenOverlayContentRequested;
+
+    /// <summary>The overlay with this number, or null.</summary>
+    public ScreenOverlayItem? FindScreenOverlay(int number) => ScreenOverlays.FirstOrDefault(o => o.Number == number);
+
+    /// <summary>Adds an overlay under the lowest number not in use; none past the last there can be.</summary>
+    [RelayCommand]
+    private void AddScreenOverlay()
+    {
+        for (int number = 1; number <= KeyboardScreenInfo.MaxOverlays; number++)
+        {
+            if (FindScreenOverlay(number) != null)
+                continue;
+            ScreenOverlays.Add(new ScreenOverlayItem(this, number));
+            ScreenOverlaysCountChanged();
+            return;
+        }
+    }
+
+    internal void ScreenOverlayEdited() => OnPropertyChanged(nameof(ScreenOverlays));
+
+    internal void RequestScreenOverlayChoose(ScreenOverlayItem item) => ChooseScreenOverlayContentRequested?.Invoke(this, item);
+
+    /// <summary>Puts the overlay back where it starts: unplaced, so its window places itself.</summary>
+    internal void RequestScreenOverlayResetPosition(ScreenOverlayItem item)
+    {
+        item.Left = new ScreenOverlayData().Left;
+        item.Top = new ScreenOverlayData().Top;
+    }
+
+    internal void RemoveScreenOverlay(ScreenOverlayItem item)
+    {
+        if (ScreenOverlays.Remove(item))
+            ScreenOverlaysCountChanged();
+    }
+
+    /// <summary>Replaces the overlays with the saved ones; a number out of range or seen before is skipped.</summary>
+    public void LoadScreenOverlays(IEnumerable<ScreenOverlayData>? saved)
+    {
+        ScreenOverlays.Clear();
+        foreach (ScreenOverlayData data in saved ?? [])
+        {
+            if (data == null || data.Number < 1 || data.Number > KeyboardScreenInfo.MaxOverlays || FindScreenOverlay(data.Number) != null)
+                continue;
+            var item = new ScreenOverlayItem(this, data.Number);
+            item.Load(data);
+            ScreenOverlays.Add(item);
+        }
+        ScreenOverlaysCountChanged();
+    }
+
+    /// <summary>The overlays' saved form.</summary>
+    public ScreenOverlayData[] SaveScreenOverlays() => ScreenOverlays.Select(o => o.ToData()).ToArray();
+
+    private void ScreenOverlaysCountChanged()
+    {
+        foreach (ScreenOverlayItem overlay in ScreenOverlays)
+            overlay.RefreshOneOfSeveral();
+        ScreenOverlayEdited();
+    }
 
     [ObservableProperty] private bool _enableTouchpadOverlay;
     [ObservableProperty] private int _touchpadOverlayMonitor;

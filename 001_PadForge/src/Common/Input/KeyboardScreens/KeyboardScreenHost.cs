@@ -85,6 +85,9 @@ internal sealed class KeyboardScreenHost : IDisposable
     internal LgsLcdScreens Lgs { init => _lgs = value; }
 
     private readonly G15HidScreens _hid = new(null);
+
+    /// <summary>Sets the monochrome screens' HID access the host uses in place of its own.</summary>
+    internal G15HidScreens Hid { init => _hid = value; }
     private readonly ArxScreen _arx = new();
 
     /// <summary>Sets the Arx connection the host uses in place of its own.</summary>

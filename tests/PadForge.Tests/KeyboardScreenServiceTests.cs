@@ -1,0 +1,172 @@
+using System.ComponentModel;
+using System.Globalization;
+using PadForge.Common.Input.KeyboardScreens;
+using PadForge.Resources.Strings;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>The keyboard screens as the app drives them. The screen listing and the lightbar colours are process-wide, so these run with the other screen tests, one at a time.</summary>
+[Collection(nameof(KeyboardScreenDeviceTests))]
+public sealed class KeyboardScreenServiceTests
+{
+    private const string ScreenPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col02#9";
+    private const string KeysPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col01#9";
+    private const string ScreenId = "hid:046d:c22d:0c0ffee0-0000-4000-8000-000000000009";
+
+    private sealed class KeyReader : G15HidScreens.IKeyReader
+    {
+        public bool IsAttached => true;
+        public void Dispose() { }
+    }
+
+    /// <summary>A G510 in memory; the host's worker writes its screen reports here.</summary>
+    private sealed class MemoryG510
+    {
+        public readonly List<byte[]> Writes = [];
+
+        public G15HidScreens.Hid Hid => new()
+        {
+            Paths = () => [(ScreenPath, (ushort)0xC22D, "0C0FFEE0-0000-4000-8000-000000000009"), (KeysPath, (ushort)0xC22D, "0C0FFEE0-0000-4000-8000-000000000009")],
+            ReadCaps = path => path == ScreenPath ? new G15HidScreens.Caps(992, 0, 0xFF00, 0x0001) : new G15HidScreens.Caps(0, 5, 0xFF00, 0x0002),
+            OpenReader = (path, pid, length, onReport) => new KeyReader(),
+            Write = (path, report) => { lock (Writes) Writes.Add(report); return true; },
+            Reset = path => { },
+        };
+
+        /// <summary>Waits for the screen report of a monochrome frame of one colour.</summary>
+        public bool WaitForFrame(byte shade)
+        {
+            byte[] bgra = KeyboardScreenRenderer.RenderColor(shade, shade, shade, KeyboardScreenKind.Monochrome);
+            byte[] expected = KeyboardScreenFormats.ToG15Report(KeyboardScreenFormats.ToLgsMono(bgra));
+            for (int i = 0; i < 200; i++)
+            {
+                lock (Writes)
+                    if (Writes.Any(r => r.AsSpan().SequenceEqual(expected)))
+                        return true;
+                Thread.Sleep(20);
+            }
+            return false;
+        }
+    }
+
+    private static KeyboardScreenService Service(AppSettingsData settings, MemoryG510 g510, Action? changed = null) =>
+        new(() => settings, changed, () => new KeyboardScreenHost(null!, 0, 0, null!)
+        {
+            Hid = new G15HidScreens(g510.Hid),
+            Lgs = new LgsLcdScreens(_ => null, () => []),
+        });
+
+    private static KeyboardScreenInfo WaitForScreen(KeyboardScreenService service, Guid row)
+    {
+        for (int i = 0; i < 200; i++)
+        {
+            if (service.ScreenOf(row) is { Kind: KeyboardScreenKind.Monochrome } screen)
+                return screen;
+            Thread.Sleep(20);
+        }
+        throw new TimeoutException("The host never listed the keyboard.");
+    }
+
+    [Fact]
+    public void A_screen_setting_made_through_the_service_reaches_the_keyboard_over_the_hosts_direct_route()
+    {
+        LightbarColors.Clear();
+        KeyboardScreenKeys.ClearAll();
+        var settings = new AppSettingsData();
+        var g510 = new MemoryG510();
+        int changed = 0;
+        Guid row = KeyboardScreenInfo.RowGuidOf(ScreenId);
+        using (KeyboardScreenService service = Service(settings, g510, () => changed++))
+        {
+            Assert.True(service.StartHost());
+            KeyboardScreenInfo screen = WaitForScreen(service, row);
+
+            // The second slot's lightbar is black, the first one's white: the screen follows the slot it is set to.
+            LightbarColors.Record(0, Guid.NewGuid(), 255, 255, 255);
+            LightbarColors.Record(1, Guid.NewGuid(), 0, 0, 0);
+            service.Update(row, d => { d.Mode = KeyboardScreenMode.Lightbar; d.LightbarSlot = 1; });
+            Assert.Equal(1, changed);
+            KeyboardScreenData saved = Assert.Single(settings.KeyboardScreens!);
+            Assert.Equal(row.ToString("D"), saved.Device);
+
+            service.Refresh(Environment.TickCount64);
+            Assert.True(g510.WaitForFrame(0));                     // the second slot's black
+            Strings s = Strings.Instance;
+            Assert.Equal(string.Format(CultureInfo.CurrentCulture, s.KeyboardScreens_Status_Line_Format,
+                string.Format(CultureInfo.CurrentCulture, s.KeyboardScreens_Status_Direct_Format, "G510")), service.StatusLine(screen));
+
+            // Off takes the frame away and the screen is blanked.
+            service.Update(row, d => d.Mode = KeyboardScreenMode.Off);
+            service.Refresh(Environment.TickCount64);
+            Assert.True(g510.WaitForFrame(255));                   // every pixel off
+            Assert.Single(settings.KeyboardScreens!);
+        }
+
+        // Stopped: the listing is gone and the screens read as off.
+        Assert.Empty(KeyboardScreensRuntime.Screens);
+        LightbarColors.Clear();
+    }
+
+    [Fact]
+    public void A_lightbar_screen_with_no_colour_for_its_slot_is_blank_and_overlay_rows_are_screens_too()
+    {
+        LightbarColors.Clear();
+        var settings = new AppSettingsData();
+        using KeyboardScreenService service = Service(settings, new MemoryG510());
+        KeyboardScreenInfo overlay = KeyboardScreenInfo.Overlay(3);
+
+        Assert.Equal(overlay, service.ScreenOf(KeyboardScreenInfo.OverlayRow(3)));
+        Assert.Null(service.ScreenOf(Guid.NewGuid()));
+        Assert.Null(service.Get(overlay.RowGuid));
+
+        LightbarColors.Record(0, Guid.NewGuid(), 10, 20, 30);
+        var data = new KeyboardScreenData { LightbarSlot = 4 };
+        Assert.Equal((null, KeyboardScreenService.Blank.NoLightbar), service.Render(overlay, data, null, "", 0));
+        // The lowest slot that has a colour, when no slot is chosen.
+        data.LightbarSlot = -1;
+        (byte[]? frame, KeyboardScreenService.Blank blank) = service.Render(overlay, data, null, "", 0);
+        Assert.Equal(KeyboardScreenService.Blank.None, blank);
+        Assert.Equal([30, 20, 10, 255], frame![..4]);
+        // Nothing shown previews as an empty frame of the screen's size.
+        Assert.All(service.Preview(overlay, new KeyboardScreenData { Mode = KeyboardScreenMode.Off }, null, ""), b => Assert.Equal(0, b));
+        Assert.Equal(Strings.Instance.KeyboardScreens_Mode_Lightbar, KeyboardScreenService.ModeName(KeyboardScreenMode.Lightbar));
+        LightbarColors.Clear();
+    }
+
+    [Fact]
+    public void Dashboard_overlays_take_the_lowest_free_number_announce_every_edit_and_load_back_as_saved()
+    {
+        var dashboard = new DashboardViewModel();
+        var announced = new List<string?>();
+        dashboard.PropertyChanged += (_, e) => announced.Add(e.PropertyName);
+
+        dashboard.AddScreenOverlayCommand.Execute(null);
+        dashboard.AddScreenOverlayCommand.Execute(null);
+        ScreenOverlayItem first = dashboard.FindScreenOverlay(1)!;
+        Assert.True(first.OneOfSeveral);
+        dashboard.RemoveScreenOverlay(first);
+        Assert.False(dashboard.FindScreenOverlay(2)!.OneOfSeveral);
+        dashboard.AddScreenOverlayCommand.Execute(null);
+        Assert.Equal([2, 1], dashboard.ScreenOverlays.Select(o => o.Number));
+
+        announced.Clear();
+        ScreenOverlayItem one = dashboard.FindScreenOverlay(1)!;
+        one.Width = 40;                                         // raised to the least width
+        one.Left = double.NaN;                                  // refused
+        Assert.Equal(ScreenOverlayItem.MinWidth, one.Width);
+        Assert.Equal([nameof(DashboardViewModel.ScreenOverlays)], announced);
+
+        ScreenOverlayItem? chosen = null;
+        dashboard.ChooseScreenOverlayContentRequested += (_, item) => chosen = item;
+        one.ChooseCommand.Execute(null);
+        Assert.Same(one, chosen);
+
+        ScreenOverlayData[] saved = dashboard.SaveScreenOverlays();
+        var again = new DashboardViewModel();
+        again.LoadScreenOverlays([.. saved, new ScreenOverlayData { Number = 1 }, new ScreenOverlayData { Number = 99 }]);
+        Assert.Equal([2, 1], again.ScreenOverlays.Select(o => o.Number));
+        Assert.Equal(ScreenOverlayItem.MinWidth, again.FindScreenOverlay(1)!.Width);
+    }
+}
