@@ -1,8 +1,8 @@
 namespace PadForge.Common.Input;
 
 /// <summary>
-/// Writes a PlayStation pad's effects: how its reports are framed depends on whether the pad is
-/// reached over Bluetooth or USB.
+/// The PlayStation pads' effect output. A pad's reports are framed by how it is reached; what the
+/// game mods' status reply needs of that is whether its path is a Bluetooth one.
 /// </summary>
 internal static class PlayStationEffectWriter
 {
