@@ -8,6 +8,7 @@ namespace HIDMaestro.Tests;
 internal sealed class RecordingDevice : IVirtualDevice
 {
     public readonly List<byte[]> Inputs = new();
+    public byte[]? Feature;
     public IVirtualDeviceOwner Owner = null!;
     public bool Disposed;
 
@@ -18,7 +19,8 @@ internal sealed class RecordingDevice : IVirtualDevice
         return device;
     };
 
-    public void WriteInput(ReadOnlySpan<byte> report) => Inputs.Add(report.ToArray());
+    public void WriteInput(ReadOnlySpan<byte> report) { lock (Inputs) Inputs.Add(report.ToArray()); }
+    public void WriteFeature(ReadOnlySpan<byte> report) => Feature = report.ToArray();
     public void Dispose() => Disposed = true;
 }
 
@@ -76,6 +78,15 @@ public class HMControllerTests
         Assert.Equal(new byte[] { 0x00, 0x00 }, pad.Inputs.Single()[8..10]);
         // A centred hat whose range starts at 1 is sent as 0.
         Assert.Equal(0, pad.Inputs.Single()[11] & 0x3C);
+
+        // A trigger the layout puts on a stick's axis rides on its side's pedal: the left on
+        // Brake (10 bits from byte 9), while the right stick's Rz stays centred.
+        var (bt, link) = Open(Catalog("xbox-one-s-bt"));
+        bt.SubmitState(new HMGamepadState { LeftTrigger = 1 });
+        byte[] frame = link.Inputs.Single();
+        Assert.Equal((0x00, 0x80), (frame[7], frame[8]));
+        Assert.Equal((0xFF, 0x03), (frame[9], frame[10] & 0x03));
+        Assert.Equal((0x00, 0x00), (frame[11], frame[12] & 0x03));
     }
 
     [Fact]
@@ -115,5 +126,68 @@ public class HMControllerTests
         Assert.Throws<InvalidOperationException>(() => mouse.SubmitKeyboard(HMKeyModifiers.None, [HMKey.A]));
         var (pad, _) = Open(Catalog("xbox-360-wired"));
         Assert.Throws<InvalidOperationException>(() => pad.SubmitMouse(new HMMouseState { X = 1 }));
+    }
+
+    private static bool Arrives(RecordingDevice device, byte[] report)
+    {
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 3000; Thread.Sleep(5))
+            lock (device.Inputs)
+                if (device.Inputs.Any(r => r.AsSpan().SequenceEqual(report)))
+                    return true;
+        return false;
+    }
+
+    [Fact]
+    public void AProtocolProfileRunsItsStateAndOutputThroughTheProtocolHost()
+    {
+        var (controller, device) = Open(new HMProfile(ProtocolProfiles.Load(ProtocolProfiles.ClockedModel)));
+        using (controller)
+        {
+            Assert.Equal(["mode"], controller.Protocol!.StateNames);
+            var packets = new List<HMOutputPacket>();
+            controller.OutputReceived += (_, p) => packets.Add(p);
+
+            // The state goes into the state block, and the clock sends the report its program builds.
+            controller.SubmitState(new HMGamepadState { LeftStickX = 1, RightTrigger = 1 });
+            Assert.True(Arrives(device, [0x01, 0xFF, 0x80, 0xFF]));
+
+            // Output report 02 is answered with input report 01 echoing its byte, and passed on.
+            device.Owner.OnOutput(HMOutputSource.OutputReport, 0x02, [0x42]);
+            Assert.True(Arrives(device, [0x01, 0x42, 0x00, 0x00]));
+            var packet = Assert.Single(packets);
+            Assert.Equal((byte)0x02, packet.ReportId);
+            Assert.Equal(new byte[] { 0x42 }, packet.Data.ToArray());
+        }
+    }
+
+    [Fact]
+    public void AStreamRepeatsTheLastFrameBetweenSubmits()
+    {
+        var db = ProfileDatabase.LoadTexts([("streamed.json", $$"""
+            { "id": "streamed", "name": "Streamed pad", "type": "gamepad", "vendorId": "0x1209", "productId": "0x0004",
+              "descriptor": "{{ProtocolProfiles.Descriptor}}", "stream": { "periodMs": 4 } }
+            """)], ModelRegistry.Empty);
+        Assert.Empty(db.Issues);
+        var (controller, device) = Open(new HMProfile(db.All[0]));
+        using (controller)
+        {
+            // Nothing is repeated before the first frame.
+            Thread.Sleep(40);
+            lock (device.Inputs) Assert.Empty(device.Inputs);
+
+            controller.SubmitState(new HMGamepadState { LeftStickX = 1 });
+            byte[] frame = [0x01, 0xFF, 0x80, 0x00];
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 3000; Thread.Sleep(5))
+                lock (device.Inputs)
+                    if (device.Inputs.Count >= 4) break;
+            lock (device.Inputs)
+                Assert.All(device.Inputs, r => Assert.Equal(frame, r));
+            Assert.True(device.Inputs.Count >= 4);
+        }
+        // Disposed, the stream stops.
+        int count;
+        lock (device.Inputs) count = device.Inputs.Count;
+        Thread.Sleep(40);
+        lock (device.Inputs) Assert.Equal(count, device.Inputs.Count);
     }
 }
