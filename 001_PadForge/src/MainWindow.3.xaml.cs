@@ -392,7 +392,7 @@ namespace PadForge
                     SelectNavItemByTag("Dashboard");
 
                 // Tear down all slot runtime state before wiping settings.
-                for (int i = KeepDriverSeconds; i >= 0; i--)
+                for (int i = SettingsManager.MaxSlots - 1; i >= 0; i--)
                 {
                     if (SettingsManager.SlotCreated[i])
                     {
@@ -637,7 +637,7 @@ namespace PadForge
                 catch (Exception ex)
                 {
                     LogDriverFailure(ex);
-                    _viewModel.SetStatus(string.Format(Strings.Strings.Instance.Status_SteamVRInstallFailed_Format, DescribeDriverFailure(ex)), isBusy: true);
+                    _viewModel.SetStatus(string.Format(Strings.Strings.Instance.Status_SteamVRInstallFailed_Format, DescribeDriverFailure(ex)), isError: true);
                 }
                 finally
                 {
@@ -653,7 +653,7 @@ namespace PadForge
             {
                 if (ProcessPresence.RunningAmong("vrserver").Count > 0)
                 {
-                    _viewModel.SetStatus(Strings.Strings.Instance.Status_SteamVRRunningCloseFirst, isBusy: true);
+                    _viewModel.SetStatus(Strings.Strings.Instance.Status_SteamVRRunningCloseFirst, isError: true);
                     return;
                 }
                 var ownedDir = DriverInstaller.GetOwnedSteamVrDir();
@@ -1795,6 +1795,8 @@ namespace PadForge
 
             // Hand back touchpads that nothing keeps.
             _inputService.GiveBackTouchpadsNobodyKept(_viewModel.Settings.AutoStartEngine);
+
+            StartPeripherals();
 
             // Auto-start engine if configured.
             if (_viewModel.Settings.AutoStartEngine)

@@ -290,6 +290,7 @@ public partial class MainWindow : FluentWindow
             {
                 _recorderService?.Dispose();
                 _inputService?.Dispose();
+                _peripherals?.Dispose();
                 MidiVirtualController.ShutdownForExit(8000);
             });
 

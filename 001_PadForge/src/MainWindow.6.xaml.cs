@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using HelixToolkit.Wpf;
 using NAudio.CoreAudioApi;
 using System.IO;
 using System.Reflection;
@@ -145,8 +144,8 @@ public partial class MainWindow : FluentWindow
         // Orange glow for hover
         var hoverColor = Color.FromRgb(255, 107, 44); // Orange (#FF6B2C)
         var adorner = new PillGlowAdorner(NavView, card, hoverColor,
-            fadeInMs: 10, hoverInFloor: 2, fadeOutMs: 14,
-            coolingFraction: 0.4, paneRefOpen: () => NavView.IsPaneOpen);
+            radius: 10, borderThickness: 2, blur: 14,
+            opacity: 0.4, shouldRender: () => NavView.IsPaneOpen);
         adornerLayer.Add(adorner);
         _hoverGlowAdorner = adorner;
         _hoverGlowLayer = adornerLayer;

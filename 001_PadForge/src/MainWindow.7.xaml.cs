@@ -585,6 +585,7 @@ namespace PadForge
                     || (int)wParam == DBT_DEVICEREMOVECOMPLETE))
             {
                 try { _inputService?.RequestPeripheralRescan(); } catch { }
+                try { _peripherals?.Rescan(); } catch { }
             }
             return nint.Zero;
         }

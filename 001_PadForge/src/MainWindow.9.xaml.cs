@@ -437,7 +437,7 @@ public partial class MainWindow : FluentWindow
     private async Task RunDriverOperationAsync(
         string statusMessage, Action operation, Action refreshStatus)
     {
-        _viewModel.SetStatus(statusMessage, isError: true);
+        _viewModel.SetStatus(statusMessage, isBusy: true);
         DriverOverlayText.Text = statusMessage;
         DriverOverlay.Visibility = Visibility.Visible;
         try
@@ -547,7 +547,7 @@ public partial class MainWindow : FluentWindow
         _viewModel.IsEngineRunning = false;
         _viewModel.Dashboard.EngineStateKey = "Stopping";
         _viewModel.Dashboard.EngineStatus = Strings.Instance.Common_Stopping;
-        _viewModel.SetStatus(Strings.Instance.Status_StoppingEngine, isError: true);
+        _viewModel.SetStatus(Strings.Instance.Status_StoppingEngine, isBusy: true);
         // Commands are refreshed last, after IsEngineRunning is already false.
         _viewModel.RefreshCommands();
     }
@@ -556,7 +556,7 @@ public partial class MainWindow : FluentWindow
     {
         // The confirm dialog also returns whether the USB/IP part should be
         // removed too.
-        if (!UninstallHIDMaestroDialog.Confirm(this, UninstallHIDMaestroDialog.RemovalPreview,
+        if (!UninstallHIDMaestroDialog.Confirm(this, usbip => Task.Run(() => Services.HIDMaestroRemoval.Preview(usbip)),
                 out bool includeUsbip))
             return;
 
@@ -574,7 +574,7 @@ public partial class MainWindow : FluentWindow
             // starts. Exceptions from the stop are dropped so a failed stop doesn't prevent the
             // removal.
             try { pendingStop?.Wait(); } catch { }
-            Services.HIDMaestroRemoval.RemoveIfPresent(includeUsbip, out report);
+            report = Services.HIDMaestroRemoval.Run(includeUsbip, stopEngine ? _inputService!.Stop : null);
         }, RefreshHIDMaestroStatus);
 
         // Runs whatever the outcome, but only when the engine was stopped for this removal.
@@ -588,7 +588,7 @@ public partial class MainWindow : FluentWindow
         Services.HIDMaestroRemoval.Log(report);
         string result = Services.HIDMaestroRemoval.StatusLine(report);
         // Replaces the Ready text set by RunDriverOperationAsync with the removal outcome.
-        _viewModel.SetStatus(result, isError: true);
+        _viewModel.SetStatus(result, sticky: true);
         // A failed verify is shown in the report dialog.
         if (report.Status == HMUninstallStatus.VerifyFailed)
             UninstallHIDMaestroDialog.ShowReport(this, report, result);
@@ -632,7 +632,7 @@ public partial class MainWindow : FluentWindow
 
         BthPS3Removal.Log(report);
         string result = BthPS3Removal.StatusLine(report);
-        _viewModel.SetStatus(result, isError: true);
+        _viewModel.SetStatus(result, sticky: true);
         if (report.Status == BthPS3Removal.RemovalStatus.Failed)
             UninstallBthPS3Dialog.ShowReport(this, report, result);
     }

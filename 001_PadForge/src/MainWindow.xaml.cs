@@ -116,7 +116,7 @@ public partial class MainWindow : FluentWindow
     private Wpf.Ui.Controls.Button? _pendingSidebarDeleteBtn;
 
     // Pill glow adorners (selected and hovered).
-    private PillGlowAdorner? _selGlowAdorner;
+    private CardAdorner? _selGlowAdorner;
     private AdornerLayer? _selGlowLayer;
     private PillGlowAdorner? _hoverGlowAdorner;
     private AdornerLayer? _hoverGlowLayer;

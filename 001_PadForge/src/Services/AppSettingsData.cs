@@ -100,6 +100,8 @@ public class AppSettingsData
     [XmlArray("KeyboardProfileBackups"), XmlArrayItem("Backup")] public KeyboardProfileBackupData[]? KeyboardProfileBackups { get; set; }
     [XmlArray("ChatCommands"), XmlArrayItem("Command")] public ChatCommandData[]? ChatCommands { get; set; }
     [XmlArray("VoicePhrases"), XmlArrayItem("Phrase")] public VoicePhraseData[]? VoicePhrases { get; set; }
+    /// <summary>The Profiles page's shortcuts, as the page lists them.</summary>
+    [XmlArray("ProfileShortcuts"), XmlArrayItem("Shortcut")] public string[]? ProfileShortcuts { get; set; }
 
     /// <summary>
     /// Brings the slot arrays of an older file to the current schema: see

@@ -1,0 +1,20 @@
+using PadForge.Common.Input.Peripherals;
+using Wpf.Ui.Controls;
+
+namespace PadForge;
+
+/// <summary>
+/// The peripheral lighting backends: started with the window, rescanned when a device arrives or
+/// leaves, and stopped at exit so every claimed device gets its lighting back.
+/// </summary>
+public partial class MainWindow : FluentWindow
+{
+    private PeripheralExecutor? _peripherals;
+
+    /// <summary>Makes and starts the direct backends (<see cref="DirectBackends.Create"/>).</summary>
+    private void StartPeripherals()
+    {
+        _peripherals = new PeripheralExecutor();
+        _peripherals.Start();
+    }
+}
