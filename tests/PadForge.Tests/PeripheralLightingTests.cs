@@ -153,6 +153,39 @@ public sealed class PeripheralLightingTests
     }
 
     [Fact]
+    public void DirectBackends_ABackendThatCannotBeMade_IsLeftOut_AndTheRestKeepTheirOrder()
+    {
+        var log = new List<string>();
+        var backends = new List<IDirectUnitBackend>();
+
+        DirectBackends.Add(backends, OutputFamily.LampArrayUnit, () => new RecordingBackend(OutputFamily.LampArrayUnit, log));
+        DirectBackends.Add(backends, OutputFamily.RazerUnit, () => throw new DllNotFoundException());
+        DirectBackends.Add(backends, OutputFamily.IcueDevice, () => null!);
+        DirectBackends.Add(backends, OutputFamily.HidLightingUnit, () => new RecordingBackend(OutputFamily.HidLightingUnit, log));
+
+        Assert.Equal(new[] { OutputFamily.LampArrayUnit, OutputFamily.HidLightingUnit }, backends.Select(b => b.Family));
+    }
+
+    [Fact]
+    public void Presence_KnowsTheVendorProgramsFromImageNames_AndAFailedSnapshotKeepsTheLast()
+    {
+        var installed = new PeripheralPresence { CorsairIcueSdk = true };
+        var seen = PeripheralPresence.WithSnapshot(installed, new[] { "explorer.exe", "RAZERAPPENGINE.EXE", "OpenRGB.exe" }, null);
+
+        Assert.True(seen.RazerSoftwareRunning);
+        Assert.False(seen.SteelSeriesGGRunning);
+        Assert.True(seen.CorsairIcueSdk);
+        // The first of the family's own list that runs, in the list's order.
+        Assert.Same(VendorPrograms.OpenRgb, seen.Programs.FirstOf(new[] { VendorPrograms.SteelSeriesGG, VendorPrograms.OpenRgb }));
+        Assert.Null(seen.Programs.FirstOf(VendorPrograms.Logitech));
+
+        var failed = PeripheralPresence.WithSnapshot(installed, null, seen);
+        Assert.True(failed.RazerSoftwareRunning);
+        var gone = PeripheralPresence.WithSnapshot(installed, Array.Empty<string>(), seen);
+        Assert.False(gone.RazerSoftwareRunning);
+    }
+
+    [Fact]
     public void Hub_ResolvesThePathsFirstLitRow_AndAProbeOverridesIt()
     {
         PeripheralOutputs.ResetForTest();
