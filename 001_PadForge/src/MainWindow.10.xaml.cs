@@ -5,6 +5,7 @@ using System.Windows.Media;
 using Wpf.Ui.Controls;
 using PadForge.Common;
 using PadForge.Common.Input;
+using PadForge.Services;
 using PadForge.ViewModels;
 using PadForge.Engine;
 using WpfPoint = System.Windows.Point;
