@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using PadForge.Common.Input;
+using WinUsbKeyboards = PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Controls;
 using PadForge.Engine;
 using PadForge.Services;
