@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Telemetry;
+using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -48,11 +50,11 @@ public sealed partial class InputManager : IDisposable
 
     public bool IsRunning => _running;
 
+    /// <summary>The engine's clock in milliseconds (macro timing); tests set their own.</summary>
+    internal Func<long> Clock { get; set; } = () => Environment.TickCount64;
+
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
-
-    /// <summary>While true every virtual controller is removed and no state is submitted.</summary>
-    public bool VirtualControllersDisabled { get; private set; }
 
     /// <summary>Raised after each poll, on the poll thread.</summary>
     public event Action<InputManager>? Polled;
@@ -106,16 +108,6 @@ public sealed partial class InputManager : IDisposable
         if (_ownsDiscovery) _discovery.Dispose();
     }
 
-    /// <summary>Removes every virtual controller, or lets them be created again; returns the new state.</summary>
-    public bool ToggleVirtualControllersDisabled()
-    {
-        VirtualControllersDisabled = !VirtualControllersDisabled;
-        if (VirtualControllersDisabled)
-            for (int i = 0; i < _controllers.Length; i++)
-                DestroyController(i);
-        return VirtualControllersDisabled;
-    }
-
     // ----- One poll -----
 
     /// <summary>
@@ -124,7 +116,14 @@ public sealed partial class InputManager : IDisposable
     /// </summary>
     public void Poll()
     {
+        if (_refreshRequested)
+        {
+            _refreshRequested = false;
+            _discovery.Refresh();
+        }
+        if (SweepsCommonRows) SweepCommonRows();
         SdlEventPump.UpdateDevices();
+        if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
         lock (_stateLock)
         {
@@ -140,10 +139,15 @@ public sealed partial class InputManager : IDisposable
                 _states.Remove(gone);
         }
 
-        long now = Environment.TickCount64;
+        long now = Clock();
         var falconsFed = new HashSet<FalconDevice>();
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
+            if (_slots[slot].ResetRequested)
+            {
+                _slots[slot].ResetRequested = false;
+                DestroyController(slot);
+            }
             if (!SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
             {
                 DestroyController(slot);
@@ -154,7 +158,6 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
-            if (VirtualControllersDisabled) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
@@ -164,6 +167,46 @@ public sealed partial class InputManager : IDisposable
                 falcon.Handoff = FalconHandoff.Unassigned;
         FlushKeyboardOutputs();
         Polled?.Invoke(this);
+    }
+
+    private volatile bool _refreshRequested;
+
+    /// <summary>Whether each poll keeps the chat and telemetry rows in step with their settings.</summary>
+    public bool SweepsCommonRows { get; set; }
+
+    /// <summary>
+    /// The Twitch chat and game telemetry rows follow their settings: a row is opened while its
+    /// runtime is enabled, made again when its settings changed (their version moved), and
+    /// closed once it is disabled.
+    /// </summary>
+    private void SweepCommonRows()
+    {
+        SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
+        SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
+    }
+
+    private void SweepRow<T>(bool enabled, int version, Func<T, int> versionOf, Func<T> create) where T : ISdlInputDevice
+    {
+        T? open = default;
+        foreach (var device in _discovery.Devices)
+            if (device is T row) { open = row; break; }
+        if (open != null && (!enabled || versionOf(open) != version))
+        {
+            _discovery.RemoveRow(open.InstanceGuid);
+            open = default;
+        }
+        if (open == null && enabled)
+            _discovery.AddRow(create());
+    }
+
+    /// <summary>
+    /// Brings the device list up to date: at the next poll while the engine runs (so no device is
+    /// closed while the poll reads it), at once while it does not.
+    /// </summary>
+    public void RefreshDevices()
+    {
+        if (_running) _refreshRequested = true;
+        else _discovery.Refresh();
     }
 
     /// <summary>A copy of the device's latest reading, or null when it was not read.</summary>
@@ -229,8 +272,12 @@ public sealed partial class InputManager : IDisposable
         controller.Dispose();
     }
 
-    /// <summary>Removes and recreates the slot's virtual controller at the next poll (after a type or profile change).</summary>
-    public void ResetController(int slot) => DestroyController(slot);
+    /// <summary>Removes the slot's virtual controller at the next poll, which makes it again for a created slot (after a type or profile change).</summary>
+    public void ResetController(int slot)
+    {
+        if (_running) _slots[slot].ResetRequested = true;
+        else DestroyController(slot);
+    }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
         SendRumbleToSlot(controller.PadIndex, low, high);
