@@ -886,7 +886,7 @@ namespace PadForge
             // "first|second".
             string paths = string.Join("|", dialog.ExecutablePaths);
             var newProfile = _inputService.CreateEmptyProfile(
-                profileName, paths, dialog.PollingOverrideMs ?? 0);
+                profileName, paths, dialog.PollingOverrideMs);
 
             var item = new ProfileListItem
             {

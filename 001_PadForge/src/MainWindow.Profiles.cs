@@ -56,7 +56,7 @@ public partial class MainWindow : FluentWindow
     {
         var s = Strings.Instance;
         var dialog = new ProfileDialog(s.Profiles_SaveAs, s.Profiles_Description, s.ProfileDialog_DefaultName,
-            Enumerable.Empty<string>(), null) { Owner = this };
+            Enumerable.Empty<string>(), 0) { Owner = this };
         if (dialog.ShowDialog() != true) return;
 
         _inputService!.RefreshProfileTopology();
@@ -88,7 +88,7 @@ public partial class MainWindow : FluentWindow
 
         var s = Strings.Instance;
         var dialog = new ProfileDialog(s.Profiles_Edit, s.Profiles_Description, profile.Name,
-            profile.ExecutableNames.Split('|', StringSplitOptions.RemoveEmptyEntries), null) { Owner = this };
+            profile.ExecutableNames.Split('|', StringSplitOptions.RemoveEmptyEntries), 0) { Owner = this };
         if (dialog.ShowDialog() != true) return;
 
         // A new name must not be another profile's; keeping its own name is fine.
