@@ -104,6 +104,8 @@ public class AppSettingsData
     [XmlArray("VoicePhrases"), XmlArrayItem("Phrase")] public VoicePhraseData[]? VoicePhrases { get; set; }
     /// <summary>What each keyboard screen shows, one entry per screen row.</summary>
     [XmlArray("KeyboardScreens"), XmlArrayItem("Screen")] public KeyboardScreenData[]? KeyboardScreens { get; set; }
+    /// <summary>The Profiles page's shortcuts, as the page lists them.</summary>
+    [XmlArray("ProfileShortcuts"), XmlArrayItem("Shortcut")] public string[]? ProfileShortcuts { get; set; }
 
     /// <summary>
     /// Brings the slot arrays of an older file to the current schema: see
