@@ -3,6 +3,9 @@ using System.Runtime.InteropServices;
 using HIDMaestro;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Touchpads;
+using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -299,5 +302,145 @@ public sealed unsafe class InputManagerTests : IDisposable
         report[0] = 0x02;
         DeviceOf("dualshock-4-v2").SendOutput(0x05, report);
         Assert.Equal(-1, s_rumbleLow);
+    }
+
+    [Fact]
+    public void A_common_rows_state_maps_into_the_slot_like_any_device()
+    {
+        const string touchpad = @"\\?\hid#vid_06cb&pid_cd40&col02#touchpad";
+        using var reader = new PrecisionTouchpadReader();
+        reader.CaptureForTest(touchpad);
+        var row = new TouchpadMouseDevice(touchpad, @"\\?\hid#vid_06cb&pid_cd40&col01#mouse", Guid.NewGuid(), "Touchpad", 0x06CB, 0xCD40, reader);
+        Assert.True(_discovery.AddRow(row));
+        Slot(0, VirtualControllerType.Xbox360, row, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.RightThumbAxisX), "Axis 0"), Row(nameof(PadSetting.ButtonB), "Button 2") },
+        });
+
+        // A finger travels 30 to the right with the right button held.
+        reader.Feed(touchpad, [new PrecisionTouchpadReader.Contact(0, true, 100, 100)], 0);
+        reader.Feed(touchpad, [new PrecisionTouchpadReader.Contact(0, true, 130, 100)], 0b10);
+        _engine.Poll();
+
+        var pad = _engine.GetOutputState(0);
+        Assert.Equal((int)(30 * 10 * 2.048f), pad.ThumbRX);
+        Assert.Equal(Gamepad.B, pad.Buttons);
+    }
+
+    private sealed class StillFalcon : IFalconLink
+    {
+        public int GetPosition(int id, ref double x, ref double y, ref double z) { Thread.Sleep(1); return 0; }
+        public int SetForce(int id, double fx, double fy, double fz) => 0;
+        public int EnableForce(int id, bool on) => 0;
+        public int SetGravityCompensation(int id, bool on) => 0;
+        public int SetMaxForce(int id, double newtons) => 0;
+        public int SetStandardGravity(int id, double gravity) => 0;
+        public uint ButtonMask(int id) => 0;
+        public double ComFrequency(int id) => 1.0;
+        public int Close(int id) => 0;
+        public string LastErrorText() => "";
+    }
+
+    [Fact]
+    public void A_falcon_takes_its_slots_pad_setting_while_a_slot_reads_it_and_lets_go_after()
+    {
+        var falcon = new FalconDevice(new StillFalcon(), 0, 0, 4321);
+        Assert.True(_discovery.AddRow(falcon));
+        Slot(1, VirtualControllerType.Xbox360, falcon, new MappingSet());
+        Assert.False(falcon.Handoff.Assigned);
+
+        _engine.Poll();
+        Assert.True(falcon.Handoff.Assigned);
+
+        SettingsManager.UserSettings.Items[0].MapTo = -1;
+        _engine.Poll();
+        Assert.Same(FalconHandoff.Unassigned, falcon.Handoff);
+    }
+
+    [Fact]
+    public void Panic_stops_rumble_releases_the_keys_macros_hold_and_clears_latched_buttons()
+    {
+        var (_, pad) = AttachGamepad();
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet { Rows = { Row(nameof(PadSetting.ButtonA), "Button 32") } });
+        SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = pad.InstanceGuid, MapTo = 0 });
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = Gamepad.A,
+            TriggerMode = MacroTriggerMode.OnPress,
+            Actions = new[]
+            {
+                new ActionData { Type = MacroActionType.ToggleVcButton, ButtonFlags = Gamepad.Y },
+                new ActionData { Type = MacroActionType.Rumble, RumbleStrengthLeft = 100, RumbleStrengthRight = 100 },
+                new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x10, DurationMs = 60_000 },
+            },
+        });
+        _keys.Add(32);
+        _engine.Poll();
+        Assert.Equal((65535, 65535), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x10, 0, 0) }, Assert.Single(_keyboardOut));
+        _keys.Clear();
+        _engine.Poll();
+        Assert.Equal(Gamepad.Y, _engine.GetOutputState(0).Buttons);
+
+        _engine.PanicQuiesce();
+        Assert.Equal((0, 0), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x10, 0, 2) }, _keyboardOut[^1]);
+        _engine.Poll();
+        Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+        Assert.Equal(2, _keyboardOut.Count);
+    }
+
+    [Fact]
+    public void Timed_triggers_fire_on_a_double_press_a_long_hold_and_repeat_until_release()
+    {
+        long now = 1000;
+        _engine.Clock = () => now;
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet
+        {
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button 65"), Row(nameof(PadSetting.ButtonB), "Button 66") },
+        });
+        MacroData Key(ushort trigger, MacroTriggerMode mode, int vk, MacroRepeatMode repeat = MacroRepeatMode.Once) => new()
+        {
+            PadIndex = 0,
+            TriggerSource = MacroTriggerSource.OutputController,
+            TriggerButtons = trigger,
+            TriggerMode = mode,
+            TriggerHoldMs = 500,
+            TriggerDoublePressMs = 300,
+            RepeatMode = repeat,
+            RepeatDelayMs = 100,
+            Actions = new[] { new ActionData { Type = MacroActionType.KeyPress, KeyCode = vk } },
+        };
+        SettingsManager.Macros.Add(Key(Gamepad.A, MacroTriggerMode.DoublePress, 0x31));
+        SettingsManager.Macros.Add(Key(Gamepad.B, MacroTriggerMode.HoldForMs, 0x32, MacroRepeatMode.UntilRelease));
+        int Fired(int vk) => _keyboardOut.Count(b => b[0].Vk == vk);
+        void Step(int key, bool down, long ms)
+        {
+            if (down) _keys.Add(key); else _keys.Remove(key);
+            now += ms;
+            _engine.Poll();
+        }
+
+        // Two presses 200 ms apart are a double press; a third 400 ms later starts again.
+        Step(65, true, 0); Step(65, false, 100); Step(65, true, 100);
+        Assert.Equal(1, Fired(0x31));
+        Step(65, false, 100); Step(65, true, 400); Step(65, false, 100);
+        Assert.Equal(1, Fired(0x31));
+
+        // B fires once held 500 ms, then repeats every 100 ms until released.
+        Step(66, true, 0); Step(66, true, 400);
+        Assert.Equal(0, Fired(0x32));
+        Step(66, true, 100);
+        Assert.Equal(1, Fired(0x32));
+        Step(66, true, 50);
+        Assert.Equal(1, Fired(0x32));
+        Step(66, true, 60);
+        Assert.Equal(2, Fired(0x32));
+        Step(66, false, 200); Step(66, false, 200);
+        Assert.Equal(2, Fired(0x32));
     }
 }

@@ -27,7 +27,11 @@ public sealed partial class InputManager
         public readonly HashSet<ShiftActivator> ToggledOn = new();
         public readonly Dictionary<MacroData, MacroRun> Macros = new();
         public ushort LatchedButtons;
+        /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
+        public ushort RumbleLow, RumbleHigh;
         public bool ConnectFailureLogged;
+        /// <summary>Set by another thread: the poll removes the slot's controller before it maps.</summary>
+        public volatile bool ResetRequested;
     }
 
     /// <summary>One macro's trigger state and, while it runs, its place in its actions.</summary>
@@ -38,6 +42,13 @@ public sealed partial class InputManager
         public bool Running;
         public int Next;
         public long WaitUntil;
+        /// <summary>When the trigger was last pressed, and how many presses came each within the double-press time of the one before.</summary>
+        public long PressedAt, LastPressAt = long.MinValue / 2;
+        public int Presses;
+        public bool HoldFired, SinglePending;
+        /// <summary>A fired macro that repeats: until its trigger is released, or until it is pressed again.</summary>
+        public bool Repeating;
+        public long RepeatAt;
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
+using PadForge.Common.Input.Falcon;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -16,7 +17,8 @@ namespace PadForge.Common.Input;
 /// rows added to it), reads them every poll, maps each created slot's devices through the slot's
 /// mapping set, shift layers, macros and pad settings into one <see cref="Gamepad"/>, and submits
 /// it to the slot's virtual controller. Rumble the host sends a virtual controller goes back to
-/// the devices that feed its slot.
+/// the devices that feed its slot; a Falcon of a slot gets its slot's pad setting and motor
+/// levels every poll, and goes back to its unassigned feel once no slot reads it.
 /// </summary>
 public sealed partial class InputManager : IDisposable
 {
@@ -46,11 +48,11 @@ public sealed partial class InputManager : IDisposable
 
     public bool IsRunning => _running;
 
+    /// <summary>The engine's clock in milliseconds (macro timing); tests set their own.</summary>
+    internal Func<long> Clock { get; set; } = () => Environment.TickCount64;
+
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
-
-    /// <summary>While true every virtual controller is removed and no state is submitted.</summary>
-    public bool VirtualControllersDisabled { get; private set; }
 
     /// <summary>Raised after each poll, on the poll thread.</summary>
     public event Action<InputManager>? Polled;
@@ -104,16 +106,6 @@ public sealed partial class InputManager : IDisposable
         if (_ownsDiscovery) _discovery.Dispose();
     }
 
-    /// <summary>Removes every virtual controller, or lets them be created again; returns the new state.</summary>
-    public bool ToggleVirtualControllersDisabled()
-    {
-        VirtualControllersDisabled = !VirtualControllersDisabled;
-        if (VirtualControllersDisabled)
-            for (int i = 0; i < _controllers.Length; i++)
-                DestroyController(i);
-        return VirtualControllersDisabled;
-    }
-
     // ----- One poll -----
 
     /// <summary>
@@ -123,6 +115,7 @@ public sealed partial class InputManager : IDisposable
     public void Poll()
     {
         SdlEventPump.UpdateDevices();
+        if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
         lock (_stateLock)
         {
@@ -138,20 +131,32 @@ public sealed partial class InputManager : IDisposable
                 _states.Remove(gone);
         }
 
-        long now = Environment.TickCount64;
+        long now = Clock();
+        var falconsFed = new HashSet<FalconDevice>();
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
+            if (_slots[slot].ResetRequested)
+            {
+                _slots[slot].ResetRequested = false;
+                DestroyController(slot);
+            }
             if (!SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
             {
                 DestroyController(slot);
                 continue;
             }
+            foreach (var (device, setting) in SlotDevices(slot))
+                if (device is FalconDevice falcon && falconsFed.Add(falcon))
+                    falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
-            if (VirtualControllersDisabled) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
+        // A Falcon no slot reads goes back to following its handle without force.
+        foreach (var device in devices)
+            if (device is FalconDevice falcon && !falconsFed.Contains(falcon) && falcon.Handoff.Assigned)
+                falcon.Handoff = FalconHandoff.Unassigned;
         FlushKeyboardOutputs();
         Polled?.Invoke(this);
     }
@@ -219,8 +224,12 @@ public sealed partial class InputManager : IDisposable
         controller.Dispose();
     }
 
-    /// <summary>Removes and recreates the slot's virtual controller at the next poll (after a type or profile change).</summary>
-    public void ResetController(int slot) => DestroyController(slot);
+    /// <summary>Removes the slot's virtual controller at the next poll, which makes it again for a created slot (after a type or profile change).</summary>
+    public void ResetController(int slot)
+    {
+        if (_running) _slots[slot].ResetRequested = true;
+        else DestroyController(slot);
+    }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
         SendRumbleToSlot(controller.PadIndex, low, high);
@@ -228,10 +237,13 @@ public sealed partial class InputManager : IDisposable
     /// <summary>
     /// Sends rumble to every device that feeds the slot, scaled by each device's pad setting
     /// (ForceOverall, LeftMotorStrength, RightMotorStrength in percent; SwapMotors "1" swaps
-    /// them). Returns how many devices took it.
+    /// them). A Falcon of the slot takes the levels with its pad setting at the next poll.
+    /// Returns how many devices took it.
     /// </summary>
     public int SendRumbleToSlot(int slot, ushort low, ushort high)
     {
+        _slots[slot].RumbleLow = low;
+        _slots[slot].RumbleHigh = high;
         int sent = 0;
         foreach (var (device, setting) in SlotDevices(slot))
         {
