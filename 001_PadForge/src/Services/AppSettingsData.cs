@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using PadForge.Common.Input.Telemetry;
 using PadForge.ViewModels;
 using PadForge.Engine;
 using PadForge.Engine.Data;
@@ -62,6 +63,8 @@ public class AppSettingsData
     public bool CheckForUpdatesAutomatically { get; set; } = true;
     public bool InstallUpdatesAutomatically { get; set; }
     public bool IncludePreReleaseUpdates { get; set; }
+    public bool AssignOfferNewDevice { get; set; }
+    public bool AssignOfferEmptySlot { get; set; }
     /// <summary>The address of the release list the update check reads; no check is made while it is empty.</summary>
     public string? UpdateSource { get; set; }
     public bool BatteryNotifyEnabled { get; set; }
@@ -89,6 +92,61 @@ public class AppSettingsData
     public string? KeyboardMapRoot { get; set; }
     /// <summary>The keyboard map used last.</summary>
     public string? KeyboardMapLastUse { get; set; }
+
+    // ----- Dashboard -----
+
+    public bool AutoReconnect { get; set; }
+    public bool EnableDsuMotionServer { get; set; }
+    public int DsuMotionServerPort { get; set; } = 26760;
+    public bool EnableGameModServer { get; set; }
+    public int GameModServerPort { get; set; }
+    public bool GameModDsxStandIn { get; set; }
+    public bool EnableGameTelemetry { get; set; }
+    /// <summary>A <see cref="Common.Input.Telemetry.GameTelemetryFormat"/> name; empty reads as Auto.</summary>
+    public string? GameTelemetryFormat { get; set; }
+    /// <summary>The custom format received with when the format is Custom, by name.</summary>
+    public string? GameTelemetryCustomFormat { get; set; }
+    public int GameTelemetryPort { get; set; } = GameTelemetryRuntime.DefaultPort;
+    public int GameTelemetryForwardPort { get; set; }
+    /// <summary>The speed, in km/h, a speed axis reaches its maximum at.</summary>
+    public int GameTelemetryFullSpeed { get; set; } = GameTelemetryRuntime.DefaultFullSpeedKmh;
+    [XmlArray("GameTelemetryFormats"), XmlArrayItem("Format")] public CustomTelemetryFormat[]? GameTelemetryFormats { get; set; }
+    public bool EnableMenuOverlay { get; set; }
+    public bool EnableProfileOverlay { get; set; }
+    public bool EnableShiftLayerFlyout { get; set; }
+    [XmlArray("ScreenOverlays"), XmlArrayItem("Overlay")] public ScreenOverlayData[]? ScreenOverlays { get; set; }
+    public bool EnableTouchpadOverlay { get; set; }
+    public int TouchpadOverlayMonitor { get; set; }
+    public double TouchpadOverlayLeft { get; set; }
+    public double TouchpadOverlayTop { get; set; }
+    public double TouchpadOverlayWidth { get; set; }
+    public double TouchpadOverlayHeight { get; set; }
+    public double TouchpadOverlayOpacity { get; set; } = 1;
+    public bool EnableWebController { get; set; }
+    public int WebControllerPort { get; set; }
+    public string? WebControllerAccessCode { get; set; }
+    public bool EnableWebControllerPlainHttp { get; set; }
+    public int WebControllerPlainHttpPort { get; set; }
+    public bool WebControllerPlainHttpLocalOnly { get; set; } = true;
+    public bool EnableRemoteLink { get; set; }
+    public int RemoteLinkPort { get; set; }
+    public bool EnableTwitchChat { get; set; }
+    public string? TwitchChatChannel { get; set; }
+    /// <summary>A <see cref="Common.Input.Twitch.TwitchClaimApproval"/>, as its number.</summary>
+    public int TwitchChatClaimApprovalIndex { get; set; }
+    public bool HeadTrackingEnabled { get; set; }
+    public bool HeadTrackingFreeTrack { get; set; }
+    public bool HeadTrackingOpenXr { get; set; }
+    public string? SelectedOpenXrRuntime { get; set; }
+    public int HeadTrackingUdpPort { get; set; }
+    public double HeadTrackingRangeYaw { get; set; }
+    public double HeadTrackingRangePitch { get; set; }
+    public double HeadTrackingRangeRoll { get; set; }
+    public double HeadTrackingRangeX { get; set; }
+    public double HeadTrackingRangeY { get; set; }
+    public double HeadTrackingRangeZ { get; set; }
+    public double HeadTrackingRotationRange { get; set; }
+    public double HeadTrackingTranslationRange { get; set; }
 
     // ----- App-wide lists -----
 

@@ -6,8 +6,8 @@ using PadForge.ViewModels;
 namespace PadForge.Services;
 
 /// <summary>
-/// The view models' share of the settings file: the settings page's values travel with
-/// <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
+/// The view models' share of the settings file: the settings page's and the dashboard's values
+/// travel with <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
 /// reloads each pad's menus from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
@@ -24,6 +24,7 @@ public partial class SettingsService
     partial void ApplyToViewModels(SettingsFileData data)
     {
         _viewModel?.Settings.LoadFrom(data.AppSettings ?? new AppSettingsData());
+        _viewModel?.Dashboard.LoadFrom(data.AppSettings ?? new AppSettingsData());
         if (_viewModel == null) return;
         foreach (var pad in _viewModel.Pads)
         {
@@ -40,6 +41,7 @@ public partial class SettingsService
         if (_viewModel == null) return;
         data.AppSettings ??= new AppSettingsData();
         _viewModel.Settings.SaveTo(data.AppSettings);
+        _viewModel.Dashboard.SaveTo(data.AppSettings);
 
         // The pads' macros are the slots' macros: they go to the file and to the engine.
         var macros = _viewModel.Pads

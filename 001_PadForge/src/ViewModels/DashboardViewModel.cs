@@ -3,7 +3,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.Telemetry;
+using PadForge.Common.Input.Twitch;
 using PadForge.Resources.Strings;
+using PadForge.Services;
 
 namespace PadForge.ViewModels;
 
@@ -73,12 +75,30 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private bool _enableGameTelemetry;
     [ObservableProperty] private string _gameTelemetryFormat = string.Empty;
     [ObservableProperty] private string _gameTelemetryCustomFormat = string.Empty;
-    [ObservableProperty] private int _gameTelemetryPort;
+    [ObservableProperty] private int _gameTelemetryPort = GameTelemetryRuntime.DefaultPort;
     [ObservableProperty] private int _gameTelemetryForwardPort;
-    [ObservableProperty] private bool _gameTelemetryFullSpeed;
+    /// <summary>The speed, in km/h, a speed axis reaches its maximum at.</summary>
+    [ObservableProperty] private int _gameTelemetryFullSpeed = GameTelemetryRuntime.DefaultFullSpeedKmh;
 
     /// <summary>The user's custom telemetry formats, as the formats dialog saves them; replaced whole.</summary>
     [ObservableProperty] private CustomTelemetryFormat[] _gameTelemetryFormats = [];
+
+    // The telemetry settings go to the runtime the input loop reads as they change.
+    partial void OnEnableGameTelemetryChanged(bool value) => GameTelemetryRuntime.Enabled = value;
+    partial void OnGameTelemetryFormatChanged(string value) =>
+        GameTelemetryRuntime.Format = Enum.TryParse(value, true, out GameTelemetryFormat format) && Enum.IsDefined(format)
+            ? format : Common.Input.Telemetry.GameTelemetryFormat.Auto;
+    partial void OnGameTelemetryCustomFormatChanged(string value) => GameTelemetryRuntime.CustomFormatName = value;
+    partial void OnGameTelemetryPortChanged(int value) => GameTelemetryRuntime.Port = value;
+    partial void OnGameTelemetryForwardPortChanged(int value) => GameTelemetryRuntime.ForwardPort = value;
+    partial void OnGameTelemetryFullSpeedChanged(int value) => GameTelemetryRuntime.FullSpeedKmh = value;
+
+    partial void OnGameTelemetryFormatsChanged(CustomTelemetryFormat[] value)
+    {
+        GameTelemetryRuntime.Formats = value;
+        // The axes the runtime gave the variables are kept in the definitions, so they are saved.
+        GameTelemetryRuntime.WriteAxes(value);
+    }
 
     [ObservableProperty] private bool _enableMenuOverlay;
     [ObservableProperty] private bool _enableProfileOverlay;
@@ -180,6 +200,12 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private string _twitchChatChannel = string.Empty;
     [ObservableProperty] private int _twitchChatClaimApprovalIndex;
 
+    // The chat settings go to the chat runtime as they change.
+    partial void OnEnableTwitchChatChanged(bool value) => TwitchChatRuntime.Enabled = value;
+    partial void OnTwitchChatChannelChanged(string value) => TwitchChatRuntime.Channel = value;
+    partial void OnTwitchChatClaimApprovalIndexChanged(int value) =>
+        TwitchChatRuntime.ClaimApproval = Enum.IsDefined((TwitchClaimApproval)value) ? (TwitchClaimApproval)value : TwitchClaimApproval.Streamer;
+
     // ----- Head tracking -----
 
     [ObservableProperty] private bool _headTrackingEnabled;
@@ -204,4 +230,113 @@ public partial class DashboardViewModel : ViewModelBase
     public double HeadTrackingRangeZ { get => _headTrackingRangeZ; set => SetProperty(ref _headTrackingRangeZ, value); }
     public double HeadTrackingRotationRange { get => _headTrackingRotationRange; set => SetProperty(ref _headTrackingRotationRange, value); }
     public double HeadTrackingTranslationRange { get => _headTrackingTranslationRange; set => SetProperty(ref _headTrackingTranslationRange, value); }
+
+    // ----- Settings file -----
+
+    /// <summary>Takes the loaded (or reset) app settings.</summary>
+    internal void LoadFrom(AppSettingsData d)
+    {
+        AutoReconnect = d.AutoReconnect;
+        EnableDsuMotionServer = d.EnableDsuMotionServer;
+        DsuMotionServerPort = d.DsuMotionServerPort;
+        EnableGameModServer = d.EnableGameModServer;
+        GameModServerPort = d.GameModServerPort;
+        GameModDsxStandIn = d.GameModDsxStandIn;
+        // The formats first, so a custom format named below is in the runtime when telemetry starts.
+        GameTelemetryFormats = (d.GameTelemetryFormats ?? []).Where(f => f != null).ToArray();
+        GameTelemetryFormat = d.GameTelemetryFormat ?? string.Empty;
+        GameTelemetryCustomFormat = d.GameTelemetryCustomFormat ?? string.Empty;
+        GameTelemetryPort = d.GameTelemetryPort;
+        GameTelemetryForwardPort = d.GameTelemetryForwardPort;
+        GameTelemetryFullSpeed = d.GameTelemetryFullSpeed;
+        EnableGameTelemetry = d.EnableGameTelemetry;
+        EnableMenuOverlay = d.EnableMenuOverlay;
+        EnableProfileOverlay = d.EnableProfileOverlay;
+        EnableShiftLayerFlyout = d.EnableShiftLayerFlyout;
+        LoadScreenOverlays(d.ScreenOverlays);
+        EnableTouchpadOverlay = d.EnableTouchpadOverlay;
+        TouchpadOverlayMonitor = d.TouchpadOverlayMonitor;
+        TouchpadOverlayLeft = d.TouchpadOverlayLeft;
+        TouchpadOverlayTop = d.TouchpadOverlayTop;
+        TouchpadOverlayWidth = d.TouchpadOverlayWidth;
+        TouchpadOverlayHeight = d.TouchpadOverlayHeight;
+        TouchpadOverlayOpacity = d.TouchpadOverlayOpacity;
+        EnableWebController = d.EnableWebController;
+        WebControllerPort = d.WebControllerPort;
+        WebControllerAccessCode = d.WebControllerAccessCode ?? string.Empty;
+        EnableWebControllerPlainHttp = d.EnableWebControllerPlainHttp;
+        WebControllerPlainHttpPort = d.WebControllerPlainHttpPort;
+        WebControllerPlainHttpLocalOnly = d.WebControllerPlainHttpLocalOnly;
+        EnableRemoteLink = d.EnableRemoteLink;
+        RemoteLinkPort = d.RemoteLinkPort;
+        TwitchChatChannel = d.TwitchChatChannel ?? string.Empty;
+        TwitchChatClaimApprovalIndex = d.TwitchChatClaimApprovalIndex;
+        EnableTwitchChat = d.EnableTwitchChat;
+        HeadTrackingEnabled = d.HeadTrackingEnabled;
+        HeadTrackingFreeTrack = d.HeadTrackingFreeTrack;
+        HeadTrackingOpenXr = d.HeadTrackingOpenXr;
+        SelectedOpenXrRuntime = d.SelectedOpenXrRuntime ?? string.Empty;
+        HeadTrackingUdpPort = d.HeadTrackingUdpPort;
+        HeadTrackingRangeYaw = d.HeadTrackingRangeYaw;
+        HeadTrackingRangePitch = d.HeadTrackingRangePitch;
+        HeadTrackingRangeRoll = d.HeadTrackingRangeRoll;
+        HeadTrackingRangeX = d.HeadTrackingRangeX;
+        HeadTrackingRangeY = d.HeadTrackingRangeY;
+        HeadTrackingRangeZ = d.HeadTrackingRangeZ;
+        HeadTrackingRotationRange = d.HeadTrackingRotationRange;
+        HeadTrackingTranslationRange = d.HeadTrackingTranslationRange;
+    }
+
+    /// <summary>Writes the settings into the app settings about to be saved.</summary>
+    internal void SaveTo(AppSettingsData d)
+    {
+        d.AutoReconnect = AutoReconnect;
+        d.EnableDsuMotionServer = EnableDsuMotionServer;
+        d.DsuMotionServerPort = DsuMotionServerPort;
+        d.EnableGameModServer = EnableGameModServer;
+        d.GameModServerPort = GameModServerPort;
+        d.GameModDsxStandIn = GameModDsxStandIn;
+        d.EnableGameTelemetry = EnableGameTelemetry;
+        d.GameTelemetryFormat = GameTelemetryFormat;
+        d.GameTelemetryCustomFormat = GameTelemetryCustomFormat;
+        d.GameTelemetryPort = GameTelemetryPort;
+        d.GameTelemetryForwardPort = GameTelemetryForwardPort;
+        d.GameTelemetryFullSpeed = GameTelemetryFullSpeed;
+        d.GameTelemetryFormats = GameTelemetryFormats;
+        d.EnableMenuOverlay = EnableMenuOverlay;
+        d.EnableProfileOverlay = EnableProfileOverlay;
+        d.EnableShiftLayerFlyout = EnableShiftLayerFlyout;
+        d.ScreenOverlays = SaveScreenOverlays();
+        d.EnableTouchpadOverlay = EnableTouchpadOverlay;
+        d.TouchpadOverlayMonitor = TouchpadOverlayMonitor;
+        d.TouchpadOverlayLeft = TouchpadOverlayLeft;
+        d.TouchpadOverlayTop = TouchpadOverlayTop;
+        d.TouchpadOverlayWidth = TouchpadOverlayWidth;
+        d.TouchpadOverlayHeight = TouchpadOverlayHeight;
+        d.TouchpadOverlayOpacity = TouchpadOverlayOpacity;
+        d.EnableWebController = EnableWebController;
+        d.WebControllerPort = WebControllerPort;
+        d.WebControllerAccessCode = WebControllerAccessCode;
+        d.EnableWebControllerPlainHttp = EnableWebControllerPlainHttp;
+        d.WebControllerPlainHttpPort = WebControllerPlainHttpPort;
+        d.WebControllerPlainHttpLocalOnly = WebControllerPlainHttpLocalOnly;
+        d.EnableRemoteLink = EnableRemoteLink;
+        d.RemoteLinkPort = RemoteLinkPort;
+        d.EnableTwitchChat = EnableTwitchChat;
+        d.TwitchChatChannel = TwitchChatChannel;
+        d.TwitchChatClaimApprovalIndex = TwitchChatClaimApprovalIndex;
+        d.HeadTrackingEnabled = HeadTrackingEnabled;
+        d.HeadTrackingFreeTrack = HeadTrackingFreeTrack;
+        d.HeadTrackingOpenXr = HeadTrackingOpenXr;
+        d.SelectedOpenXrRuntime = SelectedOpenXrRuntime;
+        d.HeadTrackingUdpPort = HeadTrackingUdpPort;
+        d.HeadTrackingRangeYaw = HeadTrackingRangeYaw;
+        d.HeadTrackingRangePitch = HeadTrackingRangePitch;
+        d.HeadTrackingRangeRoll = HeadTrackingRangeRoll;
+        d.HeadTrackingRangeX = HeadTrackingRangeX;
+        d.HeadTrackingRangeY = HeadTrackingRangeY;
+        d.HeadTrackingRangeZ = HeadTrackingRangeZ;
+        d.HeadTrackingRotationRange = HeadTrackingRotationRange;
+        d.HeadTrackingTranslationRange = HeadTrackingTranslationRange;
+    }
 }

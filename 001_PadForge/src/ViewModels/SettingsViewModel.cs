@@ -65,6 +65,7 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _handheldButtonsEnabled;
     [ObservableProperty] private bool _blissBoxEnabled;
     [ObservableProperty] private bool _novintFalconEnabled;
+    partial void OnNovintFalconEnabledChanged(bool value) => Common.Input.Falcon.FalconRuntime.Enabled = value;
     [ObservableProperty] private bool _flydigiEnhancedProtocol;
     [ObservableProperty] private string _usioLayout = string.Empty;
     [ObservableProperty] private string _falconLibraryPath = string.Empty;
@@ -319,6 +320,8 @@ public partial class SettingsViewModel : ViewModelBase
         CheckForUpdatesAutomatically = d.CheckForUpdatesAutomatically;
         InstallUpdatesAutomatically = d.InstallUpdatesAutomatically;
         IncludePreReleaseUpdates = d.IncludePreReleaseUpdates;
+        AssignOfferNewDevice = d.AssignOfferNewDevice;
+        AssignOfferEmptySlot = d.AssignOfferEmptySlot;
         BatteryNotifyEnabled = d.BatteryNotifyEnabled;
         BatteryNotifyFull = d.BatteryNotifyFull;
         BatteryNotifyThreshold = d.BatteryNotifyThreshold;
@@ -381,6 +384,8 @@ public partial class SettingsViewModel : ViewModelBase
         d.CheckForUpdatesAutomatically = CheckForUpdatesAutomatically;
         d.InstallUpdatesAutomatically = InstallUpdatesAutomatically;
         d.IncludePreReleaseUpdates = IncludePreReleaseUpdates;
+        d.AssignOfferNewDevice = AssignOfferNewDevice;
+        d.AssignOfferEmptySlot = AssignOfferEmptySlot;
         d.BatteryNotifyEnabled = BatteryNotifyEnabled;
         d.BatteryNotifyFull = BatteryNotifyFull;
         d.BatteryNotifyThreshold = BatteryNotifyThreshold;
