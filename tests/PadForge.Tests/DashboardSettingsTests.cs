@@ -32,6 +32,7 @@ public sealed class DashboardSettingsTests : IDisposable
         GameTelemetryRuntime.ResetForTest();
         TwitchChatRuntime.ResetForTest();
         FalconRuntime.Enabled = false;
+        FalconRuntime.PickedLibrary = null;
     }
 
     /// <summary>The Dashboard names the main window marks the settings dirty for (MainWindow.3).</summary>
@@ -200,6 +201,11 @@ public sealed class DashboardSettingsTests : IDisposable
 
         vm.Settings.NovintFalconEnabled = true;
         Assert.True(FalconRuntime.Enabled);
+        // A library picked inside the program's folder is stored relative to it and handed over in full.
+        vm.Settings.FalconLibraryPath = "dhd64.dll";
+        Assert.Equal(Path.Combine(AppContext.BaseDirectory, "dhd64.dll"), FalconRuntime.PickedLibrary);
+        vm.Settings.FalconLibraryPath = "";
+        Assert.Null(FalconRuntime.PickedLibrary);
 
         dashboard.EnableGameTelemetry = false;
         dashboard.EnableTwitchChat = false;

@@ -69,6 +69,9 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _flydigiEnhancedProtocol;
     [ObservableProperty] private string _usioLayout = string.Empty;
     [ObservableProperty] private string _falconLibraryPath = string.Empty;
+    // An empty path leaves the Falcon on the installed library.
+    partial void OnFalconLibraryPathChanged(string value) =>
+        Common.Input.Falcon.FalconRuntime.PickedLibrary = string.IsNullOrWhiteSpace(value) ? null : IconPackageManager.ResolvePath(value);
     [ObservableProperty] private string _strike7LibraryPath = string.Empty;
     [ObservableProperty] private string _steamVrInstallDir = string.Empty;
     [ObservableProperty] private string _defaultProfileKeyboardScreenPicture = string.Empty;
