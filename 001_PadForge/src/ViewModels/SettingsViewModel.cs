@@ -65,9 +65,13 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _handheldButtonsEnabled;
     [ObservableProperty] private bool _blissBoxEnabled;
     [ObservableProperty] private bool _novintFalconEnabled;
+    partial void OnNovintFalconEnabledChanged(bool value) => Common.Input.Falcon.FalconRuntime.Enabled = value;
     [ObservableProperty] private bool _flydigiEnhancedProtocol;
     [ObservableProperty] private string _usioLayout = string.Empty;
     [ObservableProperty] private string _falconLibraryPath = string.Empty;
+    // An empty path leaves the Falcon on the installed library.
+    partial void OnFalconLibraryPathChanged(string value) =>
+        Common.Input.Falcon.FalconRuntime.PickedLibrary = string.IsNullOrWhiteSpace(value) ? null : IconPackageManager.ResolvePath(value);
     [ObservableProperty] private string _strike7LibraryPath = string.Empty;
     [ObservableProperty] private string _steamVrInstallDir = string.Empty;
     [ObservableProperty] private string _defaultProfileKeyboardScreenPicture = string.Empty;
@@ -319,6 +323,8 @@ public partial class SettingsViewModel : ViewModelBase
         CheckForUpdatesAutomatically = d.CheckForUpdatesAutomatically;
         InstallUpdatesAutomatically = d.InstallUpdatesAutomatically;
         IncludePreReleaseUpdates = d.IncludePreReleaseUpdates;
+        AssignOfferNewDevice = d.AssignOfferNewDevice;
+        AssignOfferEmptySlot = d.AssignOfferEmptySlot;
         BatteryNotifyEnabled = d.BatteryNotifyEnabled;
         BatteryNotifyFull = d.BatteryNotifyFull;
         BatteryNotifyThreshold = d.BatteryNotifyThreshold;
@@ -381,6 +387,8 @@ public partial class SettingsViewModel : ViewModelBase
         d.CheckForUpdatesAutomatically = CheckForUpdatesAutomatically;
         d.InstallUpdatesAutomatically = InstallUpdatesAutomatically;
         d.IncludePreReleaseUpdates = IncludePreReleaseUpdates;
+        d.AssignOfferNewDevice = AssignOfferNewDevice;
+        d.AssignOfferEmptySlot = AssignOfferEmptySlot;
         d.BatteryNotifyEnabled = BatteryNotifyEnabled;
         d.BatteryNotifyFull = BatteryNotifyFull;
         d.BatteryNotifyThreshold = BatteryNotifyThreshold;
