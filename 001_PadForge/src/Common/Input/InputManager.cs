@@ -158,6 +158,12 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
+            {
+                if (_controllers[slot] != null) DestroyController(slot);
+                SubmitKbm(slot, now);
+                continue;
+            }
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
@@ -265,6 +271,7 @@ public sealed partial class InputManager : IDisposable
 
     private void DestroyController(int slot)
     {
+        DestroyKbm(slot);
         var controller = _controllers[slot];
         if (controller == null) return;
         _controllers[slot] = null;
