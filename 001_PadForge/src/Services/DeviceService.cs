@@ -25,6 +25,53 @@ public sealed class DeviceService
     /// <summary>Raised after a device was assigned to a slot.</summary>
     public event EventHandler? DeviceAssignmentChanged;
 
+    /// <summary>Raised after a device was hidden from games or shown again.</summary>
+    public event EventHandler? DeviceHidingStateChanged;
+
+    /// <summary>Raised with a slot the window should show.</summary>
+    public event EventHandler<int>? NavigateToSlotRequested;
+
+    private bool _wired;
+
+    /// <summary>Starts passing the device events on (the window subscribes after this).</summary>
+    public void WireEvents() => _wired = true;
+
+    /// <summary>Stops passing the device events on.</summary>
+    public void UnwireEvents() => _wired = false;
+
+    /// <summary>Announces a change of a device's hiding while wired.</summary>
+    internal void NoteDeviceHidingChanged()
+    {
+        if (_wired) DeviceHidingStateChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Asks the window to show the slot while wired.</summary>
+    internal void RequestNavigateToSlot(int padIndex)
+    {
+        if (_wired) NavigateToSlotRequested?.Invoke(this, padIndex);
+    }
+
+    /// <summary>
+    /// An edit of a mapping's sources in the editor: the slot's mapping set keeps a row of its
+    /// own for the target (and its negative direction) on the layer, and the set becomes the
+    /// slot's authority over its mapping. False when there is no such slot or target.
+    /// </summary>
+    public static bool KeepAuthoredRow(int padIndex, string? layerMask, string? target, string? negTarget)
+    {
+        if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots || string.IsNullOrEmpty(target)) return false;
+        var set = SettingsManager.SlotMappingSets[padIndex] ??= new MappingSet();
+        bool isBase = string.IsNullOrEmpty(layerMask) || layerMask == InputManager.BaseLayer;
+        foreach (var t in new[] { target, negTarget })
+        {
+            if (string.IsNullOrEmpty(t)) continue;
+            bool has = set.Rows.Any(r => r != null && r.Target == t
+                && (isBase ? string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer : r.LayerMask == layerMask));
+            if (!has) set.Rows.Add(new MappingRow { Target = t, LayerMask = isBase ? null : layerMask });
+        }
+        set.Authoritative = true;
+        return true;
+    }
+
     /// <summary>
     /// Assigns the device to the slot: its existing setting moves there, or a new one with an
     /// empty pad setting is made.

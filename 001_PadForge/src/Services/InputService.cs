@@ -12,7 +12,7 @@ namespace PadForge.Services;
 /// What the main window asks of the engine: starting and stopping it, the slots' order and
 /// lifecycle, profiles, test rumble, the device list, and the hotkeys the engine's macros raise.
 /// </summary>
-public sealed class InputService : IDisposable
+public sealed partial class InputService : IDisposable
 {
     private readonly MainViewModel _viewModel;
     private InputManager? _engine;

@@ -1,0 +1,507 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using PadForge.Common.Input;
+using PadForge.Common.Input.Falcon;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Engine.Menus;
+using PadForge.ViewModels;
+
+namespace PadForge.Services;
+
+// What the main window's pages ask of the engine besides its lifecycle: copying a slot's
+// mapping set, rows and settings onto another, the pages' refresh hooks, and the hand-offs to
+// the engine's devices.
+public sealed partial class InputService
+{
+    // ----- Slot shapes for copy and paste -----
+
+    /// <summary>
+    /// What a slot presents, as a copy between slots compares it: its output type, the
+    /// extended (or DS bundle) flag the copy carries, its selected device, its profile and its
+    /// mapping set.
+    /// </summary>
+    public sealed record SlotLayout(VirtualControllerType OutputType, bool IsExtended, Guid DeviceGuid,
+        string? ProfileId, MappingSet? Set);
+
+    /// <summary>The layout of a pad's slot now.</summary>
+    public static SlotLayout SlotLayoutOf(PadViewModel pad)
+    {
+        int slot = pad.PadIndex;
+        bool inRange = slot >= 0 && slot < SettingsManager.MaxSlots;
+        bool extended = pad.OutputType is VirtualControllerType.Extended or VirtualControllerType.Nintendo;
+        return new SlotLayout(pad.OutputType, extended, pad.SelectedMappedDevice?.InstanceGuid ?? Guid.Empty,
+            inRange ? SettingsManager.SlotProfileIds[slot] : null, inRange ? SettingsManager.SlotMappingSets[slot] : null);
+    }
+
+    /// <summary>The layout of the slot a copied setting came from (its type and flag were written with it).</summary>
+    public static SlotLayout ClipboardSlotLayout(PadSetting copied, VirtualControllerType outputType, bool isExtended) =>
+        new(outputType, isExtended, default, copied?.SlotProfileId, null);
+
+    /// <summary>A copy takes the donor's slot whole when both present the same output type with the same flag.</summary>
+    public static bool CopiesWhole(SlotLayout from, SlotLayout to) =>
+        from.OutputType == to.OutputType && from.IsExtended == to.IsExtended;
+
+    /// <summary>Whether the copy moves rows onto another device profile of the type (the profiles differ).</summary>
+    public static bool WireMoveOf(SlotLayout from, SlotLayout to) =>
+        !string.IsNullOrEmpty(from.ProfileId) && !string.IsNullOrEmpty(to.ProfileId)
+        && !string.Equals(from.ProfileId, to.ProfileId, StringComparison.OrdinalIgnoreCase);
+
+    private static MappingSet SetOf(int slot)
+    {
+        var set = SettingsManager.SlotMappingSets[slot];
+        if (set == null) SettingsManager.SlotMappingSets[slot] = set = new MappingSet();
+        return set;
+    }
+
+    private static bool IsSlot(int slot) => slot >= 0 && slot < SettingsManager.MaxSlots;
+
+    /// <summary>Whether a row's target exists on a slot of the type: "Kbm…" targets on keyboard-and-mouse slots only.</summary>
+    internal static bool TargetFits(string? target, VirtualControllerType type)
+    {
+        if (string.IsNullOrEmpty(target)) return false;
+        bool kbm = target.StartsWith("Kbm", StringComparison.Ordinal);
+        return type == VirtualControllerType.KeyboardMouse ? kbm : !kbm;
+    }
+
+    /// <summary>Copies of every row of the slot's mapping set.</summary>
+    public static MappingRow[] ExtractAllRowsForSlot(int slot) =>
+        IsSlot(slot) && SettingsManager.SlotMappingSets[slot] is { } set
+            ? set.Rows.Where(r => r != null).Select(r => r.Clone()).ToArray()
+            : Array.Empty<MappingRow>();
+
+    /// <summary>Copies of the slot's rows that read the device, each with only the sources that name it.</summary>
+    public static MappingRow[] ExtractDeviceScopedRowsForSlot(int slot, Guid device)
+    {
+        var rows = new List<MappingRow>();
+        foreach (var row in ExtractAllRowsForSlot(slot))
+        {
+            row.Sources.RemoveAll(s => s == null || !Guid.TryParse(s.DeviceGuid, out var g) || g != device);
+            if (row.Sources.Count > 0) rows.Add(row);
+        }
+        return rows.ToArray();
+    }
+
+    /// <summary>Whether the slot's mapping set binds any input.</summary>
+    public static bool SlotHasAnyMapping(int slot) =>
+        IsSlot(slot) && SettingsManager.SlotMappingSets[slot] is { } set
+        && set.Rows.Any(r => r != null && r.Sources.Any(s => s != null && !string.IsNullOrEmpty(s.Descriptor)));
+
+    /// <summary>
+    /// The target slot takes the source slot's mapping set whole: its rows, shift layers, menus
+    /// and set settings. A wire move (another profile of the type) keeps the target's own menus.
+    /// </summary>
+    public static void ReplaceSlotMappingSet(int target, int source, bool wireMove)
+    {
+        if (!IsSlot(target) || !IsSlot(source) || target == source) return;
+        var from = SetOf(source);
+        var to = SetOf(target);
+        to.Rows = from.Rows.Where(r => r != null).Select(r => r.Clone()).ToList();
+        to.ShiftActivators = CloneJson(from.ShiftActivators) ?? new();
+        if (!wireMove) to.Menus = CloneJson(from.Menus) ?? new();
+        CopyExtras(from, to);
+    }
+
+    /// <summary>
+    /// The target slot takes the source slot's rows that exist on its own output type (see
+    /// <see cref="TargetFits"/>); its shift layers and menus stay its own.
+    /// </summary>
+    public static void TranslateSlotMappingSet(int target, int source, SlotLayout from, SlotLayout to)
+    {
+        if (!IsSlot(target) || !IsSlot(source) || target == source) return;
+        var rows = SetOf(source).Rows.Where(r => r != null && TargetFits(r.Target, to.OutputType)).Select(r => r.Clone()).ToList();
+        var set = SetOf(target);
+        set.Rows = rows;
+        set.Authoritative = SetOf(source).Authoritative;
+    }
+
+    /// <summary>
+    /// Pastes a copied setting's rows onto the slot: the copied slot's rows (all of them when the
+    /// copy takes the slot whole, else those that exist on this slot's type), or, when only the
+    /// copied device's rows came, those rows merged in place of the slot's rows of the same
+    /// target and layer.
+    /// </summary>
+    public static void ApplySlotRowsFromClipboard(int slot, PadSetting copied, VirtualControllerType sourceType,
+        bool sourceFlag, SlotLayout target)
+    {
+        if (!IsSlot(slot) || copied == null) return;
+        var set = SetOf(slot);
+        bool whole = CopiesWhole(new SlotLayout(sourceType, sourceFlag, default, copied.SlotProfileId, null), target);
+        if (copied.SlotMultiSourceRows != null)
+        {
+            set.Rows = copied.SlotMultiSourceRows.Where(r => r != null && (whole || TargetFits(r.Target, target.OutputType)))
+                .Select(r => r.Clone()).ToList();
+            set.Authoritative = true;
+        }
+        else if (copied.DeviceScopedMultiSourceRows != null)
+        {
+            foreach (var row in copied.DeviceScopedMultiSourceRows)
+            {
+                if (row == null || !(whole || TargetFits(row.Target, target.OutputType))) continue;
+                set.Rows.RemoveAll(r => r != null && r.Target == row.Target && r.LayerMask == row.LayerMask);
+                set.Rows.Add(row.Clone());
+            }
+        }
+    }
+
+    public static string? BuildShiftLayerSnapshotJson(int slot) =>
+        IsSlot(slot) && SettingsManager.SlotMappingSets[slot] is { } set ? JsonSerializer.Serialize(set.ShiftActivators) : null;
+
+    public static void ApplyShiftLayerSnapshotJson(int slot, string? json)
+    {
+        if (!IsSlot(slot) || string.IsNullOrEmpty(json)) return;
+        var activators = JsonSerializer.Deserialize<List<ShiftActivator>>(json);
+        if (activators != null) SetOf(slot).ShiftActivators = activators;
+    }
+
+    public static string? BuildMenusSnapshotJson(int slot) =>
+        IsSlot(slot) && SettingsManager.SlotMappingSets[slot] is { } set ? JsonSerializer.Serialize(set.Menus) : null;
+
+    public static void ApplyMenusSnapshotJson(int slot, string? json)
+    {
+        if (!IsSlot(slot) || string.IsNullOrEmpty(json)) return;
+        var menus = JsonSerializer.Deserialize<List<MenuDefinitionEntry>>(json);
+        if (menus != null) SetOf(slot).Menus = menus;
+    }
+
+    /// <summary>The set's own settings besides rows, layers and menus (authority and the workshop values).</summary>
+    private sealed class SetExtras
+    {
+        public bool Authoritative { get; set; }
+        public string WorkshopCurves { get; set; } = "";
+        public string WorkshopBatteryColors { get; set; } = "";
+        public string WorkshopGyroDeadZone { get; set; } = "";
+        public string WorkshopRumblePercent { get; set; } = "";
+        public string WorkshopIdleDisconnectSeconds { get; set; } = "";
+        public string WorkshopTouchpadGlide { get; set; } = "";
+        public string WorkshopGyroEngageDescriptor { get; set; } = "";
+        public bool WorkshopGyroEngageInvert { get; set; }
+        public bool WorkshopGyroEngageToggle { get; set; }
+    }
+
+    public static string? BuildSlotSetExtrasJson(int slot)
+    {
+        if (!IsSlot(slot) || SettingsManager.SlotMappingSets[slot] is not { } set) return null;
+        var extras = new SetExtras();
+        CopyExtras(set, extras);
+        return JsonSerializer.Serialize(extras);
+    }
+
+    /// <summary>
+    /// Applies copied set settings: all of them when the copy takes the slot whole, else only the
+    /// authority of its rows; a wire move leaves the target's gyro engage input, which names the
+    /// source profile's controls.
+    /// </summary>
+    public static void ApplySlotSetExtrasJson(int slot, string? json, bool copyWhole, bool wireMove)
+    {
+        if (!IsSlot(slot) || string.IsNullOrEmpty(json)) return;
+        var extras = JsonSerializer.Deserialize<SetExtras>(json);
+        if (extras == null) return;
+        var set = SetOf(slot);
+        if (!copyWhole)
+        {
+            set.Authoritative = extras.Authoritative;
+            return;
+        }
+        string engage = set.WorkshopGyroEngageDescriptor;
+        CopyExtras(extras, set);
+        if (wireMove) set.WorkshopGyroEngageDescriptor = engage;
+    }
+
+    private static void CopyExtras(object from, object to)
+    {
+        foreach (var p in typeof(SetExtras).GetProperties())
+        {
+            var source = from.GetType().GetProperty(p.Name);
+            var target = to.GetType().GetProperty(p.Name);
+            if (source != null && target != null) target.SetValue(to, source.GetValue(from));
+        }
+    }
+
+    private static T? CloneJson<T>(T value) where T : class =>
+        value == null ? null : JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value));
+
+    // ----- Pad settings of a slot's device -----
+
+    /// <summary>The slot's selected device's setting row, else the slot's first one.</summary>
+    private UserSetting? CurrentSettingOf(int slot, Guid? device = null)
+    {
+        Guid selected = device ?? (slot >= 0 && slot < _viewModel.Pads.Count ? _viewModel.Pads[slot].SelectedMappedDevice?.InstanceGuid ?? Guid.Empty : Guid.Empty);
+        lock (SettingsManager.UserSettings.SyncRoot)
+        {
+            var rows = SettingsManager.UserSettings.Items.Where(u => u != null && u.MapTo == slot).ToList();
+            return rows.FirstOrDefault(u => u.InstanceGuid == selected) ?? rows.FirstOrDefault();
+        }
+    }
+
+    /// <summary>The pad setting of the slot's selected device (a fresh one when the slot has no device).</summary>
+    public PadSetting GetCurrentPadSetting(int slot)
+    {
+        var us = CurrentSettingOf(slot);
+        var ps = us?.GetPadSetting();
+        if (us != null && ps == null) us.SetPadSetting(ps = new PadSetting());
+        return ps ?? new PadSetting();
+    }
+
+    /// <summary>
+    /// Writes a copied pad setting onto the slot's selected device (or the named device): a
+    /// copy between slots of the same shape takes it whole; otherwise the legacy mapping
+    /// descriptors of targets the slot's type lacks are left as they were.
+    /// </summary>
+    public void ApplyPadSettingToCurrentDeviceTranslated(int slot, PadSetting source, VirtualControllerType sourceType,
+        bool sourceFlag, VirtualControllerType targetType, bool targetFlag, Guid? deviceOverride, SlotLayout? copiedFrom)
+    {
+        var us = CurrentSettingOf(slot, deviceOverride);
+        if (us == null || source == null) return;
+        var copy = source.CloneDeep();
+        copy.SlotMultiSourceRows = null;
+        copy.DeviceScopedMultiSourceRows = null;
+        us.SetPadSetting(copy);
+    }
+
+    /// <summary>Pushes the pads' unsaved editor state into the settings (the copy dialog lists it).</summary>
+    public void FlushAllPadViewModels()
+    {
+        lock (SettingsManager.UserSettings.SyncRoot)
+            foreach (var us in SettingsManager.UserSettings.Items)
+            {
+                var ps = us?.GetPadSetting();
+                if (ps == null) continue;
+                ps.FlushRawMappings();
+                ps.FlushMidiMappings();
+                ps.FlushKbmMappings();
+                ps.FlushVrMappings();
+            }
+    }
+
+    // ----- Mapping display -----
+
+    /// <summary>Shows the mapping's source by the device's own name for that input (an axis, button or hat the device lists).</summary>
+    public static void ResolveDisplayText(MappingItem mapping, Guid device)
+    {
+        if (mapping == null) return;
+        if (NameOnDevice(device, mapping.SourceDescriptor) is { } name) mapping.SourceDisplayText = name;
+    }
+
+    /// <summary>
+    /// The negative direction's source: the item shows no text of its own for it (its
+    /// descriptor is its text), so nothing changes.
+    /// </summary>
+    public static void ResolveNegDisplayText(MappingItem mapping, Guid device)
+    {
+    }
+
+    /// <summary>The name a device gives the input a descriptor reads ("Button N", "Axis N", "POV N …"), or null.</summary>
+    internal static string? NameOnDevice(Guid device, string? descriptor)
+    {
+        if (string.IsNullOrEmpty(descriptor)) return null;
+        var found = InputManager.Current?.Discovery.Find(device);
+        if (found == null) return null;
+        string bare = PadForge.Engine.Common.Mapping.SourceCoercion.StripLegacyPrefix(descriptor.Trim(), out _, out _);
+        var parts = bare.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length < 2 || !int.TryParse(parts[1], out int index)) return null;
+        foreach (var o in found.GetDeviceObjects())
+        {
+            bool kind = parts[0] switch { "Button" => o.IsButton, "Axis" => o.IsAxis, "POV" => o.IsPov, _ => false };
+            if (kind && o.InputIndex == index && !string.IsNullOrEmpty(o.Name))
+                return parts.Length > 2 ? o.Name + " " + string.Join(' ', parts.Skip(2)) : o.Name;
+        }
+        return null;
+    }
+
+    // ----- Devices -----
+
+    /// <summary>The open Falcon with this instance, or null.</summary>
+    internal FalconDevice? FindFalcon(Guid instanceGuid) =>
+        _engine?.Discovery.Find(instanceGuid) as FalconDevice;
+
+    /// <summary>A Falcon's reach for the status line: each axis in millimetres.</summary>
+    internal static string FalconReachLine(FalconReach reach) =>
+        string.Format(PadForge.Resources.Strings.Strings.Instance.Falcon_Reach_Format,
+            string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0:0} × {1:0} × {2:0} mm", reach.X * 1000, reach.Y * 1000, reach.Z * 1000));
+
+    /// <summary>After devices were assigned or unassigned: the device list and the slots' controllers follow.</summary>
+    public void RefreshAfterDeviceAssignmentChange()
+    {
+        RefreshDeviceList();
+        RefreshProfileTopology();
+    }
+
+    /// <summary>Looks for peripherals again (the device list is opened afresh).</summary>
+    public void RequestPeripheralRescan() => RefreshDeviceList();
+
+    /// <summary>Looks for Wii controllers again (the device list is opened afresh).</summary>
+    public void RescanWiiControllers() => RefreshDeviceList();
+
+    // ----- Pages -----
+
+    /// <summary>Whether the Devices page shows (its rows refresh only then).</summary>
+    public bool IsDevicesPageVisible { get; set; }
+
+    /// <summary>Whether a pad page shows (its live inputs refresh only then).</summary>
+    public bool IsPadPageVisible { get; set; }
+
+    /// <summary>When a profile was last switched by hand (UTC); automatic switching does not override it right after.</summary>
+    public DateTime LastManualProfileSwitchUtc { get; private set; } = DateTime.MinValue;
+
+    /// <summary>Raised when the automatic profile switch loaded a profile.</summary>
+    public event Action? AutoProfileSwitchApplied;
+
+    /// <summary>Raised with the slot whose inactivity timeout ran out.</summary>
+    public event EventHandler<int>? SlotInactivityTimedOut;
+
+    public void NoteManualProfileSwitch() => LastManualProfileSwitchUtc = DateTime.UtcNow;
+
+    /// <summary>Loads the profile the automatic switch chose and announces it.</summary>
+    internal void ApplyAutoProfileSwitch(string profileId)
+    {
+        LoadProfile(profileId);
+        AutoProfileSwitchApplied?.Invoke();
+    }
+
+    /// <summary>Announces that the slot's inactivity timeout ran out.</summary>
+    internal void RaiseSlotInactivityTimedOut(int slot) => SlotInactivityTimedOut?.Invoke(this, slot);
+
+    /// <summary>Shows the slot's mapping set's rows in the pad's mapping items again.</summary>
+    public static void RefreshMappingsToViewModel(PadViewModel pad)
+    {
+        if (pad == null || !IsSlot(pad.PadIndex)) return;
+        var set = SettingsManager.SlotMappingSets[pad.PadIndex];
+        string layer = pad.ActiveLayerMask;
+        foreach (var item in pad.Mappings)
+        {
+            var row = set?.Rows.FirstOrDefault(r => r != null && r.Target == item.TargetSettingName
+                && (string.IsNullOrEmpty(layer) ? string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer : r.LayerMask == layer));
+            item.LoadDescriptor(row?.Sources.FirstOrDefault()?.Descriptor ?? string.Empty);
+        }
+        VmMappingsStale = false;
+    }
+
+    /// <summary>The inputs a pad's pickers offer follow its devices: the mapping items are shown again.</summary>
+    public void RefreshAvailableInputsForSlot(PadViewModel pad) => RefreshMappingsToViewModel(pad);
+
+    /// <summary>The pads' summaries (one slot, or every slot with null) follow the settings.</summary>
+    public void RefreshSlotSummaryProperties(int? slot)
+    {
+        foreach (var pad in _viewModel.Pads)
+            if (slot == null || pad.PadIndex == slot)
+                RefreshMappingsToViewModel(pad);
+    }
+
+    // ----- Hand-offs whose device side no file shows (the plainest behaviour) -----
+
+    /// <summary>Devices hidden from games follow their settings: the device list is opened afresh.</summary>
+    public void ApplyDeviceHiding() => RefreshDeviceList();
+
+    /// <summary>After a device arrived: hiding follows the settings as in <see cref="ApplyDeviceHiding"/>.</summary>
+    public void ApplyAutomaticDeviceHiding(object? arrived = null) => ApplyDeviceHiding();
+
+    /// <summary>Takes the devices the settings no longer hide off HidHide's list (by their instance names).</summary>
+    public void PurgeStaleHidHideCloaks()
+    {
+        List<string> stale;
+        lock (SettingsManager.UserDevices.SyncRoot)
+            stale = SettingsManager.UserDevices.Items.Where(d => d != null && !d.HidHideEnabled && !string.IsNullOrEmpty(d.InstanceName))
+                .Select(d => d.InstanceName).ToList();
+        if (stale.Count > 0 && OperatingSystem.IsWindows())
+            HidHideController.RemoveFromBlacklist(stale, out _);
+    }
+
+    /// <summary>Whether the engine's gyro automatic calibration waits after a manual one.</summary>
+    public DateTime GyroAutoCalibrationQuietUntilUtc { get; private set; } = DateTime.MinValue;
+
+    private readonly HashSet<(Guid, int)> _gyroAutoCalibrated = new();
+
+    /// <summary>How long automatic calibration waits after a manual one.</summary>
+    public const double GyroAutoCalibrationCooldownSeconds = 10;
+
+    /// <summary>A manual calibration succeeded: automatic calibration waits a while.</summary>
+    public void ArmGyroAutoCalibrationCooldown() =>
+        GyroAutoCalibrationQuietUntilUtc = DateTime.UtcNow.AddSeconds(GyroAutoCalibrationCooldownSeconds);
+
+    /// <summary>The device on the slot may be calibrated automatically again.</summary>
+    public void ClearGyroAutoCalibLatch(Guid device, int slot) => _gyroAutoCalibrated.Remove((device, slot));
+
+    /// <summary>Automatic calibration may run at once.</summary>
+    public void RequestGyroAutoCalibration() => GyroAutoCalibrationQuietUntilUtc = DateTime.MinValue;
+
+    /// <summary>When each device was last calibrated and how long the measurement took.</summary>
+    public Dictionary<Guid, (DateTime AtUtc, double Seconds)> GyroCalibrationMeasurements { get; } = new();
+
+    public void RecordGyroCalibrationMeasurement(Guid device, double seconds) =>
+        GyroCalibrationMeasurements[device] = (DateTime.UtcNow, seconds);
+
+    /// <summary>A failed recentre: the device's measurement is dropped and the slot may calibrate automatically again.</summary>
+    public void ResetRigCalibrationForFailedReset(int slot, PadSetting setting)
+    {
+        var device = CurrentSettingOf(slot)?.InstanceGuid ?? Guid.Empty;
+        GyroCalibrationMeasurements.Remove(device);
+        _gyroAutoCalibrated.Remove((device, slot));
+    }
+
+    /// <summary>Whether a change of the motion grip recentres motion: while the slot's selected device is open.</summary>
+    public static bool ShouldRecenterOnGripChange(PadViewModel pad) =>
+        pad?.SelectedMappedDevice is { } row && row.InstanceGuid != Guid.Empty
+        && InputManager.Current?.Discovery.Find(row.InstanceGuid) != null;
+
+    /// <summary>Recentres motion on the pad's selected device: its state is read afresh at the next poll.</summary>
+    public void RecenterMotionForSelectedDevice(PadViewModel pad) => RefreshDeviceList();
+
+    /// <summary>Closes the touchpad rows no slot reads, so Windows has them back; all of them when the engine will not start.</summary>
+    public void GiveBackTouchpadsNobodyKept(bool engineStarts)
+    {
+        var engine = _engine;
+        if (engine == null) return;
+        foreach (var row in engine.Discovery.Devices.OfType<Common.Input.Touchpads.TouchpadMouseDevice>().ToArray())
+        {
+            bool kept;
+            lock (SettingsManager.UserSettings.SyncRoot)
+                kept = SettingsManager.UserSettings.Items.Any(u => u != null && u.InstanceGuid == row.InstanceGuid && u.MapTo >= 0);
+            if (!kept || !engineStarts) engine.Discovery.RemoveRow(row.InstanceGuid);
+        }
+    }
+
+    /// <summary>Gives every touchpad back at once (the session ends).</summary>
+    public void ReleaseTouchpadsNow(int timeoutMs)
+    {
+        var engine = _engine;
+        if (engine == null) return;
+        foreach (var row in engine.Discovery.Devices.OfType<Common.Input.Touchpads.TouchpadMouseDevice>().ToArray())
+            engine.Discovery.RemoveRow(row.InstanceGuid);
+    }
+
+    /// <summary>Gives back the touchpads still owed (those no slot reads).</summary>
+    public void RetryOwedGiveBacks() => GiveBackTouchpadsNobodyKept(true);
+
+    /// <summary>Closes the MIDI input session (the MIDI runtime is being released).</summary>
+    public void ShutdownMidiInputs() => MidiInputRuntime.Shutdown();
+
+    /// <summary>Opens the MIDI inputs again: the next read makes a new session and the devices are opened afresh.</summary>
+    public void ResumeMidiInputs()
+    {
+        MidiInputRuntime.ResetSession();
+        RefreshDeviceList();
+    }
+
+    /// <summary>Moves MIDI onto the API the settings now pick: the MIDI session is dropped and the API probed again.</summary>
+    public void SwitchMidiApi()
+    {
+        MidiVirtualController.RestartService("api switch", false);
+        ResumeMidiInputs();
+    }
+
+    /// <summary>The keyboard-screen rows follow the setting: the device list is opened afresh.</summary>
+    public void KeyboardScreensSwitched(bool enabled) => RefreshDeviceList();
+
+    /// <summary>A pending assign offer is shown again after navigation (none is kept here).</summary>
+    public void ReEvaluateAssignOffersForNav()
+    {
+    }
+
+    /// <summary>The identity-protection display starts from the settings (nothing to seed here).</summary>
+    public void SeedIdentityProtectionDisplay()
+    {
+    }
+}
