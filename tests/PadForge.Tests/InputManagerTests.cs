@@ -500,4 +500,40 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal((ushort)0, _engine.GetOutputState(0).RightTrigger);
         Assert.Equal(new (ushort, ushort, uint)[] { (0x11, 0, 2) }, _keyboardOut[^1]);
     }
+
+    [Fact]
+    public void A_slot_resting_past_the_inactivity_timeout_loses_its_controller_until_it_moves()
+    {
+        long now = 0;
+        _engine.Clock = () => now;
+        _engine.InactivityDestroyTimeoutSeconds = 2;
+        var inactive = new List<int>();
+        _engine.SlotInactive += inactive.Add;
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        const int south = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button " + south) },
+        });
+
+        _engine.Poll();
+        Assert.NotNull(_engine.GetController(0));
+        now = 1999;
+        _engine.Poll();
+        Assert.NotNull(_engine.GetController(0));
+        now = 2000;
+        _engine.Poll();
+        Assert.Null(_engine.GetController(0));
+        now = 5000;
+        _engine.Poll();
+        Assert.Equal([0], inactive);
+
+        // A press brings the controller back with the press on it.
+        SDL_SetJoystickVirtualButton(stick, south, true);
+        now = 5001;
+        _engine.Poll();
+        Assert.Equal(Gamepad.A, _engine.GetController(0)!.LastState.Buttons);
+    }
 }

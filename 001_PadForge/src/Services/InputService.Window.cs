@@ -361,8 +361,17 @@ public sealed partial class InputService
         AutoProfileSwitchApplied?.Invoke();
     }
 
-    /// <summary>Announces that the slot's inactivity timeout ran out.</summary>
-    internal void RaiseSlotInactivityTimedOut(int slot) => SlotInactivityTimedOut?.Invoke(this, slot);
+    private void OnSlotInactive(int slot) => SlotInactivityTimedOut?.Invoke(this, slot);
+
+    /// <summary>On the window's thread after a slot's controller was removed for resting: the pads and their summaries show it.</summary>
+    public void OnSlotInactivityTimedOut(int padIndex)
+    {
+        _viewModel.RefreshNavControllerItems();
+        RefreshSlotSummaryProperties(padIndex);
+    }
+
+    /// <summary>The mapping pickers follow the devices (after hiding changed): the pads' mapping items are shown again.</summary>
+    public void RefreshMappingDropdowns() => RefreshSlotSummaryProperties(null);
 
     /// <summary>Shows the slot's mapping set's rows in the pad's mapping items again.</summary>
     public static void RefreshMappingsToViewModel(PadViewModel pad)

@@ -50,6 +50,8 @@ public sealed partial class InputService : IDisposable
         if (_engine != null) return;
         var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows };
         engine.ProfileShortcutRequested += OnProfileShortcut;
+        engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
+        engine.SlotInactive += OnSlotInactive;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
@@ -64,6 +66,7 @@ public sealed partial class InputService : IDisposable
         if (engine == null) return;
         _engine = null;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
+        engine.SlotInactive -= OnSlotInactive;
         engine.Dispose();
         _viewModel.IsEngineRunning = false;
     }

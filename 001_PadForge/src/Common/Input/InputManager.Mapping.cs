@@ -35,6 +35,9 @@ public sealed partial class InputManager
         /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
         public ushort RumbleLow, RumbleHigh;
         public bool ConnectFailureLogged;
+        /// <summary>When the slot's state came to rest (engine clock), and whether its controller was removed for resting.</summary>
+        public long RestingSince = long.MinValue;
+        public bool Idle;
         /// <summary>Set by another thread: the poll removes the slot's controller before it maps.</summary>
         public volatile bool ResetRequested;
     }

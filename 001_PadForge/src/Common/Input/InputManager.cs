@@ -164,6 +164,7 @@ public sealed partial class InputManager : IDisposable
                 SubmitKbm(slot, now);
                 continue;
             }
+            if (IdleAfterTimeout(slot, in gp, now)) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
@@ -277,6 +278,36 @@ public sealed partial class InputManager : IDisposable
         _controllers[slot] = null;
         controller.RumbleReceived -= OnControllerRumble;
         controller.Dispose();
+    }
+
+    /// <summary>
+    /// Seconds a slot's mapped state may rest before its virtual controller is removed; 0 keeps
+    /// it. The controller is made again once the slot's state moves.
+    /// </summary>
+    public int InactivityDestroyTimeoutSeconds { get; set; }
+
+    /// <summary>Raised on the poll thread with a slot whose controller was removed for resting past the timeout.</summary>
+    public event Action<int>? SlotInactive;
+
+    /// <summary>Whether the slot rests past the inactivity timeout (its controller is removed then, once).</summary>
+    private bool IdleAfterTimeout(int slot, in Gamepad gp, long now)
+    {
+        var rt = _slots[slot];
+        if (InactivityDestroyTimeoutSeconds <= 0 || !gp.Equals(default(Gamepad)))
+        {
+            rt.RestingSince = now;
+            rt.Idle = false;
+            return false;
+        }
+        if (rt.RestingSince == long.MinValue) rt.RestingSince = now;
+        if (!rt.Idle && now - rt.RestingSince >= InactivityDestroyTimeoutSeconds * 1000L)
+        {
+            rt.Idle = true;
+            DestroyController(slot);
+            SdlDiagLog.WriteLine($"Virtual controller {slot + 1}: removed after {InactivityDestroyTimeoutSeconds} s at rest");
+            SlotInactive?.Invoke(slot);
+        }
+        return rt.Idle;
     }
 
     /// <summary>Removes the slot's virtual controller at the next poll, which makes it again for a created slot (after a type or profile change).</summary>

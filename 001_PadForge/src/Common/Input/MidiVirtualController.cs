@@ -43,6 +43,29 @@ internal static class MidiVirtualController
 
     internal static bool ProbeFailed => s_probeFailed;
 
+    /// <summary>
+    /// Why MIDI does not run, or null while it does: "UninstallHold" while held or suppressed
+    /// for an uninstall, "ProbeHung" or "ProbeFailed" after the probe, "NoApi" when this system
+    /// has no MIDI API, "NotProbed" before the probe.
+    /// </summary>
+    internal static string? NotRunningReason
+    {
+        get
+        {
+            if (s_held || s_suppressed) return "UninstallHold";
+            if (s_probeHung) return "ProbeHung";
+            if (s_probeFailed) return "ProbeFailed";
+            lock (s_lock)
+            {
+                if (!s_probed) return "NotProbed";
+                return s_active == MidiApiKind.None ? "NoApi" : null;
+            }
+        }
+    }
+
+    /// <summary>Why the in-box MIDI Services API failed to start: always null, as only the classic API is written (README).</summary>
+    internal static string? InBoxActivationFailure => null;
+
     /// <summary>The probe did not return within the connect timeout.</summary>
     internal static bool ProbeHung => s_probeHung;
 
