@@ -504,6 +504,16 @@ public sealed partial class InputService
     /// <summary>The keyboard-screen rows follow the setting: the device list is opened afresh.</summary>
     public void KeyboardScreensSwitched(bool enabled) => RefreshDeviceList();
 
+    /// <summary>The audio-driven lightbar follows its setting: no file shows the bass detector, so nothing starts here.</summary>
+    public void SyncAudioBassDetector()
+    {
+    }
+
+    /// <summary>The slots' guide-button LEDs follow their settings: no file shows the LED report, so nothing is sent here.</summary>
+    public void ApplyGuideLeds()
+    {
+    }
+
     /// <summary>A pending assign offer is shown again after navigation (none is kept here).</summary>
     public void ReEvaluateAssignOffersForNav()
     {
