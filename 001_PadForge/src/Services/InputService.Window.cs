@@ -501,9 +501,6 @@ public sealed partial class InputService
         ResumeMidiInputs();
     }
 
-    /// <summary>The keyboard-screen rows follow the setting: the device list is opened afresh.</summary>
-    public void KeyboardScreensSwitched(bool enabled) => RefreshDeviceList();
-
     /// <summary>The audio-driven lightbar follows its setting: no file shows the bass detector, so nothing starts here.</summary>
     public void SyncAudioBassDetector()
     {

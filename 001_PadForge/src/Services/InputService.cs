@@ -365,13 +365,14 @@ public sealed partial class InputService : IDisposable
     public KeyboardScreenService KeyboardScreens =>
         _keyboardScreens ??= new KeyboardScreenService(() => SettingsManager.Settings, () => SettingsService?.MarkDirty());
 
-    /// <summary>Starts or stops the keyboard screens as the Settings page's switch says.</summary>
+    /// <summary>Starts or stops the keyboard screens as the Settings page's switch says; their key rows follow in a fresh device list.</summary>
     public void KeyboardScreensSwitched(bool enabled)
     {
         if (enabled)
             KeyboardScreens.Start();
         else
             _keyboardScreens?.Stop();
+        RefreshDeviceList();
     }
 
     public void Dispose()
