@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Peripherals;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.ViewModels;
@@ -56,6 +57,7 @@ public sealed partial class InputService : IDisposable
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
         _engine = engine;
+        PeripheralLightFeed.Start();
         _viewModel.IsEngineRunning = true;
     }
 
@@ -67,6 +69,7 @@ public sealed partial class InputService : IDisposable
         _engine = null;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.SlotInactive -= OnSlotInactive;
+        PeripheralLightFeed.Stop();
         engine.Dispose();
         _viewModel.IsEngineRunning = false;
     }

@@ -57,6 +57,12 @@ internal static partial class GameLightbarCapture
     }
 
     /// <summary>
+    /// The last light published for <paramref name="padIndex"/>; null when none was.
+    /// </summary>
+    public static GameLightbar? LightOf(int padIndex) =>
+        (uint)padIndex < (uint)s_bySlot.Length ? System.Threading.Volatile.Read(ref s_bySlot[padIndex]) : null;
+
+    /// <summary>
     /// Asks the dialog to redraw this pad's light.
     /// </summary>
     public static void NotifyChanged(int padIndex) =>
