@@ -61,13 +61,23 @@ public sealed class PeripheralFeedTests : IDisposable
     public void FixedColour_IsPublishedForTheLinkedPath_AndGoesBackWhenTheRowNoLongerLights()
     {
         var cfg = Map(_keyboard, LightbarMode.Static, 0x12, 0x34, 0x56);
+        cfg.LedStripCounts = "4,,6";
 
         PeripheralLightFeed.Feed();
 
         Assert.True(PeripheralOutputs.TryResolveColor(_keyboardPath, out var rgb, out var claimant));
         Assert.Equal(0x123456, rgb);
         Assert.Equal(_keyboard, claimant.Device);
+        Assert.Equal([4, 0, 6], claimant.Strips);
         Assert.Contains(_keyboard, PeripheralOutputs.DevicesOnSlot(Slot));
+
+        // A pass that finds nothing changed wakes no backend.
+        var raised = 0;
+        Action count = () => raised++;
+        PeripheralOutputs.LightingChanged += count;
+        try { PeripheralLightFeed.Feed(); }
+        finally { PeripheralOutputs.LightingChanged -= count; }
+        Assert.Equal(0, raised);
 
         cfg.LightbarMode = LightbarMode.Off;
         PeripheralLightFeed.Feed();

@@ -22,6 +22,7 @@ internal static class PeripheralLightFeed
     private static Timer? s_timer;
     private static Dictionary<Guid, int> s_slotOf = new();
     private static HashSet<Guid> s_lit = new();
+    private static Dictionary<Guid, (string Spec, IReadOnlyList<int> Counts)> s_strips = new();
 
     /// <summary>Starts feeding; a second start does nothing.</summary>
     public static void Start()
@@ -84,7 +85,8 @@ internal static class PeripheralLightFeed
             {
                 var cfg = Array.Find(configs, c => c != null && c.SlotIndex == slot && c.DeviceGuid == device);
                 if (cfg == null || !cfg.PeripheralLightingEnabled) continue;
-                PeripheralOutputs.SetLight(device, new PeripheralOutputs.RowLight(ColorOf(cfg, slot)));
+                PeripheralOutputs.SetLight(device,
+                    new PeripheralOutputs.RowLight(ColorOf(cfg, slot), Strips: StripsOf(device, cfg.LedStripCounts)));
                 lit.Add(device);
             }
             foreach (var device in s_lit)
@@ -109,6 +111,18 @@ internal static class PeripheralLightFeed
         return cfg.LightbarMode == LightbarMode.Off ? 0 : Pack(cfg.LightbarRed, cfg.LightbarGreen, cfg.LightbarBlue);
     }
 
+    /// <summary>
+    /// A row's strip lengths; the same spec keeps the same list, so an unchanged row compares
+    /// equal and nothing is raised.
+    /// </summary>
+    private static IReadOnlyList<int> StripsOf(Guid device, string spec)
+    {
+        spec ??= string.Empty;
+        if (!s_strips.TryGetValue(device, out var known) || known.Spec != spec)
+            s_strips[device] = known = (spec, StripCounts.Parse(spec));
+        return known.Counts;
+    }
+
     private static int Pack(byte r, byte g, byte b) => r << 16 | g << 8 | b;
 
     private static bool SameSlots(Dictionary<Guid, int> a, Dictionary<Guid, int> b)
@@ -127,6 +141,7 @@ internal static class PeripheralLightFeed
         {
             s_slotOf = new();
             s_lit = new();
+            s_strips = new();
         }
     }
 }
