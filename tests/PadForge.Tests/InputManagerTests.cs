@@ -2,11 +2,13 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using HIDMaestro;
 using HIDMaestro.Device;
+using PadForge.Common.ConfigImport;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.Macro;
 using PadForge.Common.Input.Touchpads;
 using PadForge.Engine.Common.ForceDimension;
+using PadForge.Engine.Common.Mapping;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -59,6 +61,15 @@ public sealed unsafe class InputManagerTests : IDisposable
         return true;
     }
 
+    private static (byte R, byte G, byte B)? s_led;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnLed(nint userdata, byte red, byte green, byte blue)
+    {
+        s_led = (red, green, blue);
+        return true;
+    }
+
     private (nint Stick, SdlDeviceWrapper Device) AttachGamepad()
     {
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
@@ -66,6 +77,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         desc.naxes = 6;
         desc.nbuttons = 15;
         desc.Rumble = &OnRumble;
+        desc.SetLED = &OnLed;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
         Assert.True((uint)id != 0, SDL_GetError());
         _attached.Add(id);
@@ -136,6 +148,85 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.Null(_engine.GetController(0));
         Assert.DoesNotContain(StandInHost.Devices, d => d.Profile.Id == "xbox-360-wired" && !d.Removed);
+    }
+
+    [Fact]
+    public void An_imported_row_with_a_sector_band_fires_only_while_the_stick_points_into_the_sector()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        string south = "Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH;
+        // The upward sector, 45 degrees either side, from 30 to 66 percent of the left stick's ring;
+        // and the same button read only while the ring is under 50 percent.
+        var sector = new ImportInput { Descriptor = south, Band = BoundedReads.Sector(90, 45, 30, 30, 66, 66, "Gamepad LeftStickRing") };
+        var below = new ImportInput { Descriptor = south, Band = BoundedReads.Below("Gamepad LeftStickRing", 50) };
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows =
+            {
+                new MappingRow { Target = nameof(PadSetting.ButtonA), Sources = { sector.ToSource() } },
+                new MappingRow { Target = nameof(PadSetting.ButtonB), Sources = { below.ToSource() } },
+            },
+        });
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+
+        // SDL's Y grows downward, so up is negative.
+        (short X, short Y, ushort Expected)[] cases =
+        {
+            (0, 0, Gamepad.B),                    // at rest: no bearing, under the limit
+            (0, -16384, Gamepad.A),               // half way up: in the sector, at the limit
+            (9000, -16000, Gamepad.A),            // 60 degrees: inside the 45-135 window
+            (0, -6000, Gamepad.B),                // up, inside the inner edge
+            (0, -32768, 0),                       // up, past the outer edge
+            (16384, 0, 0),                        // right: outside the window
+            (0, 16384, 0),                        // down
+        };
+        foreach (var (x, y, expected) in cases)
+        {
+            SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, x);
+            SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTY, y);
+            _engine.Poll();
+            Assert.True(expected == _engine.GetOutputState(0).Buttons, $"({x}, {y})");
+        }
+    }
+
+    [Fact]
+    public void A_game_mods_lightbar_reaches_the_slots_device_and_its_threshold_holds_the_trigger_back()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(1, VirtualControllerType.PlayStation, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows = { Row(nameof(PadSetting.LeftTrigger), "Axis " + (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER) },
+        });
+        s_led = null;
+        GameModEffects.OrderedSlotsOverrideForTest = () => [1];
+        try
+        {
+            GameModEffects.RefreshOrder();
+            var sender = GameModSender.Identify(1, 0, 0);
+            GameModEffects.Apply(new GameModProtocol.Instruction(GameModProtocol.InstructionType.SetLightbar, [0, 255, 64, 0]), sender);
+            GameModEffects.Apply(new GameModProtocol.Instruction(GameModProtocol.InstructionType.SetTriggerThreshold, [0, 1, 128]), sender);
+
+            // A quarter press (the virtual joystick's trigger runs -32768..32767) is under the stop
+            // at half travel and reads as released.
+            SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, -16384);
+            _engine.Poll();
+            Assert.Equal(((byte)255, (byte)64, (byte)0), s_led);
+            Assert.Equal(0, _engine.GetOutputState(1).LeftTrigger);
+
+            SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, 24576);
+            _engine.Poll();
+            Assert.True(_engine.GetOutputState(1).LeftTrigger > 128 * 257);
+        }
+        finally
+        {
+            GameModEffects.OrderedSlotsOverrideForTest = null;
+            GameModEffects.ClearAll();
+            GameModEffects.RefreshOrder();
+        }
     }
 
     [Fact]

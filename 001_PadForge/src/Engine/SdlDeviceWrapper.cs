@@ -287,6 +287,16 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
             : SDL_RumbleJoystickTriggers(_joystick, left, right, durationMs);
     }
 
+    /// <summary>Sets the device's light (a lightbar) to the colour; false when it has none.</summary>
+    public bool SetLed(byte red, byte green, byte blue)
+    {
+        if (!IsAttached)
+            return false;
+        return _gamepad != null
+            ? SDL_SetGamepadLED(_gamepad, red, green, blue)
+            : SDL_SetJoystickLED(_joystick, red, green, blue);
+    }
+
     /// <summary>
     /// SDL's hat bits as a point-of-view angle: hundredths of a degree clockwise from up, -1 when centred.
     /// Opposite directions held together count as centred on that axis.

@@ -34,6 +34,8 @@ public sealed partial class InputManager
         public readonly HashSet<ushort> HeldKeys = new();
         /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
         public ushort RumbleLow, RumbleHigh;
+        /// <summary>The game mod lightbar colour last sent to the slot's devices.</summary>
+        public byte[]? SentLightbar;
         public bool ConnectFailureLogged;
         /// <summary>When the slot's state came to rest (engine clock), and whether its controller was removed for resting.</summary>
         public long RestingSince = long.MinValue;
@@ -113,6 +115,10 @@ public sealed partial class InputManager
             gp.LeftTrigger = (ushort)Math.Round(Shape(gp.LeftTrigger / 65535.0, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange) * 65535);
             gp.RightTrigger = (ushort)Math.Round(Shape(gp.RightTrigger / 65535.0, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange) * 65535);
         }
+        // A game mod's trigger thresholds: under its point a trigger reads as released.
+        GameModEffects.ThresholdsForSlot(slot, out byte leftStop, out byte rightStop);
+        gp.LeftTrigger = GameModEffects.ApplyThreshold(gp.LeftTrigger, leftStop);
+        gp.RightTrigger = GameModEffects.ApplyThreshold(gp.RightTrigger, rightStop);
         gp.ThumbLX = ToShort(lx);
         gp.ThumbLY = ToShort(ly);
         gp.ThumbRX = ToShort(rx);
@@ -194,7 +200,31 @@ public sealed partial class InputManager
     }
 
     private static bool GatesHeld(string? gate, string? gate2, string? deviceGuid, ReadContext ctx) =>
-        (string.IsNullOrEmpty(gate) || ctx.Pressed(gate, deviceGuid)) && (string.IsNullOrEmpty(gate2) || ctx.Pressed(gate2, deviceGuid));
+        GateHeld(gate, deviceGuid, ctx) && GateHeld(gate2, deviceGuid, ctx);
+
+    /// <summary>
+    /// A gate holds while its input is pressed or, for a bounded read (<see cref="BoundedReads"/>),
+    /// while the read is inside its bounds: a sector while the stick points within HalfWidth of
+    /// Center between the inner and outer edges of its ring, a "below" read while it is under its limit.
+    /// </summary>
+    private static bool GateHeld(string? gate, string? deviceGuid, ReadContext ctx)
+    {
+        if (string.IsNullOrEmpty(gate)) return true;
+        if (BoundedReads.Parse(gate) is not { } band) return ctx.Pressed(gate, deviceGuid);
+        // A stick's ring is read from the gamepad's axis pair (left 0/1, right 2/3), up positive.
+        int pair = band.Inner.EndsWith("LeftStickRing", StringComparison.Ordinal) ? 0
+            : band.Inner.EndsWith("RightStickRing", StringComparison.Ordinal) ? 2 : -1;
+        double x = 100 * (pair < 0 ? ctx.Read(band.Inner, deviceGuid, r => Magnitude(r, false, false)) : ctx.Read("Axis " + pair, deviceGuid, r => r.Value));
+        double y = pair < 0 ? 0 : -100 * ctx.Read("Axis " + (pair + 1), deviceGuid, r => r.Value);
+        bool insideOuter = band.NextX <= 0 || Ellipse(x, y, band.NextX, band.NextY) < 1;
+        if (band.Kind == BoundedReadKind.Below) return Math.Sqrt(x * x + y * y) < band.NextX;
+        if (x == 0 && y == 0) return false;
+        double off = Math.Abs(((Math.Atan2(y, x) * 180 / Math.PI - band.Center) % 360 + 540) % 360 - 180);
+        return off <= band.HalfWidth && (band.X <= 0 || band.Y <= 0 || Ellipse(x, y, band.X, band.Y) >= 1) && insideOuter;
+    }
+
+    /// <summary>Where (x, y) lies against the ellipse with half-axes (a, b): below 1 inside.</summary>
+    private static double Ellipse(double x, double y, double a, double b) => x * x / (a * a) + y * y / (b * b);
 
     /// <summary>
     /// The sources feeding a target on the layer: the layer's own row; on a shift layer with no

@@ -158,6 +158,7 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            SendModLightbar(slot);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
                 if (_controllers[slot] != null) DestroyController(slot);
@@ -315,6 +316,16 @@ public sealed partial class InputManager : IDisposable
     {
         if (_running) _slots[slot].ResetRequested = true;
         else DestroyController(slot);
+    }
+
+    /// <summary>A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it changes.</summary>
+    private void SendModLightbar(int slot)
+    {
+        var bar = GameModEffects.ForSlotCached(slot)?.Lightbar;
+        if (bar == null || bar == _slots[slot].SentLightbar) return;
+        _slots[slot].SentLightbar = bar;
+        foreach (var (device, _) in SlotDevices(slot))
+            if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
     }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
