@@ -223,9 +223,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         }
         finally
         {
-            GameModEffects.OrderedSlotsOverrideForTest = null;
-            GameModEffects.ClearAll();
-            GameModEffects.RefreshOrder();
+            GameModEffects.ResetForTest();
         }
     }
 
