@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
@@ -56,6 +57,9 @@ public sealed partial class InputManager : IDisposable
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
 
+    /// <summary>The slots' on-screen keyboards, ticked from each slot's pad every poll.</summary>
+    public OskHost Osk { get; } = new();
+
     /// <summary>Raised after each poll, on the poll thread.</summary>
     public event Action<InputManager>? Polled;
 
@@ -88,6 +92,7 @@ public sealed partial class InputManager : IDisposable
         _thread = null;
         for (int i = 0; i < _controllers.Length; i++)
             DestroyController(i);
+        Osk.CloseAll();
         if (Current == this) Current = null;
         if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
     }
@@ -158,6 +163,7 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
                 if (_controllers[slot] != null) DestroyController(slot);

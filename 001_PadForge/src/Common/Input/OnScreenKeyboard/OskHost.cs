@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using PadForge.Engine;
+using PadForge.Engine.Common.Mapping;
+using PadForge.Engine.Menus;
+
+namespace PadForge.Common.Input.OnScreenKeyboard;
+
+/// <summary>
+/// Runs the slots' on-screen keyboards. A slot's keyboard menu opens when its opening input is
+/// pressed on the slot's pad (or when <see cref="Open"/> is called for it); while open, its
+/// <see cref="OskEngine"/> is ticked from the slot's pad every poll, with the menu's bindings
+/// read off the pad, and types through its <see cref="IOskOutput"/>. It closes when the engine
+/// asks to (<see cref="OskEngine.CloseRequested"/>) or the overlay posts a Close command.
+/// </summary>
+public sealed class OskHost
+{
+    /// <summary>One slot's open keyboard.</summary>
+    private sealed class Session(OskEngine engine, MenuDefinitionEntry menu)
+    {
+        public readonly OskEngine Engine = engine;
+        public MenuDefinitionEntry Menu = menu;
+    }
+
+    private readonly Func<IOskOutput> _output;
+    private readonly Func<IOskLayout?> _layout;
+    private readonly Dictionary<int, Session> _sessions = new();
+    /// <summary>Whether each slot's menu opening input was held last poll: (slot, menu id).</summary>
+    private readonly Dictionary<(int, int), bool> _openWas = new();
+    private readonly ConcurrentQueue<(int Slot, OskCommand Command)> _commands = new();
+    private readonly ConcurrentQueue<(int Slot, int MenuId)> _opens = new();
+    private readonly object _lock = new();
+
+    /// <param name="output">Where a keyboard's strokes go; by default the Windows SendInput path.</param>
+    /// <param name="layout">The keyboard layout a keyboard shows when it opens; by default the
+    /// foreground window's Windows layout.</param>
+    public OskHost(Func<IOskOutput>? output = null, Func<IOskLayout?>? layout = null)
+    {
+        _output = output ?? (() => new OskWindowsOutput(OskWindowsKeyboard.ForegroundLayout, () => true));
+        _layout = layout ?? (() => OperatingSystem.IsWindows() ? new OskWindowsLayout(OskWindowsKeyboard.ForegroundLayout()) : null);
+    }
+
+    /// <summary>Raised on the poll thread when a slot's keyboard opened, changed or closed.</summary>
+    public event Action<int>? Changed;
+
+    /// <summary>Opens the keyboard menu <paramref name="menuId"/> of the slot at its next tick.</summary>
+    public void Open(int slot, int menuId) => _opens.Enqueue((slot, menuId));
+
+    /// <summary>A command from the overlay, applied at the slot's next tick.</summary>
+    internal void Post(int slot, OskCommand command) => _commands.Enqueue((slot, command));
+
+    /// <summary>Whether the slot has a keyboard open.</summary>
+    public bool IsOpen(int slot)
+    {
+        lock (_lock) return _sessions.ContainsKey(slot);
+    }
+
+    /// <summary>What the slot's keyboard shows now: its view, and the menu it runs; the closed
+    /// view while none is open.</summary>
+    public (OskView View, MenuDefinitionEntry? Menu) ViewOf(int slot, OskFamily family, long nowMs)
+    {
+        lock (_lock)
+        {
+            if (!_sessions.TryGetValue(slot, out var s)) return (OskView.Closed(nowMs), null);
+            var layout = LayoutOf(s.Engine.Style);
+            var bindings = new Dictionary<KeyboardControlAction, KeyboardInput>();
+            foreach (var action in KeyboardMenuDefaults.Actions(layout))
+                bindings[action] = KeyboardMenuDefaults.Effective(s.Menu, layout, action);
+            return (OskView.Build(s.Engine, family, nowMs, slot, s.Menu.MenuId, bindings), s.Menu);
+        }
+    }
+
+    /// <summary>
+    /// One poll of a slot: opens its keyboard menu whose opening input went down (or that was
+    /// asked for), applies the overlay's commands, ticks the open keyboard from the pad and
+    /// closes it once it asks to.
+    /// </summary>
+    public void Tick(int slot, IReadOnlyList<MenuDefinitionEntry>? menus, in Gamepad pad, long nowMs)
+    {
+        bool changed = false;
+        lock (_lock)
+        {
+            _sessions.TryGetValue(slot, out var session);
+            int version = session?.Engine.Version ?? -1;
+
+            // Opening inputs: a press edge opens the menu unless a keyboard is open already.
+            if (menus != null)
+                foreach (var menu in menus)
+                {
+                    if (menu == null || menu.Kind != MenuKind.Keyboard) continue;
+                    var open = KeyboardMenuDefaults.OpenInput(menu);
+                    bool down = !open.IsEmpty && Down(open, in pad);
+                    _openWas.TryGetValue((slot, menu.MenuId), out bool was);
+                    _openWas[(slot, menu.MenuId)] = down;
+                    if (down && !was && session == null) { session = Start(slot, menu, in pad); changed = true; }
+                }
+            var asked = new List<(int, int)>();
+            while (_opens.TryDequeue(out var o)) asked.Add(o);
+            foreach (var (s, menuId) in asked)
+            {
+                if (s != slot) { _opens.Enqueue((s, menuId)); continue; }
+                if (session != null || menus == null) continue;
+                foreach (var menu in menus)
+                    if (menu != null && menu.Kind == MenuKind.Keyboard && menu.MenuId == menuId)
+                    { session = Start(slot, menu, in pad); changed = true; break; }
+            }
+
+            // The overlay's commands for this slot; others wait for their own slot.
+            var pending = new List<(int, OskCommand)>();
+            while (_commands.TryDequeue(out var c)) pending.Add(c);
+            foreach (var (s, command) in pending)
+            {
+                if (s != slot) { _commands.Enqueue((s, command)); continue; }
+                if (session == null) continue;
+                switch (command.Kind)
+                {
+                    case OskCommandKind.Close: session.Engine.CloseRequested = true; break;
+                    case OskCommandKind.ClickKey: session.Engine.ClickKey(command.A, command.B, command.C); break;
+                    case OskCommandKind.ClickWheel: session.Engine.ClickWheel(command.A, command.B); break;
+                }
+            }
+
+            if (session != null)
+            {
+                if (!session.Engine.CloseRequested)
+                    session.Engine.Tick(StateOf(session.Menu, LayoutOf(session.Engine.Style), in pad), nowMs);
+                if (session.Engine.CloseRequested)
+                {
+                    session.Engine.Close();
+                    _sessions.Remove(slot);
+                    changed = true;
+                }
+                else if (session.Engine.Version != version) changed = true;
+            }
+        }
+        if (changed) Changed?.Invoke(slot);
+    }
+
+    /// <summary>Closes every keyboard, as when the engine stops.</summary>
+    public void CloseAll()
+    {
+        int[] slots;
+        lock (_lock)
+        {
+            slots = new int[_sessions.Count];
+            _sessions.Keys.CopyTo(slots, 0);
+            foreach (var s in _sessions.Values) s.Engine.Close();
+            _sessions.Clear();
+        }
+        foreach (var slot in slots) Changed?.Invoke(slot);
+    }
+
+    private Session Start(int slot, MenuDefinitionEntry menu, in Gamepad pad)
+    {
+        var engine = new OskEngine(_output());
+        engine.SetLayout(_layout());
+        var layout = LayoutOf(menu);
+        engine.ApplySettings(new OskSettings { Style = StyleOf(layout) }, force: true);
+        // What is held as the keyboard opens (its own opening input among it) stays guarded.
+        engine.Open(StateOf(menu, layout, in pad));
+        var session = new Session(engine, menu);
+        _sessions[slot] = session;
+        return session;
+    }
+
+    /// <summary>The control scheme a keyboard menu stores its bindings under.</summary>
+    private static KeyboardLayout LayoutOf(MenuDefinitionEntry menu)
+        => menu.KeyboardBindings?.Find(b => b != null)?.Layout ?? default;
+
+    private static KeyboardLayout LayoutOf(OskStyle style) => style switch
+    {
+        OskStyle.Wheel => KeyboardLayout.Wheel,
+        OskStyle.Grid => KeyboardLayout.Grid,
+        _ => KeyboardLayout.Split,
+    };
+
+    private static OskStyle StyleOf(KeyboardLayout layout) => layout switch
+    {
+        KeyboardLayout.Wheel => OskStyle.Wheel,
+        KeyboardLayout.Grid => OskStyle.Grid,
+        _ => OskStyle.Split,
+    };
+
+    /// <summary>The menu's actions of a layout as read off the pad, with both sticks.</summary>
+    internal static OskControlState StateOf(MenuDefinitionEntry menu, KeyboardLayout layout, in Gamepad pad)
+    {
+        var state = new OskControlState();
+        foreach (var action in KeyboardMenuDefaults.Actions(layout))
+        {
+            if ((int)action >= OskControlState.ActionCount) continue;
+            var input = KeyboardMenuDefaults.Effective(menu, layout, action);
+            state.Down[(int)action] = !input.IsEmpty && Down(input, in pad);
+        }
+        // Stick up is negative y, as the keyboard steers down the screen.
+        state.SX = pad.ThumbLX / 32767f;
+        state.SY = -pad.ThumbLY / 32767f;
+        state.S2X = pad.ThumbRX / 32767f;
+        state.S2Y = -pad.ThumbRY / 32767f;
+        return state;
+    }
+
+    /// <summary>Whether an input (and its "And" half) is held on the pad. Inputs bound to another
+    /// device than the slot's pad are not read here.</summary>
+    private static bool Down(KeyboardInput input, in Gamepad pad)
+    {
+        if (!string.IsNullOrEmpty(input.DeviceGuid)) return false;
+        if (!Held(input.Descriptor, input.ThresholdPercent, in pad)) return false;
+        if (!input.HasAnd) return true;
+        return string.IsNullOrEmpty(input.AndDeviceGuid) && Held(input.AndDescriptor, input.ThresholdPercent, in pad);
+    }
+
+    private static bool Held(string descriptor, int thresholdPercent, in Gamepad pad)
+    {
+        var name = SourceCoercion.StripLegacyPrefix((descriptor ?? "").Trim(), out bool negative, out _);
+        if (!name.StartsWith("Gamepad ", StringComparison.Ordinal)) return false;
+        float limit = thresholdPercent / 100f;
+        float Axis(short v) => (negative ? -v : v) / 32767f;
+        return name["Gamepad ".Length..] switch
+        {
+            "ButtonA" => pad.IsButtonPressed(Gamepad.A),
+            "ButtonB" => pad.IsButtonPressed(Gamepad.B),
+            "ButtonX" => pad.IsButtonPressed(Gamepad.X),
+            "ButtonY" => pad.IsButtonPressed(Gamepad.Y),
+            "LeftShoulder" => pad.IsButtonPressed(Gamepad.LeftShoulder),
+            "RightShoulder" => pad.IsButtonPressed(Gamepad.RightShoulder),
+            "ButtonBack" => pad.IsButtonPressed(Gamepad.Back),
+            "ButtonStart" => pad.IsButtonPressed(Gamepad.Start),
+            "ButtonGuide" => pad.IsButtonPressed(Gamepad.Guide),
+            "LeftStick" => pad.IsButtonPressed(Gamepad.LeftThumb),
+            "RightStick" => pad.IsButtonPressed(Gamepad.RightThumb),
+            "DPadUp" => pad.IsButtonPressed(Gamepad.DPadUp),
+            "DPadDown" => pad.IsButtonPressed(Gamepad.DPadDown),
+            "DPadLeft" => pad.IsButtonPressed(Gamepad.DPadLeft),
+            "DPadRight" => pad.IsButtonPressed(Gamepad.DPadRight),
+            "LeftTrigger" => pad.LeftTrigger / 65535f >= limit,
+            "RightTrigger" => pad.RightTrigger / 65535f >= limit,
+            "LeftStickX" => Axis(pad.ThumbLX) >= limit,
+            "LeftStickY" => Axis(pad.ThumbLY) >= limit,
+            "RightStickX" => Axis(pad.ThumbRX) >= limit,
+            "RightStickY" => Axis(pad.ThumbRY) >= limit,
+            _ => false,
+        };
+    }
+}

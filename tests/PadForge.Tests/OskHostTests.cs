@@ -1,0 +1,189 @@
+using System.Runtime.InteropServices;
+using HIDMaestro.Device;
+using PadForge.Common.Input;
+using PadForge.Common.Input.OnScreenKeyboard;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Engine.Menus;
+using SDL;
+using static SDL.SDL3;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// The slots' on-screen keyboards as the engine hosts them: a keyboard menu's opening input on
+/// the slot's pad opens it, the pad types through it into the keyboard output queue, and its
+/// exit action or the overlay's Close closes it.
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed unsafe class OskHostTests : IDisposable
+{
+    private const uint KEYEVENTF_UNICODE = 0x4, KEYEVENTF_KEYUP = 0x2;
+    private readonly List<SDL_JoystickID> _attached = new();
+    private readonly DeviceDiscovery _discovery = new(new DeviceCollection());
+    private readonly InputManager _engine;
+    private readonly List<(ushort Vk, ushort Scan, uint Flags)> _keyboardOut = new();
+    private readonly Action<(ushort, ushort, uint)[]> _sink;
+
+    public OskHostTests()
+    {
+        SettingsManager.Clear();
+        StandInHost.Install();
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        _engine = new InputManager(_discovery);
+        _sink = InputManager.KeyboardOutputSink;
+        InputManager.KeyboardOutputSink = batch => _keyboardOut.AddRange(batch);
+    }
+
+    public void Dispose()
+    {
+        InputManager.KeyboardOutputSink = _sink;
+        _engine.Dispose();
+        _discovery.Dispose();
+        foreach (var id in _attached) SDL_DetachVirtualJoystick(id);
+        StandInHost.Uninstall();
+        SettingsManager.Clear();
+    }
+
+    /// <summary>A grid keyboard menu opened with the pad's Guide button.</summary>
+    private static MenuDefinitionEntry GridMenu()
+    {
+        var menu = new MenuDefinitionEntry { MenuId = 1, Kind = MenuKind.Keyboard };
+        KeyboardMenuDefaults.SetOpenInput(menu, new KeyboardInput("Gamepad ButtonGuide"));
+        // The menu's scheme is the one its bindings are stored under.
+        menu.KeyboardBindings.Add(KeyboardBindingData.From(KeyboardLayout.Grid, KeyboardControlAction.Suggestion0, KeyboardInput.None));
+        return menu;
+    }
+
+    private nint AttachSlotGamepad(MenuDefinitionEntry menu)
+    {
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        Assert.True((uint)id != 0, SDL_GetError());
+        _attached.Add(id);
+        var device = new SdlDeviceWrapper((uint)id);
+        Assert.True(_discovery.AddRow(device));
+
+        static MappingRow Row(string target, SDL_GamepadButton button) =>
+            new() { Target = target, Sources = { new MappingSource { Descriptor = "Button " + (int)button } } };
+        var set = new MappingSet
+        {
+            Authoritative = true,
+            Rows =
+            {
+                Row(nameof(PadSetting.ButtonA), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH),
+                Row(nameof(PadSetting.ButtonB), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST),
+                Row(nameof(PadSetting.ButtonGuide), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE),
+                Row(nameof(PadSetting.RightThumbButton), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_RIGHT_STICK),
+            },
+            Menus = { menu },
+        };
+        SettingsManager.SlotCreated[0] = true;
+        SettingsManager.SlotControllerTypes[0] = VirtualControllerType.Xbox360;
+        SettingsManager.SlotMappingSets[0] = set;
+        var setting = new UserSetting { InstanceGuid = device.InstanceGuid, MapTo = 0 };
+        setting.SetPadSetting(new PadSetting());
+        SettingsManager.UserSettings.Items.Add(setting);
+        return (nint)SDL_GetJoystickFromID(id);
+    }
+
+    /// <summary>Presses a button for one poll, then lets it go for the next.</summary>
+    private void Tap(nint stick, SDL_GamepadButton button)
+    {
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, true);
+        _engine.Poll();
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, false);
+        _engine.Poll();
+    }
+
+    [Fact]
+    public void The_menus_opening_input_opens_the_keyboard_the_pad_types_through_it_and_its_exit_action_closes_it()
+    {
+        var stick = AttachSlotGamepad(GridMenu());
+        _engine.Poll();
+        Assert.False(_engine.Osk.IsOpen(0));
+
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE);
+        Assert.True(_engine.Osk.IsOpen(0));
+        var (view, menu) = _engine.Osk.ViewOf(0, default, 0);
+        Assert.True(view.Open);
+        Assert.Equal(OskStyle.Grid, view.Style);
+        Assert.Equal(1, menu!.MenuId);
+
+        // The right stick's click turns to the symbol page; A types the focused key as its text.
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_RIGHT_STICK);
+        (view, _) = _engine.Osk.ViewOf(0, default, 0);
+        var board = view.Boards[0];
+        var focused = board.Rows[board.FocusRow][board.FocusIndex].Label;
+        Assert.False(string.IsNullOrEmpty(focused));
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH);
+        Assert.Equal(new (ushort, ushort, uint)[]
+        {
+            (0, focused[0], KEYEVENTF_UNICODE),
+            (0, focused[0], KEYEVENTF_UNICODE | KEYEVENTF_KEYUP),
+        }, _keyboardOut.Take(2));
+
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST);
+        Assert.False(_engine.Osk.IsOpen(0));
+        Assert.False(_engine.Osk.ViewOf(0, default, 0).View.Open);
+    }
+
+    private sealed class Output : IOskOutput
+    {
+        public readonly List<string> Typed = new();
+        public void TapKey(ushort scan, OskMods mods) => Typed.Add("scan " + scan);
+        public void TypeText(string text) => Typed.Add(text);
+    }
+
+    private static Gamepad Pad(ushort buttons = 0) => new() { Buttons = buttons };
+
+    [Fact]
+    public void The_overlays_commands_press_keys_on_the_slot_they_name_and_close_it()
+    {
+        var output = new Output();
+        var host = new OskHost(() => output, () => null);
+        var menus = new[] { GridMenu() };
+        host.Open(0, 1);
+        host.Tick(0, menus, Pad(), 0);
+        host.Tick(0, menus, Pad(Gamepad.RightThumb), 10);
+        host.Tick(0, menus, Pad(), 20);
+        var board = host.ViewOf(0, default, 20).View.Boards[0];
+        var label = board.Rows[1 - board.RowOffset][2].Label;
+
+        // A command for another slot waits for that slot and presses nothing here.
+        host.Post(1, new OskCommand(OskCommandKind.ClickKey, 0, 1, 2));
+        host.Tick(0, menus, Pad(), 30);
+        Assert.Empty(output.Typed);
+
+        host.Post(0, new OskCommand(OskCommandKind.ClickKey, 0, 1, 2));
+        host.Tick(0, menus, Pad(), 40);
+        Assert.Equal([label], output.Typed);
+
+        host.Post(0, new OskCommand(OskCommandKind.Close));
+        host.Tick(0, menus, Pad(), 50);
+        Assert.False(host.IsOpen(0));
+    }
+
+    [Fact]
+    public void Only_a_keyboard_menus_own_opening_press_opens_it_and_a_held_opening_input_types_nothing()
+    {
+        var output = new Output();
+        var host = new OskHost(() => output, () => null);
+        var radial = new MenuDefinitionEntry { MenuId = 2, Kind = MenuKind.Radial };
+        KeyboardMenuDefaults.SetOpenInput(radial, new KeyboardInput("Gamepad ButtonY"));
+        var menus = new[] { radial, GridMenu() };
+
+        host.Tick(0, menus, Pad(Gamepad.Y), 0);
+        Assert.False(host.IsOpen(0));
+        // Held from before the keyboard existed: the Guide press opens it along with A held, and
+        // A only types once it is pressed again.
+        host.Tick(0, menus, Pad(Gamepad.Guide | Gamepad.A | Gamepad.RightThumb), 10);
+        Assert.True(host.IsOpen(0));
+        host.Tick(0, menus, Pad(Gamepad.Guide | Gamepad.A), 20);
+        Assert.Empty(output.Typed);
+        Assert.Equal(0, host.ViewOf(0, default, 20).View.Page);
+    }
+}
