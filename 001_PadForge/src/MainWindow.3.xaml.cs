@@ -242,6 +242,7 @@ namespace PadForge
             // DeviceService is created after the settings service it depends on, and is handed to
             // the input service before any slot work begins.
             _inputService.DeviceAssignments = _deviceService;
+            WireOnScreenKeyboards();
 
             DevicesPage.InputService = _inputService;
             SettingsPage.InputService = _inputService;

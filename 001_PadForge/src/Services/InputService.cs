@@ -39,6 +39,9 @@ public sealed partial class InputService : IDisposable
     /// <summary>Switches every virtual controller off or back on; a macro's ToggleVCsDisabled shortcut calls it.</summary>
     public Action? ToggleVCsDisabled { get; set; }
 
+    /// <summary>Raised on the engine's thread when a slot's on-screen keyboard opened, changed or closed.</summary>
+    public event Action<int>? OnScreenKeyboardChanged;
+
     // ----- Engine -----
 
     /// <summary>Whether the engine keeps the chat and telemetry rows in step with their settings (tests switch it off).</summary>
@@ -52,6 +55,7 @@ public sealed partial class InputService : IDisposable
         engine.ProfileShortcutRequested += OnProfileShortcut;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
+        engine.Osk.Changed += OnOskChanged;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
@@ -68,8 +72,11 @@ public sealed partial class InputService : IDisposable
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.SlotInactive -= OnSlotInactive;
         engine.Dispose();
+        engine.Osk.Changed -= OnOskChanged;
         _viewModel.IsEngineRunning = false;
     }
+
+    private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 
     private void OnProfileShortcut(int slot, SwitchProfileMode mode)
     {
