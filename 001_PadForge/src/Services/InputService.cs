@@ -40,6 +40,9 @@ public sealed partial class InputService : IDisposable
     /// <summary>Switches every virtual controller off or back on; a macro's ToggleVCsDisabled shortcut calls it.</summary>
     public Action? ToggleVCsDisabled { get; set; }
 
+    /// <summary>Raised on the engine's thread when a slot's on-screen keyboard opened, changed or closed.</summary>
+    public event Action<int>? OnScreenKeyboardChanged;
+
     // ----- Engine -----
 
     /// <summary>Whether the engine keeps the chat and telemetry rows in step with their settings (tests switch it off).</summary>
@@ -53,6 +56,7 @@ public sealed partial class InputService : IDisposable
         engine.ProfileShortcutRequested += OnProfileShortcut;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
+        engine.Osk.Changed += OnOskChanged;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
@@ -71,8 +75,11 @@ public sealed partial class InputService : IDisposable
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
         engine.Dispose();
+        engine.Osk.Changed -= OnOskChanged;
         _viewModel.IsEngineRunning = false;
     }
+
+    private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 
     private void OnProfileShortcut(int slot, SwitchProfileMode mode)
     {
