@@ -625,4 +625,60 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.Equal(Gamepad.A, _engine.GetController(0)!.LastState.Buttons);
     }
+
+    [Fact]
+    public void Rows_with_gamepad_descriptors_read_the_device_in_sdls_gamepad_layout()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows =
+            {
+                Row(nameof(PadSetting.ButtonB), "Gamepad ButtonA"),
+                Row(nameof(PadSetting.DPadUp), "Gamepad DPadUp"),
+                Row(nameof(PadSetting.LeftThumbAxisX), "Gamepad LeftStickX"),
+                Row(nameof(PadSetting.RightTrigger), "Gamepad LeftTrigger"),
+                Row(nameof(PadSetting.ButtonY), "Gamepad NoSuchButton"),
+            },
+        });
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_DPAD_UP, true);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
+
+        _engine.Poll();
+
+        // The trigger is at rest: it reads its low end, not its centre.
+        var pad = _engine.GetOutputState(0);
+        Assert.Equal((Gamepad.B | Gamepad.DPadUp, (short)32767, (ushort)0), (pad.Buttons, pad.ThumbLX, pad.RightTrigger));
+    }
+
+    [Fact]
+    public void A_rewasd_profiles_imported_rows_fire_on_the_slots_gamepad()
+    {
+        // A presses B; the left stick's x axis drives the right stick's x axis.
+        const string profile = """
+            {
+              "schemaVersion": "3.1",
+              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] } ],
+              "mappings": [
+                { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 2 } } ] },
+                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } },
+                  "hardware": { "stick": "right", "axis": "x" } }
+              ]
+            }
+            """;
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(0, VirtualControllerType.Xbox360, device, ForeignProfileImport.Translate(profile, "Race.rewasd").Profile!.SlotMappingSets![0]);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, -32768);
+
+        _engine.Poll();
+
+        var pad = _engine.GetOutputState(0);
+        Assert.Equal((Gamepad.B, (short)-32767), (pad.Buttons, pad.ThumbRX));
+    }
 }

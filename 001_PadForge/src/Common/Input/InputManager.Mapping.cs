@@ -384,13 +384,31 @@ public sealed partial class InputManager
     private static readonly string[] s_povDirections = { "Up", "Right", "Down", "Left" };
 
     /// <summary>
+    /// The "Gamepad ..." reads (as the import writes them) on a gamepad's state in SDL's gamepad
+    /// layout (<see cref="SdlDeviceWrapper"/>): buttons by SDL_GamepadButton, axes by SDL_GamepadAxis.
+    /// "LeftStick"/"RightStick" are the stick clicks; Paddle1..4 are right upper, left upper, right lower, left lower.
+    /// </summary>
+    private static readonly Dictionary<string, string> s_gamepadReads = new(StringComparer.Ordinal)
+    {
+        ["ButtonA"] = "Button 0", ["ButtonB"] = "Button 1", ["ButtonX"] = "Button 2", ["ButtonY"] = "Button 3",
+        ["ButtonBack"] = "Button 4", ["ButtonGuide"] = "Button 5", ["ButtonStart"] = "Button 6",
+        ["LeftStick"] = "Button 7", ["RightStick"] = "Button 8", ["LeftShoulder"] = "Button 9", ["RightShoulder"] = "Button 10",
+        ["DPadUp"] = "Button 11", ["DPadDown"] = "Button 12", ["DPadLeft"] = "Button 13", ["DPadRight"] = "Button 14",
+        ["Paddle1"] = "Button 16", ["Paddle2"] = "Button 17", ["Paddle3"] = "Button 18", ["Paddle4"] = "Button 19",
+        ["LeftStickX"] = "Axis 0", ["LeftStickY"] = "Axis 1", ["RightStickX"] = "Axis 2", ["RightStickY"] = "Axis 3",
+        ["LeftTrigger"] = "Axis 4", ["RightTrigger"] = "Axis 5",
+    };
+
+    /// <summary>
     /// Reads a descriptor on a state: "Button N", "Axis N" (0..65535 with 32768 at centre, read
-    /// as -1..1) and "POV N Up|Right|Down|Left" (a hat's direction, diagonals count for both).
-    /// Any other descriptor reads nothing.
+    /// as -1..1), "POV N Up|Right|Down|Left" (a hat's direction, diagonals count for both) and the
+    /// "Gamepad ..." reads of <see cref="s_gamepadReads"/>. Any other descriptor reads nothing.
     /// </summary>
     internal static InputRead ReadDescriptor(CustomInputState state, string descriptor)
     {
         if (string.IsNullOrEmpty(descriptor)) return default;
+        if (descriptor.StartsWith("Gamepad ", StringComparison.Ordinal) && s_gamepadReads.TryGetValue(descriptor["Gamepad ".Length..], out var read))
+            descriptor = read;
         var parts = descriptor.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index) || index < 0)
             return default;
