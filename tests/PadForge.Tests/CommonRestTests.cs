@@ -1,3 +1,4 @@
+using PadForge.Common;
 using PadForge.Common.Input.Twitch;
 
 namespace PadForge.Tests;
@@ -30,5 +31,22 @@ public sealed class ChatGamepadPlacementTests
         {
             ChatCommandRegistry.LoadRegistry(null);
         }
+    }
+}
+
+/// <summary>Whether a controller is on Bluetooth: known IDs first, then the path's markers, then the Switch 2 IDs.</summary>
+public sealed class DeviceTransportTests
+{
+    private const string UsbPath = @"\\?\HID#VID_057E&PID_2069#7&1&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+
+    [Fact]
+    public void Ids_decide_before_the_path_and_a_path_decides_before_the_Switch_2_ids()
+    {
+        Assert.True(DeviceTransport.IsBluetooth(UsbPath, 0x045E, 0x0B13));        // Xbox in Bluetooth mode
+        Assert.True(DeviceTransport.IsBluetooth(UsbPath, 0x057E, 0x2007));        // a Joy-Con
+        Assert.True(DeviceTransport.IsBluetooth(@"\\?\BTHENUM#{00001124-0000}", 0x054C, 0x09CC));
+        Assert.False(DeviceTransport.IsBluetooth(UsbPath, 0x057E, 0x2069));       // Pro Controller 2 on USB
+        Assert.True(DeviceTransport.IsBluetooth("", 0x057E, 0x2069));             // the same with no path
+        Assert.False(DeviceTransport.IsBluetooth("", 0x054C, 0x09CC));
     }
 }

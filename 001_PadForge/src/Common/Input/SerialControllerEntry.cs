@@ -1,3 +1,4 @@
+using PadForge.Common.Input.Peripherals;
 using System.Xml.Serialization;
 
 namespace PadForge.Common.Input;

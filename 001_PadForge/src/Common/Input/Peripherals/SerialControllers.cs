@@ -31,6 +31,12 @@ internal static class SerialControllers
         return ports;
     }
 
+    /// <summary>
+    /// The controller name of a serial protocol key, or null when the key names no protocol this
+    /// build carries. No serial controller protocol is in the build, so every key is unnamed.
+    /// </summary>
+    internal static string? NameOf(string? protocol) => null;
+
     /// <summary>The port name a device instance was given (its Device Parameters' PortName).</summary>
     private static string? PortNameOf(string instanceId)
     {
