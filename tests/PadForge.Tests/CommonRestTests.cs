@@ -1,5 +1,7 @@
 using PadForge.Common;
+using PadForge.Common.Input;
 using PadForge.Common.Input.Twitch;
+using PadForge.Engine.Data;
 
 namespace PadForge.Tests;
 
@@ -10,7 +12,7 @@ public sealed class ChatGamepadPlacementTests
     [Fact]
     public void Each_usual_word_lands_on_its_control_and_a_removed_word_leaves_its_slot_empty()
     {
-        ChatCommandRegistry.LoadRegistry(null);
+        ChatCommandRegistry.LoadRegistry(null!);
         try
         {
             var placement = ChatGamepadPlacement.For();
@@ -21,7 +23,7 @@ public sealed class ChatGamepadPlacementTests
             Assert.Equal("Button 7", placement.Triggers[2]);  // lt
             Assert.Equal("Button 8", placement.Triggers[5]);  // rt
             Assert.Null(placement.Triggers[0]);
-            Assert.Equal(["Button 13", "Button 14", "Button 15", "Button 16"], placement.Dpad);
+            Assert.Equal(new string?[] { "Button 13", "Button 14", "Button 15", "Button 16" }, placement.Dpad);
             Assert.False(placement.DpadIsHat);
 
             ChatCommandRegistry.Remove("x");
@@ -29,7 +31,7 @@ public sealed class ChatGamepadPlacementTests
         }
         finally
         {
-            ChatCommandRegistry.LoadRegistry(null);
+            ChatCommandRegistry.LoadRegistry(null!);
         }
     }
 }
@@ -48,5 +50,63 @@ public sealed class DeviceTransportTests
         Assert.False(DeviceTransport.IsBluetooth(UsbPath, 0x057E, 0x2069));       // Pro Controller 2 on USB
         Assert.True(DeviceTransport.IsBluetooth("", 0x057E, 0x2069));             // the same with no path
         Assert.False(DeviceTransport.IsBluetooth("", 0x054C, 0x09CC));
+    }
+}
+
+/// <summary>Feedback builds per device: a burst costs one build of the latest request, one build in flight at a time.</summary>
+public sealed class DeferredRemoteToneQueueTests
+{
+    private readonly UserDevice _pad = new() { InstanceGuid = Guid.NewGuid() };
+    private readonly List<Action> _scheduled = [];
+    private readonly List<float> _built = [];
+
+    private RemoteToneRequest Tone(float amplitude, bool current = true) => new(_pad, amplitude, () => current);
+
+    [Fact]
+    public void A_burst_builds_only_the_latest_and_a_request_during_a_build_gets_one_more_pass()
+    {
+        RemoteToneRequest? midBuild = null;
+        DeferredRemoteToneQueue queue = null!;
+        queue = new DeferredRemoteToneQueue((request, _) =>
+        {
+            _built.Add(request.Amplitude);
+            if (midBuild is { } next) { midBuild = null; queue.Submit(next, needsBuild: false); }
+        }, _scheduled.Add);
+
+        queue.Submit(Tone(0.5f), needsBuild: false);          // idle and needs no build: dropped
+        Assert.Empty(_scheduled);
+
+        queue.Submit(Tone(0.2f), needsBuild: true);
+        queue.Submit(Tone(0.3f), needsBuild: false);          // replaces the pending one
+        queue.Submit(Tone(0.4f), needsBuild: true);
+        Assert.Single(_scheduled);
+
+        midBuild = Tone(0.9f);
+        _scheduled[0]();
+        Assert.Equal([0.4f, 0.9f], _built);
+
+        queue.Submit(Tone(0.6f), needsBuild: true);           // idle again: a new pump
+        Assert.Equal(2, _scheduled.Count);
+    }
+
+    [Fact]
+    public void Silent_or_stale_requests_build_nothing_and_a_failed_build_does_not_strand_the_device()
+    {
+        var queue = new DeferredRemoteToneQueue((request, _) =>
+        {
+            _built.Add(request.Amplitude);
+            throw new InvalidOperationException("device gone");
+        }, _scheduled.Add);
+
+        queue.Submit(Tone(0f), needsBuild: true);
+        _scheduled[0]();
+        queue.Submit(Tone(0.7f, current: false), needsBuild: true);
+        _scheduled[1]();
+        Assert.Empty(_built);
+
+        queue.Submit(Tone(0.8f), needsBuild: true);
+        Assert.Throws<InvalidOperationException>(() => _scheduled[2]());
+        queue.Submit(Tone(0.1f), needsBuild: true);
+        Assert.Equal(4, _scheduled.Count);
     }
 }
