@@ -38,6 +38,8 @@ public sealed class UpdateControllerTests : IDisposable
         var vm = new MainViewModel();
 
         using var controller = Controller(vm);
+        // No UI thread here: the announcement is made on the check's own thread, before Check ends.
+        SynchronizationContext.SetSynchronizationContext(null);
         controller.Start();
         await controller.Check!;
 
