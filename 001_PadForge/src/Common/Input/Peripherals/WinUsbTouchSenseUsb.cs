@@ -8,7 +8,7 @@ namespace PadForge.Common.Input.Peripherals;
 /// opened overlapped for WinUSB, with the HID interface's descriptor, its interrupt pipes and its
 /// control transfers. Pipe calls pass no OVERLAPPED and block up to the pipe's timeout.
 /// </summary>
-internal sealed class WinUsbTouchSenseUsb : ITouchSenseUsb
+internal sealed class WinUsbTouchSenseUsb : ITouchSenseUsb, WinUsbKeyboards.IKeyboardUsb
 {
     private const uint GENERIC_READ = 0x80000000, GENERIC_WRITE = 0x40000000;
     private const uint FILE_SHARE_RW = 0x3, OPEN_EXISTING = 3, FILE_FLAG_OVERLAPPED = 0x40000000;
@@ -65,6 +65,25 @@ internal sealed class WinUsbTouchSenseUsb : ITouchSenseUsb
                 continue;
             if ((pipe.PipeId & 0x80) != 0) { if (inPipe == 0) inPipe = pipe.PipeId; }
             else if (outPipe == 0) outPipe = pipe.PipeId;
+        }
+        return true;
+    }
+
+    /// <summary>The interface's number and class, and its first interrupt-in pipe with that pipe's packet size.</summary>
+    public bool DescribeInterface(out byte number, out byte interfaceClass, out byte inPipe, out ushort packetSize)
+    {
+        number = 0; interfaceClass = 0; inPipe = 0; packetSize = 0;
+        if (!WinUsb_QueryInterfaceSettings(_ifh, 0, out USB_INTERFACE_DESCRIPTOR iface)) return false;
+        number = iface.bInterfaceNumber;
+        interfaceClass = iface.bInterfaceClass;
+        for (byte p = 0; p < iface.bNumEndpoints; p++)
+        {
+            if (!WinUsb_QueryPipe(_ifh, 0, p, out WINUSB_PIPE_INFORMATION pipe) || pipe.PipeType != PipeTypeInterrupt
+                || (pipe.PipeId & 0x80) == 0)
+                continue;
+            inPipe = pipe.PipeId;
+            packetSize = pipe.MaximumPacketSize;
+            break;
         }
         return true;
     }
