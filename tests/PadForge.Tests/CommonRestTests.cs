@@ -1,7 +1,9 @@
 using PadForge.Common;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Twitch;
+using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Services;
 
 namespace PadForge.Tests;
 
@@ -108,5 +110,32 @@ public sealed class DeferredRemoteToneQueueTests
         Assert.Throws<InvalidOperationException>(() => _scheduled[2]());
         queue.Submit(Tone(0.1f), needsBuild: true);
         Assert.Equal(4, _scheduled.Count);
+    }
+}
+
+/// <summary>A lettered profile's raw state lights the preview controls its buttons, hat and axes drive.</summary>
+public sealed class DisplayPoseTests
+{
+    [Fact]
+    public void A_Switch_Pro_raw_state_lights_its_letters_hat_and_digital_triggers()
+    {
+        var buttons = new bool[14];
+        buttons[1] = true;   // A
+        buttons[6] = true;   // ZL
+        buttons[13] = true;  // Capture
+        var raw = new RawHidState { Buttons = buttons, Povs = [4500], Axes = [32767, -32768, 0, 0] };
+
+        var pose = DisplayPose.FromRaw(raw, "switch-pro");
+
+        Assert.Equal(new[] { "ButtonA", "ButtonShare", "DPadUp", "DPadRight" }, pose.Lit);
+        Assert.Equal(1, pose.LeftTrigger);
+        Assert.Equal(0, pose.RightTrigger);
+        Assert.Equal(1, pose.LeftX);
+        Assert.Equal(1, pose.LeftY);   // up is positive on the preview
+
+        var unmapped = DisplayPose.FromRaw(raw, "some-other-profile");
+        Assert.Equal(new[] { "DPadUp", "DPadRight" }, unmapped.Lit);
+        Assert.Equal(0, unmapped.LeftTrigger);
+        Assert.Equal(0, unmapped.LeftX);
     }
 }
