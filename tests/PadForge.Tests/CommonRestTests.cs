@@ -4,6 +4,7 @@ using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
+using PadForge.ViewModels;
 
 namespace PadForge.Tests;
 
@@ -137,5 +138,55 @@ public sealed class DisplayPoseTests
         Assert.Equal(new[] { "DPadUp", "DPadRight" }, unmapped.Lit);
         Assert.Equal(0, unmapped.LeftTrigger);
         Assert.Equal(0, unmapped.LeftX);
+    }
+}
+
+/// <summary>A macro trigger's expression variables: their stored specs, and the macro keeping its specs in step with them.</summary>
+public sealed class MacroExpressionVariableTests
+{
+    private const string Pad = "bbbbbbbb-0000-0000-0000-000000000001";
+
+    [Fact]
+    public void Specs_read_back_as_written_and_a_malformed_one_reads_as_unbound()
+    {
+        foreach (var spec in new[] { $"in:{Pad}:btn:0", $"in:{Pad}:pov:9000:1", $"in:{Pad}:ax:LeftTrigger", "out:LT", "tel:SpeedKmh", "tel:var:rpm" })
+        {
+            var v = new MacroExpressionVariable { Spec = spec };
+            Assert.True(v.IsBound, spec);
+            Assert.Equal(spec, v.Spec);
+        }
+
+        var output = new MacroExpressionVariable { Spec = "out:Nope" };
+        Assert.Equal(MacroTriggerSource.OutputController, output.Source);
+        Assert.False(output.IsBound);
+        Assert.Equal("", output.Spec);
+        Assert.False(new MacroExpressionVariable { Spec = "tel:var:" }.IsBound);
+        Assert.Equal("", new MacroExpressionVariable { Spec = "in:not-a-guid:btn:2" }.Spec);
+    }
+
+    [Fact]
+    public void A_macro_rebuilds_its_variables_from_the_specs_and_writes_edits_back_in_place()
+    {
+        var macro = new MacroItem { TriggerExpressionSpecs = $"out:A|in:{Pad}:btn:2|tel:SpeedKmh" };
+        Assert.Equal(3, macro.TriggerExpressionVariables.Count);
+        Assert.Equal(2, macro.TriggerExpressionVariables[1].RawButton);
+
+        macro.TriggerExpressionVariables[1].RawButton = -1;
+        Assert.Equal("out:A||tel:SpeedKmh", macro.TriggerExpressionSpecs);
+
+        macro.TriggerExpressionVariables.Add(new MacroExpressionVariable { Spec = "out:RT" });
+        Assert.Equal("out:A||tel:SpeedKmh|out:RT", macro.TriggerExpressionSpecs);
+
+        macro.TriggerExpressionSpecs = null;
+        Assert.Empty(macro.TriggerExpressionVariables);
+    }
+
+    [Fact]
+    public void Output_channels_take_the_profile_letters_when_numbered()
+    {
+        Assert.Equal("B", MacroOutputChannelNames.DisplayName(MacroOutputChannel.A, MacroButtonStyle.Numbered, "switch-pro"));
+        Assert.Equal("A", MacroOutputChannelNames.DisplayName(MacroOutputChannel.B, MacroButtonStyle.Numbered, "switch-pro"));
+        Assert.Equal("Button 1", MacroOutputChannelNames.DisplayName(MacroOutputChannel.A, MacroButtonStyle.Numbered, "dualsense"));
+        Assert.Equal("L2", MacroOutputChannelNames.DisplayName(MacroOutputChannel.LT, MacroButtonStyle.DualShock4));
     }
 }

@@ -89,6 +89,71 @@ public partial class MacroItem : ObservableObject
         => OnPropertyChanged(sender is MacroAction ? nameof(Actions) : nameof(TriggerInputs));
 
     /// <summary>
+    /// The trigger expression's variables, one per spec of <see cref="TriggerExpressionSpecs"/>, in
+    /// order. Setting the specs rebuilds them; adding, removing or editing a variable writes the
+    /// specs back, an unbound variable as an empty spec so the others keep their positions.
+    /// </summary>
+    public ObservableCollection<MacroExpressionVariable> TriggerExpressionVariables
+        => _triggerExpressionVariables ??= NewExpressionVariables();
+
+    private ObservableCollection<MacroExpressionVariable>? _triggerExpressionVariables;
+    private bool _syncingExpressionSpecs;
+
+    private ObservableCollection<MacroExpressionVariable> NewExpressionVariables()
+    {
+        var variables = new ObservableCollection<MacroExpressionVariable>();
+        variables.CollectionChanged += (_, e) =>
+        {
+            if (e.OldItems != null)
+                foreach (MacroExpressionVariable old in e.OldItems) old.PropertyChanged -= OnExpressionVariableChanged;
+            if (e.NewItems != null)
+                foreach (MacroExpressionVariable added in e.NewItems) added.PropertyChanged += OnExpressionVariableChanged;
+            WriteExpressionSpecs();
+        };
+        _triggerExpressionVariables = variables;
+        ReadExpressionSpecs(TriggerExpressionSpecs);
+        return variables;
+    }
+
+    partial void OnTriggerExpressionSpecsChanged(string? value)
+    {
+        if (_triggerExpressionVariables != null) ReadExpressionSpecs(value);
+    }
+
+    private void ReadExpressionSpecs(string? specs)
+    {
+        if (_syncingExpressionSpecs) return;
+        _syncingExpressionSpecs = true;
+        try
+        {
+            _triggerExpressionVariables!.Clear();
+            if (string.IsNullOrEmpty(specs)) return;
+            foreach (var spec in specs.Split('|'))
+            {
+                var variable = new MacroExpressionVariable();
+                if (spec.Length > 0) variable.Spec = spec;
+                _triggerExpressionVariables.Add(variable);
+            }
+        }
+        finally { _syncingExpressionSpecs = false; }
+    }
+
+    private void OnExpressionVariableChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        => WriteExpressionSpecs();
+
+    private void WriteExpressionSpecs()
+    {
+        if (_syncingExpressionSpecs) return;
+        _syncingExpressionSpecs = true;
+        try
+        {
+            var variables = _triggerExpressionVariables!;
+            TriggerExpressionSpecs = variables.Count == 0 ? null : string.Join("|", variables.Select(v => v.Spec));
+        }
+        finally { _syncingExpressionSpecs = false; }
+    }
+
+    /// <summary>
     /// The shown name of a device's raw button: the device's own name for it, else
     /// "Button N".
     /// </summary>
