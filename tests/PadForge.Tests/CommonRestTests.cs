@@ -190,3 +190,23 @@ public sealed class MacroExpressionVariableTests
         Assert.Equal("L2", MacroOutputChannelNames.DisplayName(MacroOutputChannel.LT, MacroButtonStyle.DualShock4));
     }
 }
+
+/// <summary>A handheld button's saved form: only the source it has is written, and a damaged one still loads.</summary>
+public sealed class HandheldButtonDataTests
+{
+    [Fact]
+    public void A_saved_button_loads_back_and_damaged_fields_fall_back_instead_of_failing()
+    {
+        var saved = HandheldButtonData.From(new HandheldButtonRegistry.Entry { Name = "Armoury", Button = 3, Keys = [162, 164, 65] });
+        Assert.Equal("162,164,65", saved.Keys);
+        Assert.Null(saved.Collection);
+        Assert.Null(saved.WmiClass);
+
+        var loaded = new HandheldButtonData { Name = "Mode", Keys = " 162, x,,65 ", Collection = " ", Kind = 7 }.ToEntry();
+        Assert.Equal(new[] { 162, 65 }, loaded.Keys);
+        Assert.Null(loaded.Collection);
+        Assert.Equal(Engine.Common.VendorButtonKind.Toggle, loaded.ValueKind);
+        Assert.Equal("", loaded.WmiValue);
+        Assert.Null(new HandheldButtonData { Keys = "a,b" }.ToEntry().Keys);
+    }
+}
