@@ -1,6 +1,7 @@
 using PadForge.Common;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Twitch;
+using PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -208,5 +209,97 @@ public sealed class HandheldButtonDataTests
         Assert.Equal(Engine.Common.VendorButtonKind.Toggle, loaded.ValueKind);
         Assert.Equal("", loaded.WmiValue);
         Assert.Null(new HandheldButtonData { Keys = "a,b" }.ToEntry().Keys);
+    }
+}
+
+/// <summary>A keyboard taken over through WinUSB: its channel finds the HID interface, fetches its report descriptor and reads its reports.</summary>
+public sealed class WinUsbKeyboardChannelTests
+{
+    // The standard boot keyboard: modifiers, a reserved byte, LED outputs and six key slots.
+    private static readonly byte[] BootKeyboard =
+    [
+        0x05, 0x01, 0x09, 0x06, 0xA1, 0x01, 0x05, 0x07, 0x19, 0xE0, 0x29, 0xE7, 0x15, 0x00, 0x25, 0x01,
+        0x75, 0x01, 0x95, 0x08, 0x81, 0x02, 0x95, 0x01, 0x75, 0x08, 0x81, 0x01, 0x95, 0x05, 0x75, 0x01,
+        0x05, 0x08, 0x19, 0x01, 0x29, 0x05, 0x91, 0x02, 0x95, 0x01, 0x75, 0x03, 0x91, 0x01, 0x95, 0x06,
+        0x75, 0x08, 0x15, 0x00, 0x25, 0x65, 0x05, 0x07, 0x19, 0x00, 0x29, 0x65, 0x81, 0x00, 0xC0,
+    ];
+
+    private sealed class FakeKeyboardUsb : IKeyboardUsb
+    {
+        public readonly Queue<(byte[] Report, int Error)> Reads = new();
+        public readonly List<byte[]> ControlOuts = [];
+        public bool Disposed;
+
+        public void SetTimeout(byte pipe, int timeoutMs) { }
+
+        public bool DescribeInterface(out byte number, out byte interfaceClass, out byte inPipe, out ushort packetSize)
+        {
+            number = 1; interfaceClass = 0x03; inPipe = 0x81; packetSize = 8;
+            return true;
+        }
+
+        public int ReadConfiguration(byte[] buffer)
+        {
+            byte[] configuration =
+            [
+                0x09, 0x02, 34, 0x00, 0x01, 0x01, 0x00, 0xA0, 0x32,
+                0x09, 0x04, 0x01, 0x00, 0x01, 0x03, 0x01, 0x01, 0x00,
+                0x09, 0x21, 0x11, 0x01, 0x00, 0x01, 0x22, (byte)BootKeyboard.Length, 0x00,
+                0x07, 0x05, 0x81, 0x03, 0x08, 0x00, 0x0A,
+            ];
+            configuration.CopyTo(buffer, 0);
+            return configuration.Length;
+        }
+
+        public bool ControlIn(byte[] setup, byte[] buffer, out int read)
+        {
+            read = 0;
+            if (setup[1] != 0x06 || setup[3] != 0x22 || setup[4] != 1) return false;
+            BootKeyboard.CopyTo(buffer, 0);
+            read = BootKeyboard.Length;
+            return true;
+        }
+
+        public bool ControlOut(byte[] setup, byte[] data) { ControlOuts.Add(setup); return true; }
+
+        public int ReadPipe(byte pipe, byte[] buffer, out int error)
+        {
+            var (report, err) = Reads.Dequeue();
+            error = err;
+            if (report.Length == 0) return -1;
+            report.CopyTo(buffer, 0);
+            return report.Length;
+        }
+
+        public void CancelIo() { }
+        public void Dispose() => Disposed = true;
+    }
+
+    [Fact]
+    public void A_boot_keyboard_opens_reads_its_report_and_stops_when_the_device_is_gone()
+    {
+        var usb = new FakeKeyboardUsb();
+        using var channel = WinUsbKeyboardChannel.Open(@"\\?\usb#vid_1234&pid_5678", usb, readFaultPauseMs: 0);
+
+        Assert.NotNull(channel);
+        Assert.NotNull(channel.Reports);
+        Assert.Null(channel.Pointer);
+        Assert.Contains(usb.ControlOuts, setup => setup[1] == 0x0A && setup[4] == 1);   // SET_IDLE to interface 1
+
+        usb.Reads.Enqueue(([0x02, 0x00, 0x04, 0, 0, 0, 0, 0], 0));
+        usb.Reads.Enqueue(([], 1167));   // ERROR_DEVICE_NOT_CONNECTED
+        var report = new byte[64];
+        Assert.True(channel.TryRead(report, out int length));
+        Assert.Equal(8, length);
+        Assert.Equal(0x04, report[2]);
+        Assert.False(channel.TryRead(report, out _));
+    }
+
+    [Fact]
+    public void A_keyboard_opened_as_a_mouse_is_refused_and_its_handle_freed()
+    {
+        var usb = new FakeKeyboardUsb();
+        Assert.Null(WinUsbKeyboardChannel.Open("path", usb, mouse: true));
+        Assert.True(usb.Disposed);
     }
 }
