@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
@@ -56,6 +57,9 @@ public sealed partial class InputManager : IDisposable
     /// <summary>How long the poll thread waits between polls.</summary>
     public int PollIntervalMs { get; set; } = 1;
 
+    /// <summary>The slots' on-screen keyboards, ticked from each slot's pad every poll.</summary>
+    public OskHost Osk { get; } = new();
+
     /// <summary>Raised after each poll, on the poll thread.</summary>
     public event Action<InputManager>? Polled;
 
@@ -88,6 +92,7 @@ public sealed partial class InputManager : IDisposable
         _thread = null;
         for (int i = 0; i < _controllers.Length; i++)
             DestroyController(i);
+        Osk.CloseAll();
         if (Current == this) Current = null;
         if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
     }
@@ -158,6 +163,15 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            SendModLightbar(slot);
+            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
+            if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
+            {
+                if (_controllers[slot] != null) DestroyController(slot);
+                SubmitKbm(slot, now);
+                continue;
+            }
+            if (IdleAfterTimeout(slot, in gp, now)) continue;
             var controller = EnsureController(slot);
             controller?.Submit(in gp);
         }
@@ -265,6 +279,7 @@ public sealed partial class InputManager : IDisposable
 
     private void DestroyController(int slot)
     {
+        DestroyKbm(slot);
         var controller = _controllers[slot];
         if (controller == null) return;
         _controllers[slot] = null;
@@ -272,11 +287,51 @@ public sealed partial class InputManager : IDisposable
         controller.Dispose();
     }
 
+    /// <summary>
+    /// Seconds a slot's mapped state may rest before its virtual controller is removed; 0 keeps
+    /// it. The controller is made again once the slot's state moves.
+    /// </summary>
+    public int InactivityDestroyTimeoutSeconds { get; set; }
+
+    /// <summary>Raised on the poll thread with a slot whose controller was removed for resting past the timeout.</summary>
+    public event Action<int>? SlotInactive;
+
+    /// <summary>Whether the slot rests past the inactivity timeout (its controller is removed then, once).</summary>
+    private bool IdleAfterTimeout(int slot, in Gamepad gp, long now)
+    {
+        var rt = _slots[slot];
+        if (InactivityDestroyTimeoutSeconds <= 0 || !gp.Equals(default(Gamepad)))
+        {
+            rt.RestingSince = now;
+            rt.Idle = false;
+            return false;
+        }
+        if (rt.RestingSince == long.MinValue) rt.RestingSince = now;
+        if (!rt.Idle && now - rt.RestingSince >= InactivityDestroyTimeoutSeconds * 1000L)
+        {
+            rt.Idle = true;
+            DestroyController(slot);
+            SdlDiagLog.WriteLine($"Virtual controller {slot + 1}: removed after {InactivityDestroyTimeoutSeconds} s at rest");
+            SlotInactive?.Invoke(slot);
+        }
+        return rt.Idle;
+    }
+
     /// <summary>Removes the slot's virtual controller at the next poll, which makes it again for a created slot (after a type or profile change).</summary>
     public void ResetController(int slot)
     {
         if (_running) _slots[slot].ResetRequested = true;
         else DestroyController(slot);
+    }
+
+    /// <summary>A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it changes.</summary>
+    private void SendModLightbar(int slot)
+    {
+        var bar = GameModEffects.ForSlotCached(slot)?.Lightbar;
+        if (bar == null || bar == _slots[slot].SentLightbar) return;
+        _slots[slot].SentLightbar = bar;
+        foreach (var (device, _) in SlotDevices(slot))
+            if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
     }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>

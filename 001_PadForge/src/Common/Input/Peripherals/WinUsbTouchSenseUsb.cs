@@ -69,7 +69,7 @@ internal sealed class WinUsbTouchSenseUsb : ITouchSenseUsb, WinUsbKeyboards.IKey
         return true;
     }
 
-    /// <summary>The interface's number and class, and its first interrupt-in pipe with that pipe's packet size.</summary>
+    /// <summary>The interface's number and class, with its first interrupt-in pipe and that pipe's packet size.</summary>
     public bool DescribeInterface(out byte number, out byte interfaceClass, out byte inPipe, out ushort packetSize)
     {
         number = 0; interfaceClass = 0; inPipe = 0; packetSize = 0;
