@@ -147,8 +147,9 @@ public sealed class TouchSenseTests
             backend.Start();
             backend.Rescan(Array.Empty<PadForge.Common.Input.HidCollectionInfo>());
             Assert.True(WaitFor(() => backend.Snapshot.Units.Any(u => u.Asleep)), "asleep");
-            Assert.True(usb.Disposed);
-            Assert.True(Volatile.Read(ref rescans) > 0);
+            // The worker closes the mouse and asks for a rescan on its own thread, around listing it asleep.
+            Assert.True(WaitFor(() => usb.Disposed), "disposed");
+            Assert.True(WaitFor(() => Volatile.Read(ref rescans) > 0), "rescan");
         }
         finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
     }
