@@ -1,0 +1,141 @@
+using PadForge.Common;
+using PadForge.Common.Input;
+using PadForge.Common.Input.Twitch;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+
+namespace PadForge.Tests;
+
+/// <summary>The default chat words placed on the gamepad picture by the buttons they press.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class ChatGamepadPlacementTests
+{
+    [Fact]
+    public void Each_usual_word_lands_on_its_control_and_a_removed_word_leaves_its_slot_empty()
+    {
+        ChatCommandRegistry.LoadRegistry(null!);
+        try
+        {
+            var placement = ChatGamepadPlacement.For();
+            Assert.Equal("Button 1", placement.Buttons[0]);   // a
+            Assert.Equal("Button 10", placement.Buttons[7]);  // start
+            Assert.Equal("Button 12", placement.Buttons[9]);  // rs
+            Assert.Null(placement.Buttons[10]);
+            Assert.Equal("Button 7", placement.Triggers[2]);  // lt
+            Assert.Equal("Button 8", placement.Triggers[5]);  // rt
+            Assert.Null(placement.Triggers[0]);
+            Assert.Equal(new string?[] { "Button 13", "Button 14", "Button 15", "Button 16" }, placement.Dpad);
+            Assert.False(placement.DpadIsHat);
+
+            ChatCommandRegistry.Remove("x");
+            Assert.Null(ChatGamepadPlacement.For().Buttons[2]);
+        }
+        finally
+        {
+            ChatCommandRegistry.LoadRegistry(null!);
+        }
+    }
+}
+
+/// <summary>Whether a controller is on Bluetooth: known IDs first, then the path's markers, then the Switch 2 IDs.</summary>
+public sealed class DeviceTransportTests
+{
+    private const string UsbPath = @"\\?\HID#VID_057E&PID_2069#7&1&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+
+    [Fact]
+    public void Ids_decide_before_the_path_and_a_path_decides_before_the_Switch_2_ids()
+    {
+        Assert.True(DeviceTransport.IsBluetooth(UsbPath, 0x045E, 0x0B13));        // Xbox in Bluetooth mode
+        Assert.True(DeviceTransport.IsBluetooth(UsbPath, 0x057E, 0x2007));        // a Joy-Con
+        Assert.True(DeviceTransport.IsBluetooth(@"\\?\BTHENUM#{00001124-0000}", 0x054C, 0x09CC));
+        Assert.False(DeviceTransport.IsBluetooth(UsbPath, 0x057E, 0x2069));       // Pro Controller 2 on USB
+        Assert.True(DeviceTransport.IsBluetooth("", 0x057E, 0x2069));             // the same with no path
+        Assert.False(DeviceTransport.IsBluetooth("", 0x054C, 0x09CC));
+    }
+}
+
+/// <summary>Feedback builds per device: a burst costs one build of the latest request, one build in flight at a time.</summary>
+public sealed class DeferredRemoteToneQueueTests
+{
+    private readonly UserDevice _pad = new() { InstanceGuid = Guid.NewGuid() };
+    private readonly List<Action> _scheduled = [];
+    private readonly List<float> _built = [];
+
+    private RemoteToneRequest Tone(float amplitude, bool current = true) => new(_pad, amplitude, () => current);
+
+    [Fact]
+    public void A_burst_builds_only_the_latest_and_a_request_during_a_build_gets_one_more_pass()
+    {
+        RemoteToneRequest? midBuild = null;
+        DeferredRemoteToneQueue queue = null!;
+        queue = new DeferredRemoteToneQueue((request, _) =>
+        {
+            _built.Add(request.Amplitude);
+            if (midBuild is { } next) { midBuild = null; queue.Submit(next, needsBuild: false); }
+        }, _scheduled.Add);
+
+        queue.Submit(Tone(0.5f), needsBuild: false);          // idle and needs no build: dropped
+        Assert.Empty(_scheduled);
+
+        queue.Submit(Tone(0.2f), needsBuild: true);
+        queue.Submit(Tone(0.3f), needsBuild: false);          // replaces the pending one
+        queue.Submit(Tone(0.4f), needsBuild: true);
+        Assert.Single(_scheduled);
+
+        midBuild = Tone(0.9f);
+        _scheduled[0]();
+        Assert.Equal([0.4f, 0.9f], _built);
+
+        queue.Submit(Tone(0.6f), needsBuild: true);           // idle again: a new pump
+        Assert.Equal(2, _scheduled.Count);
+    }
+
+    [Fact]
+    public void Silent_or_stale_requests_build_nothing_and_a_failed_build_does_not_strand_the_device()
+    {
+        var queue = new DeferredRemoteToneQueue((request, _) =>
+        {
+            _built.Add(request.Amplitude);
+            throw new InvalidOperationException("device gone");
+        }, _scheduled.Add);
+
+        queue.Submit(Tone(0f), needsBuild: true);
+        _scheduled[0]();
+        queue.Submit(Tone(0.7f, current: false), needsBuild: true);
+        _scheduled[1]();
+        Assert.Empty(_built);
+
+        queue.Submit(Tone(0.8f), needsBuild: true);
+        Assert.Throws<InvalidOperationException>(() => _scheduled[2]());
+        queue.Submit(Tone(0.1f), needsBuild: true);
+        Assert.Equal(4, _scheduled.Count);
+    }
+}
+
+/// <summary>A lettered profile's raw state lights the preview controls its buttons, hat and axes drive.</summary>
+public sealed class DisplayPoseTests
+{
+    [Fact]
+    public void A_Switch_Pro_raw_state_lights_its_letters_hat_and_digital_triggers()
+    {
+        var buttons = new bool[14];
+        buttons[1] = true;   // A
+        buttons[6] = true;   // ZL
+        buttons[13] = true;  // Capture
+        var raw = new RawHidState { Buttons = buttons, Povs = [4500], Axes = [32767, -32768, 0, 0] };
+
+        var pose = DisplayPose.FromRaw(raw, "switch-pro");
+
+        Assert.Equal(new[] { "ButtonA", "ButtonShare", "DPadUp", "DPadRight" }, pose.Lit);
+        Assert.Equal(1, pose.LeftTrigger);
+        Assert.Equal(0, pose.RightTrigger);
+        Assert.Equal(1, pose.LeftX);
+        Assert.Equal(1, pose.LeftY);   // up is positive on the preview
+
+        var unmapped = DisplayPose.FromRaw(raw, "some-other-profile");
+        Assert.Equal(new[] { "DPadUp", "DPadRight" }, unmapped.Lit);
+        Assert.Equal(0, unmapped.LeftTrigger);
+        Assert.Equal(0, unmapped.LeftX);
+    }
+}
