@@ -9,7 +9,7 @@ namespace PadForge.Services;
 /// <summary>
 /// The drivers and runtimes PadForge checks for on the machine.
 /// </summary>
-internal static class DriverInstaller
+internal static partial class DriverInstaller
 {
     /// <summary>
     /// Whether the HidHide driver is installed, with its driver file's version in <paramref name="version"/>

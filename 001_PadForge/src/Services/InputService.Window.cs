@@ -492,9 +492,6 @@ public sealed partial class InputService
         ResumeMidiInputs();
     }
 
-    /// <summary>The keyboard-screen rows follow the setting: the device list is opened afresh.</summary>
-    public void KeyboardScreensSwitched(bool enabled) => RefreshDeviceList();
-
     /// <summary>A pending assign offer is shown again after navigation (none is kept here).</summary>
     public void ReEvaluateAssignOffersForNav()
     {

@@ -1,0 +1,97 @@
+using System.Diagnostics;
+using System.Globalization;
+using System.Reflection;
+using PadForge.Common;
+using PadForge.Engine;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>The main window's WPF-free helpers: timed statuses, the build's version, the diagnostics log, running programs and the Strike 7 library check.</summary>
+public sealed class MainWindowLogicTests
+{
+    [Fact]
+    public void A_failed_calibration_shows_its_message_on_the_label_for_six_seconds()
+    {
+        var previous = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+        try
+        {
+            var pad = new PadViewModel(0);
+            var now = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            FormattedStatus.SetTimed(pad, "Status_Calibrating_Seconds_Format", 6, now, 2.0);
+            Assert.Equal("Calibrating: hold the controller still for 2.0 s.", pad.GyroCalibrationLabel);
+            Assert.Equal(now.AddSeconds(6), pad.GyroCalibrationLabelHoldUntilUtc);
+
+            var before = DateTime.UtcNow;
+            FormattedStatus.CalibrationFailed(pad, new InvalidOperationException("no gyro"));
+            Assert.Equal("Calibration failed: no gyro", pad.GyroCalibrationLabel);
+            Assert.InRange(pad.GyroCalibrationLabelHoldUntilUtc, before.AddSeconds(6), DateTime.UtcNow.AddSeconds(6));
+        }
+        finally { CultureInfo.CurrentUICulture = previous; }
+    }
+
+    [Fact]
+    public void The_shown_version_drops_the_source_hash()
+    {
+        var name = new AssemblyName("VersionProbe") { Version = new Version(1, 2, 3, 4) };
+        var builder = System.Reflection.Emit.AssemblyBuilder.DefineDynamicAssembly(name, System.Reflection.Emit.AssemblyBuilderAccess.Run);
+        Assert.Equal("1.2.3.4", BuildIdentity.Read(builder));
+
+        builder.SetCustomAttribute(new System.Reflection.Emit.CustomAttributeBuilder(
+            typeof(AssemblyInformationalVersionAttribute).GetConstructor(new[] { typeof(string) })!,
+            new object[] { "2.5.0-beta+abc123" }));
+        Assert.Equal("2.5.0-beta", BuildIdentity.Read(builder));
+    }
+
+    [Fact]
+    public void Diagnostics_logging_writes_trace_lines_to_its_file_only_while_on()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "padforge-diag-" + Guid.NewGuid().ToString("N"));
+        string old = DiagnosticsLogControl.LogFolder;
+        DiagnosticsLogControl.LogFolder = folder;
+        try
+        {
+            DiagnosticsLogControl.Apply(true);
+            DiagnosticsLogControl.Apply(true); // a second switch-on adds no second listener
+            SdlDiagLog.WriteLine("logged line");
+            DiagnosticsLogControl.Apply(false);
+            SdlDiagLog.WriteLine("unlogged line");
+
+            string text = File.ReadAllText(DiagnosticsLogControl.LogPath);
+            Assert.Single(text.Split('\n'), l => l.Contains("logged line") && !l.Contains("unlogged"));
+            Assert.DoesNotContain("unlogged line", text);
+            Assert.False(DiagnosticsLogControl.IsLogging);
+        }
+        finally
+        {
+            DiagnosticsLogControl.Apply(false);
+            DiagnosticsLogControl.LogFolder = old;
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void Running_programs_are_found_by_name_and_absent_ones_left_out()
+    {
+        string self = Process.GetCurrentProcess().ProcessName;
+        var running = ProcessPresence.RunningAmong(self, "no-such-program-" + Guid.NewGuid().ToString("N"));
+        Assert.Equal(new[] { self }, running);
+    }
+
+    [Fact]
+    public void A_strike7_library_whose_hash_differs_is_refused()
+    {
+        string file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(file, "library");
+            var ex = Assert.Throws<DriverCheckException>(() => DriverInstaller.InstallStrike7Library(file, new string('0', 64)));
+            Assert.Equal(DriverCheckFailure.Strike7SdkHashMismatch, ex.Failure);
+            // A matching library gets past the check; its install is reported as not available.
+            Assert.Throws<PlatformNotSupportedException>(() => DriverInstaller.InstallStrike7Library(file, DriverInstaller.Sha256Hex(file).ToUpperInvariant()));
+        }
+        finally { File.Delete(file); }
+    }
+}
