@@ -94,4 +94,27 @@ public sealed class MainWindowLogicTests
         }
         finally { File.Delete(file); }
     }
+
+    [Fact]
+    public void Taken_over_keyboards_and_serial_controllers_survive_the_settings_file()
+    {
+        var vm = new SettingsViewModel();
+        vm.KeyboardTakeovers.Add(new PadForge.Common.Input.WinUsbKeyboards.KeyboardTakeoverEntry
+            { NodeId = "USB\\VID_1234&PID_5678\\1", BindId = "b1", Kind = "Mouse", VendorId = 0x1234, Pending = true });
+        vm.SerialControllers.Add(new PadForge.Common.Input.SerialControllerEntry { Port = "p", PortName = "COM4", Protocol = "x" });
+        var data = new AppSettingsData();
+        vm.SaveTo(data);
+
+        var xml = new System.Xml.Serialization.XmlSerializer(typeof(AppSettingsData));
+        var text = new StringWriter();
+        xml.Serialize(text, data);
+        var back = (AppSettingsData)xml.Deserialize(new StringReader(text.ToString()))!;
+
+        var loaded = new SettingsViewModel();
+        loaded.KeyboardTakeovers.Add(new PadForge.Common.Input.WinUsbKeyboards.KeyboardTakeoverEntry { NodeId = "stale" });
+        loaded.LoadFrom(back);
+        var entry = Assert.Single(loaded.KeyboardTakeovers);
+        Assert.Equal(("USB\\VID_1234&PID_5678\\1", "b1", true, true), (entry.NodeId, entry.BindId, entry.IsMouse, entry.Pending));
+        Assert.Equal("COM4", Assert.Single(loaded.SerialControllers).PortName);
+    }
 }

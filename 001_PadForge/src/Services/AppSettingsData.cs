@@ -152,6 +152,8 @@ public class AppSettingsData
 
     [XmlArray("WinUsbOptIns"), XmlArrayItem("Id")] public string[]? WinUsbOptIns { get; set; }
     [XmlArray("ICadePads"), XmlArrayItem("Pad")] public string[]? ICadePads { get; set; }
+    [XmlArray("KeyboardTakeovers"), XmlArrayItem("Takeover")] public PadForge.Common.Input.WinUsbKeyboards.KeyboardTakeoverEntry[]? KeyboardTakeovers { get; set; }
+    [XmlArray("SerialControllers"), XmlArrayItem("Controller")] public PadForge.Common.Input.SerialControllerEntry[]? SerialControllers { get; set; }
     [XmlArray("HidHideWhitelistPaths"), XmlArrayItem("Path")] public string[]? HidHideWhitelistPaths { get; set; }
     [XmlArray("SoundPackages"), XmlArrayItem("Package")] public SoundPackageData[]? SoundPackages { get; set; }
     [XmlArray("IconPackages"), XmlArrayItem("Package")] public IconPackageData[]? IconPackages { get; set; }

@@ -358,6 +358,11 @@ public partial class SettingsViewModel : ViewModelBase
 
         Refill(WinUsbOptIns, d.WinUsbOptIns);
         Refill(ICadePads, d.ICadePads);
+        KeyboardTakeovers.Clear();
+        if (d.KeyboardTakeovers != null) KeyboardTakeovers.AddRange(d.KeyboardTakeovers);
+        SerialControllers.Clear();
+        foreach (var entry in d.SerialControllers ?? Array.Empty<Common.Input.SerialControllerEntry>())
+            SerialControllers.Add(entry);
 
         DjiRemoteHosts.Clear();
         foreach (var host in (d.DjiRemoteHosts ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
@@ -420,6 +425,8 @@ public partial class SettingsViewModel : ViewModelBase
         d.HidHideWhitelistPaths = HidHideWhitelistPaths.ToArray();
         d.WinUsbOptIns = WinUsbOptIns.ToArray();
         d.ICadePads = ICadePads.ToArray();
+        d.KeyboardTakeovers = KeyboardTakeovers.ToArray();
+        d.SerialControllers = SerialControllers.ToArray();
         d.DjiRemoteHosts = string.Join(";", DjiRemoteHosts);
     }
 
