@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using PadForge.Common;
+using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Services;
 using PadForge.ViewModels;
@@ -116,5 +117,51 @@ public sealed class MainWindowLogicTests
         var entry = Assert.Single(loaded.KeyboardTakeovers);
         Assert.Equal(("USB\\VID_1234&PID_5678\\1", "b1", true, true), (entry.NodeId, entry.BindId, entry.IsMouse, entry.Pending));
         Assert.Equal("COM4", Assert.Single(loaded.SerialControllers).PortName);
+    }
+}
+
+/// <summary>Copy From between slots: every config of the source slot reaches the target as a copy.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class SlotConfigCopyTests : IDisposable
+{
+    private readonly SettingsTestFolder _tmp = new();
+    private readonly AppSettingsData _old = SettingsManager.Settings;
+
+    public void Dispose()
+    {
+        SettingsManager.Settings = _old;
+        _tmp.Dispose();
+    }
+
+    [Fact]
+    public void Copy_from_another_slot_replaces_the_targets_configs_with_copies_of_the_sources()
+    {
+        SettingsManager.Settings = new AppSettingsData
+        {
+            DeviceSlotConfigs = new[]
+            {
+                new DeviceSlotConfigData { SlotIndex = 0, DeviceGuid = Guid.NewGuid(), AudioMirrorEngageButton = "B1" },
+                new DeviceSlotConfigData { SlotIndex = 1, DeviceGuid = Guid.NewGuid(), AudioMirrorEngageButton = "old" },
+                new DeviceSlotConfigData { SlotIndex = 2, AudioMirrorEngageButton = "other" },
+            },
+            KbmSlotConfigs = new[] { new KbmSlotConfigData { SlotIndex = 0, SocdMode = "Last" } },
+        };
+        var vm = new MainViewModel();
+        vm.Pads[0].ExtendedConfig.ButtonCount = 24;
+        using var service = new SettingsService(vm, _tmp.File);
+
+        service.CopySlotConfigsAcrossSlots(0, 1);
+
+        var app = SettingsManager.Settings;
+        var copied = Assert.Single(app.DeviceSlotConfigs!, c => c.SlotIndex == 1);
+        Assert.Equal("B1", copied.AudioMirrorEngageButton);
+        Assert.NotSame(app.DeviceSlotConfigs!.Single(c => c.SlotIndex == 0), copied);
+        Assert.Equal("other", Assert.Single(app.DeviceSlotConfigs!, c => c.SlotIndex == 2).AudioMirrorEngageButton);
+        Assert.Equal("Last", Assert.Single(app.KbmSlotConfigs!, c => c.SlotIndex == 1).SocdMode);
+        Assert.Equal(24, vm.Pads[1].ExtendedConfig.ButtonCount);
+
+        // A later edit of the source stays on the source.
+        app.KbmSlotConfigs!.Single(c => c.SlotIndex == 0).SocdMode = "Off";
+        Assert.Equal("Last", app.KbmSlotConfigs!.Single(c => c.SlotIndex == 1).SocdMode);
     }
 }
