@@ -13,4 +13,6 @@ public class ScreenOverlayData
     [XmlAttribute] public double Top { get; set; } = -100000d;
     [XmlAttribute] public double Width { get; set; } = ScreenOverlayItem.DefaultWidth;
     [XmlAttribute] public double Height { get; set; } = ScreenOverlayItem.DefaultHeight;
+    /// <summary>The screen-library folder the overlay shows; empty when none was picked.</summary>
+    [XmlAttribute] public string ScreenFolder { get; set; } = string.Empty;
 }

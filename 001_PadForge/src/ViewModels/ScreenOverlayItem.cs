@@ -29,6 +29,7 @@ public sealed class ScreenOverlayItem : FiniteObservableObject
     private double _height = DefaultHeight;
     private bool _isRunning;
     private Blank _blank;
+    private string _screenFolder = string.Empty;
     private RelayCommand? _resetEnabledCommand;
     private RelayCommand? _resetOpacityCommand;
     private RelayCommand? _resetPositionCommand;
@@ -150,6 +151,18 @@ public sealed class ScreenOverlayItem : FiniteObservableObject
         }
     }
 
+    /// <summary>The screen-library folder the overlay shows, as picked; empty when none was picked.</summary>
+    public string OverlayScreenFolder => _screenFolder;
+
+    /// <summary>Takes the folder the screen picker returned as the overlay's content.</summary>
+    public void SetOverlayScreenAfterPick(string? folder)
+    {
+        if (SetProperty(ref _screenFolder, folder ?? string.Empty, nameof(OverlayScreenFolder)))
+        {
+            _owner.ScreenOverlayEdited();
+        }
+    }
+
     /// <summary>Drives the <see cref="Status"/> column.</summary>
     public bool IsRunning
     {
@@ -236,6 +249,7 @@ public sealed class ScreenOverlayItem : FiniteObservableObject
         Top = _top,
         Width = _width,
         Height = _height,
+        ScreenFolder = _screenFolder,
     };
 
     internal void Load(ScreenOverlayData data)
@@ -251,6 +265,7 @@ public sealed class ScreenOverlayItem : FiniteObservableObject
         // positive width is still raised by the setter, so 0 loads as 320 and 50 loads as 80.
         Width = data.Width > 0 ? data.Width : DefaultWidth;
         Height = data.Height > 0 ? data.Height : DefaultHeight;
+        SetOverlayScreenAfterPick(data.ScreenFolder);
     }
 
     /// <summary>
