@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Peripherals;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.ViewModels;
@@ -39,6 +40,9 @@ public sealed partial class InputService : IDisposable
     /// <summary>Switches every virtual controller off or back on; a macro's ToggleVCsDisabled shortcut calls it.</summary>
     public Action? ToggleVCsDisabled { get; set; }
 
+    /// <summary>Raised on the engine's thread when a slot's on-screen keyboard opened, changed or closed.</summary>
+    public event Action<int>? OnScreenKeyboardChanged;
+
     // ----- Engine -----
 
     /// <summary>Whether the engine keeps the chat and telemetry rows in step with their settings (tests switch it off).</summary>
@@ -52,10 +56,12 @@ public sealed partial class InputService : IDisposable
         engine.ProfileShortcutRequested += OnProfileShortcut;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
+        engine.Osk.Changed += OnOskChanged;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
         _engine = engine;
+        PeripheralLightFeed.Start();
         _viewModel.IsEngineRunning = true;
     }
 
@@ -67,9 +73,13 @@ public sealed partial class InputService : IDisposable
         _engine = null;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.SlotInactive -= OnSlotInactive;
+        PeripheralLightFeed.Stop();
         engine.Dispose();
+        engine.Osk.Changed -= OnOskChanged;
         _viewModel.IsEngineRunning = false;
     }
+
+    private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 
     private void OnProfileShortcut(int slot, SwitchProfileMode mode)
     {
@@ -365,13 +375,14 @@ public sealed partial class InputService : IDisposable
     public KeyboardScreenService KeyboardScreens =>
         _keyboardScreens ??= new KeyboardScreenService(() => SettingsManager.Settings, () => SettingsService?.MarkDirty());
 
-    /// <summary>Starts or stops the keyboard screens as the Settings page's switch says.</summary>
+    /// <summary>Starts or stops the keyboard screens as the Settings page's switch says; their key rows follow in a fresh device list.</summary>
     public void KeyboardScreensSwitched(bool enabled)
     {
         if (enabled)
             KeyboardScreens.Start();
         else
             _keyboardScreens?.Stop();
+        RefreshDeviceList();
     }
 
     public void Dispose()
