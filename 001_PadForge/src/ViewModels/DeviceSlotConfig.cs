@@ -26,6 +26,8 @@ public sealed class DeviceSlotConfig : ObservableObject
     private int _screenColorSaturation = 100;
     private int _screenColorBrightness = 100;
     private int _screenColorSmoothing = 30;
+    private string _audioMirrorEngageButton = string.Empty;
+    private string _audioMirrorEngageDeviceGuid = string.Empty;
 
     public LightbarMode LightbarMode { get => _lightbarMode; set => SetProperty(ref _lightbarMode, value); }
     public InputReactiveMode InputReactiveMode { get => _inputReactiveMode; set => SetProperty(ref _inputReactiveMode, value); }
@@ -73,4 +75,8 @@ public sealed class DeviceSlotConfig : ObservableObject
     public int ScreenColorSaturation { get => _screenColorSaturation; set => SetProperty(ref _screenColorSaturation, value); }
     public int ScreenColorBrightness { get => _screenColorBrightness; set => SetProperty(ref _screenColorBrightness, value); }
     public int ScreenColorSmoothing { get => _screenColorSmoothing; set => SetProperty(ref _screenColorSmoothing, value); }
+
+    /// <summary>The recorded input that engages the audio mirror, and the device it was recorded on.</summary>
+    public string AudioMirrorEngageButton { get => _audioMirrorEngageButton; set => SetProperty(ref _audioMirrorEngageButton, value ?? string.Empty); }
+    public string AudioMirrorEngageDeviceGuid { get => _audioMirrorEngageDeviceGuid; set => SetProperty(ref _audioMirrorEngageDeviceGuid, value ?? string.Empty); }
 }

@@ -1,0 +1,49 @@
+using System.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace PadForge.ViewModels;
+
+// The live per-device config of the pad's selected device, and the reloads the main window runs
+// after a paste.
+public partial class PadViewModel
+{
+    /// <summary>The live config of the device selected in this pad; null when none is selected.</summary>
+    [ObservableProperty] private DeviceSlotConfig? _deviceConfig;
+
+    /// <summary>Raised with each property change inside the current <see cref="DeviceConfig"/>.</summary>
+    public event PropertyChangedEventHandler? ActiveDeviceConfigPropertyChanged;
+
+    partial void OnDeviceConfigChanged(DeviceSlotConfig? oldValue, DeviceSlotConfig? newValue)
+    {
+        if (oldValue != null) oldValue.PropertyChanged -= OnActiveDeviceConfigPropertyChanged;
+        if (newValue != null) newValue.PropertyChanged += OnActiveDeviceConfigPropertyChanged;
+        OnMirrorEngageSelectedInputRefresh();
+    }
+
+    private void OnActiveDeviceConfigPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        => ActiveDeviceConfigPropertyChanged?.Invoke(sender, e);
+
+    /// <summary>The audio-mirror engage input of the selected device, as recorded.</summary>
+    public string MirrorEngageSelectedInput => DeviceConfig?.AudioMirrorEngageButton ?? string.Empty;
+
+    /// <summary>Re-announces the engage input after it was recorded into <see cref="DeviceConfig"/>.</summary>
+    public void OnMirrorEngageSelectedInputRefresh() => OnPropertyChanged(nameof(MirrorEngageSelectedInput));
+
+    /// <summary>
+    /// Re-reads the slot's rumble-audio settings. This view model keeps no rumble-audio state of
+    /// its own yet (the settings live in the device config), so there is nothing to re-read here.
+    /// </summary>
+    public void ReloadRumbleAudio() { }
+
+    /// <summary>
+    /// Re-reads the slot's keep-awake settings. This view model keeps no keep-awake state of its
+    /// own yet, so there is nothing to re-read here.
+    /// </summary>
+    public void ReloadKeepAwake() { }
+
+    /// <summary>
+    /// Copies the pad's touchpad gesture settings to the active device. No touchpad gesture store
+    /// exists in the view models or the device config yet, so nothing is copied.
+    /// </summary>
+    public void SyncTouchpadGestureSettingsToActiveDevice() { }
+}
