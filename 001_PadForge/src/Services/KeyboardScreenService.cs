@@ -253,6 +253,18 @@ public sealed class KeyboardScreenService : IDisposable
         return frame ?? new byte[width * height * 4];
     }
 
+    /// <summary>
+    /// What a screen overlay would show with these settings, for the dialog's preview (the
+    /// overlay is the row the settings name); null when it shows nothing.
+    /// </summary>
+    internal System.Windows.Media.ImageSource? OverlayPreview(KeyboardScreenData settings, string? profilePicture, string profileName)
+    {
+        if (!Guid.TryParse(settings.Device, out Guid row) || ScreenOf(row) is not { } screen)
+            return null;
+        (byte[]? frame, _) = Render(screen, settings, profilePicture, profileName, Environment.TickCount64);
+        return frame == null ? null : KeyboardScreenRenderer.ToBitmap(frame, screen.Kind);
+    }
+
     /// <summary>A screen's frame for its settings, or null (and why) when it shows nothing.</summary>
     internal (byte[]? Frame, Blank Blank) Render(KeyboardScreenInfo screen, KeyboardScreenData settings,
         string? profilePicture, string profileName, long now)
