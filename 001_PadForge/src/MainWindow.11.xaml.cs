@@ -262,8 +262,9 @@ public partial class MainWindow : FluentWindow
     /// path and analog inputs through the axis path; while MAP: ALL is active, finishing a
     /// row moves on to the next one, and the last row ends the sweep.
     /// </summary>
-    private void RecordKeyboardRow(PadViewModel pad, MenuEditorItem menu, KeyboardInputRow row, bool followSweep = false)
+    private void RecordKeyboardRow(PadViewModel pad, MenuEditorItem menu, KeyboardInputRow row, bool followSweep = false, bool isMapAll = false)
     {
+        if (isMapAll) menu.KeyboardMapAllActive = true;
         // This is shared by all three recorder callbacks. `applied` decides only whether settings
         // are marked dirty; the sweep advances whether or not the input was applied.
         void OnRecorded(bool applied)

@@ -32,6 +32,17 @@ public sealed partial class InputManager
         Current?.RefreshDevices();
     }
 
+    /// <summary>The serial-port controllers the engine opens (entries with a port and a protocol).</summary>
+    public static IReadOnlyList<SerialControllerEntry> SerialControllerEntries { get; private set; } = Array.Empty<SerialControllerEntry>();
+
+    /// <summary>Takes the serial-controller allowlist; the devices are opened afresh so listed ports open and dropped ones close.</summary>
+    public static void ApplySerialControllers(IEnumerable<SerialControllerEntry>? entries)
+    {
+        SerialControllerEntries = (entries ?? Array.Empty<SerialControllerEntry>())
+            .Where(e => e != null && !string.IsNullOrEmpty(e.PortName) && !string.IsNullOrEmpty(e.Protocol)).ToArray();
+        Current?.RefreshDevices();
+    }
+
     public static void ApplyFlydigiEnhancedProtocol(bool enabled)
     {
         if (FlydigiEnhancedProtocol == enabled) return;

@@ -95,6 +95,39 @@ public static class SettingsManager
         return true;
     }
 
+    /// <summary>How long, in seconds, a gyro calibration measures the resting device.</summary>
+    public static double GyroCalibrationPeriod { get; set; } = 4.0;
+
+    /// <summary>
+    /// A keyboard-map path in the form the settings store it: relative to the program's folder
+    /// when it lies inside it, else the full path.
+    /// </summary>
+    public static string MakeKeyboardMapStoredPath(string path)
+    {
+        var full = System.IO.Path.GetFullPath(path);
+        var relative = System.IO.Path.GetRelativePath(AppContext.BaseDirectory, full);
+        return relative.StartsWith("..", StringComparison.Ordinal) || System.IO.Path.IsPathRooted(relative) ? full : relative;
+    }
+
+    /// <summary>
+    /// Resolves a stored keyboard-map path (see <see cref="MakeKeyboardMapStoredPath"/>) to its
+    /// folder and the first file in it matching <paramref name="fileFilter"/>; false when the
+    /// path is blank, the folder is gone or no file matches.
+    /// </summary>
+    public static bool TryResolveKeyboardMap(string? storedPath, string fileFilter, out string folder, out string? file)
+    {
+        folder = string.Empty;
+        file = null;
+        if (string.IsNullOrWhiteSpace(storedPath)) return false;
+        var full = System.IO.Path.GetFullPath(storedPath, AppContext.BaseDirectory);
+        var dir = System.IO.Directory.Exists(full) ? full : System.IO.Path.GetDirectoryName(full);
+        if (string.IsNullOrEmpty(dir) || !System.IO.Directory.Exists(dir)) return false;
+        file = System.IO.File.Exists(full) ? full : System.IO.Directory.EnumerateFiles(dir, fileFilter).FirstOrDefault();
+        if (file == null) return false;
+        folder = dir;
+        return true;
+    }
+
     /// <summary>
     /// The name itself when no profile has it, else the name with the lowest free " (n)" suffix.
     /// A blank name counts as "Profile".
