@@ -16,7 +16,7 @@ namespace PadForge.Views.Controls;
 /// (or Space/Enter) raises <see cref="Clicked"/>; <see cref="Flare"/> makes it glow briefly, to
 /// show that the profile was switched automatically.
 /// </summary>
-public sealed class ProfilePill : Border
+public sealed class ProfilePill : PadForge.Controls.ClickBorder
 {
     public static readonly DependencyProperty TextProperty =
         DependencyProperty.Register(nameof(Text), typeof(string), typeof(ProfilePill),
@@ -27,7 +27,6 @@ public sealed class ProfilePill : Border
 
     private readonly TextBlock _label;
     private readonly DropShadowEffect _glow;
-    private bool _pressed;
 
     public ProfilePill()
     {
@@ -38,7 +37,8 @@ public sealed class ProfilePill : Border
         BorderThickness = new Thickness(1);
         SetResourceReference(BorderBrushProperty, "ControlStrokeColorDefaultBrush");
         Cursor = Cursors.Hand;
-        Focusable = true;
+        ClearValue(FocusVisualStyleProperty);
+        Click += (_, _) => Clicked?.Invoke(this, EventArgs.Empty);
         _glow = new DropShadowEffect { Color = FlareColor, ShadowDepth = 0, BlurRadius = 14, Opacity = 0 };
         Effect = _glow;
     }
@@ -72,44 +72,6 @@ public sealed class ProfilePill : Border
         _glow.BeginAnimation(DropShadowEffect.OpacityProperty, glow);
     }
 
-    private void RaiseClicked() => Clicked?.Invoke(this, EventArgs.Empty);
-
-    protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-    {
-        base.OnMouseLeftButtonDown(e);
-        _pressed = true;
-        CaptureMouse();
-        e.Handled = true;
-    }
-
-    protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-    {
-        base.OnMouseLeftButtonUp(e);
-        if (!_pressed) return;
-        _pressed = false;
-        ReleaseMouseCapture();
-        var p = e.GetPosition(this);
-        if (p.X >= 0 && p.Y >= 0 && p.X <= ActualWidth && p.Y <= ActualHeight)
-            RaiseClicked();
-        e.Handled = true;
-    }
-
-    protected override void OnLostMouseCapture(MouseEventArgs e)
-    {
-        base.OnLostMouseCapture(e);
-        _pressed = false;
-    }
-
-    protected override void OnKeyDown(KeyEventArgs e)
-    {
-        base.OnKeyDown(e);
-        if (e.Key is Key.Space or Key.Enter && !e.IsRepeat)
-        {
-            RaiseClicked();
-            e.Handled = true;
-        }
-    }
-
     protected override AutomationPeer OnCreateAutomationPeer() => new ProfilePillAutomationPeer(this);
 
     private sealed class ProfilePillAutomationPeer(ProfilePill owner) : FrameworkElementAutomationPeer(owner), IInvokeProvider
@@ -125,6 +87,6 @@ public sealed class ProfilePill : Border
         public override object? GetPattern(PatternInterface patternInterface) =>
             patternInterface == PatternInterface.Invoke ? this : base.GetPattern(patternInterface);
 
-        public void Invoke() => ((ProfilePill)Owner).RaiseClicked();
+        public void Invoke() => ((ProfilePill)Owner).RaiseClick();
     }
 }
