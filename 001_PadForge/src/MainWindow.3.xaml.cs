@@ -1707,6 +1707,7 @@ namespace PadForge
 
             // Load settings
             _settingsService.Initialize();
+            StartGameModServer();
             _inputService?.SeedIdentityProtectionDisplay();
             LoadProfileShortcuts();
 

@@ -285,6 +285,7 @@ public partial class MainWindow : FluentWindow
             }
 
             _deviceService?.UnwireEvents();
+            StopGameModServer();
             // Disposal runs off the UI thread so the overlay keeps rendering while services shut
             // down.
             await Task.Run(() =>

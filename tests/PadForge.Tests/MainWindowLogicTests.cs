@@ -4,6 +4,7 @@ using System.Reflection;
 using PadForge.Common;
 using PadForge.Common.Input;
 using PadForge.Engine;
+using PadForge.Engine.Data;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -163,5 +164,98 @@ public sealed class SlotConfigCopyTests : IDisposable
         // A later edit of the source stays on the source.
         app.KbmSlotConfigs!.Single(c => c.SlotIndex == 0).SocdMode = "Off";
         Assert.Equal("Last", app.KbmSlotConfigs!.Single(c => c.SlotIndex == 1).SocdMode);
+    }
+}
+
+/// <summary>The main window's slot, gyro and Strike 7 hand-offs to the settings.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class SlotHandOffTests : IDisposable
+{
+    private readonly SettingsTestFolder _tmp = new();
+
+    public void Dispose() => _tmp.Dispose();
+
+    private static UserSetting Assign(int slot, PadSetting setting)
+    {
+        var us = new UserSetting { InstanceGuid = Guid.NewGuid(), MapTo = slot };
+        us.SetPadSetting(setting);
+        lock (SettingsManager.UserSettings.SyncRoot) SettingsManager.UserSettings.Items.Add(us);
+        return us;
+    }
+
+    [Fact]
+    public void A_type_change_maps_the_slots_devices_afresh_and_the_live_set_reads_them()
+    {
+        SettingsManager.SlotCreated[0] = true;
+        var us = Assign(0, new PadSetting { ButtonA = "Button 7", ButtonShare = "Button 9" });
+
+        SettingsManager.ReAutoMapSlot(0, VirtualControllerType.PlayStation, "ds4", new ExtendedSlotConfigData());
+        SettingsService.RefreshMappingSetsFromLegacy();
+
+        var ps = us.GetPadSetting()!;
+        Assert.Equal("ds4", SettingsManager.SlotProfileIds[0]);
+        Assert.Equal("Gamepad ButtonA", ps.ButtonA);
+        Assert.Equal("IGamepad LeftStickY", ps.LeftThumbAxisY);
+        Assert.True(string.IsNullOrEmpty(ps.ButtonShare));
+        var row = Assert.Single(SettingsManager.SlotMappingSets[0].Rows, r => r.Target == nameof(PadSetting.LeftThumbAxisY));
+        Assert.True(row.Sources[0].Invert);
+        Assert.Equal(us.InstanceGuid.ToString(), row.Sources[0].DeviceGuid);
+
+        SettingsManager.ReAutoMapSlot(0, VirtualControllerType.KeyboardMouse, "kbm", new ExtendedSlotConfigData());
+        Assert.False(us.GetPadSetting()!.HasAnyMapping);
+    }
+
+    [Fact]
+    public void Only_a_slots_single_device_stands_for_it_in_calibration()
+    {
+        var first = Assign(1, new PadSetting());
+        Assert.Equal(first.InstanceGuid, SettingsManager.ResolveProxyDeviceGuid(1));
+        Assign(1, new PadSetting());
+        Assert.Equal(Guid.Empty, SettingsManager.ResolveProxyDeviceGuid(1));
+        Assert.Equal(Guid.Empty, SettingsManager.ResolveProxyDeviceGuid(2));
+    }
+
+    [Fact]
+    public void Calibration_without_a_gyro_reading_fails_with_its_reason()
+    {
+        SettingsManager.GyroCalibrationPeriod = 0;
+        try
+        {
+            string result = GryoCalibration.CalibrateRig(Guid.NewGuid(), new PadSetting());
+            Assert.DoesNotContain(Resources.Strings.Strings.Instance.Calibration_Success, result, StringComparison.OrdinalIgnoreCase);
+        }
+        finally { SettingsManager.GyroCalibrationPeriod = 4.0; }
+    }
+
+    [Fact]
+    public void A_strike7_root_resolves_to_the_library_below_it_and_a_folder_without_one_is_refused()
+    {
+        Assert.Null(SettingsManager.FindStrike7Library(_tmp.Folder, out _, out _, out _));
+        Assert.False(SettingsManager.TryResolveStrike7Display("", out _, out _, out _, out _, out _));
+
+        var libDir = Directory.CreateDirectory(Path.Combine(_tmp.Folder, "sdk")).FullName;
+        File.WriteAllBytes(Path.Combine(libDir, "screen.dll"), new byte[] { 1, 2, 3 });
+
+        Assert.True(SettingsManager.TryResolveStrike7Display(_tmp.Folder, out _, out var root, out var dir, out var dll, out var sha));
+        Assert.Equal(_tmp.Folder, root);
+        Assert.Equal(libDir, dir);
+        Assert.Equal(Path.Combine(libDir, "screen.dll"), dll);
+        Assert.Equal(DriverInstaller.Sha256Hex(dll!), sha);
+    }
+
+    [Fact]
+    public void A_committed_keyboard_map_folder_is_saved_as_the_root_and_edits_of_a_kbm_slot_mark_the_settings_dirty()
+    {
+        var vm = new MainViewModel();
+        using var service = new SettingsService(vm, _tmp.File);
+
+        vm.Hid.NavigateScreenExtractorCommand.Execute(_tmp.Folder);
+        Assert.True(service.IsDirty);
+        Assert.Equal(_tmp.Folder, Path.GetFullPath(SettingsManager.Settings.KeyboardMapRoot!, AppContext.BaseDirectory));
+
+        int changes = 0;
+        vm.Pads[3].KbmConfig.PropertyChanged += (_, _) => changes++;
+        vm.Pads[3].SocdMode = "Last";
+        Assert.Equal(1, changes);
     }
 }

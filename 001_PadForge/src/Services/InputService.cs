@@ -26,6 +26,14 @@ public sealed partial class InputService : IDisposable
     /// <summary>Set while the pads' mapping items no longer show the slots' mapping sets (until they are loaded again).</summary>
     public static bool VmMappingsStale { get; set; }
 
+    /// <summary>
+    /// The Visual C++ 2008 runtime installer the Strike 7 library needs: the first "vcredist*.exe"
+    /// in the saved Strike 7 root; empty when there is none.
+    /// </summary>
+    public static string Strike7RuntimePackage =>
+        SettingsManager.TryResolveStrike7Display(SettingsManager.Settings.KeyboardMapRoot, out _, out var root, out _, out _, out _)
+        && System.IO.Directory.EnumerateFiles(root, "vcredist*.exe").FirstOrDefault() is { } package ? package : string.Empty;
+
     public SettingsService? SettingsService { get; set; }
 
     /// <summary>The device assignments and slot lifecycle.</summary>

@@ -19,6 +19,7 @@ public partial class SettingsService
         : this(settingsFilePath)
     {
         _viewModel = viewModel;
+        viewModel.Hid.PropertyChanged += (_, _) => MarkDirty();
     }
 
     partial void ApplyToViewModels(SettingsFileData data)

@@ -31,6 +31,8 @@ public partial class MainViewModel : ViewModelBase
 
     public DevicesViewModel Devices { get; } = new();
 
+    public HidViewModel Hid { get; } = new();
+
     /// <summary>One pad view model per slot, indexed by slot.</summary>
     public ObservableCollection<PadViewModel> Pads { get; } = new();
 

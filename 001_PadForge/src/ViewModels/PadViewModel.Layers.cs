@@ -80,6 +80,9 @@ public partial class PadViewModel
         ConfigItemDirtyCallback?.Invoke();
     }
 
+    /// <summary>The slot's saved keyboard-and-mouse settings, made when the slot has none.</summary>
+    public KbmSlotConfigData KbmConfig => KbmConfigOf(create: true)!;
+
     private KbmSlotConfigData? KbmConfigOf(bool create)
     {
         var app = SettingsManager.Settings;
