@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using static PadForge.Engine.Common.VendorLibrary;
 
 namespace PadForge.Engine.Common.ForceDimension;
 
@@ -83,18 +84,8 @@ public sealed class ForceDimensionLibrary : IFalconLink
             reason = "load";
             return null;
         }
-        try
-        {
-            var library = new ForceDimensionLibrary(handle, path ?? LoadedPath(handle));
-            reason = string.Empty;
-            return library;
-        }
-        catch (EntryPointNotFoundException)
-        {
-            NativeLibrary.Free(handle);
-            reason = "exports";
-            return null;
-        }
+        reason = string.Empty;
+        return Wrap(handle, loaded => new ForceDimensionLibrary(loaded, path ?? LoadedPath(loaded)), ref reason);
     }
 
     public int GetPosition(int id, ref double x, ref double y, ref double z)
@@ -118,13 +109,6 @@ public sealed class ForceDimensionLibrary : IFalconLink
     public double ComFrequency(int id) => _getComFreq((sbyte)id);
     public int Close(int id) => _close((sbyte)id);
     public string LastErrorText() => Marshal.PtrToStringAnsi(_lastError()) ?? string.Empty;
-
-    private static T Export<T>(nint handle, string name) where T : Delegate
-    {
-        if (!NativeLibrary.TryGetExport(handle, name, out nint address))
-            throw new EntryPointNotFoundException(name);
-        return Marshal.GetDelegateForFunctionPointer<T>(address);
-    }
 
     /// <summary>Where the system found the library, by asking Windows for the module's file.</summary>
     private static string LoadedPath(nint handle)

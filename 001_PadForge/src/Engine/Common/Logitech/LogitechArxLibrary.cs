@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using static PadForge.Engine.Common.VendorLibrary;
 
 namespace PadForge.Engine.Common.Logitech;
 
@@ -71,41 +72,9 @@ internal sealed class LogitechArxLibrary : ILogitechArx
     /// </summary>
     public static LogitechArxLibrary? TryLoad(out string reason)
     {
-        if (!OperatingSystem.IsWindows())
-        {
-            reason = "platform";
-            return null;
-        }
-
-        nint module = 0;
-        foreach (string name in LibraryNames)
-        {
-            if (NativeLibrary.TryLoad(name, typeof(LogitechArxLibrary).Assembly, null, out module))
-                break;
-        }
-
-        if (module == 0)
-        {
-            reason = "missing";
-            return null;
-        }
-
-        try
-        {
-            var library = new LogitechArxLibrary(module);
-            reason = string.Empty;
-            return library;
-        }
-        catch (EntryPointNotFoundException)
-        {
-            NativeLibrary.Free(module);
-            reason = "exports";
-            return null;
-        }
+        reason = string.Empty;
+        return TryLoadFirst(LibraryNames, module => new LogitechArxLibrary(module), ref reason);
     }
-
-    private static T Export<T>(nint module, string name) where T : Delegate =>
-        Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(module, name));
 
     public bool Init(string identifier, string friendlyName, Action<uint, uint> onEvent)
     {

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using static PadForge.Engine.Common.VendorLibrary;
 
 namespace PadForge.Engine.Common.Logitech;
 
@@ -50,41 +51,8 @@ internal sealed class LogitechLcdLibrary : ILogitechLcd
     /// Windows, "missing" when no file loads, "exports" when an entry point is absent.
     /// <paramref name="reason"/> is left as it was on success.
     /// </summary>
-    public static LogitechLcdLibrary? TryLoad(ref string reason)
-    {
-        if (!OperatingSystem.IsWindows())
-        {
-            reason = "platform";
-            return null;
-        }
-
-        nint module = 0;
-        foreach (string name in LibraryNames)
-        {
-            if (NativeLibrary.TryLoad(name, typeof(LogitechLcdLibrary).Assembly, null, out module))
-                break;
-        }
-
-        if (module == 0)
-        {
-            reason = "missing";
-            return null;
-        }
-
-        try
-        {
-            return new LogitechLcdLibrary(module);
-        }
-        catch (EntryPointNotFoundException)
-        {
-            NativeLibrary.Free(module);
-            reason = "exports";
-            return null;
-        }
-    }
-
-    private static T Export<T>(nint module, string name) where T : Delegate =>
-        Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(module, name));
+    public static LogitechLcdLibrary? TryLoad(ref string reason) =>
+        TryLoadFirst(LibraryNames, module => new LogitechLcdLibrary(module), ref reason);
 
     public bool Init(string friendlyName, int lcdType) => _init(friendlyName, lcdType);
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Runtime.InteropServices;
+using static PadForge.Engine.Common.VendorLibrary;
 
 namespace PadForge.Engine.Common.MadCatz;
 
@@ -104,22 +105,9 @@ internal sealed class Strike7Library
             return null;
         }
 
-        try
-        {
-            var library = new Strike7Library(module);
-            reason = string.Empty;
-            return library;
-        }
-        catch (EntryPointNotFoundException)
-        {
-            NativeLibrary.Free(module);
-            reason = "exports";
-            return null;
-        }
+        reason = string.Empty;
+        return Wrap(module, loaded => new Strike7Library(loaded), ref reason);
     }
-
-    private static T Export<T>(nint module, string name) where T : Delegate =>
-        Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(module, name));
 
     /// <summary>Opens an applet; 0 when the device refuses it. Events for it go to <paramref name="onEvent"/>.</summary>
     public ushort Open(string name, int iconWidth, int iconHeight, byte[] iconBgra, Action<Strike7Event> onEvent)
