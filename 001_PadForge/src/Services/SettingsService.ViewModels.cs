@@ -127,79 +127,18 @@ public partial class SettingsService
         return macro;
     }
 
-    private static ActionData ToActionData(MacroAction a) => new()
-    {
-        Type = a.Type,
-        KeyCode = a.KeyCode,
-        KeyString = a.KeyString ?? "",
-        MouseButton = a.MouseButton,
-        ButtonFlags = a.ButtonFlags,
-        LatchDirection = a.LatchDirection,
-        AxisTarget = a.AxisTarget,
-        AxisValue = a.AxisValue,
-        DurationMs = a.DurationMs,
-        CursorClampMode = a.CursorClampMode,
-        CursorClampInsetX = a.CursorClampInsetX,
-        CursorClampInsetY = a.CursorClampInsetY,
-        CursorClampOffsetX = a.CursorClampOffsetX,
-        CursorClampOffsetY = a.CursorClampOffsetY,
-        SwitchLayerMask = a.SwitchLayerMask ?? "",
-        ProfileShortcutMode = a.ProfileShortcutMode,
-        ProgramPath = a.ProgramPath ?? "",
-        ProgramArgs = a.ProgramArgs ?? "",
-        ProgramWorkingDir = a.ProgramWorkingDir ?? "",
-        ScreenOverlayNumber = a.ScreenOverlayNumber,
-        SetGyroEngagedMode = a.SetGyroEngagedMode,
-        DisconnectTarget = a.DisconnectTarget,
-        LightbarR = a.LightbarR,
-        LightbarG = a.LightbarG,
-        LightbarB = a.LightbarB,
-        LightbarColorSource = a.LightbarColorSource,
-        LightbarHoldMode = a.LightbarHoldMode,
-        LightbarHoldMs = a.LightbarHoldMs,
-        LightbarFadeMs = a.LightbarFadeMs,
-        RumbleStrengthLeft = a.RumbleStrengthLeft,
-        RumbleStrengthRight = a.RumbleStrengthRight,
-        RumbleHoldMode = a.RumbleHoldMode,
-        RumbleHoldMs = a.RumbleHoldMs,
-        RumbleFadeMs = a.RumbleFadeMs,
-    };
+    private static ActionData ToActionData(MacroAction a) => CopyActionFields(a, new ActionData());
 
-    private static MacroAction FromActionData(ActionData d) => new()
+    private static MacroAction FromActionData(ActionData d) => CopyActionFields(d, new MacroAction());
+
+    /// <summary>
+    /// Copies each of <see cref="ActionData"/>'s fields, by name, from one form of an action to the
+    /// other; a missing text is copied as "".
+    /// </summary>
+    private static T CopyActionFields<T>(object from, T to) where T : notnull
     {
-        Type = d.Type,
-        KeyCode = d.KeyCode,
-        KeyString = d.KeyString ?? "",
-        MouseButton = d.MouseButton,
-        ButtonFlags = d.ButtonFlags,
-        LatchDirection = d.LatchDirection,
-        AxisTarget = d.AxisTarget,
-        AxisValue = d.AxisValue,
-        DurationMs = d.DurationMs,
-        CursorClampMode = d.CursorClampMode,
-        CursorClampInsetX = d.CursorClampInsetX,
-        CursorClampInsetY = d.CursorClampInsetY,
-        CursorClampOffsetX = d.CursorClampOffsetX,
-        CursorClampOffsetY = d.CursorClampOffsetY,
-        SwitchLayerMask = d.SwitchLayerMask ?? "",
-        ProfileShortcutMode = d.ProfileShortcutMode,
-        ProgramPath = d.ProgramPath ?? "",
-        ProgramArgs = d.ProgramArgs ?? "",
-        ProgramWorkingDir = d.ProgramWorkingDir ?? "",
-        ScreenOverlayNumber = d.ScreenOverlayNumber,
-        SetGyroEngagedMode = d.SetGyroEngagedMode,
-        DisconnectTarget = d.DisconnectTarget,
-        LightbarR = d.LightbarR,
-        LightbarG = d.LightbarG,
-        LightbarB = d.LightbarB,
-        LightbarColorSource = d.LightbarColorSource,
-        LightbarHoldMode = d.LightbarHoldMode,
-        LightbarHoldMs = d.LightbarHoldMs,
-        LightbarFadeMs = d.LightbarFadeMs,
-        RumbleStrengthLeft = d.RumbleStrengthLeft,
-        RumbleStrengthRight = d.RumbleStrengthRight,
-        RumbleHoldMode = d.RumbleHoldMode,
-        RumbleHoldMs = d.RumbleHoldMs,
-        RumbleFadeMs = d.RumbleFadeMs,
-    };
+        foreach (var p in typeof(ActionData).GetProperties())
+            to.GetType().GetProperty(p.Name)!.SetValue(to, from.GetType().GetProperty(p.Name)!.GetValue(from) ?? "");
+        return to;
+    }
 }
