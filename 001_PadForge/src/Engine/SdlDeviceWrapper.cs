@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using SDL;
 using static SDL.SDL3;
 
@@ -414,7 +412,7 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
         _joystick = null;
     }
 
-    private Guid BuildInstanceGuid() => Md5Guid(SdlDevicePath.Length > 0
+    private Guid BuildInstanceGuid() => SdlKeyboardWrapper.BuildGuid(SdlDevicePath.Length > 0
         ? "sdl:" + SdlDevicePath
         : "sdl:" + SdlGuid + ":" + SerialNumber + ":" + SdlInstanceId.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
@@ -427,11 +425,5 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
         byte* text = stackalloc byte[33];
         SDL_GUIDToString(guid, text, 33);
         return new string((sbyte*)text);
-    }
-
-    private static Guid Md5Guid(string identifier)
-    {
-        using var md5 = MD5.Create();
-        return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(identifier)));
     }
 }

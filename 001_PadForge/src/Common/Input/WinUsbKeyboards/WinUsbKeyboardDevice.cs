@@ -1,6 +1,5 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using PadForge.Engine;
 
 namespace PadForge.Common.Input.WinUsbKeyboards
 {
@@ -15,12 +14,6 @@ namespace PadForge.Common.Input.WinUsbKeyboards
         /// one identity. A null path hashes the same as an empty one.
         /// </summary>
         public static Guid IdentityFor(string interfacePath)
-            => Md5Guid("pfwinusbkeyboard:" + (interfacePath ?? string.Empty).ToUpperInvariant());
-
-        private static Guid Md5Guid(string identifier)
-        {
-            using var md5 = MD5.Create();
-            return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(identifier)));
-        }
+            => SdlKeyboardWrapper.BuildGuid("pfwinusbkeyboard:" + (interfacePath ?? string.Empty).ToUpperInvariant());
     }
 }
