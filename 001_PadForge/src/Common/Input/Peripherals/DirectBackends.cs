@@ -13,7 +13,7 @@ internal static class DirectBackends
         // The list keeps this order, and a backend that fails to construct is dropped without
         // reordering the rest.
         Add(backends, OutputFamily.LampArrayUnit, () => new LampArrayBackend());
-        // Add(backends, OutputFamily.SteelSeriesUnit, () => new SteelSeriesDirectBackend()); (not built yet; README, peripherals)
+        Add(backends, OutputFamily.SteelSeriesUnit, () => new SteelSeriesDirectBackend());
         Add(backends, OutputFamily.HidLightingUnit, () => new HidLightingBackend());
         Add(backends, OutputFamily.OpenRgbDevice, () => new OpenRgbBackend());
         // Add(backends, OutputFamily.AuraSdkType, () => new AuraSdkBackend()); (not built yet; README, peripherals)
