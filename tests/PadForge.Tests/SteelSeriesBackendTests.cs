@@ -248,4 +248,51 @@ public sealed class SteelSeriesBackendTests
         }
         finally { backend.Stop(); Reset(); }
     }
+    [Fact]
+    public void ApexKeyboard_NamesItsSku_AndIsPaintedKeyByKeyOnItsLayout()
+    {
+        Reset();
+        const ushort apexProTklGen3 = 0x1642; // asks its region
+        // Region config 0x0A: the German board.
+        var device = new MemorySteelSeries
+        {
+            InputReportLength = 65,
+            Answer = frame => frame[1] == 0xF5 ? new byte[] { 0, 0xF5, 0x00, 0x0A } : null,
+        };
+        var keyboard = new SteelSeriesFamilyInfo
+        {
+            Family = SteelSeriesFamily.ApexKeyboard, Interface = 0, Report = SteelSeriesReport.Output,
+            AltReport = SteelSeriesReport.Feature, GapMs = 0, RepaintMs = 0, HoldMs = 0, ReassertMs = 0, PerKey = true,
+            Claim = _ => new[] { Frame(SteelSeriesReport.Output, ClaimCommand) },
+            // The test's frame: the light count, then the A key's colour.
+            Paint = (report, _, lights, colors, _) =>
+            {
+                var a = colors[lights.Select(l => l.Address).ToList().IndexOf(0x04)];
+                return new[] { Frame(report, ColourCommand, (byte)lights.Count, (byte)(a >> 16), (byte)(a >> 8), (byte)a) };
+            },
+            HandBack = _ => new[] { Frame(SteelSeriesReport.Output, HandBackCommand) },
+        };
+        using var families = SteelSeriesDirectProtocol.FamiliesForTest((apexProTklGen3, keyboard));
+        var backend = new SteelSeriesDirectBackend(_ => device, _ => Guid.Empty, null, (_, _, _) => false, 10, 10);
+        try
+        {
+            var row = Guid.NewGuid();
+            var path = new OutputPath(OutputFamily.SteelSeriesUnit, "steelseries");
+            PeripheralOutputs.SetLinks(new LinkTable(new[] { new DeviceLinks { Device = row, Lighting = new[] { path } } }));
+            PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0x00FF00,
+                new KeyFrame(new Dictionary<ushort, int> { [0x04] = 0xFF0000 }, null, null, null)));
+            backend.Start();
+            backend.Rescan(new[] { Collection() with { ProductId = apexProTklGen3 } });
+
+            Assert.True(WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
+            Assert.Equal(new[] { "feature F5", "read F5", "output 10", "feature 20" }, device.Log());
+            var map = PeripheralLightMaps.For(path);
+            Assert.NotNull(map);
+            Assert.Equal("OpenRGB SteelSeriesApexRegions.h, SKU 64742", map!.Source);
+            var colour = device.Written(ColourCommand)[0];
+            Assert.Equal(map.Lights.Count, colour[2]);
+            Assert.Equal(new byte[] { 0xFF, 0, 0 }, colour[3..6]); // the A key red over the green board
+        }
+        finally { backend.Stop(); Reset(); }
+    }
 }
