@@ -1,8 +1,13 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Nefarius.Utilities.DeviceManagement.PnP;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Touchpads;
+using PadForge.Common.Input.WinUsbKeyboards;
+using PadForge.Engine;
 using PadForge.Resources.Strings;
+using PadForge.Services;
 
 namespace PadForge.ViewModels;
 
@@ -72,9 +77,21 @@ public partial class DevicesViewModel : ViewModelBase
             button.DeviceCount = counts[button.SlotIndex];
     }
 
-    /// <summary>Re-evaluates the driver buttons for the selected device.</summary>
+    /// <summary>Re-reads the driver offers for the selected device and re-evaluates the driver buttons.</summary>
     public void RefreshDriverOffer()
     {
+        var ud = SelectedDevice is { } row ? SettingsManager.FindDeviceByInstanceGuid(row.InstanceGuid) : null;
+        bool mouse = ud?.CapType == (int)SdlDeviceType.Mouse;
+        // Keyboards and mice are offered WinUSB, as the kind the table of vendor devices gives their id when it names it.
+        var nodes = mouse || ud?.CapType == (int)SdlDeviceType.Keyboard ? VendorUsbDriverInstaller.ListPresentUsbNodes() : null;
+        var kind = VendorUsbDriverInstaller.KindOfId($@"USB\VID_{ud?.VendorId:X4}&PID_{ud?.ProdId:X4}")
+            ?? (mouse ? VendorUsbDriverInstaller.OptInKind.Mouse : VendorUsbDriverInstaller.OptInKind.Keyboard);
+        DriverOffer = WinUsbKeyboardBinding.RestoreOffer(KeyboardTakeovers.ForRow(ud?.InstanceGuid ?? Guid.Empty), nodes!)
+            ?? WinUsbKeyboardBinding.QueryOffer(ud?.DevicePath!, nodes!, kind: kind);
+        // A mouse whose node sits beside exactly one touchpad is that touchpad: the buttons take it or give it back.
+        string? node = null;
+        if (mouse) try { node = PnPDevice.GetInstanceIdFromInterfaceId(ud!.DevicePath); } catch { }
+        TouchpadSwitch = TouchpadNodes.TouchpadOf(node!) is null ? null : new TouchpadSwitchOffer(ud!.InstanceGuid, string.Empty, ud.HidHideEnabled);
         DriverBindCommand.NotifyCanExecuteChanged();
         DriverRestoreCommand.NotifyCanExecuteChanged();
     }
