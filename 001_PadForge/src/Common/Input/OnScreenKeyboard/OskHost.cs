@@ -21,6 +21,9 @@ public sealed class OskHost
     {
         public readonly OskEngine Engine = engine;
         public MenuDefinitionEntry Menu = menu;
+        /// <summary>Looks up the suggestion row's words; the query version last asked for.</summary>
+        public readonly OskPredictor Predictor = new();
+        public int Asked = -1;
     }
 
     private readonly Func<IOskOutput> _output;
@@ -125,6 +128,11 @@ public sealed class OskHost
             {
                 if (!session.Engine.CloseRequested)
                     session.Engine.Tick(StateOf(session.Menu, LayoutOf(session.Engine.Style), in pad), nowMs);
+                // The suggestion lookup follows the engine's query, and its answer goes back to the engine.
+                var (word, previous, query) = session.Engine.SuggestionQuery;
+                if (session.Engine.Settings.Suggestions && query != session.Asked)
+                    session.Predictor.Request(session.Engine.Layout?.LanguageTag!, word, previous, session.Asked = query);
+                if (session.Predictor.TryTake(out int answered, out var words)) session.Engine.SetSuggestions(answered, words);
                 if (session.Engine.CloseRequested)
                 {
                     session.Engine.Close();
