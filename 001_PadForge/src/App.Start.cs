@@ -22,6 +22,7 @@ namespace PadForge
             }
 
             base.OnStartup(e);
+            AccessibleNames.Start();
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             // No file keeps a chosen language: the system's, as far as it is built in.

@@ -111,4 +111,35 @@ public sealed class InputServiceTests : IDisposable
         Assert.False(InputManager.SlotSharesImportDomain(set, "L3"));
         Assert.False(InputManager.SlotSharesImportDomain(set, InputManager.BaseLayer));
     }
+
+    [Fact]
+    public void The_device_lists_follow_the_roster_and_the_assignments_and_a_pad_selects_its_device()
+    {
+        lock (SettingsManager.UserDevices.SyncRoot)
+        {
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = Pad, ProductName = "Pad" });
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = Other, InstanceName = "Stick" });
+        }
+        var vm = new PadForge.ViewModels.MainViewModel();
+        var service = new InputService(vm);
+        new DeviceService(vm, null).AssignDeviceToSlot(Other, 2);
+
+        service.SyncDeviceRows();
+
+        Assert.Equal(new[] { "Pad", "Stick" }, vm.Devices.Devices.Select(r => r.DeviceName));
+        var mapped = Assert.Single(vm.Pads[2].MappedDevices);
+        Assert.Same(mapped, vm.Pads[2].SelectedMappedDevice);
+        Assert.NotNull(vm.Pads[2].CurrentPadSetting);
+        Assert.Empty(vm.Pads[0].MappedDevices);
+
+        lock (SettingsManager.UserDevices.SyncRoot)
+            SettingsManager.UserDevices.Items.RemoveAll(d => d.InstanceGuid == Pad);
+        new DeviceService(vm, null).AssignDeviceToSlot(Other, 3);
+        service.SyncDeviceRows();
+
+        Assert.Equal("Stick", Assert.Single(vm.Devices.Devices).DeviceName);
+        Assert.Empty(vm.Pads[2].MappedDevices);
+        Assert.Null(vm.Pads[2].SelectedMappedDevice);
+        Assert.Single(vm.Pads[3].MappedDevices);
+    }
 }

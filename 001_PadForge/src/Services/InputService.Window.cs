@@ -329,6 +329,46 @@ public sealed partial class InputService
         RefreshProfileTopology();
     }
 
+    /// <summary>
+    /// Shows the roster in the Devices page's list and each slot's assigned devices in its pad's
+    /// list: rows are added and dropped to match, kept rows take the device's current name, and a
+    /// pad with devices keeps one selected.
+    /// </summary>
+    public void SyncDeviceRows()
+    {
+        List<UserDevice> devices;
+        lock (SettingsManager.UserDevices.SyncRoot)
+            devices = SettingsManager.UserDevices.Items.Where(d => d != null).ToList();
+        List<UserSetting> settings;
+        lock (SettingsManager.UserSettings.SyncRoot)
+            settings = SettingsManager.UserSettings.Items.Where(u => u != null).ToList();
+        SyncRows(_viewModel.Devices.Devices, devices);
+        foreach (var pad in _viewModel.Pads)
+        {
+            SyncRows(pad.MappedDevices, settings.Where(u => u.MapTo == pad.PadIndex)
+                .Select(u => devices.FirstOrDefault(d => d.InstanceGuid == u.InstanceGuid) ?? new UserDevice { InstanceGuid = u.InstanceGuid })
+                .ToList());
+            if (pad.SelectedMappedDevice == null || !pad.MappedDevices.Contains(pad.SelectedMappedDevice))
+                pad.SelectedMappedDevice = pad.MappedDevices.FirstOrDefault();
+        }
+    }
+
+    private static void SyncRows(System.Collections.ObjectModel.ObservableCollection<DeviceRowViewModel> rows, List<UserDevice> devices)
+    {
+        for (int i = rows.Count - 1; i >= 0; i--)
+            if (!devices.Any(d => d.InstanceGuid == rows[i].InstanceGuid))
+                rows.RemoveAt(i);
+        foreach (var device in devices)
+        {
+            var row = rows.FirstOrDefault(r => r.InstanceGuid == device.InstanceGuid);
+            if (row == null)
+                rows.Add(row = new DeviceRowViewModel { InstanceGuid = device.InstanceGuid });
+            row.DeviceName = device.ResolvedName;
+            row.VendorId = device.VendorId;
+            row.ProductId = device.ProdId;
+        }
+    }
+
     /// <summary>Looks for peripherals again (the device list is opened afresh).</summary>
     public void RequestPeripheralRescan() => RefreshDeviceList();
 

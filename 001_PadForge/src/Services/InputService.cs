@@ -103,6 +103,7 @@ public sealed partial class InputService : IDisposable
     {
         if (SdlEventPump.Pump() > 0)
             RefreshDeviceList();
+        SyncDeviceRows();
     }
 
     /// <summary>Opens the devices that came and drops those that went.</summary>
