@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
+using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.ViewModels;
@@ -61,9 +62,13 @@ public sealed partial class InputService : IDisposable
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
         _engine = engine;
+        ChatCommandRegistry.ButtonFreed += OnChatButtonFreed;
         PeripheralLightFeed.Start();
         _viewModel.IsEngineRunning = true;
     }
+
+    /// <summary>A removed chat word's button is freed from every binding still naming it.</summary>
+    private void OnChatButtonFreed(int button) => FreedButtonCleanup.ForChatWord(button, _viewModel.Pads);
 
     /// <summary>Stops the engine; its virtual controllers are removed.</summary>
     public void Stop()
@@ -71,6 +76,7 @@ public sealed partial class InputService : IDisposable
         var engine = _engine;
         if (engine == null) return;
         _engine = null;
+        ChatCommandRegistry.ButtonFreed -= OnChatButtonFreed;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();

@@ -10,6 +10,17 @@ public partial class PadViewModel
     /// <summary>The live config of the device selected in this pad; null when none is selected.</summary>
     [ObservableProperty] private DeviceSlotConfig? _deviceConfig;
 
+    /// <summary>The live config of each device this pad has shown, by the device's instance guid.</summary>
+    public Dictionary<Guid, DeviceSlotConfig> PerDeviceSlotConfigs { get; } = new();
+
+    /// <summary>The live config of a device on this pad, made the first time the device is asked for.</summary>
+    private DeviceSlotConfig DeviceSlotConfigFor(Guid device)
+    {
+        if (!PerDeviceSlotConfigs.TryGetValue(device, out var config))
+            PerDeviceSlotConfigs[device] = config = new DeviceSlotConfig();
+        return config;
+    }
+
     /// <summary>Raised with each property change inside the current <see cref="DeviceConfig"/>.</summary>
     public event PropertyChangedEventHandler? ActiveDeviceConfigPropertyChanged;
 

@@ -85,6 +85,7 @@ public partial class PadViewModel : ViewModelBase
         CurrentPadSetting = value == null
             ? null
             : SettingsManager.FindSettingByInstanceGuidAndSlot(value.InstanceGuid, PadIndex)?.GetPadSetting();
+        DeviceConfig = value == null ? null : DeviceSlotConfigFor(value.InstanceGuid);
     }
 
     partial void OnActiveLayerMaskChanged(string value)

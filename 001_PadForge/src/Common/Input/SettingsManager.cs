@@ -14,7 +14,7 @@ namespace PadForge.Common.Input;
 /// it from the settings file and writes it back. Readers of the roster and the assignments lock
 /// their <c>SyncRoot</c>.
 /// </summary>
-public static class SettingsManager
+public static partial class SettingsManager
 {
     /// <summary>The number of slots.</summary>
     public const int MaxSlots = SlotTopology.MaxSlots;

@@ -38,6 +38,20 @@ public static class SourceCoercion
     /// </summary>
     public static bool InvertConsumedByHalfAxisRead(MappingSource? source) => source is { HalfAxis: true };
 
+    /// <summary>
+    /// The descriptor a voice phrase's pulse reads as on a pad: the phrase on registry button N is
+    /// stamped on the pad's button <see cref="PadForge.Common.Input.VoicePulse.ButtonBase"/> + N
+    /// (see <see cref="PadForge.Common.Input.VoicePulse"/>), so button 5 reads as "Button 205".
+    /// </summary>
+    public static string VoicePhraseDescriptorForButton(int button)
+        => $"Button {PadForge.Common.Input.VoicePulse.ButtonBase + button}";
+
+    /// <summary>
+    /// The descriptor an NFC tag's pulse reads as, or null: no tag is pulsed onto a pad's state,
+    /// so a tag is read only through its reader's row ("Button N") and has no pulse to name.
+    /// </summary>
+    public static string? NfcTagDescriptorForButton(int button) => null;
+
     private static bool IsFlag(string text, int at, char flag)
         => at + 1 < text.Length && text[at] == flag && char.IsUpper(text[at + 1]);
 }
