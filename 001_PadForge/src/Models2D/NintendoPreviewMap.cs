@@ -56,6 +56,32 @@ public static class NintendoPreviewMap
     /// <summary>The raw button index that drives a preview control, or -1.</summary>
     public static int IndexOf(string? profileId, string role) => Array.IndexOf(ButtonTable(profileId), role);
 
+    /// <summary>
+    /// The preview control a raw recording target drives: "RawButton" or "RawAxis" followed by the
+    /// raw index ("RawButton1" is the profile's second raw button). Null for another target, an
+    /// index the profile's table does not name, or a profile that is not mapped.
+    /// </summary>
+    public static string? ToPreview(string? recordingTarget, string? profileId)
+    {
+        if (string.IsNullOrEmpty(recordingTarget)) return null;
+        if (TryIndex(recordingTarget, "RawButton", out int button))
+        {
+            var table = ButtonTable(profileId);
+            return button < table.Length ? table[button] : null;
+        }
+        if (TryIndex(recordingTarget, "RawAxis", out int axis))
+            return FamilyOf(profileId) == Family.SwitchPro && axis < s_switchProAxes.Length ? s_switchProAxes[axis] : null;
+        return null;
+    }
+
+    private static bool TryIndex(string target, string prefix, out int index)
+    {
+        index = -1;
+        return target.StartsWith(prefix, StringComparison.Ordinal)
+               && int.TryParse(target.AsSpan(prefix.Length), System.Globalization.NumberStyles.None,
+                   System.Globalization.CultureInfo.InvariantCulture, out index);
+    }
+
     /// <summary>The raw axis index that drives a preview axis ("LeftThumbAxisX", "LeftTrigger", …), or -1 when the profile has none.</summary>
     public static int AxisIndexOf(string? profileId, string axis)
         => FamilyOf(profileId) == Family.SwitchPro ? Array.IndexOf(s_switchProAxes, axis) : -1;

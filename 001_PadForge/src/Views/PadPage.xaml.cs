@@ -22,6 +22,7 @@ public partial class PadPage : UserControl
     {
         InitializeComponent();
         DataContextChanged += OnDataContextChanged;
+        TouchSensors.ControllerElementRecordRequested += (_, role) => ControllerElementRecordRequested?.Invoke(this, role);
     }
 
     /// <summary>The recorder, set by the main window.</summary>
