@@ -142,4 +142,26 @@ public sealed class InputServiceTests : IDisposable
         Assert.Null(vm.Pads[2].SelectedMappedDevice);
         Assert.Single(vm.Pads[3].MappedDevices);
     }
+
+    [Fact]
+    public void A_pads_selected_device_shows_its_saved_config_and_edits_reach_the_settings_the_lighting_reads()
+    {
+        SettingsManager.Settings.DeviceSlotConfigs = new[] { new PadForge.ViewModels.DeviceSlotConfigData { SlotIndex = 1, DeviceGuid = Pad, ScreenColorLeft = 10 } };
+        var vm = new PadForge.ViewModels.MainViewModel();
+        var pad = vm.Pads[1];
+
+        pad.SelectedMappedDevice = new PadForge.ViewModels.DeviceRowViewModel { InstanceGuid = Pad };
+        Assert.Equal(10, pad.DeviceConfig!.ScreenColorLeft);
+        pad.DeviceConfig.LedStripCounts = "8,8";
+        Assert.Equal("8,8", SettingsManager.Settings.DeviceSlotConfigs![0].LedStripCounts);
+
+        pad.SelectedMappedDevice = new PadForge.ViewModels.DeviceRowViewModel { InstanceGuid = Other };
+        pad.DeviceConfig!.ScreenColorTop = 5;
+        Assert.Equal(5, Assert.Single(SettingsManager.Settings.DeviceSlotConfigs!, c => c.DeviceGuid == Other && c.SlotIndex == 1).ScreenColorTop);
+
+        SettingsManager.Settings.DeviceSlotConfigs![0].ScreenColorLeft = 40;
+        pad.SelectedMappedDevice = new PadForge.ViewModels.DeviceRowViewModel { InstanceGuid = Pad };
+        pad.ReloadRumbleAudio();
+        Assert.Equal(40, pad.DeviceConfig!.ScreenColorLeft);
+    }
 }

@@ -34,6 +34,8 @@ public partial class SettingsService
                 pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
             pad.SelectedMacro = pad.Macros.FirstOrDefault();
             pad.ReloadMenus();
+            pad.ReloadRumbleAudio();
+            pad.ReloadSocd();
         }
     }
 

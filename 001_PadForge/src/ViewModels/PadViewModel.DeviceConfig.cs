@@ -1,4 +1,6 @@
 using System.ComponentModel;
+using System.Reflection;
+using PadForge.Common.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace PadForge.ViewModels;
@@ -13,12 +15,43 @@ public partial class PadViewModel
     /// <summary>The live config of each device this pad has shown, by the device's instance guid.</summary>
     public Dictionary<Guid, DeviceSlotConfig> PerDeviceSlotConfigs { get; } = new();
 
-    /// <summary>The live config of a device on this pad, made the first time the device is asked for.</summary>
+    /// <summary>
+    /// The live config of a device on this pad, made the first time the device is asked for from
+    /// its saved config; each change is written back to the saved config the lighting feed reads.
+    /// </summary>
     private DeviceSlotConfig DeviceSlotConfigFor(Guid device)
     {
         if (!PerDeviceSlotConfigs.TryGetValue(device, out var config))
+        {
             PerDeviceSlotConfigs[device] = config = new DeviceSlotConfig();
+            if (SavedDeviceSlotConfig(device, create: false) is { } saved)
+                foreach (var (live, stored) in s_sharedConfig)
+                    live.SetValue(config, stored.GetValue(saved));
+            config.PropertyChanged += (_, e) =>
+            {
+                foreach (var (live, stored) in s_sharedConfig)
+                    if (live.Name == e.PropertyName)
+                        stored.SetValue(SavedDeviceSlotConfig(device, create: true), live.GetValue(config));
+            };
+        }
         return config;
+    }
+
+    /// <summary>The properties the live config shares with <see cref="DeviceSlotConfigData"/>, by name and type.</summary>
+    private static readonly (PropertyInfo Live, PropertyInfo Saved)[] s_sharedConfig = typeof(DeviceSlotConfig).GetProperties()
+        .Where(p => p.CanRead && p.CanWrite)
+        .Select(p => (p, typeof(DeviceSlotConfigData).GetProperty(p.Name)))
+        .Where(x => x.Item2 is { CanWrite: true } && x.Item2.PropertyType == x.p.PropertyType)
+        .Select(x => (x.p, x.Item2!)).ToArray();
+
+    private DeviceSlotConfigData? SavedDeviceSlotConfig(Guid device, bool create)
+    {
+        var app = SettingsManager.Settings;
+        var configs = app.DeviceSlotConfigs ?? Array.Empty<DeviceSlotConfigData>();
+        var saved = configs.FirstOrDefault(c => c != null && c.SlotIndex == PadIndex && c.DeviceGuid == device);
+        if (saved == null && create)
+            app.DeviceSlotConfigs = configs.Append(saved = new DeviceSlotConfigData { SlotIndex = PadIndex, DeviceGuid = device }).ToArray();
+        return saved;
     }
 
     /// <summary>Raised with each property change inside the current <see cref="DeviceConfig"/>.</summary>
@@ -41,10 +74,14 @@ public partial class PadViewModel
     public void OnMirrorEngageSelectedInputRefresh() => OnPropertyChanged(nameof(MirrorEngageSelectedInput));
 
     /// <summary>
-    /// Re-reads the slot's rumble-audio settings. This view model keeps no rumble-audio state of
-    /// its own yet (the settings live in the device config), so there is nothing to re-read here.
+    /// Re-reads the slot's rumble-audio settings, which live in the device configs: each device's
+    /// live config is made again from its saved one.
     /// </summary>
-    public void ReloadRumbleAudio() { }
+    public void ReloadRumbleAudio()
+    {
+        PerDeviceSlotConfigs.Clear();
+        DeviceConfig = SelectedMappedDevice == null ? null : DeviceSlotConfigFor(SelectedMappedDevice.InstanceGuid);
+    }
 
     /// <summary>
     /// Re-reads the slot's keep-awake settings. This view model keeps no keep-awake state of its
