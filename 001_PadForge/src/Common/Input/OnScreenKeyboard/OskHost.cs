@@ -128,9 +128,9 @@ public sealed class OskHost
             {
                 if (!session.Engine.CloseRequested)
                     session.Engine.Tick(StateOf(session.Menu, LayoutOf(session.Engine.Style), in pad), nowMs);
-                // The suggestion lookup follows the engine's query, and its answer goes back to the engine.
+                // The suggestion lookup (Windows text prediction) follows the engine's query, and its answer goes back to the engine.
                 var (word, previous, query) = session.Engine.SuggestionQuery;
-                if (session.Engine.Settings.Suggestions && query != session.Asked)
+                if (OperatingSystem.IsWindows() && session.Engine.Settings.Suggestions && query != session.Asked)
                     session.Predictor.Request(session.Engine.Layout?.LanguageTag!, word, previous, session.Asked = query);
                 if (session.Predictor.TryTake(out int answered, out var words)) session.Engine.SetSuggestions(answered, words);
                 if (session.Engine.CloseRequested)
