@@ -20,7 +20,7 @@ internal static class DirectBackends
         Add(backends, OutputFamily.MysticLightType, () => new MysticLightBackend());
         // Add(backends, OutputFamily.IcueDevice, () => new IcueBackend()); (not built yet; README, peripherals)
         // Add(backends, OutputFamily.WootingRgbSdk, () => new WootingRgbSdkBackend()); (not built yet; README, peripherals)
-        // Add(backends, OutputFamily.RazerUnit, () => new RazerDirectBackend()); (not built yet; README, peripherals)
+        Add(backends, OutputFamily.RazerUnit, () => new RazerDirectBackend());
         Add(backends, OutputFamily.TouchSenseUnit, () => new TouchSenseBackend());
         return backends;
     }

@@ -49,12 +49,12 @@ internal static class HidLightingFamilies
         DreamCheekyLighting.Instance,
         AlienwareMonitorLighting.Instance,
         LgMonitorLighting.Instance,
-        // RazerKrakenLighting.Instance, (not built yet; README, peripherals)
-        // RazerKrakenV3Lighting.Instance, (not built yet; README, peripherals)
+        RazerKrakenLighting.Instance,
+        RazerKrakenV3Lighting.Instance,
         // RazerKrakenV4Lighting.Instance, (not built yet; README, peripherals)
         // RazerHanboLighting.Instance, (not built yet; README, peripherals)
-        // RazerArgbLighting.Instance, (not built yet; README, peripherals)
-        // RazerChargingPadLighting.Instance, (not built yet; README, peripherals)
+        RazerArgbLighting.Instance,
+        RazerChargingPadLighting.Instance,
         CorsairVoidLighting.Instance,
         CorsairLightingNodeLighting.Instance,
         PluginDeviceLighting.Instance,
