@@ -25,6 +25,9 @@ public sealed class RazerDirectBackendTests
             return true;
         }
 
+        /// <summary>The effect the device holds of its own: static green on every led.</summary>
+        public static readonly byte[] HeldEffect = { 0x01, 0x00, 0x00, 0x01, 0x00, 0xFF, 0x00 };
+
         public bool GetFeature(byte reportId, byte[] buffer)
         {
             lock (_written)
@@ -32,7 +35,11 @@ public sealed class RazerDirectBackendTests
                 if (_last is null) return false;
                 _last.CopyTo(buffer, 0);
                 buffer[RazerDirectProtocol.StatusAt] = RazerDirectProtocol.StatusSuccess;
-                buffer[11] = 0xFF;
+                // A stored-effect read (0x0F 0x82) answers the held effect, every other read full brightness.
+                if (_last[RazerDirectProtocol.ClassAt] == 0x0F && _last[RazerDirectProtocol.CommandAt] == 0x82)
+                    HeldEffect.CopyTo(buffer, RazerDirectProtocol.ArgumentsAt + 2);
+                else
+                    buffer[11] = 0xFF;
                 return true;
             }
         }
@@ -61,19 +68,26 @@ public sealed class RazerDirectBackendTests
         return true;
     }
 
-    [Fact]
-    public void Razer_IsProbed_AndGetsItsColourFrame()
+    /// <summary>Each test its own device instance, so no test finds another's hand-back record.</summary>
+    private static string PathOf(string instance) => $@"\\?\hid#vid_1532&pid_0067&mi_00&col02#7&{instance}&0&0001#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
+
+    private static readonly RazerDirectRow NagaTrinity = RazerDirectTable.Find(0x0067)!;
+
+    /// <summary>The colour frame the Naga Trinity (led 0, transaction 0x1F) gets for a colour.</summary>
+    private static byte[] FrameOf(int rgb) => RazerDirectProtocol.Paint(NagaTrinity, 0x1F, new byte[] { 0 }, rgb)[0];
+
+    /// <summary>A backend over one in-memory Naga Trinity whose row is linked and lit orange.</summary>
+    private static RazerDirectBackend StartOn(MemoryRazer device, out Guid row)
     {
+        string path = device.Path;
         PeripheralOutputs.ResetForTest();
         LearnedKeyMaps.ResetForTest();
-        const string path = @"\\?\hid#vid_1532&pid_0067&mi_00&col02#7&1a2b3c4d&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030}";
         var collection = new HidCollectionInfo
         {
             Path = path, VendorId = 0x1532, ProductId = 0x0067, UsagePage = 0x0001, Usage = 0x02,
             InterfaceNumber = 0, FeatureReportLength = 91,
         };
-        var device = new MemoryRazer { Path = path };
-        var row = Guid.NewGuid();
+        row = Guid.NewGuid();
         PeripheralOutputs.SetLinks(new LinkTable(new[]
         {
             new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.RazerUnit, path) } },
@@ -83,16 +97,62 @@ public sealed class RazerDirectBackendTests
         var backend = new RazerDirectBackend(open: p => p == path ? device : null, containerOf: _ => container,
             wait: _ => Thread.Sleep(1), guard: new OpenGuard(), setFeatureOnce: (_, _, _) => false,
             devicesOnSlot: _ => new HashSet<Guid>(), slotNumber: s => s + 1, idleTickMs: 10);
-        var probe = RazerDirectProtocol.ProbeRead(RazerDirectTable.Find(0x0067)!, 0x1F)!;
-        var frame = RazerDirectProtocol.Paint(RazerDirectTable.Find(0x0067)!, 0x1F, new byte[] { 0 }, 0xFF8000)[0];
+        backend.Start();
+        backend.Rescan(new[] { collection });
+        return backend;
+    }
+
+    [Fact]
+    public void Razer_IsProbed_AndGetsItsColourFrame()
+    {
+        var device = new MemoryRazer { Path = PathOf("1a2b3c41") };
+        var backend = StartOn(device, out _);
+        var probe = RazerDirectProtocol.ProbeRead(NagaTrinity, 0x1F)!;
+        var frame = FrameOf(0xFF8000);
         try
         {
-            backend.Start();
-            backend.Rescan(new[] { collection });
             Assert.True(WaitFor(() => device.Frames().Any(f => f.SequenceEqual(frame))), "colour frame");
             var frames = device.Frames();
-            Assert.True(Array.FindIndex(frames, f => f.SequenceEqual(probe)) < Array.FindIndex(frames, f => f.SequenceEqual(frame)), "probed first");
+            int probed = Array.FindIndex(frames, f => f.SequenceEqual(probe));
+            Assert.True(probed >= 0 && probed < Array.FindIndex(frames, f => f.SequenceEqual(frame)), "probed first");
             Assert.True(WaitFor(() => backend.Snapshot.Units.Any(u => u.ProductId == 0x0067)), "listed");
+        }
+        finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
+    }
+
+    [Fact]
+    public void Razer_GetsTheEffectItHeldBack_WhenTheBackendStops()
+    {
+        var device = new MemoryRazer { Path = PathOf("1a2b3c42") };
+        var backend = StartOn(device, out _);
+        var held = RazerDirectProtocol.ExtendedEffect(0x1F, 0x00, 0x01, 0x00, 0x00, new byte[] { 0x00, 0xFF, 0x00 });
+        try
+        {
+            Assert.True(WaitFor(() => device.Frames().Any(f => f.SequenceEqual(FrameOf(0xFF8000)))), "colour frame");
+            Assert.NotEmpty(backend.Claimed);
+        }
+        finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
+
+        Assert.True(WaitFor(() => device.Frames()[^1].SequenceEqual(held)), "handed back last");
+        Assert.True(WaitFor(() => backend.Claimed.Count == 0), "claim released");
+    }
+
+    [Fact]
+    public void Razer_IsLeftToRazersProgram_AndWrittenNothingMore_WhileItRuns()
+    {
+        var device = new MemoryRazer { Path = PathOf("1a2b3c43") };
+        var backend = StartOn(device, out var row);
+        try
+        {
+            Assert.True(WaitFor(() => device.Frames().Any(f => f.SequenceEqual(FrameOf(0xFF8000)))), "colour frame");
+            PeripheralOutputs.SetPresence(PeripheralPresence.WithSnapshot(PeripheralPresence.None, new[] { "RazerAppEngine" }, null));
+            Assert.True(WaitFor(() => backend.Claimed.Count == 0), "let go");
+            int written = device.Frames().Length;
+            PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0x0000FF));
+            int passes = backend.PassCount;
+            Assert.True(WaitFor(() => backend.PassCount > passes + 5), "passes run");
+            backend.Stop();
+            Assert.Equal(written, device.Frames().Length);
         }
         finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
     }
