@@ -38,7 +38,7 @@ internal static class RazerFeatureLink
                 if (wait != null) wait(ReplyWaitMs);
                 var reply = new byte[91];
                 if (io.GetFeature(request[0], reply)
-                    && RazerDirectProtocol.Check(request, reply) == 0) return reply;
+                    && RazerDirectProtocol.Check(request, reply) == RazerReply.Accepted) return reply;
             }
             finally { Guard.Release(); }
         }
