@@ -69,7 +69,8 @@ public sealed class RazerDirectBackendTests
     }
 
     /// <summary>Each test its own device instance, so no test finds another's hand-back record.</summary>
-    private static string PathOf(string instance) => $@"\\?\hid#vid_1532&pid_0067&mi_00&col02#7&{instance}&0&0001#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
+    private static string PathOf(string instance, ushort product = 0x0067, int mi = 0)
+        => $@"\\?\hid#vid_1532&pid_{product:x4}&mi_{mi:d2}&col02#7&{instance}&0&0001#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
 
     private static readonly RazerDirectRow NagaTrinity = RazerDirectTable.Find(0x0067)!;
 
@@ -77,15 +78,15 @@ public sealed class RazerDirectBackendTests
     private static byte[] FrameOf(int rgb) => RazerDirectProtocol.Paint(NagaTrinity, 0x1F, new byte[] { 0 }, rgb)[0];
 
     /// <summary>A backend over one in-memory Naga Trinity whose row is linked and lit orange.</summary>
-    private static RazerDirectBackend StartOn(MemoryRazer device, out Guid row)
+    private static RazerDirectBackend StartOn(MemoryRazer device, out Guid row, ushort product = 0x0067, int mi = 0)
     {
         string path = device.Path;
         PeripheralOutputs.ResetForTest();
         LearnedKeyMaps.ResetForTest();
         var collection = new HidCollectionInfo
         {
-            Path = path, VendorId = 0x1532, ProductId = 0x0067, UsagePage = 0x0001, Usage = 0x02,
-            InterfaceNumber = 0, FeatureReportLength = 91,
+            Path = path, VendorId = 0x1532, ProductId = product, UsagePage = 0x0001, Usage = 0x02,
+            InterfaceNumber = mi, FeatureReportLength = 91,
         };
         row = Guid.NewGuid();
         PeripheralOutputs.SetLinks(new LinkTable(new[]
@@ -155,5 +156,40 @@ public sealed class RazerDirectBackendTests
             Assert.Equal(written, device.Frames().Length);
         }
         finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
+    }
+
+    [Fact]
+    public void RazerKeyboard_IsReadForItsLayout_AndLitRowByRow_OverItsWholeMatrix()
+    {
+        // The BlackWidow Chroma names a layout recipe; with no recipe data its key picture is the
+        // bare 6 x 22 matrix, every cell lit by address.
+        var device = new MemoryRazer { Path = PathOf("1a2b3c44", 0x0203, 2) };
+        var backend = StartOn(device, out _, 0x0203, 2);
+        var keyboard = RazerDirectTable.Find(0x0203)!;
+        byte id = RazerDirectProtocol.ProbeIds(keyboard)[0];
+        var layoutRead = RazerDirectProtocol.KeyboardInfoRead(id);
+        var frame = RazerDirectProtocol.Paint(keyboard, id, keyboard.Leds, 0xFF8000);
+        try
+        {
+            Assert.True(WaitFor(() => FindRun(device.Frames(), frame) >= 0), "rows then show");
+            var frames = device.Frames();
+            int read = Array.FindIndex(frames, f => f.SequenceEqual(layoutRead));
+            Assert.True(read >= 0 && read < FindRun(frames, frame), "layout read first");
+            var path = new OutputPath(OutputFamily.RazerUnit, device.Path);
+            Assert.True(WaitFor(() => PeripheralLightMaps.For(path)?.Lights.Count == 6 * 22), "whole matrix mapped");
+        }
+        finally { backend.Stop(); PeripheralOutputs.ResetForTest(); }
+    }
+
+    /// <summary>Where the reports of <paramref name="run"/> were written one after another, or -1.</summary>
+    private static int FindRun(byte[][] frames, List<byte[]> run)
+    {
+        for (int at = 0; at + run.Count <= frames.Length; at++)
+        {
+            int i = 0;
+            while (i < run.Count && frames[at + i].SequenceEqual(run[i])) i++;
+            if (i == run.Count) return at;
+        }
+        return -1;
     }
 }
