@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using PadForge.Common.Input.ScreenColor;
 using PadForge.ViewModels;
 
 namespace PadForge.Common.Input.Peripherals;
@@ -85,8 +86,11 @@ internal static class PeripheralLightFeed
             {
                 var cfg = Array.Find(configs, c => c != null && c.SlotIndex == slot && c.DeviceGuid == device);
                 if (cfg == null || !cfg.PeripheralLightingEnabled) continue;
+                var screen = cfg.LightbarMode == LightbarMode.ScreenColor ? ScreenOf(cfg) : null;
                 PeripheralOutputs.SetLight(device,
-                    new PeripheralOutputs.RowLight(ColorOf(cfg, slot), Strips: StripsOf(device, cfg.LedStripCounts)));
+                    new PeripheralOutputs.RowLight(ColorOf(cfg, slot, screen), Strips: StripsOf(device, cfg.LedStripCounts),
+                        Keys: screen != null && cfg.ScreenColorSpread ? KeyFrame.Empty.WithPicture(ScreenColorSource.PictureFor(screen)) : null!,
+                        KeepsChanging: screen != null));
                 lit.Add(device);
             }
             foreach (var device in s_lit)
@@ -99,17 +103,30 @@ internal static class PeripheralLightFeed
     /// <summary>
     /// The colour (0xRRGGBB) a row's settings resolve to: the game mod's lightbar on the slot
     /// first, then the game's last light when the lightbar follows the player number with
-    /// input-reactive lighting off, then the configured colour (black when the lightbar is off).
+    /// input-reactive lighting off, then the screen's colour when the lightbar reads the screen, then
+    /// the configured colour (black when the lightbar is off).
     /// </summary>
-    private static int ColorOf(DeviceSlotConfigData cfg, int slot)
+    private static int ColorOf(DeviceSlotConfigData cfg, int slot, DeviceSlotConfig? screen)
     {
         if (GameModEffects.ForSlotCached(slot)?.Lightbar is { Length: >= 3 } mod)
             return Pack(mod[0], mod[1], mod[2]);
         if (cfg.LightbarMode == LightbarMode.PlayerNumber && cfg.InputReactiveMode == InputReactiveMode.Off
             && GameLightbarCapture.LightOf(slot) is { } game)
             return Pack(game.R, game.G, game.B);
+        if (screen != null && ScreenColorSource.ColorFor(screen) is var (r, g, b))
+            return Pack(r, g, b);
         return cfg.LightbarMode == LightbarMode.Off ? 0 : Pack(cfg.LightbarRed, cfg.LightbarGreen, cfg.LightbarBlue);
     }
+
+    /// <summary>The screen-reading settings of a row's saved config, in the form the screen source reads.</summary>
+    private static DeviceSlotConfig ScreenOf(DeviceSlotConfigData cfg) => new()
+    {
+        ScreenColorDisplay = cfg.ScreenColorDisplay, ScreenColorArea = cfg.ScreenColorArea,
+        ScreenColorLeft = cfg.ScreenColorLeft, ScreenColorTop = cfg.ScreenColorTop,
+        ScreenColorWidth = cfg.ScreenColorWidth, ScreenColorHeight = cfg.ScreenColorHeight,
+        ScreenColorMethod = cfg.ScreenColorMethod, ScreenColorSaturation = cfg.ScreenColorSaturation,
+        ScreenColorBrightness = cfg.ScreenColorBrightness, ScreenColorSmoothing = cfg.ScreenColorSmoothing,
+    };
 
     /// <summary>
     /// A row's strip lengths; the same spec keeps the same list, so an unchanged row compares
