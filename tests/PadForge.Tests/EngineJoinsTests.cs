@@ -1,14 +1,19 @@
 using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
+using System.Collections.Concurrent;
 using PadForge.Common.Input.ScreenColor;
+using PadForge.Common.Input.WinUsbKeyboards;
+using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Services;
 using PadForge.ViewModels;
 
 namespace PadForge.Tests;
 
 /// <summary>
 /// Engine parts joined to the places that use them: a lightbar that reads the screen colours the
-/// peripherals linked to its row.
+/// peripherals linked to its row, and a keyboard or mouse taken over onto WinUSB becomes a row the
+/// engine reads.
 /// </summary>
 [Collection(SettingsCollectionDefinition.Name)]
 public sealed class EngineJoinsTests : IDisposable
@@ -24,6 +29,7 @@ public sealed class EngineJoinsTests : IDisposable
         PeripheralLightFeed.ResetForTest();
         GameModEffects.ResetForTest();
         ScreenColorSource.ResetForTest();
+        KeyboardTakeovers.Apply(null!);
         SettingsManager.SlotCreated[Slot] = true;
         PeripheralOutputs.SetLinks(new LinkTable([new DeviceLinks { Device = _pad, Lighting = [_padPath] }]));
     }
@@ -36,6 +42,7 @@ public sealed class EngineJoinsTests : IDisposable
         PeripheralLightFeed.ResetForTest();
         PeripheralOutputs.ResetForTest();
         GameModEffects.ResetForTest();
+        KeyboardTakeovers.Apply(null!);
         _settings.Dispose();
     }
 
@@ -95,5 +102,171 @@ public sealed class EngineJoinsTests : IDisposable
         Assert.True(PeripheralOutputs.TryResolveColor(_padPath, out rgb, out claimant));
         Assert.Equal(0x102030, rgb);
         Assert.False(claimant.KeepsChanging);
+    }
+
+    private const string KeyboardPath = @"\\?\usb#vid_04d9&pid_0169&mi_00#7&1f2e3d4c&0&0000#{dee824ef-729b-4a0e-9c14-b7117d33a817}";
+    private const string MousePath = @"\\?\usb#vid_046d&pid_c077#5&2a3b4c5d&0&3#{dee824ef-729b-4a0e-9c14-b7117d33a817}";
+
+    // A boot keyboard: modifiers as bits, a reserved byte, then six key slots.
+    private static readonly byte[] KeyboardDescriptor =
+    [
+        0x05, 0x01, 0x09, 0x06, 0xA1, 0x01,
+        0x05, 0x07, 0x19, 0xE0, 0x29, 0xE7, 0x15, 0x00, 0x25, 0x01, 0x75, 0x01, 0x95, 0x08, 0x81, 0x02,
+        0x95, 0x01, 0x75, 0x08, 0x81, 0x01,
+        0x95, 0x06, 0x75, 0x08, 0x15, 0x00, 0x25, 0x65, 0x19, 0x00, 0x29, 0x65, 0x81, 0x00,
+        0xC0,
+    ];
+
+    // A mouse: buttons 1-3 and 5 bits of padding, then relative X, Y and wheel.
+    private static readonly byte[] MouseDescriptor =
+    [
+        0x05, 0x01, 0x09, 0x02, 0xA1, 0x01, 0x09, 0x01, 0xA1, 0x00,
+        0x05, 0x09, 0x19, 0x01, 0x29, 0x03, 0x15, 0x00, 0x25, 0x01, 0x75, 0x01, 0x95, 0x03, 0x81, 0x02,
+        0x75, 0x05, 0x95, 0x01, 0x81, 0x03,
+        0x05, 0x01, 0x09, 0x30, 0x09, 0x31, 0x09, 0x38, 0x15, 0x81, 0x25, 0x7F, 0x75, 0x08, 0x95, 0x03, 0x81, 0x06,
+        0xC0, 0xC0,
+    ];
+
+    /// <summary>
+    /// A HID interface on WinUSB: interface 0, interrupt-in pipe 0x81 of 8-byte packets. A pipe read
+    /// waits for a queued report as the real pipe does, and times out without one.
+    /// </summary>
+    private sealed class FakeUsb(byte[] descriptor) : IKeyboardUsb
+    {
+        public readonly BlockingCollection<byte[]> Reports = new();
+
+        public void SetTimeout(byte pipe, int timeoutMs) { }
+
+        public bool DescribeInterface(out byte number, out byte interfaceClass, out byte inPipe, out ushort packetSize)
+        {
+            (number, interfaceClass, inPipe, packetSize) = (0, 0x03, 0x81, 8);
+            return true;
+        }
+
+        public int ReadConfiguration(byte[] buffer)
+        {
+            byte[] configuration =
+            [
+                0x09, 0x02, 34, 0x00, 0x01, 0x01, 0x00, 0xA0, 0x32,
+                0x09, 0x04, 0x00, 0x00, 0x01, 0x03, 0x01, 0x01, 0x00,
+                0x09, 0x21, 0x11, 0x01, 0x00, 0x01, 0x22, (byte)descriptor.Length, (byte)(descriptor.Length >> 8),
+                0x07, 0x05, 0x81, 0x03, 0x08, 0x00, 0x0A,
+            ];
+            int length = Math.Min(buffer.Length, configuration.Length);
+            configuration.AsSpan(0, length).CopyTo(buffer);
+            return length;
+        }
+
+        public bool ControlIn(byte[] setup, byte[] buffer, out int read)
+        {
+            byte[] answer = setup[1] == 0x06 && setup[3] == 0x22 ? descriptor : [];
+            read = Math.Min(answer.Length, buffer.Length);
+            answer.AsSpan(0, read).CopyTo(buffer);
+            return answer.Length > 0;
+        }
+
+        public bool ControlOut(byte[] setup, byte[] data) => true;
+
+        public int ReadPipe(byte pipe, byte[] buffer, out int error)
+        {
+            error = 0;
+            try
+            {
+                if (Reports.TryTake(out var report, 100))
+                {
+                    report.CopyTo(buffer, 0);
+                    return report.Length;
+                }
+                error = 121; // the pipe's timeout
+            }
+            catch (InvalidOperationException)
+            {
+                error = 995; // cancelled: the channel closed
+            }
+            return -1;
+        }
+
+        public void CancelIo() => Reports.CompleteAdding();
+
+        public void Dispose() => Reports.CompleteAdding();
+    }
+
+    private static KeyboardTakeoverEntry Takeover(string path, Guid row, string name, bool mouse) => new()
+    {
+        NodeId = path[4..].Split('#')[0] + "\\" + path[4..].Split('#')[1] + "\\" + path[4..].Split('#')[2],
+        BindId = "bind-" + name, RowId = row.ToString(), Name = name, Kind = mouse ? KeyboardTakeoverEntry.MouseKind : null,
+    };
+
+    [Fact]
+    public void AKeyboardAndAMouseTakenOverOntoWinUsb_BecomeRowsTheEngineReads()
+    {
+        Guid keyboardRow = Guid.NewGuid(), mouseRow = Guid.NewGuid();
+        KeyboardTakeovers.Apply([Takeover(KeyboardPath, keyboardRow, "Mini keyboard", false), Takeover(MousePath, mouseRow, "Travel mouse", true)]);
+        var keyboard = new FakeUsb(KeyboardDescriptor);
+        var mouse = new FakeUsb(MouseDescriptor);
+        int opened = 0;
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery)
+        {
+            SweepsCommonRows = true,
+            // The bus lists both interfaces and one nobody took over.
+            FindWinUsbKeyboards = () => WinUsbKeyboardBinding.BoundKeyboards(
+                [KeyboardPath, MousePath, @"\\?\usb#vid_1234&pid_5678#1&2&3#{x}"], KeyboardTakeovers.Current),
+            OpenWinUsbKeyboard = k =>
+            {
+                opened++;
+                return WinUsbKeyboardChannel.Open(k.Path, k.Path == MousePath ? mouse : keyboard, mouse: k.IsMouse);
+            },
+        };
+
+        engine.Poll();
+        engine.Poll();
+
+        var keyboardDevice = Assert.IsType<WinUsbKeyboardDevice>(discovery.Find(keyboardRow));
+        Assert.Equal("Mini keyboard", keyboardDevice.Name);
+        Assert.IsType<WinUsbMouseDevice>(discovery.Find(mouseRow));
+        Assert.Equal(2, opened);
+
+        // Left Shift and A held: the keys read as the keyboard row's virtual keys.
+        keyboard.Reports.Add([0x02, 0, 0x04, 0, 0, 0, 0, 0]);
+        Assert.True(SpinWait.SpinUntil(() => { engine.Poll(); return engine.GetDeviceState(keyboardRow)?.Buttons['A'] == true; }, 5000));
+        var keys = engine.GetDeviceState(keyboardRow)!;
+        Assert.True(keys.Buttons[0xA0]);
+        Assert.True(keys.Buttons[0x10]);
+        Assert.False(keys.Buttons['B']);
+
+        // Every key let go.
+        keyboard.Reports.Add(new byte[8]);
+        Assert.True(SpinWait.SpinUntil(() => { engine.Poll(); return engine.GetDeviceState(keyboardRow)?.Buttons['A'] == false; }, 5000));
+        Assert.False(engine.GetDeviceState(keyboardRow)!.Buttons[0x10]);
+
+        // Left and right buttons held (the row's left and right click), moved 5 right.
+        mouse.Reports.Add([0x03, 0x05, 0x00, 0x00]);
+        Assert.True(SpinWait.SpinUntil(() => { engine.Poll(); return engine.GetDeviceState(mouseRow)?.Buttons[0] == true; }, 5000));
+        var pointer = engine.GetDeviceState(mouseRow)!;
+        Assert.True(pointer.Buttons[2]);
+        Assert.False(pointer.Buttons[1]);
+        Assert.Equal(5, pointer.MouseRawDX);
+
+        // A row whose device went is dropped at the next refresh and found again once it is bound.
+        keyboard.Reports.CompleteAdding();
+        Assert.True(SpinWait.SpinUntil(() => !keyboardDevice.IsAttached, 5000));
+        keyboard = new FakeUsb(KeyboardDescriptor);
+        engine.RefreshDevices();
+        Assert.NotSame(keyboardDevice, discovery.Find(keyboardRow));
+        engine.Poll();
+        Assert.NotSame(keyboardDevice, discovery.Find(keyboardRow));
+        Assert.NotNull(discovery.Find(keyboardRow));
+        Assert.Equal(3, opened);
+    }
+
+    [Fact]
+    public void LoadedSettings_PublishTheirTakeovers_SoTheEngineFindsTheBoundKeyboardAfterARestart()
+    {
+        Guid row = Guid.NewGuid();
+        new SettingsViewModel().LoadFrom(new AppSettingsData { KeyboardTakeovers = [Takeover(KeyboardPath, row, "Mini keyboard", false)] });
+
+        Assert.True(KeyboardTakeovers.IsTakenOver(row));
+        Assert.Equal(row, Assert.Single(WinUsbKeyboardBinding.BoundKeyboards([KeyboardPath], KeyboardTakeovers.Current)).RowId);
     }
 }

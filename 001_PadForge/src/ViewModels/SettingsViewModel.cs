@@ -360,6 +360,7 @@ public partial class SettingsViewModel : ViewModelBase
         Refill(ICadePads, d.ICadePads);
         KeyboardTakeovers.Clear();
         if (d.KeyboardTakeovers != null) KeyboardTakeovers.AddRange(d.KeyboardTakeovers);
+        Common.Input.WinUsbKeyboards.KeyboardTakeovers.Apply(KeyboardTakeovers);
         SerialControllers.Clear();
         foreach (var entry in d.SerialControllers ?? Array.Empty<Common.Input.SerialControllerEntry>())
             SerialControllers.Add(entry);

@@ -9,6 +9,7 @@ using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Twitch;
+using PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
@@ -191,13 +192,29 @@ public sealed partial class InputManager : IDisposable
     /// <summary>
     /// The Twitch chat and game telemetry rows follow their settings: a row is opened while its
     /// runtime is enabled, made again when its settings changed (their version moved), and
-    /// closed once it is disabled.
+    /// closed once it is disabled. The keyboards and mice taken over onto WinUSB are looked for
+    /// when the takeovers change and after each device refresh.
     /// </summary>
     private void SweepCommonRows()
     {
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
+        var takeovers = KeyboardTakeovers.Current;
+        if (ReferenceEquals(takeovers, _takeoversSeen)) return;
+        _takeoversSeen = takeovers;
+        foreach (var bound in FindWinUsbKeyboards() ?? [])
+            if (_discovery.Find(bound.RowId) == null && OpenWinUsbKeyboard(bound) is { } channel)
+                _discovery.AddRow(bound.IsMouse ? new WinUsbMouseDevice(bound, channel) : new WinUsbKeyboardDevice(bound, channel));
     }
+
+    /// <summary>The takeovers the WinUSB keyboards were last looked for under; null looks again.</summary>
+    private volatile IReadOnlyList<KeyboardTakeoverEntry>? _takeoversSeen;
+
+    /// <summary>The keyboards and mice bound to WinUSB with a takeover, or null when the bus cannot be read; tests set their own.</summary>
+    internal Func<List<WinUsbKeyboard>?> FindWinUsbKeyboards { get; set; } = WinUsbKeyboardBinding.FindBound;
+
+    /// <summary>Opens a bound keyboard's or mouse's channel, or null; tests set their own.</summary>
+    internal Func<WinUsbKeyboard, IKeyboardChannel?> OpenWinUsbKeyboard { get; set; } = k => WinUsbKeyboardChannel.Open(k.Path, k.IsMouse);
 
     private void SweepRow<T>(bool enabled, int version, Func<T, int> versionOf, Func<T> create) where T : ISdlInputDevice
     {
@@ -219,6 +236,7 @@ public sealed partial class InputManager : IDisposable
     /// </summary>
     public void RefreshDevices()
     {
+        _takeoversSeen = null;
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }
