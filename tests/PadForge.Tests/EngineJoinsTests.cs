@@ -248,15 +248,13 @@ public sealed class EngineJoinsTests : IDisposable
         Assert.False(pointer.Buttons[1]);
         Assert.Equal(5, pointer.MouseRawDX);
 
-        // A row whose device went is dropped at the next refresh and found again once it is bound.
+        // A row whose channel stopped reading is dropped and opened again while its device stays bound.
         keyboard.Reports.CompleteAdding();
         Assert.True(SpinWait.SpinUntil(() => !keyboardDevice.IsAttached, 5000));
         keyboard = new FakeUsb(KeyboardDescriptor);
-        engine.RefreshDevices();
-        Assert.NotSame(keyboardDevice, discovery.Find(keyboardRow));
         engine.Poll();
+        Assert.IsType<WinUsbKeyboardDevice>(discovery.Find(keyboardRow));
         Assert.NotSame(keyboardDevice, discovery.Find(keyboardRow));
-        Assert.NotNull(discovery.Find(keyboardRow));
         Assert.Equal(3, opened);
     }
 
