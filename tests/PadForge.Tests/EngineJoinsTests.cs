@@ -1,4 +1,5 @@
 using PadForge.Common.Input;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.Peripherals;
 using System.Collections.Concurrent;
 using PadForge.Common.Input.ScreenColor;
@@ -12,8 +13,8 @@ namespace PadForge.Tests;
 
 /// <summary>
 /// Engine parts joined to the places that use them: a lightbar that reads the screen colours the
-/// peripherals linked to its row, and a keyboard or mouse taken over onto WinUSB becomes a row the
-/// engine reads.
+/// peripherals linked to its row, a keyboard or mouse taken over onto WinUSB becomes a row the
+/// engine reads, and each keyboard screen found becomes a row of its keys.
 /// </summary>
 [Collection(SettingsCollectionDefinition.Name)]
 public sealed class EngineJoinsTests : IDisposable
@@ -266,5 +267,28 @@ public sealed class EngineJoinsTests : IDisposable
 
         Assert.True(KeyboardTakeovers.IsTakenOver(row));
         Assert.Equal(row, Assert.Single(WinUsbKeyboardBinding.BoundKeyboards([KeyboardPath], KeyboardTakeovers.Current)).RowId);
+    }
+
+    [Fact]
+    public void KeyboardScreensTheHostFound_BecomeKeyRows_ThatGoWithTheirScreen()
+    {
+        var g19 = new KeyboardScreenInfo("hid:046d:c229:test", KeyboardScreenKind.Color, "Logitech G19 Screen", "G19");
+        var arx = new KeyboardScreenInfo(KeyboardScreenInfo.ArxId, KeyboardScreenKind.Arx, "Arx Control", "Arx");
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery);
+
+        engine.SweepKeyboardScreens([g19]);
+        var row = Assert.IsType<KeyboardScreenDevice>(discovery.Find(g19.RowGuid));
+        Assert.True(row.IsAttached);
+
+        // A new listing keeps the rows of the screens still in it.
+        engine.SweepKeyboardScreens([g19, arx]);
+        Assert.Same(row, discovery.Find(g19.RowGuid));
+        Assert.IsType<KeyboardScreenDevice>(discovery.Find(arx.RowGuid));
+
+        engine.SweepKeyboardScreens([arx]);
+        Assert.Null(discovery.Find(g19.RowGuid));
+        Assert.False(row.IsAttached);
+        Assert.NotNull(discovery.Find(arx.RowGuid));
     }
 }

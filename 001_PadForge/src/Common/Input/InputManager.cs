@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using HIDMaestro;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Twitch;
@@ -194,12 +195,14 @@ public sealed partial class InputManager : IDisposable
     /// runtime is enabled, made again when its settings changed (their version moved), and
     /// closed once it is disabled. The keyboards and mice taken over onto WinUSB are looked for
     /// when the takeovers change, after each device refresh, and once a row of theirs stopped
-    /// reading (an idle device's reads time out until its channel gives up).
+    /// reading (an idle device's reads time out until its channel gives up). The keyboard screens'
+    /// key rows follow the screens the screen host found.
     /// </summary>
     private void SweepCommonRows()
     {
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
+        SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
         foreach (var device in _discovery.Devices)
             if (device is WinUsbInputRow { IsAttached: false } ended && _discovery.RemoveRow(ended.InstanceGuid))
                 _takeoversSeen = null;
@@ -210,6 +213,24 @@ public sealed partial class InputManager : IDisposable
             if (_discovery.Find(bound.RowId) == null && OpenWinUsbKeyboard(bound) is { } channel)
                 _discovery.AddRow(bound.IsMouse ? new WinUsbMouseDevice(bound, channel) : new WinUsbKeyboardDevice(bound, channel));
     }
+
+    /// <summary>
+    /// Once the screen listing changed: a row is opened for each listed screen and closed for a
+    /// screen no longer listed as it was.
+    /// </summary>
+    internal void SweepKeyboardScreens(KeyboardScreenInfo[] screens)
+    {
+        if (ReferenceEquals(screens, _screensSeen)) return;
+        _screensSeen = screens;
+        foreach (var device in _discovery.Devices)
+            if (device is KeyboardScreenDevice row && Array.IndexOf(screens, row.Screen) < 0)
+                _discovery.RemoveRow(row.InstanceGuid);
+        foreach (var screen in screens)
+            if (_discovery.Find(screen.RowGuid) == null)
+                _discovery.AddRow(new KeyboardScreenDevice(screen));
+    }
+
+    private KeyboardScreenInfo[]? _screensSeen;
 
     /// <summary>The takeovers the WinUSB keyboards were last looked for under; null looks again.</summary>
     private volatile IReadOnlyList<KeyboardTakeoverEntry>? _takeoversSeen;
