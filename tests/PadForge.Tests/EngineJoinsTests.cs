@@ -170,20 +170,14 @@ public sealed class EngineJoinsTests : IDisposable
 
         public int ReadPipe(byte pipe, byte[] buffer, out int error)
         {
-            error = 0;
-            try
+            if (Reports.TryTake(out var report, 100))
             {
-                if (Reports.TryTake(out var report, 100))
-                {
-                    report.CopyTo(buffer, 0);
-                    return report.Length;
-                }
-                error = 121; // the pipe's timeout
+                report.CopyTo(buffer, 0);
+                error = 0;
+                return report.Length;
             }
-            catch (InvalidOperationException)
-            {
-                error = 995; // cancelled: the channel closed
-            }
+            // Cancelled once the channel closed, else the pipe's timeout.
+            error = Reports.IsCompleted ? 995 : 121;
             return -1;
         }
 
@@ -249,14 +243,34 @@ public sealed class EngineJoinsTests : IDisposable
         Assert.False(pointer.Buttons[1]);
         Assert.Equal(5, pointer.MouseRawDX);
 
-        // A row whose channel stopped reading is dropped and opened again while its device stays bound.
+        // A row whose device went is dropped at the next refresh and opened again while it stays bound.
         keyboard.Reports.CompleteAdding();
         Assert.True(SpinWait.SpinUntil(() => !keyboardDevice.IsAttached, 5000));
         keyboard = new FakeUsb(KeyboardDescriptor);
+        engine.RefreshDevices();
+        Assert.Null(discovery.Find(keyboardRow));
         engine.Poll();
         Assert.IsType<WinUsbKeyboardDevice>(discovery.Find(keyboardRow));
-        Assert.NotSame(keyboardDevice, discovery.Find(keyboardRow));
         Assert.Equal(3, opened);
+    }
+
+    [Fact]
+    public void AnIdleKeyboardsTimedOutReads_AreNoFaults_SoItsChannelKeepsReading()
+    {
+        var usb = new FakeUsb(KeyboardDescriptor);
+        using var channel = WinUsbKeyboardChannel.Open(KeyboardPath, usb, maxReadFaults: 2, readFaultPauseMs: 0)!;
+        var report = new byte[channel.ReadLength];
+
+        // More timed-out reads in a row than the faults the channel bears.
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(channel.TryRead(report, out int none));
+            Assert.Equal(0, none);
+        }
+        usb.Reports.Add([0, 0, 0x04, 0, 0, 0, 0, 0]);
+        Assert.True(channel.TryRead(report, out int length));
+        Assert.Equal(8, length);
+        Assert.Equal(0x04, report[2]);
     }
 
     [Fact]

@@ -194,18 +194,14 @@ public sealed partial class InputManager : IDisposable
     /// The Twitch chat and game telemetry rows follow their settings: a row is opened while its
     /// runtime is enabled, made again when its settings changed (their version moved), and
     /// closed once it is disabled. The keyboards and mice taken over onto WinUSB are looked for
-    /// when the takeovers change, after each device refresh, and once a row of theirs stopped
-    /// reading (an idle device's reads time out until its channel gives up). The keyboard screens'
-    /// key rows follow the screens the screen host found.
+    /// when the takeovers change and after each device refresh. The keyboard screens' key rows
+    /// follow the screens the screen host found.
     /// </summary>
     private void SweepCommonRows()
     {
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
-        foreach (var device in _discovery.Devices)
-            if (device is WinUsbInputRow { IsAttached: false } ended && _discovery.RemoveRow(ended.InstanceGuid))
-                _takeoversSeen = null;
         var takeovers = KeyboardTakeovers.Current;
         if (ReferenceEquals(takeovers, _takeoversSeen)) return;
         _takeoversSeen = takeovers;

@@ -554,6 +554,9 @@ namespace PadForge.Common.Input.WinUsbKeyboards
         /// <summary>The most a report descriptor's longest input report may size the buffer to.</summary>
         internal const int MaxReportLength = 4096;
 
+        /// <summary>What a read reports when the pipe's <see cref="ReadTimeoutMs"/> ran out with no report.</summary>
+        internal const int ErrorSemTimeout = 121;
+
         private readonly IKeyboardUsb _usb;
         private readonly byte _inPipe;
         private readonly int _maxReadFaults;
@@ -738,6 +741,10 @@ namespace PadForge.Common.Input.WinUsbKeyboards
                     // A throwing read ends reading without counting as a fault.
                     return false;
                 }
+
+                // A read that timed out found an idle device: no data, and no fault.
+                if (read < 0 && err == ErrorSemTimeout)
+                    return true;
 
                 if (read >= 0)
                 {
