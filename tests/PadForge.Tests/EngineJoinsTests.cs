@@ -305,4 +305,36 @@ public sealed class EngineJoinsTests : IDisposable
         Assert.False(row.IsAttached);
         Assert.NotNull(discovery.Find(arx.RowGuid));
     }
+
+    [Fact]
+    public void AKeyboardWithNumberedReports_KeepsItsKeysThroughAReportOfNoKeyField()
+    {
+        // Report 1: modifiers as bits and six key slots; report 2: one consumer-control slot.
+        byte[] descriptor =
+        [
+            0x05, 0x01, 0x09, 0x06, 0xA1, 0x01, 0x85, 0x01,
+            0x05, 0x07, 0x19, 0xE0, 0x29, 0xE7, 0x15, 0x00, 0x25, 0x01, 0x75, 0x01, 0x95, 0x08, 0x81, 0x02,
+            0x95, 0x06, 0x75, 0x08, 0x15, 0x00, 0x25, 0x65, 0x19, 0x00, 0x29, 0x65, 0x81, 0x00,
+            0xC0,
+            0x05, 0x0C, 0x09, 0x01, 0xA1, 0x01, 0x85, 0x02,
+            0x15, 0x00, 0x26, 0xFF, 0x03, 0x19, 0x00, 0x2A, 0xFF, 0x03, 0x75, 0x10, 0x95, 0x01, 0x81, 0x00,
+            0xC0,
+        ];
+        var channel = WinUsbKeyboardChannel.Open(KeyboardPath, new FakeUsb(descriptor))!;
+        using var device = new WinUsbKeyboardDevice(new WinUsbKeyboard(KeyboardPath, 0x04D9, 0x0169, Guid.NewGuid(), "Media keyboard"), channel, start: false);
+        Assert.True(device.Open());
+
+        // No key: every slot empty.
+        device.Feed([0x01, 0, 0, 0, 0, 0, 0, 0]);
+        Assert.DoesNotContain(true, device.GetCurrentState()!.Buttons);
+
+        // Right Ctrl and Z, then a volume-up report.
+        device.Feed([0x01, 0x10, 0x1D, 0, 0, 0, 0, 0]);
+        device.Feed([0x02, 0xE9, 0x00]);
+        var state = device.GetCurrentState()!;
+        Assert.True(state.Buttons['Z']);
+        Assert.True(state.Buttons[0xA3]);
+        Assert.True(state.Buttons[0x11]);
+        Assert.False(state.Buttons[0xA2]);
+    }
 }
