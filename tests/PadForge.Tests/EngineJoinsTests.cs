@@ -1,7 +1,7 @@
+using System.Collections.Concurrent;
 using PadForge.Common.Input;
 using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.Peripherals;
-using System.Collections.Concurrent;
 using PadForge.Common.Input.ScreenColor;
 using PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Engine;
@@ -188,7 +188,7 @@ public sealed class EngineJoinsTests : IDisposable
 
     private static KeyboardTakeoverEntry Takeover(string path, Guid row, string name, bool mouse) => new()
     {
-        NodeId = path[4..].Split('#')[0] + "\\" + path[4..].Split('#')[1] + "\\" + path[4..].Split('#')[2],
+        NodeId = string.Join('\\', path[4..].Split('#')[..3]),
         BindId = "bind-" + name, RowId = row.ToString(), Name = name, Kind = mouse ? KeyboardTakeoverEntry.MouseKind : null,
     };
 
