@@ -20,7 +20,7 @@ internal static class HidLightingFamilies
         // CougarLighting.Instance, (not built yet; README, peripherals)
         // DuckyKeyboardLighting.Instance, (not built yet; README, peripherals)
         AlienwareLighting.Instance,
-        // ClevoLighting.Instance, (not built yet; README, peripherals)
+        ClevoLighting.Instance,
         GigabyteAorusLaptopLighting.Instance,
         // RoccatVulcanLighting.Instance, (not built yet; README, peripherals)
         // EVisionKeyboardLighting.Instance, (not built yet; README, peripherals)
