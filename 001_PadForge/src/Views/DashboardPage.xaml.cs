@@ -57,6 +57,15 @@ public partial class DashboardPage : UserControl
     /// <summary>Raised with the slot index when a card is clicked to open its pad page.</summary>
     public event EventHandler<int>? SlotCardClicked;
 
+    /// <summary>Raised with the overlay whose screen picture is to be configured.</summary>
+    public event EventHandler<ScreenOverlayItem>? ConfigureScreenOverlay;
+
+    private void ConfigureScreenOverlay_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is FrameworkElement { DataContext: ScreenOverlayItem item })
+            ConfigureScreenOverlay?.Invoke(this, item);
+    }
+
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (_vm != null)

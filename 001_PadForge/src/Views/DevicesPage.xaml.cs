@@ -21,6 +21,11 @@ public partial class DevicesPage : UserControl
     /// <summary>The input service, set by the main window; its device assignments take the slot buttons' clicks.</summary>
     public static InputService? InputService { get; set; }
 
+    /// <summary>Raised when the selected device's keyboard screen is to be configured.</summary>
+    public event EventHandler? ConfigureScreenClick;
+
+    private void ConfigureScreen_Click(object sender, RoutedEventArgs e) => ConfigureScreenClick?.Invoke(this, EventArgs.Empty);
+
     private void SlotButton_Click(object sender, RoutedEventArgs e)
     {
         // The button shows the assignment; the click asks for it, and the refresh puts the
