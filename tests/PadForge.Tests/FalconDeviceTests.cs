@@ -20,6 +20,10 @@ public sealed class FalconDeviceTests
         public double? Gravity, MaxForce;
         public int Closes;
 
+        public int DeviceCount() => 1;
+        public int Open(int index) => index;
+        public int GetSerialNumber(int id, out ushort serial) { serial = 0; return -1; }
+
         public int GetPosition(int id, ref double x, ref double y, ref double z)
         {
             if (ReadsFail) return -1;

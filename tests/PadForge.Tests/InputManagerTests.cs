@@ -428,6 +428,9 @@ public sealed unsafe class InputManagerTests : IDisposable
 
     private sealed class StillFalcon : IFalconLink
     {
+        public int DeviceCount() => 1;
+        public int Open(int index) => index;
+        public int GetSerialNumber(int id, out ushort serial) { serial = 0; return -1; }
         public int GetPosition(int id, ref double x, ref double y, ref double z) { Thread.Sleep(1); return 0; }
         public int SetForce(int id, double fx, double fy, double fz) => 0;
         public int EnableForce(int id, bool on) => 0;

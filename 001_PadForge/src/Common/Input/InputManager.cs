@@ -195,10 +195,12 @@ public sealed partial class InputManager : IDisposable
     /// runtime is enabled, made again when its settings changed (their version moved), and
     /// closed once it is disabled. The keyboards and mice taken over onto WinUSB are looked for
     /// when the takeovers change and after each device refresh. The keyboard screens' key rows
-    /// follow the screens the screen host found.
+    /// follow the screens the screen host found. The Falcons follow their setting and library
+    /// (<see cref="FalconSweep"/>).
     /// </summary>
     private void SweepCommonRows()
     {
+        _falcons.Run(_discovery, Clock());
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
@@ -227,6 +229,8 @@ public sealed partial class InputManager : IDisposable
     }
 
     private KeyboardScreenInfo[]? _screensSeen;
+
+    private readonly FalconSweep _falcons = new();
 
     /// <summary>The takeovers the WinUSB keyboards were last looked for under; null looks again.</summary>
     private volatile IReadOnlyList<KeyboardTakeoverEntry>? _takeoversSeen;
@@ -258,6 +262,7 @@ public sealed partial class InputManager : IDisposable
     public void RefreshDevices()
     {
         _takeoversSeen = null;
+        _falcons.Rescan();
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }

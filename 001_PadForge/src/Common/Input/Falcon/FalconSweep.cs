@@ -243,3 +243,93 @@ internal static class FalconRuntime
         }
     }
 }
+
+/// <summary>
+/// Keeps the engine's Falcon rows in step with the setting and the library. While Falcons are
+/// enabled the library is acquired and each device the SDK counts is opened as a row with its
+/// serial (and the reach stored for it); once they are disabled, or no library is had, the rows
+/// are closed. A changed pick is staged first, and the rows on the old library are closed before
+/// the swap, so the new one opens the devices again. The devices are counted again when the
+/// setting or the library changed and after each device refresh. InUse is the devices counted
+/// that would not open (another program holds them), OpenError the SDK's text for the last miss.
+/// </summary>
+internal sealed class FalconSweep
+{
+    private int _versionSeen = -1;
+    private PadForge.Engine.Common.ForceDimension.IFalconLink? _linkSeen;
+    private volatile bool _rescan = true;
+
+    /// <summary>The devices are counted again at the next sweep.</summary>
+    public void Rescan() => _rescan = true;
+
+    public void Run(PadForge.Engine.DeviceDiscovery discovery, long now)
+    {
+        int version = FalconRuntime.Version;
+        if (!FalconRuntime.Enabled)
+        {
+            if (version == _versionSeen) return;
+            _versionSeen = version;
+            _linkSeen = null;
+            CloseRows(discovery);
+            FalconRuntime.Status = FalconSweepStatus.None;
+            return;
+        }
+        if (FalconRuntime.StagePick())
+        {
+            CloseRows(discovery);
+            FalconRuntime.SwapToStaged();
+        }
+        var link = FalconRuntime.Acquire(now, out string reason, out string path, out string sdk);
+        if (link == null)
+        {
+            if (_linkSeen == null && version == _versionSeen && FalconRuntime.Status.LibraryReason == reason) return;
+            _versionSeen = version;
+            _linkSeen = null;
+            CloseRows(discovery);
+            FalconRuntime.Status = FalconSweepStatus.None with { LibraryReason = reason };
+            return;
+        }
+        if (ReferenceEquals(link, _linkSeen) && version == _versionSeen && !_rescan) return;
+        if (!ReferenceEquals(link, _linkSeen)) CloseRows(discovery);
+        _linkSeen = link;
+        _versionSeen = version;
+        _rescan = false;
+        foreach (var device in discovery.Devices)
+            if (device is FalconDevice { IsAttached: false } gone) discovery.RemoveRow(gone.InstanceGuid);
+
+        int count = link.DeviceCount(), inUse = 0;
+        string? error = count < 0 ? link.LastErrorText() : null;
+        for (int index = 0; index < count; index++)
+        {
+            if (Held(discovery, index)) continue;
+            int id = link.Open(index);
+            if (id < 0)
+            {
+                inUse++;
+                error = link.LastErrorText();
+                continue;
+            }
+            ushort? serial = link.GetSerialNumber(id, out ushort number) < 0 ? null : number;
+            var row = new FalconDevice(link, id, index, serial);
+            string? stored = SettingsManager.FindDeviceByInstanceGuid(row.InstanceGuid)?.FalconCalibration;
+            if (!string.IsNullOrEmpty(stored)) row.Reach = FalconDevice.ParseReach(stored);
+            if (discovery.AddRow(row))
+                PadForge.Engine.SdlDiagLog.WriteLine($"Falcon: device {index} opened ({row.DevicePath})");
+        }
+        FalconRuntime.Status = new FalconSweepStatus(string.Empty, path, sdk, null, inUse, [], null,
+            FalconRuntime.PickNotLoaded, 0, error);
+    }
+
+    private static bool Held(PadForge.Engine.DeviceDiscovery discovery, int index)
+    {
+        foreach (var device in discovery.Devices)
+            if (device is FalconDevice falcon && falcon.Index == index && falcon.IsAttached) return true;
+        return false;
+    }
+
+    private static void CloseRows(PadForge.Engine.DeviceDiscovery discovery)
+    {
+        foreach (var device in discovery.Devices)
+            if (device is FalconDevice falcon) discovery.RemoveRow(falcon.InstanceGuid);
+    }
+}

@@ -20,6 +20,8 @@ public sealed class ForceDimensionLibrary : IFalconLink
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate int OfDevice(sbyte id);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate double RateOf(sbyte id);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate nint Text();
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate int Count();
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate int SerialOf(out ushort serial, sbyte id);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)] private delegate void Version(out int major, out int minor, out int release, out int revision);
 
     private readonly Position _getPosition;
@@ -31,6 +33,9 @@ public sealed class ForceDimensionLibrary : IFalconLink
     private readonly OfDevice _getButtonMask;
     private readonly RateOf _getComFreq;
     private readonly OfDevice _close;
+    private readonly Count _getDeviceCount;
+    private readonly OfDevice _openId;
+    private readonly SerialOf _getSerialNumber;
     private readonly Text _lastError;
 
     private ForceDimensionLibrary(nint handle, string path)
@@ -45,6 +50,9 @@ public sealed class ForceDimensionLibrary : IFalconLink
         _getButtonMask = Export<OfDevice>(handle, "dhdGetButtonMask");
         _getComFreq = Export<RateOf>(handle, "dhdGetComFreq");
         _close = Export<OfDevice>(handle, "dhdClose");
+        _getDeviceCount = Export<Count>(handle, "dhdGetDeviceCount");
+        _openId = Export<OfDevice>(handle, "dhdOpenID");
+        _getSerialNumber = Export<SerialOf>(handle, "dhdGetSerialNumber");
         _lastError = Export<Text>(handle, "dhdErrorGetLastStr");
         Export<Version>(handle, "dhdGetSDKVersion")(out int major, out int minor, out int release, out int revision);
         SdkVersion = $"{major}.{minor}.{release}.{revision}";
@@ -87,6 +95,11 @@ public sealed class ForceDimensionLibrary : IFalconLink
         reason = string.Empty;
         return Wrap(handle, loaded => new ForceDimensionLibrary(loaded, path ?? LoadedPath(loaded)), ref reason);
     }
+
+    public int DeviceCount() => _getDeviceCount();
+    public int Open(int index) => _openId((sbyte)index);
+
+    public int GetSerialNumber(int id, out ushort serial) => _getSerialNumber(out serial, (sbyte)id);
 
     public int GetPosition(int id, ref double x, ref double y, ref double z)
     {

@@ -6,6 +6,15 @@ namespace PadForge.Engine.Common.ForceDimension;
 /// </summary>
 public interface IFalconLink
 {
+    /// <summary>How many devices the SDK finds on the system.</summary>
+    int DeviceCount();
+
+    /// <summary>Opens the device at <paramref name="index"/> among the SDK's devices; its id.</summary>
+    int Open(int index);
+
+    /// <summary>The device's serial number.</summary>
+    int GetSerialNumber(int id, out ushort serial);
+
     /// <summary>The handle's position, metres.</summary>
     int GetPosition(int id, ref double x, ref double y, ref double z);
 
