@@ -1,5 +1,6 @@
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
+using PadForge.Common.Input.Touchpads;
 using PadForge.Engine;
 using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine.Data;
@@ -9,7 +10,8 @@ namespace PadForge.Tests;
 
 /// <summary>
 /// Input rows joined to the engine's device list and to the settings that turn them on: a Falcon
-/// the SDK finds becomes a row while the Falcon setting is on.
+/// the SDK finds becomes a row while the Falcon setting is on, and a touchpad taken for PadForge
+/// becomes the mouse row it feeds while a slot keeps it.
 /// </summary>
 [Collection(SettingsCollectionDefinition.Name)]
 public sealed class InputRowsJoinTests : IDisposable
@@ -44,6 +46,18 @@ public sealed class InputRowsJoinTests : IDisposable
         public string LastErrorText() => "";
     }
 
+    private static void MapButtonToA(int slot, Guid row)
+    {
+        SettingsManager.SlotCreated[slot] = true;
+        SettingsManager.SlotMappingSets[slot] = new MappingSet
+        {
+            Rows = { new MappingRow { Target = nameof(PadSetting.ButtonA), Sources = { new MappingSource { Descriptor = "Button 0" } } } },
+        };
+        var setting = new UserSetting { InstanceGuid = row, MapTo = slot };
+        setting.SetPadSetting(new PadSetting());
+        SettingsManager.UserSettings.Items.Add(setting);
+    }
+
     [Fact]
     public void TheFalconSetting_OpensAFalconRowTheEngineMaps_AndClosesItWhenTurnedOff()
     {
@@ -64,14 +78,7 @@ public sealed class InputRowsJoinTests : IDisposable
         Assert.Equal("mem/dhd64.dll", FalconRuntime.Status.LibraryPath);
 
         // Mapped to a slot: its first button presses A and the slot's pad setting reaches it.
-        SettingsManager.SlotCreated[Slot] = true;
-        SettingsManager.SlotMappingSets[Slot] = new MappingSet
-        {
-            Rows = { new MappingRow { Target = nameof(PadSetting.ButtonA), Sources = { new MappingSource { Descriptor = "Button 0" } } } },
-        };
-        var setting = new UserSetting { InstanceGuid = falcon.InstanceGuid, MapTo = Slot };
-        setting.SetPadSetting(new PadSetting());
-        SettingsManager.UserSettings.Items.Add(setting);
+        MapButtonToA(Slot, falcon.InstanceGuid);
         Assert.True(SpinWait.SpinUntil(() => { engine.Poll(); return (engine.GetOutputState(Slot).Buttons & Gamepad.A) != 0; }, 5000));
         Assert.True(falcon.Handoff.Assigned);
         Assert.Equal(1, link.Opens);
@@ -82,5 +89,50 @@ public sealed class InputRowsJoinTests : IDisposable
         Assert.False(falcon.IsAttached);
         Assert.Equal(1, link.Closes);
         Assert.Same(FalconSweepStatus.None, FalconRuntime.Status);
+    }
+
+    [Fact]
+    public void ATouchpadTakenForPadForge_BecomesTheMouseRowASlotReads_AndIsReleasedWhenGivenBack()
+    {
+        const string mousePath = @"\\?\hid#vid_06cb&pid_cd40&col01#7&1&0000#{378de44c-56ef-11d1-bc8c-00a0c91405dd}";
+        const string touchpadPath = @"\\?\hid#vid_06cb&pid_cd40&col02#7&1&0001#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+        const string mouseNode = @"HID\VID_06CB&PID_CD40&COL01\7&1&0000", touchpadNode = @"HID\VID_06CB&PID_CD40&COL02\7&1&0001";
+        var mouse = new UserDevice
+        {
+            InstanceGuid = Guid.NewGuid(), InstanceName = "Precision touchpad", DevicePath = mousePath,
+            CapType = (int)SdlDeviceType.Mouse, VendorId = 0x06CB, ProdId = 0xCD40, HidHideEnabled = true,
+        };
+        SettingsManager.UserDevices.Items.Add(mouse);
+        // The mouse node and the touchpad node are the two collections of one device.
+        TouchpadNodes.TreeReader tree = _ => ("HID\\parent", [(mouseNode, [TouchpadNodes.MouseHardwareId]), (touchpadNode, [TouchpadNodes.TouchpadHardwareId])]);
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery) { SweepsCommonRows = true, FindWinUsbKeyboards = () => null };
+        engine.FindTakenTouchpads = () => TakenTouchpads.Find(p => p == mousePath ? mouseNode : null,
+            node => TouchpadNodes.TouchpadOf(node, tree), node => node == touchpadNode ? touchpadPath : null);
+        engine.CaptureTouchpad = path => { engine.Touchpads.CaptureForTest(path); return true; };
+
+        // Taken but no slot keeps it: no row.
+        engine.Poll();
+        Assert.Null(discovery.Find(mouse.InstanceGuid));
+
+        // Assigned to a slot (the device list is refreshed after an assignment).
+        MapButtonToA(Slot, mouse.InstanceGuid);
+        engine.RefreshDevices();
+        engine.Poll();
+        var row = Assert.IsType<TouchpadMouseDevice>(discovery.Find(mouse.InstanceGuid));
+        Assert.Equal(touchpadPath, row.TouchpadPath);
+        Assert.Equal(mousePath, row.DevicePath);
+
+        // The pad's left button presses A.
+        engine.Touchpads.Feed(touchpadPath, [], 0b1);
+        engine.Poll();
+        Assert.Equal(Gamepad.A, engine.GetOutputState(Slot).Buttons);
+
+        // Given back to Windows: the row closes and the touchpad is no longer read.
+        mouse.HidHideEnabled = false;
+        engine.RefreshDevices();
+        engine.Poll();
+        Assert.Null(discovery.Find(mouse.InstanceGuid));
+        Assert.False(engine.Touchpads.ConsumeCapturedPointer(touchpadPath, out _, out _, out _, out _));
     }
 }

@@ -9,6 +9,7 @@ using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Telemetry;
+using PadForge.Common.Input.Touchpads;
 using PadForge.Common.Input.Twitch;
 using PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Engine;
@@ -44,6 +45,7 @@ public sealed partial class InputManager : IDisposable
     {
         _ownsDiscovery = discovery == null;
         _discovery = discovery ?? new DeviceDiscovery();
+        CaptureTouchpad = Touchpads.Capture;
         for (int i = 0; i < _slots.Length; i++)
             _slots[i] = new SlotRuntime();
     }
@@ -113,6 +115,7 @@ public sealed partial class InputManager : IDisposable
     {
         Stop();
         if (_ownsDiscovery) _discovery.Dispose();
+        Touchpads.Dispose();
     }
 
     // ----- One poll -----
@@ -196,11 +199,18 @@ public sealed partial class InputManager : IDisposable
     /// closed once it is disabled. The keyboards and mice taken over onto WinUSB are looked for
     /// when the takeovers change and after each device refresh. The keyboard screens' key rows
     /// follow the screens the screen host found. The Falcons follow their setting and library
-    /// (<see cref="FalconSweep"/>).
+    /// (<see cref="FalconSweep"/>). The touchpads taken for PadForge are looked for after each
+    /// device refresh.
     /// </summary>
     private void SweepCommonRows()
     {
         _falcons.Run(_discovery, Clock());
+        if (_touchpadsStale)
+        {
+            _touchpadsStale = false;
+            SweepTouchpads(FindTakenTouchpads());
+        }
+        ReleaseTouchpadsWithoutRow();
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
@@ -231,6 +241,48 @@ public sealed partial class InputManager : IDisposable
     private KeyboardScreenInfo[]? _screensSeen;
 
     private readonly FalconSweep _falcons = new();
+
+    /// <summary>
+    /// A row is opened for each taken touchpad, its collection captured, and the row of a touchpad
+    /// no longer taken is closed.
+    /// </summary>
+    private void SweepTouchpads(List<TakenTouchpad> taken)
+    {
+        foreach (var device in _discovery.Devices)
+            if (device is TouchpadMouseDevice row && !taken.Exists(t => t.RowId == row.InstanceGuid && t.TouchpadPath == row.TouchpadPath))
+                _discovery.RemoveRow(row.InstanceGuid);
+        foreach (var pad in taken)
+        {
+            if (_discovery.Find(pad.RowId) != null || !CaptureTouchpad(pad.TouchpadPath)) continue;
+            _touchpadsCaptured.Add(pad.TouchpadPath);
+            _discovery.AddRow(new TouchpadMouseDevice(pad.TouchpadPath, pad.MousePath, pad.RowId, pad.Name, pad.VendorId, pad.ProductId, Touchpads));
+        }
+    }
+
+    /// <summary>A touchpad whose row was closed (given back) is no longer read.</summary>
+    private void ReleaseTouchpadsWithoutRow()
+    {
+        if (_touchpadsCaptured.Count == 0) return;
+        var devices = _discovery.Devices;
+        foreach (var path in _touchpadsCaptured.ToArray())
+        {
+            if (devices.Any(d => d is TouchpadMouseDevice row && row.TouchpadPath == path)) continue;
+            _touchpadsCaptured.Remove(path);
+            Touchpads.Release(path);
+        }
+    }
+
+    private volatile bool _touchpadsStale = true;
+    private readonly HashSet<string> _touchpadsCaptured = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Reads the captured touchpads for their rows.</summary>
+    internal PrecisionTouchpadReader Touchpads { get; } = new();
+
+    /// <summary>The touchpads taken for PadForge that a slot keeps; tests set their own.</summary>
+    internal Func<List<TakenTouchpad>> FindTakenTouchpads { get; set; } = TakenTouchpads.Find;
+
+    /// <summary>Captures a touchpad's collection for its row, true when it is read; tests set their own.</summary>
+    internal Func<string, bool> CaptureTouchpad { get; set; }
 
     /// <summary>The takeovers the WinUSB keyboards were last looked for under; null looks again.</summary>
     private volatile IReadOnlyList<KeyboardTakeoverEntry>? _takeoversSeen;
@@ -263,6 +315,7 @@ public sealed partial class InputManager : IDisposable
     {
         _takeoversSeen = null;
         _falcons.Rescan();
+        _touchpadsStale = true;
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }
