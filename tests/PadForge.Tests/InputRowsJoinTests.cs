@@ -27,13 +27,13 @@ public sealed class InputRowsJoinTests : IDisposable
         _settings.Dispose();
     }
 
-    /// <summary>An SDK with one Falcon, serial 4321, its first button held.</summary>
-    private sealed class OneFalcon : IFalconLink
+    /// <summary>An SDK with Falcons, serial 4321 on, their first button held; one may be held by another program.</summary>
+    private sealed class OneFalcon(int count = 1, int busy = -1) : IFalconLink
     {
         public int Opens, Closes;
-        public int DeviceCount() => 1;
-        public int Open(int index) { Interlocked.Increment(ref Opens); return index; }
-        public int GetSerialNumber(int id, out ushort serial) { serial = 4321; return 0; }
+        public int DeviceCount() => count;
+        public int Open(int index) { if (index == busy) return -1; Interlocked.Increment(ref Opens); return index; }
+        public int GetSerialNumber(int id, out ushort serial) { serial = (ushort)(4321 + id); return 0; }
         public int GetPosition(int id, ref double x, ref double y, ref double z) { Thread.Sleep(1); return 0; }
         public int SetForce(int id, double fx, double fy, double fz) => 0;
         public int EnableForce(int id, bool on) => 0;
@@ -43,7 +43,7 @@ public sealed class InputRowsJoinTests : IDisposable
         public uint ButtonMask(int id) => 1;
         public double ComFrequency(int id) => 1.0;
         public int Close(int id) { Interlocked.Increment(ref Closes); return 0; }
-        public string LastErrorText() => "";
+        public string LastErrorText() => "device busy";
     }
 
     private static void MapButtonToA(int slot, Guid row)
@@ -89,6 +89,46 @@ public sealed class InputRowsJoinTests : IDisposable
         Assert.False(falcon.IsAttached);
         Assert.Equal(1, link.Closes);
         Assert.Same(FalconSweepStatus.None, FalconRuntime.Status);
+    }
+
+    [Fact]
+    public void AChangedPick_MovesTheFalconsOntoTheNewLibrary_AndAPickThatDoesNotLoadLeavesThemWhereTheyAre()
+    {
+        string oldPath = Path.GetFullPath("sdk-old/dhd64.dll"), newPath = Path.GetFullPath("sdk-new/dhd64.dll");
+        var oldLink = new OneFalcon(count: 2, busy: 1);
+        var newLink = new OneFalcon();
+        FalconRuntime.UseLoaderForTest(picked =>
+            picked == null ? new FalconLibrary(oldLink, oldPath, "3.16.0.0")
+            : picked == newPath ? new FalconLibrary(newLink, newPath, "3.17.0.0")
+            : null);
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery) { SweepsCommonRows = true, FindWinUsbKeyboards = () => null };
+        FalconRuntime.Enabled = true;
+
+        // The second device is held by another program: counted in use, with the SDK's reason.
+        engine.Poll();
+        var first = Assert.Single(discovery.Devices.OfType<FalconDevice>());
+        Assert.Equal(1, FalconRuntime.Status.InUse);
+        Assert.Equal("device busy", FalconRuntime.Status.OpenError);
+
+        // The old library's row is closed before the new library opens the device again.
+        FalconRuntime.PickedLibrary = newPath;
+        engine.Poll();
+        Assert.Equal(1, oldLink.Closes);
+        Assert.False(first.IsAttached);
+        var moved = Assert.Single(discovery.Devices.OfType<FalconDevice>());
+        Assert.Equal(1, newLink.Opens);
+        Assert.Equal(newPath, FalconRuntime.Status.LibraryPath);
+        Assert.Equal("3.17.0.0", FalconRuntime.Status.SdkVersion);
+        Assert.Equal(0, FalconRuntime.Status.InUse);
+
+        // A pick that does not load keeps the library in use and its row, and the status says so.
+        FalconRuntime.PickedLibrary = Path.GetFullPath("sdk-gone/dhd64.dll");
+        engine.Poll();
+        Assert.True(FalconRuntime.Status.PickNotLoaded);
+        Assert.Same(moved, Assert.Single(discovery.Devices.OfType<FalconDevice>()));
+        Assert.Equal(newPath, FalconRuntime.Status.LibraryPath);
+        Assert.Equal(0, newLink.Closes);
     }
 
     [Fact]

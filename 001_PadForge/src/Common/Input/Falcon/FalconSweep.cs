@@ -289,7 +289,14 @@ internal sealed class FalconSweep
             FalconRuntime.Status = FalconSweepStatus.None with { LibraryReason = reason };
             return;
         }
-        if (ReferenceEquals(link, _linkSeen) && version == _versionSeen && !_rescan) return;
+        if (ReferenceEquals(link, _linkSeen) && version == _versionSeen && !_rescan)
+        {
+            // A pick that did not load leaves the library in use, so only the status learns of it.
+            bool pickNotLoaded = FalconRuntime.PickNotLoaded;
+            if (FalconRuntime.Status.PickNotLoaded != pickNotLoaded)
+                FalconRuntime.Status = FalconRuntime.Status with { PickNotLoaded = pickNotLoaded };
+            return;
+        }
         if (!ReferenceEquals(link, _linkSeen)) CloseRows(discovery);
         _linkSeen = link;
         _versionSeen = version;
