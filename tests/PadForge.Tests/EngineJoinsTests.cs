@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using PadForge.Common.Input;
 using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.Peripherals;
@@ -8,6 +7,7 @@ using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
 using PadForge.ViewModels;
+using FakeUsb = PadForge.Tests.WinUsbKeyboardTests.FakeMouseUsb;
 
 namespace PadForge.Tests;
 
@@ -127,64 +127,6 @@ public sealed class EngineJoinsTests : IDisposable
         0x05, 0x01, 0x09, 0x30, 0x09, 0x31, 0x09, 0x38, 0x15, 0x81, 0x25, 0x7F, 0x75, 0x08, 0x95, 0x03, 0x81, 0x06,
         0xC0, 0xC0,
     ];
-
-    /// <summary>
-    /// A HID interface on WinUSB: interface 0, interrupt-in pipe 0x81 of 8-byte packets. A pipe read
-    /// waits for a queued report as the real pipe does, and times out without one.
-    /// </summary>
-    private sealed class FakeUsb(byte[] descriptor) : IKeyboardUsb
-    {
-        public readonly BlockingCollection<byte[]> Reports = new();
-
-        public void SetTimeout(byte pipe, int timeoutMs) { }
-
-        public bool DescribeInterface(out byte number, out byte interfaceClass, out byte inPipe, out ushort packetSize)
-        {
-            (number, interfaceClass, inPipe, packetSize) = (0, 0x03, 0x81, 8);
-            return true;
-        }
-
-        public int ReadConfiguration(byte[] buffer)
-        {
-            byte[] configuration =
-            [
-                0x09, 0x02, 34, 0x00, 0x01, 0x01, 0x00, 0xA0, 0x32,
-                0x09, 0x04, 0x00, 0x00, 0x01, 0x03, 0x01, 0x01, 0x00,
-                0x09, 0x21, 0x11, 0x01, 0x00, 0x01, 0x22, (byte)descriptor.Length, (byte)(descriptor.Length >> 8),
-                0x07, 0x05, 0x81, 0x03, 0x08, 0x00, 0x0A,
-            ];
-            int length = Math.Min(buffer.Length, configuration.Length);
-            configuration.AsSpan(0, length).CopyTo(buffer);
-            return length;
-        }
-
-        public bool ControlIn(byte[] setup, byte[] buffer, out int read)
-        {
-            byte[] answer = setup[1] == 0x06 && setup[3] == 0x22 ? descriptor : [];
-            read = Math.Min(answer.Length, buffer.Length);
-            answer.AsSpan(0, read).CopyTo(buffer);
-            return answer.Length > 0;
-        }
-
-        public bool ControlOut(byte[] setup, byte[] data) => true;
-
-        public int ReadPipe(byte pipe, byte[] buffer, out int error)
-        {
-            if (Reports.TryTake(out var report, 100))
-            {
-                report.CopyTo(buffer, 0);
-                error = 0;
-                return report.Length;
-            }
-            // Cancelled once the channel closed, else the pipe's timeout.
-            error = Reports.IsCompleted ? 995 : 121;
-            return -1;
-        }
-
-        public void CancelIo() => Reports.CompleteAdding();
-
-        public void Dispose() => Reports.CompleteAdding();
-    }
 
     private static KeyboardTakeoverEntry Takeover(string path, Guid row, string name, bool mouse) => new()
     {

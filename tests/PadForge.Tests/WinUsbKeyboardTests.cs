@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using PadForge.Common.Input.WinUsbKeyboards;
 
 namespace PadForge.Tests;
@@ -25,10 +26,13 @@ public sealed class WinUsbKeyboardTests
         0xC0, 0xC0, 0xC0,
     ];
 
-    /// <summary>A HID mouse interface on WinUSB: interface 0, interrupt-in pipe 0x81 of 8-byte packets.</summary>
-    private sealed class FakeMouseUsb(byte[] descriptor, byte multiplierFeature) : IKeyboardUsb
+    /// <summary>
+    /// A HID mouse interface on WinUSB: interface 0, interrupt-in pipe 0x81 of 8-byte packets. A pipe
+    /// read waits for a queued report as the real pipe does, and times out without one.
+    /// </summary>
+    internal sealed class FakeMouseUsb(byte[] descriptor, byte multiplierFeature = 0) : IKeyboardUsb
     {
-        public readonly Queue<byte[]> Reports = new();
+        public readonly BlockingCollection<byte[]> Reports = new();
         public bool Disposed;
 
         public void SetTimeout(byte pipe, int timeoutMs) { }
@@ -67,15 +71,24 @@ public sealed class WinUsbKeyboardTests
 
         public int ReadPipe(byte pipe, byte[] buffer, out int error)
         {
-            error = 0;
-            if (!Reports.TryDequeue(out var report)) { error = 121; return -1; }
-            report.CopyTo(buffer, 0);
-            return report.Length;
+            if (Reports.TryTake(out var report, 100))
+            {
+                report.CopyTo(buffer, 0);
+                error = 0;
+                return report.Length;
+            }
+            // Cancelled once the channel closed, else the pipe's timeout.
+            error = Reports.IsCompleted ? 995 : 121;
+            return -1;
         }
 
-        public void CancelIo() { }
+        public void CancelIo() => Reports.CompleteAdding();
 
-        public void Dispose() => Disposed = true;
+        public void Dispose()
+        {
+            Disposed = true;
+            Reports.CompleteAdding();
+        }
     }
 
     [Fact]
@@ -83,7 +96,7 @@ public sealed class WinUsbKeyboardTests
     {
         var usb = new FakeMouseUsb(MouseDescriptor, multiplierFeature: 1);
         // Buttons 1 and 3, X +5, Y -2, wheel -1.
-        usb.Reports.Enqueue([0x01, 0x05, 0x05, 0xFE, 0xFF]);
+        usb.Reports.Add([0x01, 0x05, 0x05, 0xFE, 0xFF]);
 
         using var channel = WinUsbKeyboardChannel.Open("mouse", usb, mouse: true)!;
 
