@@ -8,7 +8,7 @@ namespace PadForge.Tests;
 public sealed class RazerDirectBackendTests
 {
     /// <summary>A Razer device in memory: each feature write is answered with its own report marked done.</summary>
-    private sealed class MemoryRazer : IHidReportChannel
+    internal sealed class MemoryRazer : IHidReportChannel
     {
         private readonly List<byte[]> _written = new();
         private byte[]? _last;
@@ -17,7 +17,10 @@ public sealed class RazerDirectBackendTests
         public bool FeatureOnly => true;
         public int InputReportLength => 0;
         public int OutputReportLength => 0;
-        public int FeatureReportLength => 91;
+        public int FeatureReportLength { get; init; } = 91;
+
+        /// <summary>The brightness every read other than a stored-effect read answers.</summary>
+        public byte Brightness { get; init; } = 0xFF;
 
         public bool SetFeature(byte[] report)
         {
@@ -33,13 +36,13 @@ public sealed class RazerDirectBackendTests
             lock (_written)
             {
                 if (_last is null) return false;
-                _last.CopyTo(buffer, 0);
+                _last.AsSpan(0, Math.Min(_last.Length, buffer.Length)).CopyTo(buffer);
                 buffer[RazerDirectProtocol.StatusAt] = RazerDirectProtocol.StatusSuccess;
-                // A stored-effect read (0x0F 0x82) answers the held effect, every other read full brightness.
+                // A stored-effect read (0x0F 0x82) answers the held effect, every other read the brightness.
                 if (_last[RazerDirectProtocol.ClassAt] == 0x0F && _last[RazerDirectProtocol.CommandAt] == 0x82)
                     HeldEffect.CopyTo(buffer, RazerDirectProtocol.ArgumentsAt + 2);
                 else
-                    buffer[11] = 0xFF;
+                    buffer[RazerDirectProtocol.ArgumentsAt + 2] = Brightness;
                 return true;
             }
         }
