@@ -98,17 +98,6 @@ public sealed class SteelSeriesBackendTests
         UsagePage = usagePage, Usage = 1, InputReportLength = 65, OutputReportLength = 65, FeatureReportLength = 65,
     };
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
-
     /// <summary>Links a device row to the unit and gives it a colour.</summary>
     private static void Light(int rgb)
     {
@@ -140,7 +129,7 @@ public sealed class SteelSeriesBackendTests
             backend.Start();
             backend.Rescan(new[] { Collection() });
 
-            Assert.True(WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
+            Assert.True(TouchSenseTests.WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
             // The claim goes first on the family's report; the colour on the plan's, with its channels in order.
             Assert.Equal(new[] { "output 10", "feature 20" }, device.Log());
             Assert.Equal(new byte[] { 0x12, 0x34, 0x56 }, device.Written(ColourCommand)[0][2..5]);
@@ -150,7 +139,7 @@ public sealed class SteelSeriesBackendTests
 
             // Unlinked, the unit gets its lighting back and the channel closes.
             PeripheralOutputs.SetLinks(new LinkTable(Array.Empty<DeviceLinks>()));
-            Assert.True(WaitFor(() => device.Disposed), "channel closed");
+            Assert.True(TouchSenseTests.WaitFor(() => device.Disposed), "channel closed");
             Assert.Equal(new[] { "output 10", "feature 20", "output 30" }, device.Log());
         }
         finally { backend.Stop(); Reset(); }
@@ -208,11 +197,11 @@ public sealed class SteelSeriesBackendTests
             backend.Start();
             backend.Rescan(new[] { Collection() });
 
-            Assert.True(WaitFor(() => device.Log().Contains("read 40")), "the unit said it is off");
+            Assert.True(TouchSenseTests.WaitFor(() => device.Log().Contains("read 40")), "the unit said it is off");
             Assert.Equal(new[] { "output 10", "read 10", "feature 20", "read 40" }, device.Log()[..4]);
 
             PeripheralOutputs.SetLinks(new LinkTable(Array.Empty<DeviceLinks>()));
-            Assert.True(WaitFor(() => device.Disposed), "channel closed");
+            Assert.True(TouchSenseTests.WaitFor(() => device.Disposed), "channel closed");
             Assert.Empty(device.Written(HandBackCommand));
         }
         finally { backend.Stop(); Reset(); }
@@ -235,7 +224,7 @@ public sealed class SteelSeriesBackendTests
             backend.Start();
             backend.Rescan(new[] { Collection() });
 
-            Assert.True(WaitFor(() => backend.Snapshot.Units.Any(u => u.Asleep)), "listed asleep");
+            Assert.True(TouchSenseTests.WaitFor(() => backend.Snapshot.Units.Any(u => u.Asleep)), "listed asleep");
             Assert.True(first.Disposed);
             Assert.Equal(new[] { "output 10", "refused feature 20" }, first.Log());
 
@@ -243,7 +232,7 @@ public sealed class SteelSeriesBackendTests
             PeripheralOutputs.SetLinks(new LinkTable(Array.Empty<DeviceLinks>()));
             Interlocked.Add(ref now, SteelSeriesDirectBackend.RetryMs);
             backend.Wake();
-            Assert.True(WaitFor(() => backend.Snapshot.Units.Any(u => !u.Asleep)), "awake again");
+            Assert.True(TouchSenseTests.WaitFor(() => backend.Snapshot.Units.Any(u => !u.Asleep)), "awake again");
             Assert.Equal(new[] { "output 30" }, second.Log());
         }
         finally { backend.Stop(); Reset(); }
@@ -284,7 +273,7 @@ public sealed class SteelSeriesBackendTests
             backend.Start();
             backend.Rescan(new[] { Collection() with { ProductId = apexProTklGen3 } });
 
-            Assert.True(WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
+            Assert.True(TouchSenseTests.WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
             Assert.Equal(new[] { "feature F5", "read F5", "output 10", "feature 20" }, device.Log());
             var map = PeripheralLightMaps.For(path);
             Assert.NotNull(map);

@@ -74,7 +74,7 @@ public sealed class TouchSenseTests
 
     private const string Path = @"\\?\usb#vid_046d&pid_c030#5&11111111&0&1#{dee824ef-729b-4a0e-9c14-b7117d33a817}";
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
+    internal static bool WaitFor(Func<bool> done, int ms = 5000)
     {
         var until = Environment.TickCount64 + ms;
         while (!done())
