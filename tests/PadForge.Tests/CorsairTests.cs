@@ -35,16 +35,7 @@ public sealed class CorsairTests
         public byte[][] Frames() { lock (_written) return _written.ToArray(); }
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void CorsairVoid_TakesTheLights_PaintsBothZones_AndGivesThemBackOnStop()

@@ -48,16 +48,7 @@ public sealed class FalconDeviceTests
         public bool AnyForce(int from) { lock (_lock) return _forces.Skip(from).Any(f => f != (0, 0, 0)); }
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            if (clock.ElapsedMilliseconds > ms) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void HandlePositionAndTheGamesForceBecomeTheStickAndTheForceWritten()

@@ -65,16 +65,7 @@ public sealed class LampArrayTests
         public string? ProductName(string path) => "Test lamps";
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void Backend_ReadsTheLamps_PaintsALinkedKeyboardWithAMultiUpdate_AndHandsItBack()

@@ -159,16 +159,7 @@ public sealed class OpenRgbTests
         lock (server.Received) return server.Received.Where(p => p.Id == id).ToList();
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void Backend_LightsALinkedController_InDirectMode_AndHandsItBackOnStop()

@@ -40,16 +40,7 @@ public sealed class PeripheralLightingTests
         public byte[][] Frames() { lock (Written) return Written.ToArray(); }
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void HidLighting_MatchesTheFamily_PaintsRepaintsOnAChange_AndHandsBackOnStop()

@@ -41,16 +41,7 @@ public sealed class PluginDeviceLightingTests
         public (bool Feature, byte[] Bytes)[] Frames() { lock (Written) return Written.ToArray(); }
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     private static byte[] Report(int length, params (int At, byte Value)[] bytes)
     {

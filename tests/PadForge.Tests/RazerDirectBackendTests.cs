@@ -60,16 +60,7 @@ public sealed class RazerDirectBackendTests
         public void Dispose() { }
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var until = Environment.TickCount64 + ms;
-        while (!done())
-        {
-            if (Environment.TickCount64 > until) return false;
-            Thread.Sleep(5);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     /// <summary>Each test its own device instance, so no test finds another's hand-back record.</summary>
     private static string PathOf(string instance, ushort product = 0x0067, int mi = 0)

@@ -41,17 +41,7 @@ public sealed class TwitchChatDeviceTests : IDisposable
         public void Dispose() => _incoming.Writer.TryComplete();
     }
 
-    private static bool WaitFor(Func<bool> done, int ms = 5000)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            if (clock.ElapsedMilliseconds > ms)
-                return false;
-            Thread.Sleep(2);
-        }
-        return true;
-    }
+    private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
     [Fact]
     public void AChatCommandThroughTheSocketPressesAndReleasesItsButtonOnItsTimeline()
