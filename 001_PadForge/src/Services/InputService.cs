@@ -57,11 +57,24 @@ public sealed partial class InputService : IDisposable
     /// <summary>Whether the engine keeps the chat and telemetry rows in step with their settings (tests switch it off).</summary>
     internal bool SweepsCommonRows { get; set; } = true;
 
+    /// <summary>The peripheral backends the main window runs; the engine lists their units as device rows.</summary>
+    internal PeripheralExecutor? Peripherals
+    {
+        get => _peripherals;
+        set
+        {
+            _peripherals = value;
+            if (_engine is { } engine) engine.Peripherals = value;
+        }
+    }
+
+    private PeripheralExecutor? _peripherals;
+
     /// <summary>Starts the engine, with the keyboard row (read through Windows' key state) added to its devices on Windows.</summary>
     public void Start()
     {
         if (_engine != null) return;
-        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows };
+        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows, Peripherals = _peripherals };
         engine.ProfileShortcutRequested += OnProfileShortcut;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;

@@ -8,6 +8,7 @@ using HIDMaestro;
 using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Common.Input.OnScreenKeyboard;
+using PadForge.Common.Input.Peripherals;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Touchpads;
 using PadForge.Common.Input.Twitch;
@@ -200,11 +201,12 @@ public sealed partial class InputManager : IDisposable
     /// when the takeovers change and after each device refresh. The keyboard screens' key rows
     /// follow the screens the screen host found. The Falcons follow their setting and library
     /// (<see cref="FalconSweep"/>). The touchpads taken for PadForge are looked for after each
-    /// device refresh.
+    /// device refresh. The peripheral units the lighting backends list follow their reading.
     /// </summary>
     private void SweepCommonRows()
     {
         _falcons.Run(_discovery, Clock());
+        SweepPeripheralUnits(Peripherals?.Snapshot ?? DirectSnapshot.Empty);
         if (_touchpadsStale)
         {
             _touchpadsStale = false;
@@ -239,6 +241,32 @@ public sealed partial class InputManager : IDisposable
     }
 
     private KeyboardScreenInfo[]? _screensSeen;
+
+    /// <summary>The peripheral backends whose units are rows in the device list; null while none run.</summary>
+    internal PeripheralExecutor? Peripherals { get; set; }
+
+    /// <summary>
+    /// Once the backends' reading changed: a row is opened for each unit it lists, a row takes up
+    /// its unit's new name, and the row of a unit no longer listed is closed.
+    /// </summary>
+    private void SweepPeripheralUnits(DirectSnapshot units)
+    {
+        if (ReferenceEquals(units, _unitsSeen)) return;
+        _unitsSeen = units;
+        var listed = new Dictionary<Guid, DirectUnit>();
+        foreach (var unit in units.Units)
+            listed.TryAdd(PeripheralUnitRow.IdentityFor(unit.Family, unit.Key ?? string.Empty), unit);
+        foreach (var device in _discovery.Devices)
+            if (device is PeripheralUnitRow row)
+            {
+                if (listed.Remove(row.InstanceGuid, out var unit)) row.Rename(unit);
+                else _discovery.RemoveRow(row.InstanceGuid);
+            }
+        foreach (var unit in listed.Values)
+            _discovery.AddRow(new PeripheralUnitRow(unit));
+    }
+
+    private DirectSnapshot? _unitsSeen;
 
     private readonly FalconSweep _falcons = new();
 
