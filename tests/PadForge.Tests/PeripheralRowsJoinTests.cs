@@ -7,7 +7,8 @@ namespace PadForge.Tests;
 /// <summary>
 /// The peripheral units the lighting backends list, joined to the engine's device list: each unit
 /// the executor lists is a row the engine lists, under the identity its family and key give, and
-/// the row goes when the unit goes.
+/// the row goes when the unit goes; a TouchSense mouse bound to WinUSB is a mouse row over the
+/// channel the TouchSense backend buzzes through.
 /// </summary>
 [Collection(SettingsCollectionDefinition.Name)]
 public sealed class PeripheralRowsJoinTests : IDisposable
@@ -69,5 +70,55 @@ public sealed class PeripheralRowsJoinTests : IDisposable
         executor.Stop();
         engine.Poll();
         Assert.Empty(discovery.Devices.OfType<PeripheralUnitRow>());
+    }
+
+    /// <summary>A TouchSense channel in memory: a read waits a moment and reads nothing while it is open.</summary>
+    private sealed class MemoryTouchSense(string path) : ITouchSenseChannel, IWinUsbChannel
+    {
+        private readonly ManualResetEventSlim _closed = new();
+        public string Path => path;
+        public bool ReadsPointer => true;
+        public bool IsOpen => !_closed.IsSet;
+        public bool Send(byte[] frame) => IsOpen;
+        public bool TryRead(Span<byte> report, out int length) { length = 0; return !_closed.Wait(10); }
+        public void Dispose() => _closed.Set();
+    }
+
+    [Fact]
+    public void ATouchSenseMouseBoundToWinUsb_IsAMouseRowOverTheChannelTheBackendFinds_AndClosesWhenGivenBack()
+    {
+        const string path = @"\\?\USB#VID_046D&PID_C030#5&1&0&1#{guid}";
+        var mouse = new TouchSenseMouse(path, TouchSenseProtocol.LogitechVid, TouchSenseProtocol.IFeelMousePid);
+        var bound = new List<TouchSenseMouse> { mouse };
+        var channels = new TouchSenseChannels();
+        var opened = new List<MemoryTouchSense>();
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery)
+        {
+            SweepsCommonRows = true, FindWinUsbKeyboards = () => null, TouchSenseChannels = channels,
+            FindTouchSenseMice = () => bound,
+            OpenTouchSense = p => { var c = new MemoryTouchSense(p); opened.Add(c); return c; },
+        };
+
+        engine.Poll();
+        var row = Assert.IsType<TouchSenseMouseDevice>(discovery.Find(TouchSenseMouseDevice.IdentityFor(path)));
+        var channel = Assert.Single(opened);
+        Assert.Same(channel, row.Channel);
+        // The backend's lookup (TouchSenseChannels.Find) hands the buzz the row's channel.
+        Assert.Same(channel, channels.Find(path));
+
+        // Looked for again after a refresh: the row and its channel stay.
+        engine.RefreshDevices();
+        engine.Poll();
+        Assert.Same(row, discovery.Find(row.InstanceGuid));
+        Assert.Single(opened);
+
+        // Given back to Windows: the row closes, its channel is closed and no longer found.
+        bound.Clear();
+        engine.RefreshDevices();
+        engine.Poll();
+        Assert.Null(discovery.Find(row.InstanceGuid));
+        Assert.True(SpinWait.SpinUntil(() => !channel.IsOpen, 5000));
+        Assert.Null(channels.Find(path));
     }
 }

@@ -201,12 +201,18 @@ public sealed partial class InputManager : IDisposable
     /// when the takeovers change and after each device refresh. The keyboard screens' key rows
     /// follow the screens the screen host found. The Falcons follow their setting and library
     /// (<see cref="FalconSweep"/>). The touchpads taken for PadForge are looked for after each
-    /// device refresh. The peripheral units the lighting backends list follow their reading.
+    /// device refresh. The peripheral units the lighting backends list follow their reading. The
+    /// TouchSense mice bound to WinUSB are looked for after each device refresh.
     /// </summary>
     private void SweepCommonRows()
     {
         _falcons.Run(_discovery, Clock());
         SweepPeripheralUnits(Peripherals?.Snapshot ?? DirectSnapshot.Empty);
+        if (_touchSenseStale)
+        {
+            _touchSenseStale = false;
+            if (FindTouchSenseMice() is { } mice) SweepTouchSenseMice(mice);
+        }
         if (_touchpadsStale)
         {
             _touchpadsStale = false;
@@ -267,6 +273,46 @@ public sealed partial class InputManager : IDisposable
     }
 
     private DirectSnapshot? _unitsSeen;
+
+    /// <summary>
+    /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in
+    /// <see cref="TouchSenseChannels"/> so the TouchSense backend buzzes through the same channel;
+    /// the row of a mouse no longer bound is closed and its channel forgotten.
+    /// </summary>
+    private void SweepTouchSenseMice(List<TouchSenseMouse> bound)
+    {
+        foreach (var device in _discovery.Devices)
+            if (device is TouchSenseMouseDevice row && !bound.Exists(m => TouchSenseMouseDevice.IdentityFor(m.Path) == row.InstanceGuid))
+            {
+                if (row.Channel is IWinUsbChannel channel) TouchSenseChannels.Forget(channel);
+                _discovery.RemoveRow(row.InstanceGuid);
+            }
+        foreach (var mouse in bound)
+        {
+            if (_discovery.Find(TouchSenseMouseDevice.IdentityFor(mouse.Path)) != null || !TouchSenseChannels.TryBeginOpen(mouse.Path)) continue;
+            IWinUsbChannel? channel;
+            try { channel = OpenTouchSense(mouse.Path); }
+            finally { TouchSenseChannels.EndOpen(mouse.Path); }
+            if (channel is not ITouchSenseChannel buzz)
+            {
+                channel?.Dispose();
+                continue;
+            }
+            TouchSenseChannels.Publish(channel);
+            _discovery.AddRow(new TouchSenseMouseDevice(mouse, buzz));
+        }
+    }
+
+    private volatile bool _touchSenseStale = true;
+
+    /// <summary>The open TouchSense channels the backend buzzes through.</summary>
+    internal TouchSenseChannels TouchSenseChannels { get; set; } = TouchSenseChannels.Shared;
+
+    /// <summary>The TouchSense mice bound to WinUSB, or null when the bus cannot be read; tests set their own.</summary>
+    internal Func<List<TouchSenseMouse>?> FindTouchSenseMice { get; set; } = TouchSenseBinding.FindBound;
+
+    /// <summary>Opens a TouchSense mouse's channel, or null; tests set their own.</summary>
+    internal Func<string, IWinUsbChannel?> OpenTouchSense { get; set; } = TouchSenseChannel.Open;
 
     private readonly FalconSweep _falcons = new();
 
@@ -344,6 +390,7 @@ public sealed partial class InputManager : IDisposable
         _takeoversSeen = null;
         _falcons.Rescan();
         _touchpadsStale = true;
+        _touchSenseStale = true;
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }
