@@ -11,10 +11,11 @@ public partial class MainWindow : FluentWindow
 {
     private PeripheralExecutor? _peripherals;
 
-    /// <summary>Makes and starts the direct backends (<see cref="DirectBackends.Create"/>).</summary>
+    /// <summary>Makes and starts the direct backends (<see cref="DirectBackends.Create"/>) and hands them to the engine, which lists their units as rows.</summary>
     private void StartPeripherals()
     {
         _peripherals = new PeripheralExecutor();
         _peripherals.Start();
+        if (_inputService != null) _inputService.Peripherals = _peripherals;
     }
 }
