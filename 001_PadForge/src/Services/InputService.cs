@@ -32,7 +32,7 @@ public sealed partial class InputService : IDisposable
     /// in the saved Strike 7 root; empty when there is none.
     /// </summary>
     public static string Strike7RuntimePackage =>
-        SettingsManager.TryResolveStrike7Display(SettingsManager.Settings.KeyboardMapRoot, out _, out var root, out _, out _, out _)
+        SettingsManager.TryResolveStrike7Root(SettingsManager.Settings.KeyboardMapRoot, out var root)
         && System.IO.Directory.EnumerateFiles(root, "vcredist*.exe").FirstOrDefault() is { } package ? package : string.Empty;
 
     public SettingsService? SettingsService { get; set; }

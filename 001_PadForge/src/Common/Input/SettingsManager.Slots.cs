@@ -109,13 +109,20 @@ public static partial class SettingsManager
         out string? libraryDir, out string? dll, out string? sha256)
     {
         display = storedRoot ?? string.Empty;
-        root = string.Empty;
         libraryDir = dll = sha256 = null;
+        if (!TryResolveStrike7Root(storedRoot, out root)) return false;
+        libraryDir = FindStrike7Library(root, out dll, out sha256, out _);
+        return true;
+    }
+
+    /// <summary>The saved Strike 7 root in full; false, with it empty, when it is blank or its folder is gone.</summary>
+    internal static bool TryResolveStrike7Root(string? storedRoot, out string root)
+    {
+        root = string.Empty;
         if (string.IsNullOrWhiteSpace(storedRoot)) return false;
         var full = Path.GetFullPath(storedRoot, AppContext.BaseDirectory);
         if (!Directory.Exists(full)) return false;
         root = full;
-        libraryDir = FindStrike7Library(full, out dll, out sha256, out _);
         return true;
     }
 }
