@@ -57,8 +57,8 @@ public static partial class SettingsManager
         if (padIndex < 0 || padIndex >= MaxSlots) return;
         SlotProfileIds[padIndex] = profileId;
         bool gamepad = type is not (VirtualControllerType.KeyboardMouse or VirtualControllerType.MIDI);
-        var descriptors = gamepad ? s_autoMap : new Dictionary<string, string>();
         var none = new Dictionary<string, string>();
+        var descriptors = gamepad ? s_autoMap : none;
         lock (UserSettings.SyncRoot)
         {
             foreach (var us in UserSettings.Items.Where(s => s != null && s.MapTo == padIndex))
