@@ -1597,6 +1597,43 @@ namespace PadForge
                     // Any change to the macro list marks settings dirty, including removals.
                     _settingsService.MarkDirty();
                 };
+
+                // The macro trigger's record button: output buttons for an output-controller
+                // trigger, else the next input of the slot's devices; clicking again cancels.
+                pad.MacroTriggerRecordRequested += (s, macro) =>
+                {
+                    if (capturedPad.MacroTriggerRecording)
+                    {
+                        _recorderService.CancelRecording();
+                        capturedPad.MacroTriggerRecording = false;
+                        return;
+                    }
+                    if (macro.TriggerSource == MacroTriggerSource.OutputController)
+                        _recorderService.StartRecordingOutputButtons(capturedPad.PadIndex, buttons => capturedPad.ApplyRecordedTriggerButtons(macro, buttons));
+                    else
+                        _recorderService.StartRecordingFreeform(capturedPad.PadIndex, (deviceGuid, descriptor) => capturedPad.ApplyRecordedTriggerInput(macro, deviceGuid, descriptor));
+                    capturedPad.MacroTriggerRecording = _recorderService.IsRecording;
+                };
+
+                // The shown shift layer's activator: the next input of the slot's devices.
+                pad.LayerActivatorRecordRequested += (s, e) =>
+                {
+                    if (capturedPad.LayerActivatorRecording)
+                    {
+                        _recorderService.CancelRecording();
+                        capturedPad.LayerActivatorRecording = false;
+                        return;
+                    }
+                    _recorderService.StartRecordingFreeform(capturedPad.PadIndex, capturedPad.ApplyRecordedLayerActivator);
+                    capturedPad.LayerActivatorRecording = _recorderService.IsRecording;
+                };
+
+                // Picking a layer tab shows that layer's mappings in the grid.
+                pad.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(PadViewModel.ActiveLayerMask))
+                        InputService.RefreshMappingsToViewModel(capturedPad);
+                };
             }
 
             // Wire PadViewModel copy/paste requests (per-pad settings clipboard).

@@ -196,6 +196,7 @@ public partial class MainWindow : FluentWindow
             InputService.ApplyProfile(snapshot);
             SettingsManager.ActiveProfileId = null;
             SettingsManager.PendingDefaultSnapshot = null;
+            SettingsService.ReloadPadMacrosAndLayers(_viewModel);
             _viewModel.RefreshNavControllerItems();
             _inputService?.RefreshDeviceList();
             _viewModel.Devices.RefreshSlotButtons();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Globalization;
 using PadForge.Common.Input;
 using PadForge.Services;
 using PadForge.ViewModels;
@@ -95,27 +94,10 @@ public partial class MainWindow : FluentWindow
     /// </summary>
     private static void ApplyRecordedTrigger(MacroExpressionVariable variable, string? deviceGuid, string? descriptor)
     {
-        if (string.IsNullOrEmpty(descriptor)) return;
-        var parts = SettingsService.StripSourcePrefix(descriptor).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index))
-            return;
-        if (parts[0] == "Button" && parts.Length == 2)
-        {
-            variable.Pov = null;
-            variable.RawButton = index;
-        }
-        else if (parts[0] == "POV" && parts.Length == 3)
-        {
-            // The hat direction in hundredths of a degree, as the POV reading gives it.
-            int direction = Array.IndexOf(new[] { "Up", "Right", "Down", "Left" }, parts[2]);
-            if (direction < 0) return;
-            variable.RawButton = -1;
-            variable.Pov = (direction * 9000).ToString(CultureInfo.InvariantCulture) + ":1";
-        }
-        else
-        {
-            return;
-        }
+        var (raw, pov) = MacroItem.RecordedButton(descriptor);
+        if (raw < 0 && pov == null) return;
+        variable.RawButton = raw;
+        variable.Pov = pov;
         if (Guid.TryParse(deviceGuid, out var device))
             variable.DeviceGuid = device;
     }

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using HIDMaestro;
 using HIDMaestro.Device;
+using PadForge.Common;
 using PadForge.Common.ConfigImport;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
@@ -12,6 +13,7 @@ using PadForge.Engine.Common.Mapping;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
+using PadForge.ViewModels;
 using SDL;
 using static SDL.SDL3;
 
@@ -298,6 +300,185 @@ public sealed unsafe class InputManagerTests : IDisposable
         _keys.Add(32);
         _engine.Poll();
         Assert.Equal(2, _keyboardOut.Count);
+    }
+
+    [Fact]
+    public void A_macro_made_on_the_pad_page_records_its_trigger_and_runs_in_the_engine()
+    {
+        using var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
+        settings.Initialize();
+        using var recorder = new RecorderService(vm, () => _engine);
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        const int north = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, east = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST;
+        Slot(1, VirtualControllerType.Xbox360, device, new MappingSet { Authoritative = true, Rows = { Row(nameof(PadSetting.ButtonA), "Button " + east) } });
+        var pad = vm.Pads[1];
+        // As MainWindow answers the trigger's record button.
+        pad.MacroTriggerRecordRequested += (_, macro) =>
+        {
+            if (macro.TriggerSource == MacroTriggerSource.OutputController)
+                recorder.StartRecordingOutputButtons(pad.PadIndex, buttons => pad.ApplyRecordedTriggerButtons(macro, buttons));
+            else
+                recorder.StartRecordingFreeform(pad.PadIndex, (guid, descriptor) => pad.ApplyRecordedTriggerInput(macro, guid, descriptor));
+        };
+        void Button(int button, bool down)
+        {
+            SDL_SetJoystickVirtualButton(stick, button, down);
+            _engine.Poll();
+        }
+
+        // A key macro on the pad's Y button, recorded from the pad.
+        pad.NewMacroCommand.Execute(null);
+        var save = pad.SelectedMacro!;
+        save.Name = "Quick save";
+        pad.AddActionCommand.Execute(null);
+        pad.SelectedActionKey = pad.KeyChoices.Single(k => k.Key == VirtualKey.F5);
+        pad.RecordMacroTriggerCommand.Execute(null);
+        _engine.Poll();
+        Button(north, true);
+        Button(north, false);
+        Assert.Equal("Button 3", Assert.Single(pad.SelectedMacroTriggers).Label);
+
+        // A latch macro on the output controller's A, recorded from the mapped output: it latches Y.
+        pad.NewMacroCommand.Execute(null);
+        var latch = pad.SelectedMacro!;
+        latch.TriggerSource = MacroTriggerSource.OutputController;
+        pad.AddActionCommand.Execute(null);
+        pad.SelectedMacroAction!.Type = MacroActionType.ToggleVcButton;
+        pad.SelectedActionButtons.Single(b => b.Label == "Y").IsChecked = true;
+        pad.RecordMacroTriggerCommand.Execute(null);
+        _engine.Poll();
+        Button(east, true);
+        Button(east, false);
+        Assert.Equal((Gamepad.A, "A"), (latch.TriggerButtons, Assert.Single(pad.SelectedMacroTriggers).Label));
+
+        settings.Save();
+        Assert.Equal(2, SettingsManager.Macros.Count);
+        _keyboardOut.Clear();
+        Button(north, true);
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x74, 0, 0), (0x74, 0, 2) }, Assert.Single(_keyboardOut));
+        Button(east, true);
+        Assert.Equal(Gamepad.A | Gamepad.Y, _engine.GetOutputState(1).Buttons);
+
+        // A removed macro no longer runs.
+        pad.SelectedMacro = save;
+        pad.RemoveMacroCommand.Execute(null);
+        settings.Save();
+        Button(north, false);
+        Button(north, true);
+        Assert.Single(_keyboardOut);
+        Assert.Same(latch, Assert.Single(pad.Macros));
+    }
+
+    [Fact]
+    public void A_shift_layer_made_on_the_pad_page_engages_while_its_recorded_activator_is_held()
+    {
+        var vm = new MainViewModel();
+        using var recorder = new RecorderService(vm, () => _engine);
+        var (handle, device) = AttachGamepad();
+        const int shoulder = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet { Authoritative = true });
+        var pad = vm.Pads[0];
+        // As MainWindow answers the activator's record button.
+        pad.LayerActivatorRecordRequested += (_, _) => recorder.StartRecordingFreeform(pad.PadIndex, pad.ApplyRecordedLayerActivator);
+        void Shoulder(bool down)
+        {
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, shoulder, down);
+            _engine.Poll();
+        }
+
+        pad.AddLayerCommand.Execute(null);
+        Assert.Equal(["Base", "Shift1"], pad.LayerTabs.Select(t => t.LayerMask));
+        Assert.Equal("Shift1", pad.ActiveLayerMask);
+        pad.RecordLayerActivatorCommand.Execute(null);
+        _engine.Poll();
+        Shoulder(true);
+        Assert.Equal("Button " + shoulder, pad.ActiveLayerActivator!.Descriptor);
+        _engine.Poll();
+        Assert.Equal("Shift1", _engine.GetActiveLayer(0));
+        Shoulder(false);
+        Assert.Equal("Base", _engine.GetActiveLayer(0));
+
+        // The base tab shows the base layer; deleting the layer takes its activator away.
+        pad.SelectLayerTabCommand.Execute(pad.LayerTabs[0]);
+        Assert.Equal("", pad.ActiveLayerMask);
+        Assert.True(pad.LayerTabs[0].IsActive);
+        pad.SelectLayerTabCommand.Execute(pad.LayerTabs[1]);
+        pad.DeleteLayerCommand.Execute(null);
+        Assert.Equal(["Base"], pad.LayerTabs.Select(t => t.LayerMask));
+        Shoulder(true);
+        Assert.Equal("Base", _engine.GetActiveLayer(0));
+    }
+
+    [Fact]
+    public void A_macro_imported_from_a_rewasd_file_fires_on_its_input_device_trigger()
+    {
+        using var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
+        settings.Initialize();
+        using var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        // The import dialog adds the profile, the profile switcher loads it and the settings are saved.
+        var profile = ForeignProfileImport.Translate(RewasdImportTests.Profile, "Race.rewasd").Profile!;
+        ForeignProfileImport.Add(profile);
+        input.LoadProfile(profile.Id);
+        settings.Save();
+        Assert.Equal(2, vm.Pads[0].Macros.Count);
+        Assert.Equal(2, SettingsManager.Macros.Count);
+
+        // The pad is assigned to the profile's slot; a double press of X latches A, then B after the pause.
+        var (handle, device) = AttachGamepad();
+        new DeviceService(vm, null).AssignDeviceToSlot(device.InstanceGuid, 0);
+        long now = 0;
+        _engine.Clock = () => now;
+        void X(bool down, long at)
+        {
+            now = at;
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, down);
+            _engine.Poll();
+        }
+        X(true, 0);
+        X(false, 10);
+        Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+        X(true, 20);
+        Assert.Equal(Gamepad.A, _engine.GetOutputState(0).Buttons);
+        now = 130;
+        _engine.Poll();
+        Assert.Equal(Gamepad.A | Gamepad.B, _engine.GetOutputState(0).Buttons);
+        X(false, 140);
+        Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+    }
+
+    [Fact]
+    public void A_device_trigger_fires_with_all_its_inputs_held_and_an_axis_past_its_threshold()
+    {
+        var (handle, device) = AttachGamepad();
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        // The right trigger's upper half past 80 %, with a key of the keyboard (not the slot's) it names.
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerInputs = $"not-a-spec|:80:HAxis {(int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER}|{keyboard.InstanceGuid}:0:Button 65",
+            Actions = new[] { new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x41 } },
+        });
+        void Trigger(short value)
+        {
+            SDL_SetJoystickVirtualAxis((SDL_Joystick*)handle, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER, value);
+            _engine.Poll();
+        }
+
+        _keys.Add(65);
+        Trigger(24000);   // its upper half reads 46 %
+        Assert.Empty(_keyboardOut);
+        _keys.Clear();
+        Trigger(30000);
+        Assert.Empty(_keyboardOut);
+        _keys.Add(65);
+        _engine.Poll();
+        Assert.Single(_keyboardOut);
     }
 
     [Fact]

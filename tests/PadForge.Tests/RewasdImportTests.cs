@@ -21,7 +21,7 @@ public sealed class RewasdImportTests : IDisposable
     // D: holding LB (input 5) engages the shift "Aim", in which Y (input 4) presses X.
     // Plus a step that names a pad button the virtual pad lacks (skipped) and a remote virtual pad
     // (partial).
-    private const string Profile = """
+    internal const string Profile = """
         {
           "schemaVersion": "3.1",
           "config": { "appName": "Race", "processNames": ["race.exe"] },

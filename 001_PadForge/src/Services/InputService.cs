@@ -316,6 +316,7 @@ public sealed partial class InputService : IDisposable
                 _viewModel.Pads[i].ProfileId = SettingsManager.SlotProfileIds[i] ?? InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
             }
         }
+        SettingsService.ReloadPadMacrosAndLayers(_viewModel);
         _viewModel.RefreshNavControllerItems();
     }
 

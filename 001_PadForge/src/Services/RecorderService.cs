@@ -87,6 +87,10 @@ public sealed class RecorderService : IDisposable
         public Action<bool>? RowDone;
         public Action<string, string>? RowAxis;
         public Action<KeyboardInput>? RowPress;
+        /// <summary>An output-button recording: the buttons held at its start, and those pressed since.</summary>
+        public Action<ushort>? OutputButtons;
+        public ushort? OutputBaseline;
+        public ushort OutputHeld;
         public long Deadline;
         public readonly Dictionary<Guid, CustomInputState> Baseline = new();
     }
@@ -146,6 +150,16 @@ public sealed class RecorderService : IDisposable
         Begin(new Session { PadIndex = padIndex, RowDone = completed, RowAxis = axis, RowPress = press });
     }
 
+    /// <summary>
+    /// Records output-controller buttons: the buttons of the slot's mapped state pressed once the
+    /// recording started go to <paramref name="completed"/> together, once they are all released.
+    /// </summary>
+    public void StartRecordingOutputButtons(int padIndex, Action<ushort> completed)
+    {
+        if (completed == null) return;
+        Begin(new Session { PadIndex = padIndex, OutputButtons = completed });
+    }
+
     private void Begin(Session session)
     {
         CancelRecording();
@@ -199,6 +213,16 @@ public sealed class RecorderService : IDisposable
                 session.RowDone?.Invoke(false);
                 RecordingTimedOut?.Invoke(this, EventArgs.Empty);
             });
+            return;
+        }
+
+        if (session.OutputButtons is { } done)
+        {
+            ushort held = engine.GetOutputState(session.PadIndex).Buttons;
+            session.OutputBaseline ??= held;
+            held &= (ushort)~session.OutputBaseline.Value;
+            if (held != 0) session.OutputHeld |= held;
+            else if (session.OutputHeld != 0 && Finish(session)) Raise(() => done(session.OutputHeld));
             return;
         }
 

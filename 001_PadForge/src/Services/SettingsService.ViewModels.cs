@@ -8,7 +8,7 @@ namespace PadForge.Services;
 /// <summary>
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
-/// reloads each pad's menus from its slot's mapping set.
+/// reloads each pad's layer tabs and menus from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -29,14 +29,32 @@ public partial class SettingsService
         if (_viewModel == null) return;
         foreach (var pad in _viewModel.Pads)
         {
-            pad.Macros.Clear();
-            foreach (var m in (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
-                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
-            pad.SelectedMacro = pad.Macros.FirstOrDefault();
-            pad.ReloadMenus();
+            LoadPadMacrosAndLayers(pad, data.Macros);
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
         }
+    }
+
+    /// <summary>
+    /// Shows the loaded macros, shift layers and menus in the pads again, after a profile put
+    /// its own in place.
+    /// </summary>
+    public static void ReloadPadMacrosAndLayers(MainViewModel viewModel)
+    {
+        MacroData[] macros;
+        lock (SettingsManager.Macros) macros = SettingsManager.Macros.ToArray();
+        foreach (var pad in viewModel.Pads)
+            LoadPadMacrosAndLayers(pad, macros);
+    }
+
+    private static void LoadPadMacrosAndLayers(PadViewModel pad, MacroData[]? macros)
+    {
+        pad.Macros.Clear();
+        foreach (var m in (macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
+            pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
+        pad.SelectedMacro = pad.Macros.FirstOrDefault();
+        pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
+        pad.ReloadMenus();
     }
 
     partial void CollectFromViewModels(SettingsFileData data)

@@ -1,6 +1,8 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PadForge.Engine;
+using PadForge.Engine.Common.Mapping;
 using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
@@ -66,8 +68,8 @@ public partial class MacroItem : ObservableObject
     private readonly List<TriggerInputEntry> _triggerInputs = new();
 
     /// <summary>
-    /// The inputs that trigger the macro (any of them fires it), in order. An edit of an entry
-    /// is announced as a change of this list.
+    /// The inputs that trigger the macro (held together, they fire it), in order. An edit of an
+    /// entry is announced as a change of this list.
     /// </summary>
     public IReadOnlyList<TriggerInputEntry> TriggerInputs => _triggerInputs;
 
@@ -170,6 +172,20 @@ public partial class MacroItem : ObservableObject
     {
         string dir = (pov ?? "").Split(':')[0];
         return string.Format(Strings.Instance.Macro_POV_Format, dir);
+    }
+
+    /// <summary>
+    /// The raw button and hat reading a recorded input names: "Button N" gives N, "POV N Dir" the
+    /// direction in hundredths of a degree, pressed ("9000:1"); any other input neither.
+    /// </summary>
+    public static (int RawButton, string? Pov) RecordedButton(string? descriptor)
+    {
+        var parts = SourceCoercion.StripLegacyPrefix(descriptor ?? "", out _, out _).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index))
+            return (-1, null);
+        if (parts[0] == "Button" && parts.Length == 2) return (index, null);
+        int direction = parts[0] == "POV" && parts.Length == 3 ? Array.IndexOf(new[] { "Up", "Right", "Down", "Left" }, parts[2]) : -1;
+        return direction < 0 ? (-1, null) : (-1, (direction * 9000).ToString(CultureInfo.InvariantCulture) + ":1");
     }
 
     /// <summary>

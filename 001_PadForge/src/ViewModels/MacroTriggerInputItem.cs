@@ -3,7 +3,7 @@ using System.Windows.Input;
 namespace PadForge.ViewModels;
 
 /// <summary>
-/// One trigger in a macro's ANY-input triggers list.
+/// One input in a macro's trigger inputs, which fire it when all are held together.
 /// <see cref="AxisEntry"/> is non-null for an axis trigger — it points at the pair
 /// entry holding the axis + direction + dead-zone, which the item renders inline on
 /// its row.

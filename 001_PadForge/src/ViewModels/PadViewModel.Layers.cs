@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using PadForge.Common.Input;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
 
@@ -12,7 +14,7 @@ public partial class PadViewModel
     public ObservableCollection<MappingItem> Mappings { get; } = new();
 
     /// <summary>The layer tabs above the mapping grid: the base layer, then one per shift layer.</summary>
-    public ObservableCollection<ShiftLayerInfo> LayerTabs { get; } = new() { new ShiftLayerInfo { IsActive = true } };
+    public ObservableCollection<ShiftLayerInfo> LayerTabs { get; } = new() { new ShiftLayerInfo { IsActive = true, LayerName = Strings.Instance.Pad_Shift_BaseTabLabel } };
 
     /// <summary>
     /// Rebuilds the layer tabs from the slot's shift activators: the base layer and each layer
@@ -21,7 +23,7 @@ public partial class PadViewModel
     public void RebuildLayerTabs(IEnumerable<ShiftActivator>? activators)
     {
         LayerTabs.Clear();
-        LayerTabs.Add(new ShiftLayerInfo());
+        LayerTabs.Add(new ShiftLayerInfo { LayerName = Strings.Instance.Pad_Shift_BaseTabLabel });
         foreach (var activator in activators ?? Enumerable.Empty<ShiftActivator>())
         {
             if (activator == null || string.IsNullOrEmpty(activator.LayerMask)) continue;
@@ -41,6 +43,67 @@ public partial class PadViewModel
     {
         foreach (var tab in LayerTabs)
             tab.IsActive = tab.IsBase ? ActiveLayerMask.Length == 0 : tab.LayerMask == ActiveLayerMask;
+    }
+
+    // ----- Editing the shift layers -----
+
+    /// <summary>The activator of the shown shift layer in the slot's mapping set; null on the base layer.</summary>
+    public ShiftActivator? ActiveLayerActivator => ActiveLayerMask.Length == 0 ? null
+        : SettingsManager.SlotMappingSets[PadIndex]?.ShiftActivators.FirstOrDefault(a => a != null && a.LayerMask == ActiveLayerMask);
+
+    /// <summary>Whether the shown layer's activator is being recorded.</summary>
+    [ObservableProperty] private bool _layerActivatorRecording;
+
+    /// <summary>Raised when the shown layer's activator record button is clicked.</summary>
+    public event EventHandler? LayerActivatorRecordRequested;
+
+    /// <summary>Shows the layer of <paramref name="tab"/>, whose mappings the grid then edits.</summary>
+    [RelayCommand]
+    private void SelectLayerTab(ShiftLayerInfo? tab)
+    {
+        if (tab != null) ActiveLayerMask = tab.IsBase ? string.Empty : tab.LayerMask;
+    }
+
+    /// <summary>Adds a shift layer ("ShiftN", held by its activator) to the slot and shows it.</summary>
+    [RelayCommand]
+    private void AddLayer()
+    {
+        var set = SettingsManager.SlotMappingSets[PadIndex] ??= new MappingSet();
+        int n = 1;
+        while (set.ShiftActivators.Any(a => a != null && a.LayerMask == "Shift" + n)) n++;
+        set.ShiftActivators.Add(new ShiftActivator { LayerMask = "Shift" + n, Mode = "Hold" });
+        RebuildLayerTabs(set.ShiftActivators);
+        ActiveLayerMask = "Shift" + n;
+        ConfigItemDirtyCallback?.Invoke();
+    }
+
+    /// <summary>Deletes the shown shift layer: its activators and its mapping rows; the base layer shows.</summary>
+    [RelayCommand]
+    private void DeleteLayer()
+    {
+        if (ActiveLayerMask.Length == 0 || SettingsManager.SlotMappingSets[PadIndex] is not { } set) return;
+        string layer = ActiveLayerMask;
+        set.ShiftActivators.RemoveAll(a => a != null && a.LayerMask == layer);
+        set.Rows.RemoveAll(r => r != null && r.LayerMask == layer);
+        RebuildLayerTabs(set.ShiftActivators);
+        ConfigItemDirtyCallback?.Invoke();
+    }
+
+    [RelayCommand]
+    private void RecordLayerActivator()
+    {
+        if (ActiveLayerActivator != null) LayerActivatorRecordRequested?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>A recording of the shown layer's activator captured an input: the activator holds the layer on it.</summary>
+    public void ApplyRecordedLayerActivator(string? deviceGuid, string? descriptor)
+    {
+        LayerActivatorRecording = false;
+        if (ActiveLayerActivator is not { } activator || string.IsNullOrEmpty(descriptor)) return;
+        activator.Descriptor = descriptor;
+        activator.DeviceGuid = deviceGuid ?? "";
+        OnPropertyChanged(nameof(ActiveLayerActivator));
+        ConfigItemDirtyCallback?.Invoke();
     }
 
     // ----- SOCD (keyboard slots) -----

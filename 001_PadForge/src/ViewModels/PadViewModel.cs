@@ -91,6 +91,7 @@ public partial class PadViewModel : ViewModelBase
     partial void OnActiveLayerMaskChanged(string value)
     {
         MarkActiveLayerTab();
+        OnPropertyChanged(nameof(ActiveLayerActivator));
         _loadingPadSetting = true;
         try { LoadMouseGestureValues(CurrentPadSetting); }
         finally { _loadingPadSetting = false; }

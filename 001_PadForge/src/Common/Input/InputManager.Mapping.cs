@@ -8,6 +8,7 @@ using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
 using PadForge.Services;
+using PadForge.ViewModels;
 
 namespace PadForge.Common.Input;
 
@@ -64,6 +65,9 @@ public sealed partial class InputManager
         /// <summary>Axis scales the macro applies, each until its time runs out.</summary>
         public readonly Dictionary<MacroAxisTarget, (double Factor, long Until)> Scales = new();
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
+        /// <summary>The device trigger inputs, parsed from the specs they were read from.</summary>
+        public string? TriggerSpecs;
+        public MacroItem.TriggerInputEntry[] TriggerEntries = [];
     }
 
     private enum TargetKind { Digital, Trigger, Stick }
@@ -124,7 +128,7 @@ public sealed partial class InputManager
         gp.ThumbRX = ToShort(rx);
         gp.ThumbRY = ToShort(ry);
 
-        RunMacros(slot, rt, ref gp, now);
+        RunMacros(slot, rt, ref gp, now, ctx);
         gp.Buttons |= rt.LatchedButtons;
         ApplyAxisActions(rt, ref gp, now);
         return gp;
