@@ -14,7 +14,7 @@ namespace PadForge.Tests;
 public sealed class OpenRgbTests
 {
     /// <summary>A one-controller SDK server speaking protocol version 5 on a port of its own.</summary>
-    private sealed class SdkServer : IDisposable
+    internal sealed class SdkServer : IDisposable
     {
         private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
         private readonly Thread _thread;
@@ -154,7 +154,7 @@ public sealed class OpenRgbTests
         Assert.Equal(new byte[] { 18, 0, 0, 0, 3, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0 }, leds.data);
     }
 
-    private static List<(uint Device, uint Id, byte[] Data)> Sent(SdkServer server, uint id)
+    internal static List<(uint Device, uint Id, byte[] Data)> Sent(SdkServer server, uint id)
     {
         lock (server.Received) return server.Received.Where(p => p.Id == id).ToList();
     }

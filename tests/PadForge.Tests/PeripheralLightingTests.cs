@@ -11,7 +11,7 @@ namespace PadForge.Tests;
 public sealed class PeripheralLightingTests
 {
     /// <summary>A HID collection held in memory: it answers feature reads from a table and records every write.</summary>
-    private sealed class MemoryChannel : IHidReportChannel
+    internal sealed class MemoryChannel : IHidReportChannel
     {
         public readonly Dictionary<byte, byte[]> Answers = new();
         public readonly List<byte[]> Written = new();

@@ -8,7 +8,7 @@ namespace PadForge.ViewModels;
 /// them: every change is announced, so a card or a source that follows the config picks it up. The saved
 /// form is <see cref="DeviceSlotConfigData"/>, whose defaults these share.
 /// </summary>
-public sealed class DeviceSlotConfig : ObservableObject
+public sealed partial class DeviceSlotConfig : ObservableObject
 {
     private LightbarMode _lightbarMode;
     private InputReactiveMode _inputReactiveMode;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Reflection;
 using PadForge.Common.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 
@@ -25,24 +24,15 @@ public partial class PadViewModel
         {
             PerDeviceSlotConfigs[device] = config = new DeviceSlotConfig();
             if (SavedDeviceSlotConfig(device, create: false) is { } saved)
-                foreach (var (live, stored) in s_sharedConfig)
-                    live.SetValue(config, stored.GetValue(saved));
+                config.Load(saved);
             config.PropertyChanged += (_, e) =>
             {
-                foreach (var (live, stored) in s_sharedConfig)
-                    if (live.Name == e.PropertyName)
-                        stored.SetValue(SavedDeviceSlotConfig(device, create: true), live.GetValue(config));
+                if (e.PropertyName is { } name && !name.StartsWith("MacroOverride", StringComparison.Ordinal))
+                    config.Store(SavedDeviceSlotConfig(device, create: true)!, name);
             };
         }
         return config;
     }
-
-    /// <summary>The properties the live config shares with <see cref="DeviceSlotConfigData"/>, by name and type.</summary>
-    private static readonly (PropertyInfo Live, PropertyInfo Saved)[] s_sharedConfig = typeof(DeviceSlotConfig).GetProperties()
-        .Where(p => p.CanRead && p.CanWrite)
-        .Select(p => (p, typeof(DeviceSlotConfigData).GetProperty(p.Name)))
-        .Where(x => x.Item2 is { CanWrite: true } && x.Item2.PropertyType == x.p.PropertyType)
-        .Select(x => (x.p, x.Item2!)).ToArray();
 
     private DeviceSlotConfigData? SavedDeviceSlotConfig(Guid device, bool create)
     {

@@ -133,6 +133,7 @@ public sealed partial class InputManager : IDisposable
             _discovery.Refresh();
         }
         if (SweepsCommonRows) SweepCommonRows();
+        LinkPeripherals();
         SdlEventPump.UpdateDevices();
         if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
@@ -273,6 +274,27 @@ public sealed partial class InputManager : IDisposable
     }
 
     private DirectSnapshot? _unitsSeen;
+
+    /// <summary>The device container of a row's device path (the peripheral links follow it).</summary>
+    internal Func<string, Guid> ContainerOf { get; set; } = AudioPassthroughService.DevicePathContainerId;
+
+    /// <summary>
+    /// While the peripheral backends run, the link table follows the device list and the backends'
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed.
+    /// </summary>
+    private void LinkPeripherals()
+    {
+        if (Peripherals is not { } peripherals) return;
+        var devices = _discovery.Devices;
+        var units = peripherals.Snapshot;
+        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)) return;
+        _linkedDevices = devices;
+        _linkedUnits = units;
+        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, units, ContainerOf));
+    }
+
+    private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
+    private DirectSnapshot? _linkedUnits;
 
     /// <summary>
     /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in

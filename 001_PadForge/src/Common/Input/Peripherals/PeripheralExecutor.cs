@@ -8,30 +8,41 @@ namespace PadForge.Common.Input.Peripherals;
 /// <summary>
 /// Runs the direct backends for the program: makes them, starts them, hands each the present HID
 /// collections (at start, on device arrival, and whenever a backend asks), gathers their units into
-/// one reading, and stops them at exit so every claimed device gets its lighting back.
+/// one reading, reads which vendor programs run (<see cref="VendorProgramWatch"/>) into
+/// <see cref="PeripheralOutputs.SetPresence"/> every <see cref="PresenceMs"/>, and stops them at exit
+/// so every claimed device gets its lighting back.
 /// </summary>
 internal sealed class PeripheralExecutor : IDisposable
 {
     /// <summary>How long the exit sweep gives the backends to hand claimed devices back.</summary>
     internal const int ReleaseMs = 2000;
 
+    /// <summary>How often the running vendor programs are read again.</summary>
+    internal const int PresenceMs = 1000;
+
     private readonly Func<IReadOnlyList<IDirectUnitBackend>> _make;
     private readonly Func<IReadOnlyList<HidCollectionInfo>> _walk;
     private readonly Func<long> _ticks;
+    private readonly VendorProgramWatch? _watch;
     private readonly object _sync = new();
+    private Timer? _presenceTimer;
+    private PeripheralPresence? _presence;
+    private int _presenceBusy;
     private IReadOnlyList<IDirectUnitBackend> _backends = Array.Empty<IDirectUnitBackend>();
     private DirectSnapshot _snapshot = DirectSnapshot.Empty;
     private int _rescanQueued;
     private bool _started;
 
-    public PeripheralExecutor() : this(null, null, null) { }
+    public PeripheralExecutor() : this(null, null, null, new VendorProgramWatch()) { }
 
     /// <param name="make">Makes the backends; <see cref="DirectBackends.Create"/> by default.</param>
     /// <param name="walk">Lists the present HID collections; the HID walk by default.</param>
     /// <param name="ticks">The clock the backends' exit deadline is on.</param>
+    /// <param name="watch">Reads the vendor programs present; none are read when null.</param>
     internal PeripheralExecutor(Func<IReadOnlyList<IDirectUnitBackend>> make,
-        Func<IReadOnlyList<HidCollectionInfo>> walk, Func<long> ticks)
+        Func<IReadOnlyList<HidCollectionInfo>> walk, Func<long> ticks, VendorProgramWatch? watch = null)
     {
+        _watch = watch;
         _make = make ?? DirectBackends.Create;
         _walk = walk ?? HidCollectionRuntime.Enumerate;
         _ticks = ticks ?? (() => Environment.TickCount64);
@@ -57,8 +68,32 @@ internal sealed class PeripheralExecutor : IDisposable
                 try { backend.Start(); }
                 catch (Exception ex) { SdlDiagLog.WriteLine($"PERIPHERAL {backend.Family} backend did not start: {ex.GetType().Name}"); }
             }
+            if (_watch != null) _presenceTimer = new Timer(_ => ReadPresence(), null, 0, PresenceMs);
         }
         Rescan();
+    }
+
+    /// <summary>
+    /// The vendor programs present, read again: the installed SDKs once, then the running programs
+    /// whenever the process list changed. The hub hears of it only when something differs.
+    /// </summary>
+    private void ReadPresence()
+    {
+        if (Interlocked.Exchange(ref _presenceBusy, 1) != 0) return;
+        try
+        {
+            var last = _presence;
+            var next = last == null ? _watch!.Read(PeripheralPresence.None) : _watch!.ReadRunning(last);
+            if (next == null || last != null && next.SameAs(last)) return;
+            lock (_sync)
+            {
+                if (!_started) return;
+                _presence = next;
+            }
+            PeripheralOutputs.SetPresence(next);
+        }
+        catch (Exception ex) { SdlDiagLog.WriteLine("PERIPHERAL vendor program read fault: " + ex.GetType().Name); }
+        finally { Volatile.Write(ref _presenceBusy, 0); }
     }
 
     /// <summary>Walks the present collections and hands them to every backend; for device arrival and removal.</summary>
@@ -93,6 +128,11 @@ internal sealed class PeripheralExecutor : IDisposable
             _started = false;
             backends = _backends;
             _backends = Array.Empty<IDirectUnitBackend>();
+            _presenceTimer?.Dispose();
+            _presenceTimer = null;
+            // The programs read are forgotten with the backends that acted on them.
+            if (_presence != null) PeripheralOutputs.SetPresence(null);
+            _presence = null;
         }
         foreach (var backend in backends)
         {

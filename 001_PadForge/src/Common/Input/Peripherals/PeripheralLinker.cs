@@ -1,10 +1,47 @@
 using System;
+using PadForge.Engine;
 
 namespace PadForge.Common.Input.Peripherals;
 
 /// <summary>What links input rows to the output paths of their hardware: the facts it shares.</summary>
 internal static class PeripheralLinker
 {
+    /// <summary>
+    /// The link table of the engine's device rows over the units the backends read: a unit's own
+    /// row lights its unit, and every other row lights the units in its device container (the one
+    /// piece of hardware the row reads). A TouchSense unit is buzzed, not lit.
+    /// </summary>
+    /// <param name="containerOf">The device container of a row's device path; empty when unknown.</param>
+    public static LinkTable Build(IReadOnlyList<ISdlInputDevice> rows, DirectSnapshot units, Func<string, Guid> containerOf)
+    {
+        var links = new List<DeviceLinks>();
+        var containers = new Dictionary<Guid, Guid>();
+        foreach (var row in rows)
+        {
+            if (row is IOutputOnlyRow own)
+            {
+                if (units.Find(own.Unit) is { } unit) links.Add(LinksOf(row.InstanceGuid, [unit], unitRow: true));
+                continue;
+            }
+            Guid container;
+            try { container = containerOf(row.DevicePath); }
+            catch (Exception) { container = Guid.Empty; }
+            if (container == Guid.Empty) continue;
+            containers[row.InstanceGuid] = container;
+            var inContainer = units.Units.Where(u => u.ContainerId == container).ToArray();
+            if (inContainer.Length > 0) links.Add(LinksOf(row.InstanceGuid, inContainer, unitRow: false));
+        }
+        return new LinkTable(links) { RowContainers = containers };
+    }
+
+    private static DeviceLinks LinksOf(Guid device, IReadOnlyList<DirectUnit> units, bool unitRow) => new()
+    {
+        Device = device,
+        UnitRow = unitRow,
+        Lighting = units.Where(u => u.Family != OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
+        Haptics = units.Where(u => u.Family == OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
+    };
+
     /// <summary>
     /// The container Windows gives every device built into the computer itself (a laptop's
     /// keyboard, its lid and lightbar).

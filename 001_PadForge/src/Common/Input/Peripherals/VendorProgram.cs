@@ -154,4 +154,9 @@ internal sealed partial class PeripheralPresence
         MsiMysticLightSdk = installed?.MsiMysticLightSdk == true,
         Programs = names != null ? RunningPrograms.Of(names) : last?.Programs ?? RunningPrograms.None,
     };
+
+    /// <summary>Whether the two say the same: the same SDKs installed and the same programs running.</summary>
+    public bool SameAs(PeripheralPresence other) =>
+        other != null && other.AsusAuraSdk == AsusAuraSdk && other.CorsairIcueSdk == CorsairIcueSdk
+        && other.MsiMysticLightSdk == MsiMysticLightSdk && other.Programs.All.SequenceEqual(Programs.All);
 }

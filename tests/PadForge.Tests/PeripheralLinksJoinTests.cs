@@ -1,0 +1,103 @@
+using System.Diagnostics;
+using System.Net;
+using HIDMaestro.Device;
+using PadForge.Common.Input;
+using PadForge.Common.Input.Peripherals;
+using PadForge.Engine;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// A slot's lighting from the pad page to the devices, joined as the program joins it: the engine
+/// links its rows to the units the backends read (a row lights the units in its device container),
+/// the executor reads which vendor programs run, and the feed resolves the row's colour.
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class PeripheralLinksJoinTests : IDisposable
+{
+    private readonly SettingsTestFolder _settings = new();
+
+    public PeripheralLinksJoinTests()
+    {
+        PeripheralOutputs.ResetForTest();
+        PeripheralLightFeed.ResetForTest();
+        LearnedKeyMaps.ResetForTest();
+        OpenRgbBackend.ForgetCarriedForTest();
+        StandInHost.Install();
+    }
+
+    public void Dispose()
+    {
+        PeripheralLightFeed.ResetForTest();
+        PeripheralOutputs.ResetForTest();
+        StandInHost.Uninstall();
+        _settings.Dispose();
+    }
+
+    /// <summary>A process named OpenRGB (a copy of the system's sleep), as the OpenRGB program shows in the process list.</summary>
+    private Process StartOpenRgbProgram()
+    {
+        var image = Path.Combine(_settings.Folder, "OpenRGB");
+        File.Copy(File.Exists("/bin/sleep") ? "/bin/sleep" : "/usr/bin/sleep", image);
+        return Process.Start(image, "60");
+    }
+
+    [Fact]
+    public void ASlotsLightbarColour_SetOnThePadPage_ReachesAHidFamilysWrite_AndTheOpenRgbServer()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // A G600 mouse on the bus and an OpenRGB server with one keyboard, both in the container of
+        // the keyboard row that feeds the slot.
+        const string mousePath = @"\\?\hid#vid_046d&pid_c24a&mi_01#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+        var collection = new HidCollectionInfo
+        {
+            Path = mousePath, VendorId = 0x046D, ProductId = 0xC24A, UsagePage = 0xFF80, Usage = 0x80,
+            InterfaceNumber = 1, FeatureReportLength = 154,
+        };
+        var mouse = new PeripheralLightingTests.MemoryChannel { Path = mousePath, FeatureReportLength = 154 };
+        mouse.Answers[0xF0] = [0xF0, 0x10];
+        mouse.Answers[0xF4] = [0xF4, 0x11, 0x22, 0x33, 0x01, 0x02];
+        using var server = new OpenRgbTests.SdkServer();
+        var hid = new HidLightingBackend([LogitechG600Lighting.Instance],
+            open: p => p == mousePath ? mouse : null, containerOf: _ => container, ticks: null,
+            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
+            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == mousePath ? mouse : null);
+        var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => container, ticks: null, runs: null,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
+        using var program = StartOpenRgbProgram();
+        using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            new InputService(vm).SyncDeviceRows();
+
+            // The pad page: the keyboard is the slot's selected device; its lightbar is set and
+            // handed to the peripherals.
+            var config = vm.Pads[slot].DeviceConfig!;
+            config.LightbarMode = LightbarMode.Static;
+            (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x12, (byte)0x34, (byte)0x56);
+            config.PeripheralLightingEnabled = true;
+
+            bool Pass(Func<bool> done) => TouchSenseTests.WaitFor(() => { engine.Poll(); PeripheralLightFeed.Feed(); return done(); }, 10000);
+            Assert.True(Pass(() => mouse.Frames().Any(f => f.SequenceEqual(new byte[] { 0xF1, 0x12, 0x34, 0x56, 0, 0, 0, 0 }))), "the mouse");
+            // Block size 18, three LEDs, each red, green, blue and a pad byte.
+            Assert.True(Pass(() => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.SequenceEqual(new byte[] { 18, 0, 0, 0, 3, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0 }))), "the OpenRGB keyboard");
+            Assert.True(PeripheralOutputs.Presence.Programs.Runs(VendorPrograms.OpenRgb));
+        }
+        finally
+        {
+            executor.Stop();
+            program.Kill();
+        }
+    }
+}
