@@ -6,20 +6,6 @@ namespace HIDMaestro.Internal;
 // ── Program VM models ────────────────────────────────────────────────────────
 // Deserialize from JSON via ModelJsonContext source generation.
 
-#if HANDWRITTEN_REPEATS // repeats of the generated-shape ProgramOpSpec (Programs)
-/// <summary>JSON-deserializable program op.</summary>
-public sealed class ProgramOpSpec
-{
-    /// <summary>
-    /// An omitted "op" key leaves this as an empty string rather than null.
-    /// </summary>
-    [JsonPropertyName("op")]    public string Op     { get; set; } = "";
-    [JsonPropertyName("addr")]  public string? Addr  { get; set; }
-    [JsonPropertyName("val")]   public int?    Val   { get; set; }
-    [JsonPropertyName("data")]  public List<int>? Data { get; set; }
-}
-#endif
-
 /// <summary>JSON-deserializable memory write descriptor.</summary>
 public sealed class MemoryWriteSpec
 {
