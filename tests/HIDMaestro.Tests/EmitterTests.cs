@@ -186,8 +186,12 @@ public unsafe class EmitterTests
     [Fact]
     public void TheBuiltCatalogIsWhatTheEmitterWritesForTheShippedProfiles()
     {
-        // No shipped profile carries a report program yet, so the catalog holds no kernel.
-        string emitted = Emitter.EmitFile([], [], "HIDMaestro.Internal.Programs", "CatalogKernels", null, []);
+        // Each shipped profile's model compiled, as a controller compiles it, gives the programs and
+        // the layout sets the catalog is emitted from.
+        var models = ProfileDatabase.LoadEmbedded().All.Select(p => p.GetOrCompileModel()).ToList();
+        string emitted = Emitter.EmitFile(models.SelectMany(m => m.AllPrograms),
+            models.Select(m => m.LayoutSet).OfType<ProgramSet>(), "HIDMaestro.Internal.Programs", "CatalogKernels",
+            null, models.Select(m => m.StateProgram).OfType<ValidProgram>());
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "PadForge.sln"))) root = Path.GetDirectoryName(root)!;
         string built = File.ReadAllText(Path.Combine(root, "002_HIDMaestro/src/Internal/Programs/CatalogKernels.Emitted.cs"));

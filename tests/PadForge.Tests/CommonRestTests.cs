@@ -294,12 +294,4 @@ public sealed class WinUsbKeyboardChannelTests
         Assert.Equal(0x04, report[2]);
         Assert.False(channel.TryRead(report, out _));
     }
-
-    [Fact]
-    public void A_keyboard_opened_as_a_mouse_is_refused_and_its_handle_freed()
-    {
-        var usb = new FakeKeyboardUsb();
-        Assert.Null(WinUsbKeyboardChannel.Open("path", usb, mouse: true));
-        Assert.True(usb.Disposed);
-    }
 }

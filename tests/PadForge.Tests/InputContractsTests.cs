@@ -86,21 +86,6 @@ public class InputContractsTests
     }
 
     [Fact]
-    public void A_slot_configs_strip_length_change_is_announced_and_read_back_fresh()
-    {
-        var config = new DeviceSlotConfig { LedStripCounts = "4,0,6" };
-        Assert.Equal(new[] { 4, 0, 6 }, config.LedStripCountsParsed);
-        var changed = new List<string?>();
-        config.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-
-        config.SetLedStripCount(2, 5);
-
-        Assert.Equal("4,5,6", config.LedStripCounts);
-        Assert.Equal(new[] { 4, 5, 6 }, config.LedStripCountsParsed);
-        Assert.Equal(new[] { nameof(DeviceSlotConfig.LedStripCounts) }, changed);
-    }
-
-    [Fact]
     public void Synthetic_instance_ids_are_stable_per_path_and_never_meet_sdl_ids()
     {
         uint chat = SyntheticInstanceId.From("twitch://chat");

@@ -321,9 +321,9 @@ public class KeyboardScreenTests
     [Fact]
     public void Vendor_libraries_that_are_not_there_load_as_null_with_a_reason()
     {
-        string reason = "missing";
+        string reason = "";
         Assert.Null(LogitechLcdLibrary.TryLoad(ref reason));
-        Assert.NotEqual(string.Empty, reason);
+        Assert.Equal(OperatingSystem.IsWindows() ? "missing" : "platform", reason);
 
         Assert.Null(LogitechArxLibrary.TryLoad(out string arxReason));
         Assert.NotEqual(string.Empty, arxReason);

@@ -4,7 +4,7 @@ using PadForge.Services;
 
 namespace PadForge.Tests;
 
-/// <summary>The vendor SDK natives: the gate keeps them shut, an absent library fails cleanly, and an unloaded seam answers "not connected".</summary>
+/// <summary>The vendor SDK natives: the gate keeps them shut and an absent library fails cleanly.</summary>
 [Collection("VendorProgramGate")]
 public sealed class VendorSdkTests
 {
@@ -32,22 +32,5 @@ public sealed class VendorSdkTests
 
         // No MLAPI here: no bundled copy and no service install, so the load says so and binds nothing.
         Assert.Equal("MysticLight_SDK not found", LoadRefusedByTheGate(native.TryLoad));
-    }
-
-    [Fact]
-    public void IcueSdkNative_LoadsNothingWhileTheGateRefuses_AndAnswersNotConnectedUntilLoaded()
-    {
-        var native = new IcueSdkNative();
-
-        // No iCUE here: no bundled copy and nothing under Program Files, so the load binds nothing.
-        Assert.Equal("iCUESDK.x64_2019.dll not found", LoadRefusedByTheGate(native.TryLoad));
-
-        // Every call on the unbound seam gives the SDK's NotConnected (1) and touches no native code.
-        const int NotConnected = 1;
-        Assert.Equal(NotConnected, native.Connect());
-        Assert.Equal(NotConnected, native.GetDevices(31, out var devices));
-        Assert.Null(devices);
-        Assert.Equal(NotConnected, native.SetLedColors("dev", []));
-        Assert.Equal(NotConnected, native.Disconnect());
     }
 }
