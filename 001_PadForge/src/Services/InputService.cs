@@ -70,7 +70,10 @@ public sealed partial class InputService : IDisposable
 
     private PeripheralExecutor? _peripherals;
 
-    /// <summary>Starts the engine, with the keyboard row (read through Windows' key state) added to its devices on Windows.</summary>
+    /// <summary>
+    /// Starts the engine, with the keyboard row (read through Windows' key state) added to its
+    /// devices on Windows, and each keyboard and mouse read on its own through Raw Input.
+    /// </summary>
     public void Start()
     {
         if (_engine != null) return;
@@ -80,7 +83,10 @@ public sealed partial class InputService : IDisposable
         engine.SlotInactive += OnSlotInactive;
         engine.Osk.Changed += OnOskChanged;
         if (OperatingSystem.IsWindows())
+        {
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
+            engine.RawInput = RawInputReader.Start();
+        }
         engine.Start();
         _engine = engine;
         ChatCommandRegistry.ButtonFreed += OnChatButtonFreed;

@@ -117,6 +117,7 @@ public sealed partial class InputManager : IDisposable
         Stop();
         if (_ownsDiscovery) _discovery.Dispose();
         Touchpads.Dispose();
+        RawInput?.Dispose();
     }
 
     // ----- One poll -----
@@ -219,6 +220,7 @@ public sealed partial class InputManager : IDisposable
             SweepTouchpads(FindTakenTouchpads());
         }
         ReleaseTouchpadsWithoutRow();
+        SweepRawInput();
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
@@ -327,7 +329,10 @@ public sealed partial class InputManager : IDisposable
                 _discovery.RemoveRow(row.InstanceGuid);
         foreach (var pad in taken)
         {
-            if (_discovery.Find(pad.RowId) != null || !CaptureTouchpad(pad.TouchpadPath)) continue;
+            var open = _discovery.Find(pad.RowId);
+            if (open is not (null or RawInputMouseDevice) || !CaptureTouchpad(pad.TouchpadPath)) continue;
+            // The touchpad's mouse row read through Raw Input makes way for the touchpad's own row.
+            if (open != null) _discovery.RemoveRow(pad.RowId);
             _touchpadsCaptured.Add(pad.TouchpadPath);
             _discovery.AddRow(new TouchpadMouseDevice(pad.TouchpadPath, pad.MousePath, pad.RowId, pad.Name, pad.VendorId, pad.ProductId, Touchpads));
         }
@@ -347,6 +352,36 @@ public sealed partial class InputManager : IDisposable
     }
 
     private volatile bool _touchpadsStale = true;
+
+    /// <summary>
+    /// When Raw Input's list moved (or the device list was refreshed): a row is opened for each
+    /// keyboard and mouse it lists (one whose id a touchpad row holds is left to it), the all-mice
+    /// row is opened, and the row of a device no longer listed, or listed under a new handle, is closed.
+    /// </summary>
+    private void SweepRawInput()
+    {
+        var reader = RawInput;
+        if (reader == null || reader.Version == _rawInputSeen) return;
+        var listed = FindRawInputDevices();
+        if (listed == null) return;
+        _rawInputSeen = reader.Version;
+        foreach (var device in _discovery.Devices)
+            if (device is RawInputRow row && row.DevicePath != RawInputMouseDevice.AllMicePath && !listed.Exists(e => reader.Feeds(e.Handle, row)))
+                _discovery.RemoveRow(row.InstanceGuid);
+        if (_discovery.Find(SdlKeyboardWrapper.BuildGuid(RawInputMouseDevice.AllMicePath)) == null)
+            _discovery.AddRow(reader.Open(new RawInputReader.Entry(0, RawInputMouseDevice.AllMicePath, "Mouse", true)));
+        foreach (var entry in listed)
+            if (_discovery.Find(SdlKeyboardWrapper.BuildGuid(entry.Path)) == null)
+                _discovery.AddRow(reader.Open(entry));
+    }
+
+    /// <summary>Windows' Raw Input, whose keyboards and mice are rows one by one; null while none is read.</summary>
+    internal RawInputReader? RawInput { get; set; }
+
+    /// <summary>The keyboards and mice Raw Input lists, or null when the list cannot be read; tests set their own.</summary>
+    internal Func<List<RawInputReader.Entry>?> FindRawInputDevices { get; set; } = RawInputReader.ListDevices;
+
+    private volatile int _rawInputSeen = -1;
     private readonly HashSet<string> _touchpadsCaptured = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Reads the captured touchpads for their rows.</summary>
@@ -391,6 +426,7 @@ public sealed partial class InputManager : IDisposable
         _falcons.Rescan();
         _touchpadsStale = true;
         _touchSenseStale = true;
+        _rawInputSeen = -1;
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }

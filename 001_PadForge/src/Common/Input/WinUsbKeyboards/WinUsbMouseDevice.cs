@@ -46,7 +46,10 @@ namespace PadForge.Common.Input.WinUsbKeyboards
         public override int[]? SupportedButtonIndices => s_buttonIndices;
         public override int GetInputDeviceType() => (int)SdlDeviceType.Mouse;
 
-        public override DeviceObjectItem[] GetDeviceObjects()
+        public override DeviceObjectItem[] GetDeviceObjects() => MouseObjects();
+
+        /// <summary>A mouse row's objects: the speed and scroll axes, then left, middle, right, X1 and X2.</summary>
+        internal static DeviceObjectItem[] MouseObjects()
         {
             var items = new DeviceObjectItem[8];
             string[] axes = ["Mouse Speed X", "Mouse Speed Y", "Mouse Scroll"];
@@ -76,16 +79,24 @@ namespace PadForge.Common.Input.WinUsbKeyboards
                 (dx, dy, wheel, buttons) = (_dx, _dy, _wheel, _buttons);
                 _dx = _dy = _wheel = 0; // Consume the motion summed since the last poll.
             }
-            var state = _statePool.Next();
             // The wheel counts in 1/multiplier of a detent.
-            _velocity.Add(_timestamp(), dx, dy, wheel * WheelDelta / Math.Max(1, Channel.WheelMultiplier));
-            _velocity.CountsPerSecond(out float vx, out float vy, out float sumX);
+            return MouseState(_statePool.Next(), _velocity, _timestamp(), dx, dy, wheel * WheelDelta / Math.Max(1, Channel.WheelMultiplier), buttons);
+        }
+
+        /// <summary>
+        /// A mouse row's state from the motion summed since the last poll (the wheel in Windows'
+        /// wheel units) and the buttons held, by the HID bits left, right, middle, X1, X2.
+        /// </summary>
+        internal static CustomInputState MouseState(CustomInputState state, RelativeVelocityWindow velocity, long now, int dx, int dy, int wheel, int buttons)
+        {
+            velocity.Add(now, dx, dy, wheel);
+            velocity.CountsPerSecond(out float vx, out float vy, out float sumX);
             state.Axis[0] = Math.Clamp(AxisCenter + (int)(vx * 2.048f), 0, 65535);
             state.Axis[1] = Math.Clamp(AxisCenter + (int)(vy * 2.048f), 0, 65535);
             state.MouseRawDX = dx;
             state.MouseRawDY = dy;
             float sumY = 0, scroll = 0;
-            _velocity.WindowSums(ref sumX, ref sumY, ref scroll);
+            velocity.WindowSums(ref sumX, ref sumY, ref scroll);
             state.Axis[2] = Math.Clamp(AxisCenter + (int)(scroll * ScrollScale), 0, 65535);
             // The report's buttons 1-5 are left, right, middle, X1, X2; the row's order is left, middle, right.
             state.Buttons[0] = (buttons & 0x01) != 0;
