@@ -417,6 +417,7 @@ namespace PadForge
 
             _viewModel.Settings.OpenSettingsFolderRequested += OnOpenSettingsFolder;
             _viewModel.Settings.ThemeChanged += OnThemeChanged;
+            _viewModel.Settings.ShowTourRequested += (s, e) => StartFirstRunTour();
 
             _viewModel.Settings.NewProfileRequested += OnNewProfile;
             _viewModel.Settings.SaveAsProfileRequested += OnSaveAsProfile;
@@ -486,6 +487,7 @@ namespace PadForge
                 case nameof(SettingsViewModel.NovintFalconEnabled):
                 case nameof(SettingsViewModel.Use2DControllerView):
                 case nameof(SettingsViewModel.EnableExternalControl):
+                case nameof(SettingsViewModel.SteamVrInstallDir):
                     _settingsService.MarkDirty();
                     break;
                 }
@@ -1705,8 +1707,13 @@ namespace PadForge
             SizeChanged += OnLocationOrSizeChanged;
             Strings.Strings.CultureChanged += OnCultureChanged;
 
-            // Load settings
+            // Load settings. What the user should know about a load or save (the defaults in use,
+            // a failed save) goes to the status line; a missing file on a first run fades.
+            _settingsService.Message += (s, text) =>
+                _viewModel.SetStatus(text, isError: _settingsService.LastLoadOutcome != SettingsLoadOutcome.Missing);
             _settingsService.Initialize();
+            // ThemeChanged fires only on a change, so the loaded theme and the accent are applied once here.
+            OnThemeChanged(this, _viewModel.Settings.SelectedThemeIndex);
             StartGameModServer();
             _inputService?.SeedIdentityProtectionDisplay();
             LoadProfileShortcuts();

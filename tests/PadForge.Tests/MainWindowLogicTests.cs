@@ -258,4 +258,32 @@ public sealed class SlotHandOffTests : IDisposable
         vm.Pads[3].SocdMode = "Last";
         Assert.Equal(1, changes);
     }
+
+    [Fact]
+    public void Unexpected_errors_show_one_message_at_a_time_and_the_next_one_counts_those_not_shown()
+    {
+        var previous = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+        try
+        {
+            var reports = new UnexpectedErrorReports();
+            var t = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+
+            Assert.Equal("Something went wrong: first", reports.Admit(new InvalidOperationException("first"), t));
+            // While the message is open, and within the quiet time after it closed, errors are counted.
+            Assert.Null(reports.Admit(new InvalidOperationException("second"), t.AddSeconds(1)));
+            reports.Closed(t.AddSeconds(5));
+            Assert.Null(reports.Admit(new InvalidOperationException("third"), t.AddSeconds(5) + UnexpectedErrorReports.QuietTime - TimeSpan.FromTicks(1)));
+
+            var next = reports.Admit(new InvalidOperationException("fourth"), t.AddSeconds(5) + UnexpectedErrorReports.QuietTime);
+            Assert.Equal("Something went wrong: fourth" + Environment.NewLine + Environment.NewLine
+                + "2 more errors since the last message were not shown.", next);
+            reports.Closed(t.AddMinutes(1));
+            Assert.Equal("Something went wrong: fifth", reports.Admit(new InvalidOperationException("fifth"), t.AddMinutes(2)));
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = previous;
+        }
+    }
 }

@@ -1,5 +1,9 @@
+using System.Globalization;
 using System.Reflection;
 using CommunityToolkit.Mvvm.Input;
+using PadForge.Common;
+using PadForge.Engine;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -107,6 +111,74 @@ public sealed class SettingsViewModelTests : IDisposable
             command!.Execute(null);
             ev.RemoveEventHandler(settings, handler);
             Assert.True(count == 1, $"{name}Command did not raise {ev.Name}");
+        }
+    }
+
+    [Fact]
+    public void ChosenLanguage_IsSavedAndBecomesTheStringsCultureWhenTheSettingsLoad()
+    {
+        var before = CultureInfo.CurrentUICulture;
+        var defaultBefore = CultureInfo.DefaultThreadCurrentUICulture;
+        try
+        {
+            // As the start sets it: the system's language, which the app does not carry.
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            var vm = new MainViewModel();
+            using (var service = NewService(vm))
+            {
+                service.Initialize();
+                Assert.Null(vm.Settings.SelectedLanguage);
+                vm.Settings.SelectedLanguage = LanguageCatalog.English;
+                Assert.Equal("en-US", CultureInfo.CurrentUICulture.Name);
+                service.Save();
+            }
+
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            var reloaded = new MainViewModel();
+            using (var again = NewService(reloaded))
+            {
+                again.Initialize();
+                Assert.Equal("en-US", CultureInfo.CurrentUICulture.Name);
+                Assert.Same(LanguageCatalog.English, reloaded.Settings.SelectedLanguage);
+
+                // A stored tag the app has no language for leaves the system's language.
+                reloaded.Settings.LanguageTag = "xx";
+                again.Save();
+            }
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            using (var third = NewService(new MainViewModel()))
+                third.Initialize();
+            Assert.Equal("fr-FR", CultureInfo.CurrentUICulture.Name);
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = before;
+            CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
+        }
+    }
+
+    [Fact]
+    public void BackgroundPollingOff_TurnsSdlsBackgroundEventsOffWhenTheSettingsLoad()
+    {
+        var vm = new MainViewModel();
+        using (var service = NewService(vm))
+        {
+            service.Initialize();
+            vm.Settings.EnablePollingOnFocusLoss = false;
+            service.Save();
+        }
+        vm.Settings.EnablePollingOnFocusLoss = true;
+        Assert.Equal("1", SDL.SDL3.SDL_GetHint(SDL.SDL3.SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS));
+        try
+        {
+            using var again = NewService(new MainViewModel());
+            again.Initialize();
+            Assert.False(SdlEventPump.AllowBackgroundEvents);
+            Assert.Equal("0", SDL.SDL3.SDL_GetHint(SDL.SDL3.SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS));
+        }
+        finally
+        {
+            SdlEventPump.AllowBackgroundEvents = true;
         }
     }
 

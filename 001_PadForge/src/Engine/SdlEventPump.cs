@@ -15,6 +15,7 @@ public static class SdlEventPump
 
     private static readonly object s_lock = new();
     private static bool s_initialized;
+    private static bool s_allowBackgroundEvents = true;
 
     /// <summary>Raised by <see cref="Pump"/> when a joystick or gamepad was added or removed.</summary>
     public static event Action? DevicesChanged;
@@ -22,8 +23,23 @@ public static class SdlEventPump
     public static bool IsInitialized => s_initialized;
 
     /// <summary>
+    /// Whether devices keep reporting while PadForge's window is in the background (the Settings
+    /// page's background polling, on by default); SDL follows a change at once.
+    /// </summary>
+    public static bool AllowBackgroundEvents
+    {
+        get => s_allowBackgroundEvents;
+        set
+        {
+            s_allowBackgroundEvents = value;
+            SDL_SetHint(SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS, value ? "1" : "0");
+        }
+    }
+
+    /// <summary>
     /// Starts SDL's input subsystems; true once they run. Devices keep reporting while PadForge's
-    /// window is in the background. A missing native library throws <see cref="DllNotFoundException"/>.
+    /// window is in the background as <see cref="AllowBackgroundEvents"/> says. A missing native
+    /// library throws <see cref="DllNotFoundException"/>.
     /// </summary>
     public static bool Initialize()
     {
@@ -31,7 +47,7 @@ public static class SdlEventPump
         {
             if (s_initialized)
                 return true;
-            SDL_SetHint(SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS, "1");
+            SDL_SetHint(SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS, s_allowBackgroundEvents ? "1" : "0");
             if (!SDL_Init(Subsystems))
             {
                 SdlDiagLog.WriteLine("SDL: init failed: " + SDL_GetError());

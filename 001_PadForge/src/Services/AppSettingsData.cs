@@ -50,6 +50,8 @@ public class AppSettingsData
     public bool CloseToTray { get; set; }
     public bool AlwaysShowTrayIcon { get; set; }
     public int SelectedThemeIndex { get; set; }
+    /// <summary>The chosen interface language's tag (<c>LanguageInfo.Tag</c>); empty follows the system's language.</summary>
+    public string? LanguageTag { get; set; }
     public int PollingRateMs { get; set; } = 1;
     public bool EnablePollingOnFocusLoss { get; set; } = true;
     public bool EnableAutoProfileSwitching { get; set; }

@@ -1,6 +1,8 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using PadForge.Common;
 using PadForge.Resources.Strings;
 using PadForge.Services;
 
@@ -32,8 +34,11 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _alwaysShowTrayIcon;
     [ObservableProperty] private bool _startAtLogin;
     [ObservableProperty] private int _selectedThemeIndex;
+    /// <summary>The chosen interface language's stored tag; empty follows the system's language.</summary>
+    [ObservableProperty] private string _languageTag = string.Empty;
     [ObservableProperty] private int _pollingRateMs = 1;
     [ObservableProperty] private bool _enablePollingOnFocusLoss = true;
+    partial void OnEnablePollingOnFocusLossChanged(bool value) => Engine.SdlEventPump.AllowBackgroundEvents = value;
     [ObservableProperty] private bool _enableAutoProfileSwitching;
     [ObservableProperty] private bool _enableInputHiding;
     [ObservableProperty] private bool _keepHidHideCloaksBetweenLaunches;
@@ -47,6 +52,25 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _includePreReleaseUpdates;
     [ObservableProperty] private bool _assignOfferNewDevice;
     [ObservableProperty] private bool _assignOfferEmptySlot;
+
+    /// <summary>The languages the Settings page offers.</summary>
+    public IReadOnlyList<LanguageInfo> Languages => LanguageCatalog.All;
+
+    /// <summary>The Settings page's language: the stored one, else the one the system's language resolves to.</summary>
+    public LanguageInfo? SelectedLanguage
+    {
+        get => LanguageCatalog.Find(LanguageTag) ?? LanguageCatalog.Resolve(CultureInfo.CurrentUICulture);
+        set => LanguageTag = value?.Tag ?? string.Empty;
+    }
+
+    // A stored language the app has becomes the interface culture at once (at start too, when the
+    // settings load); while none is stored the start's system language stays.
+    partial void OnLanguageTagChanged(string value)
+    {
+        if (LanguageCatalog.Find(value) is { } language)
+            Strings.ChangeCulture(language.Culture);
+        OnPropertyChanged(nameof(SelectedLanguage));
+    }
 
     // ----- Battery notifications -----
 
@@ -231,6 +255,8 @@ public partial class SettingsViewModel : ViewModelBase
             DjiRemoteHostsChanged?.Invoke(this, EventArgs.Empty);
     }
 
+    /// <summary>Asks the main window to run the first-run tour again.</summary>
+    public event EventHandler? ShowTourRequested;
     public event EventHandler? SaveRequested;
     public event EventHandler? ReloadRequested;
     public event EventHandler? ResetRequested;
@@ -265,6 +291,7 @@ public partial class SettingsViewModel : ViewModelBase
     public event EventHandler? DownloadStrike7LibraryRequested;
     public event EventHandler? InstallVc2008RuntimeRequested;
 
+    [RelayCommand] private void ShowTour() => ShowTourRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void Save() => SaveRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void Reload() => ReloadRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void Reset() => ResetRequested?.Invoke(this, EventArgs.Empty);
@@ -310,6 +337,7 @@ public partial class SettingsViewModel : ViewModelBase
         CloseToTray = d.CloseToTray;
         AlwaysShowTrayIcon = d.AlwaysShowTrayIcon;
         SelectedThemeIndex = d.SelectedThemeIndex;
+        LanguageTag = d.LanguageTag ?? string.Empty;
         PollingRateMs = d.PollingRateMs;
         EnablePollingOnFocusLoss = d.EnablePollingOnFocusLoss;
         EnableAutoProfileSwitching = d.EnableAutoProfileSwitching;
@@ -380,6 +408,7 @@ public partial class SettingsViewModel : ViewModelBase
         d.CloseToTray = CloseToTray;
         d.AlwaysShowTrayIcon = AlwaysShowTrayIcon;
         d.SelectedThemeIndex = SelectedThemeIndex;
+        d.LanguageTag = LanguageTag;
         d.PollingRateMs = PollingRateMs;
         d.EnablePollingOnFocusLoss = EnablePollingOnFocusLoss;
         d.EnableAutoProfileSwitching = EnableAutoProfileSwitching;
