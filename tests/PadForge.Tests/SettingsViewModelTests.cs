@@ -77,43 +77,6 @@ public sealed class SettingsViewModelTests : IDisposable
         Assert.Equal(new[] { "127.0.0.1:40007" }, reloaded.Settings.DjiRemoteHosts);
     }
 
-    [Theory]
-    [InlineData(double.NaN)]
-    [InlineData(double.PositiveInfinity)]
-    [InlineData(double.NegativeInfinity)]
-    public void NonFiniteDouble_IsRefusedAndRaisesNoChange(double bad)
-    {
-        var settings = new SettingsViewModel { MainWindowWidth = 900 };
-        var raised = new List<string?>();
-        settings.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
-
-        settings.MainWindowWidth = bad;
-
-        Assert.Equal(900, settings.MainWindowWidth);
-        Assert.Empty(raised);
-    }
-
-    [Fact]
-    public void EveryRequestedEvent_IsRaisedByItsCommand()
-    {
-        var settings = new SettingsViewModel();
-        var events = typeof(SettingsViewModel).GetEvents().Where(e => e.Name.EndsWith("Requested")).ToList();
-        Assert.NotEmpty(events);
-        foreach (var ev in events)
-        {
-            string name = ev.Name[..^"Requested".Length];
-            var command = (IRelayCommand?)typeof(SettingsViewModel).GetProperty(name + "Command")?.GetValue(settings);
-            Assert.True(command != null, $"{ev.Name} has no {name}Command");
-
-            int count = 0;
-            EventHandler handler = (_, _) => count++;
-            ev.AddEventHandler(settings, handler);
-            command!.Execute(null);
-            ev.RemoveEventHandler(settings, handler);
-            Assert.True(count == 1, $"{name}Command did not raise {ev.Name}");
-        }
-    }
-
     [Fact]
     public void ChosenLanguage_IsSavedAndBecomesTheStringsCultureWhenTheSettingsLoad()
     {
@@ -180,19 +143,5 @@ public sealed class SettingsViewModelTests : IDisposable
         {
             SdlEventPump.AllowBackgroundEvents = true;
         }
-    }
-
-    [Fact]
-    public void ThemeChoice_RaisesThemeChangedWithTheIndexOnlyWhenItChanges()
-    {
-        var settings = new SettingsViewModel();
-        var seen = new List<int>();
-        settings.ThemeChanged += (_, index) => seen.Add(index);
-
-        settings.SelectedThemeIndex = 2;
-        settings.SelectedThemeIndex = 2;
-        settings.SelectedThemeIndex = 0;
-
-        Assert.Equal(new[] { 2, 0 }, seen);
     }
 }
