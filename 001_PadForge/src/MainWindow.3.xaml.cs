@@ -1655,8 +1655,8 @@ namespace PadForge
             };
 
             // Dashboard's Start/Stop button toggles the engine. Stop runs on a
-            // background task so the UI doesn't freeze; the controller section is
-            // rebuilt afterwards.
+            // background task so the UI doesn't freeze; the Dashboard then shows the
+            // stopped engine and the controller section is rebuilt.
             DashboardPageView.EngineToggleRequested += (s, e) =>
             {
                 if (_viewModel.IsEngineRunning)
@@ -1665,7 +1665,7 @@ namespace PadForge
                     // Stop runs on a pool thread. The rebuild continuation is scheduled back on
                     // the UI thread.
                     _engineStopTask = Task.Run(() => _inputService.Stop());
-                    _engineStopTask.ContinueWith(_ => RebuildControllerSection(),
+                    _engineStopTask.ContinueWith(_ => { _viewModel.ShowEngineState(); RebuildControllerSection(); },
                         TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else

@@ -579,7 +579,10 @@ public partial class MainWindow : FluentWindow
 
         // Runs whatever the outcome, but only when the engine was stopped for this removal.
         if (stopEngine)
+        {
+            _viewModel.ShowEngineState();
             RebuildControllerSection();
+        }
 
         // Stays null when no report was produced, for example when the worker threw first. The
         // status bar then already shows the failure or cancel text.
@@ -626,7 +629,10 @@ public partial class MainWindow : FluentWindow
         }, RefreshBthPS3Status);
 
         if (stopEngine)
+        {
+            _viewModel.ShowEngineState();
             RebuildControllerSection();
+        }
 
         if (report == null) return;
 

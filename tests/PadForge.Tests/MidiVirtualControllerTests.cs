@@ -15,6 +15,7 @@ public sealed class MidiVirtualControllerTests : IDisposable
             Thread.Sleep(answerMs);
             return [("svc:1", "Keys")];
         }
+        public IMidiOutputPort? OpenOutput(string name) => null;
     }
 
     private sealed class FakeSession : IMidiInputSession

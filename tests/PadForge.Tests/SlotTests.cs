@@ -6,12 +6,16 @@ using static SDL.SDL3;
 using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
 namespace PadForge.Tests;
 
-/// <summary>Slots through the services the main window uses: added, reordered, switched off and deleted, with the engine following.</summary>
+/// <summary>
+/// Slots through the services the main window uses: added, reordered, switched off, deleted and
+/// saved, with the engine, the Dashboard and the sidebar following.
+/// </summary>
 [Collection(SettingsCollectionDefinition.Name)]
 public sealed unsafe class SlotTests : IDisposable
 {
@@ -48,17 +52,44 @@ public sealed unsafe class SlotTests : IDisposable
         return true;
     }
 
+    /// <summary>An SDL virtual gamepad of 6 axes and 15 buttons; SDL is started first.</summary>
+    private static SDL_VirtualJoystickDesc GamepadDesc()
+    {
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        return desc;
+    }
+
+    /// <summary>Starts the engine, waits for the attached joystick's row and assigns it to a new slot of the type.</summary>
+    private (ISdlInputDevice Pad, int Slot) StartWithPadOnNewSlot(SDL_JoystickID id, VirtualControllerType type)
+    {
+        _input.Start();
+        _input.RefreshDeviceList();
+        ISdlInputDevice? pad = null;
+        Assert.True(WaitFor(() => (pad = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)id)) != null));
+        int slot = _input.CreateSlot(type);
+        _devices.AssignDeviceToSlot(pad!.InstanceGuid, slot);
+        return (pad, slot);
+    }
+
     [Fact]
     public void Slots_are_added_swapped_and_deleted_and_the_engine_follows()
     {
         _input.Start();
         Assert.True(_viewModel.IsEngineRunning);
+        Assert.Equal(("Running", Strings.Instance.Common_Running), (_viewModel.Dashboard.EngineStateKey, _viewModel.Dashboard.EngineStatus));
         Assert.Equal(0, _input.CreateSlot(VirtualControllerType.Xbox));
         Assert.Equal(1, _input.CreateSlot(VirtualControllerType.Xbox));
         Assert.Equal(2, _input.CreateSlot(VirtualControllerType.PlayStation));
         Assert.Equal("dualshock-4-v2", SettingsManager.SlotProfileIds[2]);
         Assert.Equal(3, _viewModel.NavControllerItems.Count);
         Assert.True(WaitFor(() => _input.IsHmVcAt(0) && _input.IsHmVcAt(1) && _input.IsHmVcAt(2)));
+        // The sidebar's cards show their live controllers at the window's next timer tick.
+        _input.PumpSdlEvents();
+        Assert.All(_viewModel.NavControllerItems, n => Assert.Equal((true, false, false), (n.IsVirtualControllerConnected, n.IsInitializing, n.IsCreateFailed)));
 
         // Swapping exchanges the two slots' numbers; slots of different groups do not swap.
         _input.SwapSlots(0, 1);
@@ -92,7 +123,104 @@ public sealed unsafe class SlotTests : IDisposable
 
         _input.Stop();
         Assert.False(_viewModel.IsEngineRunning);
+        Assert.Equal(("Stopped", Strings.Instance.Common_Stopped), (_viewModel.Dashboard.EngineStateKey, _viewModel.Dashboard.EngineStatus));
         Assert.False(_input.IsHmVcAt(1));
+        _input.PumpSdlEvents();
+        Assert.DoesNotContain(_viewModel.NavControllerItems, n => n.IsVirtualControllerConnected || n.IsInitializing);
+    }
+
+    [Fact]
+    public void A_saved_slot_comes_back_as_it_was_and_a_deleted_slots_macros_stay_gone()
+    {
+        using var folder = new SettingsTestFolder();
+        using (var settings = new SettingsService(_viewModel, folder.File))
+        {
+            settings.Initialize();
+            _input.SettingsService = settings;
+            _input.CreateSlot(VirtualControllerType.PlayStation);
+            _input.CreateSlot(VirtualControllerType.MIDI);
+            _viewModel.Pads[1].MidiConfig.PortName = "Synth";
+            _viewModel.Pads[0].Macros.Add(new MacroItem { Name = "Turbo" });
+            settings.Save();
+        }
+
+        // After a restart each pad shows its slot's type, profile and MIDI port.
+        var restarted = new MainViewModel();
+        using var again = new SettingsService(restarted, folder.File);
+        again.Initialize();
+        Assert.Equal((VirtualControllerType.PlayStation, "dualshock-4-v2"), (restarted.Pads[0].OutputType, restarted.Pads[0].ProfileId));
+        Assert.Equal((VirtualControllerType.MIDI, "Synth"), (restarted.Pads[1].OutputType, restarted.Pads[1].MidiConfig.PortName));
+        Assert.Equal("Turbo", Assert.Single(restarted.Pads[0].Macros).Name);
+
+        // A deleted slot's macros are not saved back from its pad.
+        new DeviceService(restarted, again).DeleteSlot(0);
+        again.Save();
+        Assert.Empty(SettingsManager.Macros);
+        Assert.Empty(restarted.Pads[0].Macros);
+    }
+
+    /// <summary>A MIDI API with one output port, "Synth", that keeps what it was sent.</summary>
+    private sealed class SynthBackend : IMidiBackend, IMidiOutputPort
+    {
+        public readonly List<uint> Sent = new();
+        public volatile bool Closed;
+        public IMidiInputSession CreateInputSession(string name) => null!;
+        public List<(string DeviceId, string Name)> EnumerateNormalEndpoints() => [];
+        public IMidiOutputPort? OpenOutput(string name) => name == "Synth" ? this : null;
+        public void Send(uint word) { lock (Sent) Sent.Add(word); }
+        public void Dispose() => Closed = true;
+        public bool Got(Midi1Status status, int data1, int data2) { lock (Sent) return Sent.Contains(MidiUmp.Midi1Word(status, 0, data1, data2)); }
+    }
+
+    [Fact]
+    public void A_midi_slot_sends_its_rows_on_the_port_it_picks_and_its_card_shows_whether_it_opened()
+    {
+        var synth = new SynthBackend();
+        MidiVirtualController.ResetForTest();
+        MidiVirtualController.BackendFactory = () => synth;
+        var desc = GamepadDesc();
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (_, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.MIDI);
+            SettingsManager.SlotMappingSets[slot] = new MappingSet
+            {
+                Authoritative = true,
+                Rows =
+                {
+                    new MappingRow { Target = "MidiNote60", Sources = { new MappingSource { Descriptor = "Button 0" } } },
+                    new MappingRow { Target = "MidiCc7", Sources = { new MappingSource { Descriptor = "Axis 4" } } },
+                    new MappingRow { Target = "MidiPitchBend", Sources = { new MappingSource { Descriptor = "Axis 0" } } },
+                },
+            };
+
+            // With no port picked the card shows the failure and the status line says why.
+            var card = Assert.Single(_viewModel.NavControllerItems);
+            Assert.True(WaitFor(() => { _input.PumpSdlEvents(); return card.IsCreateFailed; }));
+            Assert.Equal(string.Format(Strings.Instance.Status_MidiPortNotPicked_Format, card.SlotNumber), _viewModel.StatusText);
+
+            _viewModel.Pads[slot].MidiConfig.PortName = "Synth";
+            var stick = SDL_GetJoystickFromID(id);
+            SDL_SetJoystickVirtualButton(stick, 0, true);
+            SDL_SetJoystickVirtualAxis(stick, 4, 32767);
+            SDL_SetJoystickVirtualAxis(stick, 0, 32767);
+            Assert.True(WaitFor(() => synth.Got(Midi1Status.NoteOn, 60, 127) && synth.Got(Midi1Status.ControlChange, 7, 127)
+                && synth.Got(Midi1Status.PitchBend, 0x7F, 0x7F)));
+            _input.PumpSdlEvents();
+            Assert.Equal((true, false), (card.IsVirtualControllerConnected, card.IsCreateFailed));
+
+            SDL_SetJoystickVirtualButton(stick, 0, false);
+            Assert.True(WaitFor(() => synth.Got(Midi1Status.NoteOff, 60, 0)));
+            _devices.DeleteSlot(slot);
+            Assert.True(WaitFor(() => synth.Closed));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+            MidiVirtualController.ResetForTest();
+            MidiVirtualController.BackendFactory = () => OperatingSystem.IsWindows() ? new MidiBackendLegacy() : null;
+        }
     }
 
     [Fact]
@@ -160,22 +288,13 @@ public sealed unsafe class SlotTests : IDisposable
     [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
-        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
-        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
-        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
-        desc.naxes = 6;
-        desc.nbuttons = 15;
+        var desc = GamepadDesc();
         desc.Rumble = &OnRumble;
         desc.RumbleTriggers = &OnTriggers;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
         try
         {
-            _input.Start();
-            _input.RefreshDeviceList();
-            ISdlInputDevice? pad = null;
-            Assert.True(WaitFor(() => (pad = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)id)) != null));
-            int slot = _input.CreateSlot(VirtualControllerType.Xbox);
-            _devices.AssignDeviceToSlot(pad!.InstanceGuid, slot);
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
 
             _input.SendTestRumble(slot, null, testLeft: true, testRight: false);
             Assert.Equal((65535, 0), (s_low, s_high));

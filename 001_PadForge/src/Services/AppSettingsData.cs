@@ -28,6 +28,9 @@ public class AppSettingsData
     public DeviceSlotConfigData[]? DeviceSlotConfigs { get; set; }
     [XmlArray("KbmSlotConfigs"), XmlArrayItem("KbmSlotConfig")]
     public KbmSlotConfigData[]? KbmSlotConfigs { get; set; }
+    /// <summary>The created MIDI slots' configs (their pads' <see cref="PadViewModel.MidiConfig"/>).</summary>
+    [XmlArray("MidiSlotConfigs"), XmlArrayItem("MidiSlotConfig")]
+    public MidiSlotConfigData[]? MidiSlotConfigs { get; set; }
 
     /// <summary>The loaded profile; empty when the default settings are in use.</summary>
     public string? ActiveProfileId { get; set; }

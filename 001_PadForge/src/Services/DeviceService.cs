@@ -117,6 +117,12 @@ public sealed class DeviceService
             SettingsManager.UserSettings.Items.RemoveAll(u => u != null && u.MapTo == padIndex);
         lock (SettingsManager.Macros)
             SettingsManager.Macros.RemoveAll(m => m != null && m.PadIndex == padIndex);
+        // The pad's macros go too: the next save builds the list from the pads.
+        if (padIndex < _viewModel.Pads.Count)
+        {
+            _viewModel.Pads[padIndex].Macros.Clear();
+            _viewModel.Pads[padIndex].SelectedMacro = null;
+        }
 
         _settingsService?.MarkDirty();
         _viewModel.RefreshNavControllerItems();

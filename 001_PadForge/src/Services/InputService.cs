@@ -6,6 +6,7 @@ using PadForge.Common.Input.Peripherals;
 using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 using PadForge.ViewModels;
 
 namespace PadForge.Services;
@@ -79,6 +80,7 @@ public sealed partial class InputService : IDisposable
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
         engine.Osk.Changed += OnOskChanged;
+        engine.MidiConfigOf = slot => slot < _viewModel.Pads.Count ? _viewModel.Pads[slot].MidiConfig : null;
         if (OperatingSystem.IsWindows())
             engine.Discovery.AddRow(new SdlKeyboardWrapper());
         engine.Start();
@@ -117,12 +119,35 @@ public sealed partial class InputService : IDisposable
         }
     }
 
-    /// <summary>Pumps SDL's events (the main window's timer calls it); a device that came or went refreshes the device list.</summary>
+    /// <summary>
+    /// Pumps SDL's events (the main window's timer calls it); a device that came or went refreshes
+    /// the device list. The device rows and the sidebar's slot states follow.
+    /// </summary>
     public void PumpSdlEvents()
     {
         if (SdlEventPump.Pump() > 0)
             RefreshDeviceList();
         SyncDeviceRows();
+        SyncSlotStates();
+    }
+
+    /// <summary>
+    /// Each sidebar card shows its slot's virtual device as the engine has it; a MIDI slot whose
+    /// port failed says why on the status line.
+    /// </summary>
+    internal void SyncSlotStates()
+    {
+        foreach (var item in _viewModel.NavControllerItems)
+        {
+            var (connected, failed, pending) = _engine?.GetSlotState(item.PadIndex) ?? default;
+            if (failed && !item.IsCreateFailed && SettingsManager.SlotControllerTypes[item.PadIndex] == VirtualControllerType.MIDI)
+                _viewModel.SetStatus(_viewModel.Pads[item.PadIndex].MidiConfig.PortName is { Length: > 0 } port
+                    ? string.Format(Strings.Instance.Status_MidiCreateFailed_Format, port)
+                    : string.Format(Strings.Instance.Status_MidiPortNotPicked_Format, item.SlotNumber), isError: true);
+            item.IsVirtualControllerConnected = connected;
+            item.IsCreateFailed = failed;
+            item.IsInitializing = pending;
+        }
     }
 
     /// <summary>Opens the devices that came and drops those that went.</summary>

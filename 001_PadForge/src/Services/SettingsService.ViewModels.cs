@@ -7,8 +7,9 @@ namespace PadForge.Services;
 
 /// <summary>
 /// The view models' share of the settings file: the settings page's and the dashboard's values
-/// travel with <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
-/// reloads each pad's menus from its slot's mapping set.
+/// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
+/// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus
+/// from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -29,6 +30,10 @@ public partial class SettingsService
         if (_viewModel == null) return;
         foreach (var pad in _viewModel.Pads)
         {
+            // Each pad shows its slot's type and profile, as a profile load does.
+            pad.OutputType = SettingsManager.SlotControllerTypes[pad.PadIndex];
+            pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
+            CopyValues(data.AppSettings?.MidiSlotConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
             pad.Macros.Clear();
             foreach (var m in (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
                 pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
@@ -45,6 +50,10 @@ public partial class SettingsService
         data.AppSettings ??= new AppSettingsData();
         _viewModel.Settings.SaveTo(data.AppSettings);
         _viewModel.Dashboard.SaveTo(data.AppSettings);
+        data.AppSettings.MidiSlotConfigs = _viewModel.Pads
+            .Where(pad => SettingsManager.SlotCreated[pad.PadIndex] && SettingsManager.SlotControllerTypes[pad.PadIndex] == VirtualControllerType.MIDI)
+            .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
+            .ToArray();
 
         // The pads' macros are the slots' macros: they go to the file and to the engine.
         var macros = _viewModel.Pads

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PadForge.Common.Input;
 using PadForge.Engine;
+using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
 
@@ -23,6 +24,7 @@ public partial class MainViewModel : ViewModelBase
         Title = "PadForge";
         for (int i = 0; i < SettingsManager.MaxSlots; i++)
             Pads.Add(new PadViewModel(i));
+        ShowEngineState();
     }
 
     public SettingsViewModel Settings { get; } = new();
@@ -81,7 +83,18 @@ public partial class MainViewModel : ViewModelBase
 
     private bool CanStartEngine() => !IsEngineRunning;
 
-    partial void OnIsEngineRunningChanged(bool value) => RefreshCommands();
+    partial void OnIsEngineRunningChanged(bool value)
+    {
+        ShowEngineState();
+        RefreshCommands();
+    }
+
+    /// <summary>Shows the engine's state on the Dashboard, whose Start/Stop button follows the key.</summary>
+    public void ShowEngineState()
+    {
+        Dashboard.EngineStateKey = IsEngineRunning ? "Running" : "Stopped";
+        Dashboard.EngineStatus = IsEngineRunning ? Strings.Instance.Common_Running : Strings.Instance.Common_Stopped;
+    }
 
     /// <summary>Re-evaluates the engine commands.</summary>
     public void RefreshCommands()

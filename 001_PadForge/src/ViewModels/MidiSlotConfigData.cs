@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace PadForge.ViewModels;
@@ -8,4 +9,12 @@ namespace PadForge.ViewModels;
 /// </summary>
 public partial class MidiSlotConfigData : ObservableObject
 {
+    /// <summary>The slot the settings file keeps this config for.</summary>
+    [XmlAttribute]
+    public int SlotIndex { get; set; }
+
+    /// <summary>The output port the slot sends to, by its name; empty while none is picked.</summary>
+    [ObservableProperty]
+    [property: XmlAttribute]
+    private string _portName = "";
 }

@@ -25,7 +25,8 @@ namespace PadForge.Common.Input;
 /// mapping set, shift layers, macros and pad settings into one <see cref="Gamepad"/>, and submits
 /// it to the slot's virtual controller. Rumble the host sends a virtual controller goes back to
 /// the devices that feed its slot; a Falcon of a slot gets its slot's pad setting and motor
-/// levels every poll, and goes back to its unassigned feel once no slot reads it.
+/// levels every poll, and goes back to its unassigned feel once no slot reads it. Keyboard-and-mouse
+/// and MIDI slots drive their own devices instead of a controller.
 /// </summary>
 public sealed partial class InputManager : IDisposable
 {
@@ -171,9 +172,15 @@ public sealed partial class InputManager : IDisposable
             _slots[slot].Output = gp;
             SendModLightbar(slot);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
+            if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
+            {
+                if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);
+                SubmitMidi(slot);
+                continue;
+            }
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
-                if (_controllers[slot] != null) DestroyController(slot);
+                if (_controllers[slot] != null || _midi[slot] != null) DestroyController(slot);
                 SubmitKbm(slot, now);
                 continue;
             }
@@ -416,6 +423,22 @@ public sealed partial class InputManager : IDisposable
     /// <summary>The slot's virtual controller, or null while it has none.</summary>
     public HMaestroVirtualController? GetController(int slot) => _controllers[slot];
 
+    /// <summary>
+    /// The slot's virtual device as the sidebar shows it: connected once its controller, keyboard
+    /// and mouse or MIDI port is made; failed when making it failed at the last try; pending while
+    /// the engine runs the created, enabled slot and has not made it yet (not while the slot rests
+    /// past the inactivity timeout, nor for a VR slot, which the engine makes nothing for).
+    /// </summary>
+    public (bool Connected, bool Failed, bool Pending) GetSlotState(int slot)
+    {
+        bool connected = _controllers[slot]?.IsConnected == true || _kbm[slot] is { Keyboard: not null } or { Mouse: not null }
+            || _midi[slot]?.Port != null;
+        bool failed = _slots[slot].ConnectFailureLogged;
+        bool pending = _running && SettingsManager.SlotCreated[slot] && SettingsManager.SlotEnabled[slot] && !connected && !failed
+            && !_slots[slot].Idle && SettingsManager.SlotControllerTypes[slot] != VirtualControllerType.VR;
+        return (connected, failed, pending);
+    }
+
     // ----- Virtual controllers -----
 
     private HMaestroVirtualController? EnsureController(int slot)
@@ -452,6 +475,7 @@ public sealed partial class InputManager : IDisposable
     private void DestroyController(int slot)
     {
         DestroyKbm(slot);
+        DestroyMidi(slot);
         var controller = _controllers[slot];
         if (controller == null) return;
         _controllers[slot] = null;
