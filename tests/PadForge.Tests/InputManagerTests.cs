@@ -6,6 +6,7 @@ using PadForge.Common.ConfigImport;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.Macro;
+using PadForge.Common.Input.Peripherals;
 using PadForge.Common.Input.Touchpads;
 using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine.Common.Mapping;
@@ -189,6 +190,44 @@ public sealed unsafe class InputManagerTests : IDisposable
             _engine.Poll();
             Assert.True(expected == _engine.GetOutputState(0).Buttons, $"({x}, {y})");
         }
+    }
+
+    [Fact]
+    public void A_slot_devices_own_lightbar_shows_the_colour_its_settings_resolve_to_and_flashes_on_a_press()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        Slot(2, VirtualControllerType.Xbox, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows = { Row(nameof(PadSetting.ButtonA), "Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH) },
+        });
+        SettingsManager.Settings.DeviceSlotConfigs =
+        [
+            new PadForge.ViewModels.DeviceSlotConfigData
+            {
+                SlotIndex = 2, DeviceGuid = device.InstanceGuid, LightbarEnabled = true,
+                LightbarMode = PadForge.ViewModels.LightbarMode.Static, LightbarRed = 0x10, LightbarGreen = 0x20, LightbarBlue = 0x30,
+                InputReactiveMode = PadForge.ViewModels.InputReactiveMode.Fixed, InputReactiveR = 0xFF, InputReactiveG = 0, InputReactiveB = 0,
+                LightbarInputHoldMs = 60000,
+            },
+        ];
+        PeripheralLightFeed.ResetForTest();
+        s_led = null;
+        try
+        {
+            PeripheralLightFeed.Feed();
+            _engine.Poll();
+            Assert.Equal(((byte)0x10, (byte)0x20, (byte)0x30), s_led);
+
+            // A press flashes the input-reactive colour, held for the hold time.
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            _engine.Poll();
+            PeripheralLightFeed.Feed();
+            _engine.Poll();
+            Assert.Equal(((byte)0xFF, (byte)0, (byte)0), s_led);
+        }
+        finally { PeripheralLightFeed.ResetForTest(); }
     }
 
     [Fact]

@@ -93,6 +93,11 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             // Block size 18, three LEDs, each red, green, blue and a pad byte.
             Assert.True(Pass(() => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.SequenceEqual(new byte[] { 18, 0, 0, 0, 3, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0 }))), "the OpenRGB keyboard");
             Assert.True(PeripheralOutputs.Presence.Programs.Runs(VendorPrograms.OpenRgb));
+
+            // The key lighting of the layer the slot has engaged (the base one) goes with the colour.
+            config.KeyLighting = "Base>bg=00FF00";
+            var unit = executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Path;
+            Assert.True(Pass(() => PeripheralOutputs.TryResolveColor(unit, out _, out var by) && by.Keys?.Background == 0x00FF00), "the key lighting");
         }
         finally
         {

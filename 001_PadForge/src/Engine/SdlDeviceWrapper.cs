@@ -285,6 +285,20 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
             : SDL_RumbleJoystickTriggers(_joystick, left, right, durationMs);
     }
 
+    /// <summary>The battery's charge in percent as SDL reads it; null when the device has no battery or does not say.</summary>
+    public int? BatteryPercent
+    {
+        get
+        {
+            if (!IsAttached) return null;
+            int percent;
+            var state = SDL_GetJoystickPowerInfo(_joystick, &percent);
+            if (percent >= 0 && state is SDL_PowerState.SDL_POWERSTATE_ON_BATTERY or SDL_PowerState.SDL_POWERSTATE_CHARGING or SDL_PowerState.SDL_POWERSTATE_CHARGED)
+                return percent;
+            return state == SDL_PowerState.SDL_POWERSTATE_CHARGED ? 100 : null;
+        }
+    }
+
     /// <summary>Sets the device's light (a lightbar) to the colour; false when it has none.</summary>
     public bool SetLed(byte red, byte green, byte blue)
     {

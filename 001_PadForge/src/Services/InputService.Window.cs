@@ -541,10 +541,9 @@ public sealed partial class InputService
         ResumeMidiInputs();
     }
 
-    /// <summary>The audio-driven lightbar follows its setting: no file shows the bass detector, so nothing starts here.</summary>
-    public void SyncAudioBassDetector()
-    {
-    }
+    /// <summary>The bass detector runs while the engine does and some slot device's settings turn audio lighting on.</summary>
+    public void SyncAudioBassDetector() =>
+        AudioBassDetector.Sync(_engine != null && (SettingsManager.Settings.DeviceSlotConfigs ?? []).Any(c => c?.AudioLightbarEnabled == true));
 
     /// <summary>The slots' guide-button LEDs follow their settings: no file shows the LED report, so nothing is sent here.</summary>
     public void ApplyGuideLeds()

@@ -90,6 +90,8 @@ public sealed partial class InputService : IDisposable
         engine.Start();
         _engine = engine;
         ChatCommandRegistry.ButtonFreed += OnChatButtonFreed;
+        UserEffectsDispatcher.SlotBatteryPercentProvider = BatteryPercentOf;
+        SyncAudioBassDetector();
         PeripheralLightFeed.Start();
         _viewModel.IsEngineRunning = true;
     }
@@ -107,10 +109,15 @@ public sealed partial class InputService : IDisposable
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
+        SyncAudioBassDetector();
+        UserEffectsDispatcher.SlotBatteryPercentProvider = null;
         engine.Dispose();
         engine.Osk.Changed -= OnOskChanged;
         _viewModel.IsEngineRunning = false;
     }
+
+    /// <summary>A slot device's battery charge, as SDL reads it from the pad; null when it does not say.</summary>
+    private int? BatteryPercentOf(int slot, Guid device) => (_engine?.Discovery.Find(device) as SdlDeviceWrapper)?.BatteryPercent;
 
     private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 

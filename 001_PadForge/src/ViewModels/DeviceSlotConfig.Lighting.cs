@@ -94,22 +94,6 @@ public sealed partial class DeviceSlotConfig
         return fade <= 0 ? 0f : (float)((MacroOverrideExpiresAtUtc - now).TotalMilliseconds / fade);
     }
 
-    /// <summary>Starts a macro's colour over the effect: held <paramref name="holdMs"/>, then faded over <paramref name="fadeMs"/>.</summary>
-    internal void StartMacroOverride(byte r, byte g, byte b, MacroLightbarHoldMode mode, int holdMs, int fadeMs)
-    {
-        var now = DateTime.UtcNow;
-        MacroOverrideR = r;
-        MacroOverrideG = g;
-        MacroOverrideB = b;
-        MacroOverrideHoldMode = mode;
-        MacroOverrideHoldEndUtc = now.AddMilliseconds(Math.Max(0, holdMs));
-        MacroOverrideExpiresAtUtc = MacroOverrideHoldEndUtc.AddMilliseconds(Math.Max(0, fadeMs));
-        MacroOverrideStartUtc = now;
-    }
-
-    /// <summary>Ends a macro's colour at once.</summary>
-    internal void ClearMacroOverride() => MacroOverrideStartUtc = default;
-
     // ----- The saved form -----
 
     /// <summary>The properties this shares with <see cref="DeviceSlotConfigData"/>, by name and type.</summary>

@@ -171,7 +171,9 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
             SendModLightbar(slot);
+            SendPadLightbar(slot);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
@@ -563,6 +565,34 @@ public sealed partial class InputManager : IDisposable
         foreach (var (device, _) in SlotDevices(slot))
             if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
     }
+
+    /// <summary>
+    /// With no game mod's colour on the slot, each SDL device of the slot whose lighting settings
+    /// turn its own lightbar on shows the colour they resolve to (<see cref="PeripheralLightFeed.PadLightbarOf"/>),
+    /// each time it changes.
+    /// </summary>
+    private void SendPadLightbar(int slot)
+    {
+        bool mod = GameModEffects.ForSlotCached(slot)?.Lightbar != null;
+        foreach (var (device, _) in SlotDevices(slot))
+        {
+            if (device is not SdlDeviceWrapper sdl) continue;
+            if (mod || PeripheralLightFeed.PadLightbarOf(slot, device.InstanceGuid) is not { } rgb)
+            {
+                // Shown again in full once the mod's colour is gone.
+                _padLightbars.Remove(device.InstanceGuid);
+                continue;
+            }
+            if (_padLightbars.TryGetValue(device.InstanceGuid, out var sent) && sent == rgb) continue;
+            _padLightbars[device.InstanceGuid] = rgb;
+            sdl.SetLed((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+        }
+    }
+
+    private readonly Dictionary<Guid, int> _padLightbars = new();
+
+    /// <summary>The shift layer a slot has engaged ("Base" when none).</summary>
+    internal string ActiveLayerOf(int slot) => _slots[slot].ActiveLayer;
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
         SendRumbleToSlot(controller.PadIndex, low, high);

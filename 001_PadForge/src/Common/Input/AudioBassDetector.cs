@@ -1,0 +1,98 @@
+using System.Runtime.InteropServices;
+using NAudio.Wave;
+
+namespace PadForge.Common.Input;
+
+/// <summary>
+/// The bass of what the computer plays, for the audio-driven lightbar: the default output is
+/// captured (WASAPI loopback), low-passed below <see cref="CutoffHz"/>, and its peak, taken at once
+/// and falling back over <see cref="ReleaseMs"/>, is <see cref="Level"/> (0 to 1). It runs while
+/// some slot device's settings turn audio lighting on.
+/// </summary>
+internal static class AudioBassDetector
+{
+    /// <summary>Where the bass ends.</summary>
+    internal const double CutoffHz = 150;
+
+    /// <summary>How long the level takes to fall to about a third after the bass stops.</summary>
+    internal const double ReleaseMs = 250;
+
+    private static readonly object s_sync = new();
+    private static WasapiLoopbackCapture? s_capture;
+    private static double s_first, s_second, s_level;
+
+    /// <summary>The bass level heard last (0 to 1).</summary>
+    public static float Level { get { lock (s_sync) return (float)s_level; } }
+
+    /// <summary>Starts the capture when <paramref name="wanted"/> and it is not running, stops it when not.</summary>
+    public static void Sync(bool wanted)
+    {
+        lock (s_sync)
+        {
+            if (wanted == (s_capture != null)) return;
+            if (!wanted)
+            {
+                var capture = s_capture!;
+                s_capture = null;
+                capture.DataAvailable -= OnData;
+                try { capture.StopRecording(); } catch (Exception) { }
+                capture.Dispose();
+                s_first = s_second = s_level = 0;
+                return;
+            }
+            if (!OperatingSystem.IsWindows()) return;
+            try
+            {
+                var capture = new WasapiLoopbackCapture();
+                capture.DataAvailable += OnData;
+                capture.StartRecording();
+                s_capture = capture;
+            }
+            catch (Exception ex) { Engine.SdlDiagLog.WriteLine("Audio lightbar: no loopback capture: " + ex.GetType().Name); }
+        }
+    }
+
+    private static void OnData(object? sender, WaveInEventArgs e)
+    {
+        if (sender is not WasapiLoopbackCapture { WaveFormat: var format }) return;
+        var bytes = e.Buffer.AsSpan(0, e.BytesRecorded);
+        if (format.Encoding == WaveFormatEncoding.IeeeFloat || format.BitsPerSample == 32 && format.Encoding == WaveFormatEncoding.Extensible)
+            Feed(MemoryMarshal.Cast<byte, float>(bytes), format.Channels, format.SampleRate);
+        else if (format.BitsPerSample == 16)
+        {
+            var shorts = MemoryMarshal.Cast<byte, short>(bytes);
+            var samples = new float[shorts.Length];
+            for (int i = 0; i < shorts.Length; i++) samples[i] = shorts[i] / 32768f;
+            Feed(samples, format.Channels, format.SampleRate);
+        }
+    }
+
+    /// <summary>One block of interleaved samples: the channels are averaged, low-passed twice over and their peak taken.</summary>
+    internal static void Feed(ReadOnlySpan<float> samples, int channels, int sampleRate)
+    {
+        if (channels <= 0 || sampleRate <= 0) return;
+        double a = 1 - Math.Exp(-2 * Math.PI * CutoffHz / sampleRate);
+        int frames = samples.Length / channels;
+        lock (s_sync)
+        {
+            double peak = 0;
+            for (int f = 0; f < frames; f++)
+            {
+                double x = 0;
+                for (int c = 0; c < channels; c++) x += samples[f * channels + c];
+                x /= channels;
+                s_first += a * (x - s_first);
+                s_second += a * (s_first - s_second);
+                peak = Math.Max(peak, Math.Abs(s_second));
+            }
+            double fallen = s_level * Math.Exp(-1000.0 * frames / sampleRate / ReleaseMs);
+            s_level = Math.Clamp(Math.Max(peak, fallen), 0, 1);
+        }
+    }
+
+    /// <summary>Forgets what was heard, for a test that starts clean.</summary>
+    internal static void ResetForTest()
+    {
+        lock (s_sync) s_first = s_second = s_level = 0;
+    }
+}
