@@ -615,6 +615,7 @@ public partial class MainWindow : FluentWindow
             _settingsService!.MarkDirty();
             SettingsManager.DeviceProfileChanged?.Invoke(null, EventArgs.Empty); // Refresh the resolved-folders line.
             _viewModel.Settings.SetColorKeyboardStatusToStrike7();
+            _inputService?.KeyboardScreens.Strike7LibraryPicked();
             // Last-use is resolved again after the root changes, and only a path that resolves is
             // passed on.
             if (SettingsManager.TryResolveKeyboardMap(

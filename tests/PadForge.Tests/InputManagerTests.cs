@@ -196,13 +196,13 @@ public sealed unsafe class InputManagerTests : IDisposable
     {
         var (handle, device) = AttachGamepad();
         var stick = (SDL_Joystick*)handle;
-        Slot(1, VirtualControllerType.PlayStation, device, new MappingSet
+        Slot(2, VirtualControllerType.PlayStation, device, new MappingSet
         {
             Authoritative = true,
             Rows = { Row(nameof(PadSetting.LeftTrigger), "Axis " + (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER) },
         });
         s_led = null;
-        GameModEffects.OrderedSlotsOverrideForTest = () => [1];
+        GameModEffects.OrderedSlotsOverrideForTest = () => [2];
         try
         {
             GameModEffects.RefreshOrder();
@@ -215,11 +215,15 @@ public sealed unsafe class InputManagerTests : IDisposable
             SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, -16384);
             _engine.Poll();
             Assert.Equal(((byte)255, (byte)64, (byte)0), s_led);
-            Assert.Equal(0, _engine.GetOutputState(1).LeftTrigger);
+            Assert.Equal(0, _engine.GetOutputState(2).LeftTrigger);
+            // A keyboard screen in lightbar mode set to the slot shows the colour sent (BGRA).
+            var screens = new KeyboardScreenService(() => new AppSettingsData(), null);
+            var (frame, _) = screens.Render(Common.Input.KeyboardScreens.KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = 2 }, null, "", 0);
+            Assert.Equal([0, 64, 255, 255], frame![..4]);
 
             SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, 24576);
             _engine.Poll();
-            Assert.True(_engine.GetOutputState(1).LeftTrigger > 128 * 257);
+            Assert.True(_engine.GetOutputState(2).LeftTrigger > 128 * 257);
         }
         finally
         {

@@ -136,6 +136,34 @@ public sealed class KeyboardScreenServiceTests
     }
 
     [Fact]
+    public void The_running_host_takes_the_strike7_library_under_the_picked_root_and_drops_it_once_the_root_is_cleared()
+    {
+        string root = Directory.CreateTempSubdirectory("padforge-s7-").FullName;
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(root, "sdk"));
+            File.WriteAllBytes(Path.Combine(root, "sdk", "screen.dll"), [1, 2, 3]);
+            var settings = new AppSettingsData();
+            using KeyboardScreenService service = Service(settings, new MemoryG510());
+            Assert.True(service.StartHost());
+            Assert.True(WaitForStrike7(service, KeyboardScreenRoute.Strike7NoLibrary));
+
+            // The library under the root, with its hash, reaches the loader: here it stops at the platform.
+            settings.KeyboardMapRoot = root;
+            service.Strike7LibraryPicked();
+            Assert.True(WaitForStrike7(service, KeyboardScreenRoute.NotOnArm64));
+
+            settings.KeyboardMapRoot = null;
+            service.Strike7LibraryPicked();
+            Assert.True(WaitForStrike7(service, KeyboardScreenRoute.Strike7NoLibrary));
+        }
+        finally { Directory.Delete(root, true); }
+    }
+
+    private static bool WaitForStrike7(KeyboardScreenService service, KeyboardScreenRoute route) =>
+        SpinWait.SpinUntil(() => service.Host!.Strike7Status.Route == route, 5000);
+
+    [Fact]
     public void Dashboard_overlays_take_the_lowest_free_number_announce_every_edit_and_load_back_as_saved()
     {
         var dashboard = new DashboardViewModel();

@@ -172,11 +172,30 @@ public sealed class KeyboardScreenService : IDisposable
         }
     }
 
-    /// <summary>The Strike 7 library the settings name goes to the host; a picked library is not hash-checked.</summary>
+    /// <summary>
+    /// The Strike 7 library goes to the host: the one found under the saved Strike 7 root
+    /// (<see cref="AppSettingsData.KeyboardMapRoot"/>) with its hash, so a file changed since
+    /// reads as changed; else the library file <see cref="AppSettingsData.Strike7LibraryPath"/>
+    /// names, unchecked.
+    /// </summary>
     private void ApplyStrike7Library(KeyboardScreenHost host)
     {
-        string? stored = _settings().Strike7LibraryPath;
+        AppSettingsData settings = _settings();
+        if (SettingsManager.TryResolveStrike7Display(settings.KeyboardMapRoot, out _, out _, out _, out string? dll, out string? sha256)
+            && dll != null)
+        {
+            host.SetStrike7Library(dll, sha256);
+            return;
+        }
+        string? stored = settings.Strike7LibraryPath;
         host.SetStrike7Library(string.IsNullOrWhiteSpace(stored) ? null : IconPackageManager.ResolvePath(stored), null);
+    }
+
+    /// <summary>After a Strike 7 library pick: the running host takes the library the settings now name.</summary>
+    internal void Strike7LibraryPicked()
+    {
+        if (Host is { } host)
+            ApplyStrike7Library(host);
     }
 
     #region Rows

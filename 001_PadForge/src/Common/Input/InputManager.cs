@@ -496,14 +496,18 @@ public sealed partial class InputManager : IDisposable
         else DestroyController(slot);
     }
 
-    /// <summary>A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it changes.</summary>
+    /// <summary>
+    /// A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it
+    /// changes, and is recorded for the keyboard screens' lightbar mode.
+    /// </summary>
     private void SendModLightbar(int slot)
     {
         var bar = GameModEffects.ForSlotCached(slot)?.Lightbar;
         if (bar == null || bar == _slots[slot].SentLightbar) return;
         _slots[slot].SentLightbar = bar;
         foreach (var (device, _) in SlotDevices(slot))
-            if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
+            if (device is SdlDeviceWrapper sdl && sdl.SetLed(bar[0], bar[1], bar[2]))
+                LightbarColors.Record(slot, sdl.InstanceGuid, bar[0], bar[1], bar[2]);
     }
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>

@@ -4,9 +4,11 @@ using static PadForge.Engine.Common.VendorLibrary;
 namespace PadForge.Engine.Common.Logitech;
 
 /// <summary>
-/// The Logitech Arx library loaded at run time. Each call goes to the library export named
-/// <c>LogiArx</c> plus the member name. Where the library is absent, <see cref="TryLoad"/> returns
-/// null with the reason, and nothing else is touched.
+/// The Logitech Arx library loaded at run time. Each call goes to the export the Arx Control SDK's
+/// header documents for it (<c>LogiArxInit</c>, <c>LogiArxAddContentAs</c>,
+/// <c>LogiArxAddImageFromBitmap</c>, <c>LogiArxSetIndex</c>, <c>LogiArxSetTagPropertyById</c>,
+/// <c>LogiArxGetLastError</c>, <c>LogiArxShutdown</c>). Where the library is absent,
+/// <see cref="TryLoad"/> returns null with the reason, and nothing else is touched.
 /// </summary>
 internal sealed class LogitechArxLibrary : ILogitechArx
 {
@@ -58,10 +60,10 @@ internal sealed class LogitechArxLibrary : ILogitechArx
     private LogitechArxLibrary(nint module)
     {
         _init = Export<InitFn>(module, "LogiArxInit");
-        _addContent = Export<AddContentFn>(module, "LogiArxAddContent");
-        _addImage = Export<AddImageFn>(module, "LogiArxAddImage");
+        _addContent = Export<AddContentFn>(module, "LogiArxAddContentAs");
+        _addImage = Export<AddImageFn>(module, "LogiArxAddImageFromBitmap");
         _setIndex = Export<SetIndexFn>(module, "LogiArxSetIndex");
-        _setTagProperty = Export<SetTagPropertyFn>(module, "LogiArxSetTagProperty");
+        _setTagProperty = Export<SetTagPropertyFn>(module, "LogiArxSetTagPropertyById");
         _lastError = Export<LastErrorFn>(module, "LogiArxGetLastError");
         _shutdown = Export<VoidFn>(module, "LogiArxShutdown");
     }
