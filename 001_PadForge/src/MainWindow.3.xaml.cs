@@ -985,6 +985,12 @@ namespace PadForge
                     RecordKeyboardRow(pvm, menu, row, isMapAll: false);
                 };
 
+                // The pad page's open button opens the keyboard menu on its slot at the engine's next poll.
+                pad.MenuOpenRequested += (s, menu) =>
+                {
+                    if (s is PadViewModel pvm) _inputService?.Engine?.Osk.Open(pvm.PadIndex, menu.MenuId);
+                };
+
                 pad.MenuKeyboardMapAllRequested += (s, e) =>
                 {
                     if (s is not PadViewModel pvm) return;

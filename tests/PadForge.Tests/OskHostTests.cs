@@ -5,6 +5,8 @@ using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Engine.Menus;
+using PadForge.Services;
+using PadForge.ViewModels;
 using SDL;
 using static SDL.SDL3;
 
@@ -129,6 +131,62 @@ public sealed unsafe class OskHostTests : IDisposable
         Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST);
         Assert.False(_engine.Osk.IsOpen(0));
         Assert.False(_engine.Osk.ViewOf(0, default, 0).View.Open);
+    }
+
+    [Fact]
+    public void A_keyboard_menu_made_on_the_pad_page_opens_with_the_device_button_recorded_for_it()
+    {
+        var stick = AttachSlotGamepad(GridMenu());
+        SettingsManager.SlotMappingSets[0]!.Menus.Clear();
+        var pad = new PadViewModel(0);
+        pad.AddKeyboardMenuCommand.Execute(null);
+        var menu = pad.SelectedMenu!;
+        Assert.True(menu.IsKeyboard);
+        Assert.Same(menu.Entry, Assert.Single(SettingsManager.SlotMappingSets[0]!.Menus));
+
+        // Recorded as the main window records a keyboard row: the device's reading and its guid.
+        var row = menu.KeyboardOpensWithRow;
+        using var recorder = new RecorderService(new MainViewModel(), () => _engine);
+        recorder.StartRecordingKeyboardRow(0, _ => { }, (guid, descriptor) => menu.TryApplyKeyboardAxis(row, descriptor, guid),
+            press => menu.TryApplyKeyboardPress(row, press));
+        _engine.Poll();
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        Assert.Equal("Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, row.Input.Descriptor);
+        Assert.False(string.IsNullOrEmpty(row.Input.DeviceGuid));
+        Assert.False(_engine.Osk.IsOpen(0));
+
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        Assert.True(_engine.Osk.IsOpen(0));
+        Assert.Equal(menu.MenuId, _engine.Osk.ViewOf(0, default, 0).Menu!.MenuId);
+    }
+
+    [Fact]
+    public void Holding_the_move_button_with_the_stick_moves_the_menus_place_and_a_touch_surface_click_types_the_key_under_the_finger()
+    {
+        var output = new Output();
+        var host = new OskHost(() => output, () => null);
+        var menu = GridMenu();
+        var menus = new[] { menu };
+        host.Open(0, 1);
+        host.Tick(0, menus, Pad(), 0);
+        var moving = new Gamepad { Buttons = Gamepad.Back, ThumbLX = short.MaxValue };
+        host.Tick(0, menus, moving, 100);
+        host.Tick(0, menus, moving, 600);
+        Assert.True(menu.PosXPercent > 50);
+        Assert.Equal(50, menu.PosYPercent);
+
+        // A finger on the right of the first device's surface, then a press of the surface.
+        var device = Guid.NewGuid();
+        var touch = new CustomInputState();
+        touch.TouchDown[0] = true;
+        touch.TouchX[0] = 0.95f;
+        touch.TouchY[0] = 0.5f;
+        host.Tick(0, menus, Pad(), 700, g => g == device ? touch : null, [device]);
+        Assert.True(host.ViewOf(0, default, 700).View.Boards[0].FocusIndex > 0);
+        Assert.Empty(output.Typed);
+        touch.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD] = true;
+        host.Tick(0, menus, Pad(), 716, g => g == device ? touch : null, [device]);
+        Assert.Single(output.Typed);
     }
 
     private sealed class Output : IOskOutput

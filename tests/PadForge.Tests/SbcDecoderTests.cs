@@ -1,4 +1,5 @@
 using PadForge.Common.Input;
+using PadForge.ViewModels;
 
 namespace PadForge.Tests;
 
@@ -231,6 +232,65 @@ public class SbcDecoderTests
         var damaged = MicReport(0, frames[0], frames[1]);
         damaged[10] ^= 1;
         Assert.Equal(-1, Ds4BtAudio.ExtractMicFrames(damaged, damaged.Length, (_, _) => { }));
+    }
+
+    /// <summary>A DS4 Bluetooth 0x11 report carrying the accessory status, with its CRC.</summary>
+    private static byte[] StatusReport(byte status)
+    {
+        var report = new byte[Ds4BtAudio.ControlReportSize];
+        report[0] = 0x11;
+        report[1] = 0x80;
+        report[Ds4BtAudio.StatusOffset] = status;
+        BitConverter.GetBytes(Ds4BtAudio.Crc32(0xa1, report.AsSpan(0, report.Length - 4))).CopyTo(report, report.Length - 4);
+        return report;
+    }
+
+    private sealed class Ds4Channel : IHidReportChannel
+    {
+        public readonly List<byte[]> Written = new();
+        public string Path => "";
+        public bool FeatureOnly => false;
+        public int InputReportLength => Ds4BtAudio.MaxInputReportSize;
+        public int OutputReportLength => Ds4BtAudio.ControlReportSize;
+        public int FeatureReportLength => 0;
+        public bool SetFeature(byte[] report) => false;
+        public bool GetFeature(byte reportId, byte[] buffer) => false;
+        public bool WriteOutput(byte[] report, int timeoutMs = 1000) { Written.Add(report); return true; }
+        public int ReadInput(byte[] buffer, int timeoutMs) => -1;
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public void A_plugged_headset_routes_the_ds4s_audio_arms_its_microphone_and_the_uplink_comes_out_at_48k()
+    {
+        var frames = MicFrames(Tones(SbcDecoder.MsbcSamples * 4, 1, 16000, (_, t) => TwoTone(t, 16000)));
+        var channel = new Ds4Channel();
+        var heard = new List<short>();
+        var session = new Ds4AudioSession(channel, AudioOutputPath.Headphones, 50, pcm => heard.AddRange(pcm.ToArray()));
+
+        // Nothing plugged in: no uplink, nothing written.
+        var early = MicReport(0, frames[0], frames[1]);
+        session.OnReport(early, early.Length);
+        Assert.Empty(heard);
+        Assert.Empty(channel.Written);
+
+        var headset = StatusReport(Ds4BtAudio.StatusHeadphones | Ds4BtAudio.StatusMicrophone);
+        session.OnReport(headset, headset.Length);
+        Assert.Equal(2, session.Route);
+        Assert.Equal([Ds4BtAudio.BuildControlReport(Ds4BtAudio.ModeMicrophone, 40, 0, true), Ds4BtAudio.BuildMicModeReport(true)], channel.Written);
+
+        var speech = MicReport(2, frames[2], frames[3]);
+        session.OnReport(speech, speech.Length);
+        Assert.Equal(2 * SbcDecoder.MsbcSamples * 3, heard.Count);
+
+        // Headphones without a microphone: stereo, and the uplink is disarmed.
+        var headphones = StatusReport(Ds4BtAudio.StatusHeadphones);
+        session.OnReport(headphones, headphones.Length);
+        Assert.Equal(1, session.Route);
+        Assert.Equal(Ds4BtAudio.BuildMicModeReport(false), channel.Written[^1]);
+        Assert.False(session.MicArmed);
+        session.Dispose();
+        Assert.Equal(4, channel.Written.Count);
     }
 
     [Fact]

@@ -193,6 +193,26 @@ public partial class MenuEditorItem : ObservableObject
         }
     }
 
+    /// <summary>The keyboard layouts offered, with what each is.</summary>
+    public static IReadOnlyList<MenuIntOption> KeyboardLayoutOptions { get; } =
+    [
+        new() { Value = (int)KeyboardLayout.Grid, Label = Strings.Instance.Osk_Style_Grid, Description = Strings.Instance.Menu_KeyboardLayout_Grid_Desc },
+        new() { Value = (int)KeyboardLayout.Split, Label = Strings.Instance.Osk_Style_Split, Description = Strings.Instance.Menu_KeyboardLayout_Split_Desc },
+        new() { Value = (int)KeyboardLayout.Wheel, Label = Strings.Instance.Osk_Style_Wheel, Description = Strings.Instance.Menu_KeyboardLayout_Wheel_Desc },
+    ];
+
+    /// <summary>The layout's entry among <see cref="KeyboardLayoutOptions"/>.</summary>
+    public MenuIntOption KeyboardLayoutChoice
+    {
+        get => KeyboardLayoutOptions.First(o => o.Value == (int)KeyboardLayout);
+        set
+        {
+            if (value == null) return;
+            KeyboardLayout = (KeyboardLayout)value.Value;
+            OnPropertyChanged();
+        }
+    }
+
     /// <summary>The row of the input that opens the keyboard.</summary>
     public KeyboardInputRow KeyboardOpensWithRow { get; private set; } = null!;
 

@@ -98,6 +98,7 @@ public sealed partial class InputManager : IDisposable
         for (int i = 0; i < _controllers.Length; i++)
             DestroyController(i);
         Osk.CloseAll();
+        CloseDs4Audio();
         if (Current == this) Current = null;
         if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
     }
@@ -170,7 +171,9 @@ public sealed partial class InputManager : IDisposable
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
             SendModLightbar(slot);
-            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
+            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
+                guid => _states.TryGetValue(guid, out var read) ? read : null,
+                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid));
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
                 if (_controllers[slot] != null) DestroyController(slot);
@@ -202,7 +205,8 @@ public sealed partial class InputManager : IDisposable
     /// follow the screens the screen host found. The Falcons follow their setting and library
     /// (<see cref="FalconSweep"/>). The touchpads taken for PadForge are looked for after each
     /// device refresh. The peripheral units the lighting backends list follow their reading. The
-    /// TouchSense mice bound to WinUSB are looked for after each device refresh.
+    /// TouchSense mice bound to WinUSB are looked for after each device refresh. The Bluetooth
+    /// DualShock 4s' audio sessions follow their rows and settings.
     /// </summary>
     private void SweepCommonRows()
     {
@@ -219,6 +223,7 @@ public sealed partial class InputManager : IDisposable
             SweepTouchpads(FindTakenTouchpads());
         }
         ReleaseTouchpadsWithoutRow();
+        SweepDs4Audio();
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);

@@ -4,15 +4,18 @@ using System.Collections.Generic;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Menus;
+using SDL;
 
 namespace PadForge.Common.Input.OnScreenKeyboard;
 
 /// <summary>
 /// Runs the slots' on-screen keyboards. A slot's keyboard menu opens when its opening input is
-/// pressed on the slot's pad (or when <see cref="Open"/> is called for it); while open, its
-/// <see cref="OskEngine"/> is ticked from the slot's pad every poll, with the menu's bindings
-/// read off the pad, and types through its <see cref="IOskOutput"/>. It closes when the engine
-/// asks to (<see cref="OskEngine.CloseRequested"/>) or the overlay posts a Close command.
+/// pressed (or when <see cref="Open"/> is called for it); while open, its <see cref="OskEngine"/>
+/// is ticked every poll, with the menu's bindings read off the slot's pad ("Gamepad …" reads) or
+/// off the device each binding names (its latest state as the engine keeps it), the touch surface
+/// of the slot's devices, and types through its <see cref="IOskOutput"/>; moving the keyboard moves
+/// the menu's place on screen. It closes when the engine asks to
+/// (<see cref="OskEngine.CloseRequested"/>) or the overlay posts a Close command.
 /// </summary>
 public sealed class OskHost
 {
@@ -24,6 +27,8 @@ public sealed class OskHost
         /// <summary>Looks up the suggestion row's words; the query version last asked for.</summary>
         public readonly OskPredictor Predictor = new();
         public int Asked = -1;
+        /// <summary>Where the keyboard sits, in percent of the screen, with the parts of a percent moved.</summary>
+        public float X = menu.PosXPercent, Y = menu.PosYPercent;
     }
 
     private readonly Func<IOskOutput> _output;
@@ -34,6 +39,9 @@ public sealed class OskHost
     private readonly ConcurrentQueue<(int Slot, OskCommand Command)> _commands = new();
     private readonly ConcurrentQueue<(int Slot, int MenuId)> _opens = new();
     private readonly object _lock = new();
+    /// <summary>The tick's device readings: the latest state of a device, and the slot's devices in order.</summary>
+    private Func<Guid, CustomInputState?>? _states;
+    private IReadOnlyList<Guid> _slotDevices = [];
 
     /// <param name="output">Where a keyboard's strokes go; by default the Windows SendInput path.</param>
     /// <param name="layout">The keyboard layout a keyboard shows when it opens; by default the
@@ -79,11 +87,14 @@ public sealed class OskHost
     /// asked for), applies the overlay's commands, ticks the open keyboard from the pad and
     /// closes it once it asks to.
     /// </summary>
-    public void Tick(int slot, IReadOnlyList<MenuDefinitionEntry>? menus, in Gamepad pad, long nowMs)
+    public void Tick(int slot, IReadOnlyList<MenuDefinitionEntry>? menus, in Gamepad pad, long nowMs,
+        Func<Guid, CustomInputState?>? states = null, IReadOnlyList<Guid>? slotDevices = null)
     {
         bool changed = false;
         lock (_lock)
         {
+            _states = states;
+            _slotDevices = slotDevices ?? [];
             _sessions.TryGetValue(slot, out var session);
             int version = session?.Engine.Version ?? -1;
 
@@ -128,6 +139,18 @@ public sealed class OskHost
             {
                 if (!session.Engine.CloseRequested)
                     session.Engine.Tick(StateOf(session.Menu, LayoutOf(session.Engine.Style), in pad), nowMs);
+                // The keyboard's own move shifts the menu's place; a place set meanwhile (a drag) is taken first.
+                var (dx, dy) = session.Engine.TakeMove();
+                if (dx != 0 || dy != 0)
+                {
+                    if ((int)MathF.Round(session.X) != session.Menu.PosXPercent) session.X = session.Menu.PosXPercent;
+                    if ((int)MathF.Round(session.Y) != session.Menu.PosYPercent) session.Y = session.Menu.PosYPercent;
+                    session.X = Math.Clamp(session.X + dx, 0, 100);
+                    session.Y = Math.Clamp(session.Y + dy, 0, 100);
+                    session.Menu.PosXPercent = (int)MathF.Round(session.X);
+                    session.Menu.PosYPercent = (int)MathF.Round(session.Y);
+                    changed = true;
+                }
                 // The suggestion lookup (Windows text prediction) follows the engine's query, and its answer goes back to the engine.
                 var (word, previous, query) = session.Engine.SuggestionQuery;
                 if (OperatingSystem.IsWindows() && session.Engine.Settings.Suggestions && query != session.Asked)
@@ -190,8 +213,12 @@ public sealed class OskHost
         _ => OskStyle.Split,
     };
 
-    /// <summary>The menu's actions of a layout as read off the pad, with both sticks.</summary>
-    internal static OskControlState StateOf(MenuDefinitionEntry menu, KeyboardLayout layout, in Gamepad pad)
+    /// <summary>
+    /// The menu's actions of a layout as read now, with both sticks of the pad and the fingers on
+    /// the touch surface of the first of the slot's devices that has one down (a press of the
+    /// surface clicks each).
+    /// </summary>
+    internal OskControlState StateOf(MenuDefinitionEntry menu, KeyboardLayout layout, in Gamepad pad)
     {
         var state = new OskControlState();
         foreach (var action in KeyboardMenuDefaults.Actions(layout))
@@ -205,17 +232,40 @@ public sealed class OskHost
         state.SY = -pad.ThumbLY / 32767f;
         state.S2X = pad.ThumbRX / 32767f;
         state.S2Y = -pad.ThumbRY / 32767f;
+        foreach (var device in _slotDevices)
+        {
+            if (_states?.Invoke(device) is not { } read || Array.IndexOf(read.TouchDown, true) < 0) continue;
+            bool click = read.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD];
+            state.Touch = new OskTouch[CustomInputState.MaxTouchFingers];
+            for (int f = 0; f < state.Touch.Length; f++)
+                state.Touch[f] = new OskTouch(read.TouchDown[f], read.TouchX[f], read.TouchY[f], click);
+            break;
+        }
         return state;
     }
 
-    /// <summary>Whether an input (and its "And" half) is held on the pad. Inputs bound to another
-    /// device than the slot's pad are not read here.</summary>
-    private static bool Down(KeyboardInput input, in Gamepad pad)
+    /// <summary>
+    /// Whether an input (and its "And" half) is held: on the slot's pad when it names no device,
+    /// else on the device it names, as the recorder stores it ("Button n", "POV n Up", "Axis n"
+    /// with the legacy "I"/"H" flags).
+    /// </summary>
+    private bool Down(KeyboardInput input, in Gamepad pad)
     {
-        if (!string.IsNullOrEmpty(input.DeviceGuid)) return false;
-        if (!Held(input.Descriptor, input.ThresholdPercent, in pad)) return false;
-        if (!input.HasAnd) return true;
-        return string.IsNullOrEmpty(input.AndDeviceGuid) && Held(input.AndDescriptor, input.ThresholdPercent, in pad);
+        if (!HeldOn(input.Descriptor, input.DeviceGuid, input.ThresholdPercent, in pad)) return false;
+        return !input.HasAnd || HeldOn(input.AndDescriptor, input.AndDeviceGuid, input.ThresholdPercent, in pad);
+    }
+
+    private bool HeldOn(string descriptor, string deviceGuid, int thresholdPercent, in Gamepad pad)
+    {
+        if (string.IsNullOrEmpty(deviceGuid)) return Held(descriptor, thresholdPercent, in pad);
+        if (!Guid.TryParse(deviceGuid, out var guid) || _states?.Invoke(guid) is not { } state) return false;
+        var name = SourceCoercion.StripLegacyPrefix((descriptor ?? "").Trim(), out bool invert, out _);
+        var read = InputManager.ReadDescriptor(state, name);
+        if (read.Kind == InputManager.ReadKind.None) return false;
+        // An axis is pressed past the threshold in its direction (the other one when inverted).
+        return read.Kind == InputManager.ReadKind.Axis
+            ? (invert ? -read.Value : read.Value) >= thresholdPercent / 100.0
+            : (invert ? 1 - read.Value : read.Value) >= 0.5;
     }
 
     private static bool Held(string descriptor, int thresholdPercent, in Gamepad pad)
