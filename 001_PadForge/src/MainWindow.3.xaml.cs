@@ -243,6 +243,7 @@ namespace PadForge
             // the input service before any slot work begins.
             _inputService.DeviceAssignments = _deviceService;
             WireOnScreenKeyboards();
+            WireScreenOverlays();
 
             DevicesPage.InputService = _inputService;
             SettingsPage.InputService = _inputService;

@@ -160,6 +160,31 @@ public sealed class KeyboardScreenServiceTests
         finally { Directory.Delete(root, true); }
     }
 
+    [Fact]
+    public void An_enabled_dashboard_overlay_is_drawn_from_its_screen_row_and_marked_running_with_why_it_is_blank()
+    {
+        var settings = new AppSettingsData();
+        using KeyboardScreenService service = Service(settings, new MemoryG510());
+        var dashboard = new DashboardViewModel();
+        dashboard.AddScreenOverlayCommand.Execute(null);
+        dashboard.AddScreenOverlayCommand.Execute(null);
+        ScreenOverlayItem one = dashboard.FindScreenOverlay(1)!, two = dashboard.FindScreenOverlay(2)!;
+        one.Enabled = true;
+        service.Update(KeyboardScreenInfo.OverlayRow(1), d => d.LightbarSlot = 15);
+        var shown = new Dictionary<int, byte[]?>();
+
+        service.DrawOverlays(dashboard.ScreenOverlays, 0, (item, frame) => shown[item.Number] = frame);
+        Assert.True(one.IsRunning);
+        Assert.Equal(KeyboardScreenService.Blank.NoLightbar, one.Blank);
+        Assert.False(two.IsRunning);
+        Assert.Equal(Strings.Instance.Common_Stopped, two.Status);
+        Assert.Equal([null, null], shown.Values);
+
+        one.Enabled = false;
+        service.DrawOverlays(dashboard.ScreenOverlays, 0, (_, _) => { });
+        Assert.False(one.IsRunning);
+    }
+
     private static bool WaitForStrike7(KeyboardScreenService service, KeyboardScreenRoute route) =>
         SpinWait.SpinUntil(() => service.Host!.Strike7Status.Route == route, 5000);
 

@@ -360,6 +360,68 @@ public sealed class KeyboardScreenService : IDisposable
 
     #endregion
 
+    #region Screen overlays
+
+    /// <summary>How long each picture of an overlay's folder stays before the next.</summary>
+    internal const int OverlayPictureMs = 1000;
+
+    private static readonly string[] s_pictureFiles = [".png", ".jpg", ".jpeg", ".bmp", ".gif"];
+
+    /// <summary>The picture shows of the overlays that show a folder, by overlay number, with the folder each was made from.</summary>
+    private readonly Dictionary<int, (string Folder, KeyboardScreenShow? Show)> _overlayShows = new();
+
+    /// <summary>
+    /// Draws the Dashboard's overlays: an enabled one shows the pictures of its picked folder in
+    /// turn, looping, or else what its screen row is set to, and is marked running with why it
+    /// shows nothing; a disabled one is handed no frame and marked stopped.
+    /// </summary>
+    internal void DrawOverlays(IEnumerable<ScreenOverlayItem> overlays, long now, Action<ScreenOverlayItem, byte[]?> show)
+    {
+        string profileName = DreamcastScreenService.ActiveProfileName();
+        string? profilePicture = ActiveProfilePicture();
+        foreach (ScreenOverlayItem overlay in overlays)
+        {
+            byte[]? frame = null;
+            Blank blank = Blank.None;
+            if (overlay.Enabled && overlay.OverlayScreenFolder.Length > 0)
+            {
+                frame = FolderShow(overlay.Number, overlay.OverlayScreenFolder, now)?.Frame(now);
+                blank = frame == null ? Blank.NoPicture : Blank.None;
+            }
+            else if (overlay.Enabled)
+            {
+                KeyboardScreenInfo screen = KeyboardScreenInfo.Overlay(overlay.Number);
+                (frame, blank) = Render(screen, Get(screen.RowGuid) ?? new KeyboardScreenData(), profilePicture, profileName, now);
+            }
+            overlay.IsRunning = overlay.Enabled;
+            overlay.Blank = blank;
+            show(overlay, frame);
+        }
+    }
+
+    /// <summary>The show of a folder's pictures, made once per folder; null when it holds none.</summary>
+    private KeyboardScreenShow? FolderShow(int number, string folder, long now)
+    {
+        if (_overlayShows.TryGetValue(number, out var made) && made.Folder == folder)
+            return made.Show;
+        var frames = new List<byte[]>();
+        try
+        {
+            foreach (string file in System.IO.Directory.EnumerateFiles(folder).Order(StringComparer.OrdinalIgnoreCase))
+                if (s_pictureFiles.Contains(System.IO.Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)
+                    && KeyboardScreenRenderer.LoadPicture(file) is { } picture)
+                    frames.Add(KeyboardScreenRenderer.RenderFitted(picture, KeyboardScreenKind.Overlay));
+        }
+        catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException)
+        {
+        }
+        KeyboardScreenShow? show = frames.Count > 0 ? new KeyboardScreenShow(frames, OverlayPictureMs, 0, now) : null;
+        _overlayShows[number] = (folder, show);
+        return show;
+    }
+
+    #endregion
+
     #region Names
 
     /// <summary>The name a screen overlay goes by.</summary>
