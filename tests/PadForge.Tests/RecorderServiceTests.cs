@@ -72,7 +72,7 @@ public sealed unsafe class RecorderServiceTests : IDisposable
     }
 
     [Fact]
-    public void An_axis_is_recorded_whole_for_a_stick_and_by_the_half_it_moved_into_otherwise()
+    public void An_axis_is_recorded_whole_for_a_stick_or_from_its_end_and_by_the_half_it_moved_into_otherwise()
     {
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
         desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
@@ -102,9 +102,19 @@ public sealed unsafe class RecorderServiceTests : IDisposable
         SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = pad.InstanceGuid, MapTo = 1 });
         _recorder.StartRecordingFreeform(1, (guid, descriptor) => captured = guid + " " + descriptor);
         _engine.Poll();
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHTX, 32767);
+        _engine.Poll();
+        Assert.Equal(pad.InstanceGuid + " HAxis 2", captured);
+
+        // A trigger rests at an end of its travel: its whole pull is the read.
         SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER, -32768);
         _engine.Poll();
-        Assert.Equal(pad.InstanceGuid + " IHAxis 5", captured);
+        var trigger = new MappingItem(nameof(PadSetting.RightTrigger), "Right trigger");
+        _recorder.StartRecording(trigger, 1, pad.InstanceGuid);
+        _engine.Poll();
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER, 32767);
+        _engine.Poll();
+        Assert.Equal(("Axis 5", false, false), (trigger.SourceDescriptor, trigger.IsHalfAxis, trigger.IsInverted));
     }
 
     [Fact]

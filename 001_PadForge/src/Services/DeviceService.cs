@@ -74,14 +74,16 @@ public sealed class DeviceService
 
     /// <summary>
     /// Assigns the device to the slot: its existing setting moves there, or a new one with an
-    /// empty pad setting is made.
+    /// empty pad setting is made. On a gamepad slot that maps nothing yet, a device without reads
+    /// of its own takes the default gamepad reads (<see cref="SettingsManager.AutoMapAssignedDevice"/>).
     /// </summary>
     public void AssignDeviceToSlot(Guid instanceGuid, int padIndex)
     {
         if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots) return;
+        UserSetting? setting;
         lock (SettingsManager.UserSettings.SyncRoot)
         {
-            var setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid);
+            setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid);
             if (setting == null)
             {
                 setting = new UserSetting { InstanceGuid = instanceGuid };
@@ -94,6 +96,26 @@ public sealed class DeviceService
             }
             setting.MapTo = padIndex;
         }
+        if (SettingsManager.AutoMapAssignedDevice(padIndex, setting) && padIndex < _viewModel.Pads.Count
+            && _viewModel.Pads[padIndex].MappingsViewLoaded)
+            InputService.RefreshMappingsToViewModel(_viewModel.Pads[padIndex]);
+        _settingsService?.MarkDirty();
+        DeviceAssignmentChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The Devices page's slot toggle: a device assigned to the slot is taken off it (its setting
+    /// stays, assigned to no slot); any other is assigned to it.
+    /// </summary>
+    public void ToggleDeviceAssignment(Guid instanceGuid, int padIndex)
+    {
+        var assigned = SettingsManager.FindSettingByInstanceGuidAndSlot(instanceGuid, padIndex);
+        if (assigned == null)
+        {
+            AssignDeviceToSlot(instanceGuid, padIndex);
+            return;
+        }
+        assigned.MapTo = -1;
         _settingsService?.MarkDirty();
         DeviceAssignmentChanged?.Invoke(this, EventArgs.Empty);
     }

@@ -413,19 +413,54 @@ public sealed partial class InputService
     /// <summary>The mapping pickers follow the devices (after hiding changed): the pads' mapping items are shown again.</summary>
     public void RefreshMappingDropdowns() => RefreshSlotSummaryProperties(null);
 
-    /// <summary>Shows the slot's mapping set's rows in the pad's mapping items again.</summary>
+    /// <summary>
+    /// Shows the slot's mapping set in the pad's mapping rows: the rows are the targets of the pad's
+    /// type (<see cref="GridTargets"/>), each showing its row on the pad's layer. Showing is no edit,
+    /// so nothing is pushed back meanwhile; afterwards the rows count as loaded.
+    /// </summary>
     public static void RefreshMappingsToViewModel(PadViewModel pad)
     {
         if (pad == null || !IsSlot(pad.PadIndex)) return;
         var set = SettingsManager.SlotMappingSets[pad.PadIndex];
         string layer = pad.ActiveLayerMask;
-        foreach (var item in pad.Mappings)
+        bool suppressed = SuppressMappingEditPush;
+        SuppressMappingEditPush = true;
+        try
         {
-            var row = set?.Rows.FirstOrDefault(r => r != null && r.Target == item.TargetSettingName
-                && (string.IsNullOrEmpty(layer) ? string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer : r.LayerMask == layer));
-            item.LoadDescriptor(row?.Sources.FirstOrDefault()?.Descriptor ?? string.Empty);
+            pad.SetMappingTargets(GridTargets(pad.OutputType, set));
+            foreach (var item in pad.Mappings)
+            {
+                item.LoadRow(set?.Rows.FirstOrDefault(r => r != null && r.Target == item.TargetSettingName
+                    && (string.IsNullOrEmpty(layer) ? string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer : r.LayerMask == layer)));
+                if (Guid.TryParse(item.PrimarySourceDeviceGuid, out var device))
+                    ResolveDisplayText(item, device);
+            }
         }
+        finally
+        {
+            SuppressMappingEditPush = suppressed;
+        }
+        pad.MappingsViewLoaded = true;
         VmMappingsStale = false;
+    }
+
+    /// <summary>
+    /// The mapping rows of a slot of the type: the gamepad targets (<see cref="PadSetting.MappingTargets"/>
+    /// less their "Neg" halves, which record on their axis's row) where the type has them, then the
+    /// set's other targets that exist on the type, in the set's order.
+    /// </summary>
+    internal static List<string> GridTargets(VirtualControllerType type, MappingSet? set)
+    {
+        var targets = SettingsManager.HasGamepadTargets(type)
+            ? PadSetting.MappingTargets.Where(t => !t.EndsWith("Neg", StringComparison.Ordinal)).ToList()
+            : new List<string>();
+        foreach (var row in set?.Rows ?? new List<MappingRow>())
+        {
+            if (row == null || !TargetFits(row.Target, type) || targets.Contains(row.Target)) continue;
+            if (PadSetting.MappingTargets.Contains(row.Target) && row.Target.EndsWith("Neg", StringComparison.Ordinal)) continue;
+            targets.Add(row.Target);
+        }
+        return targets;
     }
 
     /// <summary>The inputs a pad's pickers offer follow its devices: the mapping items are shown again.</summary>

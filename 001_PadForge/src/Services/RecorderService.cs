@@ -29,9 +29,10 @@ public sealed class RecordingResult : EventArgs
 /// Records a mapping from live input: after a recording starts, the first input that moves on
 /// the slot's devices (or on the named device) becomes the source. A button or hat direction
 /// that is pressed, or an axis that travels a quarter of its range (half a stick's throw) from
-/// where it was when the recording began, counts as moved. An axis recorded for a stick target reads over its full
-/// travel ("Axis N", "IAxis N" when pushed downward); for any other target it reads the half it
-/// moved into ("HAxis N", "IHAxis N"). Results arrive on the thread that made the service.
+/// where it was when the recording began, counts as moved. An axis recorded for a stick target, or
+/// one that rested at an end of its travel (a trigger), reads over its full travel ("Axis N",
+/// "IAxis N" when moved downward); for any other target it reads the half it moved into ("HAxis N",
+/// "IHAxis N"). Results arrive on the thread that made the service.
 /// </summary>
 public sealed class RecorderService : IDisposable
 {
@@ -45,6 +46,9 @@ public sealed class RecorderService : IDisposable
     }
 
     private const int AxisTravel = 16384;
+
+    /// <summary>How near an end of its 0..65535 travel an axis rests to count as resting there.</summary>
+    private const int RestAtEnd = 4096;
 
     private readonly Func<InputManager?> _engine;
     private readonly SynchronizationContext? _context;
@@ -260,7 +264,9 @@ public sealed class RecorderService : IDisposable
             int delta = now.Axis[a] - baseline.Axis[a];
             if (Math.Abs(delta) < AxisTravel) continue;
             bool down = delta < 0;
-            string prefix = fullAxis ? (down ? "I" : "") : (down ? "IH" : "H");
+            // An axis resting at an end of its travel (a trigger) has one way to move: all of it counts.
+            bool atEnd = baseline.Axis[a] <= RestAtEnd || baseline.Axis[a] >= 65535 - RestAtEnd;
+            string prefix = fullAxis || atEnd ? (down ? "I" : "") : (down ? "IH" : "H");
             return ($"{prefix}Axis {a}", MapType.Analog);
         }
         return null;

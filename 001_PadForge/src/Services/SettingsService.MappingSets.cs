@@ -14,7 +14,8 @@ public partial class SettingsService
 {
     /// <summary>
     /// Pushes each loaded pad's mapping rows (primary source plus its extra sources) on the pad's
-    /// shown layer into the slot's live mapping set, so the engine reads them at once.
+    /// shown layer into the slot's live mapping set, so the engine reads them at once, and the
+    /// slot's base rows into its devices' legacy descriptors.
     /// </summary>
     public void PushUiExtraSourcesIntoSlotMappingSets()
     {
@@ -30,20 +31,23 @@ public partial class SettingsService
                 if (item == null || string.IsNullOrEmpty(item.TargetSettingName)) continue;
                 var row = set.Rows.FirstOrDefault(r => r != null && r.Target == item.TargetSettingName
                     && (layer == null ? string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer : r.LayerMask == layer));
+                var primary = item.ToPrimarySource(row?.Sources.FirstOrDefault());
                 if (row == null)
                 {
                     // A target with nothing on it needs no row.
-                    if (item.ExtraSources.Count == 0) continue;
+                    if (primary == null && item.ExtraSources.Count == 0) continue;
                     row = new MappingRow { Target = item.TargetSettingName, LayerMask = layer };
                     set.Rows.Add(row);
                 }
-                // The primary source stays; the extra sources follow the editor's list.
+                // The row's primary source comes first, then the extra sources in the editor's order.
                 var sources = new List<MappingSource>();
-                if (row.Sources.Count > 0) sources.Add(row.Sources[0]);
+                if (primary != null) sources.Add(primary);
                 for (int i = 0; i < item.ExtraSources.Count; i++)
                     sources.Add(item.ExtraSources[i].ToSource(i + 1 < row.Sources.Count ? row.Sources[i + 1] : null));
                 row.Sources = sources;
             }
+            // The devices' legacy descriptors follow the base rows.
+            LegacyBaseMappingProjection.Write(pad, pad.SelectedMappedDevice?.InstanceGuid ?? Guid.Empty);
         }
     }
 

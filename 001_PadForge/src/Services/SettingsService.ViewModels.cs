@@ -8,7 +8,7 @@ namespace PadForge.Services;
 /// <summary>
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, the pads' macros with <see cref="MacroData"/>; a load also
-/// reloads each pad's menus from its slot's mapping set.
+/// reloads each pad's menus and mapping rows from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -36,6 +36,7 @@ public partial class SettingsService
             pad.ReloadMenus();
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
+            InputService.RefreshMappingsToViewModel(pad);
         }
     }
 

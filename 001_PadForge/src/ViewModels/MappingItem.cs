@@ -3,6 +3,8 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PadForge.Engine.Common.Mapping;
+using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 
 namespace PadForge.ViewModels;
 
@@ -114,6 +116,58 @@ public partial class MappingItem : FiniteObservableObject
         IsInverted = inverted;
         IsHalfAxis = halfAxis;
         SourceDisplayText = bare;
+    }
+
+    /// <summary>
+    /// The name a target shows: its "Btn_…" string ("ButtonBack" reads Btn_Back, "LeftThumbAxisX"
+    /// Btn_LeftStickX), else the target's own name less "Button" ("ButtonA" reads "A").
+    /// </summary>
+    public static string LabelOf(string target)
+    {
+        string name = (target.StartsWith("Button", StringComparison.Ordinal) ? target["Button".Length..] : target)
+            .Replace("ThumbAxis", "Stick", StringComparison.Ordinal).Replace("Thumb", "Stick", StringComparison.Ordinal);
+        string key = "Btn_" + name;
+        string label = Strings.Get(key);
+        return label == key ? name : label;
+    }
+
+    /// <summary>
+    /// Shows a stored row: its first source as the primary one (descriptor, device, read flags and
+    /// dead zone), the others as extra sources. No row shows an empty mapping.
+    /// </summary>
+    public void LoadRow(MappingRow? row)
+    {
+        var sources = row?.Sources.Where(s => s != null).ToList() ?? new List<MappingSource>();
+        var primary = sources.FirstOrDefault();
+        LoadDescriptor(primary?.Descriptor);
+        IsInverted |= primary?.Invert == true;
+        IsHalfAxis |= primary?.HalfAxis == true;
+        PrimarySourceDeviceGuid = string.IsNullOrEmpty(primary?.DeviceGuid) ? null : primary.DeviceGuid;
+        MappingDeadZone = primary?.DeadZone ?? 0;
+        NegSourceDescriptor = string.Empty;
+        if (AdditionalSources.Count == 0 && sources.Count < 2) return;
+        AdditionalSources.Clear();
+        foreach (var source in sources.Skip(1))
+            AdditionalSources.Add(MappingSourceItem.FromSource(source));
+    }
+
+    /// <summary>
+    /// The stored form of the primary source, the first of the row's sources: <paramref name="into"/>,
+    /// the stored one, keeps the fields the row does not show while it reads the same input on the
+    /// same device; another input starts afresh. Null while no input is bound.
+    /// </summary>
+    public MappingSource? ToPrimarySource(MappingSource? into)
+    {
+        if (!HasSource) return null;
+        bool same = into != null && (into.DeviceGuid ?? "") == (PrimarySourceDeviceGuid ?? "")
+            && SourceCoercion.StripLegacyPrefix(into.Descriptor ?? "", out _, out _) == SourceDescriptor;
+        var source = same ? into!.Clone() : new MappingSource { Kind = "Direct" };
+        source.Descriptor = SourceDescriptor;
+        source.DeviceGuid = PrimarySourceDeviceGuid ?? string.Empty;
+        source.Invert = IsInverted;
+        source.HalfAxis = IsHalfAxis;
+        source.DeadZone = MappingDeadZone;
+        return source;
     }
 
     /// <summary>Points the source list at the entry of the primary source.</summary>

@@ -11,6 +11,22 @@ public partial class PadViewModel
     /// <summary>The rows of the mapping grid.</summary>
     public ObservableCollection<MappingItem> Mappings { get; } = new();
 
+    /// <summary>
+    /// Makes the grid's rows those of <paramref name="targets"/>, in order; an axis with a "Neg"
+    /// target (<see cref="PadSetting.MappingTargets"/>) records that direction on its own row. The
+    /// rows stay as they are while the targets are the same.
+    /// </summary>
+    public void SetMappingTargets(IReadOnlyList<string> targets)
+    {
+        if (Mappings.Select(m => m.TargetSettingName).SequenceEqual(targets)) return;
+        Mappings.Clear();
+        foreach (var target in targets)
+        {
+            string neg = target + "Neg";
+            Mappings.Add(new MappingItem(target, MappingItem.LabelOf(target), PadSetting.MappingTargets.Contains(neg) ? neg : null));
+        }
+    }
+
     /// <summary>The layer tabs above the mapping grid: the base layer, then one per shift layer.</summary>
     public ObservableCollection<ShiftLayerInfo> LayerTabs { get; } = new() { new ShiftLayerInfo { IsActive = true } };
 

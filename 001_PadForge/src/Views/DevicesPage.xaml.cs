@@ -9,7 +9,7 @@ namespace PadForge.Views;
 /// The Devices page: the attached devices, the slots the selected one is assigned to, and its
 /// actions (driver switch and restore, iCade and USIO reading, Falcon calibration, keyboard
 /// screen). The action buttons run commands of <see cref="DevicesViewModel"/>, whose requests the
-/// main window carries out; a slot button assigns the selected device to that slot.
+/// main window carries out; a slot button assigns the selected device to that slot, or takes it off.
 /// </summary>
 public partial class DevicesPage : UserControl
 {
@@ -33,7 +33,7 @@ public partial class DevicesPage : UserControl
         if (DataContext is not DevicesViewModel vm || sender is not FrameworkElement { DataContext: SlotButtonItem slot })
             return;
         if (vm.SelectedDevice is { } device)
-            InputService?.DeviceAssignments?.AssignDeviceToSlot(device.InstanceGuid, slot.SlotIndex);
+            InputService?.DeviceAssignments?.ToggleDeviceAssignment(device.InstanceGuid, slot.SlotIndex);
         vm.RefreshSlotButtons();
         vm.RefreshAllSlotBadges();
     }

@@ -128,7 +128,7 @@ public sealed partial class InputManager
         var rt = EnsureKbm(slot);
         if (rt == null) return;
         var set = SettingsManager.SlotMappingSets[slot] ?? new MappingSet();
-        var ctx = new ReadContext(this, SlotDevices(slot));
+        var ctx = new ReadContext(this, SlotDevices(slot), _slots[slot], now);
         string layer = _slots[slot].ActiveLayer;
 
         var words = new ulong[4];

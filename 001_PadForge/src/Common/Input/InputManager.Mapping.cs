@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using PadForge.Common.Input.Macro;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
 using PadForge.Services;
+using PadForge.SteamWorkshop.Translation;
 
 namespace PadForge.Common.Input;
 
@@ -42,6 +44,16 @@ public sealed partial class InputManager
         public bool Idle;
         /// <summary>Set by another thread: the poll removes the slot's controller before it maps.</summary>
         public volatile bool ResetRequested;
+        /// <summary>What each Incremental or Ramped source of the slot holds between polls.</summary>
+        public readonly ConditionalWeakTable<MappingSource, HeldSource> Held = new();
+    }
+
+    /// <summary>The value an Incremental or Ramped source holds, and its Up and Down inputs at the last poll.</summary>
+    private sealed class HeldSource
+    {
+        public double Value;
+        public bool Up, Down;
+        public long At;
     }
 
     /// <summary>One macro's trigger state and, while it runs, its place in its actions.</summary>
@@ -89,7 +101,7 @@ public sealed partial class InputManager
         var rt = _slots[slot];
         var set = SettingsManager.SlotMappingSets[slot] ?? new MappingSet();
         var devices = SlotDevices(slot);
-        var ctx = new ReadContext(this, devices);
+        var ctx = new ReadContext(this, devices, rt, now);
 
         rt.ActiveLayer = ResolveLayer(set, rt, ctx);
 
@@ -98,8 +110,8 @@ public sealed partial class InputManager
             if (Digital(set, rt.ActiveLayer, target, ctx))
                 gp.Buttons |= mask;
         gp.Share = Digital(set, rt.ActiveLayer, nameof(PadSetting.ButtonShare), ctx);
-        gp.LeftTrigger = (ushort)Math.Round(Trigger(set, rt.ActiveLayer, nameof(PadSetting.LeftTrigger), ctx) * 65535);
-        gp.RightTrigger = (ushort)Math.Round(Trigger(set, rt.ActiveLayer, nameof(PadSetting.RightTrigger), ctx) * 65535);
+        double lt = Trigger(set, rt.ActiveLayer, nameof(PadSetting.LeftTrigger), ctx);
+        double rtr = Trigger(set, rt.ActiveLayer, nameof(PadSetting.RightTrigger), ctx);
         double lx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisX), ctx);
         double ly = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisY), ctx);
         double rx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisX), ctx);
@@ -112,9 +124,24 @@ public sealed partial class InputManager
             ly = Shape(ly, tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
             rx = Shape(rx, tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
             ry = Shape(ry, tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
-            gp.LeftTrigger = (ushort)Math.Round(Shape(gp.LeftTrigger / 65535.0, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange) * 65535);
-            gp.RightTrigger = (ushort)Math.Round(Shape(gp.RightTrigger / 65535.0, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange) * 65535);
+            lt = Shape(lt, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange);
+            rtr = Shape(rtr, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange);
         }
+        // The sensitivity curves: the device's own, else the set's imported one; a stick set linear takes none.
+        var imported = ImportedCurves(set.WorkshopCurves);
+        string? CurveOf(string? own, string target) => !string.IsNullOrEmpty(own) ? own : imported.GetValueOrDefault(target);
+        if (tuning?.LeftLinear != "1")
+        {
+            lx = Curve(lx, CurveOf(tuning?.LeftSensitivityCurveX, nameof(PadSetting.LeftThumbAxisX)));
+            ly = Curve(ly, CurveOf(tuning?.LeftSensitivityCurveY, nameof(PadSetting.LeftThumbAxisY)));
+        }
+        if (tuning?.RightLinear != "1")
+        {
+            rx = Curve(rx, CurveOf(tuning?.RightSensitivityCurveX, nameof(PadSetting.RightThumbAxisX)));
+            ry = Curve(ry, CurveOf(tuning?.RightSensitivityCurveY, nameof(PadSetting.RightThumbAxisY)));
+        }
+        gp.LeftTrigger = (ushort)Math.Round(Curve(lt, CurveOf(tuning?.LeftTriggerSensitivityCurve, nameof(PadSetting.LeftTrigger))) * 65535);
+        gp.RightTrigger = (ushort)Math.Round(Curve(rtr, CurveOf(tuning?.RightTriggerSensitivityCurve, nameof(PadSetting.RightTrigger))) * 65535);
         // A game mod's trigger thresholds: under its point a trigger reads as released.
         GameModEffects.ThresholdsForSlot(slot, out byte leftStop, out byte rightStop);
         gp.LeftTrigger = GameModEffects.ApplyThreshold(gp.LeftTrigger, leftStop);
@@ -148,6 +175,53 @@ public sealed partial class InputManager
         m = anti + m * (1 - anti);
         return Math.Sign(v) * m;
     }
+
+    private static readonly Dictionary<string, (double X, double Y)[]> s_curves = new();
+    private static readonly Dictionary<string, Dictionary<string, string>> s_importedCurves = new();
+
+    /// <summary>
+    /// A response curve applied to a read of -1..1: its travel goes through the curve's points
+    /// ("x,y;…", <see cref="CurveLut"/>) joined by straight lines, its sign stays. Fewer than two
+    /// points leave the read as it is.
+    /// </summary>
+    internal static double Curve(double v, string? points)
+    {
+        if (string.IsNullOrEmpty(points)) return v;
+        (double X, double Y)[] curve;
+        lock (s_curves)
+        {
+            if (!s_curves.TryGetValue(points, out curve!))
+            {
+                if (s_curves.Count > 64) s_curves.Clear();
+                s_curves[points] = curve = CurveLut.Parse(points).OrderBy(p => p.X).ToArray();
+            }
+        }
+        if (curve.Length < 2) return v;
+        double m = Math.Abs(v);
+        int i = 1;
+        while (i < curve.Length - 1 && curve[i].X < m) i++;
+        var (a, b) = (curve[i - 1], curve[i]);
+        double y = b.X > a.X ? a.Y + (Math.Clamp(m, a.X, b.X) - a.X) / (b.X - a.X) * (b.Y - a.Y) : b.Y;
+        return Math.Sign(v) * Math.Clamp(y, 0, 1);
+    }
+
+    /// <summary>An imported set's curves (<see cref="MappingSet.WorkshopCurves"/>, "target=points" joined by '|') by target.</summary>
+    private static Dictionary<string, string> ImportedCurves(string? curves)
+    {
+        if (string.IsNullOrEmpty(curves)) return s_noCurves;
+        lock (s_importedCurves)
+        {
+            if (s_importedCurves.TryGetValue(curves, out var found)) return found;
+            if (s_importedCurves.Count > 64) s_importedCurves.Clear();
+            var table = new Dictionary<string, string>(StringComparer.Ordinal);
+            foreach (var entry in curves.Split('|'))
+                if (entry.IndexOf('=') is int at and > 0)
+                    table[entry[..at]] = entry[(at + 1)..];
+            return s_importedCurves[curves] = table;
+        }
+    }
+
+    private static readonly Dictionary<string, string> s_noCurves = new();
 
     // ----- Layers -----
 
@@ -333,16 +407,23 @@ public sealed partial class InputManager
     /// </summary>
     private static double SourceValue(MappingSource s, TargetKind kind, ReadContext ctx)
     {
-        if (string.IsNullOrEmpty(s.Descriptor)) return 0;
+        bool held = s.Kind is "Incremental" or "Ramped";
+        if (!held && string.IsNullOrEmpty(s.Descriptor)) return 0;
+        if (!GatesHeld(s.GateDescriptor, s.Gate2Descriptor, s.DeviceGuid, ctx)) return 0;
+        if (held) return HeldValue(s, kind, ctx);
         string descriptor = SourceCoercion.StripLegacyPrefix(s.Descriptor, out bool prefixInvert, out bool prefixHalf);
         bool invert = s.Invert || prefixInvert;
+        // An invert-on-hold source reads the other way while its modifier is held.
+        if (s.Kind == "InvertOnHold" && ctx.Pressed(s.ParamModifier, SourceKindRuntime.KeyDevice(s.ParamModifierDeviceGuid, s)))
+            invert = !invert;
         bool half = s.HalfAxis || prefixHalf;
-        if (!GatesHeld(s.GateDescriptor, s.Gate2Descriptor, s.DeviceGuid, ctx)) return 0;
         string? device = !string.IsNullOrEmpty(s.DescriptorDeviceGuid) ? s.DescriptorDeviceGuid : s.DeviceGuid;
         double v = ctx.Read(descriptor, device, r =>
         {
             if (r.Kind != ReadKind.Axis)
             {
+                // On a stick an inverted button pushes the other way.
+                if (kind == TargetKind.Stick) return invert ? -r.Value : r.Value;
                 return invert ? 1 - r.Value : r.Value;
             }
             if (half) return Magnitude(r, invert, true);
@@ -358,12 +439,34 @@ public sealed partial class InputManager
             double m = Math.Abs(v);
             double dz = Math.Clamp(s.DeadZone / 100, 0, 1);
             m = m <= dz ? 0 : dz > 0 ? (m - dz) / (1 - dz) : m;
+            if (s.ParamCurveExponent > 0) m = Math.Pow(m, s.ParamCurveExponent);
             m = Math.Min(1, m * (s.Sensitivity > 0 ? s.Sensitivity : 1));
             v = Math.Sign(v) * m;
         }
         if (s.InvertOutput)
             v = kind == TargetKind.Stick ? -v : 1 - v;
         return v;
+    }
+
+    /// <summary>
+    /// The value an Incremental or Ramped source holds between polls, within the target's range
+    /// (-1..1 on a stick, else 0..1; it starts at 0): each press of its Up input raises an
+    /// Incremental source by a tenth and each press of Down lowers it; a Ramped one rises while Up
+    /// is held and falls while Down is, the whole range a second.
+    /// </summary>
+    private static double HeldValue(MappingSource s, TargetKind kind, ReadContext ctx)
+    {
+        if (ctx.Runtime == null) return 0;
+        long now = ctx.Now;
+        var held = ctx.Runtime.Held.GetValue(s, _ => new HeldSource { At = now });
+        bool up = ctx.Pressed(s.ParamUp, SourceKindRuntime.KeyDevice(s.ParamUpDeviceGuid, s));
+        bool down = ctx.Pressed(s.ParamDown, SourceKindRuntime.KeyDevice(s.ParamDownDeviceGuid, s));
+        double step = s.Kind == "Ramped"
+            ? ((up ? 1 : 0) - (down ? 1 : 0)) * Math.Max(0, now - held.At) / 1000.0 * (kind == TargetKind.Stick ? 2 : 1)
+            : ((up && !held.Up ? 1 : 0) - (down && !held.Down ? 1 : 0)) * 0.1;
+        held.Value = Math.Clamp(held.Value + step, kind == TargetKind.Stick ? -1 : 0, 1);
+        (held.Up, held.Down, held.At) = (up, down, now);
+        return held.Value;
     }
 
     /// <summary>A read as 0..1: a button or hat direction as is, an axis by its upper half (lower when inverted) or, not halved, over its full travel.</summary>
@@ -436,11 +539,16 @@ public sealed partial class InputManager
     {
         private readonly InputManager _owner;
         public readonly List<(ISdlInputDevice Device, PadSetting? Setting)> Devices;
+        /// <summary>The slot's runtime (the values its sources hold) and the poll's time; null outside a slot's pass.</summary>
+        public readonly SlotRuntime? Runtime;
+        public readonly long Now;
 
-        public ReadContext(InputManager owner, List<(ISdlInputDevice, PadSetting?)> devices)
+        public ReadContext(InputManager owner, List<(ISdlInputDevice, PadSetting?)> devices, SlotRuntime? runtime = null, long now = 0)
         {
             _owner = owner;
             Devices = devices;
+            Runtime = runtime;
+            Now = now;
         }
 
         /// <summary>

@@ -56,9 +56,8 @@ public static partial class SettingsManager
     {
         if (padIndex < 0 || padIndex >= MaxSlots) return;
         SlotProfileIds[padIndex] = profileId;
-        bool gamepad = type is not (VirtualControllerType.KeyboardMouse or VirtualControllerType.MIDI);
         var none = new Dictionary<string, string>();
-        var descriptors = gamepad ? s_autoMap : none;
+        var descriptors = HasGamepadTargets(type) ? s_autoMap : none;
         lock (UserSettings.SyncRoot)
         {
             foreach (var us in UserSettings.Items.Where(s => s != null && s.MapTo == padIndex))
@@ -69,6 +68,28 @@ public static partial class SettingsManager
                 us.SetPadSetting(setting);
             }
         }
+    }
+
+    /// <summary>Whether a slot of the type has the gamepad targets: the keyboard-and-mouse and MIDI types have none.</summary>
+    public static bool HasGamepadTargets(VirtualControllerType type) =>
+        type is not (VirtualControllerType.KeyboardMouse or VirtualControllerType.MIDI);
+
+    /// <summary>
+    /// A device just assigned to a gamepad slot whose mapping set has no rows yet, and that has no
+    /// reads of its own, takes the default gamepad reads (as <see cref="ReAutoMapSlot"/> gives them),
+    /// and the slot's set is rebuilt from its devices' reads. False when nothing was mapped.
+    /// </summary>
+    public static bool AutoMapAssignedDevice(int padIndex, UserSetting setting)
+    {
+        if (padIndex < 0 || padIndex >= MaxSlots || !HasGamepadTargets(SlotControllerTypes[padIndex])
+            || SlotMappingSets[padIndex] is { Rows.Count: > 0 } || setting.GetPadSetting() is not { HasAnyMapping: false } pad)
+            return false;
+        var none = new Dictionary<string, string>();
+        pad.ClearMappingDescriptors(s_autoMap, none, none);
+        pad.UpdateChecksum();
+        setting.SetPadSetting(pad);
+        SettingsService.RefreshMappingSetsFromLegacy();
+        return true;
     }
 
     /// <summary>

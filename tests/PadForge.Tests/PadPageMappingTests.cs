@@ -1,0 +1,115 @@
+using HIDMaestro.Device;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+using PadForge.ViewModels;
+using SDL;
+using static SDL.SDL3;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// The pad page's mapping rows through the services the main window joins: a slot is created, a
+/// device assigned and a row recorded, and the slot's virtual controller follows.
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed unsafe class PadPageMappingTests : IDisposable
+{
+    private readonly SettingsTestFolder _tmp = new();
+    private readonly MainViewModel _viewModel = new();
+    private readonly SettingsService _settings;
+    private readonly InputService _input;
+    private readonly DeviceService _devices;
+    private readonly RecorderService _recorder;
+    private readonly List<SDL_JoystickID> _attached = new();
+    private readonly List<SdlDeviceWrapper> _opened = new();
+
+    public PadPageMappingTests()
+    {
+        SettingsManager.Settings.PollingRateMs = 5;
+        StandInHost.Install();
+        _settings = new SettingsService(_viewModel, _tmp.File);
+        _input = new InputService(_viewModel) { SweepsCommonRows = false, SettingsService = _settings };
+        _devices = new DeviceService(_viewModel, _settings);
+        _input.DeviceAssignments = _devices;
+        _recorder = new RecorderService(_viewModel);
+
+        // As the main window joins them: an edited source keeps the slot's own row, and a
+        // finished recording is pushed into the slot's live mapping set.
+        foreach (var pad in _viewModel.Pads)
+        {
+            var captured = pad;
+            pad.Mappings.CollectionChanged += (_, e) =>
+            {
+                foreach (MappingItem item in e.NewItems ?? Array.Empty<MappingItem>())
+                    item.PropertyChanged += (_, p) =>
+                    {
+                        if (p.PropertyName == nameof(MappingItem.SourceDescriptor) && !InputService.SuppressMappingEditPush && !InputService.VmMappingsStale)
+                            DeviceService.KeepAuthoredRow(captured.PadIndex, captured.ActiveLayerMask, item.TargetSettingName, item.NegSettingName);
+                    };
+            };
+        }
+        _recorder.RecordingCompleted += (_, _) => _settings.PushUiExtraSourcesIntoSlotMappingSets();
+    }
+
+    public void Dispose()
+    {
+        _recorder.Dispose();
+        _input.Dispose();
+        _settings.Dispose();
+        foreach (var opened in _opened) opened.Dispose();
+        foreach (var id in _attached) SDL_DetachVirtualJoystick(id);
+        StandInHost.Uninstall();
+        _tmp.Dispose();
+    }
+
+    private (nint Stick, Guid Device) AttachGamepad()
+    {
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        _attached.Add(id);
+        // Held open here so the test can move it; the engine opens it again as it starts.
+        var held = new SdlDeviceWrapper((uint)id);
+        Assert.True(held.Open());
+        _opened.Add(held);
+        return ((nint)SDL_GetJoystickFromID(id), held.InstanceGuid);
+    }
+
+    [Fact]
+    public void A_created_slot_given_a_device_and_recorded_on_its_page_drives_its_virtual_controller()
+    {
+        var (handle, device) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        _input.Start();
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        _devices.AssignDeviceToSlot(device, slot);
+        var pad = _viewModel.Pads[slot];
+        InputService.RefreshMappingsToViewModel(pad);   // the pad page is shown
+
+        // The rows are the slot's targets, showing the default map the device was given.
+        Assert.Equal(22, pad.Mappings.Count);
+        var buttonA = pad.Mappings[0];
+        Assert.Equal((nameof(PadSetting.ButtonA), "A", "Gamepad ButtonA"), (buttonA.TargetSettingName, buttonA.TargetLabel, buttonA.SourceDescriptor));
+        Assert.Equal("LeftThumbAxisXNeg", pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.LeftThumbAxisX)).NegSettingName);
+
+        // Record the north face button onto A.
+        _recorder.StartRecording(buttonA, slot, device);
+        Thread.Sleep(100);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, true);
+        var row = SettingsManager.SlotMappingSets[slot].Rows.Single(r => r.Target == nameof(PadSetting.ButtonA));
+        // The row's first source, and the device's own descriptor after it, read the button.
+        var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot)!.GetPadSetting()!;
+        Assert.True(TouchSenseTests.WaitFor(() => setting.ButtonA == "Button 3"));
+        Assert.Equal(("Button 3", device.ToString()), (row.Sources[0].Descriptor, row.Sources[0].DeviceGuid));
+        // The wired Xbox 360 report carries A (and Y, the button's own default) in its button byte.
+        Assert.True(TouchSenseTests.WaitFor(() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0));
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
+        Assert.True(TouchSenseTests.WaitFor(() => (InputManager.Current!.GetOutputState(slot).Buttons & Gamepad.A) == 0));
+    }
+}
