@@ -243,6 +243,7 @@ namespace PadForge
             // the input service before any slot work begins.
             _inputService.DeviceAssignments = _deviceService;
             WireOnScreenKeyboards();
+            WireScreenOverlays();
 
             DevicesPage.InputService = _inputService;
             SettingsPage.InputService = _inputService;
@@ -985,6 +986,12 @@ namespace PadForge
                         if (wasTogglingThisRow) return;
                     }
                     RecordKeyboardRow(pvm, menu, row, isMapAll: false);
+                };
+
+                // The pad page's open button opens the keyboard menu on its slot at the engine's next poll.
+                pad.MenuOpenRequested += (s, menu) =>
+                {
+                    if (s is PadViewModel pvm) _inputService?.Engine?.Osk.Open(pvm.PadIndex, menu.MenuId);
                 };
 
                 pad.MenuKeyboardMapAllRequested += (s, e) =>

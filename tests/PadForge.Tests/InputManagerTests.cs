@@ -237,13 +237,13 @@ public sealed unsafe class InputManagerTests : IDisposable
     {
         var (handle, device) = AttachGamepad();
         var stick = (SDL_Joystick*)handle;
-        Slot(1, VirtualControllerType.PlayStation, device, new MappingSet
+        Slot(2, VirtualControllerType.PlayStation, device, new MappingSet
         {
             Authoritative = true,
             Rows = { Row(nameof(PadSetting.LeftTrigger), "Axis " + (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER) },
         });
         s_led = null;
-        GameModEffects.OrderedSlotsOverrideForTest = () => [1];
+        GameModEffects.OrderedSlotsOverrideForTest = () => [2];
         try
         {
             GameModEffects.RefreshOrder();
@@ -256,11 +256,15 @@ public sealed unsafe class InputManagerTests : IDisposable
             SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, -16384);
             _engine.Poll();
             Assert.Equal(((byte)255, (byte)64, (byte)0), s_led);
-            Assert.Equal(0, _engine.GetOutputState(1).LeftTrigger);
+            Assert.Equal(0, _engine.GetOutputState(2).LeftTrigger);
+            // A keyboard screen in lightbar mode set to the slot shows the colour sent (BGRA).
+            var screens = new KeyboardScreenService(() => new AppSettingsData(), null);
+            var (frame, _) = screens.Render(Common.Input.KeyboardScreens.KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = 2 }, null, "", 0);
+            Assert.Equal([0, 64, 255, 255], frame![..4]);
 
             SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, 24576);
             _engine.Poll();
-            Assert.True(_engine.GetOutputState(1).LeftTrigger > 128 * 257);
+            Assert.True(_engine.GetOutputState(2).LeftTrigger > 128 * 257);
         }
         finally
         {
@@ -412,43 +416,61 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
-    public void A_shift_layer_made_on_the_pad_page_engages_while_its_recorded_activator_is_held()
+    public void A_shift_layer_made_on_the_pad_page_maps_its_own_rows_while_its_recorded_activator_is_held()
     {
+        using var folder = new SettingsTestFolder();
         var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
         using var recorder = new RecorderService(vm, () => _engine);
         var (handle, device) = AttachGamepad();
-        const int shoulder = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER;
-        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet { Authoritative = true });
+        const int south = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, shoulder = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet { Authoritative = true, Rows = { Row(nameof(PadSetting.ButtonA), "Button " + south) } });
         var pad = vm.Pads[0];
-        // As MainWindow answers the activator's record button.
+        // As MainWindow joins them: the activator's record button, a picked tab showing its layer's
+        // rows, and a recorded row pushed into the slot's set.
         pad.LayerActivatorRecordRequested += (_, _) => recorder.StartRecordingFreeform(pad.PadIndex, pad.ApplyRecordedLayerActivator);
-        void Shoulder(bool down)
+        pad.PropertyChanged += (_, e) =>
         {
-            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, shoulder, down);
+            if (e.PropertyName == nameof(PadViewModel.ActiveLayerMask)) InputService.RefreshMappingsToViewModel(pad);
+        };
+        recorder.RecordingCompleted += (_, _) => settings.PushUiExtraSourcesIntoSlotMappingSets();
+        InputService.RefreshMappingsToViewModel(pad);   // the pad page is shown
+        void Press(int button, bool down)
+        {
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, button, down);
             _engine.Poll();
         }
 
         pad.AddLayerCommand.Execute(null);
         Assert.Equal(["Base", "Shift1"], pad.LayerTabs.Select(t => t.LayerMask));
-        Assert.Equal("Shift1", pad.ActiveLayerMask);
+        Assert.True(pad.LayerTabs[1].IsActive);
         pad.RecordLayerActivatorCommand.Execute(null);
         _engine.Poll();
-        Shoulder(true);
+        Press(shoulder, true);
+        Press(shoulder, false);
         Assert.Equal("Button " + shoulder, pad.ActiveLayerActivator!.Descriptor);
-        _engine.Poll();
-        Assert.Equal("Shift1", _engine.GetActiveLayer(0));
-        Shoulder(false);
-        Assert.Equal("Base", _engine.GetActiveLayer(0));
 
-        // The base tab shows the base layer; deleting the layer takes its activator away.
+        // On the layer's tab the south button is recorded onto B.
+        var buttonB = pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.ButtonB));
+        recorder.StartRecording(buttonB, pad.PadIndex, device.InstanceGuid);
+        _engine.Poll();
+        Press(south, true);
+        Press(south, false);
+        Press(south, true);
+        Assert.Equal(("Base", Gamepad.A), (_engine.GetActiveLayer(0), _engine.GetOutputState(0).Buttons));
+        Press(shoulder, true);
+        Assert.Equal(("Shift1", Gamepad.A | Gamepad.B), (_engine.GetActiveLayer(0), _engine.GetOutputState(0).Buttons));
+
+        // The base tab shows the base rows; deleting the layer takes its activator and rows away.
         pad.SelectLayerTabCommand.Execute(pad.LayerTabs[0]);
-        Assert.Equal("", pad.ActiveLayerMask);
-        Assert.True(pad.LayerTabs[0].IsActive);
+        Assert.Equal(("", ""), (pad.ActiveLayerMask, buttonB.SourceDescriptor));
         pad.SelectLayerTabCommand.Execute(pad.LayerTabs[1]);
+        Assert.Equal("Button " + south, buttonB.SourceDescriptor);
         pad.DeleteLayerCommand.Execute(null);
         Assert.Equal(["Base"], pad.LayerTabs.Select(t => t.LayerMask));
-        Shoulder(true);
-        Assert.Equal("Base", _engine.GetActiveLayer(0));
+        _engine.Poll();
+        Assert.Equal(("Base", Gamepad.A), (_engine.GetActiveLayer(0), _engine.GetOutputState(0).Buttons));
+        Assert.DoesNotContain(SettingsManager.SlotMappingSets[0].Rows, r => r.LayerMask == "Shift1");
     }
 
     [Fact]

@@ -334,8 +334,8 @@ public sealed partial class InputService : IDisposable
 
     /// <summary>
     /// Loads a saved profile's slots, assignments, pad settings and macros, and shows its slots'
-    /// types and profiles, macros and shift layers on the pads. Leaving the default settings keeps them as
-    /// <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
+    /// types and profiles, macros and shift layers on the pads. Leaving the default settings keeps
+    /// them as <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
     /// </summary>
     public void LoadProfile(string id)
     {
@@ -345,6 +345,7 @@ public sealed partial class InputService : IDisposable
             SettingsManager.PendingDefaultSnapshot = Snapshot();
         ApplyProfile(profile);
         SettingsManager.ActiveProfileId = profile.Id;
+        SettingsService.ReloadPadMacrosAndLayers(_viewModel);
         for (int i = 0; i < SettingsManager.MaxSlots; i++)
         {
             _engine?.ResetController(i);
@@ -352,9 +353,9 @@ public sealed partial class InputService : IDisposable
             {
                 _viewModel.Pads[i].OutputType = SettingsManager.SlotControllerTypes[i];
                 _viewModel.Pads[i].ProfileId = SettingsManager.SlotProfileIds[i] ?? InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
+                RefreshMappingsToViewModel(_viewModel.Pads[i]);
             }
         }
-        SettingsService.ReloadPadMacrosAndLayers(_viewModel);
         _viewModel.RefreshNavControllerItems();
     }
 

@@ -9,7 +9,7 @@ namespace PadForge.Services;
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
 /// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its layer
-/// tabs and menus from its slot's mapping set.
+/// tabs, menus and mapping rows from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -37,6 +37,7 @@ public partial class SettingsService
             LoadPadMacrosAndLayers(pad, data.Macros);
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
+            InputService.RefreshMappingsToViewModel(pad);
         }
     }
 
