@@ -128,6 +128,29 @@ public sealed class VendorUsbDriverInstallerTests : IDisposable
         Assert.Equal(new[] { @"USB\VID_046D&PID_C33C&MI_00" }, moved);
     }
 
+    /// <summary>A PnP device that records the calls made on it.</summary>
+    public class RecordingDevice : System.Reflection.DispatchProxy
+    {
+        public List<string> Calls { get; } = new();
+
+        protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args)
+        {
+            Calls.Add(method!.Name + "(" + string.Join(",", args!.Where(a => a is string)) + ")");
+            // The out flag (a reboot is needed) answers no.
+            for (int i = 0; i < args.Length; i++)
+                if (method.GetParameters()[i].IsOut) args[i] = false;
+            return null;
+        }
+    }
+
+    [Fact]
+    public void A_package_goes_on_its_device_after_the_null_driver_and_by_its_INF_name_alone()
+    {
+        var device = System.Reflection.DispatchProxy.Create<Nefarius.Utilities.DeviceManagement.PnP.IPnPDevice, RecordingDevice>();
+        Assert.True(InstallPackageOn(device, "oem42.inf"));
+        Assert.Equal(new[] { "InstallNullDriver()", "InstallCustomDriver(oem42.inf)" }, ((RecordingDevice)(object)device).Calls);
+    }
+
     /// <summary>PnP and the driver store, held in memory.</summary>
     private sealed class FakePnp
     {

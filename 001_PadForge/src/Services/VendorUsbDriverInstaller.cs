@@ -481,10 +481,17 @@ internal static class VendorUsbDriverInstaller
         return Path.GetFileName(new string(published).TrimEnd('\0'));
     }
 
-    private static bool InstallPackageOn(string instanceId, string published)
+    private static bool InstallPackageOn(string instanceId, string published) =>
+        InstallPackageOn(PnPDevice.GetDeviceByInstanceId(instanceId), published);
+
+    /// <summary>
+    /// Puts the published package on the device as the PnP library asks: the null driver first, then
+    /// the package by its INF name alone (as it stands in the Windows INF folder), not a path.
+    /// </summary>
+    internal static bool InstallPackageOn(IPnPDevice device, string published)
     {
-        string inf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "INF", published);
-        PnPDevice.GetDeviceByInstanceId(instanceId).InstallCustomDriver(inf, out _);
+        device.InstallNullDriver(out _);
+        device.InstallCustomDriver(published, out _);
         return true;
     }
 
