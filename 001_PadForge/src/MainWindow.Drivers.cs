@@ -69,12 +69,23 @@ public partial class MainWindow : FluentWindow
 
     /// <summary>
     /// Takes the touchpad for PadForge alone (hidden from Windows while PadForge runs) or gives
-    /// it back. A taken touchpad stays marked as owing its keep-or-give-back answer, saved at
-    /// once, until the user keeps it; a given-back touchpad is restarted so Windows opens it
-    /// again. False when the give-back restart did not answer.
+    /// it back. A take first registers the touchpad's give-back task, which gives it back should
+    /// PadForge end without doing so; the take fails when the task does not register. A taken
+    /// touchpad stays marked as owing its keep-or-give-back answer, saved at once, until the user
+    /// keeps it; a given-back touchpad is restarted so Windows opens it again, and its task is
+    /// deleted. False when the take's task or the give-back restart did not answer.
     /// </summary>
     private async Task<bool> SetTouchpadOnlyInPadForgeAsync(UserDevice ud, bool take)
     {
+        string? instanceId = await Task.Run(() =>
+        {
+            try { return PnPDevice.GetInstanceIdFromInterfaceId(ud.DevicePath); }
+            catch { return null; }
+        });
+        void Log(string m) => PadForge.Engine.SdlDiagLog.WriteLine("Touchpad: " + m);
+        if (take && (instanceId == null || !await Task.Run(() => GiveBackTask.RegisterTouchpad(instanceId, Log))))
+            return false;
+
         ud.HidHideEnabled = take;
         ud.TouchpadKeepPending = take;
         _settingsService?.Save();
@@ -82,11 +93,9 @@ public partial class MainWindow : FluentWindow
         if (take)
             return true;
 
-        string? instanceId = await Task.Run(() =>
-        {
-            try { return PnPDevice.GetInstanceIdFromInterfaceId(ud.DevicePath); }
-            catch { return null; }
-        });
-        return instanceId != null && await TouchpadCapture.RestartForWindows(instanceId);
+        if (instanceId == null || !await TouchpadCapture.RestartForWindows(instanceId))
+            return false;
+        await Task.Run(() => GiveBackTask.Delete(instanceId, Log));
+        return true;
     }
 }

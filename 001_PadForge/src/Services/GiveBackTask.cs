@@ -49,14 +49,23 @@ internal static class GiveBackTask
     /// Registers the give-back task for a keyboard or mouse bind and holds it for this app. False when the task
     /// could not be registered; the bind must not go ahead then.
     /// </summary>
-    internal static bool RegisterKeyboard(string bindId, Action<string> log)
+    internal static bool RegisterKeyboard(string bindId, Action<string> log) => Register(GiveBackRun.PackageSwitch, bindId, log);
+
+    /// <summary>
+    /// Registers the give-back task for a touchpad taken for PadForge, by the instance id of its node, and
+    /// holds it for this app; its run takes the touchpad's hide off and restarts the node. False when the
+    /// task could not be registered; the touchpad must not be taken then.
+    /// </summary>
+    internal static bool RegisterTouchpad(string instanceId, Action<string> log) => Register(GiveBackRun.TouchpadSwitch, instanceId, log);
+
+    private static bool Register(string runSwitch, string bindId, Action<string> log)
     {
         if (OffLimitsForTest || string.IsNullOrEmpty(bindId)) return false;
         string task = NameFor(bindId);
         Hold(task);
 
         string exe = Environment.ProcessPath;
-        string run = $"\\\"{exe}\\\" {GiveBackRun.PackageSwitch} \\\"{bindId}\\\" \\\"{task}\\\"";
+        string run = $"\\\"{exe}\\\" {runSwitch} \\\"{bindId}\\\" \\\"{task}\\\"";
         int code = Schtasks($"/Create /F /TN \"{task}\" /SC MINUTE /MO 1 /RL HIGHEST /TR \"{run}\"");
         if (code != 0)
         {

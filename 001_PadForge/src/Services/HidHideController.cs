@@ -23,25 +23,57 @@ internal static class HidHideController
     /// </summary>
     internal static bool TryProbe(out int error)
     {
-        using SafeFileHandle handle = Open(out error);
-        return handle != null;
+        error = Probe();
+        return error == 0;
     }
+
+    /// <summary>Opens the control device once: 0 when it opens, else the Windows error. A test stands its own in.</summary>
+    internal static Func<int> Probe = () =>
+    {
+        using SafeFileHandle handle = Open(out int error);
+        return handle != null ? 0 : error == 0 ? -1 : error;
+    };
 
     /// <summary>
     /// Takes the given instance ids off the hidden list; <paramref name="withdrawn"/> lists those that were on it.
     /// False when the list could not be read or written.
     /// </summary>
-    internal static bool RemoveFromBlacklist(IEnumerable<string> instanceIds, out List<string> withdrawn)
+    internal static bool RemoveFromBlacklist(IEnumerable<string> instanceIds, out List<string> withdrawn) =>
+        EditBlacklist(Array.Empty<string>(), instanceIds, out withdrawn);
+
+    /// <summary>
+    /// Puts <paramref name="hide"/> on the hidden list and takes <paramref name="unhide"/> off it in one
+    /// write (ids compared ignoring case); <paramref name="withdrawn"/> lists those taken off. Nothing is
+    /// written when the list stays as it was. False when the list could not be read or written.
+    /// </summary>
+    internal static bool EditBlacklist(IEnumerable<string> hide, IEnumerable<string> unhide, out List<string> withdrawn)
     {
         withdrawn = new List<string>();
-        using SafeFileHandle handle = Open(out _);
-        if (handle == null || !TryGetList(handle, IoctlGetBlacklist, out List<string> listed)) return false;
+        List<string> listed = ReadBlacklist();
+        if (listed == null) return false;
 
-        var drop = new HashSet<string>(instanceIds ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
+        var drop = new HashSet<string>(unhide ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
         withdrawn = listed.Where(drop.Contains).ToList();
-        if (withdrawn.Count == 0) return true;
-        return TrySetList(handle, IoctlSetBlacklist, listed.Where(id => !drop.Contains(id)).ToList());
+        List<string> next = listed.Where(id => !drop.Contains(id)).ToList();
+        foreach (string id in hide ?? Array.Empty<string>())
+            if (!string.IsNullOrEmpty(id) && !drop.Contains(id) && !next.Contains(id, StringComparer.OrdinalIgnoreCase))
+                next.Add(id);
+        return next.SequenceEqual(listed) || WriteBlacklist(next);
     }
+
+    /// <summary>The hidden list as the control device holds it, or null when it cannot be read; a test stands its own in.</summary>
+    internal static Func<List<string>> ReadBlacklist = () =>
+    {
+        using SafeFileHandle handle = Open(out _);
+        return handle != null && TryGetList(handle, IoctlGetBlacklist, out List<string> listed) ? listed : null;
+    };
+
+    /// <summary>Writes the whole hidden list to the control device; false when it refuses. A test stands its own in.</summary>
+    internal static Func<List<string>, bool> WriteBlacklist = list =>
+    {
+        using SafeFileHandle handle = Open(out _);
+        return handle != null && TrySetList(handle, IoctlSetBlacklist, list);
+    };
 
     /// <summary>Whether a device path or instance id names this vendor and product id.</summary>
     internal static bool NamesVidPid(string path, ushort vendorId, ushort productId)

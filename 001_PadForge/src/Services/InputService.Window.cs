@@ -441,22 +441,55 @@ public sealed partial class InputService
 
     // ----- Hand-offs whose device side no file shows (the plainest behaviour) -----
 
-    /// <summary>Devices hidden from games follow their settings: the device list is opened afresh.</summary>
-    public void ApplyDeviceHiding() => RefreshDeviceList();
+    /// <summary>
+    /// Devices hidden from games follow their settings: while input hiding is on, the instance id of
+    /// each device marked hidden is put on HidHide's list, and the ids of the devices not marked (and
+    /// of the marked ones while input hiding is off) are taken off it; then the device list is opened
+    /// afresh.
+    /// </summary>
+    public void ApplyDeviceHiding()
+    {
+        bool hiding = _viewModel.Settings.EnableInputHiding;
+        var hide = new List<string>();
+        var unhide = new List<string>();
+        foreach (var (device, id) in RosterInstanceIds())
+            (hiding && device.HidHideEnabled ? hide : unhide).Add(id);
+        if (hide.Count + unhide.Count > 0)
+            HidHideController.EditBlacklist(hide, unhide, out _);
+        RefreshDeviceList();
+    }
 
     /// <summary>After a device arrived: hiding follows the settings as in <see cref="ApplyDeviceHiding"/>.</summary>
     public void ApplyAutomaticDeviceHiding(object? arrived = null) => ApplyDeviceHiding();
 
-    /// <summary>Takes the devices the settings no longer hide off HidHide's list (by their instance names).</summary>
+    /// <summary>Takes the devices the settings no longer hide off HidHide's list, by their instance ids.</summary>
     public void PurgeStaleHidHideCloaks()
     {
-        List<string> stale;
-        lock (SettingsManager.UserDevices.SyncRoot)
-            stale = SettingsManager.UserDevices.Items.Where(d => d != null && !d.HidHideEnabled && !string.IsNullOrEmpty(d.InstanceName))
-                .Select(d => d.InstanceName).ToList();
-        if (stale.Count > 0 && OperatingSystem.IsWindows())
+        var stale = RosterInstanceIds().Where(d => !d.Device.HidHideEnabled).Select(d => d.Id).ToList();
+        if (stale.Count > 0)
             HidHideController.RemoveFromBlacklist(stale, out _);
     }
+
+    /// <summary>The roster's devices with the instance id of their node (read from the device path), those that have one.</summary>
+    private List<(UserDevice Device, string Id)> RosterInstanceIds()
+    {
+        List<UserDevice> devices;
+        lock (SettingsManager.UserDevices.SyncRoot)
+            devices = SettingsManager.UserDevices.Items.Where(d => d != null && !string.IsNullOrEmpty(d.DevicePath)).ToList();
+        var ids = new List<(UserDevice, string)>();
+        foreach (var device in devices)
+            if (InstanceIdOf(device.DevicePath) is { Length: > 0 } id)
+                ids.Add((device, id));
+        return ids;
+    }
+
+    /// <summary>The instance id of a device path's node, or null; a test stands its own in.</summary>
+    internal Func<string, string?> InstanceIdOf { get; set; } = path =>
+    {
+        if (!OperatingSystem.IsWindows()) return null;
+        try { return Nefarius.Utilities.DeviceManagement.PnP.PnPDevice.GetInstanceIdFromInterfaceId(path); }
+        catch { return null; }
+    };
 
     /// <summary>Whether the engine's gyro automatic calibration waits after a manual one.</summary>
     public DateTime GyroAutoCalibrationQuietUntilUtc { get; private set; } = DateTime.MinValue;
@@ -498,31 +531,85 @@ public sealed partial class InputService
     /// <summary>Recentres motion on the pad's selected device: its state is read afresh at the next poll.</summary>
     public void RecenterMotionForSelectedDevice(PadViewModel pad) => RefreshDeviceList();
 
-    /// <summary>Closes the touchpad rows no slot reads, so Windows has them back; all of them when the engine will not start.</summary>
+    // ----- Touchpads given back -----
+
+    /// <summary>The touchpads whose give-back has not answered yet, by their node, with whether its restart is still owed.</summary>
+    private readonly Dictionary<string, bool> _owedGiveBacks = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Whether a mouse node sits beside one touchpad node (a taken mouse is then a touchpad); a test stands its own in.</summary>
+    internal Func<string, bool> IsTouchpadNode { get; set; } = node => Common.Input.Touchpads.TouchpadNodes.TouchpadOf(node) != null;
+
+    /// <summary>Restarts a node so Windows opens it again; a test stands its own in.</summary>
+    internal Func<string, bool> RestartNode { get; set; } =
+        node => PadForge.Engine.Touchpads.TouchpadCapture.RestartForWindows(node).GetAwaiter().GetResult();
+
+    /// <summary>
+    /// At the window's start, before the engine: each touchpad taken for PadForge (a mouse marked
+    /// hidden whose node sits beside a touchpad) that no slot keeps, whose keep was never confirmed
+    /// (<see cref="UserDevice.TouchpadKeepPending"/>), or every one when the engine will not start, is
+    /// given back: unmarked, its hide taken off, its node restarted and its give-back task deleted. A
+    /// give-back that does not answer is owed and tried again. Then hiding follows the marks.
+    /// </summary>
     public void GiveBackTouchpadsNobodyKept(bool engineStarts)
     {
-        var engine = _engine;
-        if (engine == null) return;
-        foreach (var row in engine.Discovery.Devices.OfType<Common.Input.Touchpads.TouchpadMouseDevice>().ToArray())
+        bool changed = false;
+        foreach (var (device, node) in TakenTouchpadNodes())
         {
             bool kept;
             lock (SettingsManager.UserSettings.SyncRoot)
-                kept = SettingsManager.UserSettings.Items.Any(u => u != null && u.InstanceGuid == row.InstanceGuid && u.MapTo >= 0);
-            if (!kept || !engineStarts) engine.Discovery.RemoveRow(row.InstanceGuid);
+                kept = SettingsManager.UserSettings.Items.Any(u => u != null && u.InstanceGuid == device.InstanceGuid && u.MapTo >= 0);
+            if (engineStarts && kept && !device.TouchpadKeepPending) continue;
+            device.HidHideEnabled = false;
+            device.TouchpadKeepPending = false;
+            changed = true;
+            GiveBack(node);
         }
+        if (changed) SettingsService?.MarkDirty();
+        ApplyDeviceHiding();
     }
 
-    /// <summary>Gives every touchpad back at once (the session ends).</summary>
+    /// <summary>
+    /// Gives every taken touchpad back at once, within <paramref name="timeoutMs"/> (the session
+    /// ends); the marks stay, so the next start takes the kept ones again.
+    /// </summary>
     public void ReleaseTouchpadsNow(int timeoutMs)
     {
-        var engine = _engine;
-        if (engine == null) return;
-        foreach (var row in engine.Discovery.Devices.OfType<Common.Input.Touchpads.TouchpadMouseDevice>().ToArray())
-            engine.Discovery.RemoveRow(row.InstanceGuid);
+        var nodes = TakenTouchpadNodes().Select(t => t.Node).ToList();
+        if (nodes.Count > 0)
+            System.Threading.Tasks.Task.Run(() => nodes.ForEach(node => GiveBack(node))).Wait(timeoutMs);
     }
 
-    /// <summary>Gives back the touchpads still owed (those no slot reads).</summary>
-    public void RetryOwedGiveBacks() => GiveBackTouchpadsNobodyKept(true);
+    /// <summary>Tries the give-backs still owed again.</summary>
+    public void RetryOwedGiveBacks()
+    {
+        string[] owed;
+        lock (_owedGiveBacks) owed = _owedGiveBacks.Keys.ToArray();
+        foreach (string node in owed)
+            GiveBack(node);
+    }
+
+    /// <summary>The roster's taken touchpads: mice marked hidden whose node sits beside a touchpad.</summary>
+    private List<(UserDevice Device, string Node)> TakenTouchpadNodes() =>
+        RosterInstanceIds().Where(d => d.Device is { HidHideEnabled: true, CapType: (int)SdlDeviceType.Mouse } && IsTouchpadNode(d.Id)).ToList();
+
+    /// <summary>
+    /// One give-back try, as the give-back task's run makes it (<see cref="GiveBackRun.TakeHideOffNow"/>):
+    /// the touchpad's node comes off HidHide's list and is restarted. Done, it is no longer owed and its
+    /// task is deleted; else it stays owed, with the restart it still owes.
+    /// </summary>
+    private bool GiveBack(string node)
+    {
+        bool restartOwed;
+        lock (_owedGiveBacks) _owedGiveBacks.TryGetValue(node, out restartOwed);
+        bool done = GiveBackRun.TakeHideOffNow(node, ref restartOwed, RestartNode) == GiveBackRun.Attempt.Done;
+        lock (_owedGiveBacks)
+        {
+            if (done) _owedGiveBacks.Remove(node);
+            else _owedGiveBacks[node] = restartOwed;
+        }
+        if (done) GiveBackTask.DeleteByName(GiveBackTask.NameFor(node));
+        return done;
+    }
 
     /// <summary>Closes the MIDI input session (the MIDI runtime is being released).</summary>
     public void ShutdownMidiInputs() => MidiInputRuntime.Shutdown();

@@ -1,0 +1,110 @@
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// Device hiding and the touchpads given back, through the input service the main window makes, with
+/// HidHide's list, the device tree and the node restarts held in memory.
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class DeviceHidingTests : IDisposable
+{
+    private readonly SettingsTestFolder _settings = new();
+    private readonly Func<List<string>> _read = HidHideController.ReadBlacklist;
+    private readonly Func<List<string>, bool> _write = HidHideController.WriteBlacklist;
+    private readonly Func<int> _probe = HidHideController.Probe;
+    private readonly MainViewModel _viewModel = new();
+    private readonly InputService _service;
+    private List<string> _hidden = new() { @"HID\VID_0001&PID_0001\hidden by another program" };
+    private int _writes;
+
+    public DeviceHidingTests()
+    {
+        GiveBackTask.OffLimitsForTest = true;
+        HidHideController.ReadBlacklist = () => _hidden.ToList();
+        HidHideController.WriteBlacklist = list => { _writes++; _hidden = list.ToList(); return true; };
+        HidHideController.Probe = () => 0;
+        _service = new InputService(_viewModel) { InstanceIdOf = path => path.Replace("path:", "node:") };
+    }
+
+    public void Dispose()
+    {
+        HidHideController.ReadBlacklist = _read;
+        HidHideController.WriteBlacklist = _write;
+        HidHideController.Probe = _probe;
+        GiveBackTask.OffLimitsForTest = false;
+        _settings.Dispose();
+    }
+
+    private static UserDevice Device(string name, bool hidden, SdlDeviceType type = SdlDeviceType.Gamepad)
+    {
+        var device = new UserDevice { InstanceGuid = Guid.NewGuid(), InstanceName = "display " + name, DevicePath = "path:" + name, CapType = (int)type, HidHideEnabled = hidden };
+        SettingsManager.UserDevices.Items.Add(device);
+        return device;
+    }
+
+    [Fact]
+    public void MarkedDevicesGoOnHidHidesListByInstanceId_WhileInputHidingIsOn_AndComeOffWhenUnmarked()
+    {
+        var pad = Device("pad", hidden: true);
+        var stick = Device("stick", hidden: false);
+        _hidden.Add("node:stick");
+
+        // Input hiding off: nothing of the roster stays hidden; what another program hid stays.
+        _service.ApplyDeviceHiding();
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program" }, _hidden);
+
+        _viewModel.Settings.EnableInputHiding = true;
+        _service.ApplyDeviceHiding();
+        Assert.Contains("node:pad", _hidden);
+        int writes = _writes;
+        _service.ApplyDeviceHiding();
+        Assert.Equal(writes, _writes);
+
+        // The purge compares instance ids, not display names: the unmarked pad comes off.
+        pad.HidHideEnabled = false;
+        _service.PurgeStaleHidHideCloaks();
+        Assert.DoesNotContain("node:pad", _hidden);
+        Assert.Single(_hidden);
+    }
+
+    [Fact]
+    public void TouchpadsNobodyKeeps_OrWhoseKeepWasNeverConfirmed_AreGivenBackAtTheStart_AndAFailedRestartIsOwedAndRetried()
+    {
+        _viewModel.Settings.EnableInputHiding = true;
+        var loose = Device("loose", hidden: true, SdlDeviceType.Mouse);
+        var pending = Device("pending", hidden: true, SdlDeviceType.Mouse);
+        var kept = Device("kept", hidden: true, SdlDeviceType.Mouse);
+        var mouse = Device("mouse", hidden: true, SdlDeviceType.Mouse);
+        pending.TouchpadKeepPending = true;
+        foreach (var device in new[] { pending, kept })
+            SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = device.InstanceGuid, MapTo = 0 });
+        _hidden.AddRange(new[] { "node:loose", "node:pending", "node:kept", "node:mouse" });
+        var restarts = new List<string>();
+        bool restartAnswers = false;
+        _service.IsTouchpadNode = node => node != "node:mouse";
+        _service.RestartNode = node => { restarts.Add(node); return restartAnswers || node != "node:loose"; };
+
+        _service.GiveBackTouchpadsNobodyKept(engineStarts: true);
+        Assert.Equal(new[] { "node:loose", "node:pending" }, restarts);
+        Assert.False(loose.HidHideEnabled || pending.HidHideEnabled || pending.TouchpadKeepPending);
+        Assert.True(kept.HidHideEnabled && mouse.HidHideEnabled);
+        Assert.Equal(new[] { "node:kept", "node:mouse" }, _hidden.Where(id => id.StartsWith("node:")).Order());
+
+        // The loose touchpad's restart did not answer: it is owed, and the retry restarts it though its hide is already off.
+        restartAnswers = true;
+        _service.RetryOwedGiveBacks();
+        _service.RetryOwedGiveBacks();
+        Assert.Equal(new[] { "node:loose", "node:pending", "node:loose" }, restarts);
+
+        // When the engine will not start, the kept touchpad is given back too; a hidden mouse is no touchpad.
+        _service.GiveBackTouchpadsNobodyKept(engineStarts: false);
+        Assert.False(kept.HidHideEnabled);
+        Assert.True(mouse.HidHideEnabled);
+        Assert.Contains("node:mouse", _hidden);
+    }
+}
