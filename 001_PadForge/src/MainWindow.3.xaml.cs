@@ -417,6 +417,7 @@ namespace PadForge
 
             _viewModel.Settings.OpenSettingsFolderRequested += OnOpenSettingsFolder;
             _viewModel.Settings.ThemeChanged += OnThemeChanged;
+            _viewModel.Settings.ShowTourRequested += (s, e) => StartFirstRunTour();
 
             _viewModel.Settings.NewProfileRequested += OnNewProfile;
             _viewModel.Settings.SaveAsProfileRequested += OnSaveAsProfile;
@@ -486,6 +487,7 @@ namespace PadForge
                 case nameof(SettingsViewModel.NovintFalconEnabled):
                 case nameof(SettingsViewModel.Use2DControllerView):
                 case nameof(SettingsViewModel.EnableExternalControl):
+                case nameof(SettingsViewModel.SteamVrInstallDir):
                     _settingsService.MarkDirty();
                     break;
                 }
@@ -1655,8 +1657,8 @@ namespace PadForge
             };
 
             // Dashboard's Start/Stop button toggles the engine. Stop runs on a
-            // background task so the UI doesn't freeze; the controller section is
-            // rebuilt afterwards.
+            // background task so the UI doesn't freeze; the Dashboard then shows the
+            // stopped engine and the controller section is rebuilt.
             DashboardPageView.EngineToggleRequested += (s, e) =>
             {
                 if (_viewModel.IsEngineRunning)
@@ -1665,7 +1667,7 @@ namespace PadForge
                     // Stop runs on a pool thread. The rebuild continuation is scheduled back on
                     // the UI thread.
                     _engineStopTask = Task.Run(() => _inputService.Stop());
-                    _engineStopTask.ContinueWith(_ => RebuildControllerSection(),
+                    _engineStopTask.ContinueWith(_ => { _viewModel.ShowEngineState(); RebuildControllerSection(); },
                         TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
@@ -1705,8 +1707,13 @@ namespace PadForge
             SizeChanged += OnLocationOrSizeChanged;
             Strings.Strings.CultureChanged += OnCultureChanged;
 
-            // Load settings
+            // Load settings. What the user should know about a load or save (the defaults in use,
+            // a failed save) goes to the status line; a missing file on a first run fades.
+            _settingsService.Message += (s, text) =>
+                _viewModel.SetStatus(text, isError: _settingsService.LastLoadOutcome != SettingsLoadOutcome.Missing);
             _settingsService.Initialize();
+            // ThemeChanged fires only on a change, so the loaded theme and the accent are applied once here.
+            OnThemeChanged(this, _viewModel.Settings.SelectedThemeIndex);
             StartGameModServer();
             _inputService?.SeedIdentityProtectionDisplay();
             LoadProfileShortcuts();

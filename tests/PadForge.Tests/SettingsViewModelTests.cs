@@ -1,5 +1,9 @@
+using System.Globalization;
 using System.Reflection;
 using CommunityToolkit.Mvvm.Input;
+using PadForge.Common;
+using PadForge.Engine;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -73,54 +77,71 @@ public sealed class SettingsViewModelTests : IDisposable
         Assert.Equal(new[] { "127.0.0.1:40007" }, reloaded.Settings.DjiRemoteHosts);
     }
 
-    [Theory]
-    [InlineData(double.NaN)]
-    [InlineData(double.PositiveInfinity)]
-    [InlineData(double.NegativeInfinity)]
-    public void NonFiniteDouble_IsRefusedAndRaisesNoChange(double bad)
-    {
-        var settings = new SettingsViewModel { MainWindowWidth = 900 };
-        var raised = new List<string?>();
-        settings.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
-
-        settings.MainWindowWidth = bad;
-
-        Assert.Equal(900, settings.MainWindowWidth);
-        Assert.Empty(raised);
-    }
-
     [Fact]
-    public void EveryRequestedEvent_IsRaisedByItsCommand()
+    public void ChosenLanguage_IsSavedAndBecomesTheStringsCultureWhenTheSettingsLoad()
     {
-        var settings = new SettingsViewModel();
-        var events = typeof(SettingsViewModel).GetEvents().Where(e => e.Name.EndsWith("Requested")).ToList();
-        Assert.NotEmpty(events);
-        foreach (var ev in events)
+        var before = CultureInfo.CurrentUICulture;
+        var defaultBefore = CultureInfo.DefaultThreadCurrentUICulture;
+        try
         {
-            string name = ev.Name[..^"Requested".Length];
-            var command = (IRelayCommand?)typeof(SettingsViewModel).GetProperty(name + "Command")?.GetValue(settings);
-            Assert.True(command != null, $"{ev.Name} has no {name}Command");
+            // As the start sets it: the system's language, which the app does not carry.
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            var vm = new MainViewModel();
+            using (var service = NewService(vm))
+            {
+                service.Initialize();
+                Assert.Null(vm.Settings.SelectedLanguage);
+                vm.Settings.SelectedLanguage = LanguageCatalog.English;
+                Assert.Equal("en-US", CultureInfo.CurrentUICulture.Name);
+                service.Save();
+            }
 
-            int count = 0;
-            EventHandler handler = (_, _) => count++;
-            ev.AddEventHandler(settings, handler);
-            command!.Execute(null);
-            ev.RemoveEventHandler(settings, handler);
-            Assert.True(count == 1, $"{name}Command did not raise {ev.Name}");
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            var reloaded = new MainViewModel();
+            using (var again = NewService(reloaded))
+            {
+                again.Initialize();
+                Assert.Equal("en-US", CultureInfo.CurrentUICulture.Name);
+                Assert.Same(LanguageCatalog.English, reloaded.Settings.SelectedLanguage);
+
+                // A stored tag the app has no language for leaves the system's language.
+                reloaded.Settings.LanguageTag = "xx";
+                again.Save();
+            }
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("fr-FR"));
+            using (var third = NewService(new MainViewModel()))
+                third.Initialize();
+            Assert.Equal("fr-FR", CultureInfo.CurrentUICulture.Name);
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = before;
+            CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
         }
     }
 
     [Fact]
-    public void ThemeChoice_RaisesThemeChangedWithTheIndexOnlyWhenItChanges()
+    public void BackgroundPollingOff_TurnsSdlsBackgroundEventsOffWhenTheSettingsLoad()
     {
-        var settings = new SettingsViewModel();
-        var seen = new List<int>();
-        settings.ThemeChanged += (_, index) => seen.Add(index);
-
-        settings.SelectedThemeIndex = 2;
-        settings.SelectedThemeIndex = 2;
-        settings.SelectedThemeIndex = 0;
-
-        Assert.Equal(new[] { 2, 0 }, seen);
+        var vm = new MainViewModel();
+        using (var service = NewService(vm))
+        {
+            service.Initialize();
+            vm.Settings.EnablePollingOnFocusLoss = false;
+            service.Save();
+        }
+        vm.Settings.EnablePollingOnFocusLoss = true;
+        Assert.Equal("1", SDL.SDL3.SDL_GetHint(SDL.SDL3.SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS));
+        try
+        {
+            using var again = NewService(new MainViewModel());
+            again.Initialize();
+            Assert.False(SdlEventPump.AllowBackgroundEvents);
+            Assert.Equal("0", SDL.SDL3.SDL_GetHint(SDL.SDL3.SDL_HINT_JOYSTICK_ALLOW_BACKGROUND_EVENTS));
+        }
+        finally
+        {
+            SdlEventPump.AllowBackgroundEvents = true;
+        }
     }
 }

@@ -28,6 +28,9 @@ public class AppSettingsData
     public DeviceSlotConfigData[]? DeviceSlotConfigs { get; set; }
     [XmlArray("KbmSlotConfigs"), XmlArrayItem("KbmSlotConfig")]
     public KbmSlotConfigData[]? KbmSlotConfigs { get; set; }
+    /// <summary>The created MIDI slots' configs (their pads' <see cref="PadViewModel.MidiConfig"/>).</summary>
+    [XmlArray("MidiSlotConfigs"), XmlArrayItem("MidiSlotConfig")]
+    public MidiSlotConfigData[]? MidiSlotConfigs { get; set; }
 
     /// <summary>The loaded profile; empty when the default settings are in use.</summary>
     public string? ActiveProfileId { get; set; }
@@ -50,6 +53,8 @@ public class AppSettingsData
     public bool CloseToTray { get; set; }
     public bool AlwaysShowTrayIcon { get; set; }
     public int SelectedThemeIndex { get; set; }
+    /// <summary>The chosen interface language's tag (<c>LanguageInfo.Tag</c>); empty follows the system's language.</summary>
+    public string? LanguageTag { get; set; }
     public int PollingRateMs { get; set; } = 1;
     public bool EnablePollingOnFocusLoss { get; set; } = true;
     public bool EnableAutoProfileSwitching { get; set; }

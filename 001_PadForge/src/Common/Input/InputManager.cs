@@ -25,7 +25,8 @@ namespace PadForge.Common.Input;
 /// mapping set, shift layers, macros and pad settings into one <see cref="Gamepad"/>, and submits
 /// it to the slot's virtual controller. Rumble the host sends a virtual controller goes back to
 /// the devices that feed its slot; a Falcon of a slot gets its slot's pad setting and motor
-/// levels every poll, and goes back to its unassigned feel once no slot reads it.
+/// levels every poll, and goes back to its unassigned feel once no slot reads it. Keyboard-and-mouse
+/// and MIDI slots drive their own devices instead of a controller.
 /// </summary>
 public sealed partial class InputManager : IDisposable
 {
@@ -134,6 +135,7 @@ public sealed partial class InputManager : IDisposable
             _discovery.Refresh();
         }
         if (SweepsCommonRows) SweepCommonRows();
+        LinkPeripherals();
         SdlEventPump.UpdateDevices();
         if (_panicRequested) ApplyPanic();
         var devices = _discovery.Devices;
@@ -170,11 +172,19 @@ public sealed partial class InputManager : IDisposable
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
+            PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
             SendModLightbar(slot);
+            SendPadLightbar(slot);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
+            if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
+            {
+                if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);
+                SubmitMidi(slot);
+                continue;
+            }
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.KeyboardMouse)
             {
-                if (_controllers[slot] != null) DestroyController(slot);
+                if (_controllers[slot] != null || _midi[slot] != null) DestroyController(slot);
                 SubmitKbm(slot, now);
                 continue;
             }
@@ -275,6 +285,27 @@ public sealed partial class InputManager : IDisposable
     }
 
     private DirectSnapshot? _unitsSeen;
+
+    /// <summary>The device container of a row's device path (the peripheral links follow it).</summary>
+    internal Func<string, Guid> ContainerOf { get; set; } = AudioPassthroughService.DevicePathContainerId;
+
+    /// <summary>
+    /// While the peripheral backends run, the link table follows the device list and the backends'
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed.
+    /// </summary>
+    private void LinkPeripherals()
+    {
+        if (Peripherals is not { } peripherals) return;
+        var devices = _discovery.Devices;
+        var units = peripherals.Snapshot;
+        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)) return;
+        _linkedDevices = devices;
+        _linkedUnits = units;
+        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, units, ContainerOf));
+    }
+
+    private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
+    private DirectSnapshot? _linkedUnits;
 
     /// <summary>
     /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in
@@ -452,6 +483,22 @@ public sealed partial class InputManager : IDisposable
     /// <summary>The slot's virtual controller, or null while it has none.</summary>
     public HMaestroVirtualController? GetController(int slot) => _controllers[slot];
 
+    /// <summary>
+    /// The slot's virtual device as the sidebar shows it: connected once its controller, keyboard
+    /// and mouse or MIDI port is made; failed when making it failed at the last try; pending while
+    /// the engine runs the created, enabled slot and has not made it yet (not while the slot rests
+    /// past the inactivity timeout, nor for a VR slot, which the engine makes nothing for).
+    /// </summary>
+    public (bool Connected, bool Failed, bool Pending) GetSlotState(int slot)
+    {
+        bool connected = _controllers[slot]?.IsConnected == true || _kbm[slot] is { Keyboard: not null } or { Mouse: not null }
+            || _midi[slot]?.Port != null;
+        bool failed = _slots[slot].ConnectFailureLogged;
+        bool pending = _running && SettingsManager.SlotCreated[slot] && SettingsManager.SlotEnabled[slot] && !connected && !failed
+            && !_slots[slot].Idle && SettingsManager.SlotControllerTypes[slot] != VirtualControllerType.VR;
+        return (connected, failed, pending);
+    }
+
     // ----- Virtual controllers -----
 
     private HMaestroVirtualController? EnsureController(int slot)
@@ -488,6 +535,7 @@ public sealed partial class InputManager : IDisposable
     private void DestroyController(int slot)
     {
         DestroyKbm(slot);
+        DestroyMidi(slot);
         var controller = _controllers[slot];
         if (controller == null) return;
         _controllers[slot] = null;
@@ -541,6 +589,34 @@ public sealed partial class InputManager : IDisposable
         foreach (var (device, _) in SlotDevices(slot))
             if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
     }
+
+    /// <summary>
+    /// With no game mod's colour on the slot, each SDL device of the slot whose lighting settings
+    /// turn its own lightbar on shows the colour they resolve to (<see cref="PeripheralLightFeed.PadLightbarOf"/>),
+    /// each time it changes.
+    /// </summary>
+    private void SendPadLightbar(int slot)
+    {
+        bool mod = GameModEffects.ForSlotCached(slot)?.Lightbar != null;
+        foreach (var (device, _) in SlotDevices(slot))
+        {
+            if (device is not SdlDeviceWrapper sdl) continue;
+            if (mod || PeripheralLightFeed.PadLightbarOf(slot, device.InstanceGuid) is not { } rgb)
+            {
+                // Shown again in full once the mod's colour is gone.
+                _padLightbars.Remove(device.InstanceGuid);
+                continue;
+            }
+            if (_padLightbars.TryGetValue(device.InstanceGuid, out var sent) && sent == rgb) continue;
+            _padLightbars[device.InstanceGuid] = rgb;
+            sdl.SetLed((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+        }
+    }
+
+    private readonly Dictionary<Guid, int> _padLightbars = new();
+
+    /// <summary>The shift layer a slot has engaged ("Base" when none).</summary>
+    internal string ActiveLayerOf(int slot) => _slots[slot].ActiveLayer;
 
     private void OnControllerRumble(HMaestroVirtualController controller, ushort low, ushort high) =>
         SendRumbleToSlot(controller.PadIndex, low, high);
