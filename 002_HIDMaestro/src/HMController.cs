@@ -1,6 +1,7 @@
 using HIDMaestro.Internal;
 using HIDMaestro.Internal.Programs;
 using HIDMaestro.Internal.Usbip;
+using Microsoft.Win32.SafeHandles;
 
 namespace HIDMaestro;
 
@@ -34,6 +35,18 @@ public sealed class HMController : IDisposable
     private readonly StateRunner? _stateRunner;
     private readonly byte[] _block = [];
     private readonly uint[] _counters = [];
+    /// <summary>The profile's feature answers, null for a profile that gives none.</summary>
+    private readonly FeatureStubTable? _answers;
+    private readonly SafeFileHandle? _identityClaim;
+    private readonly SafeFileHandle _indexClaim;
+
+    /// <summary>The controller's identity token: claimed machine-wide while it runs and listed,
+    /// with its index, in this program's owner record.</summary>
+    internal string Token { get; } = Guid.NewGuid().ToString("N");
+
+    /// <summary>The controller's index: the lowest no running program holds, claimed while it runs.
+    /// The feature answers and the protocol read it as the device's index.</summary>
+    internal int Index { get; }
 
     /// <summary>Held by every submit, so each report is built and written whole.</summary>
     internal readonly object SubmitLock = new();
@@ -65,7 +78,8 @@ public sealed class HMController : IDisposable
     public event Action<HMController, HMKeyboardLeds>? KeyboardLedsChanged;
 
     /// <summary>Raised for every output or feature report the host writes (rumble, force feedback,
-    /// LEDs), on the device's thread. The packet carries its own copy of the data.</summary>
+    /// LEDs), and for each feature read whose answer asks to notify, on the device's thread. The
+    /// packet carries its own copy of the data.</summary>
     public event Action<HMController, HMOutputPacket>? OutputReceived;
 
     private HMController(HMProfile profile, VirtualDeviceFactory factory)
@@ -93,12 +107,29 @@ public sealed class HMController : IDisposable
                 _counters = new uint[ProgramForm.MaxCounters];
             }
         }
-        _device = factory(profile, new Owner(this));
+        _identityClaim = MachineClaims.TryClaim(MachineClaims.IdentityPipeName(Token));
+        int index = 0;
+        SafeFileHandle? indexClaim;
+        while ((indexClaim = MachineClaims.TryClaim(MachineClaims.IndexPipeName(index))) == null) index++;
+        Index = index;
+        _indexClaim = indexClaim;
+        MachineClaims.AddController(new MachineClaims.ControllerEntry(Token, "umdf2", Index));
+        try
+        {
+            // Without a serial variant of its own, the instance serial counts up by the index.
+            _answers = FeatureStubTable.From(_inner, Index, _inner.SerialString!, Index);
+            _device = factory(profile, new Owner(this));
+        }
+        catch
+        {
+            ReleaseClaims();
+            throw;
+        }
         try
         {
             if (protocol != null)
             {
-                _host = new ProtocolHost(_inner, protocol, 0, new DeviceChannel(_device), SubmitLock);
+                _host = new ProtocolHost(_inner, protocol, Index, new DeviceChannel(_device), SubmitLock);
                 Protocol = new HMDeviceProtocol(_host.Engine);
                 _host.Start();
             }
@@ -119,8 +150,17 @@ public sealed class HMController : IDisposable
             _stream?.Stop(2000);
             _host?.Dispose();
             _device.Dispose();
+            ReleaseClaims();
             throw;
         }
+    }
+
+    /// <summary>Takes the controller off this program's owner record and lets its claims go.</summary>
+    private void ReleaseClaims()
+    {
+        MachineClaims.RemoveController(Token);
+        _indexClaim.Dispose();
+        _identityClaim?.Dispose();
     }
 
     /// <summary>
@@ -317,15 +357,48 @@ public sealed class HMController : IDisposable
             reportId = idBytes != 0 ? command[0] : (byte)0;
             data = command.AsSpan(idBytes, Math.Max(0, passed - idBytes));
         }
-        uint seq = (uint)Interlocked.Increment(ref _outputSeq);
-        var output = OutputReceived;
-        if (output != null)
-            EventRaise.Each(output, this, new HMOutputPacket(source, reportId, data.ToArray(), seq), nameof(OutputReceived));
+        if (source == HMOutputSource.FeatureReport && _answers != null)
+        {
+            // The answers keep the report as the host wrote it, its id first when the descriptor
+            // numbers reports.
+            var report = new byte[(reportId != 0 ? 1 : 0) + data.Length];
+            if (reportId != 0) report[0] = reportId;
+            data.CopyTo(report.AsSpan(report.Length - data.Length));
+            _answers.OnSetFeature(reportId, report);
+        }
+        RaiseOutput(source, reportId, data);
         if (source != HMOutputSource.OutputReport) return;
         Ports.OnOutputReport(reportId, data);
         if (_kbm?.DecodeLeds(reportId, data) is HMKeyboardLeds leds
             && Interlocked.Exchange(ref _leds, (byte)leds) != (byte)leds)
             EventRaise.Each(KeyboardLedsChanged, this, leds, nameof(KeyboardLedsChanged));
+    }
+
+    private void RaiseOutput(HMOutputSource source, byte reportId, ReadOnlySpan<byte> data)
+    {
+        uint seq = (uint)Interlocked.Increment(ref _outputSeq);
+        var output = OutputReceived;
+        if (output != null)
+            EventRaise.Each(output, this, new HMOutputPacket(source, reportId, data.ToArray(), seq), nameof(OutputReceived));
+    }
+
+    /// <summary>The host's read of a feature report: the profile's answer, raised as well when the
+    /// answer asks to notify.</summary>
+    private int OnGetFeature(byte reportId, Span<byte> answer)
+    {
+        if (_answers == null || Volatile.Read(ref _disposed) != 0) return -1;
+        int length;
+        bool notify;
+        // An answer is valid until the table's next read, so it is copied out under one lock.
+        lock (_answers)
+        {
+            length = _answers.Lookup(reportId, answer.Length, out notify);
+            if (length < 0) return length;
+            _answers.Answer(length).CopyTo(answer);
+        }
+        if (notify)
+            RaiseOutput(HMOutputSource.FeatureRead, reportId, answer[Math.Min(length, reportId != 0 ? 1 : 0)..length]);
+        return length;
     }
 
     /// <summary>Removes the device. Later submits throw <see cref="ObjectDisposedException"/>.</summary>
@@ -337,6 +410,7 @@ public sealed class HMController : IDisposable
         _host?.DeviceRemoved();
         lock (SubmitLock)
             _device.Dispose();
+        ReleaseClaims();
     }
 
     /// <summary>The protocol host's writes, delivered to the device: the live feature it answers
@@ -362,6 +436,8 @@ public sealed class HMController : IDisposable
     {
         public void OnOutput(HMOutputSource source, byte reportId, ReadOnlySpan<byte> data) =>
             controller.OnOutput(source, reportId, data);
+
+        public int OnGetFeature(byte reportId, Span<byte> answer) => controller.OnGetFeature(reportId, answer);
 
         public void OnDeviceReset()
         {

@@ -39,4 +39,7 @@ public enum HMOutputSource
     OutputReport,
     /// <summary>A feature report (SET_REPORT Feature).</summary>
     FeatureReport,
+    /// <summary>A feature report the host read (GET_REPORT Feature) whose answer asks to notify;
+    /// the data is the answer.</summary>
+    FeatureRead,
 }

@@ -32,11 +32,8 @@ public sealed class HMProfile
     /// <summary>A copy of the device's HID report descriptor.</summary>
     public byte[] GetDescriptorBytes() => Inner.GetDescriptorBytes();
 
-    private static IReadOnlyList<HMProfile>? s_catalog;
-
     /// <summary>The profiles the SDK carries, in id order.</summary>
-    public static IReadOnlyList<HMProfile> Catalog =>
-        s_catalog ??= ProfileDatabase.LoadEmbedded().All.Select(p => new HMProfile(p)).ToArray();
+    public static IReadOnlyList<HMProfile> Catalog => ProfileDatabase.LoadEmbedded().Profiles;
 
     /// <summary>A catalog profile by id (any case); null when the catalog holds none.</summary>
     public static HMProfile? FromCatalog(string id) =>

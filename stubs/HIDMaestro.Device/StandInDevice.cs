@@ -2,7 +2,7 @@
 // controller as a device whose UMDF2 driver hands its input reports to the host and the host's
 // output and feature reports back. This machine has neither, so this device keeps every input
 // report a controller writes and lets its user play the host's side: write an output or feature
-// report, or reset the device. Install() plugs it into the library's device seam for this process.
+// report, read a feature report, or reset the device. Install() plugs it into the library's device seam for this process.
 using HIDMaestro.Internal;
 
 namespace HIDMaestro.Device;
@@ -53,6 +53,17 @@ public sealed class StandInDevice : IVirtualDevice
 
     /// <summary>The host sets a feature report.</summary>
     public void SendFeature(byte reportId, ReadOnlySpan<byte> data) => _owner.OnOutput(HMOutputSource.FeatureReport, reportId, data);
+
+    /// <summary>The host reads feature report <paramref name="reportId"/>, asking for up to
+    /// <paramref name="length"/> bytes: the controller's answer, else the live feature when it is
+    /// that report; null when neither answers (the id byte first when the descriptor numbers reports).</summary>
+    public byte[]? GetFeature(byte reportId, int length = 64)
+    {
+        var answer = new byte[length];
+        int n = _owner.OnGetFeature(reportId, answer);
+        if (n >= 0) return answer[..n];
+        return n == -1 && Feature is { Length: > 0 } live && live[0] == reportId ? live : null;
+    }
 
     /// <summary>The host resets the device.</summary>
     public void Reset() => _owner.OnDeviceReset();

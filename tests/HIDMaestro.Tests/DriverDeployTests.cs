@@ -9,7 +9,8 @@ internal sealed class FakeDeployMachine : DriverDeploy.DeployMachine
 {
     public readonly Dictionary<string, List<DriverStamp>> Store = new(StringComparer.OrdinalIgnoreCase);
     public readonly Dictionary<string, DriverStamp> Build = new(StringComparer.OrdinalIgnoreCase);
-    public OwnerCensus CensusNow = new([], []);
+    /// <summary>The census a deploy sees; null for this machine's own.</summary>
+    public OwnerCensus? CensusNow = new([], []);
     public bool Fast;
     public bool DeployLosesCompanion;
     public readonly List<string> Done = new();
@@ -19,7 +20,7 @@ internal sealed class FakeDeployMachine : DriverDeploy.DeployMachine
     internal override IDisposable Lock() { Done.Add("lock"); return new Released(); }
     internal override List<DriverStamp> Stamps(string infName) => Store.TryGetValue(infName, out var s) ? s : [];
     internal override DriverStamp Embedded(string infName) => Build[infName];
-    internal override OwnerCensus Census() => CensusNow;
+    internal override OwnerCensus Census() => CensusNow ?? base.Census();
     internal override bool FastPath() => Fast;
     internal override void MarkConfirmed() => Done.Add("confirm");
     internal override string? ManifestHash() => null;
@@ -107,6 +108,31 @@ public class DriverDeployTests
         }], []);
         Assert.Equal(HMDriverInstallOutcome.Updated, RunOn(served));
         Assert.Equal(["lock", "add hidmaestro.inf", "record", "prune"], served.Done);
+    }
+
+    [Fact]
+    public void AControllerIsListedInThisProgramsRecordSoADeployLeavesThePackagesItsDeviceUses()
+    {
+        var build = FakeDeployMachine.V(2, 1);
+        var machine = Machine(build);
+        machine.CensusNow = null;
+        foreach (var inf in DriverBuilder.PackageInfs) machine.Store[inf] = [FakeDeployMachine.V(2, 0)];
+        var (controller, _) = HMControllerTests.OnStandIn(HMProfile.FromCatalog("keyboard")!);
+        var (second, _) = HMControllerTests.OnStandIn(HMProfile.FromCatalog("mouse")!);
+        using (controller)
+        using (second)
+        {
+            // Each controller holds an index of its own and is listed with it in this program's record.
+            Assert.NotEqual(controller.Index, second.Index);
+            Assert.True(MachineClaims.IsHeld(MachineClaims.IndexPipeName(controller.Index)));
+            Assert.Contains(new MachineClaims.ControllerEntry(controller.Token, "umdf2", controller.Index),
+                OwnerCensus.Take().Records.Single(r => r.Self).Controllers);
+
+            // An older driver under a live controller: only the stale packages are added.
+            Assert.Equal(HMDriverInstallOutcome.Updated, RunOn(machine));
+            Assert.DoesNotContain("deploy", machine.Done);
+        }
+        Assert.DoesNotContain(OwnerCensus.Take().Records.SelectMany(r => r.Controllers), c => c.Token == controller.Token);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using HIDMaestro;
+using HIDMaestro.Device;
 using HIDMaestro.Internal;
 
 namespace HIDMaestro.Tests;
@@ -31,6 +32,13 @@ public class HMControllerTests
         var made = new List<RecordingDevice>();
         var controller = HMController.Create(profile, RecordingDevice.Into(made));
         return (controller, made.Single());
+    }
+
+    internal static (HMController Controller, StandInDevice Device) OnStandIn(HMProfile profile)
+    {
+        StandInDevice? device = null;
+        var controller = HMController.Create(profile, (p, owner) => device = new StandInDevice(p, owner));
+        return (controller, device!);
     }
 
     private static HMProfile Catalog(string id) => HMProfile.FromCatalog(id) ?? throw new InvalidOperationException(id);
@@ -117,6 +125,55 @@ public class HMControllerTests
         device.Owner.OnOutput(HMOutputSource.FeatureReport, 0x01, [0x01]);
         Assert.Equal(3, packets.Count);
         Assert.Single(leds);
+    }
+
+    [Fact]
+    public void ACallersKeyboardWithoutReportIdsGetsItsLedsAndAnswersTheHostsFeatureReads()
+    {
+        // A boot keyboard that numbers no reports: modifiers, a reserved byte and six keys in, five
+        // LEDs out, and an 8-byte vendor feature.
+        const string descriptor =
+            "05 01 09 06 A1 01 05 07 19 E0 29 E7 15 00 25 01 75 01 95 08 81 02 95 01 75 08 81 01 " +
+            "95 05 75 01 05 08 19 01 29 05 91 02 95 01 75 03 91 01 " +
+            "95 06 75 08 15 00 26 FF 00 05 07 19 00 29 FF 81 00 06 00 FF 09 01 95 08 B1 02 C0";
+        string dir = Directory.CreateTempSubdirectory("hm-caller-").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(dir, "kb.json"), $$"""
+                { "id": "caller-kb", "type": "keyboard", "vendorId": "0x1209", "productId": "0x0009", "descriptor": "{{descriptor}}",
+                  "featureStubs": { "reports": [
+                    { "id": "0x00", "data": "00 00 00 00 00 00 00 00", "patch": [ { "at": 0, "length": 1, "encoding": "uint8", "source": "index", "add": 1 } ] },
+                    { "id": "0x00", "message": { "onReport": "0x00", "value": "10", "at": 0 }, "data": "AA BB", "notify": true } ] } }
+                """);
+            File.WriteAllText(Path.Combine(dir, "broken.json"), """{ "id": "broken", """);
+            ProfileDatabase db = ProfileDatabase.Load(dir);
+            Assert.Equal("broken.json", Path.GetFileName(Assert.Single(db.Issues).File));
+
+            var (controller, device) = OnStandIn(Assert.Single(db.Profiles));
+            using (controller)
+            {
+                var packets = new List<HMOutputPacket>();
+                controller.OutputReceived += (_, p) => packets.Add(p);
+                controller.SubmitKeyboard(HMKeyModifiers.LeftShift, [HMKey.A]);
+                Assert.Equal(new byte[] { 0x02, 0, 0x04, 0, 0, 0, 0, 0 }, device.InputReports.Single());
+                // Report 0 with Caps Lock's bit.
+                device.SendOutput(0, [0x02]);
+                Assert.Equal(HMKeyboardLeds.CapsLock, controller.KeyboardLeds);
+
+                // Before any SET the plain answer, stamped with the controller's index plus one.
+                Assert.Equal(new byte[] { (byte)(controller.Index + 1), 0, 0, 0, 0, 0, 0, 0 }, device.GetFeature(0));
+                // A SET carrying the message selects the other answer, whose reads are raised too.
+                device.SendFeature(0, [0x10, 0, 0, 0, 0, 0, 0, 0]);
+                Assert.Equal(new byte[] { 0xAA, 0xBB }, device.GetFeature(0));
+                Assert.Equal([HMOutputSource.OutputReport, HMOutputSource.FeatureReport, HMOutputSource.FeatureRead],
+                    packets.Select(p => p.Source));
+                Assert.Equal(new byte[] { 0xAA, 0xBB }, packets[^1].Data.ToArray());
+            }
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 
     [Fact]

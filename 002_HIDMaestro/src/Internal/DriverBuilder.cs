@@ -19,12 +19,9 @@ internal static class DriverBuilder
     /// <summary>The value holding the manifest hash of the payload last installed.</summary>
     internal const string ManifestValue = "PayloadManifest";
 
-    /// <summary>The driver packages this build deploys: the UMDF2 HID driver and its XUSB companion.</summary>
+    /// <summary>The driver packages this build deploys: the UMDF2 HID driver and its XUSB companion.
+    /// The companion's INF name is this build's choice: the files name only hidmaestro.inf.</summary>
     internal static readonly IReadOnlyList<string> PackageInfs = ["hidmaestro.inf", "hidmaestro_xusb.inf"];
-
-    /// <summary>The files of each package, staged beside its INF.</summary>
-    private static readonly string[] s_packageFiles =
-        ["hidmaestro.inf", "hidmaestro.cat", "hidmaestro.dll", "hidmaestro_xusb.inf", "hidmaestro_xusb.cat", "hidmaestro_xusb.sys"];
 
     /// <summary>One embedded payload file: its manifest resource name and the file it is staged as.</summary>
     internal readonly record struct PayloadFile(string Source, string FileName);
@@ -36,11 +33,15 @@ internal static class DriverBuilder
     /// <summary>The resource prefix of the running machine's native payload.</summary>
     internal static string NativePrefix => NativePrefixFor(RuntimeInformation.OSArchitecture);
 
-    /// <summary>Every driver-package file this build must embed for <paramref name="architecture"/>.</summary>
+    /// <summary>The payload of <paramref name="architecture"/>: the package INFs, which a build must
+    /// embed, and beside them every other file it embeds for that architecture (the catalogs and
+    /// binaries the INFs name), all staged in one folder.</summary>
     internal static IReadOnlyList<PayloadFile> PayloadFor(Architecture architecture)
     {
         string prefix = NativePrefixFor(architecture);
-        return [.. s_packageFiles.Select(f => new PayloadFile(prefix + f, f))];
+        var beside = typeof(DriverBuilder).Assembly.GetManifestResourceNames()
+            .Where(n => n.StartsWith(prefix, StringComparison.Ordinal)).Select(n => n[prefix.Length..]).Order(StringComparer.Ordinal);
+        return [.. PackageInfs.Union(beside).Select(f => new PayloadFile(prefix + f, f))];
     }
 
     /// <summary>A SHA-256 over the running architecture's embedded payload, in file order: what

@@ -487,27 +487,14 @@ internal sealed class KeyboardMousePacker
 
     /// <summary>
     /// Decode an output report naming a keyboard LED. <paramref name="data"/> is the
-    /// report at the descriptor's framing; <see langword="null"/> when the report is not one.
+    /// report's data without its id byte; <see langword="null"/> when the report is not one.
     /// </summary>
     public HMKeyboardLeds? DecodeLeds(byte reportId, ReadOnlySpan<byte> data)
     {
         if (_keyboardLedReport is not { } r) return null;
 
-        // scoped lets frame point at the stackalloc buffer below without escaping this method.
-        scoped ReadOnlySpan<byte> frame = data;
-        if (r.ReportId != 0)
-        {
-            // An output report with another id is not the LED report.
-            if (reportId != r.ReportId) return null;
-        }
-        else
-        {
-            // Copies under 256 bytes go on the stack; larger ones are allocated.
-            Span<byte> d = data.Length < 256 ? stackalloc byte[1 + data.Length] : new byte[1 + data.Length];
-            d[0] = reportId;
-            data.CopyTo(d[1..]);
-            frame = d;
-        }
+        // An output report with another id is not the LED report; without report ids the id is 0.
+        if (reportId != r.ReportId) return null;
 
         var leds = 0;
         foreach (var f in r.Fields)
@@ -521,7 +508,7 @@ internal sealed class KeyboardMousePacker
                 // LED usages 1 to 8 map to bits 0 to 7 of the result: Num Lock (1) to bit 0, Caps
                 // Lock (2) to bit 1; others do not fit the byte and are ignored.
                 if (id is < 1 or > 8) continue;
-                if (HidReportMap.ReadData(frame, f, i) != 0) leds |= 1 << (id - 1);
+                if (HidReportMap.ReadData(data, f, i) != 0) leds |= 1 << (id - 1);
             }
         }
         return (HMKeyboardLeds)(byte)leds;

@@ -46,6 +46,8 @@ internal static partial class MachineClaims
     private static readonly object s_lock = new();
     private static SafeFileHandle? s_ownClaim;
     private static SafeFileHandle? s_machineOwner;
+    /// <summary>This process's controllers, as its owner record lists them.</summary>
+    private static readonly List<ControllerEntry> s_controllers = new();
 
     /// <summary>This process's owner id.</summary>
     internal static string OwnId => s_ownId;
@@ -121,11 +123,57 @@ internal static partial class MachineClaims
         }
     }
 
-    /// <summary>Every owner record on the machine, each marked live while its claim is held.</summary>
+    /// <summary>Lists a controller of this process in its owner record, for as long as it runs.</summary>
+    internal static void AddController(ControllerEntry entry)
+    {
+        lock (s_lock)
+        {
+            s_controllers.Add(entry);
+            WriteControllersLocked();
+        }
+    }
+
+    /// <summary>Takes a controller of this process off its owner record.</summary>
+    internal static void RemoveController(string token)
+    {
+        lock (s_lock)
+        {
+            s_controllers.RemoveAll(c => c.Token == token);
+            WriteControllersLocked();
+        }
+    }
+
+    /// <summary>Writes this process's controllers into its record, one "token|backend|index" line
+    /// each, when the machine keeps records for it.</summary>
+    private static void WriteControllersLocked()
+    {
+        if (!OperatingSystem.IsWindows() || !TryEnsureOwner()) return;
+        try
+        {
+            using RegistryKey key = Registry.LocalMachine.CreateSubKey(OwnersKey + "\\" + s_ownId);
+            key.SetValue("Controllers", s_controllers.Select(c => $"{c.Token}|{c.Backend}|{c.TransportIndex}").ToArray(), RegistryValueKind.MultiString);
+        }
+        catch (Exception ex) when (ex is UnauthorizedAccessException or IOException or System.Security.SecurityException)
+        {
+        }
+    }
+
+    /// <summary>Every owner record on the machine, each marked live while its claim is held. A
+    /// machine that keeps no records (off Windows) shows this process's own, while it has controllers.</summary>
     internal static List<OwnerRecord> ReadRecords()
     {
         var records = new List<OwnerRecord>();
-        if (!OperatingSystem.IsWindows()) return records;
+        if (!OperatingSystem.IsWindows())
+        {
+            lock (s_lock)
+                if (s_controllers.Count > 0)
+                    records.Add(new OwnerRecord
+                    {
+                        OwnerId = s_ownId, ProcessId = Environment.ProcessId, ImagePath = Environment.ProcessPath,
+                        Self = true, Live = true, Controllers = [.. s_controllers],
+                    });
+            return records;
+        }
         using RegistryKey? owners = Registry.LocalMachine.OpenSubKey(OwnersKey);
         if (owners == null) return records;
         foreach (string id in owners.GetSubKeyNames())

@@ -45,8 +45,13 @@ public sealed class ProfileDatabase
     /// </summary>
     internal IReadOnlyList<ControllerProfile> All => _profiles;
 
+    private HMProfile[]? _public;
+
+    /// <summary>The loaded profiles, in id order, as a controller takes them.</summary>
+    public IReadOnlyList<HMProfile> Profiles => _public ??= [.. _profiles.Select(p => new HMProfile(p))];
+
     /// <summary>Files that could not be loaded, and why.</summary>
-    internal IReadOnlyList<HMProfileLoadIssue> Issues => _issues;
+    public IReadOnlyList<HMProfileLoadIssue> Issues => _issues;
 
     /// <summary>
     /// The models this catalog's profiles resolve against.

@@ -23,6 +23,12 @@ internal interface IVirtualDeviceOwner
     /// data without the id byte.</summary>
     void OnOutput(HMOutputSource source, byte reportId, ReadOnlySpan<byte> data);
 
+    /// <summary>The host reads feature report <paramref name="reportId"/> (0 when the descriptor
+    /// numbers none) into <paramref name="answer"/>, as long as it asked: the controller writes the
+    /// report there, its id first when the descriptor numbers reports, and returns its length; -1
+    /// when the profile answers no such read, -2 when the host asked for too few bytes.</summary>
+    int OnGetFeature(byte reportId, Span<byte> answer);
+
     /// <summary>The host reset the device: every output it had set is back at rest.</summary>
     void OnDeviceReset();
 }

@@ -8,7 +8,8 @@ namespace HIDMaestro.Internal;
 /// </summary>
 internal static class WinUsbBinding
 {
-    /// <summary>The INF of the WinUSB binding package.</summary>
+    /// <summary>The INF of the WinUSB binding package; its name is this build's choice, since no
+    /// file names it.</summary>
     internal const string InfName = "hmwinusb.inf";
 
     /// <summary>Removes the binding package from the driver store; with <paramref name="uninstallDevices"/>

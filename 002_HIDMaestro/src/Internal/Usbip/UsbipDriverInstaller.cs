@@ -8,13 +8,15 @@ namespace HIDMaestro.Internal.Usbip;
 /// </summary>
 internal static class UsbipDriverInstaller
 {
-    /// <summary>The INF the UDE client driver is installed from.</summary>
+    /// <summary>The INF the UDE client driver is installed from; its name is this build's choice,
+    /// since no file names it.</summary>
     internal const string InfName = "hmusbip.inf";
 
-    /// <summary>The resources a build must embed to carry the transport for <paramref name="architecture"/>.</summary>
+    /// <summary>The resources a build must embed to carry the transport for <paramref name="architecture"/>:
+    /// the INF, under this build's resource prefix.</summary>
     internal static IReadOnlyList<string> UdeResourcesFor(Architecture architecture)
     {
         string prefix = "HIDMaestro.Usbip." + (architecture == Architecture.Arm64 ? "arm64" : "x64") + ".";
-        return [prefix + InfName, prefix + "hmusbip.cat", prefix + "hmusbip.sys"];
+        return [prefix + InfName];
     }
 }
