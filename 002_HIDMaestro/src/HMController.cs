@@ -107,6 +107,10 @@ public sealed class HMController : IDisposable
                 _counters = new uint[ProgramForm.MaxCounters];
             }
         }
+        // The session's first create reclaims the devices dead owners left; this program's own go
+        // at its exit.
+        OwnerSweep.SessionSweepOnce();
+        OwnerSweep.RegisterExitCleanup();
         _identityClaim = MachineClaims.TryClaim(MachineClaims.IdentityPipeName(Token));
         int index = 0;
         SafeFileHandle? indexClaim;
@@ -118,7 +122,10 @@ public sealed class HMController : IDisposable
         {
             // Without a serial variant of its own, the instance serial counts up by the index.
             _answers = FeatureStubTable.From(_inner, Index, _inner.SerialString!, Index);
-            _device = factory(profile, new Owner(this));
+            // A create holds the gate shared, so no removal of the sweeps crosses it.
+            OwnerSweep.CreateGate.EnterReadLock();
+            try { _device = factory(profile, new Owner(this)); }
+            finally { OwnerSweep.CreateGate.ExitReadLock(); }
         }
         catch
         {

@@ -184,6 +184,22 @@ public class HMControllerTests
     }
 
     [Fact]
+    public void ACreateWaitsWhileTheSweepsHoldTheGateForARemoval()
+    {
+        OwnerSweep.CreateGate.EnterWriteLock();
+        Task<(HMController, RecordingDevice)> create;
+        try
+        {
+            create = Task.Run(() => Open(Catalog("xbox-360-wired")));
+            Assert.False(create.Wait(300));
+        }
+        finally { OwnerSweep.CreateGate.ExitWriteLock(); }
+        var (controller, device) = create.Result;
+        controller.Dispose();
+        Assert.True(device.Disposed);
+    }
+
+    [Fact]
     public void AProfileWithoutAKeyboardOrAGamepadReportRefusesWhatItCannotSend()
     {
         var (mouse, _) = Open(Catalog("mouse"));
