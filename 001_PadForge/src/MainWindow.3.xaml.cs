@@ -249,6 +249,7 @@ namespace PadForge
             ProfilesPageView.InputService = _inputService;
             ProfilesPageView.OnShortcutsChanged = SaveProfileShortcuts;
             ProfilesPageView.ImportProfileFile = ImportProfileFromFile;
+            ProfilesPageView.Recorder = _recorderService;
 
             // Toggle main window visibility (global hotkey — restore from tray or minimize)
             _inputService.ToggleMainWindow = () =>
@@ -776,6 +777,11 @@ namespace PadForge
             _sdlPumpTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
             _sdlPumpTimer.Tick += (s, e) => _inputService.PumpSdlEvents();
             _sdlPumpTimer.Start();
+
+            // Automatic profile switching follows the program in the foreground, once a second.
+            var autoProfileTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            autoProfileTimer.Tick += (s, e) => _inputService.CheckAutoProfileSwitch();
+            autoProfileTimer.Start();
 
             // Wire per-pad events (tests, calibration, recording).
             foreach (var pad in _viewModel.Pads)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using PadForge.Common.Input;
 using PadForge.Services;
 using PadForge.ViewModels;
@@ -41,13 +40,6 @@ public partial class MainWindow : FluentWindow
         return item;
     }
 
-    /// <summary>Lights the list row of the loaded profile (the default row while none is loaded).</summary>
-    private void MarkActiveProfile(string? profileId)
-    {
-        foreach (var item in _viewModel.Settings.ProfileItems)
-            item.IsActive = profileId == null ? item.IsDefault : item.Id == profileId;
-    }
-
     /// <summary>
     /// Saves the slots, assignments, pad settings and macros in use as a new profile, named and
     /// given executables in the profile dialog.
@@ -60,22 +52,12 @@ public partial class MainWindow : FluentWindow
         if (dialog.ShowDialog() != true) return;
 
         _inputService!.RefreshProfileTopology();
-        var profile = InputService.Snapshot();
+        var profile = _inputService.Snapshot();
         profile.Id = Guid.NewGuid().ToString("N");
-        profile.Name = SettingsManager.UniqueProfileName(dialog.ProfileName);
+        profile.Name = dialog.ProfileName;
         profile.ExecutableNames = string.Join("|", dialog.ExecutablePaths);
-        SettingsManager.Profiles.Add(profile);
-
-        var item = new ProfileListItem
-        {
-            Id = profile.Id,
-            Name = profile.Name,
-            Executables = InputService.FormatExePaths(profile.ExecutableNames),
-            ExecutablePaths = profile.ExecutableNames
-        };
-        SettingsService.UpdateTopologyCounts(item, profile.SlotCreated, profile.SlotControllerTypes);
-        _viewModel.Settings.ProfileItems.Add(item);
-        _settingsService!.MarkDirty();
+        profile.PollingOverrideMs = dialog.PollingOverrideMs;
+        _settingsService!.AddProfile(profile);
         _viewModel.StatusText = string.Format(s.Status_ProfileCreated_Format, profile.Name);
     }
 
@@ -88,7 +70,7 @@ public partial class MainWindow : FluentWindow
 
         var s = Strings.Instance;
         var dialog = new ProfileDialog(s.Profiles_Edit, s.Profiles_Description, profile.Name,
-            profile.ExecutableNames.Split('|', StringSplitOptions.RemoveEmptyEntries), 0) { Owner = this };
+            profile.ExecutableNames.Split('|', StringSplitOptions.RemoveEmptyEntries), profile.PollingOverrideMs) { Owner = this };
         if (dialog.ShowDialog() != true) return;
 
         // A new name must not be another profile's; keeping its own name is fine.
@@ -97,6 +79,7 @@ public partial class MainWindow : FluentWindow
             name = SettingsManager.UniqueProfileName(name);
         profile.Name = name;
         profile.ExecutableNames = string.Join("|", dialog.ExecutablePaths);
+        profile.PollingOverrideMs = dialog.PollingOverrideMs;
 
         item.Name = profile.Name;
         item.ExecutablePaths = profile.ExecutableNames;
@@ -113,7 +96,6 @@ public partial class MainWindow : FluentWindow
         var item = SelectedProfileOrHint(allowDefault: true);
         if (item == null) return;
         ActivateProfileFromSwitcher(item);
-        MarkActiveProfile(SettingsManager.ActiveProfileId);
     }
 
     /// <summary>
@@ -143,6 +125,7 @@ public partial class MainWindow : FluentWindow
     private void OnExportProfile(object? sender, EventArgs e)
     {
         var item = SelectedProfileOrHint(allowDefault: false);
+        if (item?.IsActive == true) _inputService!.KeepActiveProfile();
         var profile = item == null ? null : SettingsManager.Profiles.Find(p => p.Id == item.Id);
         if (profile == null) return;
 
@@ -158,21 +141,13 @@ public partial class MainWindow : FluentWindow
 
         try
         {
-            WriteProfileFile(profile, dialog.FileName);
+            profile.WriteFile(dialog.FileName);
             _viewModel.StatusText = string.Format(s.Status_ProfileExported_Format, dialog.FileName);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException)
         {
             _viewModel.SetStatus(string.Format(s.ManageProfiles_StatusExportFailed_Format, ex.Message), isError: true);
         }
-    }
-
-    /// <summary>Writes a profile as XML, the way the settings file keeps it.</summary>
-    internal static void WriteProfileFile(ProfileData profile, string path)
-    {
-        var serializer = new XmlSerializer(typeof(ProfileData));
-        using var stream = File.Create(path);
-        serializer.Serialize(stream, profile);
     }
 
     /// <summary>The name with every character a file name can't hold replaced by '_'.</summary>
@@ -185,23 +160,13 @@ public partial class MainWindow : FluentWindow
     }
 
     /// <summary>
-    /// Leaves the loaded profile: the default settings kept when it was loaded come back. With
-    /// no profile loaded nothing changes.
+    /// Leaves the loaded profile (its edits kept in it): the default settings kept when it was
+    /// loaded come back. With no profile loaded nothing changes.
     /// </summary>
     private void OnRevertToDefault(object? sender, EventArgs e)
     {
-        var snapshot = SettingsManager.PendingDefaultSnapshot;
-        if (SettingsManager.ActiveProfileId != null && snapshot != null)
-        {
-            InputService.ApplyProfile(snapshot);
-            SettingsManager.ActiveProfileId = null;
-            SettingsManager.PendingDefaultSnapshot = null;
-            _viewModel.RefreshNavControllerItems();
-            _inputService?.RefreshDeviceList();
-            _viewModel.Devices.RefreshSlotButtons();
-        }
-        MarkActiveProfile(null);
-        _viewModel.Settings.ActiveProfileInfo = Strings.Instance.Profile_Default;
+        if (_inputService?.RevertToDefault() == true)
+            _inputService.RefreshDeviceList();
         _settingsService?.MarkDirty();
         _viewModel.StatusText = Strings.Instance.Status_ProfileRevertedDefault;
     }

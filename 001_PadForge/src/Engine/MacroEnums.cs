@@ -112,11 +112,14 @@ public enum CursorClampMode
     Y,
 }
 
-/// <summary>What a ProfileShortcut action toggles.</summary>
+/// <summary>What a profile shortcut does: toggles the window or the virtual controllers, or switches profile.</summary>
 public enum SwitchProfileMode
 {
     ToggleWindow,
     ToggleVCsDisabled,
+    Next,
+    Previous,
+    Specific,
 }
 
 /// <summary>How macro editors label the output controller's buttons.</summary>

@@ -39,6 +39,7 @@ public sealed partial class InputService
             if (entry?.PadSetting == null) continue;
             SettingsManager.FindSettingByInstanceGuidAndSlot(entry.InstanceGuid, slot)?.SetPadSetting(entry.PadSetting.CloneDeep());
         }
+        _viewModel.Pads[slot].RefreshCurrentPadSetting();
     }
 
     /// <summary>

@@ -259,6 +259,7 @@ public sealed partial class InputService
         copy.SlotMultiSourceRows = null;
         copy.DeviceScopedMultiSourceRows = null;
         us.SetPadSetting(copy);
+        _viewModel.Pads[slot].RefreshCurrentPadSetting();
     }
 
     /// <summary>Pushes the pads' unsaved editor state into the settings (the copy dialog lists it).</summary>
@@ -386,7 +387,7 @@ public sealed partial class InputService
     /// <summary>When a profile was last switched by hand (UTC); automatic switching does not override it right after.</summary>
     public DateTime LastManualProfileSwitchUtc { get; private set; } = DateTime.MinValue;
 
-    /// <summary>Raised when the automatic profile switch loaded a profile.</summary>
+    /// <summary>Raised when the automatic profile switch loaded a profile or left one.</summary>
     public event Action? AutoProfileSwitchApplied;
 
     /// <summary>Raised with the slot whose inactivity timeout ran out.</summary>
@@ -394,10 +395,10 @@ public sealed partial class InputService
 
     public void NoteManualProfileSwitch() => LastManualProfileSwitchUtc = DateTime.UtcNow;
 
-    /// <summary>Loads the profile the automatic switch chose and announces it.</summary>
-    internal void ApplyAutoProfileSwitch(string profileId)
+    /// <summary>Switches to the profile the automatic switch chose (null: the default settings) and announces it.</summary>
+    internal void ApplyAutoProfileSwitch(string? profileId)
     {
-        LoadProfile(profileId);
+        SwitchProfile(profileId);
         AutoProfileSwitchApplied?.Invoke();
     }
 

@@ -74,8 +74,9 @@ public sealed partial class InputService : IDisposable
     public void Start()
     {
         if (_engine != null) return;
-        var engine = new InputManager { PollIntervalMs = Math.Max(1, SettingsManager.Settings.PollingRateMs), SweepsCommonRows = SweepsCommonRows, Peripherals = _peripherals };
+        var engine = new InputManager { PollIntervalMs = PollIntervalMs, SweepsCommonRows = SweepsCommonRows, Peripherals = _peripherals };
         engine.ProfileShortcutRequested += OnProfileShortcut;
+        engine.Polled += CheckProfileShortcuts;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
         engine.Osk.Changed += OnOskChanged;
@@ -99,6 +100,7 @@ public sealed partial class InputService : IDisposable
         _engine = null;
         ChatCommandRegistry.ButtonFreed -= OnChatButtonFreed;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
+        engine.Polled -= CheckProfileShortcuts;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
         engine.Dispose();
@@ -108,14 +110,7 @@ public sealed partial class InputService : IDisposable
 
     private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 
-    private void OnProfileShortcut(int slot, SwitchProfileMode mode)
-    {
-        switch (mode)
-        {
-            case SwitchProfileMode.ToggleWindow: ToggleMainWindow?.Invoke(); break;
-            case SwitchProfileMode.ToggleVCsDisabled: ToggleVCsDisabled?.Invoke(); break;
-        }
-    }
+    private void OnProfileShortcut(int slot, SwitchProfileMode mode) => RunProfileShortcut(mode, null);
 
     /// <summary>Pumps SDL's events (the main window's timer calls it); a device that came or went refreshes the device list.</summary>
     public void PumpSdlEvents()
@@ -264,8 +259,8 @@ public sealed partial class InputService : IDisposable
     // ----- Profiles -----
 
     /// <summary>
-    /// Adds a profile with no slots, named uniquely, for the given executables ("|"-separated).
-    /// The profile model has no polling setting, so <paramref name="pollingOverrideMs"/> is not kept.
+    /// Adds a profile with no slots, named uniquely, for the given executables ("|"-separated),
+    /// with its own poll interval (0 keeps the app's).
     /// </summary>
     public ProfileData CreateEmptyProfile(string name, string executablePaths, int pollingOverrideMs)
     {
@@ -273,6 +268,7 @@ public sealed partial class InputService : IDisposable
         {
             Name = SettingsManager.UniqueProfileName(name),
             ExecutableNames = executablePaths ?? "",
+            PollingOverrideMs = pollingOverrideMs,
             SlotCreated = new bool[SettingsManager.MaxSlots],
             SlotEnabled = Enumerable.Repeat(true, SettingsManager.MaxSlots).ToArray(),
             SlotControllerTypes = new int[SettingsManager.MaxSlots],
@@ -290,23 +286,73 @@ public sealed partial class InputService : IDisposable
     /// <summary>The executables of a "|"-separated path list, by file name, comma-separated.</summary>
     public static string FormatExePaths(string? paths) =>
         string.Join(", ", (paths ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Select(p => p[(p.LastIndexOfAny(s_separators) + 1)..]));
+            .Select(ExeName));
+
+    /// <summary>The file name of a program's path, whichever separator the path uses.</summary>
+    internal static string ExeName(string path) => path[(path.LastIndexOfAny(s_separators) + 1)..];
 
     private static readonly char[] s_separators = { '\\', '/' };
 
     /// <summary>
-    /// Loads a saved profile's slots, assignments, pad settings and macros, and shows its slots'
-    /// types and profiles on the pads. Leaving the default settings keeps them as
-    /// <see cref="SettingsManager.PendingDefaultSnapshot"/> first.
+    /// Loads a saved profile's slots, assignments, pad settings, macros and configs, and shows
+    /// them on the pads and the Profiles page. Leaving the default settings keeps them as
+    /// <see cref="SettingsManager.PendingDefaultSnapshot"/> first; leaving another profile
+    /// keeps its edits in it.
     /// </summary>
     public void LoadProfile(string id)
     {
-        var profile = SettingsManager.Profiles.Find(p => p.Id == id);
-        if (profile == null) return;
+        if (SettingsManager.Profiles.Find(p => p.Id == id) == null) return;
         if (SettingsManager.ActiveProfileId == null)
             SettingsManager.PendingDefaultSnapshot = Snapshot();
-        ApplyProfile(profile);
+        else
+            KeepActiveProfile();
+        var profile = SettingsManager.Profiles.Find(p => p.Id == id)!;
         SettingsManager.ActiveProfileId = profile.Id;
+        ShowProfile(profile);
+    }
+
+    /// <summary>
+    /// Leaves the loaded profile, its edits kept in it: the default settings kept when it was
+    /// loaded come back. Returns whether a profile was left.
+    /// </summary>
+    public bool RevertToDefault()
+    {
+        if (SettingsManager.ActiveProfileId == null) return false;
+        KeepActiveProfile();
+        var snapshot = SettingsManager.PendingDefaultSnapshot;
+        SettingsManager.ActiveProfileId = null;
+        SettingsManager.PendingDefaultSnapshot = null;
+        if (snapshot != null) ShowProfile(snapshot);
+        else SettingsService.ShowActiveProfile(_viewModel.Settings);
+        return true;
+    }
+
+    /// <summary>Writes the settings in use back into the active profile; its name, programs, pictures and poll interval stay.</summary>
+    public void KeepActiveProfile()
+    {
+        int index = SettingsManager.Profiles.FindIndex(p => p != null && p.Id == SettingsManager.ActiveProfileId);
+        if (index < 0) return;
+        var active = SettingsManager.Profiles[index];
+        var kept = Snapshot();
+        kept.Id = active.Id;
+        kept.Name = active.Name;
+        kept.ExecutableNames = active.ExecutableNames;
+        kept.KeyboardScreenPicture = active.KeyboardScreenPicture;
+        kept.DreamcastPicture = active.DreamcastPicture;
+        kept.PollingOverrideMs = active.PollingOverrideMs;
+        SettingsManager.Profiles[index] = kept;
+    }
+
+    /// <summary>
+    /// Puts a profile in place and shows it: the pads' types, macros, devices, settings and
+    /// menus, the Dashboard's motion server, the sidebar and the Profiles page; each slot's
+    /// virtual controller is made again, and the engine polls at the profile's interval.
+    /// </summary>
+    private void ShowProfile(ProfileData profile)
+    {
+        ApplyProfile(profile);
+        _viewModel.Dashboard.EnableDsuMotionServer = profile.EnableDsuMotionServer;
+        if (_engine != null) _engine.PollIntervalMs = PollIntervalMs;
         for (int i = 0; i < SettingsManager.MaxSlots; i++)
         {
             _engine?.ResetController(i);
@@ -316,15 +362,38 @@ public sealed partial class InputService : IDisposable
                 _viewModel.Pads[i].ProfileId = SettingsManager.SlotProfileIds[i] ?? InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
             }
         }
+        SettingsService.ShowMacros(_viewModel, SettingsManager.Macros);
+        SyncDeviceRows();
+        foreach (var pad in _viewModel.Pads)
+        {
+            pad.RefreshCurrentPadSetting();
+            pad.ReloadMenus();
+            pad.ReloadRumbleAudio();
+            pad.ReloadSocd();
+            RefreshMappingsToViewModel(pad);
+        }
         _viewModel.RefreshNavControllerItems();
+        _viewModel.Devices.RefreshSlotButtons();
+        SettingsService.ShowActiveProfile(_viewModel.Settings);
     }
+
+    /// <summary>The engine's poll interval: the active profile's own, else the app's.</summary>
+    private static int PollIntervalMs =>
+        Math.Max(1, SettingsManager.Profiles.Find(p => p != null && p.Id == SettingsManager.ActiveProfileId) is { PollingOverrideMs: > 0 } active
+            ? active.PollingOverrideMs : SettingsManager.Settings.PollingRateMs);
 
     /// <summary>Takes the current (default) settings as the snapshot a profile switch returns to.</summary>
     public void RefreshDefaultSnapshot() => SettingsManager.PendingDefaultSnapshot = Snapshot();
 
-    /// <summary>The slots, assignments, pad settings and macros in use, as a profile.</summary>
-    internal static ProfileData Snapshot()
+    /// <summary>
+    /// The slots, assignments, pad settings, macros (as the pads' editors hold them), device and
+    /// keyboard-and-mouse configs and the motion server switch in use, as a profile that shares
+    /// nothing with them.
+    /// </summary>
+    internal ProfileData Snapshot()
     {
+        FlushAllPadViewModels();
+        var macros = SettingsService.CollectMacros(_viewModel);
         var pads = new Dictionary<Guid, PadSetting>();
         List<ProfileEntry> entries = new();
         lock (SettingsManager.UserSettings.SyncRoot)
@@ -335,15 +404,14 @@ public sealed partial class InputService : IDisposable
                 {
                     ps.UpdateChecksum();
                     us.PadSettingChecksum = ps.PadSettingChecksum;
-                    pads.TryAdd(ps.PadSettingChecksum, ps.CloneDeep());
+                    pads.TryAdd(ps.PadSettingChecksum, ps);
                 }
                 entries.Add(new ProfileEntry { InstanceGuid = us.InstanceGuid, ProductGuid = us.ProductGuid, MapTo = us.MapTo, PadSettingChecksum = us.PadSettingChecksum });
             }
-        List<MacroData> macros;
-        lock (SettingsManager.Macros) macros = SettingsManager.Macros.ToList();
         return new ProfileData
         {
             Name = "Default",
+            EnableDsuMotionServer = _viewModel.Dashboard.EnableDsuMotionServer,
             SlotCreated = SettingsManager.SlotCreated.ToArray(),
             SlotEnabled = SettingsManager.SlotEnabled.ToArray(),
             SlotControllerTypes = SettingsManager.SlotControllerTypes.Select(t => (int)t).ToArray(),
@@ -352,12 +420,18 @@ public sealed partial class InputService : IDisposable
             Entries = entries.ToArray(),
             PadSettings = pads.Values.ToArray(),
             Macros = macros.ToArray(),
-        };
+            DeviceSlotConfigs = SettingsManager.Settings.DeviceSlotConfigs,
+            KbmSlotConfigs = SettingsManager.Settings.KbmSlotConfigs,
+        }.Clone();
     }
 
-    /// <summary>Puts a profile's slots, assignments (with their pad settings) and macros in place.</summary>
+    /// <summary>
+    /// Puts copies of a profile's slots, assignments (with their pad settings), macros and
+    /// device and keyboard-and-mouse configs in place, so later edits don't reach the profile.
+    /// </summary>
     internal static void ApplyProfile(ProfileData profile)
     {
+        profile = profile.Clone();
         for (int i = 0; i < SettingsManager.MaxSlots; i++)
         {
             SettingsManager.SlotCreated[i] = profile.SlotCreated != null && i < profile.SlotCreated.Length && profile.SlotCreated[i];
@@ -393,6 +467,8 @@ public sealed partial class InputService : IDisposable
             SettingsManager.Macros.Clear();
             SettingsManager.Macros.AddRange((profile.Macros ?? Array.Empty<MacroData>()).Where(m => m != null));
         }
+        SettingsManager.Settings.DeviceSlotConfigs = profile.DeviceSlotConfigs;
+        SettingsManager.Settings.KbmSlotConfigs = profile.KbmSlotConfigs;
     }
 
     // ----- Keyboard screens -----

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 using PadForge.ViewModels;
 using PadForge.Engine;
@@ -21,6 +23,8 @@ public class ProfileData
     [XmlAttribute] public string KeyboardScreenPicture { get; set; } = "";
     /// <summary>The Dreamcast VMU picture shown while this profile is active.</summary>
     [XmlAttribute] public string DreamcastPicture { get; set; } = "";
+    /// <summary>The engine's poll interval in milliseconds while this profile is active; 0 keeps the app's.</summary>
+    [XmlAttribute] public int PollingOverrideMs { get; set; }
 
     // Slot topology, one entry per slot.
     public bool[]? SlotCreated { get; set; }
@@ -44,6 +48,35 @@ public class ProfileData
 
     [XmlArray("DeviceSlotConfigs"), XmlArrayItem("DeviceSlotConfig")]
     public DeviceSlotConfigData[]? DeviceSlotConfigs { get; set; }
+
+    [XmlArray("KbmSlotConfigs"), XmlArrayItem("KbmSlotConfig")]
+    public KbmSlotConfigData[]? KbmSlotConfigs { get; set; }
+
+    private static readonly XmlSerializer s_serializer = new(typeof(ProfileData));
+
+    /// <summary>Writes the profile as XML, the way the settings file keeps it (an exported profile).</summary>
+    public void WriteFile(string path)
+    {
+        using var stream = File.Create(path);
+        s_serializer.Serialize(stream, this);
+    }
+
+    /// <summary>Reads a profile written by <see cref="WriteFile"/>; throws when the file holds none.</summary>
+    public static ProfileData ReadFile(string path)
+    {
+        using var stream = File.OpenRead(path);
+        using var reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit });
+        return (ProfileData?)s_serializer.Deserialize(reader) ?? throw new InvalidOperationException("The file holds no profile.");
+    }
+
+    /// <summary>A copy that shares nothing with this profile, made through the XML it is kept in.</summary>
+    public ProfileData Clone()
+    {
+        using var text = new StringWriter();
+        s_serializer.Serialize(text, this);
+        using var reader = new StringReader(text.ToString());
+        return (ProfileData)s_serializer.Deserialize(reader)!;
+    }
 
     /// <summary>
     /// Brings a profile read from an older file to the current schema: see

@@ -51,6 +51,10 @@ namespace PadForge.Services
         [System.Xml.Serialization.XmlArrayItem("Profile")]
         public ProfileData[] Profiles { get; set; }
 
+        /// <summary>The default settings kept while a profile is loaded, which Revert to Default brings back.</summary>
+        [System.Xml.Serialization.XmlElement("PendingDefaultSnapshot")]
+        public ProfileData PendingDefaultSnapshot { get; set; }
+
         // Obsolete enum coercions live in their owning *Data types
         // (AppSettingsData.MigrateLegacySchema, ProfileData.MigrateLegacySchema);
         // this root only fans out.
@@ -65,6 +69,7 @@ namespace PadForge.Services
             if (Profiles != null)
                 foreach (var profile in Profiles)
                     profile?.MigrateLegacySchema();
+            PendingDefaultSnapshot?.MigrateLegacySchema();
         }
     }
 }

@@ -27,12 +27,10 @@ public partial class SettingsService
         _viewModel?.Settings.LoadFrom(data.AppSettings ?? new AppSettingsData());
         _viewModel?.Dashboard.LoadFrom(data.AppSettings ?? new AppSettingsData());
         if (_viewModel == null) return;
+        ShowMacros(_viewModel, data.Macros);
+        ShowProfiles();
         foreach (var pad in _viewModel.Pads)
         {
-            pad.Macros.Clear();
-            foreach (var m in (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
-                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
-            pad.SelectedMacro = pad.Macros.FirstOrDefault();
             pad.ReloadMenus();
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
@@ -46,12 +44,32 @@ public partial class SettingsService
         _viewModel.Settings.SaveTo(data.AppSettings);
         _viewModel.Dashboard.SaveTo(data.AppSettings);
 
-        // The pads' macros are the slots' macros: they go to the file and to the engine.
-        var macros = _viewModel.Pads
+        data.Macros = CollectMacros(_viewModel).ToArray();
+    }
+
+    /// <summary>Each pad's macros in the editor, from the stored macros of its slot.</summary>
+    internal static void ShowMacros(MainViewModel viewModel, IEnumerable<MacroData>? macros)
+    {
+        foreach (var pad in viewModel.Pads)
+        {
+            pad.Macros.Clear();
+            foreach (var m in (macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
+                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
+            pad.SelectedMacro = pad.Macros.FirstOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// The pads' macros are the slots' macros: their stored form becomes the engine's
+    /// <see cref="SettingsManager.Macros"/>, and is returned for the file or a profile.
+    /// </summary>
+    internal static List<MacroData> CollectMacros(MainViewModel viewModel)
+    {
+        var macros = viewModel.Pads
             .SelectMany(pad => pad.Macros.Where(m => m != null).Select(m => BuildMacroDataForMacro(m, pad.PadIndex)))
             .ToList();
-        data.Macros = macros.ToArray();
         SettingsManager.Macros = macros;
+        return macros;
     }
 
     /// <summary>The stored form of <paramref name="macro"/>, as a macro of slot <paramref name="padIndex"/>.</summary>

@@ -207,6 +207,7 @@ public partial class SettingsService : IDisposable
         }
         SettingsManager.SlotOrders.Load(app.SlotOrders);
         SettingsManager.ActiveProfileId = string.IsNullOrEmpty(app.ActiveProfileId) ? null : app.ActiveProfileId;
+        SettingsManager.PendingDefaultSnapshot = SettingsManager.ActiveProfileId == null ? null : data.PendingDefaultSnapshot;
 
         SettingsManager.Macros = (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null).ToList();
         SettingsManager.Profiles = (data.Profiles ?? Array.Empty<ProfileData>()).Where(p => p != null).ToList();
@@ -291,6 +292,7 @@ public partial class SettingsService : IDisposable
 
         data.Macros = SettingsManager.Macros.Where(m => m != null).ToArray();
         data.Profiles = SettingsManager.Profiles.Where(p => p != null).ToArray();
+        data.PendingDefaultSnapshot = SettingsManager.ActiveProfileId == null ? null : SettingsManager.PendingDefaultSnapshot;
         data.DeviceTunings = SettingsManager.DeviceTunings.Where(t => t != null).ToArray();
         return data;
     }

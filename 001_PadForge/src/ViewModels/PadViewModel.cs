@@ -88,6 +88,9 @@ public partial class PadViewModel : ViewModelBase
         DeviceConfig = value == null ? null : DeviceSlotConfigFor(value.InstanceGuid);
     }
 
+    /// <summary>Reads the selected device's setting again, after a profile switch or a paste put a new one in place.</summary>
+    public void RefreshCurrentPadSetting() => OnSelectedMappedDeviceChanged(SelectedMappedDevice);
+
     partial void OnActiveLayerMaskChanged(string value)
     {
         MarkActiveLayerTab();

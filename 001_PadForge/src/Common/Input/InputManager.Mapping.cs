@@ -431,6 +431,13 @@ public sealed partial class InputManager
         return default;
     }
 
+    /// <summary>
+    /// Whether the input counts as pressed (as a mapping reads it) on the named device, or on any
+    /// open device when none is named; read on the poll thread.
+    /// </summary>
+    internal bool InputPressed(string descriptor, string? deviceGuid) =>
+        new ReadContext(this, _discovery.Devices.Select(d => (d, (PadSetting?)null)).ToList()).Pressed(descriptor, deviceGuid);
+
     /// <summary>Reads descriptors on the slot's devices for one poll.</summary>
     private sealed class ReadContext
     {

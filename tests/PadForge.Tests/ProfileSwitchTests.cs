@@ -1,0 +1,193 @@
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
+using PadForge.Services;
+using PadForge.ViewModels;
+
+namespace PadForge.Tests;
+
+/// <summary>
+/// Profiles through the services the main window joins: the list after a restart, switching
+/// there and back, an exported profile imported again, the pad page after a switch or a paste,
+/// the automatic switch and the profile shortcuts.
+/// </summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class ProfileSwitchTests : IDisposable
+{
+    private static readonly Guid Pad = Guid.Parse("22222222-3333-4444-5555-666666666666");
+    private readonly SettingsTestFolder _tmp = new();
+    private MainViewModel _viewModel = new();
+    private SettingsService _settings;
+    private InputService _input;
+
+    public ProfileSwitchTests() => (_settings, _input) = Services(_viewModel);
+
+    public void Dispose()
+    {
+        _input.Dispose();
+        _settings.Dispose();
+        _tmp.Dispose();
+    }
+
+    private (SettingsService, InputService) Services(MainViewModel viewModel)
+    {
+        var settings = new SettingsService(viewModel, _tmp.File);
+        return (settings, new InputService(viewModel) { SettingsService = settings, SweepsCommonRows = false });
+    }
+
+    /// <summary>A slot of the type with the pad, a row on its mapping set, a macro and a device config.</summary>
+    private void FillSlot(VirtualControllerType type, string row, string macro, MicLedMode led)
+    {
+        int slot = _input.CreateSlot(type);
+        new DeviceService(_viewModel, _settings).AssignDeviceToSlot(Pad, slot);
+        SettingsManager.SlotMappingSets[slot].Rows.Add(new MappingRow { Target = row, Sources = { new MappingSource { Descriptor = "Button 1" } } });
+        _viewModel.Pads[slot].Macros.Add(new MacroItem { Name = macro });
+        _settings.ApplyDeviceSlotConfigsToSlot(slot, [new DeviceSlotConfigData { DeviceGuid = Pad, MicLedMode = led }]);
+        _settings.ApplyKbmConfigToSlot(slot, new KbmSlotConfigData { SocdMode = macro });
+    }
+
+    private static string Shown(MainViewModel vm) =>
+        string.Join(",", SettingsManager.SlotControllerTypes.Where((_, i) => SettingsManager.SlotCreated[i]).Select(t => (int)t))
+        + ";" + string.Join(",", vm.Pads.SelectMany(p => p.Macros).Select(m => m.Name))
+        + ";" + string.Join(",", SettingsManager.SlotMappingSets.Where(s => s != null).SelectMany(s => s.Rows).Select(r => r.Target))
+        + ";" + SettingsManager.Settings.DeviceSlotConfigs!.Single().MicLedMode
+        + ";" + SettingsManager.Settings.KbmSlotConfigs!.Single().SocdMode;
+
+    [Fact]
+    public void Two_profiles_are_listed_after_a_restart_switch_there_and_back_intact_and_an_export_imports_as_a_new_profile()
+    {
+        FillSlot(VirtualControllerType.Xbox, "ButtonA", "Home", MicLedMode.Pulse);
+        var racing = _input.CreateEmptyProfile("Racing", @"C:\Games\race.exe", 4);
+        _input.LoadProfile(racing.Id);
+        FillSlot(VirtualControllerType.PlayStation, "ButtonB", "Boost", MicLedMode.Solid);
+        var flying = _input.CreateEmptyProfile("Flying", "", 0);
+        _input.LoadProfile(flying.Id);
+        _settings.Save();
+        _input.Dispose();
+        _settings.Dispose();
+
+        SettingsManager.Clear();
+        _viewModel = new MainViewModel();
+        (_settings, _input) = Services(_viewModel);
+        _settings.Initialize();
+
+        var items = _viewModel.Settings.ProfileItems;
+        Assert.Equal([Strings.Instance.Profile_Default, "Racing", "Flying"], items.Select(i => i.Name));
+        Assert.True(items[0].IsDefault);
+        Assert.Equal([false, false, true], items.Select(i => i.IsActive));
+        Assert.Equal("Flying", _viewModel.Settings.ActiveProfileInfo);
+        Assert.Equal(1, items[1].PlayStationCount);
+
+        _input.LoadProfile(racing.Id);
+        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB;Solid;Boost", Shown(_viewModel));
+        Assert.Equal([false, true, false], items.Select(i => i.IsActive));
+        // What the slots use now is a copy: editing it leaves the saved profile alone until the next switch.
+        SettingsManager.SlotMappingSets[0].Rows.Add(new MappingRow { Target = "ButtonX" });
+        Assert.Single(SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows);
+
+        Assert.True(_input.RevertToDefault());
+        Assert.Null(SettingsManager.ActiveProfileId);
+        Assert.Equal($"{(int)VirtualControllerType.Xbox};Home;ButtonA;Pulse;Home", Shown(_viewModel));
+        Assert.Equal(Strings.Instance.Profile_Default, _viewModel.Settings.ActiveProfileInfo);
+        _input.LoadProfile(racing.Id);
+        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB,ButtonX;Solid;Boost", Shown(_viewModel));
+
+        string file = Path.Combine(_tmp.Folder, "Racing.xml");
+        _input.KeepActiveProfile();
+        SettingsManager.Profiles.Single(p => p.Id == racing.Id).WriteFile(file);
+        Assert.Equal("Racing (2)", _settings.ImportProfileFile(file));
+        var imported = SettingsManager.Profiles.Last();
+        Assert.NotEqual(racing.Id, imported.Id);
+        Assert.Equal((4, "race.exe"), (imported.PollingOverrideMs, items.Last().Executables));
+        Assert.Equal(("Racing (2)", 1), (items.Last().Name, items.Last().PlayStationCount));
+        Assert.Equal(2, imported.SlotMappingSets![0].Rows.Count);
+    }
+
+    [Fact]
+    public void After_a_paste_or_a_profile_switch_the_pad_page_edits_the_setting_the_slot_reads()
+    {
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        new DeviceService(_viewModel, _settings).AssignDeviceToSlot(Pad, slot);
+        _input.SyncDeviceRows();
+        var pad = _viewModel.Pads[slot];
+        PadSetting Read() => SettingsManager.FindSettingByInstanceGuidAndSlot(Pad, slot)!.GetPadSetting()!;
+        Assert.Same(Read(), pad.CurrentPadSetting);
+
+        _input.ApplyPadSettingToCurrentDeviceTranslated(slot, new PadSetting { ButtonA = "Button 5" },
+            VirtualControllerType.Xbox, false, VirtualControllerType.Xbox, false, null, null);
+        Assert.Same(Read(), pad.CurrentPadSetting);
+        Assert.Equal("Button 5", pad.CurrentPadSetting!.ButtonA);
+
+        // A profile with the same device keeps its row selected, and the page takes the profile's setting.
+        var twin = _input.Snapshot();
+        twin.Id = "twin";
+        _settings.AddProfile(twin);
+        _input.LoadProfile("twin");
+        Assert.Same(Read(), pad.CurrentPadSetting);
+        Assert.Equal("Button 5", pad.CurrentPadSetting!.ButtonA);
+    }
+
+    [Fact]
+    public void The_automatic_switch_follows_the_foreground_program_but_not_right_after_a_switch_by_hand()
+    {
+        var racing = _input.CreateEmptyProfile("Racing", @"C:\Games\race.exe|D:\kart.exe", 0);
+        string program = @"E:\Steam\RACE.EXE";
+        int flares = 0;
+        _input.ForegroundProgram = () => program;
+        _input.AutoProfileSwitchApplied += () => flares++;
+        _settings.ShowProfiles();
+
+        _input.CheckAutoProfileSwitch();
+        Assert.Null(SettingsManager.ActiveProfileId);
+
+        _viewModel.Settings.EnableAutoProfileSwitching = true;
+        _input.CheckAutoProfileSwitch();
+        Assert.Equal((racing.Id, 1), (SettingsManager.ActiveProfileId, flares));
+        Assert.Equal(string.Format(Strings.Instance.Status_ProfileSwitched_Format, "Racing"), _viewModel.StatusText);
+        Assert.True(_viewModel.Settings.ProfileItems[1].IsActive);
+
+        program = @"C:\Windows\notepad.exe";
+        _input.CheckAutoProfileSwitch();
+        Assert.Equal((null, 2), (SettingsManager.ActiveProfileId, flares));
+
+        _input.NoteManualProfileSwitch();
+        program = "kart.exe";
+        _input.CheckAutoProfileSwitch();
+        Assert.Null(SettingsManager.ActiveProfileId);
+    }
+
+    [Fact]
+    public void Shortcuts_step_through_the_profiles_and_a_page_shortcut_switches_once_a_press()
+    {
+        var racing = _input.CreateEmptyProfile("Racing", "", 0);
+        var flying = _input.CreateEmptyProfile("Flying", "", 0);
+        string? Active() => SettingsManager.ActiveProfileId;
+
+        _input.RunProfileShortcut(SwitchProfileMode.Previous, null);
+        Assert.Equal(flying.Id, Active());
+        _input.RunProfileShortcut(SwitchProfileMode.Next, null);
+        Assert.Null(Active());
+        _input.RunProfileShortcut(SwitchProfileMode.Specific, racing.Id);
+        Assert.Equal(racing.Id, Active());
+        _input.RunProfileShortcut(SwitchProfileMode.Specific, "no such profile");
+        Assert.Equal(racing.Id, Active());
+        _input.RunProfileShortcut(SwitchProfileMode.Specific, ProfileListItem.DefaultProfileId);
+        Assert.Null(Active());
+
+        var keys = new HashSet<int>();
+        SettingsManager.Settings.ProfileShortcuts = [new ProfileShortcut(SwitchProfileMode.Next, "Button 65", Guid.Empty).ToString()];
+        Assert.Equal(SwitchProfileMode.Next, ProfileShortcut.Parse(SettingsManager.Settings.ProfileShortcuts[0])!.Mode);
+        _input.Start();
+        Assert.True(_input.Engine!.Discovery.AddRow(new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", k => { lock (keys) return keys.Contains(k); })));
+        lock (keys) keys.Add(65);
+        Assert.True(SpinWait.SpinUntil(() => Active() == racing.Id, 5000));
+        Thread.Sleep(100);
+        Assert.Equal(racing.Id, Active());
+        lock (keys) keys.Clear();
+        Thread.Sleep(100);
+        lock (keys) keys.Add(65);
+        Assert.True(SpinWait.SpinUntil(() => Active() == flying.Id, 5000));
+        _input.Stop();
+    }
+}
