@@ -36,12 +36,14 @@ public sealed class ProfileSwitchTests : IDisposable
         return (settings, new InputService(viewModel) { SettingsService = settings, SweepsCommonRows = false });
     }
 
-    /// <summary>A slot of the type with the pad, a row on its mapping set, a macro and a device config.</summary>
+    private static MappingRow Marked(string target) => new() { Target = target, Sources = { new MappingSource { Descriptor = "Button 99" } } };
+
+    /// <summary>A slot of the type with the pad, a marked row on its mapping set, a macro and a device config.</summary>
     private void FillSlot(VirtualControllerType type, string row, string macro, MicLedMode led)
     {
         int slot = _input.CreateSlot(type);
         new DeviceService(_viewModel, _settings).AssignDeviceToSlot(Pad, slot);
-        SettingsManager.SlotMappingSets[slot].Rows.Add(new MappingRow { Target = row, Sources = { new MappingSource { Descriptor = "Button 1" } } });
+        SettingsManager.SlotMappingSets[slot].Rows.Add(Marked(row));
         _viewModel.Pads[slot].Macros.Add(new MacroItem { Name = macro });
         _settings.ApplyDeviceSlotConfigsToSlot(slot, [new DeviceSlotConfigData { DeviceGuid = Pad, MicLedMode = led }]);
         _settings.ApplyKbmConfigToSlot(slot, new KbmSlotConfigData { SocdMode = macro });
@@ -50,7 +52,8 @@ public sealed class ProfileSwitchTests : IDisposable
     private static string Shown(MainViewModel vm) =>
         string.Join(",", SettingsManager.SlotControllerTypes.Where((_, i) => SettingsManager.SlotCreated[i]).Select(t => (int)t))
         + ";" + string.Join(",", vm.Pads.SelectMany(p => p.Macros).Select(m => m.Name))
-        + ";" + string.Join(",", SettingsManager.SlotMappingSets.Where(s => s != null).SelectMany(s => s.Rows).Select(r => r.Target))
+        + ";" + string.Join(",", SettingsManager.SlotMappingSets.Where(s => s != null).SelectMany(s => s.Rows)
+            .Where(r => r.Sources.Any(s => s.Descriptor == "Button 99")).Select(r => r.Target))
         + ";" + SettingsManager.Settings.DeviceSlotConfigs!.Single().MicLedMode
         + ";" + SettingsManager.Settings.KbmSlotConfigs!.Single().SocdMode;
 
@@ -83,8 +86,9 @@ public sealed class ProfileSwitchTests : IDisposable
         Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB;Solid;Boost", Shown(_viewModel));
         Assert.Equal([false, true, false], items.Select(i => i.IsActive));
         // What the slots use now is a copy: editing it leaves the saved profile alone until the next switch.
-        SettingsManager.SlotMappingSets[0].Rows.Add(new MappingRow { Target = "ButtonX" });
-        Assert.Single(SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows);
+        int saved = SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows.Count;
+        SettingsManager.SlotMappingSets[0].Rows.Add(Marked("ButtonX"));
+        Assert.Equal(saved, SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows.Count);
 
         Assert.True(_input.RevertToDefault());
         Assert.Null(SettingsManager.ActiveProfileId);
@@ -101,7 +105,7 @@ public sealed class ProfileSwitchTests : IDisposable
         Assert.NotEqual(racing.Id, imported.Id);
         Assert.Equal((4, "race.exe"), (imported.PollingOverrideMs, items.Last().Executables));
         Assert.Equal(("Racing (2)", 1), (items.Last().Name, items.Last().PlayStationCount));
-        Assert.Equal(2, imported.SlotMappingSets![0].Rows.Count);
+        Assert.Equal(saved + 1, imported.SlotMappingSets![0].Rows.Count);
     }
 
     [Fact]

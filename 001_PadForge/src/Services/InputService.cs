@@ -398,7 +398,6 @@ public sealed partial class InputService : IDisposable
             {
                 _viewModel.Pads[i].OutputType = SettingsManager.SlotControllerTypes[i];
                 _viewModel.Pads[i].ProfileId = SettingsManager.SlotProfileIds[i] ?? InputManager.GetDefaultProfileId(SettingsManager.SlotControllerTypes[i]);
-                RefreshMappingsToViewModel(_viewModel.Pads[i]);
             }
         }
         SettingsService.ShowMacros(_viewModel, SettingsManager.Macros);
