@@ -8,8 +8,8 @@ namespace PadForge.Services;
 /// <summary>
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
-/// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its layer
-/// tabs, menus and mapping rows from its slot's mapping set.
+/// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus,
+/// layer tabs and mapping rows from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -34,33 +34,14 @@ public partial class SettingsService
             pad.OutputType = SettingsManager.SlotControllerTypes[pad.PadIndex];
             pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
             CopyValues(data.AppSettings?.MidiSlotConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
-            LoadPadMacrosAndLayers(pad, data.Macros);
+            pad.ReloadMenus();
+            pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
             InputService.RefreshMappingsToViewModel(pad);
         }
-    }
-
-    /// <summary>
-    /// Shows the loaded macros, shift layers and menus in the pads again, after a profile put
-    /// its own in place.
-    /// </summary>
-    public static void ReloadPadMacrosAndLayers(MainViewModel viewModel)
-    {
-        MacroData[] macros;
-        lock (SettingsManager.Macros) macros = SettingsManager.Macros.ToArray();
-        foreach (var pad in viewModel.Pads)
-            LoadPadMacrosAndLayers(pad, macros);
-    }
-
-    private static void LoadPadMacrosAndLayers(PadViewModel pad, MacroData[]? macros)
-    {
-        pad.Macros.Clear();
-        foreach (var m in (macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
-            pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
-        pad.SelectedMacro = pad.Macros.FirstOrDefault();
-        pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
-        pad.ReloadMenus();
+        ShowMacros(_viewModel, data.Macros);
+        ShowProfiles();
     }
 
     partial void CollectFromViewModels(SettingsFileData data)
@@ -74,12 +55,32 @@ public partial class SettingsService
             .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
             .ToArray();
 
-        // The pads' macros are the slots' macros: they go to the file and to the engine.
-        var macros = _viewModel.Pads
+        data.Macros = CollectMacros(_viewModel).ToArray();
+    }
+
+    /// <summary>Each pad's macros in the editor, from the stored macros of its slot.</summary>
+    internal static void ShowMacros(MainViewModel viewModel, IEnumerable<MacroData>? macros)
+    {
+        foreach (var pad in viewModel.Pads)
+        {
+            pad.Macros.Clear();
+            foreach (var m in (macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
+                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
+            pad.SelectedMacro = pad.Macros.FirstOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// The pads' macros are the slots' macros: their stored form becomes the engine's
+    /// <see cref="SettingsManager.Macros"/>, and is returned for the file or a profile.
+    /// </summary>
+    internal static List<MacroData> CollectMacros(MainViewModel viewModel)
+    {
+        var macros = viewModel.Pads
             .SelectMany(pad => pad.Macros.Where(m => m != null).Select(m => BuildMacroDataForMacro(m, pad.PadIndex)))
             .ToList();
-        data.Macros = macros.ToArray();
         SettingsManager.Macros = macros;
+        return macros;
     }
 
     /// <summary>The stored form of <paramref name="macro"/>, as a macro of slot <paramref name="padIndex"/>.</summary>
