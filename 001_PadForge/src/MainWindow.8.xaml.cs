@@ -701,6 +701,7 @@ public partial class MainWindow : FluentWindow
                     ? pastedSets[padVm.PadIndex] : null;
             padVm.RebuildLayerTabs(pastedSet?.ShiftActivators);
             padVm.ReloadMenus();
+            InputService.RefreshMappingsToViewModel(padVm);
             padVm.ReloadRumbleAudio();
             padVm.ReloadSocd();
             padVm.ReloadKeepAwake();

@@ -386,6 +386,7 @@ public partial class MainWindow : FluentWindow
             ? mappingSets[padVm.PadIndex] : null;
         padVm.RebuildLayerTabs(copiedMset?.ShiftActivators);
         padVm.ReloadMenus();
+        InputService.RefreshMappingsToViewModel(padVm);
         padVm.ReloadRumbleAudio();
         padVm.ReloadSocd();
         padVm.ReloadKeepAwake();

@@ -152,6 +152,75 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
+    public void Curves_exponents_and_the_held_and_invert_on_hold_kinds_shape_the_slots_reads()
+    {
+        long now = 0;
+        _engine.Clock = () => now;
+        var keyboard = AddKeyboard();
+        var (handle, pad) = AttachGamepad();
+        var stick = (SDL_Joystick*)handle;
+        string up = "Button 38", down = "Button 40", hold = "Button 70";
+        Slot(0, VirtualControllerType.Xbox360, pad, new MappingSet
+        {
+            Authoritative = true,
+            WorkshopCurves = "LeftThumbAxisY=0,0;1,0.5",
+            Rows =
+            {
+                Row(nameof(PadSetting.LeftThumbAxisX), "Axis 0"),
+                Row(nameof(PadSetting.LeftThumbAxisY), "Axis 1"),
+                new MappingRow { Target = nameof(PadSetting.LeftTrigger), Sources = { new MappingSource { Descriptor = "Axis 2", ParamCurveExponent = 2 } } },
+                new MappingRow { Target = nameof(PadSetting.RightTrigger), Sources = { new MappingSource { Kind = "Ramped", ParamUp = up, ParamDown = down } } },
+                new MappingRow { Target = nameof(PadSetting.RightThumbAxisX), Sources = { new MappingSource { Kind = "Incremental", ParamUp = up, ParamDown = down } } },
+                new MappingRow { Target = nameof(PadSetting.ButtonA), Sources = { new MappingSource { Kind = "InvertOnHold", Descriptor = "Button 65", ParamModifier = hold } } },
+                // An inverted button on a stick pushes it the other way.
+                new MappingRow { Target = nameof(PadSetting.RightThumbAxisY), Sources = { new MappingSource { Descriptor = "Button 66", Invert = true } } },
+            },
+        });
+        SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = keyboard.InstanceGuid, MapTo = 0 });
+        // The axes are the pad's (the keyboard row's axes rest at an end), the held button the keyboard's.
+        foreach (var row in SettingsManager.SlotMappingSets[0].Rows.Take(3))
+            row.Sources[0].DeviceGuid = pad.InstanceGuid.ToString();
+        SettingsManager.SlotMappingSets[0].Rows[5].Sources[0].DeviceGuid = keyboard.InstanceGuid.ToString();
+        var tuning = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        tuning.LeftSensitivityCurveX = "0,0;0.5,0.25;1,1";
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 16384);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTY, 32767);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHTX, 0);
+        _keys.UnionWith(new[] { 38, 65, 66 });
+
+        _engine.Poll();
+        var gp = _engine.GetOutputState(0);
+        // The device's curve halves the half-pushed stick's travel again, the imported one halves
+        // the full one, and the squared trigger read gives a quarter.
+        Assert.InRange(gp.ThumbLX, 8100, 8300);
+        Assert.InRange(gp.ThumbLY, 16300, 16500);
+        Assert.InRange(gp.LeftTrigger, 16300, 16500);
+        Assert.Equal((Gamepad.A, (short)-32767, (short)3277), (gp.Buttons, gp.ThumbRY, gp.ThumbRX));
+
+        // Held up a quarter second, the ramped trigger rises a quarter; each new press steps the
+        // incremental stick a tenth; the modifier turns the held button off.
+        now = 250;
+        _keys.Add(70);
+        _engine.Poll();
+        gp = _engine.GetOutputState(0);
+        Assert.InRange(gp.RightTrigger, 16300, 16500);
+        Assert.Equal((0, (short)3277), (gp.Buttons, gp.ThumbRX));
+        _keys.Remove(38);
+        _engine.Poll();
+        _keys.Add(40);
+        now = 500;
+        _engine.Poll();
+        gp = _engine.GetOutputState(0);
+        Assert.Equal((short)0, gp.ThumbRX);
+        Assert.InRange(gp.RightTrigger, 0, 100);
+
+        // A stick set linear takes no curve.
+        tuning.LeftLinear = "1";
+        _engine.Poll();
+        Assert.InRange(_engine.GetOutputState(0).ThumbLX, 16300, 16500);
+    }
+
+    [Fact]
     public void An_imported_row_with_a_sector_band_fires_only_while_the_stick_points_into_the_sector()
     {
         var (handle, device) = AttachGamepad();

@@ -112,4 +112,67 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
         Assert.True(TouchSenseTests.WaitFor(() => (InputManager.Current!.GetOutputState(slot).Buttons & Gamepad.A) == 0));
     }
+
+    private static PadSetting SettingOf(Guid device) =>
+        SettingsManager.UserSettings.Items.Single(u => u.InstanceGuid == device).GetPadSetting()!;
+
+    [Fact]
+    public void A_device_assigned_to_a_gamepad_slot_that_maps_nothing_takes_the_default_reads()
+    {
+        int pad = _input.CreateSlot(VirtualControllerType.Xbox), keys = _input.CreateSlot(VirtualControllerType.KeyboardMouse);
+        Guid first = Guid.NewGuid(), second = Guid.NewGuid(), keyboard = Guid.NewGuid();
+        _devices.AssignDeviceToSlot(first, pad);
+        _devices.AssignDeviceToSlot(second, pad);
+        _devices.AssignDeviceToSlot(keyboard, keys);
+
+        Assert.Equal(("Gamepad ButtonA", "IGamepad LeftStickY"), (SettingOf(first).ButtonA, SettingOf(first).LeftThumbAxisY));
+        var row = SettingsManager.SlotMappingSets[pad].Rows.Single(r => r.Target == nameof(PadSetting.ButtonA));
+        Assert.Equal(first.ToString(), Assert.Single(row.Sources).DeviceGuid);
+        // Once the slot maps, a further device is left as it is; a keyboard-and-mouse slot has no gamepad reads.
+        Assert.False(SettingOf(second).HasAnyMapping);
+        Assert.False(SettingOf(keyboard).HasAnyMapping);
+        Assert.Empty(SettingsManager.SlotMappingSets[keys].Rows);
+    }
+
+    [Fact]
+    public void A_rows_primary_source_becomes_its_first_source_and_another_input_starts_it_afresh()
+    {
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        string device = Guid.NewGuid().ToString();
+        SettingsManager.SlotMappingSets[slot].Rows.Add(new MappingRow
+        {
+            Target = nameof(PadSetting.LeftTrigger),
+            Sources = { new() { Descriptor = "Axis 5", DeviceGuid = device, Sensitivity = 2 }, new() { Descriptor = "Button 1", DeviceGuid = device } },
+        });
+        var pad = _viewModel.Pads[slot];
+        InputService.RefreshMappingsToViewModel(pad);
+        var trigger = pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.LeftTrigger));
+        Assert.Equal(("Axis 5", "Button 1"), (trigger.SourceDescriptor, Assert.Single(trigger.ExtraSources).Descriptor));
+
+        trigger.IsInverted = true;
+        trigger.MappingDeadZone = 10;
+        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        var row = SettingsManager.SlotMappingSets[slot].Rows.Single();
+        Assert.Equal(("Axis 5", true, 10.0, 2.0, "Button 1"),
+            (row.Sources[0].Descriptor, row.Sources[0].Invert, row.Sources[0].DeadZone, row.Sources[0].Sensitivity, row.Sources[1].Descriptor));
+
+        trigger.LoadDescriptor("HAxis 4");
+        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        Assert.Equal(("Axis 4", true, 1.0), (row.Sources[0].Descriptor, row.Sources[0].HalfAxis, row.Sources[0].Sensitivity));
+    }
+
+    [Fact]
+    public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_and_puts_it_back()
+    {
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        var device = Guid.NewGuid();
+        _devices.ToggleDeviceAssignment(device, slot);
+        var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot)!;
+
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Equal(-1, setting.MapTo);
+        Assert.Equal("Gamepad ButtonA", setting.GetPadSetting()!.ButtonA);   // its setting stays
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Same(setting, SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot));
+    }
 }

@@ -215,6 +215,7 @@ public sealed partial class InputService : IDisposable
         {
             _viewModel.Pads[slot].OutputType = type;
             _viewModel.Pads[slot].ProfileId = profileId;
+            RefreshMappingsToViewModel(_viewModel.Pads[slot]);
         }
         SettingsService?.MarkDirty();
         _viewModel.RefreshNavControllerItems();

@@ -223,6 +223,8 @@ public partial class SettingsService : IDisposable
     public void Save()
     {
         StopAutoSave();
+        // The mapping rows as the pad pages edited them go into the slots' sets first.
+        PushUiExtraSourcesIntoSlotMappingSets();
         var data = Collect();
         CollectFromViewModels(data);
         try
