@@ -99,6 +99,7 @@ public sealed partial class InputManager : IDisposable
         for (int i = 0; i < _controllers.Length; i++)
             DestroyController(i);
         Osk.CloseAll();
+        CloseDs4Audio();
         if (Current == this) Current = null;
         if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
     }
@@ -175,7 +176,9 @@ public sealed partial class InputManager : IDisposable
             PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
             SendModLightbar(slot);
             SendPadLightbar(slot);
-            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now);
+            Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
+                guid => _states.TryGetValue(guid, out var read) ? read : null,
+                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid));
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
             {
                 if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);
@@ -213,7 +216,8 @@ public sealed partial class InputManager : IDisposable
     /// follow the screens the screen host found. The Falcons follow their setting and library
     /// (<see cref="FalconSweep"/>). The touchpads taken for PadForge are looked for after each
     /// device refresh. The peripheral units the lighting backends list follow their reading. The
-    /// TouchSense mice bound to WinUSB are looked for after each device refresh.
+    /// TouchSense mice bound to WinUSB are looked for after each device refresh. The Bluetooth
+    /// DualShock 4s' audio sessions follow their rows and settings.
     /// </summary>
     private void SweepCommonRows()
     {
@@ -230,6 +234,7 @@ public sealed partial class InputManager : IDisposable
             SweepTouchpads(FindTakenTouchpads());
         }
         ReleaseTouchpadsWithoutRow();
+        SweepDs4Audio();
         SweepRawInput();
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
@@ -580,14 +585,18 @@ public sealed partial class InputManager : IDisposable
         else DestroyController(slot);
     }
 
-    /// <summary>A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it changes.</summary>
+    /// <summary>
+    /// A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it
+    /// changes, and is recorded for the keyboard screens' lightbar mode.
+    /// </summary>
     private void SendModLightbar(int slot)
     {
         var bar = GameModEffects.ForSlotCached(slot)?.Lightbar;
         if (bar == null || bar == _slots[slot].SentLightbar) return;
         _slots[slot].SentLightbar = bar;
         foreach (var (device, _) in SlotDevices(slot))
-            if (device is SdlDeviceWrapper sdl) sdl.SetLed(bar[0], bar[1], bar[2]);
+            if (device is SdlDeviceWrapper sdl && sdl.SetLed(bar[0], bar[1], bar[2]))
+                LightbarColors.Record(slot, sdl.InstanceGuid, bar[0], bar[1], bar[2]);
     }
 
     /// <summary>
@@ -609,7 +618,8 @@ public sealed partial class InputManager : IDisposable
             }
             if (_padLightbars.TryGetValue(device.InstanceGuid, out var sent) && sent == rgb) continue;
             _padLightbars[device.InstanceGuid] = rgb;
-            sdl.SetLed((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+            if (sdl.SetLed((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb))
+                LightbarColors.Record(slot, sdl.InstanceGuid, (byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
         }
     }
 
