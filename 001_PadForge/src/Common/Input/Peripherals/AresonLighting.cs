@@ -120,7 +120,7 @@ sealed class AresonLighting : IHidLightingFamily
                 return HidLightingPaint.Failed;
 
             // A one-entry lookup yields the single zone's colour.
-            int rgb = CoolerMasterLighting.ByAddress(lights, colors, 1)[0];
+            int rgb = KeyboardLedNames.ByAddress(lights, colors, 1)[0];
             if (!io.SetFeature(Frame(rgb)))
                 return HidLightingPaint.Failed;
 

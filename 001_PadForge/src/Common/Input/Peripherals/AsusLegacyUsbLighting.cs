@@ -11,7 +11,7 @@ namespace PadForge.Common.Input.Peripherals;
 /// reports, with its own state read back, journaled and restored) and the ROG Strix Claw mouse
 /// (9-byte feature reports).
 /// </summary>
-internal sealed class AsusLegacyUsbLighting : IHidLightingFamily
+internal sealed partial class AsusLegacyUsbLighting : IHidLightingFamily
 {
     #region Protocol constants
 
@@ -68,14 +68,15 @@ internal sealed class AsusLegacyUsbLighting : IHidLightingFamily
     /// <summary>
     /// Lazy, so a model and its map are built only when a matching device is first seen.
     /// </summary>
-    private readonly Lazy<HidLightingModel> _cerberus;
     private readonly Lazy<HidLightingModel> _sagaris;
     private readonly Lazy<HidLightingModel> _claw;
 
     public AsusLegacyUsbLighting()
     {
-        _cerberus = new(() => Model("ASUS Cerberus Mech",
-            CerberusMap(), (io, _) => BeginCerberus(io)));
+        // (not built yet: the Cerberus Mech waits for AsusAuraTables.CerberusLeds and CerberusMatrix, which
+        // no file shows; README, peripherals; its map is in AsusLegacyUsbLighting.Cerberus.cs)
+        // _cerberus = new(() => Model("ASUS Cerberus Mech",
+        //     CerberusMap(), (io, _) => BeginCerberus(io)));
         _sagaris = new(() => Model("ASUS Sagaris GK1100",
             new LightMap([
                 new LightInfo(0, LightKind.Zone, 0, LightKeySource.None) { Zone = 1 }],
@@ -104,7 +105,7 @@ internal sealed class AsusLegacyUsbLighting : IHidLightingFamily
         // nothing.
         return hits[0].Detector switch
         {
-            "DetectAsusCerberusMech" => _cerberus.Value,
+            // "DetectAsusCerberusMech" => _cerberus.Value, (not built yet; README, peripherals)
             "DetectAsusSagarisKeyboard" => _sagaris.Value,
             "DetectAsusStrixClaw" => _claw.Value,
             _ => null,
@@ -128,29 +129,6 @@ internal sealed class AsusLegacyUsbLighting : IHidLightingFamily
     #endregion
 
     #region Geometry
-
-    /// <summary>
-    /// The Cerberus Mech's cells, placed on a 6x24 matrix.
-    /// </summary>
-    internal static LightMap CerberusMap()
-    {
-        (string Name, byte Index)[] leds = AsusAuraTables.CerberusLeds;
-        (int Row, int Column)[] cells = AsusAuraTables.Cells(AsusAuraTables.CerberusMatrix, 6, 24, leds.Length);
-        var lights = new LightInfo[leds.Length];
-        for (int i = 0; i < leds.Length; i++)
-        {
-            LightInfo info = AsusAuraTables.LightOf(leds[i].Name, leds[i].Index, 0);
-            var (row, column) = cells[i];
-            // A cell with a negative row has no place on the matrix, and its light stays
-            // unpositioned.
-            lights[i] = row < 0 ? info
-                : info with { X = column, Y = row, Width = 1f, Height = 1f, HasPosition = true };
-        }
-        return new LightMap(lights, "OpenRGB RGBController_AsusCerberusKeyboard.cpp")
-        {
-            Product = "asus:195D:2047",
-        };
-    }
 
     #endregion
 

@@ -9,7 +9,7 @@ namespace PadForge.Common.Input.Peripherals
     /// Cougar lighting: the 700K EVO keyboard, painted with output reports,
     /// and the Revenger ST mouse, painted zone by zone with feature reports.
     /// </summary>
-    internal sealed class CougarLighting : IHidLightingFamily
+    internal sealed partial class CougarLighting : IHidLightingFamily
     {
         /// <summary>
         /// Only OpenRGB registrations under this family name are considered in Match.
@@ -60,22 +60,6 @@ namespace PadForge.Common.Input.Peripherals
         internal static readonly byte[] RgbAddress = { 0x79, 0x57, 0xe8 };
         internal static readonly byte[] BrightnessAddress = { 0x78, 0x56, 0xe7 };
 
-        /// <summary>The keyboard, with its named keys.</summary>
-        private static HidLightingModel KeyboardModel(string name, ushort productId)
-        {
-            // A null channel yields no session.
-            return new HidLightingModel
-            {
-                Family = Instance,
-                Name = name,
-                Map = new LightMap(HyperXKeyboardLighting.Named(OpenRgbLedNames.CougarKeyboard),
-                                   "OpenRGB RGBController_CougarKeyboard.cpp")
-                { Product = $"cougar:{KeyboardVid:X4}:{productId:X4}" },
-                RepaintMs = RepaintMs,
-                Begin = (io, wait) => io == null ? null : new KeyboardSession()
-            };
-        }
-
         /// <summary>One static colour per zone: edge, zone, logo.</summary>
         private static HidLightingModel MouseModel(string name, ushort productId)
         {
@@ -102,7 +86,7 @@ namespace PadForge.Common.Input.Peripherals
         /// Each model is built on the first matching collection and is reused for every later match
         /// of the same kind.
         /// </summary>
-        private HidLightingModel _keyboard, _mouse;
+        private HidLightingModel _mouse;
 
         public HidLightingModel Match(HidCollectionInfo collection)
         {
@@ -120,8 +104,10 @@ namespace PadForge.Common.Input.Peripherals
             // The detector name chooses the model. Any other detector gives no match.
             return registration.Detector switch
             {
-                "DetectCougar700kEvo" => _keyboard ??= KeyboardModel(registration.Name,
-                                                  collection.ProductId),
+                // (not built yet: the 700K EVO waits for OpenRgbLedNames.CougarKeyboard, which no file shows;
+                // README, peripherals; its model is in CougarLighting.Keyboard.cs)
+                // "DetectCougar700kEvo" => _keyboard ??= KeyboardModel(registration.Name,
+                //                                   collection.ProductId),
                 "DetectCougarRevengerSTControllers" => _mouse ??= MouseModel(registration.Name,
                                                   collection.ProductId),
                 _ => null,
@@ -243,7 +229,7 @@ namespace PadForge.Common.Input.Peripherals
                 if (io == null)
                     return HidLightingPaint.Failed;
                 // The frames follow this array's order, so entry k is paired with KeyCodes[k].
-                int[] all = CoolerMasterLighting.ByAddress(lights, colors,
+                int[] all = KeyboardLedNames.ByAddress(lights, colors,
                                                             lights.Count);
                 foreach (byte[] frame in KeyboardFrames(all))
                 {
@@ -275,7 +261,7 @@ namespace PadForge.Common.Input.Peripherals
                 if (io == null)
                     return HidLightingPaint.Failed;
                 // Three entries, read by zone index 0 to 2.
-                int[] colorOf = CoolerMasterLighting.ByAddress(lights, colors, 3);
+                int[] colorOf = KeyboardLedNames.ByAddress(lights, colors, 3);
                 for (int zone = 0; zone < 3; zone++)
                 {
                     foreach (byte[] cells in ZoneColor(zone, colorOf[zone]))

@@ -17,7 +17,7 @@ internal static class HidLightingFamilies
         HpOmenLaptopLighting.Instance,
         DygmaRaiseLighting.Instance,
         // CoolerMasterLighting.Instance, (not built yet; README, peripherals)
-        // CougarLighting.Instance, (not built yet; README, peripherals)
+        CougarLighting.Instance,
         // DuckyKeyboardLighting.Instance, (not built yet; README, peripherals)
         AlienwareLighting.Instance,
         ClevoLighting.Instance,
@@ -25,20 +25,20 @@ internal static class HidLightingFamilies
         // RoccatVulcanLighting.Instance, (not built yet; README, peripherals)
         // EVisionKeyboardLighting.Instance, (not built yet; README, peripherals)
         // DasKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // AsusLegacyUsbLighting.Instance, (not built yet; README, peripherals)
+        AsusLegacyUsbLighting.Instance,
         // LightSaltLighting.Instance, (not built yet; README, peripherals)
         // DarkProjectKeyboardLighting.Instance, (not built yet; README, peripherals)
-        // FnaticStreakLighting.Instance, (not built yet; README, peripherals)
+        FnaticStreakLighting.Instance,
         SayoDeviceLighting.Instance,
-        // AocKeyboardLighting.Instance, (not built yet; README, peripherals)
+        // AocKeyboardLighting.Instance, (built, not registered: its layout table aoc_keyboard_offset_values holds no key yet; README, peripherals)
         // CorsairPeripheralLighting.Instance, (not built yet; README, peripherals)
         // CorsairPeripheralV2Lighting.Instance, (not built yet; README, peripherals)
         QmkLighting.Instance,
         AnnePro2Lighting.Instance,
         RoyuanLighting.Instance,
         LogitechG600Lighting.Instance,
-        // AresonLighting.Instance, (not built yet; README, peripherals)
-        // HoltekLighting.Instance, (not built yet; README, peripherals)
+        AresonLighting.Instance,
+        HoltekLighting.Instance,
         AocMouseLighting.Instance,
         AocMousematLighting.Instance,
         GigabyteAorusMouseLighting.Instance,

@@ -63,7 +63,7 @@ internal sealed class HoltekLighting : IHidLightingFamily
         {
             // Without a channel the paint fails rather than throwing.
             if (io == null) return HidLightingPaint.Failed;
-            int rgb = CoolerMasterLighting.ByAddress(lights, colors, 1)[0];
+            int rgb = KeyboardLedNames.ByAddress(lights, colors, 1)[0];
             return io.SetFeature(Mat ? MatFrame(rgb) : MouseFrame(rgb))
                 ? HidLightingPaint.Sent : HidLightingPaint.Failed;
         }

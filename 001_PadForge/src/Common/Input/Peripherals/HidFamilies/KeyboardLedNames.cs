@@ -34,4 +34,33 @@ internal static class KeyboardLedNames
         }
         return map;
     }
+
+    /// <summary>
+    /// A family's lights from its table of OpenRGB LED names: LED <c>i</c> sits at
+    /// <paramref name="addressOf"/>(i) and is named by <see cref="SinowealthLighting.Named"/>. With
+    /// <paramref name="count"/> past the table's end, the LEDs beyond it are keys without a name.
+    /// </summary>
+    internal static List<LightInfo> FromNames(IReadOnlyList<string> names, Func<int, int> addressOf, int count = -1)
+    {
+        if (count < 0) count = names.Count;
+        var lights = new List<LightInfo>(count);
+        for (int i = 0; i < count; i++)
+            lights.Add(i < names.Count
+                ? SinowealthLighting.Named(addressOf(i), names[i])
+                : new LightInfo(addressOf(i), LightKind.Key, 0, LightKeySource.None));
+        return lights;
+    }
+
+    /// <summary>
+    /// A family's lights from an OpenRGB keyboard layout, each key at the address its value gives
+    /// (a value written twice is lit once); none when the layout is not found.
+    /// </summary>
+    internal static List<LightInfo> FromLayout(KeyboardLayoutManager? layout)
+    {
+        var lights = new List<LightInfo>();
+        var seen = new HashSet<int>();
+        foreach (var light in layout?.Lights(static (_, led) => (int)led.Value) ?? [])
+            if (seen.Add(light.Address)) lights.Add(light);
+        return lights;
+    }
 }
