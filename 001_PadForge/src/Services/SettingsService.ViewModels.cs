@@ -9,7 +9,7 @@ namespace PadForge.Services;
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
 /// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus
-/// from its slot's mapping set.
+/// and mapping rows from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -41,6 +41,7 @@ public partial class SettingsService
             pad.ReloadMenus();
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
+            InputService.RefreshMappingsToViewModel(pad);
         }
     }
 
