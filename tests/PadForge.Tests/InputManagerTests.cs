@@ -427,6 +427,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         const int north = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, east = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST;
         Slot(1, VirtualControllerType.Xbox360, device, new MappingSet { Authoritative = true, Rows = { Row(nameof(PadSetting.ButtonA), "Button " + east) } });
         var pad = vm.Pads[1];
+        InputService.RefreshMappingsToViewModel(pad);   // the pad page is shown
         // As MainWindow answers the trigger's record button.
         pad.MacroTriggerRecordRequested += (_, macro) =>
         {
