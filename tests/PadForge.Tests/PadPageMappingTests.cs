@@ -107,10 +107,11 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(TouchSenseTests.WaitFor(() => setting.ButtonA == "Button 3"));
         Assert.Equal(("Button 3", device.ToString()), (row.Sources[0].Descriptor, row.Sources[0].DeviceGuid));
         // The wired Xbox 360 report carries A (and Y, the button's own default) in its button byte.
-        Assert.True(TouchSenseTests.WaitFor(() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
-            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0));
+        bool ReportsA() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
         SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
-        Assert.True(TouchSenseTests.WaitFor(() => (InputManager.Current!.GetOutputState(slot).Buttons & Gamepad.A) == 0));
+        Assert.True(TouchSenseTests.WaitFor(() => !ReportsA()));
     }
 
     private static PadSetting SettingOf(Guid device) =>
@@ -159,6 +160,12 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         trigger.LoadDescriptor("HAxis 4");
         _settings.PushUiExtraSourcesIntoSlotMappingSets();
         Assert.Equal(("Axis 4", true, 1.0), (row.Sources[0].Descriptor, row.Sources[0].HalfAxis, row.Sources[0].Sensitivity));
+
+        // On a shift layer the rows show that layer's rows, and a push leaves the base row alone.
+        pad.ActiveLayerMask = "L1";
+        Assert.False(trigger.HasSource);
+        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        Assert.Equal("Axis 4", Assert.Single(SettingsManager.SlotMappingSets[slot].Rows).Sources[0].Descriptor);
     }
 
     [Fact]

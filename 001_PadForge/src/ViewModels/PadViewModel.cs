@@ -97,6 +97,8 @@ public partial class PadViewModel : ViewModelBase
         _loadingPadSetting = true;
         try { LoadMouseGestureValues(CurrentPadSetting); }
         finally { _loadingPadSetting = false; }
+        // Loaded mapping rows show the new layer's rows.
+        if (MappingsViewLoaded) Services.InputService.RefreshMappingsToViewModel(this);
     }
 
     // ----- Mouse gestures (per layer, in the setting's MouseGestureSettings) -----
