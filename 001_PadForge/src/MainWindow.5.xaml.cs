@@ -400,6 +400,14 @@ public partial class MainWindow : FluentWindow
         NavSettings.Content = PadForge.Resources.Strings.Strings.Instance.Settings_Title;
         NavAbout.Content = PadForge.Resources.Strings.Strings.Instance.About_Title;
 
+        // The Default row's name, the rows' auto-switch rules and the active profile's name follow.
+        foreach (var item in _viewModel.Settings.ProfileItems)
+        {
+            if (item.IsDefault) item.Name = PadForge.Resources.Strings.Strings.Instance.Profile_Default;
+            item.RaiseCultureDependentText();
+        }
+        SettingsService.ShowActiveProfile(_viewModel.Settings);
+
         // Refresh controller nav items.
         RebuildControllerSection();
 

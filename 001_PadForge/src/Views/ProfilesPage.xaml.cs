@@ -88,6 +88,8 @@ public partial class ProfilesPage : UserControl
             ShortcutLearnButton.Content = input;
             AddShortcutButton.IsEnabled = true;
         });
+        // With the engine stopped nothing is read, so nothing is being learned.
+        if (!Recorder.IsRecording) OnLearnTimedOut(this, EventArgs.Empty);
     }
 
     private void OnLearnTimedOut(object? sender, EventArgs e) =>
