@@ -20,6 +20,7 @@ public sealed class MidiVirtualControllerTests : IDisposable
 
     private sealed class FakeSession : IMidiInputSession
     {
+        public IMidiInputConnection? OpenEndpoint(string deviceId, Action<uint> received) => null;
         public void Dispose() { }
     }
 

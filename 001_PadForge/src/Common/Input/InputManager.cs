@@ -236,6 +236,11 @@ public sealed partial class InputManager : IDisposable
         ReleaseTouchpadsWithoutRow();
         SweepDs4Audio();
         SweepRawInput();
+        if (_midiStale)
+        {
+            _midiStale = false;
+            SweepMidiInputs(FindMidiInputs());
+        }
         SweepRow<TwitchChatDevice>(TwitchChatRuntime.Enabled, TwitchChatRuntime.Version, r => r.ConfigVersion, TwitchChatDevice.FromCurrentSettings);
         SweepRow<GameTelemetryDevice>(GameTelemetryRuntime.Enabled, GameTelemetryRuntime.Version, r => r.ConfigVersion, GameTelemetryDevice.FromCurrentSettings);
         SweepKeyboardScreens(KeyboardScreensRuntime.Screens);
@@ -418,6 +423,33 @@ public sealed partial class InputManager : IDisposable
     internal Func<List<RawInputReader.Entry>?> FindRawInputDevices { get; set; } = RawInputReader.ListDevices;
 
     private volatile int _rawInputSeen = -1;
+
+    /// <summary>
+    /// A row is opened for each MIDI input endpoint on the session, and the row of an endpoint no
+    /// longer listed, or open on a session that was replaced, is closed.
+    /// </summary>
+    private void SweepMidiInputs((IMidiInputSession? Session, List<(string DeviceId, string Name)> Endpoints) midi)
+    {
+        foreach (var device in _discovery.Devices)
+            if (device is MidiInputDevice row && (row.Session != midi.Session || !midi.Endpoints.Exists(e => e.DeviceId == row.DeviceId)))
+                _discovery.RemoveRow(row.InstanceGuid);
+        if (midi.Session == null) return;
+        foreach (var (deviceId, name) in midi.Endpoints)
+        {
+            var row = new MidiInputDevice(midi.Session, deviceId, name);
+            if (_discovery.Find(row.InstanceGuid) == null) _discovery.AddRow(row);
+        }
+    }
+
+    /// <summary>
+    /// The MIDI input session and its endpoints (the classic API is Windows'; elsewhere none); tests
+    /// set their own.
+    /// </summary>
+    internal Func<(IMidiInputSession? Session, List<(string DeviceId, string Name)> Endpoints)> FindMidiInputs { get; set; } =
+        () => OperatingSystem.IsWindows() && MidiInputRuntime.EnumerateEndpoints() is { Count: > 0 } endpoints
+            ? (MidiInputRuntime.Session, endpoints) : (null, []);
+
+    private volatile bool _midiStale = true;
     private readonly HashSet<string> _touchpadsCaptured = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Reads the captured touchpads for their rows.</summary>
@@ -463,6 +495,7 @@ public sealed partial class InputManager : IDisposable
         _touchpadsStale = true;
         _touchSenseStale = true;
         _rawInputSeen = -1;
+        _midiStale = true;
         if (_running) _refreshRequested = true;
         else _discovery.Refresh();
     }

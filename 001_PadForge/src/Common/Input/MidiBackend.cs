@@ -26,6 +26,12 @@ internal interface IMidiOutputPort : IDisposable
 /// <summary>The process's MIDI input session; disposing it closes every connection it opened.</summary>
 internal interface IMidiInputSession : IDisposable
 {
+    /// <summary>
+    /// Opens the input endpoint <paramref name="deviceId"/> (an id the backend enumerated); each MIDI 1.0
+    /// channel-voice message it receives goes to <paramref name="received"/> as its packet word
+    /// (<see cref="MidiUmp.Midi1Word"/>), on the API's thread. Null when the endpoint does not open.
+    /// </summary>
+    IMidiInputConnection? OpenEndpoint(string deviceId, Action<uint> received);
 }
 
 /// <summary>One open input endpoint of a session.</summary>
