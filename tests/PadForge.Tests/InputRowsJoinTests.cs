@@ -24,6 +24,7 @@ public sealed class InputRowsJoinTests : IDisposable
         FalconRuntime.Enabled = false;
         FalconRuntime.PickedLibrary = null;
         FalconRuntime.UseLoaderForTest(null!);
+        FalconSweep.ListNodes = PadForge.Services.VendorUsbDriverInstaller.ListPresentUsbNodes;
         _settings.Dispose();
     }
 
@@ -71,11 +72,20 @@ public sealed class InputRowsJoinTests : IDisposable
         Assert.Empty(discovery.Devices.OfType<FalconDevice>());
         Assert.Equal(0, link.Opens);
 
+        // The status names the drivers of the Falcon's USB nodes: one on FTDI's, one no driver claims.
+        FalconSweep.ListNodes = () =>
+        [
+            new(@"USB\VID_0403&PID_CB48\FA1", "FTDIBUS", 0x0403, 0xCB48, -1, null!),
+            new(@"USB\VID_0403&PID_CB48\FA2", null!, 0x0403, 0xCB48, -1, null!),
+            new(@"USB\VID_0403&PID_6001\A1", "FTDIBUS", 0x0403, 0x6001, -1, null!),
+        ];
         settings.NovintFalconEnabled = true;
         engine.Poll();
         var falcon = Assert.Single(discovery.Devices.OfType<FalconDevice>());
         Assert.Equal((ushort)4321, falcon.Serial);
         Assert.Equal("mem/dhd64.dll", FalconRuntime.Status.LibraryPath);
+        Assert.Equal(new[] { "FTDIBUS", "" }, FalconRuntime.Status.NodeDrivers);
+        Assert.True(FalconRuntime.Status.HasDriverlessNode);
 
         // Mapped to a slot: its first button presses A and the slot's pad setting reaches it.
         MapButtonToA(Slot, falcon.InstanceGuid);

@@ -210,8 +210,11 @@ internal sealed partial class FalconDevice : ISdlInputDevice, IDisposable
     public uint HapticFeatures => 0;
     public int NumHapticAxes => 0;
     public bool IsAttached => _attached && !_disposed;
-    public ushort VendorId => 0x0403;
-    public ushort ProductId => 0xCB48;
+    public ushort VendorId => UsbVendorId;
+    public ushort ProductId => UsbProductId;
+
+    /// <summary>The Falcon's USB vendor and product ids.</summary>
+    internal const ushort UsbVendorId = 0x0403, UsbProductId = 0xCB48;
     public string SdlGuid => string.Empty;
 
     public int GetInputDeviceType() => (int)SdlDeviceType.Stick;

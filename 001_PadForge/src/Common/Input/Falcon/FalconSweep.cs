@@ -323,8 +323,19 @@ internal sealed class FalconSweep
             if (discovery.AddRow(row))
                 PadForge.Engine.SdlDiagLog.WriteLine($"Falcon: device {index} opened ({row.DevicePath})");
         }
-        FalconRuntime.Status = new FalconSweepStatus(string.Empty, path, sdk, null, inUse, [], null,
+        FalconRuntime.Status = new FalconSweepStatus(string.Empty, path, sdk, null, inUse, NodeDrivers(), null,
             FalconRuntime.PickNotLoaded, 0, error);
+    }
+
+    /// <summary>The present USB nodes with their driver service; a test stands its own in.</summary>
+    internal static System.Func<System.Collections.Generic.List<PadForge.Services.VendorUsbDriverInstaller.UsbNode>?> ListNodes =
+        PadForge.Services.VendorUsbDriverInstaller.ListPresentUsbNodes;
+
+    /// <summary>The driver service of each present node with the Falcon's USB ids, empty for a node no driver claims.</summary>
+    private static string[] NodeDrivers()
+    {
+        var nodes = ListNodes() ?? [];
+        return [.. nodes.FindAll(n => n.Vid == FalconDevice.UsbVendorId && n.Pid == FalconDevice.UsbProductId).Select(n => n.Service ?? string.Empty)];
     }
 
     private static bool Held(PadForge.Engine.DeviceDiscovery discovery, int index)
