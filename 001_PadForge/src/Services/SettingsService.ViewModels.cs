@@ -34,15 +34,13 @@ public partial class SettingsService
             pad.OutputType = SettingsManager.SlotControllerTypes[pad.PadIndex];
             pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
             CopyValues(data.AppSettings?.MidiSlotConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
-            pad.Macros.Clear();
-            foreach (var m in (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
-                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
-            pad.SelectedMacro = pad.Macros.FirstOrDefault();
             pad.ReloadMenus();
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
             InputService.RefreshMappingsToViewModel(pad);
         }
+        ShowMacros(_viewModel, data.Macros);
+        ShowProfiles();
     }
 
     partial void CollectFromViewModels(SettingsFileData data)
@@ -56,12 +54,32 @@ public partial class SettingsService
             .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
             .ToArray();
 
-        // The pads' macros are the slots' macros: they go to the file and to the engine.
-        var macros = _viewModel.Pads
+        data.Macros = CollectMacros(_viewModel).ToArray();
+    }
+
+    /// <summary>Each pad's macros in the editor, from the stored macros of its slot.</summary>
+    internal static void ShowMacros(MainViewModel viewModel, IEnumerable<MacroData>? macros)
+    {
+        foreach (var pad in viewModel.Pads)
+        {
+            pad.Macros.Clear();
+            foreach (var m in (macros ?? Array.Empty<MacroData>()).Where(m => m != null && m.PadIndex == pad.PadIndex))
+                pad.Macros.Add(LoadMacroFromData(m, pad.OutputType, pad.ExtendedConfig?.ButtonCount, pad.ProfileId));
+            pad.SelectedMacro = pad.Macros.FirstOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// The pads' macros are the slots' macros: their stored form becomes the engine's
+    /// <see cref="SettingsManager.Macros"/>, and is returned for the file or a profile.
+    /// </summary>
+    internal static List<MacroData> CollectMacros(MainViewModel viewModel)
+    {
+        var macros = viewModel.Pads
             .SelectMany(pad => pad.Macros.Where(m => m != null).Select(m => BuildMacroDataForMacro(m, pad.PadIndex)))
             .ToList();
-        data.Macros = macros.ToArray();
         SettingsManager.Macros = macros;
+        return macros;
     }
 
     /// <summary>The stored form of <paramref name="macro"/>, as a macro of slot <paramref name="padIndex"/>.</summary>
