@@ -117,7 +117,7 @@ public sealed class InputServiceTests : IDisposable
     {
         lock (SettingsManager.UserDevices.SyncRoot)
         {
-            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = Pad, ProductName = "Pad" });
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = Pad, ProductName = "Pad", CapType = (int)SdlDeviceType.Mouse });
             SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = Other, InstanceName = "Stick" });
         }
         var vm = new PadForge.ViewModels.MainViewModel();
@@ -127,6 +127,7 @@ public sealed class InputServiceTests : IDisposable
         service.SyncDeviceRows();
 
         Assert.Equal(new[] { "Pad", "Stick" }, vm.Devices.Devices.Select(r => r.DeviceName));
+        Assert.Equal(new[] { "\uE962", "\uE7FC" }, vm.Devices.Devices.Select(r => r.Glyph));
         var mapped = Assert.Single(vm.Pads[2].MappedDevices);
         Assert.Same(mapped, vm.Pads[2].SelectedMappedDevice);
         Assert.NotNull(vm.Pads[2].CurrentPadSetting);

@@ -366,6 +366,7 @@ public sealed partial class InputService
             row.DeviceName = device.ResolvedName;
             row.VendorId = device.VendorId;
             row.ProductId = device.ProdId;
+            row.Glyph = PadForge.Common.DeviceTypeGlyph.For(device.CapType);
         }
     }
 

@@ -10,6 +10,9 @@ public partial class DeviceRowViewModel : ObservableObject
     [ObservableProperty] private ushort _vendorId;
     [ObservableProperty] private ushort _productId;
 
+    /// <summary>The icon-font glyph of the device's type (<see cref="PadForge.Common.DeviceTypeGlyph"/>).</summary>
+    [ObservableProperty] private string _glyph = PadForge.Common.DeviceTypeGlyph.For(0);
+
     /// <summary>The Bliss-Box port line (adapter, port and attached console pad).</summary>
     [ObservableProperty] private string _blissBoxLine = string.Empty;
 

@@ -7,14 +7,8 @@ namespace PadForge.Common.Input;
 internal static class PlayStationEffectWriter
 {
     /// <summary>
-    /// Whether a HID device path is a Bluetooth one: it carries the Bluetooth HID service GUID or
-    /// is enumerated by the Bluetooth bus. A null or empty path is not.
+    /// Whether a HID device path is a Bluetooth one, by the path's Bluetooth markers
+    /// (<see cref="DeviceTransport.IsBluetooth"/> with no product IDs). A null or empty path is not.
     /// </summary>
-    internal static bool IsBluetoothPath(string? devicePath)
-    {
-        if (string.IsNullOrEmpty(devicePath))
-            return false;
-        return devicePath.Contains("{00001124-0000-1000-8000-00805f9b34fb}", StringComparison.OrdinalIgnoreCase)
-            || devicePath.StartsWith(@"\\?\BTHENUM", StringComparison.OrdinalIgnoreCase);
-    }
+    internal static bool IsBluetoothPath(string? devicePath) => DeviceTransport.IsBluetooth(devicePath ?? string.Empty, 0, 0);
 }
