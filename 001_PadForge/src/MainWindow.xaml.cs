@@ -240,6 +240,7 @@ public partial class MainWindow : FluentWindow
                     // From here on every action on this port returns early at the Replaced check.
                     // Its per-port screen data is removed along with it.
                     screen.Remove(port.InstanceGuid);
+                    _settingsService?.MarkDirty();
                     _viewModel.SetStatus(string.Format(culture, s.Status_BlissBoxPlayer_Format, player), false);
                 }
                 else
@@ -281,6 +282,7 @@ public partial class MainWindow : FluentWindow
                     data.SlideshowIntervalSeconds = choice.SlideshowIntervalSeconds;
                     data.SlideshowFiles = choice.SlideshowFiles;
                 });
+                _settingsService?.MarkDirty();
                 _viewModel.SetStatus(string.Format(culture, s.Status_DreamcastScreen_Format,
                     DreamcastScreenDialog.ModeName(choice.Mode)), false);
                 break;
@@ -386,6 +388,7 @@ public partial class MainWindow : FluentWindow
                 var native = row.BlissBoxNativeArrows;
                 _inputService!.DreamcastScreen.Update(port.InstanceGuid, data =>
                     data.NativeDirectional = native);
+                _settingsService?.MarkDirty();
                 break;
         }
     }

@@ -124,6 +124,23 @@ public sealed class SettingsRoundTripTests : IDisposable
     }
 
     [Fact]
+    public void A_bliss_box_ports_screen_mode_and_native_arrows_are_saved_and_come_back_after_a_load()
+    {
+        var store = new InputService(new MainViewModel()).DreamcastScreen;
+        store.Update(Pad, d => { d.Mode = DreamcastScreenMode.Clock; d.SlideshowIntervalSeconds = 5; });
+        store.Update(Pad, d => d.NativeDirectional = true);
+        using (var service = new SettingsService(_tmp.File)) service.Save();
+
+        store.Remove(Pad);
+        Assert.Null(store.Get(Pad));
+        using (var reader = new SettingsService(_tmp.File)) reader.Initialize();
+
+        var back = store.Get(Pad);
+        Assert.NotNull(back);
+        Assert.Equal((DreamcastScreenMode.Clock, true, 0), (back!.Mode, back.NativeDirectional, back.SlideshowIntervalSeconds));
+    }
+
+    [Fact]
     public void Save_StoresSettingsWithTheSameContentOnce()
     {
         var a = new UserSetting { InstanceGuid = Guid.NewGuid(), MapTo = 0 };

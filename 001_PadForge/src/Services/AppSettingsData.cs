@@ -31,6 +31,9 @@ public class AppSettingsData
     /// <summary>The created MIDI slots' configs (their pads' <see cref="PadViewModel.MidiConfig"/>).</summary>
     [XmlArray("MidiSlotConfigs"), XmlArrayItem("MidiSlotConfig")]
     public MidiSlotConfigData[]? MidiSlotConfigs { get; set; }
+    /// <summary>The saved part of each Bliss-Box port's Dreamcast screen data (<see cref="DreamcastScreenStore"/>).</summary>
+    [XmlArray("BlissBoxPorts"), XmlArrayItem("Port")]
+    public BlissBoxPortData[]? BlissBoxPorts { get; set; }
 
     /// <summary>The loaded profile; empty when the default settings are in use.</summary>
     public string? ActiveProfileId { get; set; }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using PadForge.Common.Input;
 
 namespace PadForge.Services;
 
@@ -22,17 +24,26 @@ public sealed class DreamcastScreenData
     public bool NativeDirectional { get; set; }
 }
 
-/// <summary>The Dreamcast screen data of each Bliss-Box port, by the port's instance GUID.</summary>
+/// <summary>
+/// The Dreamcast screen data of each Bliss-Box port, by the port's instance GUID. What is saved of
+/// it (mode, adapter picture, native arrows) is kept in the settings' port list
+/// (<see cref="AppSettingsData.BlissBoxPorts"/>) on each change, and read back from it when the
+/// settings were loaded anew.
+/// </summary>
 public sealed class DreamcastScreenStore
 {
     private readonly object _lock = new();
     private readonly Dictionary<Guid, DreamcastScreenData> _ports = new();
+    private AppSettingsData? _loadedFrom;
 
     /// <summary>The port's screen data, or null when none was set.</summary>
     public DreamcastScreenData? Get(Guid instanceGuid)
     {
         lock (_lock)
+        {
+            Sync();
             return _ports.TryGetValue(instanceGuid, out var data) ? data : null;
+        }
     }
 
     /// <summary>Changes the port's screen data, starting from empty data when the port has none yet.</summary>
@@ -40,9 +51,11 @@ public sealed class DreamcastScreenStore
     {
         lock (_lock)
         {
+            Sync();
             if (!_ports.TryGetValue(instanceGuid, out var data))
                 _ports[instanceGuid] = data = new DreamcastScreenData();
             change(data);
+            Store();
         }
     }
 
@@ -50,6 +63,37 @@ public sealed class DreamcastScreenStore
     public bool Remove(Guid instanceGuid)
     {
         lock (_lock)
-            return _ports.Remove(instanceGuid);
+        {
+            Sync();
+            bool removed = _ports.Remove(instanceGuid);
+            Store();
+            return removed;
+        }
+    }
+
+    /// <summary>Reads the saved ports when the settings in use are not the ones last read.</summary>
+    private void Sync()
+    {
+        var app = SettingsManager.Settings;
+        if (ReferenceEquals(app, _loadedFrom)) return;
+        _loadedFrom = app;
+        _ports.Clear();
+        foreach (var port in BlissBoxPortData.Normalize(app?.BlissBoxPorts ?? Array.Empty<BlissBoxPortData>()))
+            _ports[Guid.Parse(port.Device)] = new DreamcastScreenData
+            {
+                Mode = port.ScreenMode, AdapterPicture = port.AdapterPicture ?? string.Empty, NativeDirectional = port.NativeArrows,
+            };
+    }
+
+    /// <summary>Writes the saved part of every port into the settings' port list.</summary>
+    private void Store()
+    {
+        if (_loadedFrom == null) return;
+        var ports = BlissBoxPortData.Normalize(_ports.Select(p => new BlissBoxPortData
+        {
+            Device = p.Key.ToString("D"), ScreenMode = p.Value.Mode, AdapterPicture = p.Value.AdapterPicture,
+            NativeArrows = p.Value.NativeDirectional,
+        }).ToArray());
+        _loadedFrom.BlissBoxPorts = ports.Count > 0 ? ports.ToArray() : null;
     }
 }
