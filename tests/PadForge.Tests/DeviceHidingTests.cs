@@ -51,12 +51,12 @@ public sealed class DeviceHidingTests : IDisposable
     public void MarkedDevicesGoOnHidHidesListByInstanceId_WhileInputHidingIsOn_AndComeOffWhenUnmarked()
     {
         var pad = Device("pad", hidden: true);
-        var stick = Device("stick", hidden: false);
+        Device("stick", hidden: false);
         _hidden.Add("node:stick");
 
-        // Input hiding off: nothing of the roster stays hidden; what another program hid stays.
+        // Input hiding off: nothing is hidden; what another program hid stays.
         _service.ApplyDeviceHiding();
-        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program" }, _hidden);
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program", "node:stick" }, _hidden);
 
         _viewModel.Settings.EnableInputHiding = true;
         _service.ApplyDeviceHiding();
@@ -65,11 +65,14 @@ public sealed class DeviceHidingTests : IDisposable
         _service.ApplyDeviceHiding();
         Assert.Equal(writes, _writes);
 
-        // The purge compares instance ids, not display names: the unmarked pad comes off.
         pad.HidHideEnabled = false;
-        _service.PurgeStaleHidHideCloaks();
+        _service.ApplyDeviceHiding();
         Assert.DoesNotContain("node:pad", _hidden);
-        Assert.Single(_hidden);
+        Assert.Contains("node:stick", _hidden);
+
+        // The purge takes every unmarked device of the roster off, by instance id (not display name).
+        _service.PurgeStaleHidHideCloaks();
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program" }, _hidden);
     }
 
     [Fact]

@@ -479,9 +479,9 @@ public sealed partial class InputService
 
     /// <summary>
     /// Devices hidden from games follow their settings: while input hiding is on, the instance id of
-    /// each device marked hidden is put on HidHide's list, and the ids of the devices not marked (and
-    /// of the marked ones while input hiding is off) are taken off it; then the device list is opened
-    /// afresh.
+    /// each device marked hidden is put on HidHide's list; the ids this program put there whose device
+    /// is no longer marked (and the marked ones while input hiding is off) are taken off it. Then the
+    /// device list is opened afresh.
     /// </summary>
     public void ApplyDeviceHiding()
     {
@@ -489,11 +489,20 @@ public sealed partial class InputService
         var hide = new List<string>();
         var unhide = new List<string>();
         foreach (var (device, id) in RosterInstanceIds())
-            (hiding && device.HidHideEnabled ? hide : unhide).Add(id);
-        if (hide.Count + unhide.Count > 0)
-            HidHideController.EditBlacklist(hide, unhide, out _);
+        {
+            if (hiding && device.HidHideEnabled) hide.Add(id);
+            else if (device.HidHideEnabled || _cloaked.Contains(id)) unhide.Add(id);
+        }
+        if (hide.Count + unhide.Count > 0 && HidHideController.EditBlacklist(hide, unhide, out _))
+        {
+            _cloaked.UnionWith(hide);
+            _cloaked.ExceptWith(unhide);
+        }
         RefreshDeviceList();
     }
+
+    /// <summary>The instance ids this program put on HidHide's list.</summary>
+    private readonly HashSet<string> _cloaked = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>After a device arrived: hiding follows the settings as in <see cref="ApplyDeviceHiding"/>.</summary>
     public void ApplyAutomaticDeviceHiding(object? arrived = null) => ApplyDeviceHiding();
