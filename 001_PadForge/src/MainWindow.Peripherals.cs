@@ -17,5 +17,9 @@ public partial class MainWindow : FluentWindow
         _peripherals = new PeripheralExecutor();
         _peripherals.Start();
         if (_inputService != null) _inputService.Peripherals = _peripherals;
+        // The keys learnt on the key-light map and the devices' own lighting kept for their
+        // hand-back are saved with the settings.
+        LearnedKeyMaps.Changed += (_, _) => _settingsService?.MarkDirty();
+        KeyboardProfileBackups.Changed += (_, _) => _settingsService?.MarkDirty();
     }
 }

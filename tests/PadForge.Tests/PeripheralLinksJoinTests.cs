@@ -94,15 +94,74 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             Assert.True(Pass(() => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.SequenceEqual(new byte[] { 18, 0, 0, 0, 3, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0 }))), "the OpenRGB keyboard");
             Assert.True(PeripheralOutputs.Presence.Programs.Runs(VendorPrograms.OpenRgb));
 
-            // The key lighting of the layer the slot has engaged (the base one) goes with the colour.
-            config.KeyLighting = "Base>bg=00FF00";
-            var unit = executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Path;
-            Assert.True(Pass(() => PeripheralOutputs.TryResolveColor(unit, out _, out var by) && by.Keys?.Background == 0x00FF00), "the key lighting");
+            // The key colours card shows the linked keyboard's keys; a key coloured there goes with the
+            // colour as the key lighting of the layer the slot has engaged (the base one).
+            var pad = vm.Pads[slot];
+            pad.RefreshLighting();
+            Assert.True(pad.KeyColors.IsVisible && pad.CanMapKeyLights);
+            pad.KeyColors.SetSelection([0]);
+            pad.KeyColors.ColorSelection(0xFF0000);
+            var keyboardPath = executor.Snapshot.Units.First(u => u.Family == OutputFamily.OpenRgbDevice).Path;
+            Assert.True(Pass(() => PeripheralOutputs.TryResolveColor(keyboardPath, out _, out var by) && by.Keys?.Keys.GetValueOrDefault(pad.KeyColors.Map.Lights[0].Usage) == 0xFF0000), "the key colour");
         }
         finally
         {
             executor.Stop();
             program.Kill();
         }
+    }
+
+    [Fact]
+    public void ThePadPagesModePicker_TurnsAudioLightingOnWithAnAudioMode_AndOffWithALightbarMode_AndAPaletteResets()
+    {
+        SettingsManager.SlotCreated[2] = true;
+        var pad = new MainViewModel().Pads[2];
+        pad.SelectedMappedDevice = new DeviceRowViewModel { InstanceGuid = Guid.NewGuid() };
+        var config = pad.DeviceConfig!;
+
+        pad.LightingMode = "AudioThresholds";
+        Assert.True(config.AudioLightbarEnabled);
+        Assert.Equal(AudioLightbarMode.Thresholds, config.AudioLightbarMode);
+        pad.LightingMode = nameof(LightbarMode.Breathing);
+        Assert.Equal((false, LightbarMode.Breathing), (config.AudioLightbarEnabled, config.LightbarMode));
+
+        pad.AddPaletteColorCommand.Execute(config.LightbarPalette);
+        pad.ResetPaletteCommand.Execute(config.LightbarPalette);
+        Assert.Equal(Ds4EffectSynthesizer.DefaultPalette, config.LightbarPalette.Select(e => e.R << 16 | e.G << 8 | e.B));
+        pad.RemovePaletteColorCommand.Execute(config.LightbarPalette[0]);
+        Assert.Equal(Ds4EffectSynthesizer.DefaultPalette.Length - 1, Assert.Single(SettingsManager.Settings.DeviceSlotConfigs!).LightbarPalette!.Length);
+    }
+}
+
+/// <summary>The keys learnt on the key-light map and the lighting the devices showed before they were taken over are saved with the settings.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
+public sealed class LightingSettingsTests : IDisposable
+{
+    private readonly SettingsTestFolder _settings = new();
+
+    public void Dispose()
+    {
+        LearnedKeyMaps.ResetForTest();
+        KeyboardProfileBackups.ResetForTest();
+        _settings.Dispose();
+    }
+
+    [Fact]
+    public void LearntKeysAndKeptLighting_AreSavedAndLoaded_AndAKeptLightingCountsAsSavedOnceWritten()
+    {
+        LearnedKeyMaps.ResetForTest();
+        KeyboardProfileBackups.ResetForTest();
+        LearnedKeyMaps.Set("aoc:3938:1234", 5, 0x04);
+        KeyboardProfileBackups.Take(AsusLegacyUsbLighting.SagarisProduct, 0, [1, 2, 3, 4]);
+        Assert.False(KeyboardProfileBackups.IsPersisted(AsusLegacyUsbLighting.SagarisProduct));
+
+        new SettingsService(_settings.File).Save();
+        Assert.True(KeyboardProfileBackups.IsPersisted(AsusLegacyUsbLighting.SagarisProduct));
+
+        LearnedKeyMaps.ResetForTest();
+        KeyboardProfileBackups.ResetForTest();
+        new SettingsService(_settings.File).Initialize();
+        Assert.Equal((ushort)0x04, LearnedKeyMaps.For("aoc:3938:1234")[5]);
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, KeyboardProfileBackups.Get(AsusLegacyUsbLighting.SagarisProduct)!.Value.Contents);
     }
 }

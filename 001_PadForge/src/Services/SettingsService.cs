@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using PadForge.Common.Input;
+using PadForge.Common.Input.Peripherals;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
@@ -212,6 +213,8 @@ public partial class SettingsService : IDisposable
         SettingsManager.Macros = (data.Macros ?? Array.Empty<MacroData>()).Where(m => m != null).ToList();
         SettingsManager.Profiles = (data.Profiles ?? Array.Empty<ProfileData>()).Where(p => p != null).ToList();
         SettingsManager.DeviceTunings = (data.DeviceTunings ?? Array.Empty<DeviceTuning>()).Where(t => t != null).ToList();
+        LearnedKeyMaps.LoadRegistry((app.LearnedKeyMaps ?? []).Where(m => m != null).Select(m => (m.Product, m.Names)));
+        KeyboardProfileBackups.LoadRegistry(app.KeyboardProfileBackups?.Where(b => b != null).Select(b => (b.Product, b.Profile, b.Contents)));
     }
 
     // ----- Save -----
@@ -228,10 +231,15 @@ public partial class SettingsService : IDisposable
         PushUiExtraSourcesIntoSlotMappingSets();
         var data = Collect();
         CollectFromViewModels(data);
+        // The lighting the devices showed before the program took them over, kept for their
+        // hand-back; a device is painted only once its entry is saved.
+        data.AppSettings!.KeyboardProfileBackups = KeyboardProfileBackups.SaveRegistry(out int backups)
+            .Select(b => new KeyboardProfileBackupData { Product = b.Key, Profile = b.Profile, Contents = b.Contents }).ToArray();
         try
         {
             Write(SettingsFilePath, data);
             IsDirty = false;
+            KeyboardProfileBackups.Persisted(backups);
             LastMessage = null;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException)
@@ -290,6 +298,7 @@ public partial class SettingsService : IDisposable
         app.SlotProfileIds = SettingsManager.SlotProfileIds.Select(id => id ?? "").ToArray();
         app.SlotOrders = SettingsManager.SlotOrders.ToData();
         app.ActiveProfileId = SettingsManager.ActiveProfileId;
+        app.LearnedKeyMaps = LearnedKeyMaps.SaveRegistry().Select(m => new LearnedKeyMapData { Product = m.Name, Names = m.Data }).ToArray();
         data.AppSettings = app;
 
         data.Macros = SettingsManager.Macros.Where(m => m != null).ToArray();

@@ -52,6 +52,7 @@ public partial class PadViewModel
         if (oldValue != null) oldValue.PropertyChanged -= OnActiveDeviceConfigPropertyChanged;
         if (newValue != null) newValue.PropertyChanged += OnActiveDeviceConfigPropertyChanged;
         OnMirrorEngageSelectedInputRefresh();
+        RefreshLighting();
     }
 
     private void OnActiveDeviceConfigPropertyChanged(object? sender, PropertyChangedEventArgs e)
