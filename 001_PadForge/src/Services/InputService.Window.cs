@@ -367,6 +367,7 @@ public sealed partial class InputService
             row.DeviceName = device.ResolvedName;
             row.VendorId = device.VendorId;
             row.ProductId = device.ProdId;
+            row.Glyph = PadForge.Common.DeviceTypeGlyph.For(device.CapType);
         }
     }
 
