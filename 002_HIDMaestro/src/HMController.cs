@@ -48,6 +48,9 @@ public sealed class HMController : IDisposable
     /// The feature answers and the protocol read it as the device's index.</summary>
     internal int Index { get; }
 
+    /// <summary>More controllers than a machine runs at once.</summary>
+    private const int MaxIndexClaims = 256;
+
     /// <summary>Held by every submit, so each report is built and written whole.</summary>
     internal readonly object SubmitLock = new();
 
@@ -114,7 +117,14 @@ public sealed class HMController : IDisposable
         _identityClaim = MachineClaims.TryClaim(MachineClaims.IdentityPipeName(Token));
         int index = 0;
         SafeFileHandle? indexClaim;
-        while ((indexClaim = MachineClaims.TryClaim(MachineClaims.IndexPipeName(index))) == null) index++;
+        // A claim that fails for another reason than a holder fails at every index: past
+        // MaxIndexClaims the create gives up rather than trying for ever.
+        while ((indexClaim = MachineClaims.TryClaim(MachineClaims.IndexPipeName(index))) == null)
+            if (++index == MaxIndexClaims)
+            {
+                _identityClaim?.Dispose();
+                throw new InvalidOperationException($"No controller index below {MaxIndexClaims} could be claimed.");
+            }
         Index = index;
         _indexClaim = indexClaim;
         MachineClaims.AddController(new MachineClaims.ControllerEntry(Token, "umdf2", Index));
