@@ -1,9 +1,11 @@
+using PadForge.Common;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.Touchpads;
 using PadForge.Engine;
 using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine.Data;
+using PadForge.Services;
 using PadForge.ViewModels;
 
 namespace PadForge.Tests;
@@ -99,6 +101,27 @@ public sealed class InputRowsJoinTests : IDisposable
         Assert.False(falcon.IsAttached);
         Assert.Equal(1, link.Closes);
         Assert.Same(FalconSweepStatus.None, FalconRuntime.Status);
+    }
+
+    [Fact]
+    public void WithoutItsLibrary_TheFalconStatusStillNamesItsNodesDrivers_AndTheDriverInstallSaysWhyItCannotBind()
+    {
+        FalconRuntime.UseLoaderForTest(picked => null);
+        using var discovery = new DeviceDiscovery(new DeviceCollection());
+        using var engine = new InputManager(discovery) { SweepsCommonRows = true, FindWinUsbKeyboards = () => null };
+        FalconSweep.ListNodes = () => [new(@"USB\VID_0403&PID_CB48\FA1", "FTDIBUS", 0x0403, 0xCB48, -1, null!)];
+        FalconRuntime.Enabled = true;
+        engine.Poll();
+        Assert.Equal("load", FalconRuntime.Status.LibraryReason);
+        Assert.Equal(new[] { "FTDIBUS" }, FalconRuntime.Status.NodeDrivers);
+
+        // The install lists the nodes afresh: on another driver, none plugged in, one no driver claims.
+        var onAnother = Assert.Throws<DriverCheckException>(() => DriverInstaller.InstallFalconDriver("gone.inf"));
+        Assert.Equal((DriverCheckFailure.FalconOnAnotherDriver, "FTDIBUS"), (onAnother.Failure, onAnother.Detail));
+        FalconSweep.ListNodes = () => [];
+        Assert.Equal(DriverCheckFailure.FalconNotPluggedIn, Assert.Throws<DriverCheckException>(() => DriverInstaller.InstallFalconDriver("gone.inf")).Failure);
+        FalconSweep.ListNodes = () => [new(@"USB\VID_0403&PID_CB48\FA2", null!, 0x0403, 0xCB48, -1, null!)];
+        Assert.Equal(DriverCheckFailure.FalconDriverPackageMissing, Assert.Throws<DriverCheckException>(() => DriverInstaller.InstallFalconDriver("gone.inf")).Failure);
     }
 
     [Fact]

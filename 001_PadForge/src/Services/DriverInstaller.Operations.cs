@@ -104,9 +104,17 @@ internal static partial class DriverInstaller
     internal static void InstallVc2008Runtime() =>
         throw new DriverCheckException(DriverCheckFailure.Vc2008RuntimeMissing, NotAvailable("the Visual C++ 2008 runtime").Message);
 
-    /// <summary>Installs the Falcon driver from <paramref name="package"/>.</summary>
+    /// <summary>
+    /// Installs the Falcon driver from <paramref name="package"/> onto a plugged-in Falcon that no driver
+    /// claims; the Falcon's USB nodes are listed afresh, as the engine's sweep may not be running.
+    /// </summary>
     internal static void InstallFalconDriver(string package)
     {
+        var falcon = Common.Input.Falcon.FalconSweepStatus.None with { NodeDrivers = Common.Input.Falcon.FalconSweep.NodeDrivers() };
+        if (falcon.NodeDrivers.Length == 0)
+            throw new DriverCheckException(DriverCheckFailure.FalconNotPluggedIn, "No Falcon is plugged in.");
+        if (!falcon.HasDriverlessNode)
+            throw new DriverCheckException(DriverCheckFailure.FalconOnAnotherDriver, "The Falcon is on another driver.", falcon.OtherDrivers);
         if (string.IsNullOrEmpty(package) || !File.Exists(package))
             throw new DriverCheckException(DriverCheckFailure.FalconDriverPackageMissing, "The Falcon driver package was not found.");
         throw NotAvailable("the Falcon driver");

@@ -282,11 +282,12 @@ internal sealed class FalconSweep
         var link = FalconRuntime.Acquire(now, out string reason, out string path, out string sdk);
         if (link == null)
         {
-            if (_linkSeen == null && version == _versionSeen && FalconRuntime.Status.LibraryReason == reason) return;
+            if (_linkSeen == null && version == _versionSeen && !_rescan && FalconRuntime.Status.LibraryReason == reason) return;
             _versionSeen = version;
             _linkSeen = null;
+            _rescan = false;
             CloseRows(discovery);
-            FalconRuntime.Status = FalconSweepStatus.None with { LibraryReason = reason };
+            FalconRuntime.Status = FalconSweepStatus.None with { LibraryReason = reason, NodeDrivers = NodeDrivers() };
             return;
         }
         if (ReferenceEquals(link, _linkSeen) && version == _versionSeen && !_rescan)
@@ -332,7 +333,7 @@ internal sealed class FalconSweep
         PadForge.Services.VendorUsbDriverInstaller.ListPresentUsbNodes;
 
     /// <summary>The driver service of each present node with the Falcon's USB ids, empty for a node no driver claims.</summary>
-    private static string[] NodeDrivers()
+    internal static string[] NodeDrivers()
     {
         var nodes = ListNodes() ?? [];
         return [.. nodes.FindAll(n => n.Vid == FalconDevice.UsbVendorId && n.Pid == FalconDevice.UsbProductId).Select(n => n.Service ?? string.Empty)];
