@@ -76,7 +76,27 @@ public sealed class DeviceHidingTests : IDisposable
     }
 
     [Fact]
-    public void TouchpadsNobodyKeeps_OrWhoseKeepWasNeverConfirmed_AreGivenBackAtTheStart_AndAFailedRestartIsOwedAndRetried()
+    public void AtExit_TheIdsPadForgePutOnTheListComeOff_UnlessTheSettingKeepsThem_AndATakenTouchpadIsLeftToItsTask()
+    {
+        _viewModel.Settings.EnableInputHiding = true;
+        Device("pad", hidden: true);
+        Device("touchpad", hidden: true, SdlDeviceType.Mouse);
+        _service.IsTouchpadNode = node => node == "node:touchpad";
+        _service.ApplyDeviceHiding();
+        _service.Dispose();
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program", "node:touchpad" }, _hidden);
+
+        // The next start puts the marked ones back; with the setting on they stay at exit.
+        var next = new InputService(_viewModel) { InstanceIdOf = _service.InstanceIdOf, IsTouchpadNode = _service.IsTouchpadNode };
+        next.ApplyDeviceHiding();
+        Assert.Contains("node:pad", _hidden);
+        _viewModel.Settings.KeepHidHideCloaksBetweenLaunches = true;
+        next.Dispose();
+        Assert.Contains("node:pad", _hidden);
+    }
+
+    [Fact]
+    public void TouchpadsNobodyKeeps_OrWhoseKeepWasNeverConfirmed_AreGivenBackAtTheStart_AKeptOneRegistersItsTask_AndAFailedRestartIsRetriedOffTheCallersThread()
     {
         _viewModel.Settings.EnableInputHiding = true;
         var loose = Device("loose", hidden: true, SdlDeviceType.Mouse);
@@ -88,26 +108,42 @@ public sealed class DeviceHidingTests : IDisposable
             SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = device.InstanceGuid, MapTo = 0 });
         _hidden.AddRange(new[] { "node:loose", "node:pending", "node:kept", "node:mouse" });
         var restarts = new List<string>();
-        bool restartAnswers = false;
+        var registered = new List<string>();
         _service.IsTouchpadNode = node => node != "node:mouse";
-        _service.RestartNode = node => { restarts.Add(node); return restartAnswers || node != "node:loose"; };
+        _service.RestartNode = node => { restarts.Add(node); return node != "node:loose"; };
+        _service.RegisterGiveBack = node => { registered.Add(node); return true; };
 
         _service.GiveBackTouchpadsNobodyKept(engineStarts: true);
         Assert.Equal(new[] { "node:loose", "node:pending" }, restarts);
+        Assert.Equal(new[] { "node:kept" }, registered);
         Assert.False(loose.HidHideEnabled || pending.HidHideEnabled || pending.TouchpadKeepPending);
         Assert.True(kept.HidHideEnabled && mouse.HidHideEnabled);
         Assert.Equal(new[] { "node:kept", "node:mouse" }, _hidden.Where(id => id.StartsWith("node:")).Order());
 
-        // The loose touchpad's restart did not answer: it is owed, and the retry restarts it though its hide is already off.
-        restartAnswers = true;
-        _service.RetryOwedGiveBacks();
-        _service.RetryOwedGiveBacks();
+        // The loose touchpad's restart did not answer: it is owed, and the retry restarts it off the
+        // caller's thread though its hide is already off; a second call while it runs starts no other.
+        using var gate = new ManualResetEventSlim();
+        _service.RestartNode = node => { lock (restarts) restarts.Add(node); gate.Wait(5000); return true; };
+        var retry = _service.RetryOwedGiveBacks();
+        Assert.True(SpinWait.SpinUntil(() => { lock (restarts) return restarts.Count == 3; }, 5000));
+        Assert.False(retry.IsCompleted);
+        Assert.Same(retry, _service.RetryOwedGiveBacks());
+        gate.Set();
+        retry.Wait();
+        _service.RetryOwedGiveBacks().Wait();
         Assert.Equal(new[] { "node:loose", "node:pending", "node:loose" }, restarts);
 
-        // When the engine will not start, the kept touchpad is given back too; a hidden mouse is no touchpad.
+        // When the engine will not start, the kept touchpad is given back for this session alone: its
+        // marks stay and hiding leaves it out, until it is given back and taken again.
         _service.GiveBackTouchpadsNobodyKept(engineStarts: false);
-        Assert.False(kept.HidHideEnabled);
-        Assert.True(mouse.HidHideEnabled);
-        Assert.Contains("node:mouse", _hidden);
+        Assert.True(kept.HidHideEnabled && mouse.HidHideEnabled);
+        _service.ApplyDeviceHiding();
+        Assert.Equal(new[] { "node:mouse" }, _hidden.Where(id => id.StartsWith("node:")));
+        Assert.Single(registered);
+        kept.HidHideEnabled = false;
+        _service.ApplyDeviceHiding();
+        kept.HidHideEnabled = true;
+        _service.ApplyDeviceHiding();
+        Assert.Contains("node:kept", _hidden);
     }
 }

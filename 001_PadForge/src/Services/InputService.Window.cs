@@ -480,9 +480,9 @@ public sealed partial class InputService
 
     /// <summary>
     /// Devices hidden from games follow their settings: while input hiding is on, the instance id of
-    /// each device marked hidden is put on HidHide's list; the ids this program put there whose device
-    /// is no longer marked (and the marked ones while input hiding is off) are taken off it. Then the
-    /// device list is opened afresh.
+    /// each device marked hidden (less a touchpad given back for this session) is put on HidHide's
+    /// list; the ids this program put there whose device is no longer marked (and the marked ones
+    /// while input hiding is off) are taken off it. Then the device list is opened afresh.
     /// </summary>
     public void ApplyDeviceHiding()
     {
@@ -491,7 +491,8 @@ public sealed partial class InputService
         var unhide = new List<string>();
         foreach (var (device, id) in RosterInstanceIds())
         {
-            if (hiding && device.HidHideEnabled) hide.Add(id);
+            if (!device.HidHideEnabled) _givenBackForSession.Remove(id);
+            if (hiding && device.HidHideEnabled && !_givenBackForSession.Contains(id)) hide.Add(id);
             else if (device.HidHideEnabled || _cloaked.Contains(id)) unhide.Add(id);
         }
         if (hide.Count + unhide.Count > 0 && HidHideController.EditBlacklist(hide, unhide, out _))
@@ -504,6 +505,18 @@ public sealed partial class InputService
 
     /// <summary>The instance ids this program put on HidHide's list.</summary>
     private readonly HashSet<string> _cloaked = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// At exit, unless the settings keep them between launches, the ids this program put on HidHide's
+    /// list come off it (the next start puts the marked ones back); a taken touchpad's is left to its
+    /// give-back task, which restarts the touchpad too.
+    /// </summary>
+    private void TakeCloaksOffForExit()
+    {
+        if (_viewModel.Settings.KeepHidHideCloaksBetweenLaunches || _cloaked.Count == 0) return;
+        var touchpads = TakenTouchpadNodes().Select(t => t.Node);
+        HidHideController.RemoveFromBlacklist(_cloaked.Except(touchpads, StringComparer.OrdinalIgnoreCase).ToList(), out _);
+    }
 
     /// <summary>After a device arrived: hiding follows the settings as in <see cref="ApplyDeviceHiding"/>.</summary>
     public void ApplyAutomaticDeviceHiding(object? arrived = null) => ApplyDeviceHiding();
@@ -589,12 +602,21 @@ public sealed partial class InputService
     internal Func<string, bool> RestartNode { get; set; } =
         node => PadForge.Engine.Touchpads.TouchpadCapture.RestartForWindows(node).GetAwaiter().GetResult();
 
+    /// <summary>Registers a touchpad's give-back task (false when it does not register); a test stands its own in.</summary>
+    internal Func<string, bool> RegisterGiveBack { get; set; } =
+        node => GiveBackTask.RegisterTouchpad(node, m => PadForge.Engine.SdlDiagLog.WriteLine("Touchpad: " + m));
+
+    /// <summary>The kept touchpads given back for this session alone: their marks stay, and hiding leaves them out.</summary>
+    private readonly HashSet<string> _givenBackForSession = new(StringComparer.OrdinalIgnoreCase);
+
     /// <summary>
     /// At the window's start, before the engine: each touchpad taken for PadForge (a mouse marked
-    /// hidden whose node sits beside a touchpad) that no slot keeps, whose keep was never confirmed
-    /// (<see cref="UserDevice.TouchpadKeepPending"/>), or every one when the engine will not start, is
-    /// given back: unmarked, its hide taken off, its node restarted and its give-back task deleted. A
-    /// give-back that does not answer is owed and tried again. Then hiding follows the marks.
+    /// hidden whose node sits beside a touchpad) that no slot keeps, or whose keep was never confirmed
+    /// (<see cref="UserDevice.TouchpadKeepPending"/>), is given back: unmarked, its hide taken off, its
+    /// node restarted and its give-back task deleted. A kept one is taken again once its give-back
+    /// task registers; when the engine will not start, or the task does not register, it is given
+    /// back for this session alone and keeps its marks. A give-back that does not answer is owed and
+    /// tried again. Then hiding follows the marks.
     /// </summary>
     public void GiveBackTouchpadsNobodyKept(bool engineStarts)
     {
@@ -604,10 +626,17 @@ public sealed partial class InputService
             bool kept;
             lock (SettingsManager.UserSettings.SyncRoot)
                 kept = SettingsManager.UserSettings.Items.Any(u => u != null && u.InstanceGuid == device.InstanceGuid && u.MapTo >= 0);
-            if (engineStarts && kept && !device.TouchpadKeepPending) continue;
-            device.HidHideEnabled = false;
-            device.TouchpadKeepPending = false;
-            changed = true;
+            if (kept && !device.TouchpadKeepPending)
+            {
+                if (engineStarts && RegisterGiveBack(node)) continue;
+                _givenBackForSession.Add(node);
+            }
+            else
+            {
+                device.HidHideEnabled = false;
+                device.TouchpadKeepPending = false;
+                changed = true;
+            }
             GiveBack(node);
         }
         if (changed) SettingsService?.MarkDirty();
@@ -625,13 +654,18 @@ public sealed partial class InputService
             System.Threading.Tasks.Task.Run(() => nodes.ForEach(node => GiveBack(node))).Wait(timeoutMs);
     }
 
-    /// <summary>Tries the give-backs still owed again.</summary>
-    public void RetryOwedGiveBacks()
+    /// <summary>The running retry of the owed give-backs.</summary>
+    private System.Threading.Tasks.Task _retry = System.Threading.Tasks.Task.CompletedTask;
+
+    /// <summary>Tries the give-backs still owed again, off the caller's thread and one retry at a time (the one running is returned).</summary>
+    public System.Threading.Tasks.Task RetryOwedGiveBacks()
     {
-        string[] owed;
-        lock (_owedGiveBacks) owed = _owedGiveBacks.Keys.ToArray();
-        foreach (string node in owed)
-            GiveBack(node);
+        lock (_owedGiveBacks)
+        {
+            if (_owedGiveBacks.Count == 0 || !_retry.IsCompleted) return _retry;
+            string[] owed = _owedGiveBacks.Keys.ToArray();
+            return _retry = System.Threading.Tasks.Task.Run(() => { foreach (string node in owed) GiveBack(node); });
+        }
     }
 
     /// <summary>The roster's taken touchpads: mice marked hidden whose node sits beside a touchpad.</summary>

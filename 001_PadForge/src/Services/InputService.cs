@@ -532,6 +532,7 @@ public sealed partial class InputService : IDisposable
     public void Dispose()
     {
         Stop();
+        TakeCloaksOffForExit();
         _keyboardScreens?.Dispose();
     }
 }
