@@ -1481,6 +1481,13 @@ namespace PadForge
                 if (pad.MouseGestureCustomEngageRecording)
                     pad.MouseGestureCustomEngageRecording = false;
 
+                if (pad.MacroTriggerRecording)
+                    pad.MacroTriggerRecording = false;
+                if (pad.LayerActivatorRecording)
+                    pad.LayerActivatorRecording = false;
+                foreach (var variable in pad.Macros.SelectMany(m => m.TriggerExpressionVariables).Where(v => v.IsRecording))
+                    (variable.IsRecording, variable.LiveText) = (false, "");
+
                 if (pad.SelectedMenu?.HostRecording == true)
                     pad.SelectedMenu.HostRecording = false;
 

@@ -35,6 +35,8 @@ public sealed unsafe class InputManagerTests : IDisposable
     private readonly HashSet<int> _keys = new();
     private readonly List<(ushort Vk, ushort Scan, uint Flags)[]> _keyboardOut = new();
     private readonly Action<(ushort, ushort, uint)[]> _sink;
+    private readonly Action<ActionData?> _clampSink = InputManager.CursorClampSink;
+    private readonly Action<ISdlInputDevice> _disconnector = InputManager.DeviceDisconnector;
 
     public InputManagerTests()
     {
@@ -49,6 +51,8 @@ public sealed unsafe class InputManagerTests : IDisposable
     public void Dispose()
     {
         InputManager.KeyboardOutputSink = _sink;
+        InputManager.CursorClampSink = _clampSink;
+        InputManager.DeviceDisconnector = _disconnector;
         _engine.Dispose();
         _discovery.Dispose();
         foreach (var id in _attached) SDL_DetachVirtualJoystick(id);
@@ -61,6 +65,15 @@ public sealed unsafe class InputManagerTests : IDisposable
     {
         s_rumbleLow = low;
         s_rumbleHigh = high;
+        return true;
+    }
+
+    private static (int Left, int Right) s_triggerRumble;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnRumbleTriggers(nint userdata, ushort left, ushort right)
+    {
+        s_triggerRumble = (left, right);
         return true;
     }
 
@@ -80,6 +93,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         desc.naxes = 6;
         desc.nbuttons = 15;
         desc.Rumble = &OnRumble;
+        desc.RumbleTriggers = &OnRumbleTriggers;
         desc.SetLED = &OnLed;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
         Assert.True((uint)id != 0, SDL_GetError());
@@ -805,6 +819,146 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.Equal(0, _engine.GetOutputState(0).Buttons);
         Assert.Equal(2, _keyboardOut.Count);
+    }
+
+    private static MacroData OnKey(int key, params ActionData[] actions) => new()
+    {
+        PadIndex = 0,
+        TriggerInputs = new MacroItem.TriggerInputEntry { SourceDescriptor = "Button " + key }.Spec,
+        TriggerMode = MacroTriggerMode.OnPress,
+        Actions = actions,
+    };
+
+    [Fact]
+    public void A_mouse_button_action_holds_its_button_and_a_cursor_clamp_holds_until_let_go()
+    {
+        Slot(0, VirtualControllerType.Xbox360, AddKeyboard(), new MappingSet());
+        var clamps = new List<ActionData?>();
+        InputManager.CursorClampSink = clamps.Add;
+        var clamp = new ActionData { Type = MacroActionType.MouseLimitRegion, CursorClampInsetX = 480, LatchDirection = MacroLatchDirection.On };
+        SettingsManager.Macros.Add(OnKey(65, new ActionData { Type = MacroActionType.ToggleMouseButton, MouseButton = 1, LatchDirection = MacroLatchDirection.On }, clamp));
+        SettingsManager.Macros.Add(OnKey(66, new ActionData { Type = MacroActionType.ToggleMouseButton, MouseButton = 1 },
+            new ActionData { Type = MacroActionType.MouseLimitRegion, LatchDirection = MacroLatchDirection.Off }));
+
+        _keys.Add(65);
+        _engine.Poll();
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x02, 0, 0) }, Assert.Single(_keyboardOut));
+        Assert.Same(clamp, Assert.Single(clamps));
+        _keys.Add(66);
+        _engine.Poll();
+        Assert.Equal(new (ushort, ushort, uint)[] { (0x02, 0, 2) }, _keyboardOut[^1]);
+        Assert.Equal([clamp, null], clamps);
+        _engine.PanicQuiesce();
+        Assert.Equal(2, clamps.Count);
+    }
+
+    [Fact]
+    public void A_combo_break_ends_the_run_there_once_its_trigger_was_let_go()
+    {
+        long now = 0;
+        _engine.Clock = () => now;
+        Slot(0, VirtualControllerType.Xbox360, AddKeyboard(), new MappingSet());
+        SettingsManager.Macros.Add(OnKey(65,
+            new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x51 },
+            new ActionData { Type = MacroActionType.Delay, DurationMs = 100 },
+            new ActionData { Type = MacroActionType.ComboBreak },
+            new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x57 }));
+        int Sent(int vk) => _keyboardOut.Count(b => b[0].Vk == vk);
+        void Step(bool down, long ms)
+        {
+            if (down) _keys.Add(65); else _keys.Remove(65);
+            now += ms;
+            _engine.Poll();
+        }
+
+        Step(true, 0); Step(true, 100);
+        Assert.Equal((1, 1), (Sent(0x51), Sent(0x57)));
+        Step(false, 10); Step(true, 10); Step(false, 10); Step(false, 100);
+        Assert.Equal((2, 1), (Sent(0x51), Sent(0x57)));
+    }
+
+    [Fact]
+    public void A_run_program_action_starts_its_program_with_its_arguments_in_its_folder()
+    {
+        using var folder = new SettingsTestFolder();
+        string dir = folder.Folder;
+        Slot(0, VirtualControllerType.Xbox360, AddKeyboard(), new MappingSet());
+        SettingsManager.Macros.Add(OnKey(65, new ActionData
+        {
+            Type = MacroActionType.RunProgram, ProgramPath = "touch", ProgramArgs = "ran", ProgramWorkingDir = dir,
+        }));
+        _keys.Add(65);
+        _engine.Poll();
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(dir, "ran")), 5000));
+    }
+
+    [Fact]
+    public void A_trigger_rumble_action_reaches_the_trigger_motors_of_the_slots_pad()
+    {
+        var (handle, device) = AttachGamepad();
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0, TriggerMode = MacroTriggerMode.OnPress,
+            TriggerInputs = new MacroItem.TriggerInputEntry { SourceDescriptor = "Button 0" }.Spec,
+            Actions = [new ActionData { Type = MacroActionType.RumbleTrigger, RumbleStrengthLeft = 100, RumbleStrengthRight = 50, RumbleHoldMs = 200 }],
+        });
+        s_triggerRumble = (-1, -1);
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, true);
+        _engine.Poll();
+        Assert.Equal((65535, 32767), s_triggerRumble);
+    }
+
+    [Fact]
+    public void A_disconnect_action_hands_the_devices_it_targets_to_the_disconnector()
+    {
+        var (_, pad) = AttachGamepad();
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet());
+        SettingsManager.UserSettings.Items.Add(new UserSetting { InstanceGuid = pad.InstanceGuid, MapTo = 0 });
+        var dropped = new List<ISdlInputDevice>();
+        InputManager.DeviceDisconnector = dropped.Add;
+        SettingsManager.Macros.Add(OnKey(65, new ActionData { Type = MacroActionType.DisconnectController }));
+        SettingsManager.Macros.Add(OnKey(66, new ActionData { Type = MacroActionType.DisconnectController, DisconnectTarget = MacroDisconnectTarget.SpecificDevice, DisconnectDeviceGuid = pad.InstanceGuid }));
+        SettingsManager.Macros.Add(OnKey(67, new ActionData { Type = MacroActionType.DisconnectController, DisconnectTarget = MacroDisconnectTarget.TriggeringDevice }));
+
+        _keys.Add(65);
+        _engine.Poll();
+        Assert.Equal([keyboard, pad], dropped);
+        dropped.Clear();
+        _keys.Add(66);
+        _keys.Add(67);
+        _engine.Poll();
+        Assert.Equal([pad, keyboard, pad], dropped);
+    }
+
+    [Fact]
+    public void A_lightbar_mode_cycle_made_on_the_pad_page_steps_the_slots_devices_through_its_modes()
+    {
+        var keyboard = AddKeyboard();
+        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet());
+        var config = new DeviceSlotConfigData { SlotIndex = 0, DeviceGuid = keyboard.InstanceGuid, LightbarMode = LightbarMode.Static };
+        SettingsManager.Settings.DeviceSlotConfigs = [config];
+        var vm = new MainViewModel();
+        var pad = vm.Pads[0];
+        pad.NewMacroCommand.Execute(null);
+        pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, "Button 65");
+        pad.AddActionCommand.Execute(null);
+        pad.SelectedMacroAction!.Type = MacroActionType.LightbarModeCycle;
+        foreach (var option in pad.SelectedActionLightbarCycle.Where(o => o.Mode is LightbarMode.Rainbow or LightbarMode.Breathing))
+            option.IsChecked = true;
+        SettingsManager.Macros.Add(SettingsService.BuildMacroDataForMacro(pad.SelectedMacro!, 0));
+
+        var seen = new List<LightbarMode>();
+        for (int i = 0; i < 3; i++)
+        {
+            _keys.Add(65);
+            _engine.Poll();
+            _keys.Clear();
+            _engine.Poll();
+            seen.Add(config.LightbarMode);
+        }
+        Assert.Equal([LightbarMode.Breathing, LightbarMode.Rainbow, LightbarMode.Breathing], seen);
     }
 
     [Fact]

@@ -194,4 +194,43 @@ public sealed class ProfileSwitchTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => Active() == flying.Id, 5000));
         _input.Stop();
     }
+
+    [Fact]
+    public void A_macro_toggles_a_dashboard_overlay_and_its_specific_shortcut_switches_to_the_profile_it_names()
+    {
+        var racing = _input.CreateEmptyProfile("Racing", "", 0);
+        _input.CreateEmptyProfile("Flying", "", 0);
+        _viewModel.Dashboard.AddScreenOverlayCommand.Execute(null);
+        var overlay = Assert.Single(_viewModel.Dashboard.ScreenOverlays);
+        var pad = _viewModel.Pads[_input.CreateSlot(VirtualControllerType.Xbox360)];
+        MacroAction OnKey(string key)
+        {
+            pad.NewMacroCommand.Execute(null);
+            pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, key);
+            pad.AddActionCommand.Execute(null);
+            return pad.SelectedMacroAction!;
+        }
+        var toggle = OnKey("Button 79");
+        (toggle.Type, toggle.ScreenOverlayNumber) = (MacroActionType.ToggleScreenOverlay, overlay.Number);
+        var shortcut = OnKey("Button 82");
+        (shortcut.Type, shortcut.ProfileShortcutMode, shortcut.ProfileShortcutProfileId) = (MacroActionType.ProfileShortcut, SwitchProfileMode.Specific, racing.Id);
+        _settings.Save();
+
+        var keys = new HashSet<int>();
+        _input.Start();
+        var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", k => { lock (keys) return keys.Contains(k); });
+        Assert.True(_input.Engine!.Discovery.AddRow(keyboard));
+        new DeviceService(_viewModel, _settings).AssignDeviceToSlot(keyboard.InstanceGuid, pad.PadIndex);
+        void Press(int key, Func<bool> done)
+        {
+            lock (keys) keys.Add(key);
+            Assert.True(SpinWait.SpinUntil(done, 5000));
+            lock (keys) keys.Clear();
+            Thread.Sleep(50);
+        }
+        Press(79, () => overlay.Enabled);
+        Press(79, () => !overlay.Enabled);
+        Press(82, () => SettingsManager.ActiveProfileId == racing.Id);
+        _input.Stop();
+    }
 }

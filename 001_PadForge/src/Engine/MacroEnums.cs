@@ -27,6 +27,7 @@ public enum MacroActionType
     GyroRecenter,
     ToggleScreenOverlay,
     DisconnectController,
+    LightbarModeCycle,
 }
 
 /// <summary>When a macro's trigger fires it.</summary>
@@ -102,6 +103,9 @@ public enum MacroTriggerSource
 public enum MacroDisconnectTarget
 {
     SlotDevices,
+    TriggeringDevice,
+    SpecificDevice,
+    AllDevices,
 }
 
 /// <summary>The axes a MouseLimitRegion action holds the cursor on.</summary>

@@ -80,6 +80,7 @@ public sealed partial class InputService : IDisposable
         if (_engine != null) return;
         var engine = new InputManager { PollIntervalMs = PollIntervalMs, SweepsCommonRows = SweepsCommonRows, Peripherals = _peripherals };
         engine.ProfileShortcutRequested += OnProfileShortcut;
+        engine.ScreenOverlayToggleRequested += OnScreenOverlayToggle;
         engine.Polled += CheckProfileShortcuts;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
@@ -110,6 +111,7 @@ public sealed partial class InputService : IDisposable
         _engine = null;
         ChatCommandRegistry.ButtonFreed -= OnChatButtonFreed;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
+        engine.ScreenOverlayToggleRequested -= OnScreenOverlayToggle;
         engine.Polled -= CheckProfileShortcuts;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
@@ -125,7 +127,18 @@ public sealed partial class InputService : IDisposable
 
     private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
 
-    private void OnProfileShortcut(int slot, SwitchProfileMode mode) => RunProfileShortcut(mode, null);
+    private void OnProfileShortcut(int slot, SwitchProfileMode mode, string profileId) => RunProfileShortcut(mode, profileId);
+
+    /// <summary>
+    /// A macro toggles a Dashboard screen overlay (0: every overlay): the overlays it names are
+    /// all shown when one of them is hidden, else all hidden.
+    /// </summary>
+    private void OnScreenOverlayToggle(int slot, int number) => OnWindowThread(() =>
+    {
+        var overlays = _viewModel.Dashboard.ScreenOverlays.Where(o => number == 0 || o.Number == number).ToList();
+        bool show = overlays.Any(o => !o.Enabled);
+        foreach (var overlay in overlays) overlay.Enabled = show;
+    });
 
     /// <summary>
     /// Pumps SDL's events (the main window's timer calls it); a device that came or went refreshes

@@ -34,7 +34,7 @@ public enum MacroTriggerEffectSide
 /// One action of a macro in the macro editor. Its saved form is the engine's
 /// <see cref="PadForge.Engine.Data.ActionData"/>: every field that has a place there travels
 /// with it (see SettingsService.BuildMacroDataForMacro); the editor-only values below it
-/// (key colours, cycle lists, custom buttons, trigger-effect values) are kept on the action.
+/// (key colours, the pointer cycle list, custom buttons, trigger-effect values) are kept on the action.
 /// </summary>
 public partial class MacroAction : ObservableObject
 {
@@ -64,12 +64,14 @@ public partial class MacroAction : ObservableObject
     // Layers, profiles, programs, overlays, gyro, disconnect.
     [ObservableProperty] private string _switchLayerMask = "";
     [ObservableProperty] private SwitchProfileMode _profileShortcutMode;
+    [ObservableProperty] private string _profileShortcutProfileId = "";
     [ObservableProperty] private string _programPath = "";
     [ObservableProperty] private string _programArgs = "";
     [ObservableProperty] private string _programWorkingDir = "";
     [ObservableProperty] private int _screenOverlayNumber;
     [ObservableProperty] private MacroSetGyroEngagedMode _setGyroEngagedMode;
     [ObservableProperty] private MacroDisconnectTarget _disconnectTarget;
+    [ObservableProperty] private Guid _disconnectDeviceGuid;
 
     // Lightbar.
     [ObservableProperty] private byte _lightbarR;
@@ -79,6 +81,9 @@ public partial class MacroAction : ObservableObject
     [ObservableProperty] private MacroLightbarHoldMode _lightbarHoldMode;
     [ObservableProperty] private int _lightbarHoldMs;
     [ObservableProperty] private int _lightbarFadeMs;
+
+    /// <summary>The lightbar modes a cycle action steps through, as their numbers joined by commas.</summary>
+    [ObservableProperty] private string _lightbarCycleModesCsv = "";
 
     // Rumble.
     [ObservableProperty] private int _rumbleStrengthLeft;
@@ -94,9 +99,6 @@ public partial class MacroAction : ObservableObject
 
     /// <summary>The keys and groups the key-colours action lights, in KeyColorTarget's text form.</summary>
     [ObservableProperty] private string _keyColorTargets = "";
-
-    /// <summary>The lightbar modes a cycle action steps through, as their numbers joined by commas.</summary>
-    [ObservableProperty] private string _lightbarCycleModesCsv = "";
 
     /// <summary>The pointer modes a cycle action steps through, as their names joined by commas.</summary>
     [ObservableProperty] private string _pointerCycleModesCsv = "";

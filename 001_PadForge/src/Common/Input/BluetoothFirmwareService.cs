@@ -136,7 +136,7 @@ namespace PadForge.Common.Input
         /// interface XInput opened it over, which must name the same VID/PID pair; a device interface
         /// path is used as it is. The second flag is false where the read should be tried again.
         /// </summary>
-        private static (ulong Address, bool Verified) AddressOf(string path, ushort vendorId, ushort productId)
+        internal static (ulong Address, bool Verified) AddressOf(string path, ushort vendorId, ushort productId)
         {
             string instanceId;
             if (BluetoothLinkHelper.TryParseXInputSlot(path, out var slot))

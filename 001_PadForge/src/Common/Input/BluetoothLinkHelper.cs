@@ -1,11 +1,13 @@
 using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
+using PadForge.Engine;
 
 namespace PadForge.Common.Input;
 
 /// <summary>
 /// What a controller's IDs and SDL path say about its link: the Nintendo IDs that mean Bluetooth,
-/// and the XInput slot behind an SDL XInput path.
+/// and the XInput slot behind an SDL XInput path; and the drop of a Bluetooth link.
 /// </summary>
 internal static class BluetoothLinkHelper
 {
@@ -42,5 +44,50 @@ internal static class BluetoothLinkHelper
         return path != null
             && path.StartsWith(XInputPathPrefix, StringComparison.OrdinalIgnoreCase)
             && uint.TryParse(path.AsSpan(XInputPathPrefix.Length), NumberStyles.None, CultureInfo.InvariantCulture, out slot);
+    }
+
+    /// <summary>IOCTL_BTH_DISCONNECT_DEVICE: a Bluetooth radio drops the link to the address it is given.</summary>
+    private const uint IoctlBthDisconnectDevice = 0x41000C;
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct BluetoothFindRadioParams { public int Size; }
+
+    [DllImport("bthprops.cpl", SetLastError = true)]
+    private static extern nint BluetoothFindFirstRadio(ref BluetoothFindRadioParams search, out nint radio);
+
+    [DllImport("bthprops.cpl", SetLastError = true)]
+    private static extern bool BluetoothFindNextRadio(nint find, out nint radio);
+
+    [DllImport("bthprops.cpl")]
+    private static extern bool BluetoothFindRadioClose(nint find);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool DeviceIoControl(nint device, uint code, ref ulong address, int size, nint output, int outputSize, out int returned, nint overlapped);
+
+    [DllImport("kernel32.dll")]
+    private static extern bool CloseHandle(nint handle);
+
+    /// <summary>
+    /// Drops the Bluetooth link of the pad behind <paramref name="device"/>'s path, asking each of
+    /// the computer's radios; false when the pad has no Bluetooth address (a wired pad) or no
+    /// radio dropped it.
+    /// </summary>
+    internal static bool Disconnect(SdlDeviceWrapper device)
+    {
+        if (!OperatingSystem.IsWindows() || OffLimitsForTest) return false;
+        var (address, _) = BluetoothFirmwareService.AddressOf(device.SdlDevicePath, device.VendorId, device.ProductId);
+        if (address == 0) return false;
+        var search = new BluetoothFindRadioParams { Size = Marshal.SizeOf<BluetoothFindRadioParams>() };
+        nint find = BluetoothFindFirstRadio(ref search, out var radio);
+        if (find == 0) return false;
+        bool dropped = false;
+        do
+        {
+            dropped |= DeviceIoControl(radio, IoctlBthDisconnectDevice, ref address, sizeof(ulong), 0, 0, out _, 0);
+            CloseHandle(radio);
+        } while (!dropped && BluetoothFindNextRadio(find, out radio));
+        BluetoothFindRadioClose(find);
+        if (!dropped) SdlDiagLog.WriteLine($"Bluetooth: no radio dropped {device.Name}");
+        return dropped;
     }
 }

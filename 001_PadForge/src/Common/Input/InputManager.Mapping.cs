@@ -69,6 +69,8 @@ public sealed partial class InputManager
         public long PressedAt, LastPressAt = long.MinValue / 2;
         public int Presses;
         public bool HoldFired, SinglePending;
+        /// <summary>Whether the trigger was released since the run began (a ComboBreak ends the run then).</summary>
+        public bool Released;
         /// <summary>A fired macro that repeats: until its trigger is released, or until it is pressed again.</summary>
         public bool Repeating;
         public long RepeatAt;

@@ -100,6 +100,7 @@ public sealed partial class InputManager : IDisposable
             DestroyController(i);
         Osk.CloseAll();
         CloseDs4Audio();
+        ClampCursor(null);
         if (Current == this) Current = null;
         if (wasRunning) SdlDiagLog.WriteLine("Engine: stopped");
     }
@@ -726,8 +727,9 @@ public sealed partial class InputManager : IDisposable
     private static readonly List<(ushort Vk, ushort Scan, uint Flags)> s_keyboardQueue = new();
 
     /// <summary>
-    /// Where queued keyboard events go; by default Windows' SendInput. One call per batch, in the
-    /// order they were queued.
+    /// Where queued keyboard events go; by default Windows' SendInput, which sends the mouse
+    /// buttons' virtual keys (left, right, middle, X1, X2) as mouse button events. One call per
+    /// batch, in the order they were queued.
     /// </summary>
     public static Action<(ushort Vk, ushort Scan, uint Flags)[]> KeyboardOutputSink { get; set; } = SendKeyboardInput;
 
@@ -769,12 +771,29 @@ public sealed partial class InputManager : IDisposable
         public nint dwExtraInfo;
     }
 
+    private const uint INPUT_MOUSE = 0;
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct MOUSEINPUT
+    {
+        public int dx, dy;
+        public uint mouseData;
+        public uint dwFlags;
+        public uint time;
+        public nint dwExtraInfo;
+    }
+
     [StructLayout(LayoutKind.Explicit, Size = 40)]
     private struct INPUT
     {
         [FieldOffset(0)] public uint type;
         [FieldOffset(8)] public KEYBDINPUT ki;
+        [FieldOffset(8)] public MOUSEINPUT mi;
     }
+
+    /// <summary>A mouse button event: MOUSEEVENTF_* flags, and for the side buttons which one (1 or 2).</summary>
+    private static INPUT MouseButton(uint flags, uint button = 0) =>
+        new() { type = INPUT_MOUSE, mi = new MOUSEINPUT { dwFlags = flags, mouseData = button } };
 
     [DllImport("user32.dll", SetLastError = true)]
     private static extern uint SendInput(uint count, INPUT[] inputs, int size);
@@ -784,7 +803,17 @@ public sealed partial class InputManager : IDisposable
         if (!OperatingSystem.IsWindows()) return;
         var inputs = new INPUT[batch.Length];
         for (int i = 0; i < batch.Length; i++)
-            inputs[i] = new INPUT { type = INPUT_KEYBOARD, ki = new KEYBDINPUT { wVk = batch[i].Vk, wScan = batch[i].Scan, dwFlags = batch[i].Flags } };
+        {
+            bool up = (batch[i].Flags & KEYEVENTF_KEYUP) != 0;
+            inputs[i] = batch[i].Vk switch
+            {
+                0x01 => MouseButton(up ? 0x0004u : 0x0002u),
+                0x02 => MouseButton(up ? 0x0010u : 0x0008u),
+                0x04 => MouseButton(up ? 0x0040u : 0x0020u),
+                0x05 or 0x06 => MouseButton(up ? 0x0100u : 0x0080u, batch[i].Vk == 0x05 ? 1u : 2u),
+                _ => new INPUT { type = INPUT_KEYBOARD, ki = new KEYBDINPUT { wVk = batch[i].Vk, wScan = batch[i].Scan, dwFlags = batch[i].Flags } },
+            };
+        }
         SendInput((uint)inputs.Length, inputs, Marshal.SizeOf<INPUT>());
     }
 

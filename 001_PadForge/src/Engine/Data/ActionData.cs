@@ -36,12 +36,16 @@ public class ActionData
     // Layers, profiles, programs, overlays, gyro, disconnect.
     [XmlAttribute] public string SwitchLayerMask { get; set; } = "";
     [XmlAttribute] public SwitchProfileMode ProfileShortcutMode { get; set; }
+    /// <summary>The profile a Specific shortcut switches to (ProfileListItem.DefaultProfileId: the default settings).</summary>
+    [XmlAttribute] public string ProfileShortcutProfileId { get; set; } = "";
     [XmlAttribute] public string ProgramPath { get; set; } = "";
     [XmlAttribute] public string ProgramArgs { get; set; } = "";
     [XmlAttribute] public string ProgramWorkingDir { get; set; } = "";
     [XmlAttribute] public int ScreenOverlayNumber { get; set; }
     [XmlAttribute] public MacroSetGyroEngagedMode SetGyroEngagedMode { get; set; }
     [XmlAttribute] public MacroDisconnectTarget DisconnectTarget { get; set; }
+    /// <summary>The device a SpecificDevice disconnect names.</summary>
+    [XmlAttribute] public Guid DisconnectDeviceGuid { get; set; }
 
     // Lightbar.
     [XmlAttribute] public byte LightbarR { get; set; }
@@ -51,6 +55,8 @@ public class ActionData
     [XmlAttribute] public MacroLightbarHoldMode LightbarHoldMode { get; set; }
     [XmlAttribute] public int LightbarHoldMs { get; set; }
     [XmlAttribute] public int LightbarFadeMs { get; set; }
+    /// <summary>The lightbar modes a LightbarModeCycle action steps through, as their numbers joined by commas.</summary>
+    [XmlAttribute] public string LightbarCycleModesCsv { get; set; } = "";
 
     // Rumble.
     [XmlAttribute] public int RumbleStrengthLeft { get; set; }
