@@ -5,6 +5,7 @@ using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Engine.Menus;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 using SDL;
@@ -92,6 +93,16 @@ public sealed unsafe class OskHostTests : IDisposable
         return (nint)SDL_GetJoystickFromID(id);
     }
 
+    /// <summary>Records a device button as the menu's opening input, as the main window records a keyboard row.</summary>
+    private void RecordOpensWith(RecorderService recorder, MenuEditorItem menu, nint stick, SDL_GamepadButton button)
+    {
+        var row = menu.KeyboardOpensWithRow;
+        recorder.StartRecordingKeyboardRow(0, _ => { }, (guid, descriptor) => menu.TryApplyKeyboardAxis(row, descriptor, guid),
+            press => menu.TryApplyKeyboardPress(row, press));
+        _engine.Poll();
+        Tap(stick, button);
+    }
+
     /// <summary>Presses a button for one poll, then lets it go for the next.</summary>
     private void Tap(nint stick, SDL_GamepadButton button)
     {
@@ -147,10 +158,7 @@ public sealed unsafe class OskHostTests : IDisposable
         // Recorded as the main window records a keyboard row: the device's reading and its guid.
         var row = menu.KeyboardOpensWithRow;
         using var recorder = new RecorderService(new MainViewModel(), () => _engine);
-        recorder.StartRecordingKeyboardRow(0, _ => { }, (guid, descriptor) => menu.TryApplyKeyboardAxis(row, descriptor, guid),
-            press => menu.TryApplyKeyboardPress(row, press));
-        _engine.Poll();
-        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        RecordOpensWith(recorder, menu, stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
         Assert.Equal("Button " + (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, row.Input.Descriptor);
         Assert.False(string.IsNullOrEmpty(row.Input.DeviceGuid));
         Assert.False(_engine.Osk.IsOpen(0));
@@ -187,6 +195,83 @@ public sealed unsafe class OskHostTests : IDisposable
         touch.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD] = true;
         host.Tick(0, menus, Pad(), 716, g => g == device ? touch : null, [device]);
         Assert.Single(output.Typed);
+    }
+
+    [Fact]
+    public void A_menu_its_layer_holds_open_opens_and_closes_with_the_layers_activator_and_its_opening_input_counts_only_on_its_layer()
+    {
+        var stick = AttachSlotGamepad(GridMenu());
+        SettingsManager.SlotMappingSets[0]!.Menus.Clear();
+        var pad = new PadViewModel(0);
+        pad.AddLayerCommand.Execute(null);
+        using var recorder = new RecorderService(new MainViewModel(), () => _engine);
+        recorder.StartRecordingFreeform(0, pad.ApplyRecordedLayerActivator);
+        _engine.Poll();
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH);
+        pad.AddKeyboardMenuCommand.Execute(null);
+        var menu = pad.SelectedMenu!;
+        menu.LayerChoice = menu.LayerOptions.Single(o => o.Value == "Shift1");
+        menu.LayerHoldsOpen = true;
+
+        void Hold(SDL_GamepadButton button, bool down)
+        {
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, down);
+            _engine.Poll();
+        }
+        Hold(SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, true);
+        Assert.True(_engine.Osk.IsOpen(0));
+        Hold(SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
+        Assert.False(_engine.Osk.IsOpen(0));
+
+        // An opening input pressed off the menu's layer opens nothing.
+        menu.LayerHoldsOpen = false;
+        RecordOpensWith(recorder, menu, stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        Assert.False(_engine.Osk.IsOpen(0));
+        Hold(SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, true);
+        Assert.False(_engine.Osk.IsOpen(0));
+        Tap(stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST);
+        Assert.True(_engine.Osk.IsOpen(0));
+    }
+
+    [Fact]
+    public void The_host_picked_for_the_menu_steers_the_keyboard_the_right_stick_a_finger_or_a_recorded_device_axis()
+    {
+        var host = new OskHost(() => new Output(), () => null);
+        var menu = GridMenu();
+        var editor = new MenuEditorItem(menu);
+        var menus = new[] { menu };
+        var device = Guid.NewGuid();
+        var read = new CustomInputState();
+        Array.Fill(read.Axis, 32768);
+        long now = 0;
+        int Steer(Gamepad pad)
+        {
+            host.Tick(0, menus, pad, now += 10, g => g == device ? read : null, [device]);
+            read.TouchDown[0] = false;
+            read.Axis[2] = 32768;
+            host.Tick(0, menus, Pad(), now += 10, g => g == device ? read : null, [device]);
+            return host.ViewOf(0, default, now).View.Boards[0].FocusIndex;
+        }
+        host.Open(0, 1);
+        host.Tick(0, menus, Pad(), now);
+        int start = host.ViewOf(0, default, now).View.Boards[0].FocusIndex;
+
+        editor.HostChoice = editor.HostOptions.Single(o => o.Label == Strings.Instance.Menu_Host_RightStick);
+        Assert.Equal(start, Steer(new Gamepad { ThumbLX = short.MaxValue }));
+        Assert.Equal(start + 1, Steer(new Gamepad { ThumbRX = short.MaxValue }));
+        Assert.Equal("Gamepad RightStickX", host.ViewOf(0, default, now).View.Bindings[KeyboardControlAction.Move].Descriptor);
+
+        // A finger right of the touch surface's middle steers right; it does not touch the key under it.
+        editor.HostChoice = editor.HostOptions.Single(o => o.IsTouchpad);
+        (read.TouchDown[0], read.TouchX[0], read.TouchY[0]) = (true, 0.95f, 0.5f);
+        Assert.Equal(start + 2, Steer(Pad()));
+
+        // A host recorded with the host input button: the device's right stick, axes 2 and 3.
+        Assert.True(editor.TryApplyRecorded(MenuRecordTarget.Host, "HAxis 2"));
+        Assert.Equal(editor.HostDescriptor, editor.HostChoice.Descriptor);
+        read.Axis[2] = 65535;
+        Assert.Equal(start + 3, Steer(Pad()));
     }
 
     private sealed class Output : IOskOutput

@@ -73,9 +73,94 @@ public partial class MenuEditorItem : ObservableObject
     public bool IsKeyboard => Entry.Kind == MenuKind.Keyboard;
 
     public string DeviceGuid { get => Entry.DeviceGuid; set => Write(Entry.DeviceGuid, value ?? "", v => Entry.DeviceGuid = v); }
-    public string LayerMask { get => Entry.LayerMask; set => Write(Entry.LayerMask, value ?? "", v => Entry.LayerMask = v); }
+    public string LayerMask
+    {
+        get => Entry.LayerMask;
+        set
+        {
+            if (Write(Entry.LayerMask, value ?? "", v => Entry.LayerMask = v)) RaiseLayerOptions();
+        }
+    }
+
     public bool LayerHoldsOpen { get => Entry.LayerHoldsOpen; set => Write(Entry.LayerHoldsOpen, value, v => Entry.LayerHoldsOpen = v); }
-    public string HostDescriptor { get => Entry.HostDescriptor; set => Write(Entry.HostDescriptor, value ?? "", v => Entry.HostDescriptor = v); }
+
+    public string HostDescriptor
+    {
+        get => Entry.HostDescriptor;
+        set
+        {
+            if (!Write(Entry.HostDescriptor, value ?? "", v => Entry.HostDescriptor = v)) return;
+            OnPropertyChanged(nameof(HostOptions));
+            OnPropertyChanged(nameof(HostChoice));
+        }
+    }
+
+    /// <summary>
+    /// What the menu can be steered with: the pad's sticks and its touch surface, and a host
+    /// recorded with the host input button, shown as custom.
+    /// </summary>
+    public IReadOnlyList<MenuHostOption> HostOptions
+    {
+        get
+        {
+            var options = new List<MenuHostOption>
+            {
+                new() { Label = Strings.Instance.Menu_Host_LeftStick, Descriptor = KeyboardMenuDefaults.LeftStickHost },
+                new() { Label = Strings.Instance.Menu_Host_RightStick, Descriptor = KeyboardMenuDefaults.RightStickHost },
+                new() { IsTouchpad = true, Label = string.Format(Strings.Instance.Menu_Host_Touchpad_Format, 1), Descriptor = KeyboardMenuDefaults.TouchpadHost },
+            };
+            if (HostDescriptor.Length > 0 && !options.Any(o => o.Descriptor == HostDescriptor))
+                options.Add(new() { Label = Strings.Instance.Menu_Host_Custom + " (" + HostDescriptor + ")", Descriptor = HostDescriptor });
+            return options;
+        }
+    }
+
+    /// <summary>The host's entry among <see cref="HostOptions"/>; none set is the left stick.</summary>
+    public MenuHostOption HostChoice
+    {
+        get => HostOptions.First(o => o.Descriptor == (HostDescriptor.Length > 0 ? HostDescriptor : KeyboardMenuDefaults.LeftStickHost));
+        set
+        {
+            if (value != null) HostDescriptor = value.Descriptor;
+        }
+    }
+
+    /// <summary>The slot's layers as the pad page's layer tabs show them; the pad page hands them in.</summary>
+    public IEnumerable<ShiftLayerInfo> Layers { get; init; } = [];
+
+    /// <summary>
+    /// The layers the menu can belong to: none (every layer), the slot's layers, and the stored
+    /// one when the slot no longer has it.
+    /// </summary>
+    public IReadOnlyList<MenuStringOption> LayerOptions
+    {
+        get
+        {
+            var options = new List<MenuStringOption> { new() { Value = "", Label = Strings.Instance.Common_None } };
+            foreach (var layer in Layers)
+                options.Add(new() { Value = layer.LayerMask, Label = layer.LayerName });
+            if (!options.Any(o => o.Value == LayerMask))
+                options.Add(new() { Value = LayerMask, Label = string.Format(Strings.Instance.Menu_Layer_Missing_Format, LayerMask) });
+            return options;
+        }
+    }
+
+    /// <summary>The layer's entry among <see cref="LayerOptions"/>.</summary>
+    public MenuStringOption LayerChoice
+    {
+        get => LayerOptions.First(o => o.Value == LayerMask);
+        set
+        {
+            if (value != null) LayerMask = value.Value;
+        }
+    }
+
+    /// <summary>Raises the layer list again, after the slot's layers or the menu's layer changed.</summary>
+    public void RaiseLayerOptions()
+    {
+        OnPropertyChanged(nameof(LayerOptions));
+        OnPropertyChanged(nameof(LayerChoice));
+    }
     public MenuFireType FireType { get => Entry.FireType; set => Write(Entry.FireType, value, v => Entry.FireType = v); }
     public int CellCount { get => Entry.CellCount; set => Write(Entry.CellCount, value, v => Entry.CellCount = v); }
     public bool HasCenter { get => Entry.HasCenter; set => Write(Entry.HasCenter, value, v => Entry.HasCenter = v); }

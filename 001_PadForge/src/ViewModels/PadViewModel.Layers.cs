@@ -53,6 +53,7 @@ public partial class PadViewModel
         if (ActiveLayerMask.Length > 0 && !LayerTabs.Any(t => t.LayerMask == ActiveLayerMask))
             ActiveLayerMask = string.Empty;
         MarkActiveLayerTab();
+        foreach (var menu in Menus) menu.RaiseLayerOptions();
     }
 
     private void MarkActiveLayerTab()

@@ -178,7 +178,7 @@ public sealed partial class InputManager : IDisposable
             SendPadLightbar(slot);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
                 guid => _states.TryGetValue(guid, out var read) ? read : null,
-                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid));
+                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
             {
                 if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);

@@ -84,8 +84,20 @@ public static class KeyboardMenuDefaults
         },
     };
 
-    /// <summary>The input that opens a keyboard menu by default: none, the menu opens from a macro or row.</summary>
+    /// <summary>
+    /// The input that opens a keyboard menu by default: none, the menu opens from its layer (a
+    /// shift activator's input or a macro's layer switch, see <see cref="MenuDefinitionEntry.LayerHoldsOpen"/>)
+    /// or the pad page's open button.
+    /// </summary>
     public static KeyboardInput DefaultOpenInput => KeyboardInput.None;
+
+    /// <summary>
+    /// The hosts a keyboard menu steers with (<see cref="MenuDefinitionEntry.HostDescriptor"/>): the
+    /// pad's left stick (also when none is set), its right stick, or the first finger on the touch
+    /// surface of the menu's device (else of the slot's devices). A recorded device axis steers with
+    /// the axis pair it belongs to (0/1, 2/3, …).
+    /// </summary>
+    public const string LeftStickHost = "Gamepad LeftStick", RightStickHost = "Gamepad RightStick", TouchpadHost = "Touchpad 0";
 
     /// <summary>The actions of a layout, in display order.</summary>
     public static IReadOnlyList<KeyboardControlAction> Actions(KeyboardLayout layout)

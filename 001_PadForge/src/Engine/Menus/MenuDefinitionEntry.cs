@@ -38,13 +38,14 @@ public class MenuDefinitionEntry
     [XmlAttribute] public MenuKind Kind { get; set; }
     /// <summary>The device the menu's inputs are read on; empty for the slot's own devices.</summary>
     [XmlAttribute] public string DeviceGuid { get; set; } = "";
-    /// <summary>The layer the menu belongs to.</summary>
+    /// <summary>The layer the menu belongs to: its opening input counts only while the slot is on it; empty for every layer.</summary>
     [XmlAttribute] public string LayerMask { get; set; } = "";
-    /// <summary>Whether holding the layer keeps the menu open.</summary>
+    /// <summary>Whether holding the layer keeps the menu open: it opens as the slot comes onto its layer and closes as the slot leaves it.</summary>
     [XmlAttribute] public bool LayerHoldsOpen { get; set; }
 
-    // Radial: the stick that points and how items fire.
+    /// <summary>The input that points (a keyboard steers with it, see <see cref="KeyboardMenuDefaults.LeftStickHost"/>).</summary>
     [XmlAttribute] public string HostDescriptor { get; set; } = "";
+    // Radial: how items fire.
     [XmlAttribute] public MenuFireType FireType { get; set; }
     [XmlAttribute] public int CellCount { get; set; }
     [XmlAttribute] public bool HasCenter { get; set; }

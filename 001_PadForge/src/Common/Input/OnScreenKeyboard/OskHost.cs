@@ -10,12 +10,14 @@ namespace PadForge.Common.Input.OnScreenKeyboard;
 
 /// <summary>
 /// Runs the slots' on-screen keyboards. A slot's keyboard menu opens when its opening input is
-/// pressed (or when <see cref="Open"/> is called for it); while open, its <see cref="OskEngine"/>
-/// is ticked every poll, with the menu's bindings read off the slot's pad ("Gamepad …" reads) or
-/// off the device each binding names (its latest state as the engine keeps it), the touch surface
-/// of the slot's devices, and types through its <see cref="IOskOutput"/>; moving the keyboard moves
-/// the menu's place on screen. It closes when the engine asks to
-/// (<see cref="OskEngine.CloseRequested"/>) or the overlay posts a Close command.
+/// pressed while the slot is on the menu's layer, as the slot comes onto the layer of a menu its
+/// layer holds open, or when <see cref="Open"/> is called for it; while open, its
+/// <see cref="OskEngine"/> is ticked every poll, with the menu's bindings read off the slot's pad
+/// ("Gamepad …" reads) or off the device each binding names (its latest state as the engine keeps
+/// it), the menu's host steering and the touch surface of the menu's (else the slot's) devices, and
+/// types through its <see cref="IOskOutput"/>; moving the keyboard moves the menu's place on screen.
+/// It closes when the engine asks to (<see cref="OskEngine.CloseRequested"/>), the overlay posts a
+/// Close command or the slot leaves the layer that holds it open.
 /// </summary>
 public sealed class OskHost
 {
@@ -36,6 +38,8 @@ public sealed class OskHost
     private readonly Dictionary<int, Session> _sessions = new();
     /// <summary>Whether each slot's menu opening input was held last poll: (slot, menu id).</summary>
     private readonly Dictionary<(int, int), bool> _openWas = new();
+    /// <summary>Whether each slot was on the layer of each menu its layer holds open last poll: (slot, menu id).</summary>
+    private readonly Dictionary<(int, int), bool> _layerWas = new();
     private readonly ConcurrentQueue<(int Slot, OskCommand Command)> _commands = new();
     private readonly ConcurrentQueue<(int Slot, int MenuId)> _opens = new();
     private readonly object _lock = new();
@@ -78,17 +82,20 @@ public sealed class OskHost
             var bindings = new Dictionary<KeyboardControlAction, KeyboardInput>();
             foreach (var action in KeyboardMenuDefaults.Actions(layout))
                 bindings[action] = KeyboardMenuDefaults.Effective(s.Menu, layout, action);
+            // The hints show the host as what moves the keyboard's pointer.
+            bindings[KeyboardControlAction.Move] = HostInput(s.Menu);
             return (OskView.Build(s.Engine, family, nowMs, slot, s.Menu.MenuId, bindings), s.Menu);
         }
     }
 
     /// <summary>
     /// One poll of a slot: opens its keyboard menu whose opening input went down (or that was
-    /// asked for), applies the overlay's commands, ticks the open keyboard from the pad and
-    /// closes it once it asks to.
+    /// asked for, or whose holding layer the slot came onto), applies the overlay's commands, ticks
+    /// the open keyboard from the pad and closes it once it asks to or its holding layer is left.
+    /// <paramref name="layer"/> is the slot's active layer (the base layer when null).
     /// </summary>
     public void Tick(int slot, IReadOnlyList<MenuDefinitionEntry>? menus, in Gamepad pad, long nowMs,
-        Func<Guid, CustomInputState?>? states = null, IReadOnlyList<Guid>? slotDevices = null)
+        Func<Guid, CustomInputState?>? states = null, IReadOnlyList<Guid>? slotDevices = null, string? layer = null)
     {
         bool changed = false;
         lock (_lock)
@@ -98,16 +105,25 @@ public sealed class OskHost
             _sessions.TryGetValue(slot, out var session);
             int version = session?.Engine.Version ?? -1;
 
-            // Opening inputs: a press edge opens the menu unless a keyboard is open already.
+            // Opening inputs: a press edge on the menu's layer opens the menu unless a keyboard is
+            // open already; a menu its layer holds open opens as the slot comes onto the layer (a
+            // shift activator's input or a macro's layer switch) and closes as the slot leaves it.
+            string on = layer ?? InputManager.BaseLayer;
             if (menus != null)
                 foreach (var menu in menus)
                 {
                     if (menu == null || menu.Kind != MenuKind.Keyboard) continue;
+                    bool onLayer = string.IsNullOrEmpty(menu.LayerMask) || menu.LayerMask == on;
                     var open = KeyboardMenuDefaults.OpenInput(menu);
-                    bool down = !open.IsEmpty && Down(open, in pad);
+                    bool down = onLayer && !open.IsEmpty && Down(open, in pad);
                     _openWas.TryGetValue((slot, menu.MenuId), out bool was);
                     _openWas[(slot, menu.MenuId)] = down;
                     if (down && !was && session == null) { session = Start(slot, menu, in pad); changed = true; }
+                    if (!menu.LayerHoldsOpen || string.IsNullOrEmpty(menu.LayerMask)) continue;
+                    _layerWas.TryGetValue((slot, menu.MenuId), out bool wasOn);
+                    _layerWas[(slot, menu.MenuId)] = onLayer;
+                    if (onLayer && !wasOn && session == null) { session = Start(slot, menu, in pad); changed = true; }
+                    else if (!onLayer && wasOn && session?.Menu.MenuId == menu.MenuId) session.Engine.CloseRequested = true;
                 }
             var asked = new List<(int, int)>();
             while (_opens.TryDequeue(out var o)) asked.Add(o);
@@ -214,9 +230,10 @@ public sealed class OskHost
     };
 
     /// <summary>
-    /// The menu's actions of a layout as read now, with both sticks of the pad and the fingers on
-    /// the touch surface of the first of the slot's devices that has one down (a press of the
-    /// surface clicks each).
+    /// The menu's actions of a layout as read now; the menu's host steers as the first stick and the
+    /// pad's other stick as the second (the right one beside any host but the right stick); the
+    /// fingers on the touch surface of the first of the menu's devices that has one down (a press of
+    /// the surface clicks each), unless that surface is the host.
     /// </summary>
     internal OskControlState StateOf(MenuDefinitionEntry menu, KeyboardLayout layout, in Gamepad pad)
     {
@@ -228,20 +245,48 @@ public sealed class OskHost
             state.Down[(int)action] = !input.IsEmpty && Down(input, in pad);
         }
         // Stick up is negative y, as the keyboard steers down the screen.
-        state.SX = pad.ThumbLX / 32767f;
-        state.SY = -pad.ThumbLY / 32767f;
-        state.S2X = pad.ThumbRX / 32767f;
-        state.S2Y = -pad.ThumbRY / 32767f;
-        foreach (var device in _slotDevices)
+        float lx = pad.ThumbLX / 32767f, ly = -pad.ThumbLY / 32767f, rx = pad.ThumbRX / 32767f, ry = -pad.ThumbRY / 32767f;
+        var host = SourceCoercion.StripLegacyPrefix((menu.HostDescriptor ?? "").Trim(), out _, out _);
+        bool right = host.StartsWith(KeyboardMenuDefaults.RightStickHost, StringComparison.Ordinal);
+        (state.SX, state.SY, state.S2X, state.S2Y) = right ? (rx, ry, lx, ly) : (lx, ly, rx, ry);
+        CustomInputState? touched = null;
+        foreach (var device in DevicesOf(menu))
+            if (_states?.Invoke(device) is { } read && Array.IndexOf(read.TouchDown, true) >= 0) { touched = read; break; }
+        if (host == KeyboardMenuDefaults.TouchpadHost)
         {
-            if (_states?.Invoke(device) is not { } read || Array.IndexOf(read.TouchDown, true) < 0) continue;
-            bool click = read.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD];
+            int f = touched == null ? -1 : Array.IndexOf(touched.TouchDown, true);
+            (state.SX, state.SY) = f < 0 ? (0f, 0f) : (touched!.TouchX[f] * 2 - 1, touched.TouchY[f] * 2 - 1);
+            return state;
+        }
+        if (host.StartsWith("Axis ", StringComparison.Ordinal) && int.TryParse(host[5..], out int axis) && axis >= 0)
+            foreach (var device in DevicesOf(menu))
+            {
+                if (_states?.Invoke(device) is not { } read) continue;
+                state.SX = (float)InputManager.ReadDescriptor(read, "Axis " + (axis & ~1)).Value;
+                state.SY = (float)InputManager.ReadDescriptor(read, "Axis " + (axis | 1)).Value;
+                break;
+            }
+        if (touched != null)
+        {
+            bool click = touched.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD];
             state.Touch = new OskTouch[CustomInputState.MaxTouchFingers];
             for (int f = 0; f < state.Touch.Length; f++)
-                state.Touch[f] = new OskTouch(read.TouchDown[f], read.TouchX[f], read.TouchY[f], click);
-            break;
+                state.Touch[f] = new OskTouch(touched.TouchDown[f], touched.TouchX[f], touched.TouchY[f], click);
         }
         return state;
+    }
+
+    /// <summary>The devices the menu's host and touch surface are read on: its own device, else the slot's.</summary>
+    private IReadOnlyList<Guid> DevicesOf(MenuDefinitionEntry menu)
+        => Guid.TryParse(menu.DeviceGuid, out var own) ? [own] : _slotDevices;
+
+    /// <summary>The menu's host as an input: a stick as its X reading, else the host read on the menu's device.</summary>
+    private static KeyboardInput HostInput(MenuDefinitionEntry menu)
+    {
+        var host = menu.HostDescriptor ?? "";
+        if (host.StartsWith(KeyboardMenuDefaults.RightStickHost, StringComparison.Ordinal)) return new("Gamepad RightStickX");
+        if (host.Length == 0 || host.StartsWith(KeyboardMenuDefaults.LeftStickHost, StringComparison.Ordinal)) return new("Gamepad LeftStickX");
+        return new(host, menu.DeviceGuid ?? "");
     }
 
     /// <summary>
