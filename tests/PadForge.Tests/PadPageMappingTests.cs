@@ -1,3 +1,4 @@
+using PadForge.Common.Input.Twitch;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
 using PadForge.Engine;
@@ -133,6 +134,15 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.False(SettingOf(second).HasAnyMapping);
         Assert.False(SettingOf(keyboard).HasAnyMapping);
         Assert.Empty(SettingsManager.SlotMappingSets[keys].Rows);
+
+        // The Twitch chat row takes the buttons of the chat words placed on the controls.
+        int chatPad = _input.CreateSlot(VirtualControllerType.Xbox);
+        Guid chat = Guid.NewGuid();
+        lock (SettingsManager.UserDevices.SyncRoot)
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = chat, CapType = (int)PadDeviceType.TwitchChat });
+        _devices.AssignDeviceToSlot(chat, chatPad);
+        Assert.Equal(("Button " + ChatCommandRegistry.ButtonFor("a"), "Button " + ChatCommandRegistry.ButtonFor("up"), ""),
+            (SettingOf(chat).ButtonA, SettingOf(chat).DPadUp, SettingOf(chat).ButtonGuide));
     }
 
     [Fact]

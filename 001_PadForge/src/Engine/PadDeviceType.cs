@@ -8,4 +8,6 @@ public enum PadDeviceType
 {
     GameController = 43,
     GameTelemetry = 44,
+    /// <summary>The Twitch chat row (<c>TwitchChatDevice</c>).</summary>
+    TwitchChat = 45,
 }

@@ -6,6 +6,7 @@ using PadForge.Engine;
 using PadForge.Engine.Common.MadCatz;
 using PadForge.Engine.Data;
 using PadForge.Common;
+using PadForge.Common.Input.Twitch;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -57,17 +58,42 @@ public static partial class SettingsManager
         if (padIndex < 0 || padIndex >= MaxSlots) return;
         SlotProfileIds[padIndex] = profileId;
         var none = new Dictionary<string, string>();
-        var descriptors = HasGamepadTargets(type) ? s_autoMap : none;
+        bool gamepad = HasGamepadTargets(type);
         lock (UserSettings.SyncRoot)
         {
             foreach (var us in UserSettings.Items.Where(s => s != null && s.MapTo == padIndex))
             {
                 var setting = us.GetPadSetting() ?? new PadSetting();
-                setting.ClearMappingDescriptors(descriptors, none, none);
+                setting.ClearMappingDescriptors(gamepad ? DefaultReads(us.InstanceGuid) : none, none, none);
                 setting.UpdateChecksum();
                 us.SetPadSetting(setting);
             }
         }
+    }
+
+    /// <summary>
+    /// A device's default gamepad reads: the "Gamepad …" reads, or for the Twitch chat row the
+    /// button of the chat word placed on each control (<see cref="ChatGamepadPlacement"/>).
+    /// </summary>
+    private static IReadOnlyDictionary<string, string> DefaultReads(Guid instanceGuid)
+    {
+        if (FindDeviceByInstanceGuid(instanceGuid)?.CapType != (int)PadDeviceType.TwitchChat) return s_autoMap;
+        var placement = ChatGamepadPlacement.For();
+        string[] buttons =
+        [
+            nameof(PadSetting.ButtonA), nameof(PadSetting.ButtonB), nameof(PadSetting.ButtonX), nameof(PadSetting.ButtonY),
+            nameof(PadSetting.LeftShoulder), nameof(PadSetting.RightShoulder), nameof(PadSetting.ButtonBack),
+            nameof(PadSetting.ButtonStart), nameof(PadSetting.LeftThumbButton), nameof(PadSetting.RightThumbButton),
+        ];
+        string[] dpad = [nameof(PadSetting.DPadUp), nameof(PadSetting.DPadDown), nameof(PadSetting.DPadLeft), nameof(PadSetting.DPadRight)];
+        var reads = new Dictionary<string, string>(StringComparer.Ordinal)
+        {
+            [nameof(PadSetting.LeftTrigger)] = placement.Triggers[2] ?? "",
+            [nameof(PadSetting.RightTrigger)] = placement.Triggers[5] ?? "",
+        };
+        for (int i = 0; i < buttons.Length; i++) reads[buttons[i]] = placement.Buttons[i] ?? "";
+        for (int i = 0; i < dpad.Length; i++) reads[dpad[i]] = placement.Dpad[i] ?? "";
+        return reads;
     }
 
     /// <summary>Whether a slot of the type has the gamepad targets: the keyboard-and-mouse and MIDI types have none.</summary>
@@ -85,7 +111,7 @@ public static partial class SettingsManager
             || SlotMappingSets[padIndex] is { Rows.Count: > 0 } || setting.GetPadSetting() is not { HasAnyMapping: false } pad)
             return false;
         var none = new Dictionary<string, string>();
-        pad.ClearMappingDescriptors(s_autoMap, none, none);
+        pad.ClearMappingDescriptors(DefaultReads(setting.InstanceGuid), none, none);
         pad.UpdateChecksum();
         setting.SetPadSetting(pad);
         SettingsService.RefreshMappingSetsFromLegacy();
