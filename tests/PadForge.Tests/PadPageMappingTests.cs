@@ -146,6 +146,17 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
+    public void A_keyboard_and_mouse_slots_key_rows_show_the_keys_names()
+    {
+        int keys = _input.CreateSlot(VirtualControllerType.KeyboardMouse);
+        SettingsManager.SlotMappingSets[keys].Rows.AddRange(new[] { 0x41, 0x7C, 0xAD }.Select(vk => new MappingRow { Target = "KbmKey" + vk }));
+        var pad = _viewModel.Pads[keys];
+        InputService.RefreshMappingsToViewModel(pad);
+
+        Assert.Equal(new[] { "A", "F13", PadForge.Resources.Strings.Strings.Instance.DevObj_ConsumerMute }, pad.Mappings.Select(m => m.TargetLabel));
+    }
+
+    [Fact]
     public void A_rows_primary_source_becomes_its_first_source_and_another_input_starts_it_afresh()
     {
         int slot = _input.CreateSlot(VirtualControllerType.Xbox);

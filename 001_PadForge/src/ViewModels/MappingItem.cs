@@ -120,10 +120,15 @@ public partial class MappingItem : FiniteObservableObject
 
     /// <summary>
     /// The name a target shows: its "Btn_…" string ("ButtonBack" reads Btn_Back, "LeftThumbAxisX"
-    /// Btn_LeftStickX), else the target's own name less "Button" ("ButtonA" reads "A").
+    /// Btn_LeftStickX), else the target's own name less "Button" ("ButtonA" reads "A"). A
+    /// keyboard-and-mouse slot's key row ("KbmKey{vk}") shows the key's name.
     /// </summary>
     public static string LabelOf(string target)
     {
+        if (target.StartsWith("KbmKey", StringComparison.Ordinal) && byte.TryParse(target["KbmKey".Length..], out byte vk))
+            return Array.IndexOf(PadForge.Common.Input.KbmExtraKeys.Vks, vk) >= 0
+                ? PadForge.Common.Input.KbmExtraKeys.Label(vk)
+                : PadForge.Engine.SdlKeyboardWrapper.KeyName(vk);
         string name = (target.StartsWith("Button", StringComparison.Ordinal) ? target["Button".Length..] : target)
             .Replace("ThumbAxis", "Stick", StringComparison.Ordinal).Replace("Thumb", "Stick", StringComparison.Ordinal);
         string key = "Btn_" + name;
