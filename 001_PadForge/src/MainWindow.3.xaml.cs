@@ -445,6 +445,8 @@ namespace PadForge
                     PadForge.Common.Input.InputManager.ApplyFlydigiEnhancedProtocol(_viewModel.Settings.FlydigiEnhancedProtocol);
                 if (e.PropertyName == nameof(SettingsViewModel.KeyboardScreensEnabled))
                     _inputService?.KeyboardScreensSwitched(_viewModel.Settings.KeyboardScreensEnabled);
+                if (e.PropertyName == nameof(SettingsViewModel.Use2DControllerView))
+                    PadPageView.ControllerView.Enabled = _viewModel.Settings.Use2DControllerView;
                 // The icon follows this setting only while the window is shown. While hidden to
                 // the tray it stays visible.
                 if (e.PropertyName == nameof(SettingsViewModel.AlwaysShowTrayIcon) && _notifyIcon is not null && IsVisible)

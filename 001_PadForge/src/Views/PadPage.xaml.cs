@@ -8,7 +8,7 @@ using PadForge.ViewModels;
 namespace PadForge.Views;
 
 /// <summary>
-/// The page of one slot: its mapped devices, the mapping rows with their record buttons, map
+/// The page of one slot: its mapped devices, its controller picture, the mapping rows with their record buttons, map
 /// all, copy and paste, and the force-feedback and gyro tests. The buttons run the commands of
 /// <see cref="PadViewModel"/>; a row's record button raises
 /// <see cref="ControllerElementRecordRequested"/> with the row's target, which the main window
@@ -23,6 +23,7 @@ public partial class PadPage : UserControl
         InitializeComponent();
         DataContextChanged += OnDataContextChanged;
         TouchSensors.ControllerElementRecordRequested += (_, role) => ControllerElementRecordRequested?.Invoke(this, role);
+        ControllerView.ControllerElementRecordRequested += (_, target) => ControllerElementRecordRequested?.Invoke(this, target);
     }
 
     /// <summary>The recorder, set by the main window.</summary>
