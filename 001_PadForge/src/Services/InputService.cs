@@ -383,8 +383,8 @@ public sealed partial class InputService : IDisposable
     }
 
     /// <summary>
-    /// Puts a profile in place and shows it: the pads' types, macros, devices, settings and
-    /// menus, the Dashboard's motion server, the sidebar and the Profiles page; each slot's
+    /// Puts a profile in place and shows it: the pads' types, macros, devices, settings, menus
+    /// and layer tabs, the Dashboard's motion server, the sidebar and the Profiles page; each slot's
     /// virtual controller is made again, and the engine polls at the profile's interval.
     /// </summary>
     private void ShowProfile(ProfileData profile)
@@ -407,6 +407,7 @@ public sealed partial class InputService : IDisposable
         {
             pad.RefreshCurrentPadSetting();
             pad.ReloadMenus();
+            pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
             RefreshMappingsToViewModel(pad);

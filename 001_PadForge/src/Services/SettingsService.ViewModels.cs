@@ -8,8 +8,8 @@ namespace PadForge.Services;
 /// <summary>
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
-/// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus
-/// and mapping rows from its slot's mapping set.
+/// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus,
+/// layer tabs and mapping rows from its slot's mapping set.
 /// </summary>
 public partial class SettingsService
 {
@@ -35,6 +35,7 @@ public partial class SettingsService
             pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
             CopyValues(data.AppSettings?.MidiSlotConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
             pad.ReloadMenus();
+            pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
             pad.ReloadRumbleAudio();
             pad.ReloadSocd();
             InputService.RefreshMappingsToViewModel(pad);
