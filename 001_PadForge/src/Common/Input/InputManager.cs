@@ -301,7 +301,8 @@ public sealed partial class InputManager : IDisposable
 
     /// <summary>
     /// While the peripheral backends run, the link table follows the device list and the backends'
-    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed.
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed,
+    /// once every backend has read its bus (until then the last table stands).
     /// </summary>
     private void LinkPeripherals()
     {
@@ -309,9 +310,11 @@ public sealed partial class InputManager : IDisposable
         var devices = _discovery.Devices;
         var units = peripherals.Snapshot;
         if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)) return;
+        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence) { Units = units.Units, DirectScanned = units.Scanned };
+        if (!inputs.DirectScanned) return;
         _linkedDevices = devices;
         _linkedUnits = units;
-        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, units, ContainerOf));
+        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, inputs, ContainerOf));
     }
 
     private IReadOnlyList<ISdlInputDevice>? _linkedDevices;

@@ -11,8 +11,9 @@ internal static class PeripheralLinker
     /// row lights its unit, and every other row lights the units in its device container (the one
     /// piece of hardware the row reads). A TouchSense unit is buzzed, not lit.
     /// </summary>
+    /// <param name="inputs">What this settlement reads: the units present among it.</param>
     /// <param name="containerOf">The device container of a row's device path; empty when unknown.</param>
-    public static LinkTable Build(IReadOnlyList<ISdlInputDevice> rows, DirectSnapshot units, Func<string, Guid> containerOf)
+    public static LinkTable Build(IReadOnlyList<ISdlInputDevice> rows, LinkInputs inputs, Func<string, Guid> containerOf)
     {
         var links = new List<DeviceLinks>();
         var containers = new Dictionary<Guid, Guid>();
@@ -20,7 +21,7 @@ internal static class PeripheralLinker
         {
             if (row is IOutputOnlyRow own)
             {
-                if (units.Find(own.Unit) is { } unit) links.Add(LinksOf(row.InstanceGuid, [unit], unitRow: true));
+                if (inputs.Units.FirstOrDefault(u => u.Path == own.Unit) is { } unit) links.Add(LinksOf(row.InstanceGuid, [unit], unitRow: true));
                 continue;
             }
             Guid container;
@@ -28,7 +29,7 @@ internal static class PeripheralLinker
             catch (Exception) { container = Guid.Empty; }
             if (container == Guid.Empty) continue;
             containers[row.InstanceGuid] = container;
-            var inContainer = units.Units.Where(u => u.ContainerId == container).ToArray();
+            var inContainer = inputs.Units.Where(u => u.ContainerId == container).ToArray();
             if (inContainer.Length > 0) links.Add(LinksOf(row.InstanceGuid, inContainer, unitRow: false));
         }
         return new LinkTable(links) { RowContainers = containers };
