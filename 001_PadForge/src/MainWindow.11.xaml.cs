@@ -207,10 +207,13 @@ public partial class MainWindow : FluentWindow
             {
                 _settingsService.MarkDirty();
                 // Here `!SuppressMappingEditPush` is tested first and the pattern second. A
-                // suppressed edit is still marked dirty above, but only combine, motion, trim and
-                // inherit edits are pushed into the slot sets.
+                // suppressed edit is still marked dirty above, but only read-flag, dead zone,
+                // combine, motion, trim and inherit edits are pushed into the slot sets.
                 if (!InputService.SuppressMappingEditPush
-                    && e.PropertyName is nameof(MappingItem.CombineMode)
+                    && e.PropertyName is nameof(MappingItem.IsInverted)
+                        or nameof(MappingItem.IsHalfAxis)
+                        or nameof(MappingItem.MappingDeadZone)
+                        or nameof(MappingItem.CombineMode)
                         or nameof(MappingItem.MotionSpeed)
                         or nameof(MappingItem.MotionAngle)
                         or nameof(MappingItem.CombineExpression)

@@ -35,8 +35,8 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         _input.DeviceAssignments = _devices;
         _recorder = new RecorderService(_viewModel);
 
-        // As the main window joins them: an edited source keeps the slot's own row, and a
-        // finished recording is pushed into the slot's live mapping set.
+        // As the main window joins them: an edited source keeps the slot's own row, and an edited
+        // read flag or dead zone and a finished recording are pushed into the slot's live mapping set.
         foreach (var pad in _viewModel.Pads)
         {
             var captured = pad;
@@ -47,6 +47,8 @@ public sealed unsafe class PadPageMappingTests : IDisposable
                     {
                         if (p.PropertyName == nameof(MappingItem.SourceDescriptor) && !InputService.SuppressMappingEditPush && !InputService.VmMappingsStale)
                             DeviceService.KeepAuthoredRow(captured.PadIndex, captured.ActiveLayerMask, item.TargetSettingName, item.NegSettingName);
+                        if (!InputService.SuppressMappingEditPush && p.PropertyName is nameof(MappingItem.IsInverted) or nameof(MappingItem.IsHalfAxis) or nameof(MappingItem.MappingDeadZone))
+                            _settings.PushUiExtraSourcesIntoSlotMappingSets();
                     };
             };
         }
@@ -81,7 +83,7 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
-    public void A_created_slot_given_a_device_and_recorded_on_its_page_drives_its_virtual_controller()
+    public void A_created_slot_given_a_device_and_recorded_on_its_page_drives_its_virtual_controller_and_a_save_keeps_what_a_row_holds()
     {
         var (handle, device) = AttachGamepad();
         var stick = (SDL_Joystick*)handle;
@@ -112,6 +114,22 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(TouchSenseTests.WaitFor(ReportsA));
         SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
         Assert.True(TouchSenseTests.WaitFor(() => !ReportsA()));
+
+        // A save keeps what an Incremental source holds: each press of the south button steps the right stick a tenth.
+        pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.RightThumbAxisX)).AdditionalSources
+            .Add(new MappingSourceItem { Kind = "Incremental", ParamUp = "Button 0", ParamUpDeviceGuid = device.ToString() });
+        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        bool Step(int atLeast)
+        {
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            bool reached = TouchSenseTests.WaitFor(() => _input.Engine!.GetOutputState(slot).ThumbRX >= atLeast);
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, false);
+            Thread.Sleep(50);
+            return reached;
+        }
+        Assert.True(Step(3000));
+        _settings.Save();
+        Assert.True(Step(6000));
     }
 
     private static PadSetting SettingOf(Guid device) =>
@@ -150,9 +168,11 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         var trigger = pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.LeftTrigger));
         Assert.Equal(("Axis 5", "Button 1"), (trigger.SourceDescriptor, Assert.Single(trigger.ExtraSources).Descriptor));
 
+        // The edits reach the set as they are made: the page shown again before a save keeps them.
         trigger.IsInverted = true;
         trigger.MappingDeadZone = 10;
-        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        InputService.RefreshMappingsToViewModel(pad);
+        Assert.Equal((true, 10.0), (trigger.IsInverted, trigger.MappingDeadZone));
         var row = SettingsManager.SlotMappingSets[slot].Rows.Single();
         Assert.Equal(("Axis 5", true, 10.0, 2.0, "Button 1"),
             (row.Sources[0].Descriptor, row.Sources[0].Invert, row.Sources[0].DeadZone, row.Sources[0].Sensitivity, row.Sources[1].Descriptor));

@@ -55,12 +55,14 @@ public sealed class ProfileSwitchTests : IDisposable
         + ";" + string.Join(",", SettingsManager.SlotMappingSets.Where(s => s != null).SelectMany(s => s.Rows)
             .Where(r => r.Sources.Any(s => s.Descriptor == "Button 99")).Select(r => r.Target))
         + ";" + SettingsManager.Settings.DeviceSlotConfigs!.Single().MicLedMode
-        + ";" + SettingsManager.Settings.KbmSlotConfigs!.Single().SocdMode;
+        + ";" + SettingsManager.Settings.KbmSlotConfigs!.Single().SocdMode
+        + ";" + string.Join(",", vm.Pads.Select(p => p.MidiConfig.PortName).Where(n => n != ""));
 
     [Fact]
     public void Two_profiles_are_listed_after_a_restart_switch_there_and_back_intact_and_an_export_imports_as_a_new_profile()
     {
         FillSlot(VirtualControllerType.Xbox, "ButtonA", "Home", MicLedMode.Pulse);
+        _viewModel.Pads[_input.CreateSlot(VirtualControllerType.MIDI)].MidiConfig.PortName = "Synth";
         var racing = _input.CreateEmptyProfile("Racing", @"C:\Games\race.exe", 4);
         _input.LoadProfile(racing.Id);
         FillSlot(VirtualControllerType.PlayStation, "ButtonB", "Boost", MicLedMode.Solid);
@@ -83,7 +85,7 @@ public sealed class ProfileSwitchTests : IDisposable
         Assert.Equal(1, items[1].PlayStationCount);
 
         _input.LoadProfile(racing.Id);
-        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB;Solid;Boost", Shown(_viewModel));
+        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB;Solid;Boost;", Shown(_viewModel));
         Assert.Equal([false, true, false], items.Select(i => i.IsActive));
         // What the slots use now is a copy: editing it leaves the saved profile alone until the next switch.
         int saved = SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows.Count;
@@ -92,10 +94,10 @@ public sealed class ProfileSwitchTests : IDisposable
 
         Assert.True(_input.RevertToDefault());
         Assert.Null(SettingsManager.ActiveProfileId);
-        Assert.Equal($"{(int)VirtualControllerType.Xbox};Home;ButtonA;Pulse;Home", Shown(_viewModel));
+        Assert.Equal($"{(int)VirtualControllerType.Xbox},{(int)VirtualControllerType.MIDI};Home;ButtonA;Pulse;Home;Synth", Shown(_viewModel));
         Assert.Equal(Strings.Instance.Profile_Default, _viewModel.Settings.ActiveProfileInfo);
         _input.LoadProfile(racing.Id);
-        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB,ButtonX;Solid;Boost", Shown(_viewModel));
+        Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB,ButtonX;Solid;Boost;", Shown(_viewModel));
 
         string file = Path.Combine(_tmp.Folder, "Racing.xml");
         _input.KeepActiveProfile();
@@ -117,11 +119,17 @@ public sealed class ProfileSwitchTests : IDisposable
         var pad = _viewModel.Pads[slot];
         PadSetting Read() => SettingsManager.FindSettingByInstanceGuidAndSlot(Pad, slot)!.GetPadSetting()!;
         Assert.Same(Read(), pad.CurrentPadSetting);
+        InputService.RefreshMappingsToViewModel(pad);   // the pad page is shown
 
+        // Copy From a plain device: its reads become the slot's rows and the page's, so a save keeps them.
         _input.ApplyPadSettingToCurrentDeviceTranslated(slot, new PadSetting { ButtonA = "Button 5" },
             VirtualControllerType.Xbox, false, VirtualControllerType.Xbox, false, null, null);
+        InputService.RefreshMappingsToViewModel(pad);
+        _settings.Save();
         Assert.Same(Read(), pad.CurrentPadSetting);
         Assert.Equal("Button 5", pad.CurrentPadSetting!.ButtonA);
+        var buttonA = Assert.Single(SettingsManager.SlotMappingSets[slot].Rows);
+        Assert.Equal((nameof(PadSetting.ButtonA), "Button 5", Pad.ToString()), (buttonA.Target, buttonA.Sources[0].Descriptor, buttonA.Sources[0].DeviceGuid));
 
         // A profile with the same device keeps its row selected, and the page takes the profile's setting.
         var twin = _input.Snapshot();

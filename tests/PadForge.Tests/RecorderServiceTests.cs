@@ -106,6 +106,15 @@ public sealed unsafe class RecorderServiceTests : IDisposable
         _engine.Poll();
         Assert.Equal(pad.InstanceGuid + " HAxis 2", captured);
 
+        // No slot (a profile shortcut learned on the Profiles page): any device, an assigned one too while another is unassigned.
+        SettingsManager.UserSettings.Items.Last().MapTo = -1;
+        _recorder.StartRecordingFreeform(-1, (guid, descriptor) => captured = guid + " " + descriptor);
+        _engine.Poll();
+        _keys.Add(70);
+        _engine.Poll();
+        Assert.Equal(_keyboard.InstanceGuid + " Button 70", captured);
+        SettingsManager.UserSettings.Items.Last().MapTo = 1;
+
         // A trigger rests at an end of its travel: its whole pull is the read.
         SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_RIGHT_TRIGGER, -32768);
         _engine.Poll();

@@ -173,37 +173,46 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
-    public void A_midi_slot_sends_its_rows_on_the_port_it_picks_and_its_card_shows_whether_it_opened()
+    public void A_midi_slot_sends_the_rows_recorded_on_its_page_on_the_port_it_picks_and_its_card_shows_whether_it_opened()
     {
         var synth = new SynthBackend();
         MidiVirtualController.ResetForTest();
         MidiVirtualController.BackendFactory = () => synth;
         var desc = GamepadDesc();
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        using var folder = new SettingsTestFolder();
+        using var settings = new SettingsService(_viewModel, folder.File);
+        using var recorder = new RecorderService(_viewModel);
         try
         {
-            var (_, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.MIDI);
-            SettingsManager.SlotMappingSets[slot] = new MappingSet
+            var (device, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.MIDI);
+            // As the main window joins them: a finished recording is pushed into the slot's set.
+            recorder.RecordingCompleted += (_, _) => settings.PushUiExtraSourcesIntoSlotMappingSets();
+            var page = _viewModel.Pads[slot];
+            InputService.RefreshMappingsToViewModel(page);   // the pad page is shown
+            Assert.Equal(23 + 1 + 128, page.Mappings.Count);
+            var stick = SDL_GetJoystickFromID(id);
+            MappingItem Record(string target, Action move)
             {
-                Authoritative = true,
-                Rows =
-                {
-                    new MappingRow { Target = "MidiNote60", Sources = { new MappingSource { Descriptor = "Button 0" } } },
-                    new MappingRow { Target = "MidiCc7", Sources = { new MappingSource { Descriptor = "Axis 4" } } },
-                    new MappingRow { Target = "MidiPitchBend", Sources = { new MappingSource { Descriptor = "Axis 0" } } },
-                },
-            };
+                var row = page.Mappings.Single(m => m.TargetSettingName == target);
+                recorder.StartRecording(row, slot, device.InstanceGuid);
+                Thread.Sleep(100);
+                move();
+                Assert.True(WaitFor(() => SettingsManager.SlotMappingSets[slot].Rows.Any(r => r.Target == target)));
+                return row;
+            }
+            Record("MidiNote60", () => SDL_SetJoystickVirtualButton(stick, 0, true));
+            Record("MidiCc7", () => SDL_SetJoystickVirtualAxis(stick, 4, 32767));
+            // The pitch bend records the whole axis, as a stick does.
+            var bend = Record("MidiPitchBend", () => SDL_SetJoystickVirtualAxis(stick, 0, 32767));
+            Assert.Equal(("Axis 0", false), (bend.SourceDescriptor, bend.IsHalfAxis));
 
             // With no port picked the card shows the failure and the status line says why.
             var card = Assert.Single(_viewModel.NavControllerItems);
             Assert.True(WaitFor(() => { _input.PumpSdlEvents(); return card.IsCreateFailed; }));
             Assert.Equal(string.Format(Strings.Instance.Status_MidiPortNotPicked_Format, card.SlotNumber), _viewModel.StatusText);
 
-            _viewModel.Pads[slot].MidiConfig.PortName = "Synth";
-            var stick = SDL_GetJoystickFromID(id);
-            SDL_SetJoystickVirtualButton(stick, 0, true);
-            SDL_SetJoystickVirtualAxis(stick, 4, 32767);
-            SDL_SetJoystickVirtualAxis(stick, 0, 32767);
+            page.MidiConfig.PortName = "Synth";
             Assert.True(WaitFor(() => synth.Got(Midi1Status.NoteOn, 60, 127) && synth.Got(Midi1Status.ControlChange, 7, 127)
                 && synth.Got(Midi1Status.PitchBend, 0x7F, 0x7F)));
             _input.PumpSdlEvents();

@@ -248,7 +248,8 @@ public sealed partial class InputService
     /// <summary>
     /// Writes a copied pad setting onto the slot's selected device (or the named device): a
     /// copy between slots of the same shape takes it whole; otherwise the legacy mapping
-    /// descriptors of targets the slot's type lacks are left as they were.
+    /// descriptors of targets the slot's type lacks are left as they were. A copy that brought
+    /// no rows (a plain device's setting) puts the device's descriptors in the slot's rows.
     /// </summary>
     public void ApplyPadSettingToCurrentDeviceTranslated(int slot, PadSetting source, VirtualControllerType sourceType,
         bool sourceFlag, VirtualControllerType targetType, bool targetFlag, Guid? deviceOverride, SlotLayout? copiedFrom)
@@ -259,6 +260,8 @@ public sealed partial class InputService
         copy.SlotMultiSourceRows = null;
         copy.DeviceScopedMultiSourceRows = null;
         us.SetPadSetting(copy);
+        if (source.SlotMultiSourceRows == null && source.DeviceScopedMultiSourceRows == null && copiedFrom?.Set == null)
+            SettingsService.RefreshSlotRowsFromDevice(slot, us.InstanceGuid, copy);
         _viewModel.Pads[slot].RefreshCurrentPadSetting();
     }
 
@@ -448,12 +451,14 @@ public sealed partial class InputService
 
     /// <summary>
     /// The mapping rows of a slot of the type: the gamepad targets (<see cref="PadSetting.MappingTargets"/>
-    /// less their "Neg" halves, which record on their axis's row) where the type has them, then the
-    /// set's other targets that exist on the type, in the set's order.
+    /// less their "Neg" halves, which record on their axis's row) where the type has them, a MIDI
+    /// slot's <see cref="InputManager.MidiTargets"/>, then the set's other targets that exist on
+    /// the type, in the set's order.
     /// </summary>
     internal static List<string> GridTargets(VirtualControllerType type, MappingSet? set)
     {
-        var targets = SettingsManager.HasGamepadTargets(type)
+        var targets = type == VirtualControllerType.MIDI ? InputManager.MidiTargets.ToList()
+            : SettingsManager.HasGamepadTargets(type)
             ? PadSetting.MappingTargets.Where(t => !t.EndsWith("Neg", StringComparison.Ordinal)).ToList()
             : new List<string>();
         foreach (var row in set?.Rows ?? new List<MappingRow>())

@@ -383,8 +383,8 @@ public sealed partial class InputService : IDisposable
     }
 
     /// <summary>
-    /// Puts a profile in place and shows it: the pads' types, macros, devices, settings, menus
-    /// and layer tabs, the Dashboard's motion server, the sidebar and the Profiles page; each slot's
+    /// Puts a profile in place and shows it: the pads' types, macros, devices, settings, MIDI
+    /// ports, menus and layer tabs, the Dashboard's motion server, the sidebar and the Profiles page; each slot's
     /// virtual controller is made again, and the engine polls at the profile's interval.
     /// </summary>
     private void ShowProfile(ProfileData profile)
@@ -406,6 +406,7 @@ public sealed partial class InputService : IDisposable
         foreach (var pad in _viewModel.Pads)
         {
             pad.RefreshCurrentPadSetting();
+            SettingsService.ShowMidiConfig(pad, profile.MidiSlotConfigs);
             pad.ReloadMenus();
             pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
             pad.ReloadRumbleAudio();
@@ -426,9 +427,9 @@ public sealed partial class InputService : IDisposable
     public void RefreshDefaultSnapshot() => SettingsManager.PendingDefaultSnapshot = Snapshot();
 
     /// <summary>
-    /// The slots, assignments, pad settings, macros (as the pads' editors hold them), device and
-    /// keyboard-and-mouse configs and the motion server switch in use, as a profile that shares
-    /// nothing with them.
+    /// The slots, assignments, pad settings, macros (as the pads' editors hold them), device,
+    /// keyboard-and-mouse and MIDI configs and the motion server switch in use, as a profile that
+    /// shares nothing with them.
     /// </summary>
     internal ProfileData Snapshot()
     {
@@ -462,6 +463,7 @@ public sealed partial class InputService : IDisposable
             Macros = macros.ToArray(),
             DeviceSlotConfigs = SettingsManager.Settings.DeviceSlotConfigs,
             KbmSlotConfigs = SettingsManager.Settings.KbmSlotConfigs,
+            MidiSlotConfigs = SettingsService.CollectMidiConfigs(_viewModel),
         }.Clone();
     }
 

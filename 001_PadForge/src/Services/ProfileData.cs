@@ -52,6 +52,9 @@ public class ProfileData
     [XmlArray("KbmSlotConfigs"), XmlArrayItem("KbmSlotConfig")]
     public KbmSlotConfigData[]? KbmSlotConfigs { get; set; }
 
+    [XmlArray("MidiSlotConfigs"), XmlArrayItem("MidiSlotConfig")]
+    public MidiSlotConfigData[]? MidiSlotConfigs { get; set; }
+
     private static readonly XmlSerializer s_serializer = new(typeof(ProfileData));
 
     /// <summary>Writes the profile as XML, the way the settings file keeps it (an exported profile).</summary>

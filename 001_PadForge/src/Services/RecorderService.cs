@@ -256,13 +256,14 @@ public sealed class RecorderService : IDisposable
         }
     }
 
-    /// <summary>The named device, else the slot's devices, else every open device.</summary>
+    /// <summary>The named device, else the slot's devices, else (no slot, or none on it) every open device.</summary>
     private static IEnumerable<Guid> Candidates(InputManager engine, Session session)
     {
         if (session.Device != Guid.Empty) return new[] { session.Device };
         var list = new List<Guid>();
-        foreach (var (device, _) in engine.SlotDevices(session.PadIndex))
-            list.Add(device.InstanceGuid);
+        if (session.PadIndex >= 0)
+            foreach (var (device, _) in engine.SlotDevices(session.PadIndex))
+                list.Add(device.InstanceGuid);
         if (list.Count == 0)
             foreach (var device in engine.Discovery.Devices)
                 list.Add(device.InstanceGuid);

@@ -1,4 +1,3 @@
-using System.Reflection;
 using PadForge.Common.Input;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
@@ -44,12 +43,19 @@ public partial class SettingsService
                 if (primary != null) sources.Add(primary);
                 for (int i = 0; i < item.ExtraSources.Count; i++)
                     sources.Add(item.ExtraSources[i].ToSource(i + 1 < row.Sources.Count ? row.Sources[i + 1] : null));
-                row.Sources = sources;
+                row.Sources = sources.Select((s, i) => Unchanged(s, i < row.Sources.Count ? row.Sources[i] : null)).ToList();
             }
             // The devices' legacy descriptors follow the base rows.
             LegacyBaseMappingProjection.Write(pad, pad.SelectedMappedDevice?.InstanceGuid ?? Guid.Empty);
         }
     }
+
+    /// <summary>
+    /// The stored source when the pushed one reads the same in every field, so what the engine
+    /// holds for it (an Incremental or Ramped value) is kept; else the pushed one.
+    /// </summary>
+    private static MappingSource Unchanged(MappingSource pushed, MappingSource? stored) =>
+        stored != null && typeof(MappingSource).GetProperties().All(p => Equals(p.GetValue(pushed), p.GetValue(stored))) ? stored : pushed;
 
     /// <summary>
     /// Rebuilds the Base-layer rows of every created slot whose mapping set is not authoritative
@@ -79,21 +85,40 @@ public partial class SettingsService
             set.Rows.RemoveAll(r => r == null || string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer);
             foreach (string target in PadSetting.MappingTargets)
             {
-                PropertyInfo? prop = typeof(PadSetting).GetProperty(target);
-                if (prop == null) continue;
                 MappingRow? row = null;
                 foreach (var (g, setting) in devices)
-                {
-                    if (prop.GetValue(setting) is not string desc || string.IsNullOrEmpty(desc)) continue;
-                    row ??= new MappingRow { Target = target };
-                    string bare = SourceCoercion.StripLegacyPrefix(desc.Trim(), out bool inverted, out bool halfAxis);
-                    row.Sources.Add(new MappingSource
-                    {
-                        Descriptor = bare, DeviceGuid = g.ToString(), Kind = "Direct", Invert = inverted, HalfAxis = halfAxis,
-                    });
-                }
+                    if (LegacySource(setting, target, g) is { } source)
+                        (row ??= new MappingRow { Target = target }).Sources.Add(source);
                 if (row != null) set.Rows.Add(row);
             }
         }
+    }
+
+    /// <summary>
+    /// After a copy wrote a device's legacy descriptors: the slot's Base-layer rows read them, each
+    /// as the first source of its target's row, in place of the sources that read that device.
+    /// </summary>
+    public static void RefreshSlotRowsFromDevice(int slot, Guid device, PadSetting setting)
+    {
+        var set = SettingsManager.SlotMappingSets[slot] ??= new MappingSet();
+        var baseRows = set.Rows.Where(r => r != null && (string.IsNullOrEmpty(r.LayerMask) || r.LayerMask == InputManager.BaseLayer)).ToList();
+        foreach (var row in baseRows)
+            row.Sources.RemoveAll(s => s != null && Guid.TryParse(s.DeviceGuid, out var g) && g == device);
+        foreach (string target in PadSetting.MappingTargets)
+        {
+            if (LegacySource(setting, target, device) is not { } source) continue;
+            var row = baseRows.FirstOrDefault(r => r.Target == target);
+            if (row == null) set.Rows.Add(row = new MappingRow { Target = target });
+            row.Sources.Insert(0, source);
+        }
+        set.Rows.RemoveAll(r => baseRows.Contains(r) && r.Sources.Count == 0 && !r.NoInherit);
+    }
+
+    /// <summary>The direct source a device's legacy descriptor for the target reads, or null when it has none.</summary>
+    private static MappingSource? LegacySource(PadSetting setting, string target, Guid device)
+    {
+        if (typeof(PadSetting).GetProperty(target)?.GetValue(setting) is not string desc || string.IsNullOrEmpty(desc)) return null;
+        string bare = SourceCoercion.StripLegacyPrefix(desc.Trim(), out bool inverted, out bool halfAxis);
+        return new MappingSource { Descriptor = bare, DeviceGuid = device.ToString(), Kind = "Direct", Invert = inverted, HalfAxis = halfAxis };
     }
 }

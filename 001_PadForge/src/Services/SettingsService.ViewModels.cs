@@ -33,7 +33,7 @@ public partial class SettingsService
             // Each pad shows its slot's type and profile, as a profile load does.
             pad.OutputType = SettingsManager.SlotControllerTypes[pad.PadIndex];
             pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
-            CopyValues(data.AppSettings?.MidiSlotConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
+            ShowMidiConfig(pad, data.AppSettings?.MidiSlotConfigs);
             pad.ReloadMenus();
             pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
             pad.ReloadRumbleAudio();
@@ -50,13 +50,20 @@ public partial class SettingsService
         data.AppSettings ??= new AppSettingsData();
         _viewModel.Settings.SaveTo(data.AppSettings);
         _viewModel.Dashboard.SaveTo(data.AppSettings);
-        data.AppSettings.MidiSlotConfigs = _viewModel.Pads
-            .Where(pad => SettingsManager.SlotCreated[pad.PadIndex] && SettingsManager.SlotControllerTypes[pad.PadIndex] == VirtualControllerType.MIDI)
-            .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
-            .ToArray();
+        data.AppSettings.MidiSlotConfigs = CollectMidiConfigs(_viewModel);
 
         data.Macros = CollectMacros(_viewModel).ToArray();
     }
+
+    /// <summary>Copies of the created MIDI slots' configs (their pads').</summary>
+    internal static MidiSlotConfigData[] CollectMidiConfigs(MainViewModel viewModel) => viewModel.Pads
+        .Where(pad => SettingsManager.SlotCreated[pad.PadIndex] && SettingsManager.SlotControllerTypes[pad.PadIndex] == VirtualControllerType.MIDI)
+        .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
+        .ToArray();
+
+    /// <summary>The pad shows its slot's MIDI config of <paramref name="configs"/> (none: no port picked).</summary>
+    internal static void ShowMidiConfig(PadViewModel pad, MidiSlotConfigData[]? configs) =>
+        CopyValues(configs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
 
     /// <summary>Each pad's macros in the editor, from the stored macros of its slot.</summary>
     internal static void ShowMacros(MainViewModel viewModel, IEnumerable<MacroData>? macros)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.ViewModels;
@@ -21,6 +22,13 @@ public sealed partial class InputManager
     public const string MidiPitchBendTarget = "MidiPitchBend";
 
     private const int MidiBendCenter = 8192;
+
+    /// <summary>
+    /// A MIDI slot's rows as its pad page lists them: the controllers and the pitch bend a MIDI
+    /// input reads (<see cref="MidiInputDevice.CcAxes"/>), then the 128 notes.
+    /// </summary>
+    internal static readonly string[] MidiTargets = Enumerable.Range(0, MidiInputDevice.CcAxes).Select(cc => MidiCcPrefix + cc)
+        .Append(MidiPitchBendTarget).Concat(Enumerable.Range(0, 128).Select(note => MidiNotePrefix + note)).ToArray();
 
     /// <summary>What a MIDI slot holds between polls: its open port and what it last sent.</summary>
     private sealed class MidiRuntime : IDisposable
