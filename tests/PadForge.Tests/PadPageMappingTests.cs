@@ -1,3 +1,4 @@
+using PadForge.Common.Input.Twitch;
 using HIDMaestro.Device;
 using PadForge.Common.Input;
 using PadForge.Engine;
@@ -35,8 +36,8 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         _input.DeviceAssignments = _devices;
         _recorder = new RecorderService(_viewModel);
 
-        // As the main window joins them: an edited source keeps the slot's own row, and a
-        // finished recording is pushed into the slot's live mapping set.
+        // As the main window joins them: an edited source keeps the slot's own row, and an edited
+        // read flag or dead zone and a finished recording are pushed into the slot's live mapping set.
         foreach (var pad in _viewModel.Pads)
         {
             var captured = pad;
@@ -47,6 +48,8 @@ public sealed unsafe class PadPageMappingTests : IDisposable
                     {
                         if (p.PropertyName == nameof(MappingItem.SourceDescriptor) && !InputService.SuppressMappingEditPush && !InputService.VmMappingsStale)
                             DeviceService.KeepAuthoredRow(captured.PadIndex, captured.ActiveLayerMask, item.TargetSettingName, item.NegSettingName);
+                        if (!InputService.SuppressMappingEditPush && p.PropertyName is nameof(MappingItem.IsInverted) or nameof(MappingItem.IsHalfAxis) or nameof(MappingItem.MappingDeadZone))
+                            _settings.PushUiExtraSourcesIntoSlotMappingSets();
                     };
             };
         }
@@ -81,7 +84,7 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
-    public void A_created_slot_given_a_device_and_recorded_on_its_page_drives_its_virtual_controller()
+    public void A_created_slot_given_a_device_and_recorded_on_its_page_drives_its_virtual_controller_and_a_save_keeps_what_a_row_holds()
     {
         var (handle, device) = AttachGamepad();
         var stick = (SDL_Joystick*)handle;
@@ -112,6 +115,22 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(TouchSenseTests.WaitFor(ReportsA));
         SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, false);
         Assert.True(TouchSenseTests.WaitFor(() => !ReportsA()));
+
+        // A save keeps what an Incremental source holds: each press of the south button steps the right stick a tenth.
+        pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.RightThumbAxisX)).AdditionalSources
+            .Add(new MappingSourceItem { Kind = "Incremental", ParamUp = "Button 0", ParamUpDeviceGuid = device.ToString() });
+        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        bool Step(int atLeast)
+        {
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            bool reached = TouchSenseTests.WaitFor(() => _input.Engine!.GetOutputState(slot).ThumbRX >= atLeast);
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, false);
+            Thread.Sleep(50);
+            return reached;
+        }
+        Assert.True(Step(3000));
+        _settings.Save();
+        Assert.True(Step(6000));
     }
 
     private static PadSetting SettingOf(Guid device) =>
@@ -133,6 +152,26 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.False(SettingOf(second).HasAnyMapping);
         Assert.False(SettingOf(keyboard).HasAnyMapping);
         Assert.Empty(SettingsManager.SlotMappingSets[keys].Rows);
+
+        // The Twitch chat row takes the buttons of the chat words placed on the controls.
+        int chatPad = _input.CreateSlot(VirtualControllerType.Xbox);
+        Guid chat = Guid.NewGuid();
+        lock (SettingsManager.UserDevices.SyncRoot)
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = chat, CapType = (int)PadDeviceType.TwitchChat });
+        _devices.AssignDeviceToSlot(chat, chatPad);
+        Assert.Equal(("Button " + ChatCommandRegistry.ButtonFor("a"), "Button " + ChatCommandRegistry.ButtonFor("up"), ""),
+            (SettingOf(chat).ButtonA, SettingOf(chat).DPadUp, SettingOf(chat).ButtonGuide));
+    }
+
+    [Fact]
+    public void A_keyboard_and_mouse_slots_key_rows_show_the_keys_names()
+    {
+        int keys = _input.CreateSlot(VirtualControllerType.KeyboardMouse);
+        SettingsManager.SlotMappingSets[keys].Rows.AddRange(new[] { 0x41, 0x7C, 0xAD }.Select(vk => new MappingRow { Target = "KbmKey" + vk }));
+        var pad = _viewModel.Pads[keys];
+        InputService.RefreshMappingsToViewModel(pad);
+
+        Assert.Equal(new[] { "A", "F13", PadForge.Resources.Strings.Strings.Instance.DevObj_ConsumerMute }, pad.Mappings.Select(m => m.TargetLabel));
     }
 
     [Fact]
@@ -150,9 +189,11 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         var trigger = pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.LeftTrigger));
         Assert.Equal(("Axis 5", "Button 1"), (trigger.SourceDescriptor, Assert.Single(trigger.ExtraSources).Descriptor));
 
+        // The edits reach the set as they are made: the page shown again before a save keeps them.
         trigger.IsInverted = true;
         trigger.MappingDeadZone = 10;
-        _settings.PushUiExtraSourcesIntoSlotMappingSets();
+        InputService.RefreshMappingsToViewModel(pad);
+        Assert.Equal((true, 10.0), (trigger.IsInverted, trigger.MappingDeadZone));
         var row = SettingsManager.SlotMappingSets[slot].Rows.Single();
         Assert.Equal(("Axis 5", true, 10.0, 2.0, "Button 1"),
             (row.Sources[0].Descriptor, row.Sources[0].Invert, row.Sources[0].DeadZone, row.Sources[0].Sensitivity, row.Sources[1].Descriptor));

@@ -179,7 +179,7 @@ public sealed partial class InputManager : IDisposable
             SendPadLightbar(slot);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
                 guid => _states.TryGetValue(guid, out var read) ? read : null,
-                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid));
+                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
             {
                 if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);
@@ -302,7 +302,8 @@ public sealed partial class InputManager : IDisposable
 
     /// <summary>
     /// While the peripheral backends run, the link table follows the device list and the backends'
-    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed.
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed,
+    /// once every backend has read its bus (until then the last table stands).
     /// </summary>
     private void LinkPeripherals()
     {
@@ -310,9 +311,11 @@ public sealed partial class InputManager : IDisposable
         var devices = _discovery.Devices;
         var units = peripherals.Snapshot;
         if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)) return;
+        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence) { Units = units.Units, DirectScanned = units.Scanned };
+        if (!inputs.DirectScanned) return;
         _linkedDevices = devices;
         _linkedUnits = units;
-        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, units, ContainerOf));
+        PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, inputs, ContainerOf));
     }
 
     private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
