@@ -910,6 +910,136 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
+    public void A_macro_rumble_holds_its_time_then_fades_out_and_stops()
+    {
+        long now = 1000;
+        _engine.Clock = () => now;
+        var (handle, device) = AttachGamepad();
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        SettingsManager.Macros.Add(OnKey(0, new ActionData
+        {
+            Type = MacroActionType.Rumble, RumbleStrengthLeft = 100, RumbleStrengthRight = 50, RumbleHoldMs = 100, RumbleFadeMs = 100,
+        }));
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, true);
+        var seen = new List<(int, int)>();
+        foreach (long at in new long[] { 1000, 1050, 1150, 1200 })
+        {
+            now = at;
+            _engine.Poll();
+            seen.Add((s_rumbleLow, s_rumbleHigh));
+        }
+        Assert.Equal([(65535, 32767), (65535, 32767), (32768, 16384), (0, 0)], seen);
+    }
+
+    [Fact]
+    public void An_imported_pad_button_tap_presses_its_buttons_for_its_time_or_one_poll()
+    {
+        long now = 0;
+        _engine.Clock = () => now;
+        Slot(0, VirtualControllerType.Xbox360, AddKeyboard(), new MappingSet());
+        SettingsManager.Macros.Add(OnKey(65, ImportOutput.Pad(nameof(PadSetting.ButtonB)).Tap(50)!,
+            new ActionData { Type = MacroActionType.KeyPress, ButtonFlags = Gamepad.X }));
+        _keys.Add(65);
+        var seen = new List<ushort>();
+        foreach (long at in new long[] { 0, 10, 50 })
+        {
+            now = at;
+            _engine.Poll();
+            seen.Add(_engine.GetOutputState(0).Buttons);
+        }
+        Assert.Equal([(ushort)(Gamepad.B | Gamepad.X), Gamepad.B, (ushort)0], seen);
+        Assert.Empty(_keyboardOut);
+    }
+
+    [Fact]
+    public void Key_colours_made_on_the_pad_page_light_the_slots_keyboard_until_a_clear()
+    {
+        PeripheralOutputs.ResetForTest();
+        PeripheralLightFeed.ResetForTest();
+        try
+        {
+            var keyboard = AddKeyboard();
+            Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet());
+            SettingsManager.Settings.DeviceSlotConfigs = [new DeviceSlotConfigData { SlotIndex = 0, DeviceGuid = keyboard.InstanceGuid, PeripheralLightingEnabled = true }];
+            var path = new OutputPath(OutputFamily.HidLightingUnit, "keyboard-light");
+            PeripheralOutputs.SetLinks(new LinkTable([new DeviceLinks { Device = keyboard.InstanceGuid, Lighting = [path] }]));
+            var pad = new MainViewModel().Pads[0];
+            void Made(int key, MacroActionType type)
+            {
+                pad.NewMacroCommand.Execute(null);
+                pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, "Button " + key);
+                pad.AddActionCommand.Execute(null);
+                pad.SelectedMacroAction!.Type = type;
+                pad.SelectedActionKeyTargets!.SelectWasdCommand.Execute(null);
+            }
+            Made(65, MacroActionType.SetKeyColors);
+            pad.SelectedActionColorHex = "FF0000";
+            pad.SelectedMacroAction!.KeyColorHold = MacroKeyColorHold.Cleared;
+            Made(66, MacroActionType.ClearKeyColors);
+            SettingsManager.Macros.AddRange(pad.Macros.Select(m => SettingsService.BuildMacroDataForMacro(m, 0)));
+            int? W()
+            {
+                PeripheralLightFeed.Feed();
+                Assert.True(PeripheralOutputs.TryResolveColor(path, out _, out var by));
+                return by.Keys?.Keys.TryGetValue(0x1A, out var rgb) == true ? rgb : null;
+            }
+
+            _engine.Poll();
+            Assert.Null(W());
+            _keys.Add(65);
+            _engine.Poll();
+            _keys.Clear();
+            _engine.Poll();
+            Assert.Equal(0xFF0000, W());
+            _keys.Add(66);
+            _engine.Poll();
+            Assert.Null(W());
+        }
+        finally
+        {
+            PeripheralLightFeed.ResetForTest();
+            PeripheralOutputs.ResetForTest();
+        }
+    }
+
+    [Fact]
+    public void A_trigger_effect_made_on_the_pad_page_holds_its_block_until_let_go_or_stopped()
+    {
+        Slot(0, VirtualControllerType.Xbox360, AddKeyboard(), new MappingSet());
+        var pad = new MainViewModel().Pads[0];
+        pad.NewMacroCommand.Execute(null);
+        pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, "Button 65");
+        pad.AddActionCommand.Execute(null);
+        var effect = pad.SelectedMacroAction!;
+        effect.Type = MacroActionType.TriggerEffect;
+        effect.TriggerEffectMode = TriggerEffectCatalog.WeaponMode;
+        effect.TriggerEffectSide = MacroTriggerEffectSide.Right;
+        effect.TriggerEffectHold = MacroTriggerEffectHold.Release;
+        pad.SelectedActionTriggerParameters[2].Value = 5;
+        SettingsManager.Macros.Add(SettingsService.BuildMacroDataForMacro(pad.SelectedMacro!, 0));
+        SettingsManager.Macros.Add(OnKey(66, new ActionData { Type = MacroActionType.TriggerEffectStop, TriggerEffectSide = MacroTriggerEffectSide.Right }));
+        var weapon = TriggerEffectCatalog.Encode(TriggerEffectCatalog.WeaponMode, [3, 6, 5]);
+        byte[]? Right()
+        {
+            _engine.Poll();
+            GameModEffects.MacroTriggersOf(0).Read(Environment.TickCount64, out var left, out var right);
+            Assert.Null(left);
+            return right;
+        }
+
+        _keys.Add(65);
+        Assert.Equal(weapon, Right());
+        _keys.Add(66);
+        Assert.Null(Right());
+        _keys.Clear();
+        Right();
+        _keys.Add(65);
+        Assert.Equal(weapon, Right());
+        _keys.Clear();
+        Assert.Null(Right());
+    }
+
+    [Fact]
     public void A_disconnect_action_hands_the_devices_it_targets_to_the_disconnector()
     {
         var (_, pad) = AttachGamepad();

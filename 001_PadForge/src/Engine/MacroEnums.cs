@@ -28,6 +28,10 @@ public enum MacroActionType
     ToggleScreenOverlay,
     DisconnectController,
     LightbarModeCycle,
+    SetKeyColors,
+    ClearKeyColors,
+    TriggerEffect,
+    TriggerEffectStop,
 }
 
 /// <summary>When a macro's trigger fires it.</summary>
@@ -89,6 +93,22 @@ public enum MacroRumbleHoldMode
 {
     Reactive,
     Sticky,
+}
+
+/// <summary>How long a SetKeyColors action holds its keys: its duration, until its trigger is let go, or until a ClearKeyColors.</summary>
+public enum MacroKeyColorHold
+{
+    Duration,
+    Release,
+    Cleared,
+}
+
+/// <summary>How long a TriggerEffect action holds: its duration, until its trigger is let go, or until a TriggerEffectStop.</summary>
+public enum MacroTriggerEffectHold
+{
+    Duration,
+    Release,
+    Stopped,
 }
 
 /// <summary>What a macro's trigger reads.</summary>

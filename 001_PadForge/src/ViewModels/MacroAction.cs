@@ -34,7 +34,7 @@ public enum MacroTriggerEffectSide
 /// One action of a macro in the macro editor. Its saved form is the engine's
 /// <see cref="PadForge.Engine.Data.ActionData"/>: every field that has a place there travels
 /// with it (see SettingsService.BuildMacroDataForMacro); the editor-only values below it
-/// (key colours, the pointer cycle list, custom buttons, trigger-effect values) are kept on the action.
+/// (the pointer cycle list, custom buttons) are kept on the action.
 /// </summary>
 public partial class MacroAction : ObservableObject
 {
@@ -92,13 +92,22 @@ public partial class MacroAction : ObservableObject
     [ObservableProperty] private int _rumbleHoldMs;
     [ObservableProperty] private int _rumbleFadeMs;
 
-    // ----- Editor-only values -----
-
+    // Key colours; the colour is LightbarR/G/B.
     /// <summary>How the key-colours action shows its colour.</summary>
     [ObservableProperty] private MacroKeyColorStyle _keyColorStyle;
 
     /// <summary>The keys and groups the key-colours action lights, in KeyColorTarget's text form.</summary>
     [ObservableProperty] private string _keyColorTargets = "";
+    [ObservableProperty] private MacroKeyColorHold _keyColorHold;
+    [ObservableProperty] private MacroKeyColorRest _keyColorRest;
+    [ObservableProperty] private int _keyColorRestRgb;
+
+    // Trigger effects; the parameters are the values of TriggerEffectValue.
+    [ObservableProperty] private int _triggerEffectMode;
+    [ObservableProperty] private MacroTriggerEffectSide _triggerEffectSide;
+    [ObservableProperty] private MacroTriggerEffectHold _triggerEffectHold;
+
+    // ----- Editor-only values -----
 
     /// <summary>The pointer modes a cycle action steps through, as their names joined by commas.</summary>
     [ObservableProperty] private string _pointerCycleModesCsv = "";
@@ -143,6 +152,20 @@ public partial class MacroAction : ObservableObject
         if (_triggerEffectValues.TryGetValue(index, out var old) && old == value) return;
         _triggerEffectValues[index] = value;
         OnPropertyChanged(nameof(TriggerEffectValue));
+    }
+
+    /// <summary>The trigger effect's parameters in their stored form, from parameter 0 up.</summary>
+    public string TriggerEffectValues
+    {
+        get => TriggerEffectCatalog.FormatValues(_triggerEffectValues.Count == 0 ? []
+            : Enumerable.Range(0, _triggerEffectValues.Keys.Max() + 1).Select(TriggerEffectValue).ToArray());
+        set
+        {
+            _triggerEffectValues.Clear();
+            var values = TriggerEffectCatalog.ParseValues(value);
+            for (int i = 0; i < values.Length; i++) _triggerEffectValues[i] = values[i];
+            OnPropertyChanged(nameof(TriggerEffectValue));
+        }
     }
 
     /// <summary>The pointer modes of <see cref="PointerCycleModesCsv"/>, trimmed, blanks left out.</summary>

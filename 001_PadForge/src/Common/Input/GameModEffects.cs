@@ -103,6 +103,23 @@ namespace PadForge.Common.Input
 
         internal static bool AnyHeld => s_any;
 
+        // A macro's trigger effects on each slot, kept beside the mod's trigger blocks; a change is
+        // announced as a change of the mod's effects is.
+        private static readonly MacroTriggerEffectState[] s_macroTriggers = MacroTriggerStates();
+
+        private static MacroTriggerEffectState[] MacroTriggerStates()
+        {
+            MacroTriggerEffectState.Changed += UserEffectsDispatcher.NotifyModEffectsChanged;
+            MacroTriggerEffectState[] states = new MacroTriggerEffectState[SettingsManager.MaxSlots];
+            for (int slot = 0; slot < states.Length; slot++)
+                states[slot] = new MacroTriggerEffectState(slot);
+            return states;
+        }
+
+        /// <summary>The trigger effects the slot's macros play; null past the slots.</summary>
+        internal static MacroTriggerEffectState MacroTriggersOf(int slot)
+            => (uint)slot < (uint)s_macroTriggers.Length ? s_macroTriggers[slot] : null;
+
         // Bumped on every change to who drives what, so a cached answer knows it is stale.
         internal static long Version => Interlocked.Read(ref s_version);
 
@@ -538,6 +555,8 @@ namespace PadForge.Common.Input
             }
             Volatile.Write(ref s_cachedOrder, Array.Empty<int>());
             Volatile.Write(ref s_cachedOrderMs, 0L);
+            foreach (MacroTriggerEffectState state in s_macroTriggers)
+                state.Clear();
             OrderedSlotsOverrideForTest = null;
             NotifiedForTest = null;
         }

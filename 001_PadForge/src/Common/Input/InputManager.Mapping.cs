@@ -37,6 +37,8 @@ public sealed partial class InputManager
         public readonly HashSet<ushort> HeldKeys = new();
         /// <summary>The motor levels the slot's virtual controller was last sent.</summary>
         public ushort RumbleLow, RumbleHigh;
+        /// <summary>A macro's Rumble: its levels, held until HoldEnd, then faded out until FadeEnd; null while none plays.</summary>
+        public (ushort Low, ushort High, long HoldEnd, long FadeEnd)? MacroRumble;
         /// <summary>The game mod lightbar colour last sent to the slot's devices.</summary>
         public byte[]? SentLightbar;
         public bool ConnectFailureLogged;
@@ -79,6 +81,8 @@ public sealed partial class InputManager
         /// <summary>Axis scales the macro applies, each until its time runs out.</summary>
         public readonly Dictionary<MacroAxisTarget, (double Factor, long Until)> Scales = new();
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
+        /// <summary>Output buttons a KeyPress presses, each until its time runs out.</summary>
+        public readonly List<(long Until, ushort Buttons)> PressedButtons = new();
         /// <summary>The device trigger inputs, parsed from the specs they were read from.</summary>
         public string? TriggerSpecs;
         public MacroItem.TriggerInputEntry[] TriggerEntries = [];

@@ -1,5 +1,6 @@
 using System.Xml.Serialization;
 using PadForge.Common.Input.Macro;
+using PadForge.ViewModels;
 
 namespace PadForge.Engine.Data;
 
@@ -64,4 +65,21 @@ public class ActionData
     [XmlAttribute] public MacroRumbleHoldMode RumbleHoldMode { get; set; }
     [XmlAttribute] public int RumbleHoldMs { get; set; }
     [XmlAttribute] public int RumbleFadeMs { get; set; }
+
+    // Key colours (SetKeyColors, ClearKeyColors); the colour is LightbarR/G/B, a Duration hold lasts DurationMs.
+    /// <summary>The keys and groups, in KeyColorTarget's text form ("all": every key; for a ClearKeyColors, none is all).</summary>
+    [XmlAttribute] public string KeyColorTargets { get; set; } = "";
+    [XmlAttribute] public MacroKeyColorStyle KeyColorStyle { get; set; }
+    [XmlAttribute] public MacroKeyColorHold KeyColorHold { get; set; }
+    [XmlAttribute] public MacroKeyColorRest KeyColorRest { get; set; }
+    /// <summary>The colour (0xRRGGBB) the other keys show when KeyColorRest is Color.</summary>
+    [XmlAttribute] public int KeyColorRestRgb { get; set; }
+
+    // Trigger effects (TriggerEffect, TriggerEffectStop); a Duration hold lasts DurationMs.
+    /// <summary>The effect's mode number (<see cref="TriggerEffectCatalog"/>).</summary>
+    [XmlAttribute] public int TriggerEffectMode { get; set; }
+    [XmlAttribute] public MacroTriggerEffectSide TriggerEffectSide { get; set; }
+    [XmlAttribute] public MacroTriggerEffectHold TriggerEffectHold { get; set; }
+    /// <summary>The mode's parameters, in <see cref="TriggerEffectCatalog.FormatValues"/>' form.</summary>
+    [XmlAttribute] public string TriggerEffectValues { get; set; } = "";
 }

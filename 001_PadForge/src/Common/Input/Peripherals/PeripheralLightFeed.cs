@@ -15,7 +15,8 @@ namespace PadForge.Common.Input.Peripherals;
 /// where the settings leave the lightbar to the game, the screen's colour where it reads the screen,
 /// else the lightbar effect (<see cref="Ds4EffectSynthesizer"/>), fed with the slot's button presses,
 /// the bass heard (<see cref="AudioBassDetector"/>), the pad's battery, the slot's number and a
-/// macro's lightbar colour. The key frame is the row's key lighting for the slot's engaged layer.
+/// macro's lightbar colour. The key frame is the row's key lighting for the slot's engaged layer,
+/// with the keys a macro colours (<see cref="KeyColorsOf"/>) over it.
 /// The colour of each row whose settings turn its own lightbar on is kept for the engine, which
 /// sends it to the pad (<see cref="PadLightbarOf"/>). Runs every <see cref="FeedMs"/> and at once
 /// when a slot's game effects or game light change.
@@ -33,6 +34,10 @@ internal static class PeripheralLightFeed
     private static Dictionary<(int Slot, Guid Device), DeviceSlotConfig> s_live = new();
     private static Dictionary<(int Slot, Guid Device), int> s_pads = new();
     private static readonly SlotEffects[] s_effects = Enumerable.Range(0, PeripheralOutputs.SlotCount).Select(_ => new SlotEffects()).ToArray();
+    private static readonly MacroKeyColorState[] s_keyColors = Enumerable.Range(0, PeripheralOutputs.SlotCount).Select(slot => new MacroKeyColorState(slot)).ToArray();
+
+    /// <summary>The keys the slot's macros colour, laid over the key frame of each row of the slot; null past the slots.</summary>
+    internal static MacroKeyColorState? KeyColorsOf(int slot) => (uint)slot < (uint)s_keyColors.Length ? s_keyColors[slot] : null;
 
     /// <summary>What a slot's effects remember: its last press, its random colour and a macro's colour.</summary>
     private sealed class SlotEffects
@@ -54,6 +59,7 @@ internal static class PeripheralLightFeed
             if (s_timer != null) return;
             UserEffectsDispatcher.PeripheralRefreshRequested += OnRefresh;
             UserEffectsDispatcher.ModEffectsChanged += OnModEffects;
+            MacroKeyColorState.Changed += OnModEffects;
             s_timer = new Timer(static _ => Feed(), null, 0, FeedMs);
         }
     }
@@ -66,6 +72,7 @@ internal static class PeripheralLightFeed
             if (s_timer == null) return;
             UserEffectsDispatcher.PeripheralRefreshRequested -= OnRefresh;
             UserEffectsDispatcher.ModEffectsChanged -= OnModEffects;
+            MacroKeyColorState.Changed -= OnModEffects;
             s_timer.Dispose();
             s_timer = null;
             foreach (var device in s_lit)
@@ -161,7 +168,7 @@ internal static class PeripheralLightFeed
                 if (!cfg.PeripheralLightingEnabled) continue;
                 PeripheralOutputs.SetLight(device,
                     new PeripheralOutputs.RowLight(rgb, Strips: StripsOf(device, cfg.LedStripCounts),
-                        Keys: KeysOf(config, slot, screen)!, KeepsChanging: screen || Animated(config)));
+                        Keys: KeysOf(config, slot, screen, now)!, KeepsChanging: screen || Animated(config) || s_keyColors[slot].AnyTimed));
                 lit.Add(device);
             }
             foreach (var device in s_lit)
@@ -239,12 +246,14 @@ internal static class PeripheralLightFeed
 
     /// <summary>
     /// The row's key frame: its key lighting for the layer the slot has engaged, with the screen's
-    /// picture spread over it when the lightbar reads the screen; null when it paints nothing.
+    /// picture spread over it when the lightbar reads the screen, and the keys the slot's macros
+    /// colour over that; null when it paints nothing.
     /// </summary>
-    private static KeyFrame? KeysOf(DeviceSlotConfig cfg, int slot, bool screen)
+    private static KeyFrame? KeysOf(DeviceSlotConfig cfg, int slot, bool screen, long now)
     {
         var frame = cfg.KeyLightingParsed.FrameFor(InputManager.Current?.ActiveLayerOf(slot));
         if (screen && cfg.ScreenColorSpread) frame = frame.WithPicture(ScreenColorSource.PictureFor(cfg));
+        frame = s_keyColors[slot].Compose(frame, now);
         return frame.IsEmpty ? null : frame;
     }
 
@@ -282,6 +291,8 @@ internal static class PeripheralLightFeed
             s_live = new();
             foreach (var fx in s_effects)
                 lock (fx) { fx.Buttons = 0; fx.PressedAt = long.MinValue; fx.Presses = 0; fx.Loud = false; fx.Macro = default; }
+            foreach (var keys in s_keyColors)
+                keys.Clear();
         }
     }
 }
