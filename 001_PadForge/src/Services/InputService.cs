@@ -419,12 +419,7 @@ public sealed partial class InputService : IDisposable
         foreach (var pad in _viewModel.Pads)
         {
             pad.RefreshCurrentPadSetting();
-            SettingsService.ShowMidiConfig(pad, profile.MidiSlotConfigs);
-            pad.ReloadMenus();
-            pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
-            pad.ReloadRumbleAudio();
-            pad.ReloadSocd();
-            RefreshMappingsToViewModel(pad);
+            SettingsService.ShowSlot(pad, profile.MidiSlotConfigs);
         }
         _viewModel.RefreshNavControllerItems();
         _viewModel.Devices.RefreshSlotButtons();

@@ -33,12 +33,7 @@ public partial class SettingsService
             // Each pad shows its slot's type and profile, as a profile load does.
             pad.OutputType = SettingsManager.SlotControllerTypes[pad.PadIndex];
             pad.ProfileId = SettingsManager.SlotProfileIds[pad.PadIndex] ?? InputManager.GetDefaultProfileId(pad.OutputType);
-            ShowMidiConfig(pad, data.AppSettings?.MidiSlotConfigs);
-            pad.ReloadMenus();
-            pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
-            pad.ReloadRumbleAudio();
-            pad.ReloadSocd();
-            InputService.RefreshMappingsToViewModel(pad);
+            ShowSlot(pad, data.AppSettings?.MidiSlotConfigs);
         }
         ShowMacros(_viewModel, data.Macros);
         ShowProfiles();
@@ -61,9 +56,20 @@ public partial class SettingsService
         .Select(pad => { var config = Clone(pad.MidiConfig); config.SlotIndex = pad.PadIndex; return config; })
         .ToArray();
 
-    /// <summary>The pad shows its slot's MIDI config of <paramref name="configs"/> (none: no port picked).</summary>
-    internal static void ShowMidiConfig(PadViewModel pad, MidiSlotConfigData[]? configs) =>
-        CopyValues(configs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
+    /// <summary>
+    /// The pad shows what its slot holds after a load or a profile switch: its MIDI config of
+    /// <paramref name="midiConfigs"/> (none: no port picked), and its menus, layer tabs, rumble
+    /// audio, SOCD and mapping rows from the slot's mapping set.
+    /// </summary>
+    internal static void ShowSlot(PadViewModel pad, MidiSlotConfigData[]? midiConfigs)
+    {
+        CopyValues(midiConfigs?.FirstOrDefault(c => c != null && c.SlotIndex == pad.PadIndex) ?? new MidiSlotConfigData(), pad.MidiConfig);
+        pad.ReloadMenus();
+        pad.RebuildLayerTabs(SettingsManager.SlotMappingSets[pad.PadIndex]?.ShiftActivators);
+        pad.ReloadRumbleAudio();
+        pad.ReloadSocd();
+        InputService.RefreshMappingsToViewModel(pad);
+    }
 
     /// <summary>Each pad's macros in the editor, from the stored macros of its slot.</summary>
     internal static void ShowMacros(MainViewModel viewModel, IEnumerable<MacroData>? macros)
