@@ -48,6 +48,7 @@ public sealed partial class InputManager : IDisposable
         _ownsDiscovery = discovery == null;
         _discovery = discovery ?? new DeviceDiscovery();
         CaptureTouchpad = Touchpads.Capture;
+        _latestState = guid => _states.TryGetValue(guid, out var read) ? read : null;
         for (int i = 0; i < _slots.Length; i++)
             _slots[i] = new SlotRuntime();
     }
@@ -169,17 +170,17 @@ public sealed partial class InputManager : IDisposable
                 DestroyController(slot);
                 continue;
             }
-            foreach (var (device, setting) in SlotDevices(slot))
+            var slotDevices = SlotDevices(slot);
+            foreach (var (device, setting) in slotDevices)
                 if (device is FalconDevice falcon && falconsFed.Add(falcon))
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
             PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
             SendModLightbar(slot);
-            SendPadLightbar(slot);
+            SendPadLightbar(slot, slotDevices);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
-                guid => _states.TryGetValue(guid, out var read) ? read : null,
-                SlotDevices(slot).ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
+                _latestState, slotDevices.ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
             {
                 if (_controllers[slot] != null || _kbm[slot] != null) DestroyController(slot);
@@ -205,6 +206,9 @@ public sealed partial class InputManager : IDisposable
     }
 
     private volatile bool _refreshRequested;
+
+    /// <summary>A device's latest state as the poll keeps it, for the on-screen keyboards.</summary>
+    private readonly Func<Guid, CustomInputState?> _latestState;
 
     /// <summary>Whether each poll keeps the chat and telemetry rows in step with their settings.</summary>
     public bool SweepsCommonRows { get; set; }
@@ -637,14 +641,14 @@ public sealed partial class InputManager : IDisposable
     }
 
     /// <summary>
-    /// With no game mod's colour on the slot, each SDL device of the slot whose lighting settings
-    /// turn its own lightbar on shows the colour they resolve to (<see cref="PeripheralLightFeed.PadLightbarOf"/>),
-    /// each time it changes.
+    /// With no game mod's colour on the slot, each SDL device of the slot (<paramref name="slotDevices"/>,
+    /// this poll's) whose lighting settings turn its own lightbar on shows the colour they resolve to
+    /// (<see cref="PeripheralLightFeed.PadLightbarOf"/>), each time it changes.
     /// </summary>
-    private void SendPadLightbar(int slot)
+    private void SendPadLightbar(int slot, List<(ISdlInputDevice Device, PadSetting? Setting)> slotDevices)
     {
         bool mod = GameModEffects.ForSlotCached(slot)?.Lightbar != null;
-        foreach (var (device, _) in SlotDevices(slot))
+        foreach (var (device, _) in slotDevices)
         {
             if (device is not SdlDeviceWrapper sdl) continue;
             if (mod || PeripheralLightFeed.PadLightbarOf(slot, device.InstanceGuid) is not { } rgb)
