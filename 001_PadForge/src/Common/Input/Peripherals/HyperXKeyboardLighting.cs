@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PadForge.Common.Input.Peripherals.HidFamilies;
 
 namespace PadForge.Common.Input.Peripherals;
 
@@ -8,12 +9,6 @@ namespace PadForge.Common.Input.Peripherals;
 /// </summary>
 internal static class HyperXKeyboardLighting
 {
-    /// <summary>Each LED named in <paramref name="layout"/>, at its own index (<see cref="SinowealthLighting.Named"/>).</summary>
-    internal static LightInfo[] Named(IReadOnlyList<string> layout)
-    {
-        var lights = new LightInfo[layout.Count];
-        for (int i = 0; i < lights.Length; i++)
-            lights[i] = SinowealthLighting.Named(i, layout[i]);
-        return lights;
-    }
+    /// <summary>Each LED named in <paramref name="layout"/>, at its own index (<see cref="KeyboardLedNames.FromNames"/>).</summary>
+    internal static LightInfo[] Named(IReadOnlyList<string> layout) => [.. KeyboardLedNames.FromNames(layout, i => i)];
 }
