@@ -112,14 +112,15 @@ public sealed partial class DeviceSlotConfig
         LoadPalette(LightbarInputReactivePalette, saved.LightbarInputReactivePalette);
     }
 
-    /// <summary>Writes one changed property to the saved settings; false when it is not one they keep.</summary>
-    internal bool Store(DeviceSlotConfigData saved, string? propertyName)
+    /// <summary>
+    /// Writes one changed property to the saved settings <paramref name="saved"/> gives, asked for
+    /// only when it is one they keep (the macro override is not).
+    /// </summary>
+    internal void Store(Func<DeviceSlotConfigData> saved, string? propertyName)
     {
-        if (propertyName == nameof(LightbarPalette)) saved.LightbarPalette = ToData(LightbarPalette);
-        else if (propertyName == nameof(LightbarInputReactivePalette)) saved.LightbarInputReactivePalette = ToData(LightbarInputReactivePalette);
-        else if (Array.Find(s_shared, x => x.Live.Name == propertyName) is { Live: { } live, Saved: { } stored }) stored.SetValue(saved, live.GetValue(this));
-        else return false;
-        return true;
+        if (propertyName == nameof(LightbarPalette)) saved().LightbarPalette = ToData(LightbarPalette);
+        else if (propertyName == nameof(LightbarInputReactivePalette)) saved().LightbarInputReactivePalette = ToData(LightbarInputReactivePalette);
+        else if (Array.Find(s_shared, x => x.Live.Name == propertyName) is { Live: { } live, Saved: { } stored }) stored.SetValue(saved(), live.GetValue(this));
     }
 
     private static void LoadPalette(ObservableCollection<LightbarPaletteEntry> live, LightbarPaletteEntryData[]? saved)

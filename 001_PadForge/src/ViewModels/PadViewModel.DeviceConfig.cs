@@ -25,11 +25,7 @@ public partial class PadViewModel
             PerDeviceSlotConfigs[device] = config = new DeviceSlotConfig();
             if (SavedDeviceSlotConfig(device, create: false) is { } saved)
                 config.Load(saved);
-            config.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName is { } name && !name.StartsWith("MacroOverride", StringComparison.Ordinal))
-                    config.Store(SavedDeviceSlotConfig(device, create: true)!, name);
-            };
+            config.PropertyChanged += (_, e) => config.Store(() => SavedDeviceSlotConfig(device, create: true)!, e.PropertyName);
         }
         return config;
     }
