@@ -67,16 +67,24 @@ public sealed partial class InputService
 
     private readonly Dictionary<string, bool> _shortcutsHeld = new();
 
+    /// <summary>The settings' shortcut list last read, and those of its texts that parse, with the device each reads.</summary>
+    private (string[]? Texts, (string Text, ProfileShortcut Shortcut, string? Device)[] Parsed) _shortcuts = (null, []);
+
     /// <summary>
     /// After each poll, on the engine's thread: a shortcut of the Profiles page runs when its
-    /// input is pressed on its device (on any device when it names none), once per press.
+    /// input is pressed on its device (on any device when it names none), once per press. The
+    /// page replaces the settings' list whole, so a list is parsed once.
     /// </summary>
     private void CheckProfileShortcuts(InputManager engine)
     {
-        foreach (var text in SettingsManager.Settings.ProfileShortcuts ?? Array.Empty<string>())
+        var texts = SettingsManager.Settings.ProfileShortcuts;
+        if (!ReferenceEquals(texts, _shortcuts.Texts))
+            _shortcuts = (texts, [.. (texts ?? []).Select(text => (text, ProfileShortcut.Parse(text)))
+                .Where(p => p.Item2 != null)
+                .Select(p => (p.text, p.Item2!, p.Item2!.Device == Guid.Empty ? null : p.Item2.Device.ToString()))]);
+        foreach (var (text, shortcut, device) in _shortcuts.Parsed)
         {
-            if (ProfileShortcut.Parse(text) is not { } shortcut) continue;
-            bool down = engine.InputPressed(shortcut.Input, shortcut.Device == Guid.Empty ? null : shortcut.Device.ToString());
+            bool down = engine.InputPressed(shortcut.Input, device);
             bool wasDown = _shortcutsHeld.GetValueOrDefault(text);
             _shortcutsHeld[text] = down;
             if (down && !wasDown) RunProfileShortcut(shortcut.Mode, shortcut.ProfileId);

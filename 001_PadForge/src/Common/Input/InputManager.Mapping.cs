@@ -544,8 +544,17 @@ public sealed partial class InputManager
     /// Whether the input counts as pressed (as a mapping reads it) on the named device, or on any
     /// open device when none is named; read on the poll thread.
     /// </summary>
-    internal bool InputPressed(string descriptor, string? deviceGuid) =>
-        new ReadContext(this, _discovery.Devices.Select(d => (d, (PadSetting?)null)).ToList()).Pressed(descriptor, deviceGuid);
+    internal bool InputPressed(string descriptor, string? deviceGuid)
+    {
+        var devices = _discovery.Devices;
+        // The device list is replaced whole when it changes, so its reading context is made once per list.
+        if (!ReferenceEquals(devices, _allDevices.Of))
+            _allDevices = (devices, new ReadContext(this, devices.Select(d => (d, (PadSetting?)null)).ToList()));
+        return _allDevices.Context!.Pressed(descriptor, deviceGuid);
+    }
+
+    /// <summary>The device list <see cref="InputPressed"/> last read, and its reading context.</summary>
+    private (IReadOnlyList<ISdlInputDevice>? Of, ReadContext? Context) _allDevices;
 
     /// <summary>Reads descriptors on the slot's devices for one poll.</summary>
     private sealed class ReadContext
