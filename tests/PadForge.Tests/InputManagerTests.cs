@@ -910,7 +910,7 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
-    public void A_macro_rumble_holds_its_time_then_fades_out_and_stops()
+    public void A_macro_rumble_holds_its_time_then_fades_out_and_stops_and_a_sticky_one_waits_for_a_stop()
     {
         long now = 1000;
         _engine.Clock = () => now;
@@ -920,15 +920,17 @@ public sealed unsafe class InputManagerTests : IDisposable
         {
             Type = MacroActionType.Rumble, RumbleStrengthLeft = 100, RumbleStrengthRight = 50, RumbleHoldMs = 100, RumbleFadeMs = 100,
         }));
-        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, true);
+        SettingsManager.Macros.Add(OnKey(1, new ActionData { Type = MacroActionType.Rumble, RumbleStrengthLeft = 20, RumbleHoldMode = MacroRumbleHoldMode.Sticky }));
+        SettingsManager.Macros.Add(OnKey(2, new ActionData { Type = MacroActionType.RumbleStop }));
         var seen = new List<(int, int)>();
-        foreach (long at in new long[] { 1000, 1050, 1150, 1200 })
+        foreach (var (at, button) in new (long, int)[] { (1000, 0), (1050, -1), (1150, -1), (1200, -1), (1300, 1), (9000, -1), (9010, 2) })
         {
             now = at;
+            if (button >= 0) SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, button, true);
             _engine.Poll();
             seen.Add((s_rumbleLow, s_rumbleHigh));
         }
-        Assert.Equal([(65535, 32767), (65535, 32767), (32768, 16384), (0, 0)], seen);
+        Assert.Equal([(65535, 32767), (65535, 32767), (32768, 16384), (0, 0), (13107, 0), (13107, 0), (0, 0)], seen);
     }
 
     [Fact]

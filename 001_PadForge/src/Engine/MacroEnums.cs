@@ -32,6 +32,8 @@ public enum MacroActionType
     ClearKeyColors,
     TriggerEffect,
     TriggerEffectStop,
+    RumbleStop,
+    RumbleTriggerStop,
 }
 
 /// <summary>When a macro's trigger fires it.</summary>
