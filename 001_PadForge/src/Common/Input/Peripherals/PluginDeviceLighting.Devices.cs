@@ -60,7 +60,7 @@ internal sealed partial class PluginDeviceLighting : IHidLightingFamily
         // A header on Feature report 0
         yield return PluginStep.Feature(Frame(0x41,
             0, 4, 0x20, 0, 0, 0, 0, 0, 0, 0x08));
-        yield return PluginStep.ReadFeature(0);
+        yield return PluginStep.ReadFeature();
         // 32-bit records: the led's index first
         var data = new byte[colors.Length * 4];
         // Each led's record sits at led * 4, so every index must be below colors.Length. Slots
@@ -84,7 +84,7 @@ internal sealed partial class PluginDeviceLighting : IHidLightingFamily
         // an empty frame, then the apply
         yield return PluginStep.Feature(new byte[0x41]);
         yield return PluginStep.Feature(Frame(0x41, 0, 4, 0x02));
-        yield return PluginStep.ReadFeature(0);
+        yield return PluginStep.ReadFeature();
     }
 
     // -------------------------------------------------------------------

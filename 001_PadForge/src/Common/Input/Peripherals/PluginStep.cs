@@ -15,7 +15,7 @@ internal readonly record struct PluginStep(PluginStepKind Kind, byte[] Bytes, in
 
     public static PluginStep ReadInput(int ms = 20) => new(PluginStepKind.ReadInput, null, ms);
 
-    public static PluginStep ReadFeature(byte id) => new(PluginStepKind.ReadFeature, null, id);
+    public static PluginStep ReadFeature(byte id = 0) => new(PluginStepKind.ReadFeature, null, id);
 
     public static PluginStep Wait(int ms) => new(PluginStepKind.Wait, null, ms);
     public static PluginStep OutputUnlessRead(byte[] ask, int ms, Func<byte[], bool> settled, byte[] frame)
