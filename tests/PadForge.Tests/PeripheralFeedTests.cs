@@ -121,4 +121,24 @@ public sealed class PeripheralFeedTests : IDisposable
         Assert.Equal(0x0A141E, Shown(_padPath));
         Assert.Equal(0x0A141E, Shown(_keyboardPath));
     }
+
+    [Fact]
+    public void APress_FlashesTheReactivePalettesNextColourForTheHold_AndFadesOverTheDecay()
+    {
+        var cfg = Map(_keyboard, LightbarMode.Static, 0, 0, 0);
+        (cfg.InputReactiveMode, cfg.LightbarInputRandomize, cfg.LightbarInputHoldMs, cfg.LightbarInputDecayMs) = (InputReactiveMode.Cycle, false, 1000, 1000);
+        cfg.LightbarInputReactivePalette = [new() { R = 0xFF }, new() { G = 0xFF }];
+        int? PressedAgo(long ms)
+        {
+            PeripheralLightFeed.Buttons(Slot, 0, 0);
+            PeripheralLightFeed.Buttons(Slot, 1, Environment.TickCount64 - ms);
+            PeripheralLightFeed.Feed();
+            return Shown(_keyboardPath);
+        }
+
+        Assert.Equal(0xFF0000, PressedAgo(0));
+        // The next press flashes the next colour; halfway through the decay it is half gone, past it gone.
+        Assert.InRange(PressedAgo(1500)!.Value, 0x007000, 0x008000);
+        Assert.Equal(0, PressedAgo(2500));
+    }
 }

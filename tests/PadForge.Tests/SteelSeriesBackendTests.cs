@@ -123,6 +123,9 @@ public sealed class SteelSeriesBackendTests
         var device = new MemorySteelSeries();
         using var families = SteelSeriesDirectProtocol.FamiliesForTest((Rival100, Family()));
         var backend = new SteelSeriesDirectBackend(_ => device, _ => Guid.Empty, null, (_, _, _) => false, 10, 10);
+        // The pass that paints a new unit lists it only after its writes: the listing is waited on by its event.
+        using var listed = new ManualResetEventSlim();
+        backend.SnapshotChanged += listed.Set;
         try
         {
             Light(0x123456);
@@ -130,6 +133,7 @@ public sealed class SteelSeriesBackendTests
             backend.Rescan(new[] { Collection() });
 
             Assert.True(TouchSenseTests.WaitFor(() => device.Written(ColourCommand).Length > 0), "colour frame");
+            Assert.True(listed.Wait(5000), "unit listed");
             // The claim goes first on the family's report; the colour on the plan's, with its channels in order.
             Assert.Equal(new[] { "output 10", "feature 20" }, device.Log());
             Assert.Equal(new byte[] { 0x12, 0x34, 0x56 }, device.Written(ColourCommand)[0][2..5]);

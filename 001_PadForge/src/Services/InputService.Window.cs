@@ -481,7 +481,7 @@ public sealed partial class InputService
                 RefreshMappingsToViewModel(pad);
     }
 
-    // ----- Hand-offs whose device side no file shows (the plainest behaviour) -----
+    // ----- Device hiding, the touchpads given back, and hand-offs whose device side no file shows (the plainest behaviour) -----
 
     /// <summary>
     /// Devices hidden from games follow their settings: while input hiding is on, the instance id of
