@@ -1065,35 +1065,6 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
-    public void A_lightbar_mode_cycle_made_on_the_pad_page_steps_the_slots_devices_through_its_modes()
-    {
-        var keyboard = AddKeyboard();
-        Slot(0, VirtualControllerType.Xbox360, keyboard, new MappingSet());
-        var config = new DeviceSlotConfigData { SlotIndex = 0, DeviceGuid = keyboard.InstanceGuid, LightbarMode = LightbarMode.Static };
-        SettingsManager.Settings.DeviceSlotConfigs = [config];
-        var vm = new MainViewModel();
-        var pad = vm.Pads[0];
-        pad.NewMacroCommand.Execute(null);
-        pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, "Button 65");
-        pad.AddActionCommand.Execute(null);
-        pad.SelectedMacroAction!.Type = MacroActionType.LightbarModeCycle;
-        foreach (var option in pad.SelectedActionLightbarCycle.Where(o => o.Mode is LightbarMode.Rainbow or LightbarMode.Breathing))
-            option.IsChecked = true;
-        SettingsManager.Macros.Add(SettingsService.BuildMacroDataForMacro(pad.SelectedMacro!, 0));
-
-        var seen = new List<LightbarMode>();
-        for (int i = 0; i < 3; i++)
-        {
-            _keys.Add(65);
-            _engine.Poll();
-            _keys.Clear();
-            _engine.Poll();
-            seen.Add(config.LightbarMode);
-        }
-        Assert.Equal([LightbarMode.Breathing, LightbarMode.Rainbow, LightbarMode.Breathing], seen);
-    }
-
-    [Fact]
     public void Timed_triggers_fire_on_a_double_press_a_long_hold_and_repeat_until_release()
     {
         long now = 1000;

@@ -204,7 +204,7 @@ public sealed class ProfileSwitchTests : IDisposable
     }
 
     [Fact]
-    public void A_macro_toggles_a_dashboard_overlay_and_its_specific_shortcut_switches_to_the_profile_it_names()
+    public void A_macro_toggles_a_dashboard_overlay_steps_the_pads_lightbar_mode_and_its_specific_shortcut_switches_to_the_profile_it_names()
     {
         var racing = _input.CreateEmptyProfile("Racing", "", 0);
         _input.CreateEmptyProfile("Flying", "", 0);
@@ -222,6 +222,9 @@ public sealed class ProfileSwitchTests : IDisposable
         (toggle.Type, toggle.ScreenOverlayNumber) = (MacroActionType.ToggleScreenOverlay, overlay.Number);
         var shortcut = OnKey("Button 82");
         (shortcut.Type, shortcut.ProfileShortcutMode, shortcut.ProfileShortcutProfileId) = (MacroActionType.ProfileShortcut, SwitchProfileMode.Specific, racing.Id);
+        OnKey("Button 76").Type = MacroActionType.LightbarModeCycle;
+        foreach (var option in pad.SelectedActionLightbarCycle.Where(o => o.Mode is LightbarMode.Rainbow or LightbarMode.Breathing))
+            option.IsChecked = true;
         _settings.Save();
 
         var keys = new HashSet<int>();
@@ -229,6 +232,10 @@ public sealed class ProfileSwitchTests : IDisposable
         var keyboard = new SdlKeyboardWrapper(SdlKeyboardWrapper.AllKeyboardsPath, "Keyboard", k => { lock (keys) return keys.Contains(k); });
         Assert.True(_input.Engine!.Discovery.AddRow(keyboard));
         new DeviceService(_viewModel, _settings).AssignDeviceToSlot(keyboard.InstanceGuid, pad.PadIndex);
+        _settings.ApplyDeviceSlotConfigsToSlot(pad.PadIndex, [new DeviceSlotConfigData { DeviceGuid = keyboard.InstanceGuid }]);
+        _input.SyncDeviceRows();   // the pad page shows the keyboard's lighting
+        string? shown = null;
+        pad.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(PadViewModel.LightingMode)) shown = pad.LightingMode; };
         void Press(int key, Func<bool> done)
         {
             lock (keys) keys.Add(key);
@@ -238,6 +245,11 @@ public sealed class ProfileSwitchTests : IDisposable
         }
         Press(79, () => overlay.Enabled);
         Press(79, () => !overlay.Enabled);
+        _settings.Save();
+        Press(76, () => shown == nameof(LightbarMode.Breathing));
+        Press(76, () => shown == nameof(LightbarMode.Rainbow));
+        Assert.Equal(LightbarMode.Rainbow, SettingsManager.Settings.DeviceSlotConfigs!.Single().LightbarMode);
+        Assert.True(_settings.IsDirty);
         Press(82, () => SettingsManager.ActiveProfileId == racing.Id);
         _input.Stop();
     }

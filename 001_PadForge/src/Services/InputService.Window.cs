@@ -333,10 +333,14 @@ public sealed partial class InputService
         RefreshProfileTopology();
     }
 
+    /// <summary>The known devices a macro's disconnect action can name, as last built from the roster.</summary>
+    private List<MacroDisconnectDeviceOption> _disconnectChoices = new();
+
     /// <summary>
     /// Shows the roster in the Devices page's list and each slot's assigned devices in its pad's
     /// list: rows are added and dropped to match, kept rows take the device's current name, and a
-    /// pad with devices keeps one selected.
+    /// pad with devices keeps one selected. The pads' disconnect pickers are built again when the
+    /// roster or a name changed.
     /// </summary>
     public void SyncDeviceRows()
     {
@@ -347,8 +351,11 @@ public sealed partial class InputService
         lock (SettingsManager.UserSettings.SyncRoot)
             settings = SettingsManager.UserSettings.Items.Where(u => u != null).ToList();
         SyncRows(_viewModel.Devices.Devices, devices);
+        if (!devices.Select(d => (d.InstanceGuid, d.ResolvedName)).SequenceEqual(_disconnectChoices.Select(c => (c.Guid, c.Name))))
+            _disconnectChoices = devices.Select(d => new MacroDisconnectDeviceOption { Guid = d.InstanceGuid, Name = d.ResolvedName }).ToList();
         foreach (var pad in _viewModel.Pads)
         {
+            pad.DisconnectDeviceChoices = _disconnectChoices;
             SyncRows(pad.MappedDevices, settings.Where(u => u.MapTo == pad.PadIndex)
                 .Select(u => devices.FirstOrDefault(d => d.InstanceGuid == u.InstanceGuid) ?? new UserDevice { InstanceGuid = u.InstanceGuid })
                 .ToList());

@@ -81,6 +81,7 @@ public sealed partial class InputService : IDisposable
         var engine = new InputManager { PollIntervalMs = PollIntervalMs, SweepsCommonRows = SweepsCommonRows, Peripherals = _peripherals };
         engine.ProfileShortcutRequested += OnProfileShortcut;
         engine.ScreenOverlayToggleRequested += OnScreenOverlayToggle;
+        engine.LightbarModeCycleRequested += OnLightbarModeCycle;
         engine.Polled += CheckProfileShortcuts;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
@@ -112,6 +113,7 @@ public sealed partial class InputService : IDisposable
         ChatCommandRegistry.ButtonFreed -= OnChatButtonFreed;
         engine.ProfileShortcutRequested -= OnProfileShortcut;
         engine.ScreenOverlayToggleRequested -= OnScreenOverlayToggle;
+        engine.LightbarModeCycleRequested -= OnLightbarModeCycle;
         engine.Polled -= CheckProfileShortcuts;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
@@ -138,6 +140,25 @@ public sealed partial class InputService : IDisposable
         var overlays = _viewModel.Dashboard.ScreenOverlays.Where(o => number == 0 || o.Number == number).ToList();
         bool show = overlays.Any(o => !o.Enabled);
         foreach (var overlay in overlays) overlay.Enabled = show;
+    });
+
+    /// <summary>
+    /// A macro's lightbar mode cycle, on the window's thread: each saved device config of the
+    /// slot moves to the next of the modes, through the pad's live config where it has one, so
+    /// the pad page shows it and the settings are marked for saving.
+    /// </summary>
+    private void OnLightbarModeCycle(int slot, List<LightbarMode> modes) => OnWindowThread(() =>
+    {
+        var pad = slot < _viewModel.Pads.Count ? _viewModel.Pads[slot] : null;
+        foreach (var cfg in SettingsManager.Settings.DeviceSlotConfigs ?? [])
+            if (cfg != null && cfg.SlotIndex == slot)
+            {
+                var next = modes[(modes.IndexOf(cfg.LightbarMode) + 1) % modes.Count];
+                if (pad?.PerDeviceSlotConfigs.TryGetValue(cfg.DeviceGuid, out var live) == true) live.LightbarMode = next;
+                else cfg.LightbarMode = next;
+            }
+        pad?.RefreshLighting();
+        SettingsService?.MarkDirty();
     });
 
     /// <summary>

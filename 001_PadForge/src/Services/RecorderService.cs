@@ -270,8 +270,6 @@ public sealed class RecorderService : IDisposable
         return list;
     }
 
-    private static readonly string[] s_povDirections = { "Up", "Right", "Down", "Left" };
-
     /// <summary>The first input of <paramref name="now"/> that moved from <paramref name="baseline"/>, or null.</summary>
     internal static (string Descriptor, MapType Type)? Moved(CustomInputState now, CustomInputState baseline, bool fullAxis)
     {
@@ -282,7 +280,7 @@ public sealed class RecorderService : IDisposable
         {
             if (now.Povs[p] < 0 || now.Povs[p] == baseline.Povs[p]) continue;
             int dir = (int)Math.Round(now.Povs[p] / 9000.0) % 4;
-            return ($"POV {p} {s_povDirections[dir]}", MapType.Button);
+            return ($"POV {p} {InputManager.PovDirections[dir]}", MapType.Button);
         }
         for (int a = 0; a < now.Axis.Length; a++)
         {

@@ -184,7 +184,7 @@ public partial class MacroItem : ObservableObject
         if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index))
             return (-1, null);
         if (parts[0] == "Button" && parts.Length == 2) return (index, null);
-        int direction = parts[0] == "POV" && parts.Length == 3 ? Array.IndexOf(new[] { "Up", "Right", "Down", "Left" }, parts[2]) : -1;
+        int direction = parts[0] == "POV" && parts.Length == 3 ? Array.IndexOf(PadForge.Common.Input.InputManager.PovDirections, parts[2]) : -1;
         return direction < 0 ? (-1, null) : (-1, (direction * 9000).ToString(CultureInfo.InvariantCulture) + ":1");
     }
 

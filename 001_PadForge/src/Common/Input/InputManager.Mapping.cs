@@ -494,7 +494,8 @@ public sealed partial class InputManager
     /// <summary>One input's reading: a button or hat direction 0 or 1, an axis -1..1 from its centre.</summary>
     internal readonly record struct InputRead(ReadKind Kind, double Value);
 
-    private static readonly string[] s_povDirections = { "Up", "Right", "Down", "Left" };
+    /// <summary>The hat directions a "POV N Dir" read names, by quarter turn from up.</summary>
+    internal static readonly string[] PovDirections = { "Up", "Right", "Down", "Left" };
 
     /// <summary>
     /// The "Gamepad ..." reads (as the import writes them) on a gamepad's state in SDL's gamepad
@@ -534,7 +535,7 @@ public sealed partial class InputManager
                     ? new InputRead(ReadKind.Axis, Math.Clamp((state.Axis[index] - 32768) / 32767.0, -1, 1))
                     : default;
             case "POV" when parts.Length == 3:
-                int dir = Array.IndexOf(s_povDirections, parts[2]);
+                int dir = Array.IndexOf(PovDirections, parts[2]);
                 if (dir < 0 || index >= state.Povs.Length) return default;
                 int pov = state.Povs[index];
                 if (pov < 0) return new InputRead(ReadKind.Pov, 0);
