@@ -457,7 +457,7 @@ public partial class MainWindow : FluentWindow
                 var capturedMenuItem = CreateControllerNavItem(navItem);
                 NavView.MenuItems.Add(capturedMenuItem);
 
-                // Subscribe only to properties the nav item renders (Tag, AccentBrush, ChargeFill, AvatarGlyph, IsEnabled); other PropertyChanged events would fire RefreshIcon on the hot path, rebuilding the whole icon Border per event with no visual change.
+                // Subscribe only to properties the nav item renders (Tag, AccentBrush, ChargeFill, AvatarGlyph, IsEnabled, and the live state the engine's slot shows); other PropertyChanged events would fire RefreshIcon on the hot path, rebuilding the whole icon Border per event with no visual change.
                 var capturedNavItem = navItem;
                 // The handler closes over this iteration's menu item and view model, so each card
                 // updates only itself.
@@ -467,7 +467,10 @@ public partial class MainWindow : FluentWindow
                         e.PropertyName != nameof(NavControllerItemViewModel.AccentBrush) &&
                         e.PropertyName != nameof(NavControllerItemViewModel.ChargeFill) &&
                         e.PropertyName != nameof(NavControllerItemViewModel.AvatarGlyph) &&
-                        e.PropertyName != nameof(NavControllerItemViewModel.IsEnabled))
+                        e.PropertyName != nameof(NavControllerItemViewModel.IsEnabled) &&
+                        e.PropertyName != nameof(NavControllerItemViewModel.IsInitializing) &&
+                        e.PropertyName != nameof(NavControllerItemViewModel.IsCreateFailed) &&
+                        e.PropertyName != nameof(NavControllerItemViewModel.IsVirtualControllerConnected))
                         return;
                     bool lit, cooling;
                     ComputeFlameHeat(capturedNavItem, out lit, out cooling);
