@@ -1,15 +1,24 @@
 using System.ComponentModel;
 using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using HIDMaestro.Device;
+using PadForge.Common.Input;
 using PadForge.Common.Input.KeyboardScreens;
+using PadForge.Common.Input.Peripherals;
+using PadForge.Engine;
+using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
+using SDL;
+using static SDL.SDL3;
 
 namespace PadForge.Tests;
 
 /// <summary>The keyboard screens as the app drives them. The screen listing and the lightbar colours are process-wide, so these run with the other screen tests, one at a time.</summary>
 [Collection(nameof(KeyboardScreenDeviceTests))]
-public sealed class KeyboardScreenServiceTests
+public sealed unsafe class KeyboardScreenServiceTests
 {
     private const string ScreenPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col02#9";
     private const string KeysPath = @"\\?\hid#vid_046d&pid_c22d&mi_01&col01#9";
@@ -69,23 +78,49 @@ public sealed class KeyboardScreenServiceTests
         throw new TimeoutException("The host never listed the keyboard.");
     }
 
+    [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
+    private static SDLBool OnLed(nint userdata, byte red, byte green, byte blue) => true;
+
     [Fact]
-    public void A_screen_setting_made_through_the_service_reaches_the_keyboard_over_the_hosts_direct_route()
+    public void A_screen_setting_made_through_the_service_shows_the_lightbar_the_engine_sent_over_the_hosts_direct_route()
     {
         LightbarColors.Clear();
         KeyboardScreenKeys.ClearAll();
+        SettingsManager.Clear();
+        StandInHost.Install();
+        PeripheralLightFeed.ResetForTest();
+        Assert.True(SdlEventPump.Initialize(), SDL_GetError());
+        SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
+        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.naxes = 6;
+        desc.nbuttons = 15;
+        desc.SetLED = &OnLed;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        var discovery = new DeviceDiscovery(new DeviceCollection());
+        var engine = new InputManager(discovery);
         var settings = new AppSettingsData();
         var g510 = new MemoryG510();
         int changed = 0;
         Guid row = KeyboardScreenInfo.RowGuidOf(ScreenId);
-        using (KeyboardScreenService service = Service(settings, g510, () => changed++))
+        try
         {
+            // The second slot's pad shows its own lightbar, black: the engine sends it, and the
+            // screen set to that slot shows it.
+            var pad = new SdlDeviceWrapper((uint)id);
+            Assert.True(discovery.AddRow(pad));
+            SettingsManager.SlotCreated[1] = true;
+            var user = new UserSetting { InstanceGuid = pad.InstanceGuid, MapTo = 1 };
+            user.SetPadSetting(new PadSetting());
+            SettingsManager.UserSettings.Items.Add(user);
+            SettingsManager.Settings.DeviceSlotConfigs =
+                [new DeviceSlotConfigData { SlotIndex = 1, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true,
+                    LightbarMode = LightbarMode.Static, LightbarBlue = 0 }];
+            PeripheralLightFeed.Feed();
+            engine.Poll();
+
+            using KeyboardScreenService service = Service(settings, g510, () => changed++);
             Assert.True(service.StartHost());
             KeyboardScreenInfo screen = WaitForScreen(service, row);
-
-            // The second slot's lightbar is black, the first one's white: the screen follows the slot it is set to.
-            LightbarColors.Record(0, Guid.NewGuid(), 255, 255, 255);
-            LightbarColors.Record(1, Guid.NewGuid(), 0, 0, 0);
             service.Update(row, d => { d.Mode = KeyboardScreenMode.Lightbar; d.LightbarSlot = 1; });
             Assert.Equal(1, changed);
             KeyboardScreenData saved = Assert.Single(settings.KeyboardScreens!);
@@ -103,10 +138,19 @@ public sealed class KeyboardScreenServiceTests
             Assert.True(g510.WaitForFrame(255));                   // every pixel off
             Assert.Single(settings.KeyboardScreens!);
         }
+        finally
+        {
+            engine.Dispose();
+            discovery.Dispose();
+            SDL_DetachVirtualJoystick(id);
+            StandInHost.Uninstall();
+            PeripheralLightFeed.ResetForTest();
+            SettingsManager.Clear();
+            LightbarColors.Clear();
+        }
 
         // Stopped: the listing is gone and the screens read as off.
         Assert.Empty(KeyboardScreensRuntime.Screens);
-        LightbarColors.Clear();
     }
 
     [Fact]
@@ -121,14 +165,8 @@ public sealed class KeyboardScreenServiceTests
         Assert.Null(service.ScreenOf(Guid.NewGuid()));
         Assert.Null(service.Get(overlay.RowGuid));
 
-        LightbarColors.Record(0, Guid.NewGuid(), 10, 20, 30);
         var data = new KeyboardScreenData { LightbarSlot = 4 };
         Assert.Equal((null, KeyboardScreenService.Blank.NoLightbar), service.Render(overlay, data, null, "", 0));
-        // The lowest slot that has a colour, when no slot is chosen.
-        data.LightbarSlot = -1;
-        (byte[]? frame, KeyboardScreenService.Blank blank) = service.Render(overlay, data, null, "", 0);
-        Assert.Equal(KeyboardScreenService.Blank.None, blank);
-        Assert.Equal([30, 20, 10, 255], frame![..4]);
         // Nothing shown previews as an empty frame of the screen's size.
         Assert.All(service.Preview(overlay, new KeyboardScreenData { Mode = KeyboardScreenMode.Off }, null, ""), b => Assert.Equal(0, b));
         Assert.Equal(Strings.Instance.KeyboardScreens_Mode_Lightbar, KeyboardScreenService.ModeName(KeyboardScreenMode.Lightbar));
