@@ -126,7 +126,7 @@ public sealed class PeripheralFeedTests : IDisposable
     public void APress_FlashesTheReactivePalettesNextColourForTheHold_AndFadesOverTheDecay()
     {
         var cfg = Map(_keyboard, LightbarMode.Static, 0, 0, 0);
-        (cfg.InputReactiveMode, cfg.LightbarInputRandomize, cfg.LightbarInputHoldMs, cfg.LightbarInputDecayMs) = (InputReactiveMode.Cycle, false, 1000, 1000);
+        (cfg.InputReactiveMode, cfg.LightbarInputRandomize, cfg.LightbarInputHoldMs, cfg.LightbarInputDecayMs) = (InputReactiveMode.Cycle, false, 10_000, 100_000);
         cfg.LightbarInputReactivePalette = [new() { R = 0xFF }, new() { G = 0xFF }];
         int? PressedAgo(long ms)
         {
@@ -138,7 +138,7 @@ public sealed class PeripheralFeedTests : IDisposable
 
         Assert.Equal(0xFF0000, PressedAgo(0));
         // The next press flashes the next colour; halfway through the decay it is half gone, past it gone.
-        Assert.InRange(PressedAgo(1500)!.Value, 0x007000, 0x008000);
-        Assert.Equal(0, PressedAgo(2500));
+        Assert.InRange(PressedAgo(60_000)!.Value, 0x007000, 0x008000);
+        Assert.Equal(0, PressedAgo(200_000));
     }
 }
