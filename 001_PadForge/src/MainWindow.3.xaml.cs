@@ -408,6 +408,8 @@ namespace PadForge
                 }
 
                 _settingsService.ResetToDefaults();
+                // The defaults keep no shortcuts: the page's list goes too, so no edit saves it back.
+                _viewModel.Settings.ProfileShortcuts.Clear();
 
                 // Release stale HidHide cloaks now that no slots or profile remain.
                 _inputService.PurgeStaleHidHideCloaks();
@@ -1768,9 +1770,11 @@ namespace PadForge
 
             // Load settings. What the user should know about a load or save (the defaults in use,
             // a failed save) goes to the status line; a missing file on a first run fades.
+            bool firstLoad = true;
             _settingsService.Message += (s, text) =>
-                _viewModel.SetStatus(text, isError: _settingsService.LastLoadOutcome != SettingsLoadOutcome.Missing);
+                _viewModel.SetStatus(text, isError: !firstLoad || _settingsService.LastLoadOutcome != SettingsLoadOutcome.Missing);
             _settingsService.Initialize();
+            firstLoad = false;
             // ThemeChanged fires only on a change, so the loaded theme and the accent are applied once here.
             OnThemeChanged(this, _viewModel.Settings.SelectedThemeIndex);
             StartGameModServer();

@@ -84,9 +84,12 @@ public sealed class ProfileSwitchTests : IDisposable
         Assert.Equal("Flying", _viewModel.Settings.ActiveProfileInfo);
         Assert.Equal(1, items[1].PlayStationCount);
 
+        // A slot made while a profile is active is kept in it at the switch, and its row counts it.
+        _input.CreateSlot(VirtualControllerType.Nintendo);
         _input.LoadProfile(racing.Id);
         Assert.Equal($"{(int)VirtualControllerType.PlayStation};Boost;ButtonB;Solid;Boost;", Shown(_viewModel));
         Assert.Equal([false, true, false], items.Select(i => i.IsActive));
+        Assert.Equal(1, items[2].NintendoCount);
         // What the slots use now is a copy: editing it leaves the saved profile alone until the next switch.
         int saved = SettingsManager.Profiles.Single(p => p.Id == racing.Id).SlotMappingSets![0].Rows.Count;
         SettingsManager.SlotMappingSets[0].Rows.Add(Marked("ButtonX"));

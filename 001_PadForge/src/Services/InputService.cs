@@ -379,7 +379,7 @@ public sealed partial class InputService : IDisposable
         return true;
     }
 
-    /// <summary>Writes the settings in use back into the active profile; its name, programs, pictures and poll interval stay.</summary>
+    /// <summary>Writes the settings in use back into the active profile (its name, programs, pictures and poll interval stay) and its list row's slot counts.</summary>
     public void KeepActiveProfile()
     {
         int index = SettingsManager.Profiles.FindIndex(p => p != null && p.Id == SettingsManager.ActiveProfileId);
@@ -393,6 +393,9 @@ public sealed partial class InputService : IDisposable
         kept.DreamcastPicture = active.DreamcastPicture;
         kept.PollingOverrideMs = active.PollingOverrideMs;
         SettingsManager.Profiles[index] = kept;
+        // Its row on the Profiles page counts the slots it now keeps.
+        if (_viewModel.Settings.ProfileItems.FirstOrDefault(i => i.Id == kept.Id) is { } item)
+            SettingsService.UpdateTopologyCounts(item, kept.SlotCreated, kept.SlotControllerTypes);
     }
 
     /// <summary>
