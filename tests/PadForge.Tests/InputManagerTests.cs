@@ -361,7 +361,7 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
-    public void The_pad_settings_dead_zone_and_the_legacy_descriptors_shape_the_slot_when_the_set_has_no_row()
+    public void The_pad_settings_dead_zone_centre_offset_and_the_legacy_descriptors_shape_the_slot_when_the_set_has_no_row()
     {
         var (handle, device) = AttachGamepad();
         var stick = (SDL_Joystick*)handle;
@@ -380,6 +380,14 @@ public sealed unsafe class InputManagerTests : IDisposable
         SDL_SetJoystickVirtualAxis(stick, 0, 24576);  // three quarters: half way past the dead zone
         _engine.Poll();
         Assert.InRange(_engine.GetOutputState(0).ThumbLX, 16000, 16800);
+
+        // A stick that rests at a quarter, given that as its centre offset, reads nothing there.
+        (setting.LeftDeadZoneX, setting.LeftCenterOffsetX) = (null, "25");
+        SDL_SetJoystickVirtualAxis(stick, 0, 8192);
+        _engine.Poll();
+        Assert.InRange(_engine.GetOutputState(0).ThumbLX, -2, 2);
+        (setting.LeftDeadZoneX, setting.LeftCenterOffsetX) = ("50", null);
+        SDL_SetJoystickVirtualAxis(stick, 0, 24576);
 
         // The "Neg" descriptor pushes the other way: a button fully, a half axis by its travel.
         setting.LeftThumbAxisX = null;

@@ -130,10 +130,11 @@ public sealed partial class InputManager
         var tuning = devices.Count > 0 ? devices[0].Setting : null;
         if (tuning != null)
         {
-            lx = Shape(lx, tuning.LeftDeadZoneX, tuning.LeftAntiDeadZoneX, tuning.LeftMaxRangeX);
-            ly = Shape(ly, tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
-            rx = Shape(rx, tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
-            ry = Shape(ry, tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
+            // A stick's centre offset (percent of its travel) is where it rests: the read starts from there.
+            lx = Shape(Offset(lx, tuning.LeftCenterOffsetX), tuning.LeftDeadZoneX, tuning.LeftAntiDeadZoneX, tuning.LeftMaxRangeX);
+            ly = Shape(Offset(ly, tuning.LeftCenterOffsetY), tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
+            rx = Shape(Offset(rx, tuning.RightCenterOffsetX), tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
+            ry = Shape(Offset(ry, tuning.RightCenterOffsetY), tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
             lt = Shape(lt, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange);
             rtr = Shape(rtr, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange);
         }
@@ -185,6 +186,8 @@ public sealed partial class InputManager
         m = anti + m * (1 - anti);
         return Math.Sign(v) * m;
     }
+
+    private static double Offset(double v, string? centre) => Math.Clamp(v - Percent(centre, 0) / 100, -1, 1);
 
     private static readonly Dictionary<string, (double X, double Y)[]> s_curves = new();
     private static readonly Dictionary<string, Dictionary<string, string>> s_importedCurves = new();
