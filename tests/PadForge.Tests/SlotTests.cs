@@ -295,6 +295,42 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_new_device_is_offered_on_the_next_pad_page_shown_and_the_offer_taken_assigns_it()
+    {
+        _viewModel.Settings.AssignOfferNewDevice = true;
+        _input.Start();
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        var page = _viewModel.Pads[slot];
+        // As the main window joins them: a taken offer assigns the device to the page's slot.
+        page.AssignOfferAccepted += (_, guid) => _devices.AssignDeviceToSlot(guid, page.PadIndex);
+        _input.PumpSdlEvents();   // the devices known before the new one
+        var desc = GamepadDesc();
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            _input.RefreshDeviceList();
+            ISdlInputDevice? pad = null;
+            Assert.True(WaitFor(() => { _input.PumpSdlEvents(); return (pad = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)id)) != null
+                && _viewModel.Devices.Devices.Any(r => r.InstanceGuid == pad.InstanceGuid); }));
+            Assert.Null(page.AssignOfferDeviceGuid);   // the Dashboard shows: the offer waits
+
+            _viewModel.SelectedNavTag = "Pad" + (slot + 1);
+            _input.ReEvaluateAssignOffersForNav();
+            Assert.Equal(pad!.InstanceGuid, page.AssignOfferDeviceGuid);
+            page.AcceptAssignOfferCommand.Execute(null);
+            _input.PumpSdlEvents();
+            Assert.Equal(pad.InstanceGuid, Assert.Single(page.MappedDevices).InstanceGuid);
+            _input.ReEvaluateAssignOffersForNav();
+            Assert.Null(page.AssignOfferDeviceGuid);
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
         var desc = GamepadDesc();

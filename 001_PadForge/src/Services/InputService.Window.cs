@@ -362,6 +362,7 @@ public sealed partial class InputService
             if (pad.SelectedMappedDevice == null || !pad.MappedDevices.Contains(pad.SelectedMappedDevice))
                 pad.SelectedMappedDevice = pad.MappedDevices.FirstOrDefault();
         }
+        NoteNewDevices(devices);
     }
 
     private static void SyncRows(System.Collections.ObjectModel.ObservableCollection<DeviceRowViewModel> rows, List<UserDevice> devices)
@@ -729,9 +730,56 @@ public sealed partial class InputService
     {
     }
 
-    /// <summary>A pending assign offer is shown again after navigation (none is kept here).</summary>
+    // ----- Assign offer -----
+
+    private HashSet<Guid>? _knownDevices;
+    private readonly HashSet<Guid> _dismissedOffers = new();
+    private Guid? _pendingOffer;
+
+    /// <summary>
+    /// A device listed for the first time (not among the saved devices the first sync finds) becomes
+    /// the pending offer when the settings offer new devices, and is offered at once if a pad page shows.
+    /// </summary>
+    private void NoteNewDevices(List<UserDevice> devices)
+    {
+        if (_knownDevices == null) { _knownDevices = devices.Select(d => d.InstanceGuid).ToHashSet(); return; }
+        bool arrived = false;
+        foreach (var device in devices)
+            if (_knownDevices.Add(device.InstanceGuid) && _viewModel.Settings.AssignOfferNewDevice)
+                (_pendingOffer, arrived) = (device.InstanceGuid, true);
+        if (arrived) ReEvaluateAssignOffersForNav();
+    }
+
+    private void OnAssignOfferDismissed(object? sender, Guid device)
+    {
+        _dismissedOffers.Add(device);
+        if (_pendingOffer == device) _pendingOffer = null;
+    }
+
+    /// <summary>
+    /// The shown pad page offers a device that is online, on no created slot and not dismissed: the
+    /// pending new device, else, when the settings offer an empty slot one and the slot has no device,
+    /// the first such device. The other pages offer none; a pending offer waits for the next pad page.
+    /// </summary>
     public void ReEvaluateAssignOffersForNav()
     {
+        HashSet<Guid> onSlots;
+        lock (SettingsManager.UserSettings.SyncRoot)
+            onSlots = SettingsManager.UserSettings.Items.Where(u => u is { MapTo: >= 0 } && u.MapTo < SettingsManager.MaxSlots
+                && SettingsManager.SlotCreated[u.MapTo]).Select(u => u.InstanceGuid).ToHashSet();
+        List<UserDevice> free;
+        lock (SettingsManager.UserDevices.SyncRoot)
+            free = SettingsManager.UserDevices.Items.Where(d => d is { IsOnline: true } && !onSlots.Contains(d.InstanceGuid)
+                && !_dismissedOffers.Contains(d.InstanceGuid)).ToList();
+        var pad = _viewModel.SelectedPad;
+        var offer = free.FirstOrDefault(d => d.InstanceGuid == _pendingOffer);
+        if (offer == null && pad != null && _viewModel.Settings.AssignOfferEmptySlot && pad.MappedDevices.Count == 0)
+            offer = free.FirstOrDefault();
+        foreach (var other in _viewModel.Pads)
+            if (other != pad) other.AssignOfferDeviceGuid = null;
+        if (pad == null) return;
+        pad.AssignOfferText = offer == null ? null : string.Format(PadForge.Resources.Strings.Strings.Instance.Pad_AssignOffer_Format, offer.ResolvedName);
+        pad.AssignOfferDeviceGuid = offer?.InstanceGuid;
     }
 
     /// <summary>The identity-protection display starts from the settings (nothing to seed here).</summary>

@@ -20,7 +20,12 @@ public sealed partial class InputService : IDisposable
     private readonly MainViewModel _viewModel;
     private InputManager? _engine;
 
-    public InputService(MainViewModel viewModel) => _viewModel = viewModel;
+    public InputService(MainViewModel viewModel)
+    {
+        _viewModel = viewModel;
+        foreach (var pad in viewModel.Pads)
+            pad.AssignOfferDismissed += OnAssignOfferDismissed;
+    }
 
     /// <summary>While set, edits of the pads' mapping items are not pushed into the slots' mapping sets.</summary>
     public static bool SuppressMappingEditPush { get; set; }

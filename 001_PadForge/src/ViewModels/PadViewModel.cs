@@ -256,7 +256,19 @@ public partial class PadViewModel : ViewModelBase
         AssignOfferAccepted?.Invoke(this, guid);
     }
 
-    [RelayCommand] private void DismissAssignOffer() => AssignOfferDeviceGuid = null;
+    /// <summary>What the offer says: the offered device's name.</summary>
+    [ObservableProperty] private string? _assignOfferText;
+
+    /// <summary>Raised with the offered device when the user dismisses the offer.</summary>
+    public event EventHandler<Guid>? AssignOfferDismissed;
+
+    [RelayCommand]
+    private void DismissAssignOffer()
+    {
+        if (AssignOfferDeviceGuid is not { } guid) return;
+        AssignOfferDeviceGuid = null;
+        AssignOfferDismissed?.Invoke(this, guid);
+    }
 
     /// <summary>Ends the menu-host and keyboard-row recordings of the page.</summary>
     public void ClearMenuRecordings()
