@@ -86,12 +86,21 @@ public sealed unsafe class InputManagerTests : IDisposable
         return true;
     }
 
-    private (nint Stick, SdlDeviceWrapper Device) AttachGamepad()
+    private (nint Stick, SdlDeviceWrapper Device) AttachGamepad(bool motion = false)
     {
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
         desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
         desc.naxes = 6;
         desc.nbuttons = 15;
+        var sensors = stackalloc SDL_VirtualJoystickSensorDesc[2];
+        sensors[0].type = SDL_SensorType.SDL_SENSOR_GYRO;
+        sensors[1].type = SDL_SensorType.SDL_SENSOR_ACCEL;
+        sensors[0].rate = sensors[1].rate = 250;
+        if (motion)
+        {
+            desc.nsensors = 2;
+            desc.sensors = sensors;
+        }
         desc.Rumble = &OnRumble;
         desc.RumbleTriggers = &OnRumbleTriggers;
         desc.SetLED = &OnLed;
@@ -1257,5 +1266,100 @@ public sealed unsafe class InputManagerTests : IDisposable
 
         var pad = _engine.GetOutputState(0);
         Assert.Equal((Gamepad.B, (short)-32767), (pad.Buttons, pad.ThumbRX));
+    }
+
+    /// <summary>Sends the virtual pad's gyro (degrees per second around x, y, z) or accelerometer reading and polls.</summary>
+    private void Motion(nint handle, SDL_SensorType type, float x, float y, float z)
+    {
+        float scale = type == SDL_SensorType.SDL_SENSOR_GYRO ? MathF.PI / 180 : 1;
+        float* data = stackalloc float[] { x * scale, y * scale, z * scale };
+        Assert.True(SDL_SendJoystickVirtualSensorData((SDL_Joystick*)handle, type, 0, data, 3), SDL_GetError());
+        _engine.Poll();
+    }
+
+    [Fact]
+    public void An_imported_gyro_row_moves_its_stick_only_while_the_pads_engage_input_and_the_gyro_macro_engage_it()
+    {
+        const string profile = """
+            {
+              "schemaVersion": "3.1",
+              "config": { "appName": "Aim" },
+              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
+              "mappings": [
+                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "gyro", "axis": "x" } },
+                  "hardware": { "stick": "right", "axis": "x" } }
+              ]
+            }
+            """;
+        var imported = ForeignProfileImport.Translate(profile, "Aim.rewasd").Profile!;
+        var (handle, device) = AttachGamepad(motion: true);
+        Slot(0, VirtualControllerType.Xbox360, device, imported.SlotMappingSets![0]);
+        const int shoulder = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, north = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH;
+        // The pad's engage input as the pad page records it; the north button turns the gyro round.
+        var setting = SettingsManager.UserSettings.Items.Last().GetPadSetting()!;
+        (setting.GyroAimEngageButton, setting.GyroAimEngageDeviceGuid) = ("Button " + shoulder, device.InstanceGuid.ToString());
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerInputs = ":0:Button " + north,
+            Actions = new[] { new ActionData { Type = MacroActionType.SetGyroEngaged, SetGyroEngagedMode = MacroSetGyroEngagedMode.Toggle } },
+        });
+        short Press(int button, bool down)
+        {
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, button, down);
+            _engine.Poll();
+            return _engine.GetOutputState(0).ThumbRX;
+        }
+
+        // Rolling left at 92 °/s, 90 past the 2 °/s dead zone: a quarter of the stick, to the left
+        // (the import turns the roll round toward a stick), only while the shoulder is held.
+        Motion(handle, SDL_SensorType.SDL_SENSOR_GYRO, 0, 0, 92);
+        Assert.Equal(0, _engine.GetOutputState(0).ThumbRX);
+        Assert.Equal(-8192, Press(shoulder, true));
+        // The macro turns the gyro off (from the next poll) and on again.
+        Press(north, true);
+        Assert.Equal(0, Press(north, false));
+        Press(north, true);
+        Assert.Equal(-8192, Press(north, false));
+        Assert.Equal(0, Press(shoulder, false));
+    }
+
+    [Fact]
+    public void Gyro_reads_lose_the_dead_zone_turn_round_when_inverted_read_half_an_axis_and_lean_from_a_recentred_tilt()
+    {
+        var (handle, device) = AttachGamepad(motion: true);
+        var halfPitch = Row(nameof(PadSetting.LeftTrigger), "Gyro Pitch");
+        halfPitch.Sources[0].HalfAxis = true;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet
+        {
+            Authoritative = true,
+            Rows = { Row(nameof(PadSetting.RightThumbAxisX), "Gyro Yaw"), halfPitch, Row(nameof(PadSetting.LeftThumbAxisX), "Gyro Lean X") },
+        });
+        var setting = SettingsManager.UserSettings.Items.Last().GetPadSetting()!;
+        (setting.GyroDeadZoneDegPerSec, setting.GyroInvertYaw, setting.GyroSensitivityH) = ("10", "True", "2");
+        const int north = (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH;
+        SettingsManager.Macros.Add(new MacroData
+        {
+            PadIndex = 0,
+            TriggerInputs = ":0:Button " + north,
+            Actions = new[] { new ActionData { Type = MacroActionType.GyroRecenter } },
+        });
+
+        // Inside the dead zone the yaw reads nothing; past it, what lies beyond it, twice over 360 °/s, turned round.
+        Motion(handle, SDL_SensorType.SDL_SENSOR_GYRO, 0, 8, 0);
+        Assert.Equal(0, _engine.GetOutputState(0).ThumbRX);
+        Motion(handle, SDL_SensorType.SDL_SENSOR_GYRO, -100, 100, 0);
+        Assert.Equal((-16384, 0), (_engine.GetOutputState(0).ThumbRX, _engine.GetOutputState(0).LeftTrigger));
+        // The half-axis pitch reads only nose up.
+        Motion(handle, SDL_SensorType.SDL_SENSOR_GYRO, 100, 0, 0);
+        Assert.Equal((0, 16384), (_engine.GetOutputState(0).ThumbRX, _engine.GetOutputState(0).LeftTrigger));
+
+        // Tilted 30° to the right: two thirds of the 45° tilt range; a recentre takes that as its centre.
+        Motion(handle, SDL_SensorType.SDL_SENSOR_ACCEL, -9.80665f * 0.5f, 9.80665f * MathF.Sqrt(3) / 2, 0);
+        Assert.InRange(_engine.GetOutputState(0).ThumbLX, 21800, 21900);
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, north, true);
+        _engine.Poll();
+        _engine.Poll();
+        Assert.Equal(0, _engine.GetOutputState(0).ThumbLX);
     }
 }

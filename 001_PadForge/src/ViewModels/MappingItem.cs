@@ -149,6 +149,7 @@ public partial class MappingItem : FiniteObservableObject
         IsHalfAxis |= primary?.HalfAxis == true;
         PrimarySourceDeviceGuid = string.IsNullOrEmpty(primary?.DeviceGuid) ? null : primary.DeviceGuid;
         MappingDeadZone = primary?.DeadZone ?? 0;
+        GyroSensitivity = primary?.GyroSensitivity ?? 1;
         NegSourceDescriptor = string.Empty;
         if (AdditionalSources.Count == 0 && sources.Count < 2) return;
         AdditionalSources.Clear();
@@ -172,6 +173,7 @@ public partial class MappingItem : FiniteObservableObject
         source.Invert = IsInverted;
         source.HalfAxis = IsHalfAxis;
         source.DeadZone = MappingDeadZone;
+        source.GyroSensitivity = GyroSensitivity;
         return source;
     }
 

@@ -114,6 +114,7 @@ public partial class MappingSourceItem : FiniteObservableObject
         Bidirectional = source.Bidirectional,
         DeadZone = source.DeadZone,
         Sensitivity = source.Sensitivity,
+        GyroSensitivity = source.GyroSensitivity,
         ParamUp = source.ParamUp ?? string.Empty,
         ParamUpDeviceGuid = source.ParamUpDeviceGuid,
         ParamDown = source.ParamDown ?? string.Empty,
@@ -139,6 +140,7 @@ public partial class MappingSourceItem : FiniteObservableObject
         source.Bidirectional = Bidirectional;
         source.DeadZone = DeadZone;
         source.Sensitivity = Sensitivity;
+        source.GyroSensitivity = GyroSensitivity;
         source.ParamUp = ParamUp;
         source.ParamUpDeviceGuid = ParamUpDeviceGuid;
         source.ParamDown = ParamDown;

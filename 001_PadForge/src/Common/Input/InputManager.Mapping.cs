@@ -49,6 +49,12 @@ public sealed partial class InputManager
         public volatile bool ResetRequested;
         /// <summary>What each Incremental or Ramped source of the slot holds between polls.</summary>
         public readonly ConditionalWeakTable<MappingSource, HeldSource> Held = new();
+        /// <summary>The gyro of each of the slot's devices as this poll reads it (<see cref="UpdateGyro"/>).</summary>
+        public readonly Dictionary<Guid, GyroState> Gyro = new();
+        /// <summary>Whether gyro reads count this poll; whether SetGyroEngaged left the gyro on; a GyroRecenter waiting for the next poll.</summary>
+        public bool GyroEngaged = true, GyroSwitchedOn = true, GyroRecenter;
+        /// <summary>The set's engage input and the pad's (0 and 1): held at the last poll, and toggled on.</summary>
+        public readonly bool[] GyroEngageWasDown = new bool[2], GyroEngageToggled = new bool[2];
     }
 
     /// <summary>The value an Incremental or Ramped source holds, and its Up and Down inputs at the last poll.</summary>
@@ -114,6 +120,7 @@ public sealed partial class InputManager
         var ctx = new ReadContext(this, devices, rt, now);
 
         rt.ActiveLayer = ResolveLayer(set, rt, ctx);
+        UpdateGyro(set, rt, ctx);
 
         var gp = new Gamepad();
         foreach (var (target, mask) in s_buttonTargets)
@@ -410,7 +417,7 @@ public sealed partial class InputManager
 
     /// <summary>
     /// One source's contribution to a target of the kind: 0/1 for a digital target, 0..1 for a
-    /// trigger, -1..1 for a stick. A legacy "I"/"H" prefix on the descriptor adds to the source's
+    /// trigger, -1..1 for a stick. A "Gyro ..." read is scaled by the source's GyroSensitivity. A legacy "I"/"H" prefix on the descriptor adds to the source's
     /// Invert and HalfAxis. A half-axis read takes the upper half of the axis, or the lower one
     /// when inverted; InvertOutput turns the result round. DeadZone (percent of the travel) and
     /// Sensitivity (a factor) shape analog reads; the source counts only while its gates are held.
@@ -428,8 +435,10 @@ public sealed partial class InputManager
             invert = !invert;
         bool half = s.HalfAxis || prefixHalf;
         string? device = !string.IsNullOrEmpty(s.DescriptorDeviceGuid) ? s.DescriptorDeviceGuid : s.DeviceGuid;
+        double gyro = descriptor.StartsWith("Gyro ", StringComparison.Ordinal) && s.GyroSensitivity > 0 ? s.GyroSensitivity : 1;
         double v = ctx.Read(descriptor, device, r =>
         {
+            if (r.Kind == ReadKind.Axis) r = r with { Value = r.Value * gyro };
             if (r.Kind != ReadKind.Axis)
             {
                 // On a stick an inverted button pushes the other way.
@@ -590,14 +599,14 @@ public sealed partial class InputManager
             {
                 var state = State(guid);
                 if (state == null) return 0;
-                var r = ReadDescriptor(state, descriptor);
+                var r = ReadOn(guid, state, descriptor);
                 return r.Kind == ReadKind.None ? 0 : shape(r);
             }
             foreach (var (device, _) in Devices)
             {
                 var state = State(device.InstanceGuid);
                 if (state == null) continue;
-                var r = ReadDescriptor(state, descriptor);
+                var r = ReadOn(device.InstanceGuid, state, descriptor);
                 if (r.Kind == ReadKind.None) continue;
                 double v = shape(r);
                 if (Math.Abs(v) > Math.Abs(best)) best = v;
@@ -614,7 +623,19 @@ public sealed partial class InputManager
                 : Magnitude(r, invert, half)) >= 0.5;
         }
 
-        private CustomInputState? State(Guid guid) =>
+        /// <summary>
+        /// A descriptor's reading on a device: the "Gyro ..." reads (<see cref="GyroReads"/>) as the
+        /// slot's pass shaped them, 0 while its gyro is not engaged; any other by <see cref="ReadDescriptor"/>.
+        /// </summary>
+        private InputRead ReadOn(Guid guid, CustomInputState state, string descriptor)
+        {
+            int read = Array.IndexOf(GyroReads, descriptor);
+            if (read < 0) return ReadDescriptor(state, descriptor);
+            if (Runtime is not { GyroEngaged: true } || !Runtime.Gyro.TryGetValue(guid, out var g)) return new InputRead(ReadKind.Axis, 0);
+            return new InputRead(ReadKind.Axis, g.Read[read]);
+        }
+
+        public CustomInputState? State(Guid guid) =>
             _owner._states.TryGetValue(guid, out var s) ? s : null;
     }
 }

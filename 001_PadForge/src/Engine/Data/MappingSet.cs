@@ -106,6 +106,8 @@ public class MappingSource
     [XmlAttribute] public bool Bidirectional { get; set; }
     [XmlAttribute] public double DeadZone { get; set; }
     [XmlAttribute] public double Sensitivity { get; set; } = 1;
+    /// <summary>The factor of a "Gyro ..." read.</summary>
+    [XmlAttribute] public double GyroSensitivity { get; set; } = 1;
 
     // Parameter rows of the parameterised kinds (Incremental, Ramped, InvertOnHold).
     [XmlAttribute] public string ParamUp { get; set; } = "";
