@@ -735,6 +735,53 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
+    public void A_trigger_route_sends_the_games_motor_rumble_to_a_trigger_motor_while_its_activator_is_held()
+    {
+        var (handle, device) = AttachGamepad();
+        Slot(2, VirtualControllerType.PlayStation, device, new MappingSet());
+        var setting = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        // The left trigger takes half the left motor off it while button 0 is held; the right one
+        // duplicates the right motor whatever its activator does.
+        (setting.LeftTriggerRouteMode, setting.LeftTriggerRouteSource, setting.LeftTriggerRouteScale) = ("Redirect", "MainLeft", "50");
+        (setting.LeftTriggerRouteActivator, setting.LeftTriggerRouteActivatorDeviceGuid) = ("Button 0", device.InstanceGuid.ToString());
+        (setting.RightTriggerRouteMode, setting.RightTriggerRouteSource) = ("Duplicate", "MainRight");
+        (setting.RightTriggerRouteActivator, setting.RightTriggerRouteActivatorMode) = ("Button 1", "AlwaysOn");
+        _engine.Poll();
+        var seen = new List<((int, int) Motors, (int, int) Triggers)>();
+        void See() => seen.Add(((s_rumbleLow, s_rumbleHigh), s_triggerRumble));
+
+        s_triggerRumble = (-1, -1);
+        var report = new byte[31];
+        (report[0], report[3], report[4]) = (0x01, 0x40, 0xFF);
+        DeviceOf("dualshock-4-v2").SendOutput(0x05, report);
+        See();
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, true);
+        _engine.Poll();
+        See();
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, false);
+        _engine.Poll();
+        See();
+        Assert.Equal([((65535, 16448), (0, 16448)), ((0, 16448), (32767, 16448)), ((65535, 16448), (0, 16448))], seen);
+    }
+
+    [Fact]
+    public void The_games_trigger_rumble_reaches_the_trigger_motors_swapped_and_scaled_and_folds_into_the_motors()
+    {
+        var (_, device) = AttachGamepad();
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        SettingsManager.SlotProfileIds[0] = "xbox-one-s-bt";
+        var setting = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        (setting.ImpulseOverallGain, setting.ImpulseLeftStrength, setting.ImpulseSwapTriggers, setting.TriggerRumbleFold) = ("50", "50", "1", "1");
+        _engine.Poll();
+        s_triggerRumble = (-1, -1);
+
+        // Report 0x03: enable mask, left and right trigger motor, strong and weak motor (percent).
+        DeviceOf("xbox-one-s-bt").SendOutput(0x03, new byte[] { 0x0F, 100, 40, 0, 10, 0, 0, 0 });
+        Assert.Equal((26214 / 4, 65535 / 2), s_triggerRumble);
+        Assert.Equal((65535, 26214), (s_rumbleLow, s_rumbleHigh));
+    }
+
+    [Fact]
     public void A_common_rows_state_maps_into_the_slot_like_any_device()
     {
         const string touchpad = @"\\?\hid#vid_06cb&pid_cd40&col02#touchpad";

@@ -39,6 +39,12 @@ public sealed class HMaestroVirtualController : IDisposable
     /// </summary>
     public event Action<HMaestroVirtualController, ushort, ushort>? RumbleReceived;
 
+    /// <summary>
+    /// Raised when the host sets the trigger motors (left, right, 0..65535), just before
+    /// <see cref="RumbleReceived"/> of the same report. Raised on the device's thread.
+    /// </summary>
+    public event Action<HMaestroVirtualController, ushort, ushort>? TriggerRumbleReceived;
+
     /// <summary>Creates the virtual device; an error of the device host propagates.</summary>
     public void Connect()
     {
@@ -77,8 +83,10 @@ public sealed class HMaestroVirtualController : IDisposable
 
     private void OnOutput(HMController controller, HMOutputPacket packet)
     {
-        if (TryDecodeRumble(Profile, packet, out ushort low, out ushort high))
-            RumbleReceived?.Invoke(this, low, high);
+        if (!TryDecodeRumble(Profile, packet, out ushort low, out ushort high, out var triggers)) return;
+        if (triggers is var (left, right))
+            TriggerRumbleReceived?.Invoke(this, left, right);
+        RumbleReceived?.Invoke(this, low, high);
     }
 
     /// <summary>
@@ -141,12 +149,14 @@ public sealed class HMaestroVirtualController : IDisposable
     /// <summary>
     /// Reads the motors out of a host output report, for the profiles whose descriptor declares
     /// one: the DualShock 4's report 0x05 (flags, two bytes, then the weak and the strong motor)
-    /// and the Xbox One S Bluetooth report 0x03 (enable mask, the trigger motors, then the strong
-    /// and the weak motor in percent). False for any other report.
+    /// and the Xbox One S Bluetooth report 0x03 (enable mask, the left and the right trigger motor,
+    /// then the strong and the weak motor in percent), which alone gives <paramref name="triggers"/>.
+    /// False for any other report.
     /// </summary>
-    public static bool TryDecodeRumble(HMProfile profile, HMOutputPacket packet, out ushort low, out ushort high)
+    public static bool TryDecodeRumble(HMProfile profile, HMOutputPacket packet, out ushort low, out ushort high, out (ushort Left, ushort Right)? triggers)
     {
         low = high = 0;
+        triggers = null;
         if (packet.Source != HMOutputSource.OutputReport) return false;
         var data = packet.Data.Span;
         if (profile.Id.StartsWith("dualshock-4", StringComparison.OrdinalIgnoreCase) && packet.ReportId == 0x05 && data.Length >= 5)
@@ -158,12 +168,15 @@ public sealed class HMaestroVirtualController : IDisposable
         }
         if (profile.Id.StartsWith("xbox-one", StringComparison.OrdinalIgnoreCase) && packet.ReportId == 0x03 && data.Length >= 5)
         {
-            low = (ushort)(Math.Min((int)data[3], 100) * 65535 / 100);
-            high = (ushort)(Math.Min((int)data[4], 100) * 65535 / 100);
+            low = Level(data[3]);
+            high = Level(data[4]);
+            triggers = (Level(data[1]), Level(data[2]));
             return true;
         }
         return false;
     }
+
+    private static ushort Level(byte percent) => (ushort)(Math.Min((int)percent, 100) * 65535 / 100);
 }
 
 /// <summary>The VR controller's side: usable where the SteamVR runtime is installed.</summary>

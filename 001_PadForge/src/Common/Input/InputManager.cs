@@ -171,6 +171,7 @@ public sealed partial class InputManager : IDisposable
                 continue;
             }
             var slotDevices = SlotDevices(slot);
+            UpdateTriggerRoutes(slot, slotDevices);
             foreach (var (device, setting) in slotDevices)
                 if (device is FalconDevice falcon && falconsFed.Add(falcon))
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
@@ -574,6 +575,7 @@ public sealed partial class InputManager : IDisposable
         }
         _slots[slot].ConnectFailureLogged = false;
         controller.RumbleReceived += OnControllerRumble;
+        controller.TriggerRumbleReceived += OnControllerTriggerRumble;
         _controllers[slot] = controller;
         return controller;
     }
@@ -586,6 +588,7 @@ public sealed partial class InputManager : IDisposable
         if (controller == null) return;
         _controllers[slot] = null;
         controller.RumbleReceived -= OnControllerRumble;
+        controller.TriggerRumbleReceived -= OnControllerTriggerRumble;
         controller.Dispose();
     }
 
@@ -675,7 +678,8 @@ public sealed partial class InputManager : IDisposable
     /// <summary>
     /// Sends rumble to every device that feeds the slot, scaled by each device's pad setting
     /// (ForceOverall, LeftMotorStrength, RightMotorStrength in percent; SwapMotors "1" swaps
-    /// them). A Falcon of the slot takes the levels with its pad setting at the next poll.
+    /// them); each device's trigger motors get what <see cref="SendTriggerMotors"/> gives them
+    /// first. A Falcon of the slot takes the levels with its pad setting at the next poll.
     /// Returns how many devices took it.
     /// </summary>
     public int SendRumbleToSlot(int slot, ushort low, ushort high)
@@ -686,6 +690,7 @@ public sealed partial class InputManager : IDisposable
         foreach (var (device, setting) in SlotDevices(slot))
         {
             ushort l = low, h = high;
+            SendTriggerMotors(slot, device, setting, ref l, ref h);
             if (setting != null)
             {
                 if (setting.SwapMotors == "1") (l, h) = (h, l);
