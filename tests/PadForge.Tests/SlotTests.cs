@@ -331,6 +331,45 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_gyro_calibrated_at_rest_as_the_pad_page_does_it_reads_without_its_drift()
+    {
+        var desc = GamepadDesc();
+        var gyro = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
+        desc.nsensors = 1;
+        desc.sensors = &gyro;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        void Yaw(float degPerSec)
+        {
+            float* data = stackalloc float[] { 0, degPerSec * MathF.PI / 180, 0 };
+            SDL_SendJoystickVirtualSensorData(SDL_GetJoystickFromID(id), SDL_SensorType.SDL_SENSOR_GYRO, 0, data, 3);
+        }
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            SettingsManager.SlotMappingSets[slot] = new MappingSet
+            {
+                Authoritative = true,
+                Rows = { new MappingRow { Target = nameof(PadSetting.RightThumbAxisX), Sources = { new MappingSource { Descriptor = "Gyro Yaw" } } } },
+            };
+            var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(pad.InstanceGuid, slot)!.GetPadSetting()!;
+            // A resting drift, inside the 2 °/s a calibration allows.
+            Assert.True(WaitFor(() => { Yaw(1.5f); _input.PumpSdlEvents(); return _input.Engine!.GetDeviceState(pad.InstanceGuid)?.Gyro[1] > 0; }));
+            SettingsManager.GyroCalibrationPeriod = 0.05;
+            try { Assert.StartsWith(Strings.Instance.Calibration_Success, GryoCalibration.CalibrateRig(pad.InstanceGuid, setting)); }
+            finally { SettingsManager.GyroCalibrationPeriod = 4.0; }
+
+            setting.GyroDeadZoneDegPerSec = "0";
+            // 36 °/s past the drift: a tenth of the stick.
+            Assert.True(WaitFor(() => { Yaw(37.5f); _input.PumpSdlEvents(); return _input.Engine!.GetOutputState(slot).ThumbRX == 3277; }));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
         var desc = GamepadDesc();

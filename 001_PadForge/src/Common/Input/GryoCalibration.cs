@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
@@ -10,7 +11,8 @@ namespace PadForge.Common.Input;
 /// <summary>
 /// The manual gyro calibration: the device rests for <see cref="SettingsManager.GyroCalibrationPeriod"/>
 /// while the engine's readings of its gyro are sampled. It succeeds when every axis stays within
-/// the slot's gyro dead zone, and reports the resting offset it measured.
+/// the slot's gyro dead zone, and reports the resting offset it measured and keeps it as the
+/// setting's GyroRealWorldCalibration ("x,y,z" in degrees per second), which the engine takes off.
 /// </summary>
 public static class GryoCalibration
 {
@@ -52,6 +54,9 @@ public static class GryoCalibration
         if (count == 0) return "the device sent no gyro reading";
         for (int i = 0; i < 3; i++)
             if (max[i] - min[i] > limit) return "the device moved";
+        // The resting offset is the setting's calibration: the engine takes it off each rate.
+        if (setting != null)
+            setting.GyroRealWorldCalibration = string.Join(",", sum.Select(v => (v / count).ToString("0.###", CultureInfo.InvariantCulture)));
         return string.Format(CultureInfo.CurrentCulture, "{0} ({1:0.00}, {2:0.00}, {3:0.00} °/s)",
             Strings.Instance.Calibration_Success, sum[0] / count, sum[1] / count, sum[2] / count);
     }

@@ -27,12 +27,15 @@ public sealed partial class InputManager
         public readonly double[] Smoothed = new double[3];
         public bool Smoothing;
         public double CentreX, CentreY;
+        public string? CalibrationText;
+        public readonly double[] Calibration = new double[3];
     }
 
     /// <summary>
     /// Once a poll: whether the slot's gyro is engaged (SetGyroEngaged left it on, and the set's
     /// engage input and the pad's GyroAimEngageButton each engage it, an unset one always), and each
-    /// device's gyro reads. A rate, in degrees per second, is smoothed (GyroSmoothingAlpha, the
+    /// device's gyro reads. A rate, in degrees per second, less the resting offset a calibration
+    /// kept (GyroRealWorldCalibration), is smoothed (GyroSmoothingAlpha, the
     /// share of a new reading, below GyroSmoothingThresholdDegPerSec), loses the dead zone
     /// (GyroDeadZoneDegPerSec, else the set's WorkshopGyroDeadZone, else the calibration's 2 °/s),
     /// is tightened below GyroTighteningThresholdDegPerSec (scaled by its share of it), inverted by
@@ -58,9 +61,15 @@ public sealed partial class InputManager
             double smoothBelow = Percent(s?.GyroSmoothingThresholdDegPerSec, double.MaxValue);
             double tighten = Percent(s?.GyroTighteningThresholdDegPerSec, 0);
             bool[] invert = { On(s?.GyroInvertPitch), On(s?.GyroInvertYaw), On(s?.GyroInvertRoll) };
+            if (!ReferenceEquals(g.CalibrationText, s?.GyroRealWorldCalibration))
+            {
+                g.CalibrationText = s?.GyroRealWorldCalibration;
+                var parts = g.CalibrationText?.Split(',') ?? [];
+                for (int i = 0; i < 3; i++) g.Calibration[i] = Percent(i < parts.Length ? parts[i] : null, 0);
+            }
             for (int i = 0; i < 3; i++)
             {
-                double rate = state.Gyro[i] * 180 / Math.PI;
+                double rate = state.Gyro[i] * 180 / Math.PI - g.Calibration[i];
                 g.Smoothed[i] = g.Smoothing ? g.Smoothed[i] + alpha * (rate - g.Smoothed[i]) : rate;
                 if (Math.Abs(rate) < smoothBelow) rate = g.Smoothed[i];
                 double m = Math.Max(0, Math.Abs(rate) - dz);
