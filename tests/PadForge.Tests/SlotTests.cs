@@ -331,7 +331,7 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
-    public void A_gyro_calibrated_at_rest_as_the_pad_page_does_it_reads_without_its_drift()
+    public void A_gyro_at_rest_is_calibrated_on_the_pad_page_or_by_itself_after_the_quiet_time_and_reads_without_its_drift()
     {
         var desc = GamepadDesc();
         var gyro = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
@@ -342,9 +342,12 @@ public sealed unsafe class SlotTests : IDisposable
         {
             float* data = stackalloc float[] { 0, degPerSec * MathF.PI / 180, 0 };
             SDL_SendJoystickVirtualSensorData(SDL_GetJoystickFromID(id), SDL_SensorType.SDL_SENSOR_GYRO, 0, data, 3);
+            _input.PumpSdlEvents();
         }
+        SettingsManager.GyroCalibrationPeriod = 0.1;
         try
         {
+            _input.ArmGyroAutoCalibrationCooldown();   // as after a manual calibration: the automatic one waits
             var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
             SettingsManager.SlotMappingSets[slot] = new MappingSet
             {
@@ -353,17 +356,25 @@ public sealed unsafe class SlotTests : IDisposable
             };
             var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(pad.InstanceGuid, slot)!.GetPadSetting()!;
             // A resting drift, inside the 2 °/s a calibration allows.
-            Assert.True(WaitFor(() => { Yaw(1.5f); _input.PumpSdlEvents(); return _input.Engine!.GetDeviceState(pad.InstanceGuid)?.Gyro[1] > 0; }));
-            SettingsManager.GyroCalibrationPeriod = 0.05;
-            try { Assert.StartsWith(Strings.Instance.Calibration_Success, GryoCalibration.CalibrateRig(pad.InstanceGuid, setting)); }
-            finally { SettingsManager.GyroCalibrationPeriod = 4.0; }
+            Assert.True(WaitFor(() => { Yaw(1.5f); return _input.Engine!.GetDeviceState(pad.InstanceGuid)?.Gyro[1] > 0; }));
+            for (int i = 0; i < 30; i++) { Yaw(1.5f); Thread.Sleep(10); }
+            Assert.Null(setting.GyroRealWorldCalibration);
+
+            // The pad page's calibration, then its reset, which asks for the automatic one at once.
+            Assert.StartsWith(Strings.Instance.Calibration_Success, GryoCalibration.CalibrateRig(pad.InstanceGuid, setting));
+            Assert.Equal("0,1.5,0", setting.GyroRealWorldCalibration);
+            _input.GyroCalibrator.ResetCalibration(setting);
+            _input.ClearGyroAutoCalibLatch(pad.InstanceGuid, slot);
+            _input.RequestGyroAutoCalibration();
+            Assert.True(WaitFor(() => { Yaw(1.5f); return setting.GyroRealWorldCalibration == "0,1.5,0"; }));
 
             setting.GyroDeadZoneDegPerSec = "0";
             // 36 °/s past the drift: a tenth of the stick.
-            Assert.True(WaitFor(() => { Yaw(37.5f); _input.PumpSdlEvents(); return _input.Engine!.GetOutputState(slot).ThumbRX == 3277; }));
+            Assert.True(WaitFor(() => { Yaw(37.5f); return _input.Engine!.GetOutputState(slot).ThumbRX == 3277; }));
         }
         finally
         {
+            SettingsManager.GyroCalibrationPeriod = 4.0;
             _input.Stop();
             SDL_DetachVirtualJoystick(id);
         }

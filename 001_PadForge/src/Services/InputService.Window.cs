@@ -581,6 +581,39 @@ public sealed partial class InputService
     /// <summary>Automatic calibration may run at once.</summary>
     public void RequestGyroAutoCalibration() => GyroAutoCalibrationQuietUntilUtc = DateTime.MinValue;
 
+    private readonly Dictionary<(Guid, int), (DateTime Since, GryoCalibration.RestWindow Window)> _gyroRests = new();
+
+    /// <summary>
+    /// The automatic calibration, each pump tick once the quiet time after a manual one is over:
+    /// each gyro device on a created slot that was not calibrated there automatically yet is
+    /// watched; once it has rested (no axis moving by more than the gyro dead zone) for the
+    /// calibration period, its resting offset is kept as a manual calibration keeps it, and the
+    /// device and slot are latched. A move starts its watch afresh.
+    /// </summary>
+    internal void StepGyroAutoCalibration()
+    {
+        var engine = _engine;
+        if (engine == null || DateTime.UtcNow < GyroAutoCalibrationQuietUntilUtc) { _gyroRests.Clear(); return; }
+        List<UserSetting> settings;
+        lock (SettingsManager.UserSettings.SyncRoot)
+            settings = SettingsManager.UserSettings.Items.Where(u => u is { MapTo: >= 0 } && u.MapTo < SettingsManager.MaxSlots
+                && SettingsManager.SlotCreated[u.MapTo] && !_gyroAutoCalibrated.Contains((u.InstanceGuid, u.MapTo))).ToList();
+        foreach (var u in settings)
+        {
+            var key = (u.InstanceGuid, u.MapTo);
+            if (engine.Discovery.Find(u.InstanceGuid) is not { HasGyro: true } || engine.GetDeviceState(u.InstanceGuid) is not { } state) continue;
+            if (!_gyroRests.TryGetValue(key, out var watch)) _gyroRests[key] = watch = (DateTime.UtcNow, new GryoCalibration.RestWindow());
+            watch.Window.Add(state.Gyro);
+            if (watch.Window.Moved(u.GetPadSetting())) _gyroRests.Remove(key);
+            else if ((DateTime.UtcNow - watch.Since).TotalSeconds >= SettingsManager.GyroCalibrationPeriod)
+            {
+                watch.Window.Keep(u.GetPadSetting());
+                _gyroRests.Remove(key);
+                _gyroAutoCalibrated.Add(key);
+            }
+        }
+    }
+
     /// <summary>When each device was last calibrated and how long the measurement took.</summary>
     public Dictionary<Guid, (DateTime AtUtc, double Seconds)> GyroCalibrationMeasurements { get; } = new();
 

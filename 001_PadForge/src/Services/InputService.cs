@@ -176,6 +176,7 @@ public sealed partial class InputService : IDisposable
             RefreshDeviceList();
         SyncDeviceRows();
         SyncSlotStates();
+        StepGyroAutoCalibration();
     }
 
     /// <summary>

@@ -28,36 +28,58 @@ public static class GryoCalibration
     /// </summary>
     public static string CalibrateRig(Guid device, PadSetting setting)
     {
-        double limit = double.TryParse(setting?.GyroDeadZoneDegPerSec, NumberStyles.Float, CultureInfo.InvariantCulture, out var dz) && dz > 0
-            ? dz : DefaultRestDegPerSec;
-        var min = new double[] { double.MaxValue, double.MaxValue, double.MaxValue };
-        var max = new double[] { double.MinValue, double.MinValue, double.MinValue };
-        var sum = new double[3];
-        int count = 0;
+        var rest = new RestWindow();
         var clock = Stopwatch.StartNew();
         double periodMs = Math.Max(1.0, SettingsManager.GyroCalibrationPeriod) * 1000;
         while (clock.Elapsed.TotalMilliseconds < periodMs)
         {
-            if (InputManager.Current?.GetDeviceState(device) is { } state)
-            {
-                for (int i = 0; i < 3; i++)
-                {
-                    double degPerSec = state.Gyro[i] * 180 / Math.PI;
-                    min[i] = Math.Min(min[i], degPerSec);
-                    max[i] = Math.Max(max[i], degPerSec);
-                    sum[i] += degPerSec;
-                }
-                count++;
-            }
+            if (InputManager.Current?.GetDeviceState(device) is { } state) rest.Add(state.Gyro);
             Thread.Sleep(SampleMs);
         }
-        if (count == 0) return "the device sent no gyro reading";
-        for (int i = 0; i < 3; i++)
-            if (max[i] - min[i] > limit) return "the device moved";
-        // The resting offset is the setting's calibration: the engine takes it off each rate.
-        if (setting != null)
-            setting.GyroRealWorldCalibration = string.Join(",", sum.Select(v => (v / count).ToString("0.###", CultureInfo.InvariantCulture)));
+        if (rest.Count == 0) return "the device sent no gyro reading";
+        if (rest.Moved(setting)) return "the device moved";
+        var offset = rest.Keep(setting);
         return string.Format(CultureInfo.CurrentCulture, "{0} ({1:0.00}, {2:0.00}, {3:0.00} °/s)",
-            Strings.Instance.Calibration_Success, sum[0] / count, sum[1] / count, sum[2] / count);
+            Strings.Instance.Calibration_Success, offset[0], offset[1], offset[2]);
+    }
+
+    /// <summary>A device's gyro readings while it should rest: each axis's range and mean, in degrees per second.</summary>
+    internal sealed class RestWindow
+    {
+        private readonly double[] _min = { double.MaxValue, double.MaxValue, double.MaxValue };
+        private readonly double[] _max = { double.MinValue, double.MinValue, double.MinValue };
+        private readonly double[] _sum = new double[3];
+        public int Count { get; private set; }
+
+        public void Add(float[] gyro)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                double degPerSec = gyro[i] * 180 / Math.PI;
+                _min[i] = Math.Min(_min[i], degPerSec);
+                _max[i] = Math.Max(_max[i], degPerSec);
+                _sum[i] += degPerSec;
+            }
+            Count++;
+        }
+
+        /// <summary>Whether an axis moved by more than the setting's gyro dead zone (<see cref="DefaultRestDegPerSec"/> when it names none).</summary>
+        public bool Moved(PadSetting? setting)
+        {
+            double limit = double.TryParse(setting?.GyroDeadZoneDegPerSec, NumberStyles.Float, CultureInfo.InvariantCulture, out var dz) && dz > 0
+                ? dz : DefaultRestDegPerSec;
+            for (int i = 0; i < 3; i++)
+                if (_max[i] - _min[i] > limit) return true;
+            return false;
+        }
+
+        /// <summary>Keeps the mean, the resting offset, as the setting's calibration ("x,y,z"), which the engine takes off each rate.</summary>
+        public double[] Keep(PadSetting? setting)
+        {
+            var offset = _sum.Select(v => v / Count).ToArray();
+            if (setting != null)
+                setting.GyroRealWorldCalibration = string.Join(",", offset.Select(v => v.ToString("0.###", CultureInfo.InvariantCulture)));
+            return offset;
+        }
     }
 }
