@@ -191,6 +191,7 @@ public sealed unsafe class SlotTests : IDisposable
             var page = _viewModel.Pads[slot];
             InputService.RefreshMappingsToViewModel(page);   // the pad page is shown
             Assert.Equal(23 + 1 + 128, page.Mappings.Count);
+            Assert.Equal(string.Format(Strings.Instance.Mapping_MidiNote_Format, 60), page.Mappings.Single(m => m.TargetSettingName == "MidiNote60").TargetLabel);
             var stick = SDL_GetJoystickFromID(id);
             MappingItem Record(string target, Action move)
             {

@@ -190,7 +190,7 @@ public sealed partial class InputService : IDisposable
             var (connected, failed, pending) = _engine?.GetSlotState(item.PadIndex) ?? default;
             if (failed && !item.IsCreateFailed && SettingsManager.SlotControllerTypes[item.PadIndex] == VirtualControllerType.MIDI)
                 _viewModel.SetStatus(_viewModel.Pads[item.PadIndex].MidiConfig.PortName is { Length: > 0 } port
-                    ? string.Format(Strings.Instance.Status_MidiCreateFailed_Format, port)
+                    ? string.Format(Strings.Instance.Status_MidiPortDidNotOpen_Format, port)
                     : string.Format(Strings.Instance.Status_MidiPortNotPicked_Format, item.SlotNumber), isError: true);
             item.IsVirtualControllerConnected = connected;
             item.IsCreateFailed = failed;

@@ -121,7 +121,8 @@ public partial class MappingItem : FiniteObservableObject
     /// <summary>
     /// The name a target shows: its "Btn_…" string ("ButtonBack" reads Btn_Back, "LeftThumbAxisX"
     /// Btn_LeftStickX), else the target's own name less "Button" ("ButtonA" reads "A"). A
-    /// keyboard-and-mouse slot's key row ("KbmKey{vk}") shows the key's name.
+    /// keyboard-and-mouse slot's key row ("KbmKey{vk}") shows the key's name, a MIDI slot's row
+    /// its note, control change or pitch bend.
     /// </summary>
     public static string LabelOf(string target)
     {
@@ -129,6 +130,12 @@ public partial class MappingItem : FiniteObservableObject
             return Array.IndexOf(PadForge.Common.Input.KbmExtraKeys.Vks, vk) >= 0
                 ? PadForge.Common.Input.KbmExtraKeys.Label(vk)
                 : PadForge.Engine.SdlKeyboardWrapper.KeyName(vk);
+        // A MIDI slot's rows read as the MIDI input device names its controls.
+        if (target == PadForge.Common.Input.InputManager.MidiPitchBendTarget) return Strings.Instance.Mapping_MidiPitchBend;
+        if (target.StartsWith(PadForge.Common.Input.InputManager.MidiNotePrefix, StringComparison.Ordinal) && int.TryParse(target[PadForge.Common.Input.InputManager.MidiNotePrefix.Length..], out int note))
+            return string.Format(Strings.Instance.Mapping_MidiNote_Format, note);
+        if (target.StartsWith(PadForge.Common.Input.InputManager.MidiCcPrefix, StringComparison.Ordinal) && int.TryParse(target[PadForge.Common.Input.InputManager.MidiCcPrefix.Length..], out int cc))
+            return string.Format(Strings.Instance.Mapping_MidiCc_Format, cc);
         string name = (target.StartsWith("Button", StringComparison.Ordinal) ? target["Button".Length..] : target)
             .Replace("ThumbAxis", "Stick", StringComparison.Ordinal).Replace("Thumb", "Stick", StringComparison.Ordinal);
         string key = "Btn_" + name;
