@@ -782,6 +782,49 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
+    public void Audio_rumble_rumbles_the_chosen_motors_with_the_bass_below_its_cutoff_and_stops_in_silence()
+    {
+        static float[] Tone(double hz, int ms) => Enumerable.Range(0, 48 * ms).Select(i => (float)(0.2 * Math.Sin(2 * Math.PI * hz * i / 48000))).ToArray();
+        var (_, device) = AttachGamepad();
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        var setting = SettingsManager.UserSettings.Items[0].GetPadSetting()!;
+        (setting.AudioRumbleEnabled, setting.AudioRumbleLeftMotor) = ("True", "True");
+        (setting.AudioRumbleTriggersEnabled, setting.AudioRumbleTriggersSensitivity, setting.AudioRumbleRightTrigger) = ("1", "1", "1");
+        AudioBassDetector.ResetForTest();
+        _engine.Poll();
+        Assert.True(_engine.AudioRumbleWanted);
+
+        // A 60 Hz tone: the left motor takes the bass below 150 Hz times 4, the right trigger motor times 1.
+        AudioBassDetector.Feed(Tone(60, 100), 1, 48000);
+        _engine.Poll();
+        double level = AudioBassDetector.Level;
+        Assert.True(level > 0.1, "the bass heard");
+        Assert.Equal(((int)(level * 4 * 65535), 0), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal((0, (int)(level * 65535)), s_triggerRumble);
+
+        // Silence: the motors stop once the level has fallen away.
+        for (int block = 0; block < 500 && s_rumbleLow != 0; block++)
+        {
+            AudioBassDetector.Feed(new float[480], 1, 48000);
+            _engine.Poll();
+        }
+        Assert.Equal((0, 0), (s_rumbleLow, s_rumbleHigh));
+        Assert.Equal((0, 0), s_triggerRumble);
+
+        // A cutoff of 30 Hz hears less of the same tone; the setting turned off stops the motor.
+        setting.AudioRumbleCutoffHz = "30";
+        _engine.Poll();
+        AudioBassDetector.Feed(Tone(60, 100), 1, 48000);
+        _engine.Poll();
+        Assert.Equal((int)(AudioBassDetector.LevelAt(30) * 4 * 65535), s_rumbleLow);
+        Assert.InRange(s_rumbleLow, 1, (int)(level * 4 * 65535) / 2);
+        setting.AudioRumbleEnabled = "False";
+        _engine.Poll();
+        Assert.Equal(0, s_rumbleLow);
+        AudioBassDetector.ResetForTest();
+    }
+
+    [Fact]
     public void The_games_trigger_rumble_reaches_the_trigger_motors_swapped_and_scaled_and_folds_into_the_motors()
     {
         var (_, device) = AttachGamepad();

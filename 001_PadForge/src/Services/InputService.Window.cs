@@ -754,9 +754,10 @@ public sealed partial class InputService
         ResumeMidiInputs();
     }
 
-    /// <summary>The bass detector runs while the engine does and some slot device's settings turn audio lighting on.</summary>
+    /// <summary>The bass detector runs while the engine does and some slot device's settings turn audio lighting or (as the engine found) audio rumble on.</summary>
     public void SyncAudioBassDetector() =>
-        AudioBassDetector.Sync(_engine != null && (SettingsManager.Settings.DeviceSlotConfigs ?? []).Any(c => c?.AudioLightbarEnabled == true));
+        AudioBassDetector.Sync(_engine is { } engine && (engine.AudioRumbleWanted
+            || (SettingsManager.Settings.DeviceSlotConfigs ?? []).Any(c => c?.AudioLightbarEnabled == true)));
 
     /// <summary>The slots' guide-button LEDs follow their settings: no file shows the LED report, so nothing is sent here.</summary>
     public void ApplyGuideLeds()

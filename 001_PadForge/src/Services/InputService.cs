@@ -88,6 +88,7 @@ public sealed partial class InputService : IDisposable
         engine.ScreenOverlayToggleRequested += OnScreenOverlayToggle;
         engine.LightbarModeCycleRequested += OnLightbarModeCycle;
         engine.Polled += CheckProfileShortcuts;
+        engine.AudioRumbleWantedChanged += SyncAudioBassDetector;
         engine.InactivityDestroyTimeoutSeconds = Math.Max(0, SettingsManager.Settings.HmInactivityDestroyTimeoutSeconds);
         engine.SlotInactive += OnSlotInactive;
         engine.Osk.Changed += OnOskChanged;
@@ -120,6 +121,7 @@ public sealed partial class InputService : IDisposable
         engine.ScreenOverlayToggleRequested -= OnScreenOverlayToggle;
         engine.LightbarModeCycleRequested -= OnLightbarModeCycle;
         engine.Polled -= CheckProfileShortcuts;
+        engine.AudioRumbleWantedChanged -= SyncAudioBassDetector;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
         SyncAudioBassDetector();

@@ -4,10 +4,11 @@ using NAudio.Wave;
 namespace PadForge.Common.Input;
 
 /// <summary>
-/// The bass of what the computer plays, for the audio-driven lightbar: the default output is
-/// captured (WASAPI loopback), low-passed below <see cref="CutoffHz"/>, and its peak, taken at once
-/// and falling back over <see cref="ReleaseMs"/>, is <see cref="Level"/> (0 to 1). It runs while
-/// some slot device's settings turn audio lighting on.
+/// The bass of what the computer plays, for the audio-driven lightbar and audio rumble: the default
+/// output is captured (WASAPI loopback), low-passed below <see cref="CutoffHz"/> (or the cutoff a
+/// setting names, see <see cref="LevelAt"/>), and its peak, taken at once and falling back over
+/// <see cref="ReleaseMs"/>, is <see cref="Level"/> (0 to 1). It runs while some slot device's
+/// settings turn audio lighting or audio rumble on.
 /// </summary>
 internal static class AudioBassDetector
 {
@@ -19,10 +20,21 @@ internal static class AudioBassDetector
 
     private static readonly object s_sync = new();
     private static WasapiLoopbackCapture? s_capture;
-    private static double s_first, s_second, s_level;
+    /// <summary>Per cutoff asked for: the two filter stages and the level.</summary>
+    private static readonly Dictionary<double, double[]> s_bands = new();
 
     /// <summary>The bass level heard last (0 to 1).</summary>
-    public static float Level { get { lock (s_sync) return (float)s_level; } }
+    public static float Level => LevelAt(CutoffHz);
+
+    /// <summary>The level heard last below <paramref name="cutoffHz"/>; a cutoff asked for the first time is filtered from the next block on.</summary>
+    public static float LevelAt(double cutoffHz)
+    {
+        lock (s_sync)
+        {
+            if (!s_bands.TryGetValue(cutoffHz, out var band)) s_bands[cutoffHz] = band = new double[3];
+            return (float)band[2];
+        }
+    }
 
     /// <summary>Starts the capture when <paramref name="wanted"/> and it is not running, stops it when not.</summary>
     public static void Sync(bool wanted)
@@ -37,7 +49,7 @@ internal static class AudioBassDetector
                 capture.DataAvailable -= OnData;
                 try { capture.StopRecording(); } catch (Exception) { }
                 capture.Dispose();
-                s_first = s_second = s_level = 0;
+                s_bands.Clear();
                 return;
             }
             if (!OperatingSystem.IsWindows()) return;
@@ -67,32 +79,35 @@ internal static class AudioBassDetector
         }
     }
 
-    /// <summary>One block of interleaved samples: the channels are averaged, low-passed twice over and their peak taken.</summary>
+    /// <summary>One block of interleaved samples: the channels are averaged, low-passed twice over below each cutoff asked for and their peak taken.</summary>
     internal static void Feed(ReadOnlySpan<float> samples, int channels, int sampleRate)
     {
         if (channels <= 0 || sampleRate <= 0) return;
-        double a = 1 - Math.Exp(-2 * Math.PI * CutoffHz / sampleRate);
         int frames = samples.Length / channels;
         lock (s_sync)
         {
-            double peak = 0;
-            for (int f = 0; f < frames; f++)
+            foreach (var (cutoffHz, band) in s_bands)
             {
-                double x = 0;
-                for (int c = 0; c < channels; c++) x += samples[f * channels + c];
-                x /= channels;
-                s_first += a * (x - s_first);
-                s_second += a * (s_first - s_second);
-                peak = Math.Max(peak, Math.Abs(s_second));
+                double a = 1 - Math.Exp(-2 * Math.PI * cutoffHz / sampleRate);
+                double peak = 0;
+                for (int f = 0; f < frames; f++)
+                {
+                    double x = 0;
+                    for (int c = 0; c < channels; c++) x += samples[f * channels + c];
+                    x /= channels;
+                    band[0] += a * (x - band[0]);
+                    band[1] += a * (band[0] - band[1]);
+                    peak = Math.Max(peak, Math.Abs(band[1]));
+                }
+                double fallen = band[2] * Math.Exp(-1000.0 * frames / sampleRate / ReleaseMs);
+                band[2] = Math.Clamp(Math.Max(peak, fallen), 0, 1);
             }
-            double fallen = s_level * Math.Exp(-1000.0 * frames / sampleRate / ReleaseMs);
-            s_level = Math.Clamp(Math.Max(peak, fallen), 0, 1);
         }
     }
 
     /// <summary>Forgets what was heard, for a test that starts clean.</summary>
     internal static void ResetForTest()
     {
-        lock (s_sync) s_first = s_second = s_level = 0;
+        lock (s_sync) s_bands.Clear();
     }
 }

@@ -53,7 +53,7 @@ public sealed partial class InputManager
     /// (MainLeft, MainRight, MaxOfBoth, SumOfBoth; None gives nothing) times its Scale in percent,
     /// the stronger of the two. A "Redirect" route takes its source's motors off the main motors. The
     /// trigger levels are scaled by ImpulseOverallGain and ImpulseLeftStrength/ImpulseRightStrength
-    /// (percent) and sent when they changed. TriggerRumbleFold "1" folds the game's trigger rumble
+    /// (percent), take the stronger of that and the device's audio trigger rumble, and are sent when they changed. TriggerRumbleFold "1" folds the game's trigger rumble
     /// into the main motors, the stronger on each side.
     /// </summary>
     private void SendTriggerMotors(int slot, ISdlInputDevice device, PadSetting? s, ref ushort low, ref ushort high)
@@ -91,6 +91,7 @@ public sealed partial class InputManager
         double gain = Percent(s?.ImpulseOverallGain, 100) / 100;
         var levels = ((ushort)Math.Clamp(left * gain * Percent(s?.ImpulseLeftStrength, 100) / 100, 0, 65535),
             (ushort)Math.Clamp(right * gain * Percent(s?.ImpulseRightStrength, 100) / 100, 0, 65535));
+        levels = WithAudioRumble(device, s?.AudioRumbleLeftTrigger, s?.AudioRumbleRightTrigger, true, levels.Item1, levels.Item2);
         lock (_triggerLock)
         {
             if (_sentTriggers.GetValueOrDefault(device.InstanceGuid) == levels) return;

@@ -158,6 +158,7 @@ public sealed partial class InputManager : IDisposable
 
         long now = Clock();
         var falconsFed = new HashSet<FalconDevice>();
+        bool audioRumble = false;
         for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
         {
             if (_slots[slot].ResetRequested)
@@ -172,6 +173,7 @@ public sealed partial class InputManager : IDisposable
             }
             var slotDevices = SlotDevices(slot);
             UpdateTriggerRoutes(slot, slotDevices);
+            audioRumble |= UpdateAudioRumble(slot, slotDevices);
             foreach (var (device, setting) in slotDevices)
                 if (device is FalconDevice falcon && falconsFed.Add(falcon))
                     falcon.Publish(setting, null, _slots[slot].RumbleLow, _slots[slot].RumbleHigh);
@@ -203,6 +205,11 @@ public sealed partial class InputManager : IDisposable
             if (device is FalconDevice falcon && !falconsFed.Contains(falcon) && falcon.Handoff.Assigned)
                 falcon.Handoff = FalconHandoff.Unassigned;
         FlushKeyboardOutputs();
+        if (audioRumble != AudioRumbleWanted)
+        {
+            AudioRumbleWanted = audioRumble;
+            AudioRumbleWantedChanged?.Invoke();
+        }
         Polled?.Invoke(this);
     }
 
@@ -678,8 +685,8 @@ public sealed partial class InputManager : IDisposable
     /// <summary>
     /// Sends rumble to every device that feeds the slot, scaled by each device's pad setting
     /// (ForceOverall, LeftMotorStrength, RightMotorStrength in percent; SwapMotors "1" swaps
-    /// them); each device's trigger motors get what <see cref="SendTriggerMotors"/> gives them
-    /// first. A Falcon of the slot takes the levels with its pad setting at the next poll.
+    /// them), then the stronger of that and the device's audio rumble; each device's trigger motors
+    /// get what <see cref="SendTriggerMotors"/> gives them first. A Falcon of the slot takes the levels with its pad setting at the next poll.
     /// Returns how many devices took it.
     /// </summary>
     public int SendRumbleToSlot(int slot, ushort low, ushort high)
@@ -697,6 +704,7 @@ public sealed partial class InputManager : IDisposable
                 double overall = Percent(setting.ForceOverall, 100);
                 l = (ushort)Math.Clamp(l * overall / 100 * Percent(setting.LeftMotorStrength, 100) / 100, 0, 65535);
                 h = (ushort)Math.Clamp(h * overall / 100 * Percent(setting.RightMotorStrength, 100) / 100, 0, 65535);
+                (l, h) = WithAudioRumble(device, setting.AudioRumbleLeftMotor, setting.AudioRumbleRightMotor, false, l, h);
             }
             bool ok = l == 0 && h == 0 ? device.StopRumble() : device.SetRumble(l, h);
             if (ok) sent++;
