@@ -115,7 +115,12 @@ public sealed unsafe class OskHostTests : IDisposable
     [Fact]
     public void The_menus_opening_input_opens_the_keyboard_the_pad_types_through_it_and_its_exit_action_closes_it()
     {
-        var stick = AttachSlotGamepad(GridMenu());
+        var entry = GridMenu();
+        KeyboardMenuDefaults.SetOpenInput(entry, KeyboardInput.None);
+        var stick = AttachSlotGamepad(entry);
+        // The opening input recorded on the pad page: the device's Guide button.
+        using var recorder = new RecorderService(new MainViewModel(), () => _engine);
+        RecordOpensWith(recorder, new MenuEditorItem(entry), stick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE);
         _engine.Poll();
         Assert.False(_engine.Osk.IsOpen(0));
 
