@@ -1460,4 +1460,43 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Poll();
         Assert.Equal(0, _engine.GetOutputState(0).ThumbLX);
     }
+    [Fact]
+    public void An_imported_dualshock_4_profile_passes_the_pads_motion_to_its_controller_and_a_stick_on_motion_adds_a_yaw_rate()
+    {
+        const string profile = """
+            {
+              "schemaVersion": "3.1",
+              "config": { "appName": "Tilt" },
+              "devices": {
+                "hardware": [ { "id": 1, "name": "gamepad" } ],
+                "virtual": { "gamepads": [ { "id": 1, "type": "ds4" } ] }
+              },
+              "mappings": [
+                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } },
+                  "hardware": { "stick": "gyro", "axis": "x" } }
+              ]
+            }
+            """;
+        var imported = ForeignProfileImport.Translate(profile, "Tilt.rewasd").Profile!;
+        var (handle, device) = AttachGamepad(motion: true);
+        Slot(0, VirtualControllerType.DualShock4, device, imported.SlotMappingSets![0]);
+        // The offset the pad page's calibration kept comes off the rates passed through.
+        SettingsManager.UserSettings.Items.Last().GetPadSetting()!.GyroRealWorldCalibration = "0,2,0";
+        HMGamepadState Sent() => HMaestroVirtualController.ToState(_engine.GetController(0)!.LastState);
+
+        // The pad's gyro (°/s) and accelerometer (in G) reach the DualShock 4 controller's state.
+        Motion(handle, SDL_SensorType.SDL_SENSOR_ACCEL, 0, 9.80665f, 0);
+        Motion(handle, SDL_SensorType.SDL_SENSOR_GYRO, 10, 20, -30);
+        var sent = Sent();
+        Assert.Equal((10, 18, -30), (MathF.Round(sent.GyroDpsX), MathF.Round(sent.GyroDpsY), MathF.Round(sent.GyroDpsZ)));
+        Assert.Equal((0, 1, 0), (sent.AccelGX, MathF.Round(sent.AccelGY, 3), sent.AccelGZ));
+
+        // The left stick half right, imported onto the motion's x, adds half of 360 °/s to the yaw.
+        SDL_SetJoystickVirtualAxis((SDL_Joystick*)handle, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 16384);
+        _engine.Poll();
+        Assert.Equal((10, 198), (MathF.Round(Sent().GyroDpsX), MathF.Round(Sent().GyroDpsY)));
+        // The pad page lists the motion rows on a slot with motion only.
+        Assert.Contains("MotionRoll", InputService.GridTargets(VirtualControllerType.DualShock4, null));
+        Assert.DoesNotContain("MotionRoll", InputService.GridTargets(VirtualControllerType.Xbox360, null));
+    }
 }

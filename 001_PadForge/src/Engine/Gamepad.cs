@@ -36,6 +36,10 @@ public struct Gamepad
     public bool RightPaddle;
     public bool LeftFunction;
     public bool RightFunction;
+    /// <summary>Motion: the gyro's rate around the pad's x, y and z axes in degrees per second, and
+    /// the accelerometer in G, with SDL's axes and signs.</summary>
+    public float GyroX, GyroY, GyroZ;
+    public float AccelX, AccelY, AccelZ;
 
     /// <summary>True when every bit of <paramref name="mask"/> is pressed.</summary>
     public readonly bool IsButtonPressed(ushort mask) => mask != 0 && (Buttons & mask) == mask;

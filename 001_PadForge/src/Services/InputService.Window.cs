@@ -460,7 +460,8 @@ public sealed partial class InputService
     /// <summary>
     /// The mapping rows of a slot of the type: the gamepad targets (<see cref="PadSetting.MappingTargets"/>
     /// less their "Neg" halves, which record on their axis's row) where the type has them, a MIDI
-    /// slot's <see cref="InputManager.MidiTargets"/>, then the set's other targets that exist on
+    /// slot's <see cref="InputManager.MidiTargets"/>, a DualShock 4 or Switch Pro slot's
+    /// <see cref="InputManager.MotionTargets"/>, then the set's other targets that exist on
     /// the type, in the set's order.
     /// </summary>
     internal static List<string> GridTargets(VirtualControllerType type, MappingSet? set)
@@ -469,10 +470,11 @@ public sealed partial class InputService
             : SettingsManager.HasGamepadTargets(type)
             ? PadSetting.MappingTargets.Where(t => !t.EndsWith("Neg", StringComparison.Ordinal)).ToList()
             : new List<string>();
+        if (type is VirtualControllerType.DualShock4 or VirtualControllerType.SwitchPro) targets.AddRange(InputManager.MotionTargets);
         foreach (var row in set?.Rows ?? new List<MappingRow>())
         {
             if (row == null || !TargetFits(row.Target, type) || targets.Contains(row.Target)) continue;
-            if (PadSetting.MappingTargets.Contains(row.Target) && row.Target.EndsWith("Neg", StringComparison.Ordinal)) continue;
+            if (row.Target.EndsWith("Neg", StringComparison.Ordinal) && (PadSetting.MappingTargets.Contains(row.Target) || InputManager.MotionTargets.Contains(row.Target[..^3]))) continue;
             targets.Add(row.Target);
         }
         return targets;

@@ -15,7 +15,7 @@ public partial class PadViewModel
 
     /// <summary>
     /// Makes the grid's rows those of <paramref name="targets"/>, in order; an axis with a "Neg"
-    /// target (<see cref="PadSetting.MappingTargets"/>, and a MIDI slot's pitch bend) records that
+    /// target (<see cref="PadSetting.MappingTargets"/>, a MIDI slot's pitch bend and the motion rates) records that
     /// direction on its own row. The
     /// rows stay as they are while the targets are the same.
     /// </summary>
@@ -26,7 +26,8 @@ public partial class PadViewModel
         foreach (var target in targets)
         {
             string neg = target + "Neg";
-            Mappings.Add(new MappingItem(target, MappingItem.LabelOf(target), PadSetting.MappingTargets.Contains(neg) || target == InputManager.MidiPitchBendTarget ? neg : null));
+            Mappings.Add(new MappingItem(target, MappingItem.LabelOf(target), PadSetting.MappingTargets.Contains(neg) || target == InputManager.MidiPitchBendTarget
+                || Array.IndexOf(InputManager.MotionTargets, target) >= 2 ? neg : null));
         }
     }
 

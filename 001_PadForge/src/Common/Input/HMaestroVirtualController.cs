@@ -91,7 +91,7 @@ public sealed class HMaestroVirtualController : IDisposable
 
     /// <summary>
     /// The gamepad state HIDMaestro takes for an engine state: sticks from -1 to 1 with up
-    /// positive (as XInput has it), triggers from 0 to 1 and the dpad as a hat.
+    /// positive (as XInput has it), triggers from 0 to 1, the dpad as a hat and the motion as it is.
     /// </summary>
     public static HMGamepadState ToState(in Gamepad gp)
     {
@@ -121,6 +121,12 @@ public sealed class HMaestroVirtualController : IDisposable
             LeftTrigger = gp.LeftTrigger / 65535f,
             RightTrigger = gp.RightTrigger / 65535f,
             MicMuted = gp.MicMute,
+            GyroDpsX = gp.GyroX,
+            GyroDpsY = gp.GyroY,
+            GyroDpsZ = gp.GyroZ,
+            AccelGX = gp.AccelX,
+            AccelGY = gp.AccelY,
+            AccelGZ = gp.AccelZ,
         };
     }
 

@@ -1,4 +1,5 @@
 using System;
+using PadForge.Engine;
 using PadForge.Engine.Data;
 
 namespace PadForge.Common.Input;
@@ -88,6 +89,57 @@ public sealed partial class InputManager
             g.Read[4] = (leanY - g.CentreY) / range * (invert[0] ? -1 : 1);
         }
         rt.GyroRecenter = false;
+    }
+
+    /// <summary>
+    /// The motion targets of a slot with motion: the pad's gyro and accelerometer passed through,
+    /// then the rates around x (pitch), y (yaw) and z (roll) that a row drives as a stick axis.
+    /// </summary>
+    internal static readonly string[] MotionTargets = { "MotionGyro", "MotionAccel", "MotionPitch", "MotionYaw", "MotionRoll" };
+
+    /// <summary>The gravity, in m/s², that SDL's accelerometer reads as 1 G.</summary>
+    private const double StandardGravity = 9.80665;
+
+    /// <summary>
+    /// The slot's motion: a "MotionGyro" row's "Motion Gyro" source passes its device's gyro on in
+    /// degrees per second, less the offset its calibration kept, a "MotionAccel" row's "Motion
+    /// Accel" its accelerometer in G; then each of MotionPitch, MotionYaw and MotionRoll, read as a
+    /// stick axis is (with its "Neg" row), adds its value times <see cref="GyroFullScaleDegPerSec"/>
+    /// to the rate around x, y or z, with SDL's signs.
+    /// </summary>
+    private static void MapMotion(MappingSet set, SlotRuntime rt, ReadContext ctx, ref Gamepad gp)
+    {
+        var gyro = new double[3];
+        if (MotionDevice(set, rt.ActiveLayer, 0, ctx) is (var guid, var state))
+        {
+            rt.Gyro.TryGetValue(guid, out var g);
+            for (int i = 0; i < 3; i++) gyro[i] = state.Gyro[i] * 180 / Math.PI - (g?.Calibration[i] ?? 0);
+        }
+        if (MotionDevice(set, rt.ActiveLayer, 1, ctx) is (_, var accel))
+            (gp.AccelX, gp.AccelY, gp.AccelZ) = ((float)(accel.Accel[0] / StandardGravity), (float)(accel.Accel[1] / StandardGravity), (float)(accel.Accel[2] / StandardGravity));
+        for (int i = 0; i < 3; i++)
+            gyro[i] += StickAxis(set, rt.ActiveLayer, MotionTargets[2 + i], ctx) * GyroFullScaleDegPerSec;
+        (gp.GyroX, gp.GyroY, gp.GyroZ) = ((float)gyro[0], (float)gyro[1], (float)gyro[2]);
+    }
+
+    /// <summary>
+    /// The device whose motion a passthrough row (<see cref="MotionTargets"/> 0 or 1) reads: the one
+    /// its source names, else the slot's first with a state; null while the row has no such source.
+    /// </summary>
+    private static (Guid, CustomInputState)? MotionDevice(MappingSet set, string layer, int which, ReadContext ctx)
+    {
+        string descriptor = which == 0 ? "Motion Gyro" : "Motion Accel";
+        foreach (var s in SourcesFor(set, layer, MotionTargets[which]) ?? [])
+        {
+            if (s?.Descriptor != descriptor || !GatesHeld(s.GateDescriptor, s.Gate2Descriptor, s.DeviceGuid, ctx)) continue;
+            string? named = !string.IsNullOrEmpty(s.DescriptorDeviceGuid) ? s.DescriptorDeviceGuid : s.DeviceGuid;
+            if (Guid.TryParse(named, out var guid))
+                return ctx.State(guid) is { } state ? (guid, state) : null;
+            foreach (var (device, _) in ctx.Devices)
+                if (ctx.State(device.InstanceGuid) is { } state)
+                    return (device.InstanceGuid, state);
+        }
+        return null;
     }
 
     /// <summary>Whether an engage input engages the gyro: unset always; else while held, toggled by each press, each turned round by <paramref name="invert"/>.</summary>

@@ -168,6 +168,7 @@ public sealed partial class InputManager
         gp.ThumbLY = ToShort(ly);
         gp.ThumbRX = ToShort(rx);
         gp.ThumbRY = ToShort(ry);
+        MapMotion(set, rt, ctx, ref gp);
 
         RunMacros(slot, rt, ref gp, now, ctx);
         gp.Buttons |= rt.LatchedButtons;
