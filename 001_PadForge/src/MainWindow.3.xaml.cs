@@ -558,6 +558,8 @@ namespace PadForge
                     break;
                 }
             };
+            // The chat command words are saved with the settings.
+            PadForge.Common.Input.Twitch.ChatCommandRegistry.RegistryChanged += (_, _) => _settingsService.MarkDirty();
 
             // Install HidHide button
             _viewModel.Settings.InstallHidHideRequested += async (s, e) =>

@@ -4,6 +4,7 @@ using System.Reflection;
 using PadForge.Common.Input.Falcon;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Common.Input.Twitch;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -33,6 +34,7 @@ public sealed class DashboardSettingsTests : IDisposable
         TwitchChatRuntime.ResetForTest();
         FalconRuntime.Enabled = false;
         FalconRuntime.PickedLibrary = null;
+        ChatCommandRegistry.LoadRegistry(null!);
     }
 
     /// <summary>The Dashboard names the main window marks the settings dirty for (MainWindow.3).</summary>
@@ -165,6 +167,43 @@ public sealed class DashboardSettingsTests : IDisposable
     [Fact]
     public void Every_settings_page_option_on_the_auto_save_list_survives_a_save_and_a_fresh_load() =>
         AssertListSurvivesSaveAndLoad(SettingsAutoSaveList, vm => vm.Settings);
+
+    [Fact]
+    public void A_chat_word_added_on_the_dashboard_is_saved_and_comes_back_and_a_reserved_or_repeated_word_is_refused()
+    {
+        var vm = new MainViewModel();
+        var dashboard = vm.Dashboard;
+        int button;
+        using (var service = NewService(vm))
+        {
+            service.Initialize();
+            dashboard.NewChatWord = "!Jump";
+            dashboard.AddChatWordCommand.Execute(null);
+            button = ChatCommandRegistry.ButtonFor("jump");
+            Assert.Equal(ChatCommandRegistry.UsualWords.Count + 1, button);
+            Assert.Equal(string.Format(Strings.Instance.TwitchChat_Added_Format, "jump"), dashboard.ChatWordStatus);
+            Assert.Equal("", dashboard.NewChatWord);
+
+            // A word the claim commands use, and one already there, are refused and said why.
+            dashboard.NewChatWord = "claim";
+            dashboard.AddChatWordCommand.Execute(null);
+            Assert.Equal(Strings.Instance.TwitchChat_Problem_Reserved, dashboard.ChatWordStatus);
+            dashboard.NewChatWord = "JUMP";
+            dashboard.AddChatWordCommand.Execute(null);
+            Assert.Equal(string.Format(Strings.Instance.TwitchChat_Exists_Format, "jump"), dashboard.ChatWordStatus);
+            Assert.Equal(ChatCommandRegistry.UsualWords.Count + 1, dashboard.ChatWords.Count);
+
+            dashboard.RemoveChatWordCommand.Execute("x");
+            service.Save();
+        }
+        ChatCommandRegistry.LoadRegistry(null!);
+
+        var reloaded = new MainViewModel();
+        using var again = NewService(reloaded);
+        again.Initialize();
+        Assert.Contains(reloaded.Dashboard.ChatWords, w => w.Word == "jump" && w.Button == button);
+        Assert.DoesNotContain(reloaded.Dashboard.ChatWords, w => w.Word == "x");
+    }
 
     [Fact]
     public void Twitch_telemetry_and_falcon_options_changed_in_the_view_models_reach_their_runtimes()

@@ -8,6 +8,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
+using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
@@ -215,6 +216,8 @@ public partial class SettingsService : IDisposable
         SettingsManager.DeviceTunings = (data.DeviceTunings ?? Array.Empty<DeviceTuning>()).Where(t => t != null).ToList();
         LearnedKeyMaps.LoadRegistry((app.LearnedKeyMaps ?? []).Where(m => m != null).Select(m => (m.Product, m.Names)));
         KeyboardProfileBackups.LoadRegistry(app.KeyboardProfileBackups?.Where(b => b != null).Select(b => (b.Product, b.Profile, b.Contents)));
+        // A file without the list loads the usual chat words.
+        ChatCommandRegistry.LoadRegistry(app.ChatCommands?.Where(c => c != null).Select(c => (c.Word, c.Button)));
     }
 
     // ----- Save -----
@@ -299,6 +302,7 @@ public partial class SettingsService : IDisposable
         app.SlotOrders = SettingsManager.SlotOrders.ToData();
         app.ActiveProfileId = SettingsManager.ActiveProfileId;
         app.LearnedKeyMaps = LearnedKeyMaps.SaveRegistry().Select(m => new LearnedKeyMapData { Product = m.Name, Names = m.Data }).ToArray();
+        app.ChatCommands = ChatCommandRegistry.SaveRegistry().Select(c => new ChatCommandData { Word = c.Word, Button = c.Button }).ToArray();
         data.AppSettings = app;
 
         data.Macros = SettingsManager.Macros.Where(m => m != null).ToArray();

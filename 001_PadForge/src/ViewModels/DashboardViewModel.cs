@@ -19,6 +19,8 @@ public partial class DashboardViewModel : ViewModelBase
     public DashboardViewModel()
     {
         Title = Strings.Instance.Dashboard_Title;
+        ChatCommandRegistry.RegistryChanged += (_, _) => RefreshChatWords();
+        RefreshChatWords();
     }
 
     protected override void OnCultureChanged()
@@ -205,6 +207,65 @@ public partial class DashboardViewModel : ViewModelBase
     partial void OnTwitchChatChannelChanged(string value) => TwitchChatRuntime.Channel = value;
     partial void OnTwitchChatClaimApprovalIndexChanged(int value) =>
         TwitchChatRuntime.ClaimApproval = Enum.IsDefined((TwitchClaimApproval)value) ? (TwitchClaimApproval)value : TwitchClaimApproval.Streamer;
+
+    // ----- Twitch chat command words (the manager dialog) -----
+
+    /// <summary>The chat command words and their buttons, as the registry holds them.</summary>
+    public ObservableCollection<ChatCommandRegistry.CommandEntry> ChatWords { get; } = new();
+
+    /// <summary>The word typed to be added.</summary>
+    [ObservableProperty] private string _newChatWord = string.Empty;
+
+    /// <summary>What the last add came to: why the word was refused, or that it was added.</summary>
+    [ObservableProperty] private string _chatWordStatus = string.Empty;
+
+    private void RefreshChatWords()
+    {
+        ChatWords.Clear();
+        foreach (var entry in ChatCommandRegistry.Words)
+            ChatWords.Add(entry);
+    }
+
+    /// <summary>Adds the typed word at the lowest free button, or says why it can't be.</summary>
+    [RelayCommand]
+    private void AddChatWord()
+    {
+        var s = Strings.Instance;
+        string word = ChatCommandRegistry.Normalize(NewChatWord);
+        var problem = ChatCommandRegistry.Check(word);
+        if (problem != ChatCommandRegistry.WordProblem.None)
+        {
+            ChatWordStatus = problem switch
+            {
+                ChatCommandRegistry.WordProblem.TooLong => string.Format(s.TwitchChat_Problem_TooLong_Format, ChatCommandRegistry.MaxWordLength),
+                ChatCommandRegistry.WordProblem.Characters => s.TwitchChat_Problem_Characters,
+                ChatCommandRegistry.WordProblem.EndsInTime => s.TwitchChat_Problem_EndsInTime,
+                ChatCommandRegistry.WordProblem.Reserved => s.TwitchChat_Problem_Reserved,
+                _ => string.Empty,
+            };
+            return;
+        }
+        if (ChatCommandRegistry.ButtonFor(word) >= 0)
+        {
+            ChatWordStatus = string.Format(s.TwitchChat_Exists_Format, word);
+            return;
+        }
+        if (ChatCommandRegistry.Add(word) < 0)
+        {
+            ChatWordStatus = string.Format(s.TwitchChat_Problem_Full_Format, ChatCommandRegistry.MaxWords);
+            return;
+        }
+        ChatWordStatus = string.Format(s.TwitchChat_Added_Format, word);
+        NewChatWord = string.Empty;
+    }
+
+    /// <summary>Removes a word; the button it held is freed.</summary>
+    [RelayCommand]
+    private void RemoveChatWord(string word) => ChatCommandRegistry.Remove(word);
+
+    /// <summary>Puts back any of the sixteen usual words that are missing.</summary>
+    [RelayCommand]
+    private void RestoreChatWords() => ChatCommandRegistry.RestoreUsualWords();
 
     // ----- Head tracking -----
 

@@ -66,6 +66,10 @@ public partial class DashboardPage : UserControl
             ConfigureScreenOverlay?.Invoke(this, item);
     }
 
+    /// <summary>Opens the chat command words, bound to this page's view model.</summary>
+    private void ManageChatWords_Click(object sender, RoutedEventArgs e) =>
+        new TwitchChatCommandsDialog { DataContext = _vm, Owner = Window.GetWindow(this) }.ShowDialog();
+
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (_vm != null)
