@@ -51,6 +51,7 @@ public sealed partial class InputManager
         bool padEngaged = GyroEngageHeld(1, pad?.GyroAimEngageButton, pad?.GyroAimEngageDeviceGuid,
             pad?.GyroAimEngageMode == "Toggle", pad?.GyroAimEngageMode == "ReleaseToEngage", rt, ctx);
         rt.GyroEngaged = rt.GyroSwitchedOn && setEngaged && padEngaged;
+        Span<bool> invert = stackalloc bool[3];
         foreach (var (device, own) in ctx.Devices)
         {
             if (ctx.State(device.InstanceGuid) is not { } state) continue;
@@ -61,7 +62,7 @@ public sealed partial class InputManager
             double alpha = Percent(s?.GyroSmoothingAlpha, 1) is > 0 and < 1 and var share ? share : 1;
             double smoothBelow = Percent(s?.GyroSmoothingThresholdDegPerSec, double.MaxValue);
             double tighten = Percent(s?.GyroTighteningThresholdDegPerSec, 0);
-            bool[] invert = { On(s?.GyroInvertPitch), On(s?.GyroInvertYaw), On(s?.GyroInvertRoll) };
+            invert[0] = On(s?.GyroInvertPitch); invert[1] = On(s?.GyroInvertYaw); invert[2] = On(s?.GyroInvertRoll);
             if (!ReferenceEquals(g.CalibrationText, s?.GyroRealWorldCalibration))
             {
                 g.CalibrationText = s?.GyroRealWorldCalibration;
@@ -109,7 +110,7 @@ public sealed partial class InputManager
     /// </summary>
     private static void MapMotion(MappingSet set, SlotRuntime rt, ReadContext ctx, ref Gamepad gp)
     {
-        var gyro = new double[3];
+        Span<double> gyro = stackalloc double[3];
         if (MotionDevice(set, rt.ActiveLayer, 0, ctx) is (var guid, var state))
         {
             rt.Gyro.TryGetValue(guid, out var g);
