@@ -39,19 +39,28 @@ internal static class AudioBassDetector
     /// <summary>Starts the capture when <paramref name="wanted"/> and it is not running, stops it when not.</summary>
     public static void Sync(bool wanted)
     {
+        WasapiLoopbackCapture? stopped = null;
         lock (s_sync)
         {
             if (wanted == (s_capture != null)) return;
             if (!wanted)
             {
-                var capture = s_capture!;
+                stopped = s_capture!;
                 s_capture = null;
-                capture.DataAvailable -= OnData;
-                try { capture.StopRecording(); } catch (Exception) { }
-                capture.Dispose();
+                stopped.DataAvailable -= OnData;
                 s_bands.Clear();
-                return;
             }
+        }
+        // Stopped outside the lock: disposing waits for the capture thread, which may be waiting for the lock in Feed.
+        if (stopped != null)
+        {
+            try { stopped.StopRecording(); } catch (Exception) { }
+            stopped.Dispose();
+            return;
+        }
+        lock (s_sync)
+        {
+            if (wanted == (s_capture != null)) return;
             if (!OperatingSystem.IsWindows()) return;
             try
             {
