@@ -598,8 +598,8 @@ public sealed partial class InputService
         if (engine == null || DateTime.UtcNow < GyroAutoCalibrationQuietUntilUtc) { _gyroRests.Clear(); return; }
         List<UserSetting> settings;
         lock (SettingsManager.UserSettings.SyncRoot)
-            settings = SettingsManager.UserSettings.Items.Where(u => u is { MapTo: >= 0 } && u.MapTo < SettingsManager.MaxSlots
-                && SettingsManager.SlotCreated[u.MapTo] && !_gyroAutoCalibrated.Contains((u.InstanceGuid, u.MapTo))).ToList();
+            settings = SettingsManager.UserSettings.Items.Where(u => SettingsManager.OnCreatedSlot(u)
+                && !_gyroAutoCalibrated.Contains((u.InstanceGuid, u.MapTo))).ToList();
         foreach (var u in settings)
         {
             var key = (u.InstanceGuid, u.MapTo);
@@ -801,8 +801,7 @@ public sealed partial class InputService
     {
         HashSet<Guid> onSlots;
         lock (SettingsManager.UserSettings.SyncRoot)
-            onSlots = SettingsManager.UserSettings.Items.Where(u => u is { MapTo: >= 0 } && u.MapTo < SettingsManager.MaxSlots
-                && SettingsManager.SlotCreated[u.MapTo]).Select(u => u.InstanceGuid).ToHashSet();
+            onSlots = SettingsManager.UserSettings.Items.Where(SettingsManager.OnCreatedSlot).Select(u => u.InstanceGuid).ToHashSet();
         List<UserDevice> free;
         lock (SettingsManager.UserDevices.SyncRoot)
             free = SettingsManager.UserDevices.Items.Where(d => d is { IsOnline: true } && !onSlots.Contains(d.InstanceGuid)

@@ -65,8 +65,7 @@ public sealed partial class InputManager
         var slots = new List<(int, Guid)>();
         lock (SettingsManager.UserSettings.SyncRoot)
             foreach (var us in SettingsManager.UserSettings.Items)
-                if (us != null && us.InstanceGuid == device && us.MapTo >= 0 && us.MapTo < SettingsManager.MaxSlots
-                    && SettingsManager.SlotCreated[us.MapTo])
+                if (SettingsManager.OnCreatedSlot(us) && us.InstanceGuid == device)
                     slots.Add((us.MapTo, device));
         return slots;
     }

@@ -75,6 +75,10 @@ public static partial class SettingsManager
             return UserSettings.Items.FirstOrDefault(s => s != null && s.InstanceGuid == instanceGuid && s.MapTo == slot);
     }
 
+    /// <summary>Whether the setting assigns its device to a created slot.</summary>
+    public static bool OnCreatedSlot([System.Diagnostics.CodeAnalysis.NotNullWhen(true)] UserSetting? setting) =>
+        setting is { MapTo: >= 0 } && setting.MapTo < MaxSlots && SlotCreated[setting.MapTo];
+
     /// <summary>Whether a created slot has this type.</summary>
     public static bool HasCreatedSlotOfType(VirtualControllerType type)
     {

@@ -140,8 +140,7 @@ internal static class PeripheralLightFeed
             var settings = SettingsManager.UserSettings;
             lock (settings.SyncRoot)
                 foreach (var setting in settings.Items)
-                    if (setting != null && setting.MapTo >= 0 && setting.MapTo < SettingsManager.MaxSlots
-                        && SettingsManager.SlotCreated[setting.MapTo] && !slotOf.ContainsKey(setting.InstanceGuid))
+                    if (SettingsManager.OnCreatedSlot(setting) && !slotOf.ContainsKey(setting.InstanceGuid))
                         slotOf[setting.InstanceGuid] = setting.MapTo;
 
             if (!SameSlots(slotOf, s_slotOf))
