@@ -86,10 +86,10 @@ public sealed unsafe class InputManagerTests : IDisposable
         return true;
     }
 
-    private (nint Stick, SdlDeviceWrapper Device) AttachGamepad(bool motion = false)
+    private (nint Stick, SdlDeviceWrapper Device) AttachGamepad(bool motion = false, SDL_JoystickType type = SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD)
     {
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
-        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.type = (ushort)type;
         desc.naxes = 6;
         desc.nbuttons = 15;
         var sensors = stackalloc SDL_VirtualJoystickSensorDesc[2];
@@ -616,6 +616,37 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(Gamepad.A | Gamepad.B, _engine.GetOutputState(0).Buttons);
         X(false, 140);
         Assert.Equal(0, _engine.GetOutputState(0).Buttons);
+    }
+
+    [Fact]
+    public void Imported_gamepad_reads_are_read_on_the_slots_gamepad_only()
+    {
+        using var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
+        settings.Initialize();
+        using var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        var profile = ForeignProfileImport.Translate(RewasdImportTests.Profile, "Race.rewasd").Profile!;
+        settings.AddProfile(profile);
+        input.LoadProfile(profile.Id);
+        // A flight stick beside the pad: its buttons 0 and 9 and its first axis sit where SDL's
+        // gamepad layout has A, LB (the "Aim" shift) and the left stick's x.
+        var (pad, device) = AttachGamepad();
+        var (stick, flight) = AttachGamepad(type: SDL_JoystickType.SDL_JOYSTICK_TYPE_FLIGHT_STICK);
+        var devices = new DeviceService(vm, null);
+        devices.AssignDeviceToSlot(device.InstanceGuid, 0);
+        devices.AssignDeviceToSlot(flight.InstanceGuid, 0);
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, 0, true);
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, 9, true);
+        SDL_SetJoystickVirtualAxis((SDL_Joystick*)stick, 0, -32768);
+        _engine.Poll();
+        // The wired Xbox 360 report: Rx at rest, no button.
+        var report = DeviceOf("xbox-360-wired").InputReports.Last();
+        Assert.Equal(("Base", 0x00, 0x80, 0x00), (_engine.GetActiveLayer(0), report[4], report[5], report[10]));
+
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        _engine.Poll();
+        Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
     }
 
     [Fact]

@@ -67,11 +67,11 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         _tmp.Dispose();
     }
 
-    private (nint Stick, Guid Device) AttachGamepad()
+    private (nint Stick, Guid Device) AttachGamepad(SDL_JoystickType type = SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD)
     {
         Assert.True(SdlEventPump.Initialize(), SDL_GetError());
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
-        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.type = (ushort)type;
         desc.naxes = 6;
         desc.nbuttons = 15;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
@@ -139,8 +139,16 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     [Fact]
     public void A_device_assigned_to_a_gamepad_slot_that_maps_nothing_takes_the_default_reads()
     {
+        var ((_, first), (_, second)) = (AttachGamepad(), AttachGamepad());
+        var (_, stick) = AttachGamepad(SDL_JoystickType.SDL_JOYSTICK_TYPE_FLIGHT_STICK);
+        _input.Start();
         int pad = _input.CreateSlot(VirtualControllerType.Xbox), keys = _input.CreateSlot(VirtualControllerType.KeyboardMouse);
-        Guid first = Guid.NewGuid(), second = Guid.NewGuid(), keyboard = Guid.NewGuid();
+        Guid keyboard = Guid.NewGuid();
+        // A device that is not a gamepad takes no "Gamepad …" reads, and leaves its slot unmapped.
+        int sticks = _input.CreateSlot(VirtualControllerType.Xbox);
+        _devices.AssignDeviceToSlot(stick, sticks);
+        Assert.False(SettingOf(stick).HasAnyMapping);
+        Assert.Empty(SettingsManager.SlotMappingSets[sticks].Rows);
         _devices.AssignDeviceToSlot(first, pad);
         _devices.AssignDeviceToSlot(second, pad);
         _devices.AssignDeviceToSlot(keyboard, keys);

@@ -529,22 +529,28 @@ public sealed partial class InputManager
     /// <summary>
     /// Reads a descriptor on a state: "Button N", "Axis N" (0..65535 with 32768 at centre, read
     /// as -1..1), "POV N Up|Right|Down|Left" (a hat's direction, diagonals count for both) and the
-    /// "Gamepad ..." reads of <see cref="s_gamepadReads"/>. Any other descriptor reads nothing.
+    /// "Gamepad ..." reads of <see cref="s_gamepadReads"/>, which read nothing on a
+    /// <paramref name="device"/> not read in SDL's gamepad layout, or past its axes and buttons.
+    /// Any other descriptor reads nothing.
     /// </summary>
-    internal static InputRead ReadDescriptor(CustomInputState state, string descriptor)
+    internal static InputRead ReadDescriptor(CustomInputState state, string descriptor, ISdlInputDevice? device = null)
     {
         if (string.IsNullOrEmpty(descriptor)) return default;
+        int buttons = state.Buttons.Length, axes = state.Axis.Length;
         if (descriptor.StartsWith("Gamepad ", StringComparison.Ordinal) && s_gamepadReads.TryGetValue(descriptor["Gamepad ".Length..], out var read))
-            descriptor = read;
+        {
+            if (device is { GamepadHandle: 0 }) return default;
+            (descriptor, buttons, axes) = (read, Math.Min(buttons, device?.NumButtons ?? buttons), Math.Min(axes, device?.NumAxes ?? axes));
+        }
         var parts = descriptor.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length < 2 || !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int index) || index < 0)
             return default;
         switch (parts[0])
         {
             case "Button" when parts.Length == 2:
-                return index < state.Buttons.Length ? new InputRead(ReadKind.Button, state.Buttons[index] ? 1 : 0) : default;
+                return index < buttons ? new InputRead(ReadKind.Button, state.Buttons[index] ? 1 : 0) : default;
             case "Axis" when parts.Length == 2:
-                return index < state.Axis.Length
+                return index < axes
                     ? new InputRead(ReadKind.Axis, Math.Clamp((state.Axis[index] - 32768) / 32767.0, -1, 1))
                     : default;
             case "POV" when parts.Length == 3:
@@ -634,7 +640,8 @@ public sealed partial class InputManager
         private InputRead ReadOn(Guid guid, CustomInputState state, string descriptor)
         {
             int read = Array.IndexOf(GyroReads, descriptor);
-            if (read < 0) return ReadDescriptor(state, descriptor);
+            if (read < 0)
+                return ReadDescriptor(state, descriptor, descriptor.StartsWith("Gamepad ", StringComparison.Ordinal) ? _owner._discovery.Find(guid) : null);
             if (Runtime is not { GyroEngaged: true } || !Runtime.Gyro.TryGetValue(guid, out var g)) return new InputRead(ReadKind.Axis, 0);
             return new InputRead(ReadKind.Axis, g.Read[read]);
         }

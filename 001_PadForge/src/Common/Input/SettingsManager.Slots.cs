@@ -72,12 +72,14 @@ public static partial class SettingsManager
     }
 
     /// <summary>
-    /// A device's default gamepad reads: the "Gamepad …" reads, or for the Twitch chat row the
-    /// button of the chat word placed on each control (<see cref="ChatGamepadPlacement"/>).
+    /// A device's default gamepad reads: the "Gamepad …" reads for a gamepad, for the Twitch chat
+    /// row the button of the chat word placed on each control (<see cref="ChatGamepadPlacement"/>),
+    /// none for any other device.
     /// </summary>
     private static IReadOnlyDictionary<string, string> DefaultReads(Guid instanceGuid)
     {
-        if (FindDeviceByInstanceGuid(instanceGuid)?.CapType != (int)PadDeviceType.TwitchChat) return s_autoMap;
+        int? type = FindDeviceByInstanceGuid(instanceGuid)?.CapType;
+        if (type != (int)PadDeviceType.TwitchChat) return type == (int)SdlDeviceType.Gamepad ? s_autoMap : new Dictionary<string, string>();
         var placement = ChatGamepadPlacement.For();
         string[] buttons =
         [
@@ -102,7 +104,7 @@ public static partial class SettingsManager
 
     /// <summary>
     /// A device just assigned to a gamepad slot whose mapping set has no rows yet, and that has no
-    /// reads of its own, takes the default gamepad reads (as <see cref="ReAutoMapSlot"/> gives them),
+    /// reads of its own, takes its default gamepad reads (as <see cref="ReAutoMapSlot"/> gives them),
     /// and the slot's set is rebuilt from its devices' reads. False when nothing was mapped.
     /// </summary>
     public static bool AutoMapAssignedDevice(int padIndex, UserSetting setting)
@@ -111,7 +113,8 @@ public static partial class SettingsManager
             || SlotMappingSets[padIndex] is { Rows.Count: > 0 } || setting.GetPadSetting() is not { HasAnyMapping: false } pad)
             return false;
         var none = new Dictionary<string, string>();
-        pad.ClearMappingDescriptors(DefaultReads(setting.InstanceGuid), none, none);
+        if (DefaultReads(setting.InstanceGuid) is not { Count: > 0 } reads) return false;
+        pad.ClearMappingDescriptors(reads, none, none);
         pad.UpdateChecksum();
         setting.SetPadSetting(pad);
         SettingsService.RefreshMappingSetsFromLegacy();
