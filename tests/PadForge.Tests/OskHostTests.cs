@@ -51,10 +51,8 @@ public sealed unsafe class OskHostTests : IDisposable
     /// <summary>A grid keyboard menu opened with the pad's Guide button.</summary>
     private static MenuDefinitionEntry GridMenu()
     {
-        var menu = new MenuDefinitionEntry { MenuId = 1, Kind = MenuKind.Keyboard };
+        var menu = new MenuDefinitionEntry { MenuId = 1, Kind = MenuKind.Keyboard, KeyboardLayout = KeyboardLayout.Grid };
         KeyboardMenuDefaults.SetOpenInput(menu, new KeyboardInput("Gamepad ButtonGuide"));
-        // The menu's scheme is the one its bindings are stored under.
-        menu.KeyboardBindings.Add(KeyboardBindingData.From(KeyboardLayout.Grid, KeyboardControlAction.Suggestion0, KeyboardInput.None));
         return menu;
     }
 
@@ -200,6 +198,52 @@ public sealed unsafe class OskHostTests : IDisposable
         touch.Buttons[(int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_TOUCHPAD] = true;
         host.Tick(0, menus, Pad(), 716, g => g == device ? touch : null, [device]);
         Assert.Single(output.Typed);
+    }
+
+    [Fact]
+    public void The_layout_picked_on_the_pad_page_is_kept_in_the_menu_and_the_keyboard_opens_in_it()
+    {
+        AttachSlotGamepad(GridMenu());
+        SettingsManager.SlotMappingSets[0]!.Menus.Clear();
+        var pad = new PadViewModel(0);
+        pad.MenuOpenRequested += (_, m) => _engine.Osk.Open(0, m.MenuId);
+        pad.AddKeyboardMenuCommand.Execute(null);
+        pad.SelectedMenu!.KeyboardLayoutChoice = MenuEditorItem.KeyboardLayoutOptions.Single(o => o.Value == (int)KeyboardLayout.Wheel);
+
+        // The page shown again reads the pick back from the menu, and the keyboard opens in it.
+        pad.ReloadMenus();
+        pad.SelectedMenu = Assert.Single(pad.Menus);
+        Assert.Equal(KeyboardLayout.Wheel, pad.SelectedMenu.KeyboardLayout);
+        pad.OpenMenuCommand.Execute(null);
+        _engine.Poll();
+        Assert.Equal(OskStyle.Wheel, _engine.Osk.ViewOf(0, default, 0).View.Style);
+    }
+
+    [Fact]
+    public void A_menu_set_to_open_on_text_focus_opens_while_a_desktop_text_field_has_focus_and_closes_as_it_leaves()
+    {
+        SettingsManager.SlotCreated[0] = true;
+        var vm = new MainViewModel();
+        vm.Pads[0].AddKeyboardMenuCommand.Execute(null);
+        var menu = vm.Pads[0].SelectedMenu!;
+        menu.OpenOnTextFocus = true;
+        // UI Automation's focus events come through the watcher's own seam.
+        Action<int[], bool>? focus = null;
+        using var input = new InputService(vm) { SweepsCommonRows = false };
+        input.TextFocusWatcher = (wanted, report) =>
+            new OskTextFocusWatcher(wanted, report, () => (null!, false), changed => { focus = changed; return () => focus = null; });
+        input.Start();
+
+        Assert.True(TouchSenseTests.WaitFor(() => focus != null));
+        focus!([1], true);
+        Assert.True(TouchSenseTests.WaitFor(() => input.Engine!.Osk.IsOpen(0)));
+        Assert.Equal(menu.MenuId, input.Engine!.Osk.ViewOf(0, default, 0).Menu!.MenuId);
+        focus!([2], false);
+        Assert.True(TouchSenseTests.WaitFor(() => !input.Engine!.Osk.IsOpen(0)));
+
+        // A menu no longer asking for it lets go of the focus events.
+        menu.OpenOnTextFocus = false;
+        Assert.True(TouchSenseTests.WaitFor(() => focus == null));
     }
 
     [Fact]

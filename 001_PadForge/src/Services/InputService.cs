@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PadForge.Common.Input;
+using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Peripherals;
 using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Engine.Menus;
 using PadForge.Resources.Strings;
 using PadForge.ViewModels;
 
@@ -104,6 +106,7 @@ public sealed partial class InputService : IDisposable
         UserEffectsDispatcher.SlotBatteryPercentProvider = BatteryPercentOf;
         SyncAudioBassDetector();
         PeripheralLightFeed.Start();
+        _textFocus = TextFocusWatcher(() => TextFocusMenus().Any(), OnTextFocus);
         _viewModel.IsEngineRunning = true;
     }
 
@@ -124,6 +127,8 @@ public sealed partial class InputService : IDisposable
         engine.AudioRumbleWantedChanged -= SyncAudioBassDetector;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
+        _textFocus?.Dispose();
+        _textFocus = null;
         SyncAudioBassDetector();
         UserEffectsDispatcher.SlotBatteryPercentProvider = null;
         engine.Dispose();
@@ -135,6 +140,30 @@ public sealed partial class InputService : IDisposable
     private int? BatteryPercentOf(int slot, Guid device) => (_engine?.Discovery.Find(device) as SdlDeviceWrapper)?.BatteryPercent;
 
     private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
+
+    /// <summary>Starts the watch of the desktop's text focus (UI Automation's, on Windows); tests hand in the watcher's seam.</summary>
+    internal Func<Func<bool>, Action<bool>, IDisposable?> TextFocusWatcher { get; set; } =
+        (wanted, report) => OperatingSystem.IsWindows() ? new OskTextFocusWatcher(wanted, report) : null;
+
+    private IDisposable? _textFocus;
+
+    /// <summary>Each created slot's first keyboard menu that opens on text focus.</summary>
+    private static IEnumerable<(int Slot, int MenuId)> TextFocusMenus()
+    {
+        for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
+            if (SettingsManager.SlotCreated[slot]
+                && SettingsManager.SlotMappingSets[slot]?.Menus.FirstOrDefault(m => m is { Kind: MenuKind.Keyboard, OpenOnTextFocus: true }) is { } menu)
+                yield return (slot, menu.MenuId);
+    }
+
+    /// <summary>A desktop text field took focus: those menus open; focus left it: those of them open close.</summary>
+    private void OnTextFocus(bool editable)
+    {
+        if (_engine?.Osk is not { } osk) return;
+        foreach (var (slot, menuId) in TextFocusMenus())
+            if (editable) osk.Open(slot, menuId);
+            else if (osk.ViewOf(slot, default, 0).Menu?.MenuId == menuId) osk.Post(slot, new OskCommand(OskCommandKind.Close));
+    }
 
     private void OnProfileShortcut(int slot, SwitchProfileMode mode, string profileId) => RunProfileShortcut(mode, profileId);
 

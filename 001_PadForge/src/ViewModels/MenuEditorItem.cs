@@ -37,7 +37,6 @@ public partial class MenuEditorItem : ObservableObject
     public MenuEditorItem(MenuDefinitionEntry entry)
     {
         Entry = entry ?? new MenuDefinitionEntry();
-        _keyboardLayout = Entry.KeyboardBindings?.FirstOrDefault(b => b != null)?.Layout ?? default;
         RebuildKeyboardRows();
     }
 
@@ -262,21 +261,18 @@ public partial class MenuEditorItem : ObservableObject
 
     // ----- Keyboard menus -----
 
-    private KeyboardLayout _keyboardLayout;
-
-    /// <summary>
-    /// The keyboard's layout. Not part of the menu definition: it is read back from the layout
-    /// the menu's saved bindings name.
-    /// </summary>
+    /// <summary>The keyboard's layout, kept in the menu definition.</summary>
     public KeyboardLayout KeyboardLayout
     {
-        get => _keyboardLayout;
+        get => Entry.KeyboardLayout;
         set
         {
-            if (!SetProperty(ref _keyboardLayout, value)) return;
-            RebuildKeyboardRows();
+            if (Write(Entry.KeyboardLayout, value, v => Entry.KeyboardLayout = v)) RebuildKeyboardRows();
         }
     }
+
+    /// <summary>Whether the keyboard opens while a desktop text field has focus.</summary>
+    public bool OpenOnTextFocus { get => Entry.OpenOnTextFocus; set => Write(Entry.OpenOnTextFocus, value, v => Entry.OpenOnTextFocus = v); }
 
     /// <summary>The keyboard layouts offered, with what each is.</summary>
     public static IReadOnlyList<MenuIntOption> KeyboardLayoutOptions { get; } =
@@ -306,10 +302,10 @@ public partial class MenuEditorItem : ObservableObject
 
     private void RebuildKeyboardRows()
     {
-        KeyboardOpensWithRow = new KeyboardInputRow(this, null, _keyboardLayout, Strings.Instance.Menu_Keyboard_OpensWith);
+        KeyboardOpensWithRow = new KeyboardInputRow(this, null, KeyboardLayout, Strings.Instance.Menu_Keyboard_OpensWith);
         KeyboardControlRows.Clear();
-        foreach (var action in KeyboardMenuDefaults.Actions(_keyboardLayout))
-            KeyboardControlRows.Add(new KeyboardInputRow(this, action, _keyboardLayout, ControlLabel(action)));
+        foreach (var action in KeyboardMenuDefaults.Actions(KeyboardLayout))
+            KeyboardControlRows.Add(new KeyboardInputRow(this, action, KeyboardLayout, ControlLabel(action)));
         OnPropertyChanged(nameof(KeyboardOpensWithRow));
     }
 

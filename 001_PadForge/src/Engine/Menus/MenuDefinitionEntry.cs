@@ -71,6 +71,12 @@ public class MenuDefinitionEntry
     [XmlArray("Items"), XmlArrayItem("Item")]
     public List<MenuItemDefinition> Items { get; set; } = new();
 
+    /// <summary>A keyboard menu's layout: the scheme it opens in and reads its bindings under.</summary>
+    [XmlAttribute] public KeyboardLayout KeyboardLayout { get; set; }
+
+    /// <summary>Whether the keyboard opens while a text field of the desktop has focus, and closes as it leaves.</summary>
+    [XmlAttribute] public bool OpenOnTextFocus { get; set; }
+
     /// <summary>A keyboard menu's opening input; null keeps the default.</summary>
     public KeyboardBindingData? KeyboardOpen { get; set; }
 

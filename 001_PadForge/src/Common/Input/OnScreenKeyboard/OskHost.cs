@@ -212,8 +212,7 @@ public sealed class OskHost
     }
 
     /// <summary>The control scheme a keyboard menu stores its bindings under.</summary>
-    private static KeyboardLayout LayoutOf(MenuDefinitionEntry menu)
-        => menu.KeyboardBindings?.Find(b => b != null)?.Layout ?? default;
+    private static KeyboardLayout LayoutOf(MenuDefinitionEntry menu) => menu.KeyboardLayout;
 
     private static KeyboardLayout LayoutOf(OskStyle style) => style switch
     {

@@ -16,40 +16,39 @@ internal sealed class OskTextFocusWatcher : IDisposable
     private readonly Action<bool> _report;
 
     public OskTextFocusWatcher(Func<bool> wanted, Action<bool> report)
-        : this(wanted, report, FocusedNow, Automation.AddAutomationFocusChangedEventHandler, Automation.RemoveAutomationFocusChangedEventHandler)
+        : this(wanted, report, FocusedNow, SubscribeFocusChanged)
     {
     }
 
     private readonly object _lastGate = new();
     private readonly ManualResetEventSlim _stop = new(false);
 
-    // Constructor seam for tests: substitutes the UIA focus query and the subscribe and unsubscribe steps,
-    // so the watcher lifecycle can be exercised without a live UIA provider.
+    // Constructor seam for tests: substitutes the UIA focus query and the subscription (a focus change
+    // reported as the focused element's id and whether it takes text; it hands back its unsubscribe step),
+    // so the watcher lifecycle can be exercised without a live UIA provider. It names no UIA type.
     internal OskTextFocusWatcher(
         Func<bool> wanted,
         Action<bool> report,
         Func<(int[] Id, bool Editable)> focusNow,
-        Action<AutomationFocusChangedEventHandler> add,
-        Action<AutomationFocusChangedEventHandler> remove)
+        Func<Action<int[], bool>, Action> subscribe)
     {
         _wanted = wanted;
         _report = report;
         _focusNow = focusNow;
-        _add = add;
-        _remove = remove;
+        _subscribe = subscribe;
 
         _thread = new Thread(Run) { IsBackground = true, Name = "PadForge text focus" };
-        _thread.SetApartmentState(ApartmentState.MTA);
+        _thread.TrySetApartmentState(ApartmentState.MTA); // off Windows a thread has no COM apartment
         _thread.Start();
     }
 
     private readonly Func<(int[] Id, bool Editable)> _focusNow;
-    private readonly Action<AutomationFocusChangedEventHandler> _add;
-    private readonly Action<AutomationFocusChangedEventHandler> _remove;
+    private readonly Func<Action<int[], bool>, Action> _subscribe;
 
     // The thread is started last in the constructor so every field it touches is already set.
     private readonly Thread _thread;
-    private AutomationFocusChangedEventHandler _handler;
+    private Action<int[], bool> _handler;
+    private Action _unsubscribe;
     private int[] _lastId;
     private bool _lastEditable;
     private bool _hasLast;
@@ -100,7 +99,7 @@ internal sealed class OskTextFocusWatcher : IDisposable
         _handler = OnFocusChanged;
         try
         {
-            _add(_handler);
+            _unsubscribe = _subscribe(_handler);
         }
         catch (Exception ex)
         {
@@ -111,6 +110,17 @@ internal sealed class OskTextFocusWatcher : IDisposable
         }
         var initial = _focusNow();
         Report(initial.Id, initial.Editable);
+    }
+
+    private static Action SubscribeFocusChanged(Action<int[], bool> changed)
+    {
+        AutomationFocusChangedEventHandler handler = (sender, _) =>
+        {
+            var element = sender as AutomationElement;
+            changed(RuntimeIdOf(element), IsTextBox(element));
+        };
+        Automation.AddAutomationFocusChangedEventHandler(handler);
+        return () => Automation.RemoveAutomationFocusChangedEventHandler(handler);
     }
 
     private static (int[] Id, bool Editable) FocusedNow()
@@ -148,10 +158,11 @@ internal sealed class OskTextFocusWatcher : IDisposable
 
     private void Unsubscribe()
     {
-        var handler = _handler;
+        var unsubscribe = _unsubscribe;
         _handler = null;
+        _unsubscribe = null;
 
-        try { if (handler != null) _remove(handler); } catch { /* subscription is being dropped anyway */ }
+        try { unsubscribe?.Invoke(); } catch { /* subscription is being dropped anyway */ }
         // Forget the last report so the next subscription reports afresh, and report no text box.
         lock (_lastGate)
         {
@@ -164,13 +175,12 @@ internal sealed class OskTextFocusWatcher : IDisposable
     }
 
     // Fires on UIA's own background thread for every focus change.
-    private void OnFocusChanged(object sender, AutomationFocusChangedEventArgs e)
+    private void OnFocusChanged(int[] id, bool editable)
     {
         // A focus event arriving after Unsubscribe has cleared the handler is dropped.
         if (_handler == null) return;
 
-        var element = sender as AutomationElement;
-        Report(RuntimeIdOf(element), IsTextBox(element));
+        Report(id, editable);
     }
 
     // Does this control take typed text?
