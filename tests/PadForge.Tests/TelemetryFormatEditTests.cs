@@ -1,6 +1,9 @@
 using System.Buffers.Binary;
+using System.ComponentModel;
+using System.Globalization;
 using System.Text;
 using PadForge.Common.Input.Telemetry;
+using PadForge.Resources.Strings;
 using PadForge.ViewModels;
 
 namespace PadForge.Tests;
@@ -39,6 +42,27 @@ public sealed class TelemetryFormatEditTests
 
         // A packet of another length is not this format's.
         Assert.False(compiled.TryRead(new byte[9], frame, pinned: false));
+    }
+
+    [Fact]
+    public void The_telemetry_choices_show_their_names_afresh_after_a_language_change()
+    {
+        CultureInfo before = CultureInfo.CurrentUICulture;
+        CultureInfo? defaultBefore = CultureInfo.DefaultThreadCurrentUICulture;
+        var raised = new List<string?>();
+        PropertyChangedEventHandler onChanged = (_, e) => raised.Add(e.PropertyName);
+        TelemetryChoices.Targets[1].PropertyChanged += onChanged;
+        try
+        {
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("de-DE"));
+            Assert.Contains(nameof(TelemetryChoice<CustomTelemetryTarget>.Display), raised);
+        }
+        finally
+        {
+            TelemetryChoices.Targets[1].PropertyChanged -= onChanged;
+            CultureInfo.CurrentUICulture = before;
+            CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
+        }
     }
 
     [Fact]

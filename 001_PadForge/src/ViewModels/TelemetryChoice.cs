@@ -44,6 +44,14 @@ public sealed class TelemetryChoice<T> : INotifyPropertyChanged
 /// <summary>Stable source collections for telemetry-mapping dropdowns.</summary>
 public static class TelemetryChoices
 {
+    // The lists live for the whole process, so this handler is kept for good and re-raises Display
+    // on every choice when the strings change.
+    static TelemetryChoices() => Strings.Instance.PropertyChanged += delegate
+    {
+        foreach (var choice in Kinds) choice.RaiseDisplayChanged();
+        foreach (var choice in Targets) choice.RaiseDisplayChanged();
+    };
+
     /// <summary>
     /// Built once and shared, so every dropdown binds to the same instances and one display refresh
     /// reaches all of them. List order is the dropdown order.
