@@ -17,10 +17,15 @@ public sealed class DeviceHidingTests : IDisposable
     private readonly Func<List<string>> _read = HidHideController.ReadBlacklist;
     private readonly Func<List<string>, bool> _write = HidHideController.WriteBlacklist;
     private readonly Func<int> _probe = HidHideController.Probe;
+    private readonly Func<List<string>> _readAllowed = HidHideController.ReadWhitelist;
+    private readonly Func<List<string>, bool> _writeAllowed = HidHideController.WriteWhitelist;
+    private readonly Func<bool, bool> _writeActive = HidHideController.WriteActive;
     private readonly MainViewModel _viewModel = new();
     private readonly InputService _service;
     private List<string> _hidden = new() { @"HID\VID_0001&PID_0001\hidden by another program" };
     private int _writes;
+    private List<string> _allowed = new() { @"\Device\HarddiskVolume2\Tools\other.exe" };
+    private bool _active;
 
     public DeviceHidingTests()
     {
@@ -28,6 +33,9 @@ public sealed class DeviceHidingTests : IDisposable
         HidHideController.ReadBlacklist = () => _hidden.ToList();
         HidHideController.WriteBlacklist = list => { _writes++; _hidden = list.ToList(); return true; };
         HidHideController.Probe = () => 0;
+        HidHideController.ReadWhitelist = () => _allowed.ToList();
+        HidHideController.WriteWhitelist = list => { _allowed = list.ToList(); return true; };
+        HidHideController.WriteActive = on => _active = on;
         _service = new InputService(_viewModel) { InstanceIdOf = path => path.Replace("path:", "node:") };
     }
 
@@ -36,6 +44,9 @@ public sealed class DeviceHidingTests : IDisposable
         HidHideController.ReadBlacklist = _read;
         HidHideController.WriteBlacklist = _write;
         HidHideController.Probe = _probe;
+        HidHideController.ReadWhitelist = _readAllowed;
+        HidHideController.WriteWhitelist = _writeAllowed;
+        HidHideController.WriteActive = _writeActive;
         GiveBackTask.OffLimitsForTest = false;
         _settings.Dispose();
     }
@@ -45,6 +56,30 @@ public sealed class DeviceHidingTests : IDisposable
         var device = new UserDevice { InstanceGuid = Guid.NewGuid(), InstanceName = "display " + name, DevicePath = "path:" + name, CapType = (int)type, HidHideEnabled = hidden };
         SettingsManager.UserDevices.Items.Add(device);
         return device;
+    }
+
+    [Fact]
+    public void The_devices_pages_hide_toggle_hides_the_device_from_games_while_PadForge_and_the_listed_programs_keep_seeing_it()
+    {
+        var devices = new DeviceService(_viewModel, null);
+        devices.WireEvents();
+        // As the main window joins them: a change of a device's hiding is applied.
+        devices.DeviceHidingStateChanged += (_, _) => _service.ApplyDeviceHiding();
+        var pad = Device("pad", hidden: false);
+        _viewModel.Settings.EnableInputHiding = true;
+        _viewModel.Settings.HidHideWhitelistPaths.Add("/games/mapper.exe");
+
+        devices.SetDeviceHidden(pad.InstanceGuid, true);
+        Assert.True(pad.HidHideEnabled);
+        Assert.Contains("node:pad", _hidden);
+        Assert.Equal(new[] { @"\Device\HarddiskVolume2\Tools\other.exe", Environment.ProcessPath!, "/games/mapper.exe" }, _allowed);
+        Assert.True(_active);
+
+        // Input hiding off: the device shows again and PadForge's entries come off; another program's stay.
+        _viewModel.Settings.EnableInputHiding = false;
+        _service.ApplyDeviceHiding();
+        Assert.DoesNotContain("node:pad", _hidden);
+        Assert.Equal(new[] { @"\Device\HarddiskVolume2\Tools\other.exe" }, _allowed);
     }
 
     [Fact]

@@ -45,6 +45,18 @@ public sealed class DeviceService
         if (_wired) DeviceHidingStateChanged?.Invoke(this, EventArgs.Empty);
     }
 
+    /// <summary>
+    /// The Devices page's hide toggle: marks the device hidden from games (or shown again), saves
+    /// the mark and announces the change, so hiding follows it.
+    /// </summary>
+    public void SetDeviceHidden(Guid instanceGuid, bool hidden)
+    {
+        if (SettingsManager.FindDeviceByInstanceGuid(instanceGuid) is not { } device || device.HidHideEnabled == hidden) return;
+        device.HidHideEnabled = hidden;
+        _settingsService?.MarkDirty();
+        NoteDeviceHidingChanged();
+    }
+
     /// <summary>Asks the window to show the slot while wired.</summary>
     internal void RequestNavigateToSlot(int padIndex)
     {

@@ -7,15 +7,19 @@ using Microsoft.Win32.SafeHandles;
 namespace PadForge.Services;
 
 /// <summary>
-/// HidHide's control device: reads and writes its list of hidden device instances.
+/// HidHide's control device: reads and writes its list of hidden device instances, its list of the
+/// programs that still see them, and its on/off switch.
 /// </summary>
 internal static class HidHideController
 {
     private const string ControlDevice = @"\\.\HidHide";
 
-    // CTL_CODE(32769, 2050/2051, METHOD_BUFFERED, FILE_READ_DATA)
+    // CTL_CODE(32769, 2048…2053, METHOD_BUFFERED, FILE_READ_DATA)
+    private const uint IoctlGetWhitelist = 0x80016000;
+    private const uint IoctlSetWhitelist = 0x80016004;
     private const uint IoctlGetBlacklist = 0x80016008;
     private const uint IoctlSetBlacklist = 0x8001600C;
+    private const uint IoctlSetActive = 0x80016014;
 
     /// <summary>
     /// Opens the control device. False with the Windows error in <paramref name="error"/> when it does not
@@ -46,10 +50,22 @@ internal static class HidHideController
     /// write (ids compared ignoring case); <paramref name="withdrawn"/> lists those taken off. Nothing is
     /// written when the list stays as it was. False when the list could not be read or written.
     /// </summary>
-    internal static bool EditBlacklist(IEnumerable<string> hide, IEnumerable<string> unhide, out List<string> withdrawn)
+    internal static bool EditBlacklist(IEnumerable<string> hide, IEnumerable<string> unhide, out List<string> withdrawn) =>
+        EditList(ReadBlacklist, WriteBlacklist, hide, unhide, out withdrawn);
+
+    /// <summary>
+    /// Puts <paramref name="allow"/> on the list of programs that see hidden devices and takes
+    /// <paramref name="revoke"/> off it, as <see cref="EditBlacklist"/> does; each is a program's full
+    /// path (<see cref="DeviceNotation"/> turns it into the form HidHide keeps).
+    /// </summary>
+    internal static bool EditWhitelist(IEnumerable<string> allow, IEnumerable<string> revoke) =>
+        EditList(ReadWhitelist, WriteWhitelist, allow.Select(DeviceNotation), revoke.Select(DeviceNotation), out _);
+
+    private static bool EditList(Func<List<string>> read, Func<List<string>, bool> write,
+        IEnumerable<string> hide, IEnumerable<string> unhide, out List<string> withdrawn)
     {
         withdrawn = new List<string>();
-        List<string> listed = ReadBlacklist();
+        List<string> listed = read();
         if (listed == null) return false;
 
         var drop = new HashSet<string>(unhide ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
@@ -58,7 +74,7 @@ internal static class HidHideController
         foreach (string id in hide ?? Array.Empty<string>())
             if (!string.IsNullOrEmpty(id) && !drop.Contains(id) && !next.Contains(id, StringComparer.OrdinalIgnoreCase))
                 next.Add(id);
-        return next.SequenceEqual(listed) || WriteBlacklist(next);
+        return next.SequenceEqual(listed) || write(next);
     }
 
     /// <summary>The hidden list as the control device holds it, or null when it cannot be read; a test stands its own in.</summary>
@@ -74,6 +90,40 @@ internal static class HidHideController
         using SafeFileHandle handle = Open(out _);
         return handle != null && TrySetList(handle, IoctlSetBlacklist, list);
     };
+
+    /// <summary>The programs that see hidden devices, as the control device holds them, or null; a test stands its own in.</summary>
+    internal static Func<List<string>> ReadWhitelist = () =>
+    {
+        using SafeFileHandle handle = Open(out _);
+        return handle != null && TryGetList(handle, IoctlGetWhitelist, out List<string> listed) ? listed : null;
+    };
+
+    /// <summary>Writes the whole list of programs that see hidden devices; false when it is refused. A test stands its own in.</summary>
+    internal static Func<List<string>, bool> WriteWhitelist = list =>
+    {
+        using SafeFileHandle handle = Open(out _);
+        return handle != null && TrySetList(handle, IoctlSetWhitelist, list);
+    };
+
+    /// <summary>Switches HidHide's hiding on or off; false when it is refused. A test stands its own in.</summary>
+    internal static Func<bool, bool> WriteActive = on =>
+    {
+        using SafeFileHandle handle = Open(out _);
+        // A four-byte BOOLEAN: 1 on, 0 off.
+        return handle != null && DeviceIoControl(handle, IoctlSetActive, new[] { on ? '\u0001' : '\0', '\0' }, 4, null, 0, out _, IntPtr.Zero);
+    };
+
+    /// <summary>
+    /// A program's path in the form HidHide keeps it, its drive letter as the volume's device
+    /// ("C:\…" becomes "\Device\HarddiskVolume3\…"); unchanged when the drive names no device.
+    /// </summary>
+    internal static string DeviceNotation(string path)
+    {
+        if (!OperatingSystem.IsWindows() || path is not [_, ':', ..]) return path;
+        var device = new char[1024];
+        int length = QueryDosDevice(path[..2], device, device.Length);
+        return length > 0 ? new string(device, 0, Array.IndexOf(device, '\0')) + path[2..] : path;
+    }
 
     /// <summary>Whether a device path or instance id names this vendor and product id.</summary>
     internal static bool NamesVidPid(string path, ushort vendorId, ushort productId)
@@ -121,7 +171,11 @@ internal static class HidHideController
     private static extern SafeFileHandle CreateFile(string name, uint access, uint share, IntPtr security,
         uint creation, uint flags, IntPtr template);
 
-    [DllImport("kernel32.dll", SetLastError = true)]
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern int QueryDosDevice(string deviceName, char[] targetPath, int max);
+
+    // Unicode, so the char buffers pass as the driver's UTF-16 (Ansi would narrow them to bytes).
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern bool DeviceIoControl(SafeFileHandle device, uint code, char[] inBuffer, int inSize,
         char[] outBuffer, int outSize, out int returned, IntPtr overlapped);
 }

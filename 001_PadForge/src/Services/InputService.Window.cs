@@ -379,6 +379,7 @@ public sealed partial class InputService
             row.VendorId = device.VendorId;
             row.ProductId = device.ProdId;
             row.Glyph = PadForge.Common.DeviceTypeGlyph.For(device.CapType);
+            row.HidHideEnabled = device.HidHideEnabled;
         }
     }
 
@@ -494,14 +495,24 @@ public sealed partial class InputService
     // ----- Device hiding, the touchpads given back, and hand-offs whose device side no file shows (the plainest behaviour) -----
 
     /// <summary>
-    /// Devices hidden from games follow their settings: while input hiding is on, the instance id of
+    /// Devices hidden from games follow their settings: while input hiding is on, PadForge itself and
+    /// the programs of <see cref="SettingsViewModel.HidHideWhitelistPaths"/> are put on the list of
+    /// programs that still see hidden devices, HidHide's hiding is switched on, and the instance id of
     /// each device marked hidden (less a touchpad given back for this session) is put on HidHide's
-    /// list; the ids this program put there whose device is no longer marked (and the marked ones
-    /// while input hiding is off) are taken off it. Then the device list is opened afresh.
+    /// list; the paths and ids this program put there that are no longer wanted (and the marked ids
+    /// while input hiding is off) are taken off. Then the device list is opened afresh.
     /// </summary>
     public void ApplyDeviceHiding()
     {
         bool hiding = _viewModel.Settings.EnableInputHiding;
+        var allow = hiding ? _viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>().ToList() : new List<string>();
+        var revoke = _allowed.Except(allow, StringComparer.OrdinalIgnoreCase).ToList();
+        if (allow.Count + revoke.Count > 0 && HidHideController.EditWhitelist(allow, revoke))
+        {
+            _allowed.UnionWith(allow);
+            _allowed.ExceptWith(revoke);
+        }
+        if (hiding) HidHideController.WriteActive(true);
         var hide = new List<string>();
         var unhide = new List<string>();
         foreach (var (device, id) in RosterInstanceIds())
@@ -520,6 +531,9 @@ public sealed partial class InputService
 
     /// <summary>The instance ids this program put on HidHide's list.</summary>
     private readonly HashSet<string> _cloaked = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>The program paths this program put on HidHide's list of programs that see hidden devices.</summary>
+    private readonly HashSet<string> _allowed = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
     /// At exit, unless the settings keep them between launches, the ids this program put on HidHide's

@@ -13,6 +13,9 @@ public partial class DeviceRowViewModel : ObservableObject
     /// <summary>The icon-font glyph of the device's type (<see cref="PadForge.Common.DeviceTypeGlyph"/>).</summary>
     [ObservableProperty] private string _glyph = PadForge.Common.DeviceTypeGlyph.For(0);
 
+    /// <summary>Whether the device is hidden from games (the Devices page's hide toggle).</summary>
+    [ObservableProperty] private bool _hidHideEnabled;
+
     /// <summary>The Bliss-Box port line (adapter, port and attached console pad).</summary>
     [ObservableProperty] private string _blissBoxLine = string.Empty;
 

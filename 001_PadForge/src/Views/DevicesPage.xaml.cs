@@ -1,5 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using PadForge.Common.Input;
+using PadForge.Engine;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -9,7 +12,8 @@ namespace PadForge.Views;
 /// The Devices page: the attached devices, the slots the selected one is assigned to, and its
 /// actions (driver switch and restore, iCade and USIO reading, Falcon calibration, keyboard
 /// screen). The action buttons run commands of <see cref="DevicesViewModel"/>, whose requests the
-/// main window carries out; a slot button assigns the selected device to that slot, or takes it off.
+/// main window carries out; a slot button assigns the selected device to that slot, or takes it off,
+/// and the hide toggle hides it from games or shows it again.
 /// </summary>
 public partial class DevicesPage : UserControl
 {
@@ -36,5 +40,22 @@ public partial class DevicesPage : UserControl
             InputService?.DeviceAssignments?.ToggleDeviceAssignment(device.InstanceGuid, slot.SlotIndex);
         vm.RefreshSlotButtons();
         vm.RefreshAllSlotBadges();
+    }
+
+    private void HideFromGames_Click(object sender, RoutedEventArgs e)
+    {
+        // The box has set the row's mark; the device takes it (a keyboard or mouse once confirmed,
+        // as hiding takes it from every other program), and the row shows what the device holds.
+        if (DataContext is not DevicesViewModel { SelectedDevice: { } row })
+            return;
+        var s = Strings.Instance;
+        int? type = SettingsManager.FindDeviceByInstanceGuid(row.InstanceGuid)?.CapType;
+        string? warning = type == (int)SdlDeviceType.Keyboard ? s.Devices_WarnHideHid_Keyboard
+            : type == (int)SdlDeviceType.Mouse ? s.Devices_WarnHideHid_Mouse : null;
+        string kind = type == (int)SdlDeviceType.Keyboard ? s.Devices_DeviceKind_Keyboard : s.Devices_DeviceKind_Mouse;
+        if (!row.HidHideEnabled || warning == null
+            || ConfirmDialog.Show(Window.GetWindow(this), s.Devices_HideFromGames, warning, s.Devices_HideHidAction, string.Format(s.Devices_WarnHide_Format, kind)))
+            InputService?.DeviceAssignments?.SetDeviceHidden(row.InstanceGuid, row.HidHideEnabled);
+        row.HidHideEnabled = SettingsManager.FindDeviceByInstanceGuid(row.InstanceGuid)?.HidHideEnabled == true;
     }
 }
