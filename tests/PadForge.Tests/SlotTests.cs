@@ -403,4 +403,48 @@ public sealed unsafe class SlotTests : IDisposable
             SDL_DetachVirtualJoystick(id);
         }
     }
+
+    /// <summary>The colour each virtual pad's lightbar was last set to, by the pad's userdata.</summary>
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<nint, (byte R, byte G, byte B)> s_leds = new();
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static SDLBool OnLed(nint userdata, byte red, byte green, byte blue)
+    {
+        s_leds[userdata] = (red, green, blue);
+        return true;
+    }
+
+    private static bool Lit(nint pad, int rgb) =>
+        s_leds.TryGetValue(pad, out var led) && (led.R << 16 | led.G << 8 | led.B) == rgb;
+
+    [Fact]
+    public void A_lightbar_following_the_player_number_shows_the_slots_number_as_the_sidebar_gives_it()
+    {
+        var desc = GamepadDesc();
+        desc.SetLED = &OnLed;
+        desc.userdata = 50;
+        s_leds.Clear();
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            int other = _input.CreateSlot(VirtualControllerType.Xbox);
+            SettingsManager.Settings.DeviceSlotConfigs =
+            [
+                new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true,
+                    LightbarMode = LightbarMode.PlayerNumber, LightbarPalette = [new() { R = 0xFF }, new() { G = 0xFF }] },
+            ];
+            Assert.True(WaitFor(() => Lit(50, 0xFF0000)));
+
+            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the second colour.
+            _input.SwapSlots(slot, other);
+            Assert.Equal(2, _viewModel.NavControllerItems.Single(n => n.PadIndex == slot).SlotNumber);
+            Assert.True(WaitFor(() => Lit(50, 0x00FF00)));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
 }

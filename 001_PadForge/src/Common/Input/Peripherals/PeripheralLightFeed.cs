@@ -146,7 +146,7 @@ internal static class PeripheralLightFeed
             if (!SameSlots(slotOf, s_slotOf))
             {
                 s_slotOf = slotOf;
-                PeripheralOutputs.SetSlots(slotOf);
+                PeripheralOutputs.SetSlots(slotOf, SettingsManager.SlotOrders.GetGlobalSlotNumber);
             }
 
             var configs = SettingsManager.Settings?.DeviceSlotConfigs ?? Array.Empty<DeviceSlotConfigData>();
