@@ -159,6 +159,7 @@ public sealed unsafe class OskHostTests : IDisposable
         var menu = pad.SelectedMenu!;
         Assert.True(menu.IsKeyboard);
         Assert.Same(menu.Entry, Assert.Single(SettingsManager.SlotMappingSets[0]!.Menus));
+        Assert.Equal("Menu 1", menu.Entry.Name);
 
         // Recorded as the main window records a keyboard row: the device's reading and its guid.
         var row = menu.KeyboardOpensWithRow;

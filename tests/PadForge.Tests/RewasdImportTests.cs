@@ -3,6 +3,7 @@ using PadForge.Common.ConfigImport;
 using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 
 namespace PadForge.Tests;
@@ -91,7 +92,10 @@ public sealed class RewasdImportTests : IDisposable
         // Clean: the button, the stick, the macro, the shift's activator and the shifted button.
         Assert.Equal((5, 1, 1), (report.CleanCount, report.PartialCount, report.SkippedCount));
         Assert.Equal("Import_Tr_RemoteTarget", Assert.Single(report.Entries, e => e.Status == TranslationStatus.Partial).ReasonKey);
-        Assert.Equal("Import_Tr_NoSuchPadButton", Assert.Single(report.Entries, e => e.Status == TranslationStatus.Skipped).ReasonKey);
+        var skipped = Assert.Single(report.Entries, e => e.Status == TranslationStatus.Skipped);
+        Assert.Equal("Import_Tr_NoSuchPadButton", skipped.ReasonKey);
+        // The reason names the button, formatted with its arguments as the import dialog shows it.
+        Assert.Equal("No such pad button: Paddle.", string.Format(Strings.Get(skipped.ReasonKey), skipped.ReasonArgs.Cast<object>().ToArray()));
     }
 
     [Theory]

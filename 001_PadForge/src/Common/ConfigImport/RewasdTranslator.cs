@@ -1340,7 +1340,7 @@ namespace PadForge.Common.ConfigImport
             // Unmapping the mouse's movement has no per-axis counterpart, so it only adds to the
             // movement count.
             if (stick == "mouse" && unmap) { _mouseMoves++; return; }
-            if (stick == "additional") { _b.Skipped(nameof(Strings.Import_Tr_ThirdStick), PathOf(shift, what), what); return; }
+            if (stick == "additional") { _b.Skipped(nameof(Strings.Import_Tr_ThirdStick), PathOf(shift, what), what, what); return; }
 
             var from1 = "gp:stick:" + stick + ":" + axisName;
             // Removed before binding, so an unmap leaves the axis silent and a remap replaces the
@@ -1407,7 +1407,7 @@ namespace PadForge.Common.ConfigImport
             }
             else
             {
-                _b.Skipped(nameof(Strings.Import_Tr_ThirdStick), PathOf(shift, what), toStick);
+                _b.Skipped(nameof(Strings.Import_Tr_ThirdStick), PathOf(shift, what), toStick, toStick);
                 return;
             }
             _b.Clean(PathOf(shift, what), toStick + " " + toAxis);
