@@ -188,6 +188,9 @@ public sealed class SlotHandOffTests : IDisposable
     {
         SettingsManager.SlotCreated[0] = true;
         var us = Assign(0, new PadSetting { ButtonA = "Button 7", ButtonShare = "Button 9" });
+        // A gamepad, as the device list records it.
+        lock (SettingsManager.UserDevices.SyncRoot)
+            SettingsManager.UserDevices.Items.Add(new UserDevice { InstanceGuid = us.InstanceGuid, CapType = (int)SdlDeviceType.Gamepad });
 
         SettingsManager.ReAutoMapSlot(0, VirtualControllerType.PlayStation, "ds4", new ExtendedSlotConfigData());
         SettingsService.RefreshMappingSetsFromLegacy();

@@ -220,15 +220,25 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     [Fact]
     public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_and_puts_it_back()
     {
+        var (handle, device) = AttachGamepad();
+        var (_, other) = AttachGamepad();
+        _input.Start();
         int slot = _input.CreateSlot(VirtualControllerType.Xbox);
-        var device = Guid.NewGuid();
         _devices.ToggleDeviceAssignment(device, slot);
+        _devices.ToggleDeviceAssignment(other, slot);   // keeps the slot's controller while the first is off it
         var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot)!;
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        bool ReportsA() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
 
+        // Taken off, the held button no longer reaches the slot's controller.
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Equal(-1, setting.MapTo);
+        Assert.True(TouchSenseTests.WaitFor(() => !ReportsA() && _input.IsHmVcAt(slot)));
         Assert.Equal("Gamepad ButtonA", setting.GetPadSetting()!.ButtonA);   // its setting stays
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Same(setting, SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot));
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
     }
 }

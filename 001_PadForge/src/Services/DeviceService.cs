@@ -87,12 +87,15 @@ public sealed class DeviceService
     /// <summary>
     /// Assigns the device to the slot: its existing setting moves there, or a new one with an
     /// empty pad setting is made. On a gamepad slot that maps nothing yet, a device without reads
-    /// of its own takes the default gamepad reads (<see cref="SettingsManager.AutoMapAssignedDevice"/>).
+    /// of its own takes the default gamepad reads (<see cref="SettingsManager.AutoMapAssignedDevice"/>);
+    /// a device that comes from elsewhere leaves its sources on the slot it was on and brings its
+    /// own reads into this slot's rows.
     /// </summary>
     public void AssignDeviceToSlot(Guid instanceGuid, int padIndex)
     {
         if (padIndex < 0 || padIndex >= SettingsManager.MaxSlots) return;
         UserSetting? setting;
+        int from = -1;
         lock (SettingsManager.UserSettings.SyncRoot)
         {
             setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid);
@@ -106,9 +109,16 @@ public sealed class DeviceService
                 setting.SetPadSetting(pad);
                 SettingsManager.UserSettings.Items.Add(setting);
             }
+            else from = setting.MapTo;
             setting.MapTo = padIndex;
         }
-        if (SettingsManager.AutoMapAssignedDevice(padIndex, setting) && padIndex < _viewModel.Pads.Count
+        bool mapped = SettingsManager.AutoMapAssignedDevice(padIndex, setting);
+        if (from != padIndex)
+        {
+            if (from >= 0 && from < SettingsManager.MaxSlots) SettingsService.RefreshSlotRowsFromDevice(from, instanceGuid, new PadSetting());
+            if (!mapped && setting.GetPadSetting() is { HasAnyMapping: true } own) SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, own);
+        }
+        if ((mapped || from != padIndex) && padIndex < _viewModel.Pads.Count
             && _viewModel.Pads[padIndex].MappingsViewLoaded)
             InputService.RefreshMappingsToViewModel(_viewModel.Pads[padIndex]);
         _settingsService?.MarkDirty();
@@ -116,8 +126,8 @@ public sealed class DeviceService
     }
 
     /// <summary>
-    /// The Devices page's slot toggle: a device assigned to the slot is taken off it (its setting
-    /// stays, assigned to no slot); any other is assigned to it.
+    /// The Devices page's slot toggle: a device assigned to the slot is taken off it, and its
+    /// sources off the slot's rows (its setting stays, assigned to no slot); any other is assigned to it.
     /// </summary>
     public void ToggleDeviceAssignment(Guid instanceGuid, int padIndex)
     {
@@ -128,6 +138,7 @@ public sealed class DeviceService
             return;
         }
         assigned.MapTo = -1;
+        SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, new PadSetting());
         _settingsService?.MarkDirty();
         DeviceAssignmentChanged?.Invoke(this, EventArgs.Empty);
     }
