@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
@@ -215,6 +216,11 @@ public partial class MappingItem : FiniteObservableObject
 
     /// <summary>The same list as <see cref="AdditionalSources"/>, under the name the recorder uses.</summary>
     public ObservableCollection<MappingSourceItem> ExtraSources => AdditionalSources;
+
+    /// <summary>Adds an extra source, read directly until its input is recorded.</summary>
+    [RelayCommand] private void AddSource() => AdditionalSources.Add(new MappingSourceItem { Kind = "Direct" });
+
+    [RelayCommand] private void RemoveSource(MappingSourceItem source) => AdditionalSources.Remove(source);
 
     /// <summary>Raised when a property of any extra source changes.</summary>
     public event EventHandler? AllSourcesChanged;

@@ -39,6 +39,9 @@ public partial class MappingSourceItem : FiniteObservableObject
     /// <summary>How the input is read: "Direct" or one of the parameterised kinds.</summary>
     [ObservableProperty] private string? _kind;
 
+    /// <summary>The kinds the engine reads (<see cref="Kind"/>).</summary>
+    public static IReadOnlyList<string> Kinds { get; } = ["Direct", "Incremental", "Ramped", "InvertOnHold"];
+
     [ObservableProperty] private bool _invert;
     [ObservableProperty] private bool _halfAxis;
     [ObservableProperty] private bool _invertOutput;
