@@ -252,6 +252,9 @@ namespace PadForge
             ProfilesPageView.ImportProfileFile = ImportProfileFromFile;
             ProfilesPageView.Recorder = _recorderService;
 
+            // Battery notifications come from the tray.
+            _inputService.ShowNotification = ShowTrayBalloon;
+
             // Toggle main window visibility (global hotkey — restore from tray or minimize)
             _inputService.ToggleMainWindow = () =>
             {

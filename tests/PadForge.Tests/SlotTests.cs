@@ -382,6 +382,54 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slot_pad_whose_battery_falls_to_the_threshold_is_told_from_the_tray_with_a_rumble_again_each_period_and_when_full()
+    {
+        var desc = GamepadDesc();
+        desc.Rumble = &OnRumble;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        var shown = new List<(string Title, string Text)>();
+        _input.ShowNotification = (title, text) => shown.Add((title, text));
+        var settings = _viewModel.Settings;
+        (settings.BatteryNotifyEnabled, settings.BatteryNotifyThreshold, settings.BatteryNotifyRepeatMinutes) = (true, 20, 5);
+        (settings.BatteryNotifyFull, settings.BatteryNotifyVibrate) = (true, true);
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            // SDL's virtual pads report no charge, so the pad's reading is given at the engine's battery seam.
+            int charge = 50;
+            var sdl = UserEffectsDispatcher.SlotBatteryPercentProvider!;
+            UserEffectsDispatcher.SlotBatteryPercentProvider = (s, device) => device == pad.InstanceGuid ? charge : sdl(s, device);
+            string Low(int percent) => string.Format(Strings.Instance.Battery_LowText_Format, pad.Name, percent);
+            _input.PumpSdlEvents();
+            Assert.Empty(shown);
+
+            charge = 20;
+            s_low = -1;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal((Strings.Instance.Battery_LowTitle, Low(20)), Assert.Single(shown));
+            Assert.Equal((65535, 65535), (s_low, s_high));
+            _input.StepBatteryNotifications(DateTime.UtcNow.AddMinutes(5));
+            Assert.Equal(Low(20), shown[^1].Text);
+
+            charge = 100;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal([Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_FullTitle], shown.Select(n => n.Title));
+
+            // The Settings page's test shows the pad's notice at once, whether or not notifications are on.
+            settings.BatteryNotifyEnabled = false;
+            settings.TestBatteryNotifyCommand.Execute(null);
+            Assert.Equal(Low(100), shown[^1].Text);
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
         var desc = GamepadDesc();

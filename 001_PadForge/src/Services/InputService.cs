@@ -25,6 +25,7 @@ public sealed partial class InputService : IDisposable
         _viewModel = viewModel;
         foreach (var pad in viewModel.Pads)
             pad.AssignOfferDismissed += OnAssignOfferDismissed;
+        viewModel.Settings.TestBatteryNotifyRequested += (_, _) => TestBatteryNotification();
     }
 
     /// <summary>While set, edits of the pads' mapping items are not pushed into the slots' mapping sets.</summary>
@@ -179,6 +180,7 @@ public sealed partial class InputService : IDisposable
         SyncDeviceRows();
         SyncSlotStates();
         StepGyroAutoCalibration();
+        StepBatteryNotifications(DateTime.UtcNow);
     }
 
     /// <summary>

@@ -290,6 +290,7 @@ public partial class SettingsViewModel : ViewModelBase
     public event EventHandler? PickStrike7LibraryRequested;
     public event EventHandler? DownloadStrike7LibraryRequested;
     public event EventHandler? InstallVc2008RuntimeRequested;
+    public event EventHandler? TestBatteryNotifyRequested;
 
     [RelayCommand] private void ShowTour() => ShowTourRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void Save() => SaveRequested?.Invoke(this, EventArgs.Empty);
@@ -325,6 +326,7 @@ public partial class SettingsViewModel : ViewModelBase
     [RelayCommand] private void PickStrike7Library() => PickStrike7LibraryRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void DownloadStrike7Library() => DownloadStrike7LibraryRequested?.Invoke(this, EventArgs.Empty);
     [RelayCommand] private void InstallVc2008Runtime() => InstallVc2008RuntimeRequested?.Invoke(this, EventArgs.Empty);
+    [RelayCommand] private void TestBatteryNotify() => TestBatteryNotifyRequested?.Invoke(this, EventArgs.Empty);
 
     // ----- Settings file -----
 
