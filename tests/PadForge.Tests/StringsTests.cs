@@ -8,6 +8,8 @@ namespace PadForge.Tests;
 /// <summary>
 /// The UI strings: lookup through the embedded neutral resources and the culture switch.
 /// </summary>
+// The culture switch is process-wide, so these run apart from the other tests that switch it.
+[Collection(SettingsCollectionDefinition.Name)]
 public class StringsTests
 {
     [Fact]

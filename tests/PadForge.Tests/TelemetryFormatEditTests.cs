@@ -9,6 +9,8 @@ using PadForge.ViewModels;
 namespace PadForge.Tests;
 
 /// <summary>The custom telemetry format editor: what the user edits is what the reader decodes with.</summary>
+// The culture switch is process-wide, so these run apart from the other tests that switch it.
+[Collection(SettingsCollectionDefinition.Name)]
 public sealed class TelemetryFormatEditTests
 {
     /// <summary>Compiles the edited format against the variables it names, as the runtime does.</summary>
