@@ -335,7 +335,6 @@ public sealed unsafe class InputManagerTests : IDisposable
             Rows = { Row(nameof(PadSetting.LeftTrigger), "Axis " + (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER) },
         });
         s_led = null;
-        Common.Input.KeyboardScreens.LightbarColors.Clear();
         GameModEffects.OrderedSlotsOverrideForTest = () => [2];
         try
         {
@@ -350,14 +349,6 @@ public sealed unsafe class InputManagerTests : IDisposable
             _engine.Poll();
             Assert.Equal(((byte)255, (byte)64, (byte)0), s_led);
             Assert.Equal(0, _engine.GetOutputState(2).LeftTrigger);
-            // A keyboard screen in lightbar mode set to the slot, or to none (the lowest slot with a
-            // colour), shows the colour sent (BGRA).
-            var screens = new KeyboardScreenService(() => new AppSettingsData(), null);
-            foreach (int lightbarSlot in new[] { 2, -1 })
-            {
-                var (frame, _) = screens.Render(Common.Input.KeyboardScreens.KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = lightbarSlot }, null, "", 0);
-                Assert.Equal([0, 64, 255, 255], frame![..4]);
-            }
 
             SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFT_TRIGGER, 24576);
             _engine.Poll();

@@ -96,7 +96,7 @@ public sealed unsafe class KeyboardScreenServiceTests
         desc.nbuttons = 15;
         desc.SetLED = &OnLed;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
-        var discovery = new DeviceDiscovery(new DeviceCollection());
+        var discovery = new DeviceDiscovery();
         var engine = new InputManager(discovery);
         var settings = new AppSettingsData();
         var g510 = new MemoryG510();

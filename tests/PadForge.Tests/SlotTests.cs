@@ -4,6 +4,7 @@ using HIDMaestro.Device;
 using SDL;
 using static SDL.SDL3;
 using PadForge.Common.Input;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
@@ -445,6 +446,57 @@ public sealed unsafe class SlotTests : IDisposable
         {
             _input.Stop();
             SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
+    public void A_game_mods_lightbar_reaches_a_pad_that_joins_later_and_the_keyboard_screens_drop_a_colour_that_is_gone()
+    {
+        var desc = GamepadDesc();
+        desc.SetLED = &OnLed;
+        desc.userdata = 61;
+        SDL_JoystickID first = SDL_AttachVirtualJoystick(&desc);
+        desc.userdata = 62;
+        SDL_JoystickID second = SDL_AttachVirtualJoystick(&desc);
+        s_leds.Clear();
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(first, VirtualControllerType.PlayStation);
+            GameModEffects.OrderedSlotsOverrideForTest = () => [slot];
+            GameModEffects.RefreshOrder();
+            var sender = GameModSender.Identify(1, 0, 0);
+            GameModEffects.Apply(new GameModProtocol.Instruction(GameModProtocol.InstructionType.SetLightbar, [0, 255, 64, 0]), sender);
+            Assert.True(WaitFor(() => Lit(61, 0xFF4000)));
+            // A keyboard screen set to the slot, or to none (the lowest slot with a colour), shows the colour (BGRA).
+            byte[]? Shown(int? on = null) =>
+                _input.KeyboardScreens.Render(KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = on ?? slot }, null, "", 0).Frame;
+            Assert.Equal([0, 64, 255, 255], Shown()![..4]);
+            Assert.Equal(Shown(), Shown(-1));
+
+            // A second pad that joins the slot later shows the mod's colour too.
+            ISdlInputDevice? later = null;
+            Assert.True(WaitFor(() => (later = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)second)) != null));
+            _devices.AssignDeviceToSlot(later!.InstanceGuid, slot);
+            Assert.True(WaitFor(() => Lit(62, 0xFF4000)));
+
+            // The mod gone, and no pad lit by its own settings, the screen shows no colour.
+            GameModEffects.ReleaseSender(sender);
+            Assert.True(WaitFor(() => Shown() == null));
+
+            // A pad's own lightbar shows there until the pad is unplugged.
+            SettingsManager.Settings.DeviceSlotConfigs =
+                [new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true, LightbarMode = LightbarMode.Static }];
+            Assert.True(WaitFor(() => Shown() is [0xFF, 0, 0, 255, ..]));
+            SDL_DetachVirtualJoystick(first);
+            _input.RefreshDeviceList();
+            Assert.True(WaitFor(() => Shown() == null));
+        }
+        finally
+        {
+            GameModEffects.ResetForTest();
+            _input.Stop();
+            SDL_DetachVirtualJoystick(first);
+            SDL_DetachVirtualJoystick(second);
         }
     }
 }

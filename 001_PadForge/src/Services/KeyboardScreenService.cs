@@ -293,7 +293,9 @@ public sealed class KeyboardScreenService : IDisposable
         {
             case KeyboardScreenMode.Lightbar:
                 Func<int, bool>? slots = settings.LightbarSlot < 0 ? null : slot => slot == settings.LightbarSlot;
-                return LightbarColors.TryGetLowest(null, slots, out (byte R, byte G, byte B) color)
+                // A colour counts while its pad is plugged in and still on the slot it was sent for.
+                return LightbarColors.TryGetLowest((device, slot) => SettingsManager.FindDeviceByInstanceGuid(device) is { IsOnline: true }
+                        && SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot) != null, slots, out (byte R, byte G, byte B) color)
                     ? (KeyboardScreenRenderer.RenderColor(color.R, color.G, color.B, kind), Blank.None)
                     : (null, Blank.NoLightbar);
 

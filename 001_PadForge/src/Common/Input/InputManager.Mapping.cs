@@ -39,7 +39,7 @@ public sealed partial class InputManager
         public ushort RumbleLow, RumbleHigh;
         /// <summary>A macro's Rumble: its levels, held until HoldEnd, then faded out until FadeEnd; null while none plays.</summary>
         public (ushort Low, ushort High, long HoldEnd, long FadeEnd)? MacroRumble;
-        /// <summary>The game mod lightbar colour last sent to the slot's devices.</summary>
+        /// <summary>The game mod's lightbar colour on the slot at the last poll.</summary>
         public byte[]? SentLightbar;
         public bool ConnectFailureLogged;
         /// <summary>When the slot's state came to rest (engine clock), and whether its controller was removed for resting.</summary>

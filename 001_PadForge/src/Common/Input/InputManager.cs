@@ -180,7 +180,7 @@ public sealed partial class InputManager : IDisposable
             Gamepad gp = MapSlot(slot, now);
             _slots[slot].Output = gp;
             PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
-            SendModLightbar(slot);
+            SendModLightbar(slot, slotDevices);
             SendPadLightbar(slot, slotDevices);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
                 _latestState, slotDevices.ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
@@ -637,17 +637,29 @@ public sealed partial class InputManager : IDisposable
     }
 
     /// <summary>
-    /// A game mod's lightbar colour for the slot goes to the slot's SDL devices each time it
-    /// changes, and is recorded for the keyboard screens' lightbar mode.
+    /// A game mod's lightbar colour for the slot goes to each of the slot's SDL devices
+    /// (<paramref name="slotDevices"/>, this poll's) that does not show it yet, and is recorded for
+    /// the keyboard screens' lightbar mode. Once the mod's colour is gone the screens forget the
+    /// recorded colours, and every pad's own colour is sent and recorded again.
     /// </summary>
-    private void SendModLightbar(int slot)
+    private void SendModLightbar(int slot, List<(ISdlInputDevice Device, PadSetting? Setting)> slotDevices)
     {
         var bar = GameModEffects.ForSlotCached(slot)?.Lightbar;
-        if (bar == null || bar == _slots[slot].SentLightbar) return;
+        if (bar == null && _slots[slot].SentLightbar != null)
+        {
+            LightbarColors.Clear();
+            _padLightbars.Clear();
+        }
         _slots[slot].SentLightbar = bar;
-        foreach (var (device, _) in SlotDevices(slot))
-            if (device is SdlDeviceWrapper sdl && sdl.SetLed(bar[0], bar[1], bar[2]))
+        if (bar == null) return;
+        int rgb = bar[0] << 16 | bar[1] << 8 | bar[2];
+        foreach (var (device, _) in slotDevices)
+        {
+            if (device is not SdlDeviceWrapper sdl || _padLightbars.TryGetValue(sdl.InstanceGuid, out var sent) && sent == rgb) continue;
+            _padLightbars[sdl.InstanceGuid] = rgb;
+            if (sdl.SetLed(bar[0], bar[1], bar[2]))
                 LightbarColors.Record(slot, sdl.InstanceGuid, bar[0], bar[1], bar[2]);
+        }
     }
 
     /// <summary>
@@ -657,13 +669,12 @@ public sealed partial class InputManager : IDisposable
     /// </summary>
     private void SendPadLightbar(int slot, List<(ISdlInputDevice Device, PadSetting? Setting)> slotDevices)
     {
-        bool mod = GameModEffects.ForSlotCached(slot)?.Lightbar != null;
+        if (GameModEffects.ForSlotCached(slot)?.Lightbar != null) return;
         foreach (var (device, _) in slotDevices)
         {
             if (device is not SdlDeviceWrapper sdl) continue;
-            if (mod || PeripheralLightFeed.PadLightbarOf(slot, device.InstanceGuid) is not { } rgb)
+            if (PeripheralLightFeed.PadLightbarOf(slot, device.InstanceGuid) is not { } rgb)
             {
-                // Shown again in full once the mod's colour is gone.
                 _padLightbars.Remove(device.InstanceGuid);
                 continue;
             }
@@ -674,6 +685,7 @@ public sealed partial class InputManager : IDisposable
         }
     }
 
+    /// <summary>The colour each pad's lightbar was last sent, its own or a game mod's.</summary>
     private readonly Dictionary<Guid, int> _padLightbars = new();
 
     /// <summary>The shift layer a slot has engaged ("Base" when none).</summary>
