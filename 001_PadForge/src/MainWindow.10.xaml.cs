@@ -29,56 +29,7 @@ public partial class MainWindow : FluentWindow
     /// </summary>
     private void RefreshMidiServicesStatus()
     {
-        bool midiAvailable = false;
-        try
-        {
-            bool runtimeInstalled = DriverInstaller.IsMidiRuntimeInstalled();
-
-            // Pending API switch (e.g. after install / uninstall): run it off the UI thread.
-            if (MidiRuntimeSwitch.TakePendingSwitch(runtimeInstalled,
-                MidiVirtualController.ActiveApi,
-                MidiVirtualController.IsHeldForUninstall))
-            {
-                // The switch runs in the background, so the API values read below may still show
-                // the previous API until a later refresh.
-                _ = System.Threading.Tasks.Task.Run(() =>
-                    _inputService?.SwitchMidiApi());
-            }
-
-            var (midiApiKind, apiErrPending) = MidiApiSelection.ForCard(
-                MidiApiSelection.PredictForUi(runtimeInstalled),
-                MidiVirtualController.ActiveApi,
-                MidiVirtualController.ProbeFailed,
-                MidiVirtualController.IsSuppressedForUninstall);
-
-            _viewModel.Settings.MidiNotRunningReason = MidiVirtualController.NotRunningReason;
-            _viewModel.Settings.MidiInBoxFailure = MidiVirtualController.InBoxActivationFailure;
-            _viewModel.Settings.MidiUninstallerRunning = MidiRuntimeSwitch.UninstallerRunning;
-
-            _viewModel.Settings.IsMidiRuntimeInstalled = runtimeInstalled;
-            _viewModel.Settings.MidiRuntimeVersion = runtimeInstalled
-                ? (DriverInstaller.GetMidiRuntimeVersion() ?? string.Empty)
-                : string.Empty;
-            _viewModel.Settings.CanInstallMidiRuntime =
-                MidiApiSelection.CanOfferRuntimeInstall(runtimeInstalled);
-
-            _viewModel.Settings.MidiApiNotStarted = apiErrPending;
-            _viewModel.Settings.ActiveMidiApi = midiApiKind;
-            midiAvailable = midiApiKind != MidiApiKind.None;
-            _viewModel.Dashboard.IsMidiAvailable = midiAvailable;
-            SetPadsLegacyMidi(midiApiKind == MidiApiKind.Legacy);
-        }
-        catch
-        {
-            // Only the availability fields are reset here. The runtime-installed flag, version and
-            // reasons keep their last values when a probe throws.
-            midiAvailable = false;
-            _viewModel.Settings.MidiApiNotStarted = false;
-            _viewModel.Settings.CanInstallMidiRuntime = false;
-            _viewModel.Settings.ActiveMidiApi = MidiApiKind.None;
-            _viewModel.Dashboard.IsMidiAvailable = false;
-            SetPadsLegacyMidi(false);
-        }
+        bool midiAvailable = _inputService?.RefreshMidiStatus() ?? false;
 
         // This is read outside the MIDI try, so a MIDI failure does not hide the SteamVR status.
         bool steamVrInstalled = HMaestroVRController.IsAvailable();

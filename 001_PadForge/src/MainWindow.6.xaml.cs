@@ -520,49 +520,6 @@ public partial class MainWindow : FluentWindow
         _inputService.RefreshSlotSummaryProperties(null);
     }
 
-    /// <summary>
-    /// Returns a ProfileId valid for "the controller we're about to switch slot
-    /// <paramref name="padIndex"/>'s output type to". If the slot already has that
-    /// exact type, returns the slot's existing ProfileId. Otherwise returns the
-    /// type's default ID.
-    /// </summary>
-    private string ProfileIdForTypeChange(int padIndex, VirtualControllerType newType)
-    {
-        // A missing view model or an out-of-range index falls back to the type's default profile
-        // instead of throwing.
-        var pad = _viewModel?.Pads is { } p && padIndex >= 0 && padIndex < p.Count ? p[padIndex] : null;
-        if (pad == null) return InputManager.GetDefaultProfileId(newType);
-        return pad.OutputType == newType ? pad.ProfileId : InputManager.GetDefaultProfileId(newType);
-    }
-
-    private void ChangeSlotType(int padIndex, VirtualControllerType type)
-    {
-        // Each guard returns before anything changes, so a refused type change leaves the slot
-        // fully untouched.
-        if (padIndex < 0 || padIndex >= _viewModel.Pads.Count) return;
-        var pad = _viewModel.Pads[padIndex];
-        if (pad.OutputType == type) return;
-        if (type == VirtualControllerType.MIDI && !_viewModel.Settings.IsMidiAvailable) return;
-        if (type == VirtualControllerType.VR && !HMaestroVRController.IsAvailable()) return;
-        if (!SettingsManager.CanSlotTakeType(type, p => _viewModel.Pads[p].OutputType, padIndex)) return;
-
-        // Must run before OutputType is assigned. ProfileIdForTypeChange compares against the old
-        // OutputType, and once it equals the new type it would hand back the old ProfileId.
-        SettingsManager.ReAutoMapSlot(padIndex, type, ProfileIdForTypeChange(padIndex, type), pad.ExtendedConfig);
-        SettingsService.RefreshMappingSetsFromLegacy();
-
-        pad.OutputType = type;
-        // Runs after OutputType changes, so the slot is moved to the end of its new type group.
-        _inputService.MoveSlotToGroupTail(padIndex);
-        // Forces the mappings view to rebuild for the new type the next time it is shown.
-        pad.MappingsViewLoaded = false;
-
-        _settingsService.MarkDirty();
-        _inputService.RefreshDeviceList();
-        _viewModel.Devices.RefreshSlotButtons();
-        InputService.RefreshMappingsToViewModel(pad);
-    }
-
     private void OnSidebarDeleteSlot(object sender, RoutedEventArgs e)
     {
         e.Handled = true;

@@ -695,14 +695,4 @@ public partial class MainWindow : FluentWindow
             _viewModel.Dashboard.IsHidHideInstalled = false;
         }
     }
-
-    /// <summary>
-    /// Turns legacy MIDI mode on (<paramref name="legacy"/> true) or off for
-    /// every pad slot.
-    /// </summary>
-    private void SetPadsLegacyMidi(bool legacy)
-    {
-        foreach (var vm in _viewModel.Pads)
-            vm.IsLegacyMidi = legacy;
-    }
 }

@@ -170,7 +170,7 @@ public partial class MainWindow : FluentWindow
             popup.IsOpen = false;
             if (padIndex >= 0)
             {
-                ChangeSlotType(padIndex, type);
+                _inputService!.ChangeSlotType(padIndex, type);
                 return;
             }
             int slot = _inputService!.CreateSlot(type);

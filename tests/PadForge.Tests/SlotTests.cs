@@ -234,6 +234,35 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slot_is_retyped_to_midi_only_once_the_window_finds_the_midi_service()
+    {
+        MidiVirtualController.ResetForTest();
+        MidiVirtualController.BackendFactory = () => null;
+        try
+        {
+            int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+            // No MIDI API: the window's status refresh leaves the popups' MIDI rows off and the retype is refused.
+            Assert.False(MidiVirtualController.IsAvailable());
+            Assert.False(_input.RefreshMidiStatus());
+            _input.ChangeSlotType(slot, VirtualControllerType.MIDI);
+            Assert.Equal(VirtualControllerType.Xbox, _viewModel.Pads[slot].OutputType);
+
+            MidiVirtualController.RestartService("test", false);
+            MidiVirtualController.BackendFactory = () => new SynthBackend();
+            Assert.True(MidiVirtualController.IsAvailable());
+            Assert.True(_input.RefreshMidiStatus());
+            Assert.True(_viewModel.Settings.IsMidiAvailable);
+            _input.ChangeSlotType(slot, VirtualControllerType.MIDI);
+            Assert.Equal(VirtualControllerType.MIDI, SettingsManager.SlotControllerTypes[slot]);
+        }
+        finally
+        {
+            MidiVirtualController.ResetForTest();
+            MidiVirtualController.BackendFactory = () => OperatingSystem.IsWindows() ? new MidiBackendLegacy() : null;
+        }
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);

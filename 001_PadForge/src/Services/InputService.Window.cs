@@ -756,6 +756,77 @@ public sealed partial class InputService
         ResumeMidiInputs();
     }
 
+    /// <summary>
+    /// Shows the MIDI runtime and API on the view models (the Settings page's MIDI card, the
+    /// Dashboard, the add and type popups, the pads); a switch an install left pending runs in the
+    /// background. Returns whether MIDI is available.
+    /// </summary>
+    public bool RefreshMidiStatus()
+    {
+        bool midiAvailable = false;
+        try
+        {
+            bool runtimeInstalled = DriverInstaller.IsMidiRuntimeInstalled();
+
+            // Pending API switch (e.g. after install / uninstall): run it off the UI thread.
+            if (MidiRuntimeSwitch.TakePendingSwitch(runtimeInstalled,
+                MidiVirtualController.ActiveApi,
+                MidiVirtualController.IsHeldForUninstall))
+            {
+                // The switch runs in the background, so the API values read below may still show
+                // the previous API until a later refresh.
+                _ = System.Threading.Tasks.Task.Run(() =>
+                    SwitchMidiApi());
+            }
+
+            var (midiApiKind, apiErrPending) = MidiApiSelection.ForCard(
+                MidiApiSelection.PredictForUi(runtimeInstalled),
+                MidiVirtualController.ActiveApi,
+                MidiVirtualController.ProbeFailed,
+                MidiVirtualController.IsSuppressedForUninstall);
+
+            _viewModel.Settings.MidiNotRunningReason = MidiVirtualController.NotRunningReason;
+            _viewModel.Settings.MidiInBoxFailure = MidiVirtualController.InBoxActivationFailure;
+            _viewModel.Settings.MidiUninstallerRunning = MidiRuntimeSwitch.UninstallerRunning;
+
+            _viewModel.Settings.IsMidiRuntimeInstalled = runtimeInstalled;
+            _viewModel.Settings.MidiRuntimeVersion = runtimeInstalled
+                ? (DriverInstaller.GetMidiRuntimeVersion() ?? string.Empty)
+                : string.Empty;
+            _viewModel.Settings.CanInstallMidiRuntime =
+                MidiApiSelection.CanOfferRuntimeInstall(runtimeInstalled);
+
+            _viewModel.Settings.MidiApiNotStarted = apiErrPending;
+            _viewModel.Settings.ActiveMidiApi = midiApiKind;
+            midiAvailable = midiApiKind != MidiApiKind.None;
+            _viewModel.Dashboard.IsMidiAvailable = midiAvailable;
+            SetPadsLegacyMidi(midiApiKind == MidiApiKind.Legacy);
+        }
+        catch
+        {
+            // Only the availability fields are reset here. The runtime-installed flag, version and
+            // reasons keep their last values when a probe throws.
+            midiAvailable = false;
+            _viewModel.Settings.MidiApiNotStarted = false;
+            _viewModel.Settings.CanInstallMidiRuntime = false;
+            _viewModel.Settings.ActiveMidiApi = MidiApiKind.None;
+            _viewModel.Dashboard.IsMidiAvailable = false;
+            SetPadsLegacyMidi(false);
+        }
+        _viewModel.Settings.IsMidiAvailable = midiAvailable;
+        return midiAvailable;
+    }
+
+    /// <summary>
+    /// Turns legacy MIDI mode on (<paramref name="legacy"/> true) or off for
+    /// every pad slot.
+    /// </summary>
+    private void SetPadsLegacyMidi(bool legacy)
+    {
+        foreach (var vm in _viewModel.Pads)
+            vm.IsLegacyMidi = legacy;
+    }
+
     /// <summary>The bass detector runs while the engine does and some slot device's settings turn audio lighting or (as the engine found) audio rumble on.</summary>
     public void SyncAudioBassDetector() =>
         AudioBassDetector.Sync(_engine is { } engine && (engine.AudioRumbleWanted

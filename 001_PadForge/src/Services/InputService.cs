@@ -259,6 +259,55 @@ public sealed partial class InputService : IDisposable
         return slot;
     }
 
+    /// <summary>
+    /// Returns a ProfileId valid for "the controller we're about to switch slot
+    /// <paramref name="padIndex"/>'s output type to". If the slot already has that
+    /// exact type, returns the slot's existing ProfileId. Otherwise returns the
+    /// type's default ID.
+    /// </summary>
+    private string ProfileIdForTypeChange(int padIndex, VirtualControllerType newType)
+    {
+        // A missing view model or an out-of-range index falls back to the type's default profile
+        // instead of throwing.
+        var pad = _viewModel?.Pads is { } p && padIndex >= 0 && padIndex < p.Count ? p[padIndex] : null;
+        if (pad == null) return InputManager.GetDefaultProfileId(newType);
+        return pad.OutputType == newType ? pad.ProfileId : InputManager.GetDefaultProfileId(newType);
+    }
+
+    /// <summary>
+    /// Changes the slot's controller type (the type popup): its devices' rows are mapped afresh,
+    /// the pad shows the type and its profile, and the slot moves to the tail of its new group.
+    /// MIDI needs the MIDI service, VR needs SteamVR and a free VR place.
+    /// </summary>
+    public void ChangeSlotType(int padIndex, VirtualControllerType type)
+    {
+        // Each guard returns before anything changes, so a refused type change leaves the slot
+        // fully untouched.
+        if (padIndex < 0 || padIndex >= _viewModel.Pads.Count) return;
+        var pad = _viewModel.Pads[padIndex];
+        if (pad.OutputType == type) return;
+        if (type == VirtualControllerType.MIDI && !_viewModel.Settings.IsMidiAvailable) return;
+        if (type == VirtualControllerType.VR && !HMaestroVRController.IsAvailable()) return;
+        if (!SettingsManager.CanSlotTakeType(type, p => _viewModel.Pads[p].OutputType, padIndex)) return;
+
+        // Must run before OutputType is assigned. ProfileIdForTypeChange compares against the old
+        // OutputType, and once it equals the new type it would hand back the old ProfileId.
+        string profileId = ProfileIdForTypeChange(padIndex, type);
+        SettingsManager.ReAutoMapSlot(padIndex, type, profileId, pad.ExtendedConfig);
+        SettingsService.RefreshMappingSetsFromLegacy();
+
+        pad.OutputType = type;
+        // Runs after OutputType changes, so the slot is moved to the end of its new type group.
+        MoveSlotToGroupTail(padIndex);
+        // Forces the mappings view to rebuild for the new type the next time it is shown.
+        pad.MappingsViewLoaded = false;
+
+        SettingsService?.MarkDirty();
+        RefreshDeviceList();
+        _viewModel.Devices.RefreshSlotButtons();
+        RefreshMappingsToViewModel(pad);
+    }
+
     /// <summary>Exchanges two slots' places in their group's order (they number and show in that order).</summary>
     public void SwapSlots(int first, int second)
     {
