@@ -263,6 +263,16 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_retyped_slot_shows_its_new_types_profile()
+    {
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        _input.ChangeSlotType(slot, VirtualControllerType.PlayStation);
+        var pad = _viewModel.Pads[slot];
+        Assert.Equal((VirtualControllerType.PlayStation, "dualshock-4-v2"), (pad.OutputType, pad.ProfileId));
+        Assert.Equal(pad.ProfileId, SettingsManager.SlotProfileIds[slot]);
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);

@@ -297,6 +297,7 @@ public sealed partial class InputService : IDisposable
         SettingsService.RefreshMappingSetsFromLegacy();
 
         pad.OutputType = type;
+        pad.ProfileId = profileId;
         // Runs after OutputType changes, so the slot is moved to the end of its new type group.
         MoveSlotToGroupTail(padIndex);
         // Forces the mappings view to rebuild for the new type the next time it is shown.
