@@ -273,6 +273,20 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slots_card_counts_the_devices_the_devices_page_assigns_and_takes_off()
+    {
+        // As the main window joins them.
+        _devices.DeviceAssignmentChanged += (_, _) => _input.RefreshAfterDeviceAssignmentChange();
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        var card = Assert.Single(_viewModel.NavControllerItems);
+        var device = Guid.NewGuid();
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Equal(1, card.MappedDeviceCount);
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Equal(0, card.MappedDeviceCount);
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);

@@ -326,11 +326,12 @@ public sealed partial class InputService
         string.Format(PadForge.Resources.Strings.Strings.Instance.Falcon_Reach_Format,
             string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0:0} × {1:0} × {2:0} mm", reach.X * 1000, reach.Y * 1000, reach.Z * 1000));
 
-    /// <summary>After devices were assigned or unassigned: the device list and the slots' controllers follow.</summary>
+    /// <summary>After devices were assigned or unassigned: the device list, the slots' controllers and the sidebar's cards follow.</summary>
     public void RefreshAfterDeviceAssignmentChange()
     {
         RefreshDeviceList();
         RefreshProfileTopology();
+        _viewModel.RefreshNavControllerItems();
     }
 
     /// <summary>The known devices a macro's disconnect action can name, as last built from the roster.</summary>
