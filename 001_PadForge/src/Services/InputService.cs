@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PadForge.Common.Input;
+using PadForge.Common.Input.OnScreenKeyboard;
 using PadForge.Common.Input.Peripherals;
 using PadForge.Common.Input.Twitch;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Engine.Menus;
 using PadForge.Resources.Strings;
 using PadForge.ViewModels;
 
@@ -104,6 +106,7 @@ public sealed partial class InputService : IDisposable
         UserEffectsDispatcher.SlotBatteryPercentProvider = BatteryPercentOf;
         SyncAudioBassDetector();
         PeripheralLightFeed.Start();
+        _textFocus = TextFocusWatcher(() => TextFocusMenus().Any(), OnTextFocus);
         _viewModel.IsEngineRunning = true;
     }
 
@@ -124,6 +127,8 @@ public sealed partial class InputService : IDisposable
         engine.AudioRumbleWantedChanged -= SyncAudioBassDetector;
         engine.SlotInactive -= OnSlotInactive;
         PeripheralLightFeed.Stop();
+        _textFocus?.Dispose();
+        _textFocus = null;
         SyncAudioBassDetector();
         UserEffectsDispatcher.SlotBatteryPercentProvider = null;
         engine.Dispose();
@@ -135,6 +140,30 @@ public sealed partial class InputService : IDisposable
     private int? BatteryPercentOf(int slot, Guid device) => (_engine?.Discovery.Find(device) as SdlDeviceWrapper)?.BatteryPercent;
 
     private void OnOskChanged(int slot) => OnScreenKeyboardChanged?.Invoke(slot);
+
+    /// <summary>Starts the watch of the desktop's text focus (UI Automation's, on Windows); tests hand in the watcher's seam.</summary>
+    internal Func<Func<bool>, Action<bool>, IDisposable?> TextFocusWatcher { get; set; } =
+        (wanted, report) => OperatingSystem.IsWindows() ? new OskTextFocusWatcher(wanted, report) : null;
+
+    private IDisposable? _textFocus;
+
+    /// <summary>Each created slot's first keyboard menu that opens on text focus.</summary>
+    private static IEnumerable<(int Slot, int MenuId)> TextFocusMenus()
+    {
+        for (int slot = 0; slot < SettingsManager.MaxSlots; slot++)
+            if (SettingsManager.SlotCreated[slot]
+                && SettingsManager.SlotMappingSets[slot]?.Menus.FirstOrDefault(m => m is { Kind: MenuKind.Keyboard, OpenOnTextFocus: true }) is { } menu)
+                yield return (slot, menu.MenuId);
+    }
+
+    /// <summary>A desktop text field took focus: those menus open; focus left it: those of them open close.</summary>
+    private void OnTextFocus(bool editable)
+    {
+        if (_engine?.Osk is not { } osk) return;
+        foreach (var (slot, menuId) in TextFocusMenus())
+            if (editable) osk.Open(slot, menuId);
+            else if (osk.ViewOf(slot, default, 0).Menu?.MenuId == menuId) osk.Post(slot, new OskCommand(OskCommandKind.Close));
+    }
 
     private void OnProfileShortcut(int slot, SwitchProfileMode mode, string profileId) => RunProfileShortcut(mode, profileId);
 
@@ -257,6 +286,56 @@ public sealed partial class InputService : IDisposable
         SettingsService?.MarkDirty();
         _viewModel.RefreshNavControllerItems();
         return slot;
+    }
+
+    /// <summary>
+    /// Returns a ProfileId valid for "the controller we're about to switch slot
+    /// <paramref name="padIndex"/>'s output type to". If the slot already has that
+    /// exact type, returns the slot's existing ProfileId. Otherwise returns the
+    /// type's default ID.
+    /// </summary>
+    private string ProfileIdForTypeChange(int padIndex, VirtualControllerType newType)
+    {
+        // A missing view model or an out-of-range index falls back to the type's default profile
+        // instead of throwing.
+        var pad = _viewModel?.Pads is { } p && padIndex >= 0 && padIndex < p.Count ? p[padIndex] : null;
+        if (pad == null) return InputManager.GetDefaultProfileId(newType);
+        return pad.OutputType == newType ? pad.ProfileId : InputManager.GetDefaultProfileId(newType);
+    }
+
+    /// <summary>
+    /// Changes the slot's controller type (the type popup): its devices' rows are mapped afresh,
+    /// the pad shows the type and its profile, and the slot moves to the tail of its new group.
+    /// MIDI needs the MIDI service, VR needs SteamVR and a free VR place.
+    /// </summary>
+    public void ChangeSlotType(int padIndex, VirtualControllerType type)
+    {
+        // Each guard returns before anything changes, so a refused type change leaves the slot
+        // fully untouched.
+        if (padIndex < 0 || padIndex >= _viewModel.Pads.Count) return;
+        var pad = _viewModel.Pads[padIndex];
+        if (pad.OutputType == type) return;
+        if (type == VirtualControllerType.MIDI && !_viewModel.Settings.IsMidiAvailable) return;
+        if (type == VirtualControllerType.VR && !HMaestroVRController.IsAvailable()) return;
+        if (!SettingsManager.CanSlotTakeType(type, p => _viewModel.Pads[p].OutputType, padIndex)) return;
+
+        // Must run before OutputType is assigned. ProfileIdForTypeChange compares against the old
+        // OutputType, and once it equals the new type it would hand back the old ProfileId.
+        string profileId = ProfileIdForTypeChange(padIndex, type);
+        SettingsManager.ReAutoMapSlot(padIndex, type, profileId, pad.ExtendedConfig);
+        SettingsService.RefreshMappingSetsFromLegacy();
+
+        pad.OutputType = type;
+        pad.ProfileId = profileId;
+        // Runs after OutputType changes, so the slot is moved to the end of its new type group.
+        MoveSlotToGroupTail(padIndex);
+        // Forces the mappings view to rebuild for the new type the next time it is shown.
+        pad.MappingsViewLoaded = false;
+
+        SettingsService?.MarkDirty();
+        RefreshDeviceList();
+        _viewModel.Devices.RefreshSlotButtons();
+        RefreshMappingsToViewModel(pad);
     }
 
     /// <summary>Exchanges two slots' places in their group's order (they number and show in that order).</summary>
