@@ -516,10 +516,9 @@ public partial class MainWindow : FluentWindow
             setting = SlotAppearancePersistence.CreateClipboardSetting(padVm, setting);
 
             var outputType = padVm.OutputType;
-            // DualShock4 and HidMaestro_DS4 form one bundle. Paste computes the same flag for the
-            // target, so the two tests must list the same types.
-            bool isDsBundle = outputType == VirtualControllerType.DualShock4
-                || outputType == VirtualControllerType.HidMaestro_DS4;
+            // The slot's extended flag (Extended and Nintendo), the flag paste compares with the
+            // target's own (InputService.SlotLayoutOf).
+            bool isExtended = InputService.SlotLayoutOf(padVm).IsExtended;
             // Carry the slot's profile id through.
             setting.SlotProfileId = padVm.ProfileId;
             // Carry every row of the slot's binding domain, not just one device's.
@@ -562,15 +561,15 @@ public partial class MainWindow : FluentWindow
 
             // Per-(device, layer) settings for the SOURCE slot.
             var perDeviceEntries = InputService.BuildPerDeviceSettingsSnapshot(
-                padVm.PadIndex, outputType, isDsBundle);
+                padVm.PadIndex, outputType, isExtended);
             // Always written, as an empty array when there are no entries, unlike the other
             // sections, which are skipped when null.
             setting.SlotPerDeviceSettingsJson = System.Text.Json.JsonSerializer.Serialize(
                 perDeviceEntries ?? Array.Empty<PerDeviceSettingsEntry>(), jsonOpts);
 
-            // The output type and bundle flag are written into the JSON; FromJson returns them on
+            // The output type and extended flag are written into the JSON; FromJson returns them on
             // paste as sourceOutputType and sourceWantSlotWide.
-            ShellLaunch.SetClipboardText(setting.ToJson(outputType, isDsBundle));
+            ShellLaunch.SetClipboardText(setting.ToJson(outputType, isExtended));
             _viewModel.StatusText = Strings.Instance.Status_SettingsCopied;
         }
         catch (Exception ex)
@@ -597,8 +596,7 @@ public partial class MainWindow : FluentWindow
             SlotAppearancePersistence.ApplyClipboardSetting(padVm, parsedSetting);
 
             var target = padVm.OutputType;
-            bool targetIsDsBundle = target == VirtualControllerType.DualShock4
-                || target == VirtualControllerType.HidMaestro_DS4;
+            bool targetIsExtended = InputService.SlotLayoutOf(padVm).IsExtended;
 
             // (source, destination) shape classification.
             var targetLayout = InputService.SlotLayoutOf(padVm);
@@ -627,7 +625,7 @@ public partial class MainWindow : FluentWindow
 
             _inputService!.ApplyPadSettingToCurrentDeviceTranslated(
                 padVm.PadIndex, parsedSetting, sourceOutputType, sourceWantSlotWide,
-                target, targetIsDsBundle, null, srcLayout);
+                target, targetIsExtended, null, srcLayout);
 
             // Each section deserialises in its own try, so one malformed section is skipped while
             // the others still apply. Absent or empty sections leave the slot's current config as
@@ -687,7 +685,7 @@ public partial class MainWindow : FluentWindow
                         parsedSetting.SlotPerDeviceSettingsJson);
                     _inputService.ApplyPerDeviceSettingsToSlot(
                         padVm.PadIndex, entries, sourceOutputType, sourceWantSlotWide,
-                        target, targetIsDsBundle, srcLayout);
+                        target, targetIsExtended, srcLayout);
                 }
                 catch { /* bad JSON */ }
             }

@@ -133,6 +133,36 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(Step(6000));
     }
 
+    [Fact]
+    public void A_slot_copied_and_pasted_onto_one_of_its_type_keeps_its_shift_layers_and_reads_the_targets_own_device()
+    {
+        var ((donorStick, donor), (ownStick, own)) = (AttachGamepad(), AttachGamepad());
+        int from = _input.CreateSlot(VirtualControllerType.PlayStation), to = _input.CreateSlot(VirtualControllerType.PlayStation);
+        _input.Start();   // the first poll makes the two slots' controllers in slot order
+        _devices.AssignDeviceToSlot(donor, from);
+        _devices.AssignDeviceToSlot(own, to);
+        _viewModel.Pads[from].AddLayerCommand.Execute(null);
+
+        // As the main window's Copy writes the clipboard and its Paste reads it.
+        var copied = new PadSetting { SlotMultiSourceRows = InputService.ExtractAllRowsForSlot(from), SlotShiftActivatorsJson = InputService.BuildShiftLayerSnapshotJson(from) };
+        var pasted = PadSetting.FromJson(copied.ToJson(_viewModel.Pads[from].OutputType, InputService.SlotLayoutOf(_viewModel.Pads[from]).IsExtended), out var type, out var flag)!;
+        var target = InputService.SlotLayoutOf(_viewModel.Pads[to]);
+        InputService.ApplySlotRowsFromClipboard(to, pasted, type, flag, target);
+        if (InputService.CopiesWhole(InputService.ClipboardSlotLayout(pasted, type, flag), target))
+            InputService.ApplyShiftLayerSnapshotJson(to, pasted.SlotShiftActivatorsJson);
+        Assert.Equal("Shift1", Assert.Single(SettingsManager.SlotMappingSets[to].ShiftActivators).LayerMask);
+
+        // The donor's south button presses Cross on its own slot only; the target's own pad presses it on the target.
+        bool Cross(int nth) => StandInHost.Devices.Where(d => d.Profile.Id == "dualshock-4-v2" && !d.Removed).ElementAtOrDefault(nth)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[5] & 0x20) != 0;
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)donorStick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Cross(0)));
+        Thread.Sleep(50);
+        Assert.False(Cross(1));
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)ownStick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Cross(1)));
+    }
+
     private static PadSetting SettingOf(Guid device) =>
         SettingsManager.UserSettings.Items.Single(u => u.InstanceGuid == device).GetPadSetting()!;
 

@@ -121,7 +121,8 @@ public sealed partial class InputService
     /// Pastes a copied setting's rows onto the slot: the copied slot's rows (all of them when the
     /// copy takes the slot whole, else those that exist on this slot's type), or, when only the
     /// copied device's rows came, those rows merged in place of the slot's rows of the same
-    /// target and layer.
+    /// target and layer. The rows read this slot's own devices: a source that names a device the
+    /// slot does not have names each of the slot's devices instead.
     /// </summary>
     public static void ApplySlotRowsFromClipboard(int slot, PadSetting copied, VirtualControllerType sourceType,
         bool sourceFlag, SlotLayout target)
@@ -129,10 +130,21 @@ public sealed partial class InputService
         if (!IsSlot(slot) || copied == null) return;
         var set = SetOf(slot);
         bool whole = CopiesWhole(new SlotLayout(sourceType, sourceFlag, default, copied.SlotProfileId, null), target);
+        List<string> own;
+        lock (SettingsManager.UserSettings.SyncRoot)
+            own = SettingsManager.UserSettings.Items.Where(u => u != null && u.MapTo == slot).Select(u => u.InstanceGuid.ToString()).ToList();
+        MappingRow Own(MappingRow row)
+        {
+            var copy = row.Clone();
+            if (own.Count > 0)
+                copy.Sources = copy.Sources.SelectMany(s => s == null || !Guid.TryParse(s.DeviceGuid, out var g) || own.Contains(g.ToString())
+                    ? new[] { s } : own.Select(d => { var c = s.Clone(); c.DeviceGuid = d; return c; })).ToList();
+            return copy;
+        }
         if (copied.SlotMultiSourceRows != null)
         {
             set.Rows = copied.SlotMultiSourceRows.Where(r => r != null && (whole || TargetFits(r.Target, target.OutputType)))
-                .Select(r => r.Clone()).ToList();
+                .Select(Own).ToList();
             set.Authoritative = true;
         }
         else if (copied.DeviceScopedMultiSourceRows != null)
@@ -141,7 +153,7 @@ public sealed partial class InputService
             {
                 if (row == null || !(whole || TargetFits(row.Target, target.OutputType))) continue;
                 set.Rows.RemoveAll(r => r != null && r.Target == row.Target && r.LayerMask == row.LayerMask);
-                set.Rows.Add(row.Clone());
+                set.Rows.Add(Own(row));
             }
         }
     }
