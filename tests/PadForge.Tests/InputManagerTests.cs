@@ -37,6 +37,7 @@ public sealed unsafe class InputManagerTests : IDisposable
     private readonly Action<(ushort, ushort, uint)[]> _sink;
     private readonly Action<ActionData?> _clampSink = InputManager.CursorClampSink;
     private readonly Action<ISdlInputDevice> _disconnector = InputManager.DeviceDisconnector;
+    private readonly List<IDisposable> _owned = new();
 
     public InputManagerTests()
     {
@@ -56,6 +57,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         _engine.Dispose();
         _discovery.Dispose();
         foreach (var id in _attached) SDL_DetachVirtualJoystick(id);
+        foreach (var owned in _owned) owned.Dispose();
         StandInHost.Uninstall();
         SettingsManager.Clear();
     }
@@ -638,6 +640,70 @@ public sealed unsafe class InputManagerTests : IDisposable
         SDL_SetJoystickVirtualButton((SDL_Joystick*)pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
         _engine.Poll();
         Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
+    }
+
+    /// <summary>
+    /// A reWASD profile whose pad button 1 (A) runs <paramref name="mapping"/>, imported as the main
+    /// window does (the import dialog adds it, the profile switcher loads it), with a pad assigned
+    /// to its slot; the pad's south button presses A. The engine's clock is <paramref name="now"/>.
+    /// </summary>
+    private SDL_Joystick* ImportWithPad(string commands, string mapping, Func<long> now)
+    {
+        var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        var settings = new SettingsService(vm, folder.File);
+        var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        _owned.AddRange([input, settings, folder]);
+        var profile = ForeignProfileImport.Translate($$"""
+            {
+              "schemaVersion": "3.1",
+              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
+              "commands": [ {{commands}} ],
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] } ],
+              "mappings": [ {{mapping}} ]
+            }
+            """, "Keys.rewasd").Profile!;
+        settings.AddProfile(profile);
+        input.LoadProfile(profile.Id);
+        var (handle, device) = AttachGamepad();
+        new DeviceService(vm, settings).AssignDeviceToSlot(device.InstanceGuid, 0);
+        _engine.Clock = now;
+        return (SDL_Joystick*)handle;
+    }
+
+    [Fact]
+    public void An_imported_key_combination_command_sends_its_keys_down_in_order_and_up_in_reverse()
+    {
+        long now = 0;
+        var pad = ImportWithPad("""{ "id": 7, "type": 12, "name": "Close" }""",
+            """{ "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "command": { "id": 7 } } ] }""", () => now);
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        _engine.Poll();
+        now = 10;
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, false);
+        _engine.Poll();
+
+        // Alt+F4: Left Alt (0xA4) and F4 (0x73).
+        Assert.Equal([(0xA4, 0, 0u), (0x73, 0, 0u), (0x73, 0, 2u), (0xA4, 0, 2u)],
+            _keyboardOut.SelectMany(b => b).Select(k => ((int)k.Vk, (int)k.Scan, k.Flags)));
+    }
+
+    [Fact]
+    public void An_imported_turbo_presses_again_only_once_its_timed_press_is_let_go()
+    {
+        long now = 0;
+        var pad = ImportWithPad("",
+            """{ "condition": { "shiftId": 0, "mask": { "id": 1, "activator": { "type": "single", "mode": "turbo" } } }, "macros": [ { "mouse": { "buttonId": 4 } } ] }""", () => now);
+        // The south button held 400 ms, polled every millisecond, then let go.
+        for (; now < 500; now++)
+        {
+            SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, now < 400);
+            _engine.Poll();
+        }
+
+        // X1 (0x05) tapped for 50 ms, again the poll after each release: at 0, 51, …, 357.
+        var x1 = _keyboardOut.SelectMany(b => b).Where(k => k.Vk == 0x05).ToList();
+        Assert.Equal((8, 8), (x1.Count(k => k.Flags == 0), x1.Count(k => k.Flags == 2)));
     }
 
     [Fact]
