@@ -4,6 +4,7 @@ using HIDMaestro.Device;
 using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
 using PadForge.Engine;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -44,13 +45,9 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         return Process.Start(image, "60");
     }
 
-    [Fact]
-    public void ASlotsLightbarColour_SetOnThePadPage_ReachesAHidFamilysWrite_AndTheOpenRgbServer()
+    /// <summary>A G600 mouse on the bus in the container, and the HID lighting backend that lights it.</summary>
+    private static (HidCollectionInfo, PeripheralLightingTests.MemoryChannel, HidLightingBackend) G600(Guid container)
     {
-        const int slot = 1;
-        var container = Guid.NewGuid();
-        // A G600 mouse on the bus and an OpenRGB server with one keyboard, both in the container of
-        // the keyboard row that feeds the slot.
         const string mousePath = @"\\?\hid#vid_046d&pid_c24a&mi_01#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
         var collection = new HidCollectionInfo
         {
@@ -60,11 +57,21 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         var mouse = new PeripheralLightingTests.MemoryChannel { Path = mousePath, FeatureReportLength = 154 };
         mouse.Answers[0xF0] = [0xF0, 0x10];
         mouse.Answers[0xF4] = [0xF4, 0x11, 0x22, 0x33, 0x01, 0x02];
-        using var server = new OpenRgbTests.SdkServer();
-        var hid = new HidLightingBackend([LogitechG600Lighting.Instance],
+        return (collection, mouse, new HidLightingBackend([LogitechG600Lighting.Instance],
             open: p => p == mousePath ? mouse : null, containerOf: _ => container, ticks: null,
             setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
-            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == mousePath ? mouse : null);
+            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == mousePath ? mouse : null));
+    }
+
+    [Fact]
+    public void ASlotsLightbarColour_SetOnThePadPage_ReachesAHidFamilysWrite_AndTheOpenRgbServer()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // A G600 mouse on the bus and an OpenRGB server with one keyboard, both in the container of
+        // the keyboard row that feeds the slot.
+        using var server = new OpenRgbTests.SdkServer();
+        var (collection, mouse, hid) = G600(container);
         var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => container, ticks: null, runs: null,
             address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
         using var program = StartOpenRgbProgram();
@@ -103,6 +110,59 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             pad.KeyColors.ColorSelection(0xFF0000);
             var keyboardPath = executor.Snapshot.Units.First(u => u.Family == OutputFamily.OpenRgbDevice).Path;
             Assert.True(Pass(() => PeripheralOutputs.TryResolveColor(keyboardPath, out _, out var by) && by.Keys?.Keys.GetValueOrDefault(pad.KeyColors.Map.Lights[0].Usage) == 0xFF0000), "the key colour");
+        }
+        finally
+        {
+            executor.Stop();
+            program.Kill();
+        }
+    }
+
+    [Fact]
+    public void ThePadPage_ListsALitDevicesLightsWithTheirRoute_AndAnOpenRgbServerThatDoesNotAnswer()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // A G600 mouse in the container of the keyboard row that feeds the slot; the OpenRGB program
+        // runs, but nothing answers on the port its server is looked for at.
+        var closed = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        var (collection, _, hid) = G600(container);
+        var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => container, ticks: null, runs: null,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, port), idleTickMs: 20);
+        using var program = StartOpenRgbProgram();
+        using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            var input = new InputService(vm) { Peripherals = executor };
+            input.SyncDeviceRows();
+            var pad = vm.Pads[slot];
+            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+
+            // The keyboard reaches the mouse directly, and says the OpenRGB server does not answer, with the port tried.
+            var s = Strings.Instance;
+            var name = pad.SelectedMappedDevice!.DeviceName;
+            Assert.True(TouchSenseTests.WaitFor(() =>
+            {
+                engine.Poll();
+                PeripheralLightFeed.Feed();
+                input.SyncLightingRoutes();
+                return pad.LightingRoutes.SequenceEqual(
+                [
+                    new(name, executor.Snapshot.Units.FirstOrDefault()?.Name ?? "", s.Pad_Lighting_RouteDirect),
+                    new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, s.Dashboard_Port + " " + port),
+                ]);
+            }, 10000), string.Join(" | ", pad.LightingRoutes));
         }
         finally
         {

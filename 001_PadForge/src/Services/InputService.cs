@@ -208,8 +208,16 @@ public sealed partial class InputService : IDisposable
             RefreshDeviceList();
         SyncDeviceRows();
         SyncSlotStates();
+        SyncLightingRoutes();
         StepGyroAutoCalibration();
         StepBatteryNotifications(DateTime.UtcNow);
+    }
+
+    /// <summary>Each pad page's lighting section lists its slot's lit devices with the route and state of their lights.</summary>
+    internal void SyncLightingRoutes()
+    {
+        var units = _peripherals?.Snapshot ?? DirectSnapshot.Empty;
+        foreach (var pad in _viewModel.Pads) pad.ShowLightingRoutes(units);
     }
 
     /// <summary>

@@ -86,6 +86,19 @@ public partial class PadViewModel
         catch (Exception) { return []; }
     }
 
+    /// <summary>The slot's lit devices with the route and state of each light (<see cref="LightingRouteRow"/>).</summary>
+    public IReadOnlyList<LightingRouteRow> LightingRoutes { get; private set; } = [];
+
+    /// <summary>Takes up the lighting status of the slot over the backends' reading, when it reads differently.</summary>
+    internal void ShowLightingRoutes(DirectSnapshot units)
+    {
+        var rows = LightingRouteRow.Of(PadIndex, units,
+            device => MappedDevices.FirstOrDefault(d => d.InstanceGuid == device)?.DeviceName ?? device.ToString());
+        if (rows.SequenceEqual(LightingRoutes)) return;
+        LightingRoutes = rows;
+        OnPropertyChanged(nameof(LightingRoutes));
+    }
+
     /// <summary>
     /// The lighting cards follow the selected device: its config, the light map of the
     /// peripherals the link table gives it, and the slot's shift layers.

@@ -77,6 +77,10 @@ internal sealed class DirectSnapshot
     public IReadOnlyList<OutputFamily> Families { get; }
     public bool Scanned { get; }
 
+    /// <summary>The families whose backend says their program runs and does not answer
+    /// (<see cref="DirectBackendSnapshot.ProgramUnanswered"/>).</summary>
+    public IReadOnlyList<OutputFamily> Unanswered { get; init; } = Array.Empty<OutputFamily>();
+
     public DirectSnapshot(IReadOnlyList<DirectUnit> units, IReadOnlyList<OutputFamily> families,
         bool scanned = true)
     {
@@ -99,7 +103,8 @@ internal sealed class DirectSnapshot
     public bool SameAs(DirectSnapshot other)
     {
         // Families compare in order, so the same set in another order is a different reading.
-        if (other == null || other.Scanned != Scanned || other.Families.Count != Families.Count)
+        if (other == null || other.Scanned != Scanned || other.Families.Count != Families.Count
+            || !other.Unanswered.SequenceEqual(Unanswered))
             return false;
         for (var i = 0; i < Families.Count; i++)
             if (other.Families[i] != Families[i]) return false;

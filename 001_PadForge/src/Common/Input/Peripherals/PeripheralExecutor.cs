@@ -174,6 +174,7 @@ internal sealed class PeripheralExecutor : IDisposable
         {
             var units = new List<DirectUnit>();
             var families = new List<OutputFamily>();
+            var unanswered = new List<OutputFamily>();
             var scanned = true;
             foreach (var backend in _backends)
             {
@@ -181,8 +182,9 @@ internal sealed class PeripheralExecutor : IDisposable
                 units.AddRange(snapshot.Units);
                 if (snapshot.Scanned) families.Add(backend.Family);
                 else scanned = false;
+                if (snapshot.ProgramUnanswered) unanswered.Add(backend.Family);
             }
-            next = new DirectSnapshot(units, families, scanned);
+            next = new DirectSnapshot(units, families, scanned) { Unanswered = unanswered };
             if (next.SameAs(_snapshot)) return;
             Volatile.Write(ref _snapshot, next);
         }
