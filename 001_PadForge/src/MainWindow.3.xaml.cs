@@ -383,6 +383,7 @@ namespace PadForge
             _viewModel.Settings.ReloadRequested += (s, e) =>
             {
                 _settingsService.Reload();
+                _inputService.RefreshDeviceList();
                 // Shortcuts are cleared before reloading so the reload doesn't append duplicates.
                 _viewModel.Settings.ProfileShortcuts.Clear();
                 LoadProfileShortcuts();

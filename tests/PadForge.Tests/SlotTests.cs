@@ -287,6 +287,22 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_reload_takes_a_slot_the_file_does_not_hold_off_the_sidebar_and_the_devices_page()
+    {
+        using var folder = new SettingsTestFolder();
+        using var settings = new SettingsService(_viewModel, folder.File);
+        settings.Initialize();
+        _input.SettingsService = settings;
+        _input.CreateSlot(VirtualControllerType.Xbox);
+        settings.Save();
+        int unsaved = _input.CreateSlot(VirtualControllerType.Xbox);
+        _viewModel.Devices.RefreshSlotButtons();   // as the add popup does
+        settings.Reload();
+        Assert.Equal(new[] { 0 }, _viewModel.NavControllerItems.Select(n => n.PadIndex));
+        Assert.False(_viewModel.Devices.SlotButtons[unsaved].IsCreated);
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);

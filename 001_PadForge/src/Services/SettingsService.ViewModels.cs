@@ -9,7 +9,7 @@ namespace PadForge.Services;
 /// The view models' share of the settings file: the settings page's and the dashboard's values
 /// travel with <see cref="AppSettingsData"/>, as do the MIDI slots' configs, the pads' macros with
 /// <see cref="MacroData"/>; a load also shows each pad's slot type and profile and reloads its menus,
-/// layer tabs and mapping rows from its slot's mapping set.
+/// layer tabs and mapping rows from its slot's mapping set, and the slots on the sidebar.
 /// </summary>
 public partial class SettingsService
 {
@@ -37,6 +37,9 @@ public partial class SettingsService
         }
         ShowMacros(_viewModel, data.Macros);
         ShowProfiles();
+        // The sidebar's cards and the Devices page's slot buttons show the loaded slots.
+        _viewModel.RefreshNavControllerItems();
+        _viewModel.Devices.RefreshSlotButtons();
     }
 
     partial void CollectFromViewModels(SettingsFileData data)
