@@ -363,7 +363,7 @@ namespace PadForge
 
             _viewModel.Settings.SaveRequested += (s, e) =>
             {
-                _settingsService.Save();
+                _settingsService.Save(announce: true);
                 // With no profile loaded, the saved settings are the default, so the default
                 // snapshot is refreshed. With a profile active, the snapshot is left alone.
                 if (SettingsManager.ActiveProfileId == null)

@@ -2,6 +2,7 @@ using PadForge.Common.Input;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Engine.Menus;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 
@@ -216,7 +217,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         service.Initialize();
 
         Assert.Equal(SettingsLoadOutcome.Missing, service.LastLoadOutcome);
-        Assert.Contains(_tmp.File, problem);
+        Assert.Equal(Strings.Instance.Status_NoSettingsFile, problem);
         Assert.False(SettingsManager.SlotCreated[3]);
         Assert.All(SettingsManager.SlotEnabled, Assert.True);
         Assert.Empty(SettingsManager.UserDevices.Items);
@@ -240,7 +241,7 @@ public sealed class SettingsRoundTripTests : IDisposable
         service.Initialize();
 
         Assert.Equal(SettingsLoadOutcome.Corrupt, service.LastLoadOutcome);
-        Assert.NotNull(problem);
+        Assert.StartsWith(Strings.Instance.Status_ErrorLoadingSettings_Format.Replace("{0}", ""), problem);
         Assert.Equal(problem, service.LastMessage);
         Assert.False(SettingsManager.SlotCreated[0]);
         Assert.Equal(content, System.IO.File.ReadAllText(_tmp.File + ".unreadable"));
@@ -257,9 +258,23 @@ public sealed class SettingsRoundTripTests : IDisposable
 
         service.Save();
 
-        Assert.NotNull(problem);
+        Assert.StartsWith(Strings.Instance.Status_ErrorSavingSettings_Format.Replace("{0}", ""), problem);
         Assert.True(service.IsDirty);
         service.Dispose();
+    }
+
+    [Fact]
+    public void TheSettingsPagesSaveReloadAndReset_SaySoOnTheStatusLine()
+    {
+        var vm = new MainViewModel();
+        using var service = new SettingsService(vm, _tmp.File);
+        service.Initialize();
+        service.Save(announce: true);
+        Assert.Equal(string.Format(Strings.Instance.Status_SettingsSaved_Format, _tmp.File), vm.StatusText);
+        service.Reload();
+        Assert.Equal(Strings.Instance.Status_SettingsReloaded, vm.StatusText);
+        service.ResetToDefaults();
+        Assert.Equal((Strings.Instance.Status_SettingsResetDefaults, false), (vm.StatusText, vm.IsStatusError));
     }
 
     [Fact]

@@ -42,6 +42,9 @@ public partial class SettingsService
         _viewModel.Devices.RefreshSlotButtons();
     }
 
+    /// <summary>Shows that an asked-for save, reload or reset went well on the status line.</summary>
+    private void Announce(string message) => _viewModel?.SetStatus(message);
+
     partial void CollectFromViewModels(SettingsFileData data)
     {
         if (_viewModel == null) return;

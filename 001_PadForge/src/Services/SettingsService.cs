@@ -107,8 +107,12 @@ public partial class SettingsService : IDisposable
     /// <summary>Loads the settings file at start-up.</summary>
     public void Initialize() => Load();
 
-    /// <summary>Loads the settings file again, dropping unsaved changes.</summary>
-    public void Reload() => Load();
+    /// <summary>Loads the settings file again, dropping unsaved changes, and says so on the status line.</summary>
+    public void Reload()
+    {
+        Load();
+        if (LastMessage == null) Announce(Strings.Instance.Status_SettingsReloaded);
+    }
 
     private void Load()
     {
@@ -118,7 +122,7 @@ public partial class SettingsService : IDisposable
         if (!File.Exists(SettingsFilePath))
         {
             LastLoadOutcome = SettingsLoadOutcome.Missing;
-            Report($"No settings file was found at {SettingsFilePath}; the default settings are in use.");
+            Report(Strings.Instance.Status_NoSettingsFile);
         }
         else
         {
@@ -130,9 +134,8 @@ public partial class SettingsService : IDisposable
             catch (Exception ex) when (ex is InvalidOperationException or XmlException or IOException or UnauthorizedAccessException)
             {
                 LastLoadOutcome = SettingsLoadOutcome.Corrupt;
-                var kept = KeepAside(SettingsFilePath);
-                Report($"The settings file could not be read ({Reason(ex)}); the default settings are in use."
-                       + (kept != null ? $" The file was kept as {kept}." : ""));
+                KeepAside(SettingsFilePath);
+                Report(string.Format(Strings.Instance.Status_ErrorLoadingSettings_Format, Reason(ex)));
             }
         }
 
@@ -225,9 +228,10 @@ public partial class SettingsService : IDisposable
     /// <summary>
     /// Writes the settings file. The file is written beside the old one and then replaces it, so
     /// a failed write leaves the old file whole. A failure is reported, not thrown, and the
-    /// changes stay marked as unsaved.
+    /// changes stay marked as unsaved; with <paramref name="announce"/> (the Settings page's Save)
+    /// a save that went well is said on the status line.
     /// </summary>
-    public void Save()
+    public void Save(bool announce = false)
     {
         StopAutoSave();
         // The mapping rows as the pad pages edited them go into the slots' sets first.
@@ -244,10 +248,11 @@ public partial class SettingsService : IDisposable
             IsDirty = false;
             KeyboardProfileBackups.Persisted(backups);
             LastMessage = null;
+            if (announce) Announce(string.Format(Strings.Instance.Status_SettingsSaved_Format, SettingsFilePath));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException)
         {
-            Report($"The settings could not be saved ({Reason(ex)}).");
+            Report(string.Format(Strings.Instance.Status_ErrorSavingSettings_Format, Reason(ex)));
         }
     }
 
@@ -314,7 +319,7 @@ public partial class SettingsService : IDisposable
 
     // ----- Reset -----
 
-    /// <summary>Replaces every setting with the defaults and saves them.</summary>
+    /// <summary>Replaces every setting with the defaults and saves them, and says so on the status line.</summary>
     public void ResetToDefaults()
     {
         StopAutoSave();
@@ -322,6 +327,7 @@ public partial class SettingsService : IDisposable
         Apply(data);
         ApplyToViewModels(data);
         Save();
+        if (LastMessage == null) Announce(Strings.Instance.Status_SettingsResetDefaults);
     }
 
     // ----- Auto-save -----
