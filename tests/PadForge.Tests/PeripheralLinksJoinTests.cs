@@ -93,6 +93,9 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             // Block size 18, three LEDs, each red, green, blue and a pad byte.
             Assert.True(Pass(() => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.SequenceEqual(new byte[] { 18, 0, 0, 0, 3, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0, 0x12, 0x34, 0x56, 0 }))), "the OpenRGB keyboard");
             Assert.True(PeripheralOutputs.Presence.Programs.Runs(VendorPrograms.OpenRgb));
+            // The claim level picked there goes with the keyboard's links.
+            config.PeripheralClaimLevel = PeripheralClaimLevel.Power;
+            Assert.True(Pass(() => PeripheralOutputs.Links.For(keyboard.InstanceGuid)?.MaxClaimLevel == 2), "the claim level");
 
             // The key colours card shows the linked keyboard's keys; a key coloured there goes with the
             // colour as the key lighting of the layer the slot has engaged (the base one).

@@ -471,11 +471,17 @@ public sealed unsafe class SlotTests : IDisposable
     private static bool Lit(nint pad, int rgb) =>
         s_leds.TryGetValue(pad, out var led) && (led.R << 16 | led.G << 8 | led.B) == rgb;
 
+    private static int s_playerIndex = int.MinValue;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static void OnPlayerIndex(nint userdata, int index) => s_playerIndex = index;
+
     [Fact]
-    public void A_lightbar_following_the_player_number_shows_the_slots_number_as_the_sidebar_gives_it()
+    public void A_lightbar_and_player_leds_following_the_player_number_show_the_slots_number_as_the_sidebar_gives_it()
     {
         var desc = GamepadDesc();
         desc.SetLED = &OnLed;
+        desc.SetPlayerIndex = &OnPlayerIndex;
         desc.userdata = 50;
         s_leds.Clear();
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
@@ -488,12 +494,20 @@ public sealed unsafe class SlotTests : IDisposable
                 new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true,
                     LightbarMode = LightbarMode.PlayerNumber, LightbarPalette = [new() { R = 0xFF }, new() { G = 0xFF }] },
             ];
-            Assert.True(WaitFor(() => Lit(50, 0xFF0000)));
+            Assert.True(WaitFor(() => Lit(50, 0xFF0000) && s_playerIndex == 0));
 
-            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the second colour.
+            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the
+            // second colour and player 2's LEDs (SDL's player index 1).
             _input.SwapSlots(slot, other);
             Assert.Equal(2, _viewModel.NavControllerItems.Single(n => n.PadIndex == slot).SlotNumber);
-            Assert.True(WaitFor(() => Lit(50, 0x00FF00)));
+            Assert.True(WaitFor(() => Lit(50, 0x00FF00) && s_playerIndex == 1));
+
+            // The player LEDs picked off, or as player 4's.
+            var config = SettingsManager.Settings.DeviceSlotConfigs[0];
+            config.PlayerLedMode = PlayerLedMode.Off;
+            Assert.True(WaitFor(() => s_playerIndex == -1));
+            config.PlayerLedMode = PlayerLedMode.P4;
+            Assert.True(WaitFor(() => s_playerIndex == 3));
         }
         finally
         {

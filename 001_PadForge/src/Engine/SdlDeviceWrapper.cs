@@ -309,6 +309,17 @@ public sealed unsafe class SdlDeviceWrapper : ISdlInputDevice
             : SDL_SetJoystickLED(_joystick, red, green, blue);
     }
 
+    /// <summary>Shows a player's pattern (SDL's player index, from 0) on the device's player LEDs; -1 turns them off.</summary>
+    public void SetPlayerIndex(int index)
+    {
+        if (!IsAttached)
+            return;
+        if (_gamepad != null)
+            SDL_SetGamepadPlayerIndex(_gamepad, index);
+        else
+            SDL_SetJoystickPlayerIndex(_joystick, index);
+    }
+
     /// <summary>
     /// SDL's hat bits as a point-of-view angle: hundredths of a degree clockwise from up, -1 when centred.
     /// Opposite directions held together count as centred on that axis.

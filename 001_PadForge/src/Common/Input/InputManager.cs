@@ -16,6 +16,7 @@ using PadForge.Common.Input.WinUsbKeyboards;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
+using PadForge.ViewModels;
 
 namespace PadForge.Common.Input;
 
@@ -182,6 +183,7 @@ public sealed partial class InputManager : IDisposable
             PeripheralLightFeed.Buttons(slot, gp.Buttons, now);
             SendModLightbar(slot, slotDevices);
             SendPadLightbar(slot, slotDevices);
+            SendPlayerLeds(slot, slotDevices);
             Osk.Tick(slot, SettingsManager.SlotMappingSets[slot]?.Menus, in gp, now,
                 _latestState, slotDevices.ConvertAll(d => d.Device.InstanceGuid), _slots[slot].ActiveLayer);
             if (SettingsManager.SlotControllerTypes[slot] == VirtualControllerType.MIDI)
@@ -314,24 +316,28 @@ public sealed partial class InputManager : IDisposable
 
     /// <summary>
     /// While the peripheral backends run, the link table follows the device list and the backends'
-    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either changed,
-    /// once every backend has read its bus (until then the last table stands).
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either or a row's
+    /// claim level changed, once every backend has read its bus (until then the last table stands).
     /// </summary>
     private void LinkPeripherals()
     {
         if (Peripherals is not { } peripherals) return;
         var devices = _discovery.Devices;
         var units = peripherals.Snapshot;
-        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)) return;
-        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence) { Units = units.Units, DirectScanned = units.Scanned };
+        var claims = PeripheralLinker.ClaimLevels(SettingsManager.Settings?.DeviceSlotConfigs);
+        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)
+            && claims.Count == _linkedClaims.Count && claims.All(c => _linkedClaims.GetValueOrDefault(c.Key, -1) == c.Value)) return;
+        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence) { Units = units.Units, DirectScanned = units.Scanned, ClaimLevels = claims };
         if (!inputs.DirectScanned) return;
         _linkedDevices = devices;
         _linkedUnits = units;
+        _linkedClaims = claims;
         PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, inputs, ContainerOf));
     }
 
     private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
     private DirectSnapshot? _linkedUnits;
+    private Dictionary<Guid, int> _linkedClaims = new();
 
     /// <summary>
     /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in
@@ -684,6 +690,35 @@ public sealed partial class InputManager : IDisposable
                 LightbarColors.Record(slot, sdl.InstanceGuid, (byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
         }
     }
+
+    /// <summary>
+    /// Each SDL device of the slot (<paramref name="slotDevices"/>, this poll's) shows on its player
+    /// LEDs what its lighting settings pick (none: the player number), through SDL's player index,
+    /// each time it changes: the slot's number as the sidebar gives it, none, or player 1 to 4's
+    /// pattern. All the LEDs at once has no player index, so that choice leaves them as they are.
+    /// </summary>
+    private void SendPlayerLeds(int slot, List<(ISdlInputDevice Device, PadSetting? Setting)> slotDevices)
+    {
+        var configs = SettingsManager.Settings?.DeviceSlotConfigs ?? [];
+        foreach (var (device, _) in slotDevices)
+        {
+            if (device is not SdlDeviceWrapper sdl) continue;
+            var mode = Array.Find(configs, c => c != null && c.SlotIndex == slot && c.DeviceGuid == device.InstanceGuid)?.PlayerLedMode ?? PlayerLedMode.PlayerNumber;
+            if (mode == PlayerLedMode.All) continue;
+            int index = mode switch
+            {
+                PlayerLedMode.PlayerNumber => SettingsManager.SlotOrders.GetGlobalSlotNumber(slot) - 1,
+                PlayerLedMode.Off => -1,
+                _ => mode - PlayerLedMode.P1,
+            };
+            if (_playerLeds.TryGetValue(device.InstanceGuid, out var sent) && sent == index) continue;
+            _playerLeds[device.InstanceGuid] = index;
+            sdl.SetPlayerIndex(index);
+        }
+    }
+
+    /// <summary>The player index each pad was last given.</summary>
+    private readonly Dictionary<Guid, int> _playerLeds = new();
 
     /// <summary>The colour each pad's lightbar was last sent, its own or a game mod's.</summary>
     private readonly Dictionary<Guid, int> _padLightbars = new();

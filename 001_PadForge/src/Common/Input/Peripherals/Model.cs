@@ -82,4 +82,10 @@ internal sealed record LinkInputs(HidppSnapshot Hidpp, PeripheralPresence Presen
     /// Whether OpenRGB failed to answer this settlement's scan.
     /// </summary>
     public bool OpenRgbUnanswered { get; init; }
+
+    /// <summary>
+    /// The claim level of each device row (<see cref="PeripheralLinker.ClaimLevels"/>); a row not
+    /// listed takes colours only.
+    /// </summary>
+    public IReadOnlyDictionary<Guid, int> ClaimLevels { get; init; } = new Dictionary<Guid, int>();
 }

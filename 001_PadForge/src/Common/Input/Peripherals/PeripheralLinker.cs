@@ -1,5 +1,6 @@
 using System;
 using PadForge.Engine;
+using PadForge.ViewModels;
 
 namespace PadForge.Common.Input.Peripherals;
 
@@ -9,7 +10,8 @@ internal static class PeripheralLinker
     /// <summary>
     /// The link table of the engine's device rows over the units the backends read: a unit's own
     /// row lights its unit, and every other row lights the units in its device container (the one
-    /// piece of hardware the row reads). A TouchSense unit is buzzed, not lit.
+    /// piece of hardware the row reads). A TouchSense unit is buzzed, not lit. Each row takes its
+    /// claim level from <see cref="LinkInputs.ClaimLevels"/>.
     /// </summary>
     /// <param name="inputs">What this settlement reads: the units present among it.</param>
     /// <param name="containerOf">The device container of a row's device path; empty when unknown.</param>
@@ -21,7 +23,7 @@ internal static class PeripheralLinker
         {
             if (row is IOutputOnlyRow own)
             {
-                if (inputs.Units.FirstOrDefault(u => u.Path == own.Unit) is { } unit) links.Add(LinksOf(row.InstanceGuid, [unit], unitRow: true));
+                if (inputs.Units.FirstOrDefault(u => u.Path == own.Unit) is { } unit) links.Add(LinksOf(row.InstanceGuid, [unit], unitRow: true, inputs));
                 continue;
             }
             Guid container;
@@ -30,18 +32,33 @@ internal static class PeripheralLinker
             if (container == Guid.Empty) continue;
             containers[row.InstanceGuid] = container;
             var inContainer = inputs.Units.Where(u => u.ContainerId == container).ToArray();
-            if (inContainer.Length > 0) links.Add(LinksOf(row.InstanceGuid, inContainer, unitRow: false));
+            if (inContainer.Length > 0) links.Add(LinksOf(row.InstanceGuid, inContainer, unitRow: false, inputs));
         }
         return new LinkTable(links) { RowContainers = containers };
     }
 
-    private static DeviceLinks LinksOf(Guid device, IReadOnlyList<DirectUnit> units, bool unitRow) => new()
+    private static DeviceLinks LinksOf(Guid device, IReadOnlyList<DirectUnit> units, bool unitRow, LinkInputs inputs) => new()
     {
         Device = device,
         UnitRow = unitRow,
+        MaxClaimLevel = inputs.ClaimLevels.GetValueOrDefault(device),
         Lighting = units.Where(u => u.Family != OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
         Haptics = units.Where(u => u.Family == OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
     };
+
+    /// <summary>
+    /// How far PadForge may take over the peripherals each device row lights: the highest
+    /// <see cref="PeripheralClaimLevel"/> (colours 0, host mode 1, power 2) among the row's lighting
+    /// settings that turn peripheral lighting on.
+    /// </summary>
+    public static Dictionary<Guid, int> ClaimLevels(IEnumerable<DeviceSlotConfigData?>? configs)
+    {
+        var levels = new Dictionary<Guid, int>();
+        foreach (var cfg in configs ?? [])
+            if (cfg is { PeripheralLightingEnabled: true })
+                levels[cfg.DeviceGuid] = Math.Max(levels.GetValueOrDefault(cfg.DeviceGuid), (int)cfg.PeripheralClaimLevel);
+        return levels;
+    }
 
     /// <summary>
     /// The container Windows gives every device built into the computer itself (a laptop's
