@@ -1,3 +1,7 @@
+using System.Buffers.Binary;
+using System.IO.Hashing;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using HIDMaestro.Device;
@@ -440,6 +444,84 @@ public sealed unsafe class SlotTests : IDisposable
             _input.SwapSlots(slot, other);
             Assert.Equal(2, _viewModel.NavControllerItems.Single(n => n.PadIndex == slot).SlotNumber);
             Assert.True(WaitFor(() => Lit(50, 0x00FF00)));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    /// <summary>
+    /// Asks the motion server on the port for the slot's data, as an emulator does ("DSUC", protocol
+    /// 1001, message 0x100002, by slot), and returns the first packet that comes back within a
+    /// second with its CRC-32 checked, or null.
+    /// </summary>
+    private static byte[]? DsuData(int port, int slot)
+    {
+        using var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        client.Client.ReceiveTimeout = 1000;
+        var request = new byte[28];
+        "DSUC"u8.CopyTo(request);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(4), 1001);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(6), 12);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(16), 0x100002);
+        (request[20], request[21]) = (1, (byte)slot);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(8), Crc32.HashToUInt32(request));
+        client.Send(request, new IPEndPoint(IPAddress.Loopback, port));
+        byte[] packet;
+        try { IPEndPoint? from = null; packet = client.Receive(ref from); }
+        catch (SocketException) { return null; }
+        uint crc = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(8));
+        packet.AsSpan(8, 4).Clear();
+        Assert.Equal(crc, Crc32.HashToUInt32(packet));
+        return packet;
+    }
+
+    private static int FreeUdpPort()
+    {
+        using var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        return ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+    }
+
+    [Fact]
+    public void The_motion_server_sends_a_loopback_client_the_slots_button_and_gyro_and_follows_its_setting_and_a_profile_switch()
+    {
+        var desc = GamepadDesc();
+        var gyro = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
+        desc.nsensors = 1;
+        desc.sensors = &gyro;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (_, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            var stick = SDL_GetJoystickFromID(id);
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            int port = FreeUdpPort(), moved = FreeUdpPort();
+            _viewModel.Dashboard.DsuMotionServerPort = port;
+            _viewModel.Dashboard.EnableDsuMotionServer = true;
+            Assert.Equal(string.Format(Strings.Instance.Server_ListeningOn_Format, port), _viewModel.StatusText);
+
+            // The pad's A (the protocol's cross) and its gyro: pitch as SDL reads it, yaw and roll turned round.
+            bool Served(int at)
+            {
+                float* rates = stackalloc float[] { 10 * MathF.PI / 180, 20 * MathF.PI / 180, -30 * MathF.PI / 180 };
+                SDL_SendJoystickVirtualSensorData(stick, SDL_SensorType.SDL_SENSOR_GYRO, 0, rates, 3);
+                _input.PumpSdlEvents();
+                if (DsuData(at, slot) is not { Length: 100 } p || !p.AsSpan(0, 4).SequenceEqual("DSUS"u8) || p[20] != slot || p[21] != 2)
+                    return false;
+                float Gyro(int i) => MathF.Round(BinaryPrimitives.ReadSingleLittleEndian(p.AsSpan(88 + 4 * i)));
+                return (p[37] & 0x20) != 0 && (Gyro(0), Gyro(1), Gyro(2)) == (10, -20, 30);
+            }
+            Assert.True(WaitFor(() => Served(port)));
+
+            // The server moves with the port, and a profile without it stops it.
+            _viewModel.Dashboard.DsuMotionServerPort = moved;
+            Assert.True(Served(moved));
+            Assert.Null(DsuData(port, slot));
+            _input.RunProfileShortcut(SwitchProfileMode.Specific, _input.CreateEmptyProfile("Quiet", "", 0).Id);
+            Assert.False(_viewModel.Dashboard.EnableDsuMotionServer);
+            Assert.Null(DsuData(moved, slot));
         }
         finally
         {

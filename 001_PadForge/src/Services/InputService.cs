@@ -25,6 +25,7 @@ public sealed partial class InputService : IDisposable
         _viewModel = viewModel;
         foreach (var pad in viewModel.Pads)
             pad.AssignOfferDismissed += OnAssignOfferDismissed;
+        viewModel.Dashboard.PropertyChanged += OnDsuSettingChanged;
     }
 
     /// <summary>While set, edits of the pads' mapping items are not pushed into the slots' mapping sets.</summary>
@@ -129,6 +130,62 @@ public sealed partial class InputService : IDisposable
         engine.Dispose();
         engine.Osk.Changed -= OnOskChanged;
         _viewModel.IsEngineRunning = false;
+    }
+
+    // ----- The DSU motion server -----
+
+    private DsuMotionServer? _dsu;
+
+    private void OnDsuSettingChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName is nameof(DashboardViewModel.EnableDsuMotionServer) or nameof(DashboardViewModel.DsuMotionServerPort))
+            ApplyDsuMotionServer();
+    }
+
+    /// <summary>
+    /// The motion server follows the Dashboard (a profile switch sets it too): it listens on the
+    /// Dashboard's port (cemuhook's when none is set) while switched on, moves when the port changes,
+    /// and stops when switched off. Its status goes to the status bar, as the game mod receiver's does.
+    /// </summary>
+    private void ApplyDsuMotionServer()
+    {
+        var dashboard = _viewModel.Dashboard;
+        int port = dashboard.DsuMotionServerPort > 0 ? dashboard.DsuMotionServerPort : DsuMotionServer.DefaultPort;
+        if (_dsu != null && (!dashboard.EnableDsuMotionServer || _dsu.Port != port))
+            _dsu.Stop();
+        if (!dashboard.EnableDsuMotionServer)
+            return;
+        if (_dsu == null)
+        {
+            _dsu = new DsuMotionServer(DsuSlot);
+            _dsu.StatusChanged += (_, _) => _viewModel.SetStatus(_dsu.FormatStatus(),
+                isError: _dsu.State is GameModServer.ServerState.PortInUse or GameModServer.ServerState.Failed);
+        }
+        _dsu.Start(port);
+    }
+
+    /// <summary>
+    /// What the motion server shows of a slot while the engine runs it created and switched on: its
+    /// mapped state, with the gyro (°/s, less its calibration's offset) and accelerometer (G) of its
+    /// first device that reads a gyro; null otherwise.
+    /// </summary>
+    private Gamepad? DsuSlot(int slot)
+    {
+        var engine = _engine;
+        if (engine == null || !SettingsManager.SlotCreated[slot] || !SettingsManager.SlotEnabled[slot])
+            return null;
+        var pad = engine.GetOutputState(slot);
+        foreach (var (device, setting) in engine.SlotDevices(slot))
+        {
+            if (!device.HasGyro || engine.GetDeviceState(device.InstanceGuid) is not { } state)
+                continue;
+            var offset = setting?.GyroRealWorldCalibration?.Split(',') ?? [];
+            float Rate(int i) => (float)(state.Gyro[i] * 180 / Math.PI - InputManager.Percent(i < offset.Length ? offset[i] : null, 0));
+            float G(int i) => (float)(state.Accel[i] / InputManager.StandardGravity);
+            (pad.GyroX, pad.GyroY, pad.GyroZ, pad.AccelX, pad.AccelY, pad.AccelZ) = (Rate(0), Rate(1), Rate(2), G(0), G(1), G(2));
+            break;
+        }
+        return pad;
     }
 
     /// <summary>A slot device's battery charge, as SDL reads it from the pad; null when it does not say.</summary>
@@ -574,6 +631,8 @@ public sealed partial class InputService : IDisposable
     public void Dispose()
     {
         Stop();
+        _viewModel.Dashboard.PropertyChanged -= OnDsuSettingChanged;
+        _dsu?.Dispose();
         TakeCloaksOffForExit();
         _keyboardScreens?.Dispose();
     }

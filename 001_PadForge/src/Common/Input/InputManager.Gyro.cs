@@ -99,7 +99,7 @@ public sealed partial class InputManager
     internal static readonly string[] MotionTargets = { "MotionGyro", "MotionAccel", "MotionPitch", "MotionYaw", "MotionRoll" };
 
     /// <summary>The gravity, in m/s², that SDL's accelerometer reads as 1 G.</summary>
-    private const double StandardGravity = 9.80665;
+    internal const double StandardGravity = 9.80665;
 
     /// <summary>
     /// The slot's motion: a "MotionGyro" row's "Motion Gyro" source passes its device's gyro on in
