@@ -8,6 +8,7 @@ using HIDMaestro.Device;
 using SDL;
 using static SDL.SDL3;
 using PadForge.Common.Input;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
@@ -238,6 +239,59 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slot_is_retyped_to_midi_only_once_the_window_finds_the_midi_service()
+    {
+        MidiVirtualController.ResetForTest();
+        MidiVirtualController.BackendFactory = () => null;
+        try
+        {
+            int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+            // No MIDI API: the window's status refresh leaves the popups' MIDI rows off and the retype is refused.
+            Assert.False(MidiVirtualController.IsAvailable());
+            Assert.False(_input.RefreshMidiStatus());
+            _input.ChangeSlotType(slot, VirtualControllerType.MIDI);
+            Assert.Equal(VirtualControllerType.Xbox, _viewModel.Pads[slot].OutputType);
+
+            MidiVirtualController.RestartService("test", false);
+            MidiVirtualController.BackendFactory = () => new SynthBackend();
+            Assert.True(MidiVirtualController.IsAvailable());
+            Assert.True(_input.RefreshMidiStatus());
+            Assert.True(_viewModel.Settings.IsMidiAvailable);
+            _input.ChangeSlotType(slot, VirtualControllerType.MIDI);
+            Assert.Equal(VirtualControllerType.MIDI, SettingsManager.SlotControllerTypes[slot]);
+        }
+        finally
+        {
+            MidiVirtualController.ResetForTest();
+            MidiVirtualController.BackendFactory = () => OperatingSystem.IsWindows() ? new MidiBackendLegacy() : null;
+        }
+    }
+
+    [Fact]
+    public void A_retyped_slot_shows_its_new_types_profile()
+    {
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        _input.ChangeSlotType(slot, VirtualControllerType.PlayStation);
+        var pad = _viewModel.Pads[slot];
+        Assert.Equal((VirtualControllerType.PlayStation, "dualshock-4-v2"), (pad.OutputType, pad.ProfileId));
+        Assert.Equal(pad.ProfileId, SettingsManager.SlotProfileIds[slot]);
+    }
+
+    [Fact]
+    public void A_slots_card_counts_the_devices_the_devices_page_assigns_and_takes_off()
+    {
+        // As the main window joins them.
+        _devices.DeviceAssignmentChanged += (_, _) => _input.RefreshAfterDeviceAssignmentChange();
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        var card = Assert.Single(_viewModel.NavControllerItems);
+        var device = Guid.NewGuid();
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Equal(1, card.MappedDeviceCount);
+        _devices.ToggleDeviceAssignment(device, slot);
+        Assert.Equal(0, card.MappedDeviceCount);
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);
@@ -386,6 +440,54 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slot_pad_whose_battery_falls_to_the_threshold_is_told_from_the_tray_with_a_rumble_again_each_period_and_when_full()
+    {
+        var desc = GamepadDesc();
+        desc.Rumble = &OnRumble;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        var shown = new List<(string Title, string Text)>();
+        _input.ShowNotification = (title, text) => shown.Add((title, text));
+        var settings = _viewModel.Settings;
+        (settings.BatteryNotifyEnabled, settings.BatteryNotifyThreshold, settings.BatteryNotifyRepeatMinutes) = (true, 20, 5);
+        (settings.BatteryNotifyFull, settings.BatteryNotifyVibrate) = (true, true);
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            // SDL's virtual pads report no charge, so the pad's reading is given at the engine's battery seam.
+            int charge = 50;
+            var sdl = UserEffectsDispatcher.SlotBatteryPercentProvider!;
+            UserEffectsDispatcher.SlotBatteryPercentProvider = (s, device) => device == pad.InstanceGuid ? charge : sdl(s, device);
+            string Low(int percent) => string.Format(Strings.Instance.Battery_LowText_Format, pad.Name, percent);
+            _input.PumpSdlEvents();
+            Assert.Empty(shown);
+
+            charge = 20;
+            s_low = -1;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal((Strings.Instance.Battery_LowTitle, Low(20)), Assert.Single(shown));
+            Assert.Equal((65535, 65535), (s_low, s_high));
+            _input.StepBatteryNotifications(DateTime.UtcNow.AddMinutes(5));
+            Assert.Equal(Low(20), shown[^1].Text);
+
+            charge = 100;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal([Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_FullTitle], shown.Select(n => n.Title));
+
+            // The Settings page's test shows the pad's notice at once, whether or not notifications are on.
+            settings.BatteryNotifyEnabled = false;
+            settings.TestBatteryNotifyCommand.Execute(null);
+            Assert.Equal(Low(100), shown[^1].Text);
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
         var desc = GamepadDesc();
@@ -527,6 +629,57 @@ public sealed unsafe class SlotTests : IDisposable
         {
             _input.Stop();
             SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
+    public void A_game_mods_lightbar_reaches_a_pad_that_joins_later_and_the_keyboard_screens_drop_a_colour_that_is_gone()
+    {
+        var desc = GamepadDesc();
+        desc.SetLED = &OnLed;
+        desc.userdata = 61;
+        SDL_JoystickID first = SDL_AttachVirtualJoystick(&desc);
+        desc.userdata = 62;
+        SDL_JoystickID second = SDL_AttachVirtualJoystick(&desc);
+        s_leds.Clear();
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(first, VirtualControllerType.PlayStation);
+            GameModEffects.OrderedSlotsOverrideForTest = () => [slot];
+            GameModEffects.RefreshOrder();
+            var sender = GameModSender.Identify(1, 0, 0);
+            GameModEffects.Apply(new GameModProtocol.Instruction(GameModProtocol.InstructionType.SetLightbar, [0, 255, 64, 0]), sender);
+            Assert.True(WaitFor(() => Lit(61, 0xFF4000)));
+            // A keyboard screen set to the slot, or to none (the lowest slot with a colour), shows the colour (BGRA).
+            byte[]? Shown(int? on = null) =>
+                _input.KeyboardScreens.Render(KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = on ?? slot }, null, "", 0).Frame;
+            Assert.Equal([0, 64, 255, 255], Shown()![..4]);
+            Assert.Equal(Shown(), Shown(-1));
+
+            // A second pad that joins the slot later shows the mod's colour too.
+            ISdlInputDevice? later = null;
+            Assert.True(WaitFor(() => (later = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)second)) != null));
+            _devices.AssignDeviceToSlot(later!.InstanceGuid, slot);
+            Assert.True(WaitFor(() => Lit(62, 0xFF4000)));
+
+            // The mod gone, and no pad lit by its own settings, the screen shows no colour.
+            GameModEffects.ReleaseSender(sender);
+            Assert.True(WaitFor(() => Shown() == null));
+
+            // A pad's own lightbar shows there until the pad is unplugged.
+            SettingsManager.Settings.DeviceSlotConfigs =
+                [new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true, LightbarMode = LightbarMode.Static }];
+            Assert.True(WaitFor(() => Shown() is [0xFF, 0, 0, 255, ..]));
+            SDL_DetachVirtualJoystick(first);
+            _input.RefreshDeviceList();
+            Assert.True(WaitFor(() => Shown() == null));
+        }
+        finally
+        {
+            GameModEffects.ResetForTest();
+            _input.Stop();
+            SDL_DetachVirtualJoystick(first);
+            SDL_DetachVirtualJoystick(second);
         }
     }
 }
