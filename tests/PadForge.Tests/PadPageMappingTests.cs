@@ -67,11 +67,11 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         _tmp.Dispose();
     }
 
-    private (nint Stick, Guid Device) AttachGamepad()
+    private (nint Stick, Guid Device) AttachGamepad(SDL_JoystickType type = SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD)
     {
         Assert.True(SdlEventPump.Initialize(), SDL_GetError());
         SDL_INIT_INTERFACE(out SDL_VirtualJoystickDesc desc);
-        desc.type = (ushort)SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMEPAD;
+        desc.type = (ushort)type;
         desc.naxes = 6;
         desc.nbuttons = 15;
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
@@ -139,8 +139,16 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     [Fact]
     public void A_device_assigned_to_a_gamepad_slot_that_maps_nothing_takes_the_default_reads()
     {
+        var ((_, first), (_, second)) = (AttachGamepad(), AttachGamepad());
+        var (_, stick) = AttachGamepad(SDL_JoystickType.SDL_JOYSTICK_TYPE_FLIGHT_STICK);
+        _input.Start();
         int pad = _input.CreateSlot(VirtualControllerType.Xbox), keys = _input.CreateSlot(VirtualControllerType.KeyboardMouse);
-        Guid first = Guid.NewGuid(), second = Guid.NewGuid(), keyboard = Guid.NewGuid();
+        Guid keyboard = Guid.NewGuid();
+        // A device that is not a gamepad takes no "Gamepad …" reads, and leaves its slot unmapped.
+        int sticks = _input.CreateSlot(VirtualControllerType.Xbox);
+        _devices.AssignDeviceToSlot(stick, sticks);
+        Assert.False(SettingOf(stick).HasAnyMapping);
+        Assert.Empty(SettingsManager.SlotMappingSets[sticks].Rows);
         _devices.AssignDeviceToSlot(first, pad);
         _devices.AssignDeviceToSlot(second, pad);
         _devices.AssignDeviceToSlot(keyboard, keys);
@@ -212,15 +220,25 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     [Fact]
     public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_and_puts_it_back()
     {
+        var (handle, device) = AttachGamepad();
+        var (_, other) = AttachGamepad();
+        _input.Start();
         int slot = _input.CreateSlot(VirtualControllerType.Xbox);
-        var device = Guid.NewGuid();
         _devices.ToggleDeviceAssignment(device, slot);
+        _devices.ToggleDeviceAssignment(other, slot);   // keeps the slot's controller while the first is off it
         var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot)!;
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        bool ReportsA() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
 
+        // Taken off, the held button no longer reaches the slot's controller.
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Equal(-1, setting.MapTo);
+        Assert.True(TouchSenseTests.WaitFor(() => !ReportsA() && _input.IsHmVcAt(slot)));
         Assert.Equal("Gamepad ButtonA", setting.GetPadSetting()!.ButtonA);   // its setting stays
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Same(setting, SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot));
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
     }
 }
