@@ -1,9 +1,14 @@
+using System.Buffers.Binary;
+using System.IO.Hashing;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using HIDMaestro.Device;
 using SDL;
 using static SDL.SDL3;
 using PadForge.Common.Input;
+using PadForge.Common.Input.KeyboardScreens;
 using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Resources.Strings;
@@ -451,6 +456,54 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_slot_pad_whose_battery_falls_to_the_threshold_is_told_from_the_tray_with_a_rumble_again_each_period_and_when_full()
+    {
+        var desc = GamepadDesc();
+        desc.Rumble = &OnRumble;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        var shown = new List<(string Title, string Text)>();
+        _input.ShowNotification = (title, text) => shown.Add((title, text));
+        var settings = _viewModel.Settings;
+        (settings.BatteryNotifyEnabled, settings.BatteryNotifyThreshold, settings.BatteryNotifyRepeatMinutes) = (true, 20, 5);
+        (settings.BatteryNotifyFull, settings.BatteryNotifyVibrate) = (true, true);
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            // SDL's virtual pads report no charge, so the pad's reading is given at the engine's battery seam.
+            int charge = 50;
+            var sdl = UserEffectsDispatcher.SlotBatteryPercentProvider!;
+            UserEffectsDispatcher.SlotBatteryPercentProvider = (s, device) => device == pad.InstanceGuid ? charge : sdl(s, device);
+            string Low(int percent) => string.Format(Strings.Instance.Battery_LowText_Format, pad.Name, percent);
+            _input.PumpSdlEvents();
+            Assert.Empty(shown);
+
+            charge = 20;
+            s_low = -1;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal((Strings.Instance.Battery_LowTitle, Low(20)), Assert.Single(shown));
+            Assert.Equal((65535, 65535), (s_low, s_high));
+            _input.StepBatteryNotifications(DateTime.UtcNow.AddMinutes(5));
+            Assert.Equal(Low(20), shown[^1].Text);
+
+            charge = 100;
+            _input.PumpSdlEvents();
+            _input.PumpSdlEvents();
+            Assert.Equal([Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_LowTitle, Strings.Instance.Battery_FullTitle], shown.Select(n => n.Title));
+
+            // The Settings page's test shows the pad's notice at once, whether or not notifications are on.
+            settings.BatteryNotifyEnabled = false;
+            settings.TestBatteryNotifyCommand.Execute(null);
+            Assert.Equal(Low(100), shown[^1].Text);
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
     public void Test_rumble_and_a_trigger_impulse_reach_the_slots_device()
     {
         var desc = GamepadDesc();
@@ -486,11 +539,17 @@ public sealed unsafe class SlotTests : IDisposable
     private static bool Lit(nint pad, int rgb) =>
         s_leds.TryGetValue(pad, out var led) && (led.R << 16 | led.G << 8 | led.B) == rgb;
 
+    private static int s_playerIndex = int.MinValue;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static void OnPlayerIndex(nint userdata, int index) => s_playerIndex = index;
+
     [Fact]
-    public void A_lightbar_following_the_player_number_shows_the_slots_number_as_the_sidebar_gives_it()
+    public void A_lightbar_and_player_leds_following_the_player_number_show_the_slots_number_as_the_sidebar_gives_it()
     {
         var desc = GamepadDesc();
         desc.SetLED = &OnLed;
+        desc.SetPlayerIndex = &OnPlayerIndex;
         desc.userdata = 50;
         s_leds.Clear();
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
@@ -503,17 +562,154 @@ public sealed unsafe class SlotTests : IDisposable
                 new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true,
                     LightbarMode = LightbarMode.PlayerNumber, LightbarPalette = [new() { R = 0xFF }, new() { G = 0xFF }] },
             ];
-            Assert.True(WaitFor(() => Lit(50, 0xFF0000)));
+            Assert.True(WaitFor(() => Lit(50, 0xFF0000) && s_playerIndex == 0));
 
-            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the second colour.
+            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the
+            // second colour and player 2's LEDs (SDL's player index 1).
             _input.SwapSlots(slot, other);
             Assert.Equal(2, _viewModel.NavControllerItems.Single(n => n.PadIndex == slot).SlotNumber);
-            Assert.True(WaitFor(() => Lit(50, 0x00FF00)));
+            Assert.True(WaitFor(() => Lit(50, 0x00FF00) && s_playerIndex == 1));
+
+            // The player LEDs picked off, or as player 4's.
+            var config = SettingsManager.Settings.DeviceSlotConfigs[0];
+            config.PlayerLedMode = PlayerLedMode.Off;
+            Assert.True(WaitFor(() => s_playerIndex == -1));
+            config.PlayerLedMode = PlayerLedMode.P4;
+            Assert.True(WaitFor(() => s_playerIndex == 3));
         }
         finally
         {
             _input.Stop();
             SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    /// <summary>
+    /// Asks the motion server on the port for the slot's data, as an emulator does ("DSUC", protocol
+    /// 1001, message 0x100002, by slot), and returns the first packet that comes back within a
+    /// second with its CRC-32 checked, or null.
+    /// </summary>
+    private static byte[]? DsuData(int port, int slot)
+    {
+        using var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        client.Client.ReceiveTimeout = 1000;
+        var request = new byte[28];
+        "DSUC"u8.CopyTo(request);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(4), 1001);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(6), 12);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(16), 0x100002);
+        (request[20], request[21]) = (1, (byte)slot);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(8), Crc32.HashToUInt32(request));
+        client.Send(request, new IPEndPoint(IPAddress.Loopback, port));
+        byte[] packet;
+        try { IPEndPoint? from = null; packet = client.Receive(ref from); }
+        catch (SocketException) { return null; }
+        uint crc = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(8));
+        packet.AsSpan(8, 4).Clear();
+        Assert.Equal(crc, Crc32.HashToUInt32(packet));
+        return packet;
+    }
+
+    private static int FreeUdpPort()
+    {
+        using var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        return ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+    }
+
+    [Fact]
+    public void The_motion_server_sends_a_loopback_client_the_slots_button_and_gyro_and_follows_its_setting_and_a_profile_switch()
+    {
+        var desc = GamepadDesc();
+        var gyro = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
+        desc.nsensors = 1;
+        desc.sensors = &gyro;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (_, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            var stick = SDL_GetJoystickFromID(id);
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            int port = FreeUdpPort(), moved = FreeUdpPort();
+            _viewModel.Dashboard.DsuMotionServerPort = port;
+            _viewModel.Dashboard.EnableDsuMotionServer = true;
+            Assert.Equal(string.Format(Strings.Instance.Server_ListeningOn_Format, port), _viewModel.StatusText);
+
+            // The pad's A (the protocol's cross) and its gyro: pitch as SDL reads it, yaw and roll turned round.
+            bool Served(int at)
+            {
+                float* rates = stackalloc float[] { 10 * MathF.PI / 180, 20 * MathF.PI / 180, -30 * MathF.PI / 180 };
+                SDL_SendJoystickVirtualSensorData(stick, SDL_SensorType.SDL_SENSOR_GYRO, 0, rates, 3);
+                _input.PumpSdlEvents();
+                if (DsuData(at, slot) is not { Length: 100 } p || !p.AsSpan(0, 4).SequenceEqual("DSUS"u8) || p[20] != slot || p[21] != 2)
+                    return false;
+                float Gyro(int i) => MathF.Round(BinaryPrimitives.ReadSingleLittleEndian(p.AsSpan(88 + 4 * i)));
+                return (p[37] & 0x20) != 0 && (Gyro(0), Gyro(1), Gyro(2)) == (10, -20, 30);
+            }
+            Assert.True(WaitFor(() => Served(port)));
+
+            // The server moves with the port, and a profile without it stops it.
+            _viewModel.Dashboard.DsuMotionServerPort = moved;
+            Assert.True(Served(moved));
+            Assert.Null(DsuData(port, slot));
+            _input.RunProfileShortcut(SwitchProfileMode.Specific, _input.CreateEmptyProfile("Quiet", "", 0).Id);
+            Assert.False(_viewModel.Dashboard.EnableDsuMotionServer);
+            Assert.Null(DsuData(moved, slot));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    [Fact]
+    public void A_game_mods_lightbar_reaches_a_pad_that_joins_later_and_the_keyboard_screens_drop_a_colour_that_is_gone()
+    {
+        var desc = GamepadDesc();
+        desc.SetLED = &OnLed;
+        desc.userdata = 61;
+        SDL_JoystickID first = SDL_AttachVirtualJoystick(&desc);
+        desc.userdata = 62;
+        SDL_JoystickID second = SDL_AttachVirtualJoystick(&desc);
+        s_leds.Clear();
+        try
+        {
+            var (pad, slot) = StartWithPadOnNewSlot(first, VirtualControllerType.PlayStation);
+            GameModEffects.OrderedSlotsOverrideForTest = () => [slot];
+            GameModEffects.RefreshOrder();
+            var sender = GameModSender.Identify(1, 0, 0);
+            GameModEffects.Apply(new GameModProtocol.Instruction(GameModProtocol.InstructionType.SetLightbar, [0, 255, 64, 0]), sender);
+            Assert.True(WaitFor(() => Lit(61, 0xFF4000)));
+            // A keyboard screen set to the slot, or to none (the lowest slot with a colour), shows the colour (BGRA).
+            byte[]? Shown(int? on = null) =>
+                _input.KeyboardScreens.Render(KeyboardScreenInfo.Overlay(1), new KeyboardScreenData { LightbarSlot = on ?? slot }, null, "", 0).Frame;
+            Assert.Equal([0, 64, 255, 255], Shown()![..4]);
+            Assert.Equal(Shown(), Shown(-1));
+
+            // A second pad that joins the slot later shows the mod's colour too.
+            ISdlInputDevice? later = null;
+            Assert.True(WaitFor(() => (later = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)second)) != null));
+            _devices.AssignDeviceToSlot(later!.InstanceGuid, slot);
+            Assert.True(WaitFor(() => Lit(62, 0xFF4000)));
+
+            // The mod gone, and no pad lit by its own settings, the screen shows no colour.
+            GameModEffects.ReleaseSender(sender);
+            Assert.True(WaitFor(() => Shown() == null));
+
+            // A pad's own lightbar shows there until the pad is unplugged.
+            SettingsManager.Settings.DeviceSlotConfigs =
+                [new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true, LightbarMode = LightbarMode.Static }];
+            Assert.True(WaitFor(() => Shown() is [0xFF, 0, 0, 255, ..]));
+            SDL_DetachVirtualJoystick(first);
+            _input.RefreshDeviceList();
+            Assert.True(WaitFor(() => Shown() == null));
+        }
+        finally
+        {
+            GameModEffects.ResetForTest();
+            _input.Stop();
+            SDL_DetachVirtualJoystick(first);
+            SDL_DetachVirtualJoystick(second);
         }
     }
 }
