@@ -1,3 +1,7 @@
+using System.Buffers.Binary;
+using System.IO.Hashing;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using HIDMaestro.Device;
@@ -288,6 +292,22 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_reload_takes_a_slot_the_file_does_not_hold_off_the_sidebar_and_the_devices_page()
+    {
+        using var folder = new SettingsTestFolder();
+        using var settings = new SettingsService(_viewModel, folder.File);
+        settings.Initialize();
+        _input.SettingsService = settings;
+        _input.CreateSlot(VirtualControllerType.Xbox);
+        settings.Save();
+        int unsaved = _input.CreateSlot(VirtualControllerType.Xbox);
+        _viewModel.Devices.RefreshSlotButtons();   // as the add popup does
+        settings.Reload();
+        Assert.Equal(new[] { 0 }, _viewModel.NavControllerItems.Select(n => n.PadIndex));
+        Assert.False(_viewModel.Devices.SlotButtons[unsaved].IsCreated);
+    }
+
+    [Fact]
     public void Moving_a_slot_takes_the_other_slots_place_in_its_group()
     {
         foreach (var _ in Enumerable.Range(0, 3)) _input.CreateSlot(VirtualControllerType.Xbox);
@@ -519,11 +539,17 @@ public sealed unsafe class SlotTests : IDisposable
     private static bool Lit(nint pad, int rgb) =>
         s_leds.TryGetValue(pad, out var led) && (led.R << 16 | led.G << 8 | led.B) == rgb;
 
+    private static int s_playerIndex = int.MinValue;
+
+    [UnmanagedCallersOnly(CallConvs = new[] { typeof(CallConvCdecl) })]
+    private static void OnPlayerIndex(nint userdata, int index) => s_playerIndex = index;
+
     [Fact]
-    public void A_lightbar_following_the_player_number_shows_the_slots_number_as_the_sidebar_gives_it()
+    public void A_lightbar_and_player_leds_following_the_player_number_show_the_slots_number_as_the_sidebar_gives_it()
     {
         var desc = GamepadDesc();
         desc.SetLED = &OnLed;
+        desc.SetPlayerIndex = &OnPlayerIndex;
         desc.userdata = 50;
         s_leds.Clear();
         SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
@@ -536,12 +562,98 @@ public sealed unsafe class SlotTests : IDisposable
                 new DeviceSlotConfigData { SlotIndex = slot, DeviceGuid = pad.InstanceGuid, LightbarEnabled = true,
                     LightbarMode = LightbarMode.PlayerNumber, LightbarPalette = [new() { R = 0xFF }, new() { G = 0xFF }] },
             ];
-            Assert.True(WaitFor(() => Lit(50, 0xFF0000)));
+            Assert.True(WaitFor(() => Lit(50, 0xFF0000) && s_playerIndex == 0));
 
-            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the second colour.
+            // Swapped with the other slot, the pad's slot is the second in the sidebar and lights the
+            // second colour and player 2's LEDs (SDL's player index 1).
             _input.SwapSlots(slot, other);
             Assert.Equal(2, _viewModel.NavControllerItems.Single(n => n.PadIndex == slot).SlotNumber);
-            Assert.True(WaitFor(() => Lit(50, 0x00FF00)));
+            Assert.True(WaitFor(() => Lit(50, 0x00FF00) && s_playerIndex == 1));
+
+            // The player LEDs picked off, or as player 4's.
+            var config = SettingsManager.Settings.DeviceSlotConfigs[0];
+            config.PlayerLedMode = PlayerLedMode.Off;
+            Assert.True(WaitFor(() => s_playerIndex == -1));
+            config.PlayerLedMode = PlayerLedMode.P4;
+            Assert.True(WaitFor(() => s_playerIndex == 3));
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(id);
+        }
+    }
+
+    /// <summary>
+    /// Asks the motion server on the port for the slot's data, as an emulator does ("DSUC", protocol
+    /// 1001, message 0x100002, by slot), and returns the first packet that comes back within a
+    /// second with its CRC-32 checked, or null.
+    /// </summary>
+    private static byte[]? DsuData(int port, int slot)
+    {
+        using var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        client.Client.ReceiveTimeout = 1000;
+        var request = new byte[28];
+        "DSUC"u8.CopyTo(request);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(4), 1001);
+        BinaryPrimitives.WriteUInt16LittleEndian(request.AsSpan(6), 12);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(16), 0x100002);
+        (request[20], request[21]) = (1, (byte)slot);
+        BinaryPrimitives.WriteUInt32LittleEndian(request.AsSpan(8), Crc32.HashToUInt32(request));
+        client.Send(request, new IPEndPoint(IPAddress.Loopback, port));
+        byte[] packet;
+        try { IPEndPoint? from = null; packet = client.Receive(ref from); }
+        catch (SocketException) { return null; }
+        uint crc = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(8));
+        packet.AsSpan(8, 4).Clear();
+        Assert.Equal(crc, Crc32.HashToUInt32(packet));
+        return packet;
+    }
+
+    private static int FreeUdpPort()
+    {
+        using var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        return ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+    }
+
+    [Fact]
+    public void The_motion_server_sends_a_loopback_client_the_slots_button_and_gyro_and_follows_its_setting_and_a_profile_switch()
+    {
+        var desc = GamepadDesc();
+        var gyro = new SDL_VirtualJoystickSensorDesc { type = SDL_SensorType.SDL_SENSOR_GYRO, rate = 250 };
+        desc.nsensors = 1;
+        desc.sensors = &gyro;
+        SDL_JoystickID id = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (_, slot) = StartWithPadOnNewSlot(id, VirtualControllerType.Xbox);
+            var stick = SDL_GetJoystickFromID(id);
+            SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+            int port = FreeUdpPort(), moved = FreeUdpPort();
+            _viewModel.Dashboard.DsuMotionServerPort = port;
+            _viewModel.Dashboard.EnableDsuMotionServer = true;
+            Assert.Equal(string.Format(Strings.Instance.Server_ListeningOn_Format, port), _viewModel.StatusText);
+
+            // The pad's A (the protocol's cross) and its gyro: pitch as SDL reads it, yaw and roll turned round.
+            bool Served(int at)
+            {
+                float* rates = stackalloc float[] { 10 * MathF.PI / 180, 20 * MathF.PI / 180, -30 * MathF.PI / 180 };
+                SDL_SendJoystickVirtualSensorData(stick, SDL_SensorType.SDL_SENSOR_GYRO, 0, rates, 3);
+                _input.PumpSdlEvents();
+                if (DsuData(at, slot) is not { Length: 100 } p || !p.AsSpan(0, 4).SequenceEqual("DSUS"u8) || p[20] != slot || p[21] != 2)
+                    return false;
+                float Gyro(int i) => MathF.Round(BinaryPrimitives.ReadSingleLittleEndian(p.AsSpan(88 + 4 * i)));
+                return (p[37] & 0x20) != 0 && (Gyro(0), Gyro(1), Gyro(2)) == (10, -20, 30);
+            }
+            Assert.True(WaitFor(() => Served(port)));
+
+            // The server moves with the port, and a profile without it stops it.
+            _viewModel.Dashboard.DsuMotionServerPort = moved;
+            Assert.True(Served(moved));
+            Assert.Null(DsuData(port, slot));
+            _input.RunProfileShortcut(SwitchProfileMode.Specific, _input.CreateEmptyProfile("Quiet", "", 0).Id);
+            Assert.False(_viewModel.Dashboard.EnableDsuMotionServer);
+            Assert.Null(DsuData(moved, slot));
         }
         finally
         {
