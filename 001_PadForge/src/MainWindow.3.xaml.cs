@@ -366,7 +366,7 @@ namespace PadForge
 
             _viewModel.Settings.SaveRequested += (s, e) =>
             {
-                _settingsService.Save();
+                _settingsService.Save(announce: true);
                 // With no profile loaded, the saved settings are the default, so the default
                 // snapshot is refreshed. With a profile active, the snapshot is left alone.
                 if (SettingsManager.ActiveProfileId == null)
@@ -386,6 +386,7 @@ namespace PadForge
             _viewModel.Settings.ReloadRequested += (s, e) =>
             {
                 _settingsService.Reload();
+                _inputService.RefreshDeviceList();
                 // Shortcuts are cleared before reloading so the reload doesn't append duplicates.
                 _viewModel.Settings.ProfileShortcuts.Clear();
                 LoadProfileShortcuts();
