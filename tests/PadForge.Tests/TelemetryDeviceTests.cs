@@ -2,12 +2,17 @@ using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using HIDMaestro.Device;
+using PadForge.Common.Input;
 using PadForge.Common.Input.Telemetry;
 using PadForge.Engine;
+using PadForge.Engine.Data;
+using PadForge.Services;
 
 namespace PadForge.Tests;
 
 /// <summary>The game telemetry row: packets in, axes and buttons out. The runtime's settings are process-wide, so these run in one class.</summary>
+[Collection(SettingsCollectionDefinition.Name)]
 public sealed class TelemetryDeviceTests : IDisposable
 {
     public TelemetryDeviceTests() => GameTelemetryRuntime.ResetForTest();
@@ -76,6 +81,52 @@ public sealed class TelemetryDeviceTests : IDisposable
         Assert.True(state.Buttons[5]);                      // gear 3
         Assert.Equal(TelemetrySource.OutGauge, row.Status.Source);
         Assert.Equal("127.0.0.1", row.Status.Peer);
+    }
+
+    [Fact]
+    public void AGameTelemetryMacroFiresOnceItsChannelOnTheEnginesTelemetryRowPassesItsThreshold()
+    {
+        int port = FreeUdpPort();
+        GameTelemetryRuntime.Port = port;
+        GameTelemetryRuntime.BindAddress = IPAddress.Loopback;
+        GameTelemetryRuntime.Format = GameTelemetryFormat.OutGauge;
+        GameTelemetryRuntime.Enabled = true;
+        using var settings = new SettingsTestFolder();
+        StandInHost.Install();
+        var pressed = new List<ushort>();
+        var sink = InputManager.KeyboardOutputSink;
+        InputManager.KeyboardOutputSink = batch => { lock (pressed) pressed.AddRange(batch.Where(k => k.Item3 == 0).Select(k => k.Item1)); };
+        try
+        {
+            using var discovery = new DeviceDiscovery(new DeviceCollection());
+            using var engine = new InputManager(discovery) { SweepsCommonRows = true, FindWinUsbKeyboards = () => null };
+            SettingsManager.SlotCreated[0] = true;
+            // The speed (the row's first axis) past half its range presses A.
+            SettingsManager.Macros.Add(new MacroData
+            {
+                TriggerSource = MacroTriggerSource.GameTelemetry,
+                TriggerInputs = ":50:Axis 0",
+                Actions = [new ActionData { Type = MacroActionType.KeyPress, KeyCode = 0x41 }],
+            });
+            using var game = new UdpClient();
+            bool PressesAt(float speedMs)
+            {
+                for (var until = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < until; Thread.Sleep(10))
+                {
+                    game.Send(OutGauge(4, speedMs, 3000f, 0.5f, 0f), new IPEndPoint(IPAddress.Loopback, port));
+                    engine.Poll();
+                    lock (pressed) if (pressed.Contains(0x41)) return true;
+                }
+                return false;
+            }
+            Assert.False(PressesAt(30f));   // 108 km/h of the default 300
+            Assert.True(PressesAt(50f));
+        }
+        finally
+        {
+            InputManager.KeyboardOutputSink = sink;
+            StandInHost.Uninstall();
+        }
     }
 
     [Fact]

@@ -21,6 +21,9 @@ internal sealed partial class GameTelemetryDevice
     /// <summary>WSAIoctl code that stops a port-unreachable reply from failing the next receive.</summary>
     private const int SIO_UDP_CONNRESET = unchecked((int)0x9800000C);
 
+    /// <summary>The row's identity, the same in every run: an MD5 hash of a fixed string.</summary>
+    internal static readonly Guid Identity = Md5Guid("pftelemetry:game");
+
     /// <summary>Test support: the shared ports count as taken, so tests never hold a game's port.</summary>
     internal static bool OffLimitsForTest;
 
@@ -81,7 +84,7 @@ internal sealed partial class GameTelemetryDevice
 
         Name = "Game Telemetry";
         DevicePath = "telemetry://game";
-        InstanceGuid = Md5Guid("pftelemetry:game");
+        InstanceGuid = Identity;
         ProductGuid = Md5Guid("pftelemetry-product");
         SdlInstanceId = SyntheticInstanceId.From(DevicePath);
     }
