@@ -22,6 +22,8 @@ public sealed class OpenRgbTests
         public readonly ManualResetEventSlim LedsArrived = new();
         public readonly ManualResetEventSlim ModeArrived = new();
         public string ClientName = "";
+        /// <summary>Where the listed keyboard says it sits, as OpenRGB's location field reads.</summary>
+        public string Location = "HID: /dev/test";
 
         public SdkServer()
         {
@@ -61,7 +63,7 @@ public sealed class OpenRgbTests
                         case 40: Reply(stream, 0, 40, U32(5)); break;
                         case 50: ClientName = Encoding.UTF8.GetString(data).TrimEnd('\0'); break;
                         case 0: Reply(stream, 0, 0, U32(1)); break;
-                        case 1: Reply(stream, device, 1, Controller()); break;
+                        case 1: Reply(stream, device, 1, Controller(Location)); break;
                         case 1050: LedsArrived.Set(); break;
                         case 1101: ModeArrived.Set(); break;
                     }
@@ -95,7 +97,7 @@ public sealed class OpenRgbTests
         private static byte[] U32(uint v) { var b = new byte[4]; BinaryPrimitives.WriteUInt32LittleEndian(b, v); return b; }
 
         /// <summary>A version-5 controller block: a keyboard with one direct mode, one zone, three LEDs.</summary>
-        private static byte[] Controller()
+        private static byte[] Controller(string location)
         {
             var b = new List<byte>();
             void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
@@ -103,7 +105,7 @@ public sealed class OpenRgbTests
             void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
             U(0); // the block's length, set below
             U(5); // keyboard
-            S("Test Keyboard"); S("Maker"); S("A keyboard"); S("1.0"); S("SN1"); S("HID: /dev/test");
+            S("Test Keyboard"); S("Maker"); S("A keyboard"); S("1.0"); S("SN1"); S(location);
             U16(2); U(0); // two modes, the first active
             S("Static"); U(1); U(0x20); U(0); U(0); U(0); U(0); U(1); U(1); U(0); U(0); U(0); U(2); U16(1); U(0x000080);
             S("Direct"); U(0); U(0x20); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(0); U(1); U16(0); // name, value, flags, speeds, brightnesses, colour counts, speed, brightness, direction, colour mode

@@ -175,6 +175,60 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     }
 
     [Fact]
+    public void WhileTheOpenRgbServerServesAMouse_TheHidBackendWritesItNoColour_AndThePadPageLeavesItToOpenRgb()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // The G600 mouse in the container of the keyboard row that feeds the slot, and an OpenRGB
+        // server that lists the same mouse (its location is the mouse's HID path).
+        var (collection, mouse, hid) = G600(container);
+        using var server = new OpenRgbTests.SdkServer { Location = "HID: " + collection.Path };
+        var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => container, ticks: null, runs: null,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
+        using var program = StartOpenRgbProgram();
+        using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            var input = new InputService(vm) { Peripherals = executor };
+            input.SyncDeviceRows();
+            var pad = vm.Pads[slot];
+            var config = pad.DeviceConfig!;
+            config.LightbarMode = LightbarMode.Static;
+            (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x12, (byte)0x34, (byte)0x56);
+            config.PeripheralLightingEnabled = true;
+
+            bool Pass(Func<bool> done, int ms = 10000) => TouchSenseTests.WaitFor(() => { engine.Poll(); PeripheralLightFeed.Feed(); input.SyncLightingRoutes(); return done(); }, ms);
+            bool ByOpenRgb(byte r) => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.Length > 6 && p.Data[6] == r);
+            var s = Strings.Instance;
+            var name = pad.SelectedMappedDevice!.DeviceName;
+            Assert.True(Pass(() => ByOpenRgb(0x12) && pad.LightingRoutes.SequenceEqual(
+            [
+                new(name, executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Name ?? "", s.Pad_Lighting_RouteLeftToOpenRgb),
+                new(name, "Test Keyboard", s.Pad_Lighting_RouteThroughOpenRgb, s.Dashboard_Port + " " + server.Port),
+            ])), string.Join(" | ", pad.LightingRoutes));
+
+            // A new colour goes to OpenRGB; the HID backend sends the mouse none.
+            (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x65, (byte)0x43, (byte)0x21);
+            Assert.True(Pass(() => ByOpenRgb(0x65)), "OpenRGB");
+            Pass(() => false, 300);
+            Assert.DoesNotContain(mouse.Frames(), f => f[0] == 0xF1 && f[1] == 0x65);
+        }
+        finally
+        {
+            executor.Stop();
+            program.Kill();
+        }
+    }
+
+    [Fact]
     public void ThePadPagesModePicker_TurnsAudioLightingOnWithAnAudioMode_AndOffWithALightbarMode_AndAPaletteResets()
     {
         SettingsManager.SlotCreated[2] = true;

@@ -37,14 +37,30 @@ internal static class PeripheralLinker
         return new LinkTable(links) { RowContainers = containers };
     }
 
-    private static DeviceLinks LinksOf(Guid device, IReadOnlyList<DirectUnit> units, bool unitRow, LinkInputs inputs) => new()
+    private static DeviceLinks LinksOf(Guid device, IReadOnlyList<DirectUnit> units, bool unitRow, LinkInputs inputs)
     {
-        Device = device,
-        UnitRow = unitRow,
-        MaxClaimLevel = inputs.ClaimLevels.GetValueOrDefault(device),
-        Lighting = units.Where(u => u.Family != OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
-        Haptics = units.Where(u => u.Family == OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
-    };
+        var taken = units.Where(u => inputs.Units.Any(o => ServedByOpenRgb(o, u))).Select(u => u.Path).Distinct().ToArray();
+        return new()
+        {
+            Device = device,
+            UnitRow = unitRow,
+            MaxClaimLevel = inputs.ClaimLevels.GetValueOrDefault(device),
+            Lighting = units.Where(u => u.Family != OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
+            Haptics = units.Where(u => u.Family == OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
+            TakenByOpenRgb = taken,
+        };
+    }
+
+    /// <summary>
+    /// Whether a unit the OpenRGB server lists drives a unit of another family: the key it holds (a
+    /// serial port, a built-in keyboard), else its HID identity (container, vendor and product id,
+    /// and on a receiver the kind of device).
+    /// </summary>
+    private static bool ServedByOpenRgb(DirectUnit openRgb, DirectUnit unit) =>
+        openRgb.Family == OutputFamily.OpenRgbDevice && unit.Family is not (OutputFamily.OpenRgbDevice or OutputFamily.TouchSenseUnit)
+        && (openRgb.HeldKey != null ? string.Equals(openRgb.HeldKey, unit.Key, StringComparison.OrdinalIgnoreCase)
+            : openRgb.ContainerId != Guid.Empty && openRgb.ContainerId == unit.ContainerId && openRgb.VendorId == unit.VendorId
+              && openRgb.ProductId == unit.ProductId && (openRgb.Kind == 0 || openRgb.Kind == unit.Kind));
 
     /// <summary>
     /// How far PadForge may take over the peripherals each device row lights: the highest
