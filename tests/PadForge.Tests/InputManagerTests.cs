@@ -13,6 +13,7 @@ using PadForge.Engine.Common.ForceDimension;
 using PadForge.Engine.Common.Mapping;
 using PadForge.Engine;
 using PadForge.Engine.Data;
+using PadForge.Resources.Strings;
 using PadForge.Services;
 using PadForge.ViewModels;
 using SDL;
@@ -1199,6 +1200,51 @@ public sealed unsafe class InputManagerTests : IDisposable
         }
         finally
         {
+            PeripheralLightFeed.ResetForTest();
+            PeripheralOutputs.ResetForTest();
+        }
+    }
+
+    [Fact]
+    public void A_chroma_colour_made_on_the_pad_page_is_written_to_the_Razer_mouse_in_the_pads_container_when_its_button_goes_down()
+    {
+        PeripheralOutputs.ResetForTest();
+        PeripheralLightFeed.ResetForTest();
+        LearnedKeyMaps.ResetForTest();
+        // A Naga Trinity in memory, in the container of the SDL pad that feeds slot 0.
+        const string path = @"\\?\hid#vid_1532&pid_0067&mi_00&col02#7&1a2b3c51&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+        var container = Guid.NewGuid();
+        var mouse = new RazerDirectBackendTests.MemoryRazer { Path = path };
+        var razer = new RazerDirectBackend(open: p => p == path ? mouse : null, containerOf: _ => container, wait: _ => Thread.Sleep(1),
+            guard: new RazerDirectBackendTests.OpenGuard(), setFeatureOnce: (_, _, _) => false, idleTickMs: 10);
+        var collection = new HidCollectionInfo { Path = path, VendorId = 0x1532, ProductId = 0x0067, UsagePage = 0x0001, Usage = 0x02, InterfaceNumber = 0, FeatureReportLength = 91 };
+        using var executor = new PeripheralExecutor(() => [razer], () => [collection], null, new VendorProgramWatch());
+        var (handle, device) = AttachGamepad();
+        _engine.Peripherals = executor;
+        _engine.ContainerOf = p => p == device.DevicePath ? container : Guid.Empty;
+        Slot(0, VirtualControllerType.Xbox360, device, new MappingSet());
+        var pad = new MainViewModel().Pads[0];
+        pad.NewMacroCommand.Execute(null);
+        pad.ApplyRecordedTriggerInput(pad.SelectedMacro!, null, "Button 0");
+        pad.AddActionCommand.Execute(null);
+        pad.SelectedMacroAction!.Type = pad.MacroTypeChoices.Single(c => c.Label == Strings.Instance.MacroAction_Type_SetChromaColor).Type;
+        pad.SelectedActionColorHex = "2040C0";
+        pad.SelectedMacroAction.LightbarHoldMs = 60000;
+        SettingsManager.Macros.Add(SettingsService.BuildMacroDataForMacro(pad.SelectedMacro!, 0));
+        var frame = RazerDirectProtocol.Paint(RazerDirectTable.Find(0x0067)!, 0x1F, [0], 0x2040C0)[0];
+        bool Written() => mouse.Frames().Any(f => f.SequenceEqual(frame));
+        bool Pass(Func<bool> done) => TouchSenseTests.WaitFor(() => { _engine.Poll(); PeripheralLightFeed.Feed(); return done(); }, 10000);
+        try
+        {
+            executor.Start();
+            Assert.True(Pass(() => PeripheralOutputs.Links.For(device.InstanceGuid) != null), "linked");
+            Assert.False(Written());
+            SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, 0, true);
+            Assert.True(Pass(Written), "the macro's colour");
+        }
+        finally
+        {
+            executor.Stop();
             PeripheralLightFeed.ResetForTest();
             PeripheralOutputs.ResetForTest();
         }

@@ -53,7 +53,7 @@ public sealed class RazerDirectBackendTests
         public byte[][] Frames() { lock (_written) return _written.ToArray(); }
     }
 
-    private sealed class OpenGuard : IRazerGuard
+    internal sealed class OpenGuard : IRazerGuard
     {
         public bool Take(int waitMs) => true;
         public void Release() { }

@@ -34,6 +34,7 @@ public enum MacroActionType
     TriggerEffectStop,
     RumbleStop,
     RumbleTriggerStop,
+    SetChromaColor,
 }
 
 /// <summary>When a macro's trigger fires it.</summary>
