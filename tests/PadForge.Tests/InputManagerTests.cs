@@ -672,18 +672,19 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
-    public void An_imported_key_combination_command_sends_its_keys_down_in_order_and_up_in_reverse()
+    public void An_imported_key_combination_command_sends_its_keys_down_in_order_and_up_in_reverse_once_a_press()
     {
         long now = 0;
         var pad = ImportWithPad("""{ "id": 7, "type": 12, "name": "Close" }""",
             """{ "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "command": { "id": 7 } } ] }""", () => now);
-        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
-        _engine.Poll();
-        now = 10;
-        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, false);
-        _engine.Poll();
+        // The south button held 10 ms, polled every millisecond, then let go.
+        for (; now <= 10; now++)
+        {
+            SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, now < 10);
+            _engine.Poll();
+        }
 
-        // Alt+F4: Left Alt (0xA4) and F4 (0x73).
+        // Alt+F4 once: Left Alt (0xA4) and F4 (0x73).
         Assert.Equal([(0xA4, 0, 0u), (0x73, 0, 0u), (0x73, 0, 2u), (0xA4, 0, 2u)],
             _keyboardOut.SelectMany(b => b).Select(k => ((int)k.Vk, (int)k.Scan, k.Flags)));
     }

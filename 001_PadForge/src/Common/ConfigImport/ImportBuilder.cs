@@ -476,10 +476,9 @@ internal sealed class ImportBuilder
         return release;
     }
 
-    /// <summary>A press macro repeating until release, paired with a release macro when there is something to undo.</summary>
+    /// <summary>A press macro, paired with a release macro when there is something to undo.</summary>
     public void AddHoldPair(ImportMacro press, IReadOnlyList<ActionData> up)
     {
-        press.Repeat = MacroRepeatMode.UntilRelease;
         // With nothing to undo there is no release macro and the press keeps PairKey 0.
         if (up.Count == 0)
         {

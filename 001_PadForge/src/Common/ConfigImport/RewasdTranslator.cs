@@ -1901,7 +1901,7 @@ namespace PadForge.Common.ConfigImport
             var taps = TapActions(steps);
             if (held)
             {
-                LowerHeldSequence(steps, Macro(trigger, MacroRepeatMode.UntilRelease, null));
+                LowerHeldSequence(steps, Macro(trigger, MacroRepeatMode.Once, null));
                 _b.Clean(path, label, trigger.ToString());
                 return;
             }
@@ -1990,9 +1990,15 @@ namespace PadForge.Common.ConfigImport
                     // Any accumulating step makes the whole held macro repeat with no gap, so the
                     // addition keeps growing while the mask is held.
                     press.RepeatDelayMs = 0;
+                    press.Repeat = MacroRepeatMode.UntilRelease;
                 }
                 else
+                {
+                    // A pulsing step repeats the held macro; else it runs once a press (a command
+                    // fires once), its presses held until the paired release.
+                    if (step.Pulse) press.Repeat = MacroRepeatMode.UntilRelease;
                     actions.Add((step.Pulse ? step.Output.Pulse(100) : null) ?? step.Output.Down() ?? step.Output.Tap(50));
+                }
             }
             // SinglePress and ShortPress fire only after a sibling press is ruled out, which can
             // be after the input is already up. The trailing 50 ms delay puts time between these
