@@ -207,6 +207,28 @@ public sealed class SettingsRoundTripTests : IDisposable
     }
 
     [Fact]
+    public void A_file_whose_slot_orders_leave_out_its_created_slots_shows_a_numbered_card_for_each_by_type()
+    {
+        System.IO.File.WriteAllText(_tmp.File, """
+            <?xml version="1.0" encoding="utf-8"?>
+            <PadForgeSettings>
+              <AppSettings>
+                <SlotCreated><boolean>true</boolean><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></SlotCreated>
+                <SlotControllerTypes><int>1</int><int>0</int><int>0</int><int>0</int></SlotControllerTypes>
+              </AppSettings>
+            </PadForgeSettings>
+            """);
+        var vm = new MainViewModel();
+        using var service = new SettingsService(vm, _tmp.File);
+        service.Initialize();
+
+        // The Xbox slots first, then the PlayStation slot, numbered across the groups.
+        Assert.Equal(new[] { 1, 3, 0 }, vm.NavControllerItems.Select(n => n.PadIndex));
+        Assert.Equal(new[] { 1, 2, 3 }, vm.NavControllerItems.Select(n => n.SlotNumber));
+        Assert.Equal(3, SettingsManager.SlotOrders.GetGlobalSlotNumber(0));
+    }
+
+    [Fact]
     public void MissingFile_GivesTheDefaults()
     {
         SettingsManager.SlotCreated[3] = true;

@@ -672,10 +672,7 @@ public sealed partial class InputService : IDisposable
                 ? profile.SlotMappingSets[i] : null!;
         }
         SettingsManager.SlotOrders.Clear();
-        foreach (var type in VirtualControllerGroups.InOrder)
-            for (int i = 0; i < SettingsManager.MaxSlots; i++)
-                if (SettingsManager.SlotCreated[i] && SettingsManager.SlotControllerTypes[i] == type)
-                    SettingsManager.SlotOrders.Place(i, type);
+        SettingsManager.SlotOrders.PlaceUnordered();
 
         var pads = (profile.PadSettings ?? Array.Empty<PadSetting>()).Where(p => p != null)
             .GroupBy(p => p.PadSettingChecksum).ToDictionary(g => g.Key, g => g.First());

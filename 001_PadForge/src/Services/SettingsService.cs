@@ -211,6 +211,7 @@ public partial class SettingsService : IDisposable
                 ? data.SlotMappingSets[i] : null!;
         }
         SettingsManager.SlotOrders.Load(app.SlotOrders);
+        SettingsManager.SlotOrders.PlaceUnordered();
         SettingsManager.ActiveProfileId = string.IsNullOrEmpty(app.ActiveProfileId) ? null : app.ActiveProfileId;
         SettingsManager.PendingDefaultSnapshot = SettingsManager.ActiveProfileId == null ? null : data.PendingDefaultSnapshot;
 

@@ -233,6 +233,15 @@ public sealed class SlotOrderTable
 
     public void Clear() => _orders.Clear();
 
+    /// <summary>Places each created slot that no order holds at the tail of its type's order, type by type.</summary>
+    public void PlaceUnordered()
+    {
+        foreach (var type in VirtualControllerGroups.InOrder)
+            for (int i = 0; i < SettingsManager.MaxSlots; i++)
+                if (SettingsManager.SlotCreated[i] && SettingsManager.SlotControllerTypes[i] == type && !_orders.Values.Any(o => o.Contains(i)))
+                    Place(i, type);
+    }
+
     /// <summary>The stored form: one entry per type with slots.</summary>
     public SlotOrderData[] ToData() => _orders
         .Where(p => p.Value.Count > 0)
