@@ -134,33 +134,67 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
-    public void A_slot_copied_and_pasted_onto_one_of_its_type_keeps_its_shift_layers_and_reads_the_targets_own_device()
+    public void A_slot_copied_and_pasted_onto_one_of_its_type_keeps_its_shift_layers_and_menus_and_they_read_the_targets_own_device()
     {
         var ((donorStick, donor), (ownStick, own)) = (AttachGamepad(), AttachGamepad());
         int from = _input.CreateSlot(VirtualControllerType.PlayStation), to = _input.CreateSlot(VirtualControllerType.PlayStation);
         _input.Start();   // the first poll makes the two slots' controllers in slot order
         _devices.AssignDeviceToSlot(donor, from);
         _devices.AssignDeviceToSlot(own, to);
-        _viewModel.Pads[from].AddLayerCommand.Execute(null);
+        void Press(nint stick, SDL_GamepadButton button, bool down) => SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, down);
+        void Record(Action start, SDL_GamepadButton button, Func<bool> done)
+        {
+            start();
+            Thread.Sleep(100);
+            Press(donorStick, button, true);
+            Assert.True(TouchSenseTests.WaitFor(done));
+            Press(donorStick, button, false);
+        }
+
+        // On the donor's page: a layer held by the recorded left shoulder, whose tab maps the south button onto B,
+        // and a keyboard menu opened by the recorded Guide button.
+        var page = _viewModel.Pads[from];
+        page.AddLayerCommand.Execute(null);
+        InputService.RefreshMappingsToViewModel(page);   // the layer's tab is shown
+        Record(() => _recorder.StartRecordingFreeform(from, page.ApplyRecordedLayerActivator),
+            SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, () => page.ActiveLayerActivator!.Descriptor.Length > 0);
+        Record(() => _recorder.StartRecording(page.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.ButtonB)), from, donor),
+            SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, () => SettingsManager.SlotMappingSets[from].Rows.Any(r => r.LayerMask == "Shift1"));
+        page.AddKeyboardMenuCommand.Execute(null);
+        var menu = page.SelectedMenu!;
+        Record(() => _recorder.StartRecordingKeyboardRow(from, _ => { }, (guid, d) => menu.TryApplyKeyboardAxis(menu.KeyboardOpensWithRow, d, guid),
+            press => menu.TryApplyKeyboardPress(menu.KeyboardOpensWithRow, press)), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, () => menu.Entry.KeyboardOpen != null);
 
         // As the main window's Copy writes the clipboard and its Paste reads it.
-        var copied = new PadSetting { SlotMultiSourceRows = InputService.ExtractAllRowsForSlot(from), SlotShiftActivatorsJson = InputService.BuildShiftLayerSnapshotJson(from) };
+        var copied = new PadSetting
+        {
+            SlotMultiSourceRows = InputService.ExtractAllRowsForSlot(from), SlotShiftActivatorsJson = InputService.BuildShiftLayerSnapshotJson(from),
+            SlotMenusJson = InputService.BuildMenusSnapshotJson(from),
+        };
         var pasted = PadSetting.FromJson(copied.ToJson(_viewModel.Pads[from].OutputType, InputService.SlotLayoutOf(_viewModel.Pads[from]).IsExtended), out var type, out var flag)!;
         var target = InputService.SlotLayoutOf(_viewModel.Pads[to]);
         InputService.ApplySlotRowsFromClipboard(to, pasted, type, flag, target);
-        if (InputService.CopiesWhole(InputService.ClipboardSlotLayout(pasted, type, flag), target))
-            InputService.ApplyShiftLayerSnapshotJson(to, pasted.SlotShiftActivatorsJson);
+        Assert.True(InputService.CopiesWhole(InputService.ClipboardSlotLayout(pasted, type, flag), target));
+        InputService.ApplyShiftLayerSnapshotJson(to, pasted.SlotShiftActivatorsJson);
+        InputService.ApplyMenusSnapshotJson(to, pasted.SlotMenusJson);
         Assert.Equal("Shift1", Assert.Single(SettingsManager.SlotMappingSets[to].ShiftActivators).LayerMask);
 
-        // The donor's south button presses Cross on its own slot only; the target's own pad presses it on the target.
-        bool Cross(int nth) => StandInHost.Devices.Where(d => d.Profile.Id == "dualshock-4-v2" && !d.Removed).ElementAtOrDefault(nth)
-            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[5] & 0x20) != 0;
-        SDL_SetJoystickVirtualButton((SDL_Joystick*)donorStick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
-        Assert.True(TouchSenseTests.WaitFor(() => Cross(0)));
+        // The donor's south button presses Cross on its own slot only; the target's own pad presses it on the target,
+        // Circle as well while its own left shoulder holds the layer, and its own Guide opens the menu.
+        bool Reports(int nth, int button) => StandInHost.Devices.Where(d => d.Profile.Id == "dualshock-4-v2" && !d.Removed).ElementAtOrDefault(nth)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[5] & button) != 0;
+        const int cross = 0x20, circle = 0x40;
+        Press(donorStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Reports(0, cross)));
         Thread.Sleep(50);
-        Assert.False(Cross(1));
-        SDL_SetJoystickVirtualButton((SDL_Joystick*)ownStick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
-        Assert.True(TouchSenseTests.WaitFor(() => Cross(1)));
+        Assert.False(Reports(1, cross));
+        Press(ownStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Reports(1, cross)));
+        Assert.False(Reports(1, circle));
+        Press(ownStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Reports(1, circle)));
+        Press(ownStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, true);
+        Assert.True(TouchSenseTests.WaitFor(() => _input.Engine!.Osk.IsOpen(to)));
     }
 
     private static PadSetting SettingOf(Guid device) =>

@@ -130,9 +130,7 @@ public sealed partial class InputService
         if (!IsSlot(slot) || copied == null) return;
         var set = SetOf(slot);
         bool whole = CopiesWhole(new SlotLayout(sourceType, sourceFlag, default, copied.SlotProfileId, null), target);
-        List<string> own;
-        lock (SettingsManager.UserSettings.SyncRoot)
-            own = SettingsManager.UserSettings.Items.Where(u => u != null && u.MapTo == slot).Select(u => u.InstanceGuid.ToString()).ToList();
+        var own = OwnDevices(slot);
         MappingRow Own(MappingRow row)
         {
             var copy = row.Clone();
@@ -165,7 +163,13 @@ public sealed partial class InputService
     {
         if (!IsSlot(slot) || string.IsNullOrEmpty(json)) return;
         var activators = JsonSerializer.Deserialize<List<ShiftActivator>>(json);
-        if (activators != null) SetOf(slot).ShiftActivators = activators;
+        if (activators == null) return;
+        // An input on a device the slot does not have reads each of the slot's devices, as the pasted rows do.
+        var own = OwnDevices(slot);
+        foreach (var a in activators.Where(a => a != null))
+            (a.DeviceGuid, a.ChordSecondDeviceGuid, a.CyclePrevDeviceGuid) =
+                (OwnDevice(a.DeviceGuid, own, ""), OwnDevice(a.ChordSecondDeviceGuid, own, ""), OwnDevice(a.CyclePrevDeviceGuid, own, ""));
+        SetOf(slot).ShiftActivators = activators;
     }
 
     public static string? BuildMenusSnapshotJson(int slot) =>
@@ -175,8 +179,29 @@ public sealed partial class InputService
     {
         if (!IsSlot(slot) || string.IsNullOrEmpty(json)) return;
         var menus = JsonSerializer.Deserialize<List<MenuDefinitionEntry>>(json);
-        if (menus != null) SetOf(slot).Menus = menus;
+        if (menus == null) return;
+        // A menu names one device for its inputs: one the slot does not have becomes the slot's first device.
+        var own = OwnDevices(slot);
+        string first = own.FirstOrDefault() ?? "";
+        foreach (var m in menus.Where(m => m != null))
+        {
+            m.DeviceGuid = OwnDevice(m.DeviceGuid, own, first);
+            foreach (var b in (m.KeyboardBindings ?? new()).Prepend(m.KeyboardOpen).OfType<KeyboardBindingData>())
+                (b.DeviceGuid, b.AndDeviceGuid) = (OwnDevice(b.DeviceGuid, own, first), OwnDevice(b.AndDeviceGuid, own, first));
+        }
+        SetOf(slot).Menus = menus;
     }
+
+    /// <summary>The instance guids of the devices assigned to the slot.</summary>
+    private static List<string> OwnDevices(int slot)
+    {
+        lock (SettingsManager.UserSettings.SyncRoot)
+            return SettingsManager.UserSettings.Items.Where(u => u != null && u.MapTo == slot).Select(u => u.InstanceGuid.ToString()).ToList();
+    }
+
+    /// <summary>A pasted input's device: kept when it is one of <paramref name="own"/> (or names none, or the slot has none), else <paramref name="instead"/>.</summary>
+    private static string OwnDevice(string? device, List<string> own, string instead) =>
+        own.Count == 0 || !Guid.TryParse(device, out var g) || own.Contains(g.ToString()) ? device ?? "" : instead;
 
     /// <summary>The set's own settings besides rows, layers and menus (authority and the workshop values).</summary>
     private sealed class SetExtras
