@@ -83,6 +83,26 @@ public sealed class DeviceHidingTests : IDisposable
     }
 
     [Fact]
+    public void Turning_input_hiding_off_leaves_the_program_paths_and_ids_HidHide_listed_before_PadForge_put_them_there()
+    {
+        var devices = new DeviceService(_viewModel, null);
+        devices.WireEvents();
+        devices.DeviceHidingStateChanged += (_, _) => _service.ApplyDeviceHiding();
+        var pad = Device("pad", hidden: false);
+        _allowed.Add("/emu/yuzu.exe");
+        _hidden.Add("node:pad");
+        _viewModel.Settings.EnableInputHiding = true;
+        _viewModel.Settings.HidHideWhitelistPaths.Add("/emu/yuzu.exe");
+        devices.SetDeviceHidden(pad.InstanceGuid, true);
+        Assert.Contains(Environment.ProcessPath!, _allowed);
+
+        _viewModel.Settings.EnableInputHiding = false;
+        _service.ApplyDeviceHiding();
+        Assert.Equal(new[] { @"\Device\HarddiskVolume2\Tools\other.exe", "/emu/yuzu.exe" }, _allowed);
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program", "node:pad" }, _hidden);
+    }
+
+    [Fact]
     public void MarkedDevicesGoOnHidHidesListByInstanceId_WhileInputHidingIsOn_AndComeOffWhenUnmarked()
     {
         var pad = Device("pad", hidden: true);

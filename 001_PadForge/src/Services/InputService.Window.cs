@@ -512,17 +512,18 @@ public sealed partial class InputService
     /// the programs of <see cref="SettingsViewModel.HidHideWhitelistPaths"/> are put on the list of
     /// programs that still see hidden devices, HidHide's hiding is switched on, and the instance id of
     /// each device marked hidden (less a touchpad given back for this session) is put on HidHide's
-    /// list; the paths and ids this program put there that are no longer wanted (and the marked ids
-    /// while input hiding is off) are taken off. Then the device list is opened afresh.
+    /// list; the paths and ids this program put there (not those already listed) that are no longer
+    /// wanted are taken off. Then the device list is opened afresh.
     /// </summary>
     public void ApplyDeviceHiding()
     {
         bool hiding = _viewModel.Settings.EnableInputHiding;
         var allow = hiding ? _viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>().ToList() : new List<string>();
         var revoke = _allowed.Except(allow, StringComparer.OrdinalIgnoreCase).ToList();
+        var listed = HidHideController.ReadWhitelist() ?? new List<string>();
         if (allow.Count + revoke.Count > 0 && HidHideController.EditWhitelist(allow, revoke))
         {
-            _allowed.UnionWith(allow);
+            _allowed.UnionWith(allow.Where(path => !listed.Contains(HidHideController.DeviceNotation(path), StringComparer.OrdinalIgnoreCase)));
             _allowed.ExceptWith(revoke);
         }
         if (hiding) HidHideController.WriteActive(true);
@@ -532,11 +533,12 @@ public sealed partial class InputService
         {
             if (!device.HidHideEnabled) _givenBackForSession.Remove(id);
             if (hiding && device.HidHideEnabled && !_givenBackForSession.Contains(id)) hide.Add(id);
-            else if (device.HidHideEnabled || _cloaked.Contains(id)) unhide.Add(id);
+            else if (_cloaked.Contains(id)) unhide.Add(id);
         }
+        var hidden = HidHideController.ReadBlacklist() ?? new List<string>();
         if (hide.Count + unhide.Count > 0 && HidHideController.EditBlacklist(hide, unhide, out _))
         {
-            _cloaked.UnionWith(hide);
+            _cloaked.UnionWith(hide.Except(hidden, StringComparer.OrdinalIgnoreCase));
             _cloaked.ExceptWith(unhide);
         }
         RefreshDeviceList();
