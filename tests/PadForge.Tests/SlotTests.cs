@@ -456,6 +456,39 @@ public sealed unsafe class SlotTests : IDisposable
     }
 
     [Fact]
+    public void A_curve_the_pad_page_sets_on_the_second_pad_of_a_slot_shapes_that_pads_stick()
+    {
+        var desc = GamepadDesc();
+        SDL_JoystickID first = SDL_AttachVirtualJoystick(&desc), second = SDL_AttachVirtualJoystick(&desc);
+        try
+        {
+            var (_, slot) = StartWithPadOnNewSlot(first, VirtualControllerType.PlayStation);
+            ISdlInputDevice? pad = null;
+            Assert.True(WaitFor(() => (pad = _input.Engine!.Discovery.Devices.FirstOrDefault(d => d.SdlInstanceId == (uint)second)) != null));
+            _devices.AssignDeviceToSlot(pad!.InstanceGuid, slot);
+            // The type popup maps both pads afresh; the page selects the second one and its curve editor sets its left stick's x.
+            _input.ChangeSlotType(slot, VirtualControllerType.Xbox);
+            var page = _viewModel.Pads[slot];
+            _input.PumpSdlEvents();
+            page.SelectedMappedDevice = page.MappedDevices.Single(r => r.InstanceGuid == pad.InstanceGuid);
+            page.LeftSensitivityCurveX = "0,0;0.5,0.1;1,1";
+
+            SDL_SetJoystickVirtualAxis(SDL_GetJoystickFromID(second), (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 16384);
+            // The wired Xbox 360 report's X (at rest 0x8000): the half push reads a tenth.
+            int x = 0;
+            Assert.True(WaitFor(() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)?.InputReports
+                .LastOrDefault() is { } report && (x = BitConverter.ToUInt16(report, 0) - 0x8000) != 0));
+            Assert.InRange(x, 3200, 3350);
+        }
+        finally
+        {
+            _input.Stop();
+            SDL_DetachVirtualJoystick(first);
+            SDL_DetachVirtualJoystick(second);
+        }
+    }
+
+    [Fact]
     public void A_slot_pad_whose_battery_falls_to_the_threshold_is_told_from_the_tray_with_a_rumble_again_each_period_and_when_full()
     {
         var desc = GamepadDesc();

@@ -127,47 +127,57 @@ public sealed partial class InputManager
             if (Digital(set, rt.ActiveLayer, target, ctx))
                 gp.Buttons |= mask;
         gp.Share = Digital(set, rt.ActiveLayer, nameof(PadSetting.ButtonShare), ctx);
-        double lt = Trigger(set, rt.ActiveLayer, nameof(PadSetting.LeftTrigger), ctx);
-        double rtr = Trigger(set, rt.ActiveLayer, nameof(PadSetting.RightTrigger), ctx);
-        double lx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisX), ctx);
-        double ly = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisY), ctx);
-        double rx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisX), ctx);
-        double ry = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisY), ctx);
-
-        var tuning = devices.Count > 0 ? devices[0].Setting : null;
-        if (tuning != null)
-        {
-            // A stick's centre offset (percent of its travel) is where it rests: the read starts from there.
-            lx = Shape(Offset(lx, tuning.LeftCenterOffsetX), tuning.LeftDeadZoneX, tuning.LeftAntiDeadZoneX, tuning.LeftMaxRangeX);
-            ly = Shape(Offset(ly, tuning.LeftCenterOffsetY), tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
-            rx = Shape(Offset(rx, tuning.RightCenterOffsetX), tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
-            ry = Shape(Offset(ry, tuning.RightCenterOffsetY), tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
-            lt = Shape(lt, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange);
-            rtr = Shape(rtr, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange);
-        }
-        // The sensitivity curves: the device's own, else the set's imported one; a stick set linear takes none.
+        // Each device's tuning shapes the analog targets as that device's reads make them; the strongest device's value counts.
         var imported = ImportedCurves(set.WorkshopCurves);
         string? CurveOf(string? own, string target) => !string.IsNullOrEmpty(own) ? own : imported.GetValueOrDefault(target);
-        if (tuning?.LeftLinear != "1")
+        var analog = new double[6];
+        foreach (var (device, tuning) in devices.Count > 0 ? devices : [(null!, null)])
         {
-            lx = Curve(lx, CurveOf(tuning?.LeftSensitivityCurveX, nameof(PadSetting.LeftThumbAxisX)));
-            ly = Curve(ly, CurveOf(tuning?.LeftSensitivityCurveY, nameof(PadSetting.LeftThumbAxisY)));
+            ctx.Only = device?.InstanceGuid;
+            double lt = Trigger(set, rt.ActiveLayer, nameof(PadSetting.LeftTrigger), ctx);
+            double rtr = Trigger(set, rt.ActiveLayer, nameof(PadSetting.RightTrigger), ctx);
+            double lx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisX), ctx);
+            double ly = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.LeftThumbAxisY), ctx);
+            double rx = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisX), ctx);
+            double ry = StickAxis(set, rt.ActiveLayer, nameof(PadSetting.RightThumbAxisY), ctx);
+            if (tuning != null)
+            {
+                // A stick's centre offset (percent of its travel) is where it rests: the read starts from there.
+                lx = Shape(Offset(lx, tuning.LeftCenterOffsetX), tuning.LeftDeadZoneX, tuning.LeftAntiDeadZoneX, tuning.LeftMaxRangeX);
+                ly = Shape(Offset(ly, tuning.LeftCenterOffsetY), tuning.LeftDeadZoneY, tuning.LeftAntiDeadZoneY, tuning.LeftMaxRangeY);
+                rx = Shape(Offset(rx, tuning.RightCenterOffsetX), tuning.RightDeadZoneX, tuning.RightAntiDeadZoneX, tuning.RightMaxRangeX);
+                ry = Shape(Offset(ry, tuning.RightCenterOffsetY), tuning.RightDeadZoneY, tuning.RightAntiDeadZoneY, tuning.RightMaxRangeY);
+                lt = Shape(lt, tuning.LeftTriggerDeadZone, tuning.LeftTriggerAntiDeadZone, tuning.LeftTriggerMaxRange);
+                rtr = Shape(rtr, tuning.RightTriggerDeadZone, tuning.RightTriggerAntiDeadZone, tuning.RightTriggerMaxRange);
+            }
+            // The sensitivity curves: the device's own, else the set's imported one; a stick set linear takes none.
+            if (tuning?.LeftLinear != "1")
+            {
+                lx = Curve(lx, CurveOf(tuning?.LeftSensitivityCurveX, nameof(PadSetting.LeftThumbAxisX)));
+                ly = Curve(ly, CurveOf(tuning?.LeftSensitivityCurveY, nameof(PadSetting.LeftThumbAxisY)));
+            }
+            if (tuning?.RightLinear != "1")
+            {
+                rx = Curve(rx, CurveOf(tuning?.RightSensitivityCurveX, nameof(PadSetting.RightThumbAxisX)));
+                ry = Curve(ry, CurveOf(tuning?.RightSensitivityCurveY, nameof(PadSetting.RightThumbAxisY)));
+            }
+            lt = Curve(lt, CurveOf(tuning?.LeftTriggerSensitivityCurve, nameof(PadSetting.LeftTrigger)));
+            rtr = Curve(rtr, CurveOf(tuning?.RightTriggerSensitivityCurve, nameof(PadSetting.RightTrigger)));
+            double[] read = [lt, rtr, lx, ly, rx, ry];
+            for (int i = 0; i < read.Length; i++)
+                if (Math.Abs(read[i]) > Math.Abs(analog[i])) analog[i] = read[i];
         }
-        if (tuning?.RightLinear != "1")
-        {
-            rx = Curve(rx, CurveOf(tuning?.RightSensitivityCurveX, nameof(PadSetting.RightThumbAxisX)));
-            ry = Curve(ry, CurveOf(tuning?.RightSensitivityCurveY, nameof(PadSetting.RightThumbAxisY)));
-        }
-        gp.LeftTrigger = (ushort)Math.Round(Curve(lt, CurveOf(tuning?.LeftTriggerSensitivityCurve, nameof(PadSetting.LeftTrigger))) * 65535);
-        gp.RightTrigger = (ushort)Math.Round(Curve(rtr, CurveOf(tuning?.RightTriggerSensitivityCurve, nameof(PadSetting.RightTrigger))) * 65535);
+        ctx.Only = null;
+        gp.LeftTrigger = (ushort)Math.Round(analog[0] * 65535);
+        gp.RightTrigger = (ushort)Math.Round(analog[1] * 65535);
         // A game mod's trigger thresholds: under its point a trigger reads as released.
         GameModEffects.ThresholdsForSlot(slot, out byte leftStop, out byte rightStop);
         gp.LeftTrigger = GameModEffects.ApplyThreshold(gp.LeftTrigger, leftStop);
         gp.RightTrigger = GameModEffects.ApplyThreshold(gp.RightTrigger, rightStop);
-        gp.ThumbLX = ToShort(lx);
-        gp.ThumbLY = ToShort(ly);
-        gp.ThumbRX = ToShort(rx);
-        gp.ThumbRY = ToShort(ry);
+        gp.ThumbLX = ToShort(analog[2]);
+        gp.ThumbLY = ToShort(analog[3]);
+        gp.ThumbRX = ToShort(analog[4]);
+        gp.ThumbRY = ToShort(analog[5]);
         MapMotion(set, rt, ctx, ref gp);
 
         RunMacros(slot, rt, ref gp, now, ctx);
@@ -431,7 +441,10 @@ public sealed partial class InputManager
         bool held = s.Kind is "Incremental" or "Ramped";
         if (!held && string.IsNullOrEmpty(s.Descriptor)) return 0;
         if (!GatesHeld(s.GateDescriptor, s.Gate2Descriptor, s.DeviceGuid, ctx)) return 0;
-        if (held) return HeldValue(s, kind, ctx);
+        // In one device's pass (MapSlot) a source reads that device; a held value, and a source
+        // naming a device off the slot, count in the first device's pass.
+        bool first = ctx.Only is not { } only || only == ctx.Devices[0].Device.InstanceGuid;
+        if (held) return first ? HeldValue(s, kind, ctx) : 0;
         string descriptor = SourceCoercion.StripLegacyPrefix(s.Descriptor, out bool prefixInvert, out bool prefixHalf);
         bool invert = s.Invert || prefixInvert;
         // An invert-on-hold source reads the other way while its modifier is held.
@@ -439,6 +452,11 @@ public sealed partial class InputManager
             invert = !invert;
         bool half = s.HalfAxis || prefixHalf;
         string? device = !string.IsNullOrEmpty(s.DescriptorDeviceGuid) ? s.DescriptorDeviceGuid : s.DeviceGuid;
+        if (ctx.Only is { } pass)
+        {
+            if (!Guid.TryParse(device, out var named)) device = pass.ToString();
+            else if (ctx.Devices.Exists(d => d.Device.InstanceGuid == named) ? named != pass : !first) return 0;
+        }
         double gyro = descriptor.StartsWith("Gyro ", StringComparison.Ordinal) && s.GyroSensitivity > 0 ? s.GyroSensitivity : 1;
         double v = ctx.Read(descriptor, device, r =>
         {
@@ -588,6 +606,8 @@ public sealed partial class InputManager
         /// <summary>The slot's runtime (the values its sources hold) and the poll's time; null outside a slot's pass.</summary>
         public readonly SlotRuntime? Runtime;
         public readonly long Now;
+        /// <summary>The slot device whose reads a source counts while MapSlot shapes that device's analog targets; null otherwise.</summary>
+        public Guid? Only;
 
         public ReadContext(InputManager owner, List<(ISdlInputDevice, PadSetting?)> devices, SlotRuntime? runtime = null, long now = 0)
         {
