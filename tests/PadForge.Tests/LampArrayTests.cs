@@ -12,7 +12,7 @@ namespace PadForge.Tests;
 public sealed class LampArrayTests
 {
     /// <summary>A LampArray device in memory: attributes, lamps answered in turn from the last request, every write kept.</summary>
-    private sealed class MemoryLampArray : IHidReportChannel
+    internal sealed class MemoryLampArray : IHidReportChannel
     {
         public readonly byte[][] Lamps;
         public readonly byte[] AttributesReport;
@@ -50,7 +50,7 @@ public sealed class LampArrayTests
     }
 
     /// <summary>What hid.dll would say of the device: its report ids, eight multi-update slots.</summary>
-    private sealed class Descriptors : ILampArrayDescriptors
+    internal sealed class Descriptors : ILampArrayDescriptors
     {
         public LampArrayLayout? Read(string path, out string? rejection)
         {
@@ -116,7 +116,7 @@ public sealed class LampArrayTests
         PeripheralLightMaps.ResetForTest();
     }
 
-    private static byte[] Attributes(int lamps, uint minUpdateUs, uint kind)
+    internal static byte[] Attributes(int lamps, uint minUpdateUs, uint kind)
     {
         var report = new byte[LampArrayProtocol.AttributesLength];
         report[0] = 1;
@@ -129,7 +129,7 @@ public sealed class LampArrayTests
         return report;
     }
 
-    private static byte[] Lamp(int id, uint x, uint purposes, byte binding)
+    internal static byte[] Lamp(int id, uint x, uint purposes, byte binding)
     {
         var report = new byte[LampArrayProtocol.ResponseLength];
         report[0] = 3;

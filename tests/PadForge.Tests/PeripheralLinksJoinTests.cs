@@ -37,10 +37,10 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         _settings.Dispose();
     }
 
-    /// <summary>A process named OpenRGB (a copy of the system's sleep), as the OpenRGB program shows in the process list.</summary>
-    private Process StartOpenRgbProgram()
+    /// <summary>A process named OpenRGB (a copy of the system's sleep), as the OpenRGB program shows in the process list, or named as another program's image.</summary>
+    private Process StartOpenRgbProgram(string name = "OpenRGB")
     {
-        var image = Path.Combine(_settings.Folder, "OpenRGB");
+        var image = Path.Combine(_settings.Folder, name);
         File.Copy(File.Exists("/bin/sleep") ? "/bin/sleep" : "/usr/bin/sleep", image);
         return Process.Start(image, "60");
     }
@@ -160,7 +160,7 @@ public sealed class PeripheralLinksJoinTests : IDisposable
                 engine.Poll();
                 PeripheralLightFeed.Feed();
                 input.SyncLightingRoutes();
-                return pad.LightingRoutes.SequenceEqual(
+                return PeripheralOutputs.Links.For(keyboard.InstanceGuid)?.WaitsForOpenRgbServer == true && pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, executor.Snapshot.Units.FirstOrDefault()?.Name ?? "", s.Pad_Lighting_RouteDirect),
                     new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, s.Dashboard_Port + " " + port),
@@ -226,6 +226,108 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             executor.Stop();
             program.Kill();
         }
+    }
+
+    [Fact]
+    public void WhileTheMousesVendorProgramRuns_ThePadPageLeavesItsDeviceToIt()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // The G600 mouse and an OpenRGB keyboard in the container of the keyboard row that feeds the
+        // slot, while Logitech G HUB (the mouse's program) runs.
+        using var server = new OpenRgbTests.SdkServer();
+        var (collection, _, hid) = G600(container);
+        var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => container, ticks: null, runs: null,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
+        using var program = StartOpenRgbProgram();
+        using var hub = StartOpenRgbProgram("lghub");
+        using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            var input = new InputService(vm) { Peripherals = executor };
+            input.SyncDeviceRows();
+            var pad = vm.Pads[slot];
+            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+
+            var s = Strings.Instance;
+            var name = pad.SelectedMappedDevice!.DeviceName;
+            Assert.True(TouchSenseTests.WaitFor(() =>
+            {
+                engine.Poll();
+                PeripheralLightFeed.Feed();
+                input.SyncLightingRoutes();
+                return pad.LightingRoutes.SequenceEqual(
+                [
+                    new(name, executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Name ?? "", s.Pad_Lighting_RouteLeftToProgram),
+                    new(name, "Test Keyboard", s.Pad_Lighting_RouteLeftToProgram, s.Dashboard_Port + " " + server.Port),
+                ]);
+            }, 10000), string.Join(" | ", pad.LightingRoutes));
+        }
+        finally
+        {
+            executor.Stop();
+            program.Kill();
+            hub.Kill();
+        }
+    }
+
+    [Fact]
+    public void WhileWindowsLightsTheDevicesLampArray_ThePadPageSaysWindowsLightsItsOtherLights()
+    {
+        const int slot = 1;
+        var container = Guid.NewGuid();
+        // The G600 mouse and a LampArray that Windows' Dynamic Lighting lights, both in the container
+        // of the keyboard row that feeds the slot.
+        var (collection, _, hid) = G600(container);
+        var lamps = new LampArrayTests.MemoryLampArray(LampArrayTests.Attributes(1, 1_000, LampArrayProtocol.KindKeyboard),
+            [LampArrayTests.Lamp(0, 1000, LampArrayProtocol.PurposeControl, 0)]);
+        var lampArray = new LampArrayBackend(new LampArrayBackend.Seams
+        {
+            Descriptors = new LampArrayTests.Descriptors(), OpenQuery = _ => lamps, OpenClaim = _ => lamps,
+            ContainerOf = _ => container, WindowsLit = _ => true, SetFeatureOnce = (_, _, _) => false,
+            Pause = ms => Thread.Sleep(Math.Min(ms, 5)), IdleTickMs = 10,
+        });
+        var lampCollection = new HidCollectionInfo { Path = "lamp", VendorId = 0x1234, ProductId = 0x5678, UsagePage = 0x59, Usage = 0x01 };
+        using var executor = new PeripheralExecutor(() => [hid, lampArray], () => [collection, lampCollection], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            var input = new InputService(vm) { Peripherals = executor };
+            input.SyncDeviceRows();
+            var pad = vm.Pads[slot];
+            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+
+            var s = Strings.Instance;
+            var name = pad.SelectedMappedDevice!.DeviceName;
+            Assert.True(TouchSenseTests.WaitFor(() =>
+            {
+                engine.Poll();
+                PeripheralLightFeed.Feed();
+                input.SyncLightingRoutes();
+                var units = executor.Snapshot.Units;
+                return units.Count == 2 && pad.LightingRoutes.SequenceEqual(
+                [
+                    new(name, units[0].Name ?? "", s.Pad_Lighting_RouteWindowsLighting),
+                    new(name, units[1].Name ?? "", s.Pad_Lighting_RouteWindowsLighting),
+                ]);
+            }, 10000), string.Join(" | ", pad.LightingRoutes));
+        }
+        finally { executor.Stop(); }
     }
 
     [Fact]

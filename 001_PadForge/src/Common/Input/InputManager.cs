@@ -316,8 +316,8 @@ public sealed partial class InputManager : IDisposable
 
     /// <summary>
     /// While the peripheral backends run, the link table follows the device list and the backends'
-    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either or a row's
-    /// claim level changed, once every backend has read its bus (until then the last table stands).
+    /// reading: it is built again (<see cref="PeripheralLinker.Build"/>) whenever either, a row's
+    /// claim level, the vendor programs present or the HID++ facts changed, once every backend has read its bus (until then the last table stands).
     /// </summary>
     private void LinkPeripherals()
     {
@@ -325,19 +325,26 @@ public sealed partial class InputManager : IDisposable
         var devices = _discovery.Devices;
         var units = peripherals.Snapshot;
         var claims = PeripheralLinker.ClaimLevels(SettingsManager.Settings?.DeviceSlotConfigs);
+        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence)
+        {
+            Units = units.Units, DirectScanned = units.Scanned, ClaimLevels = claims,
+            OpenRgbUnanswered = units.Unanswered.Contains(OutputFamily.OpenRgbDevice),
+        };
         if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)
+            && ReferenceEquals(inputs.Hidpp, _linkedInputs?.Hidpp) && ReferenceEquals(inputs.Presence, _linkedInputs?.Presence)
             && claims.Count == _linkedClaims.Count && claims.All(c => _linkedClaims.GetValueOrDefault(c.Key, -1) == c.Value)) return;
-        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence) { Units = units.Units, DirectScanned = units.Scanned, ClaimLevels = claims };
         if (!inputs.DirectScanned) return;
         _linkedDevices = devices;
         _linkedUnits = units;
         _linkedClaims = claims;
+        _linkedInputs = inputs;
         PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, inputs, ContainerOf));
     }
 
     private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
     private DirectSnapshot? _linkedUnits;
     private Dictionary<Guid, int> _linkedClaims = new();
+    private LinkInputs? _linkedInputs;
 
     /// <summary>
     /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in

@@ -11,7 +11,9 @@ internal static class PeripheralLinker
     /// The link table of the engine's device rows over the units the backends read: a unit's own
     /// row lights its unit, and every other row lights the units in its device container (the one
     /// piece of hardware the row reads). A TouchSense unit is buzzed, not lit. Each row takes its
-    /// claim level from <see cref="LinkInputs.ClaimLevels"/>.
+    /// claim level from <see cref="LinkInputs.ClaimLevels"/>; it waits for the OpenRGB server while
+    /// that does not answer, its HID++ units are those the HID++ pass read, it is left to the first
+    /// vendor program of its units that runs, and Windows lights it when it lights a LampArray unit.
     /// </summary>
     /// <param name="inputs">What this settlement reads: the units present among it.</param>
     /// <param name="containerOf">The device container of a row's device path; empty when unknown.</param>
@@ -48,6 +50,12 @@ internal static class PeripheralLinker
             Lighting = units.Where(u => u.Family != OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
             Haptics = units.Where(u => u.Family == OutputFamily.TouchSenseUnit).Select(u => u.Path).Distinct().ToArray(),
             TakenByOpenRgb = taken,
+            WaitsForOpenRgbServer = inputs.OpenRgbUnanswered,
+            HidppUnits = units.Where(u => u.Family == OutputFamily.HidppUnit && inputs.Hidpp.Units.Any(h => h.Key == u.Key)).Select(u => u.Key).Distinct().ToArray(),
+            HasVendorProgram = units.Any(u => u.Programs.Count > 0),
+            LeftToProgram = units.Select(u => inputs.Presence.Programs.FirstOf(u.Programs)).FirstOrDefault(p => p != null)?.Name,
+            HasLampArray = units.Any(u => u.Family == OutputFamily.LampArrayUnit),
+            WindowsLightsLampArray = units.Any(u => u.Family == OutputFamily.LampArrayUnit && u.WindowsLit),
         };
     }
 
