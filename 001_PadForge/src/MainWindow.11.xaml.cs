@@ -120,7 +120,8 @@ public partial class MainWindow : FluentWindow
         {
             // C# binds the whole `is … or …` pattern before `&&`, so both stale/suppress guards
             // apply to every listed name. Only edits that change which input feeds the source keep
-            // the authored row; tuning values below only mark dirty.
+            // the authored row and reach the engine at once (a Kind change made without a
+            // recording too); tuning values below only mark dirty.
             if (e.PropertyName is nameof(MappingSourceItem.DeviceGuid) or nameof(MappingSourceItem.Descriptor)
                 or nameof(MappingSourceItem.Kind)
                 or nameof(MappingSourceItem.ParamUp) or nameof(MappingSourceItem.ParamDown)
@@ -129,9 +130,7 @@ public partial class MainWindow : FluentWindow
                 or nameof(MappingSourceItem.ParamModifierDeviceGuid)
                 && !InputService.SuppressMappingEditPush
                 && !InputService.VmMappingsStale)
-                DeviceService.KeepAuthoredRow(
-                    capturedPad.PadIndex, capturedPad.ActiveLayerMask,
-                    mapping.TargetSettingName, mapping.NegSettingName);
+                _settingsService.PushEditedSources(capturedPad, mapping);
             // This list overlaps the one above (Kind, ParamUp, ParamDown, ParamModifier and the
             // device guids), so those edits both keep the row and mark dirty. DescriptorDeviceGuid
             // only marks dirty.
@@ -236,12 +235,11 @@ public partial class MainWindow : FluentWindow
             if (e.NewItems != null)
                 foreach (MappingSourceItem newMsi in e.NewItems)
                     WireMappingSourceItemEvents(item, newMsi, capturedPad);
-            // Keep the per-slot authored row and the saved settings in step with the source list.
+            // Keep the per-slot authored row, the engine (a removed source stops at once) and the
+            // saved settings in step with the source list.
             if (!InputService.SuppressMappingEditPush
                 && !InputService.VmMappingsStale)
-                DeviceService.KeepAuthoredRow(
-                    capturedPad.PadIndex, capturedPad.ActiveLayerMask,
-                    item.TargetSettingName, item.NegSettingName);
+                _settingsService.PushEditedSources(capturedPad, item);
             // This runs even while SuppressMappingEditPush or VmMappingsStale is set.
             _settingsService.MarkDirty();
         };

@@ -282,6 +282,33 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
+    public void An_extra_source_removed_on_the_pad_page_stops_pressing_its_target_at_once()
+    {
+        _settings.AutoSaveDelay = TimeSpan.FromMinutes(1);
+        var (handle, device) = AttachGamepad();
+        _input.Start();
+        int slot = _input.CreateSlot(VirtualControllerType.Xbox);
+        _devices.AssignDeviceToSlot(device, slot);
+        var pad = _viewModel.Pads[slot];
+        InputService.RefreshMappingsToViewModel(pad);   // the pad page is shown
+        // B also read from the north face button ("Button 3"), as the window pushes a changed source list.
+        var buttonB = pad.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.ButtonB));
+        var extra = new MappingSourceItem { Kind = "Direct", Descriptor = "Button 3", DeviceGuid = device.ToString() };
+        buttonB.AdditionalSources.Add(extra);
+        _settings.PushEditedSources(pad, buttonB);
+        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_NORTH, true);
+        bool ReportsB() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x02) != 0;
+        Assert.True(TouchSenseTests.WaitFor(ReportsB));
+
+        // The row's Remove: the held button no longer presses B, with no save in between (the
+        // auto-save waits a minute).
+        buttonB.RemoveSourceCommand.Execute(extra);
+        _settings.PushEditedSources(pad, buttonB);
+        Assert.True(TouchSenseTests.WaitFor(() => !ReportsB()));
+    }
+
+    [Fact]
     public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_and_puts_it_back()
     {
         var (handle, device) = AttachGamepad();

@@ -51,6 +51,17 @@ public partial class SettingsService
     }
 
     /// <summary>
+    /// After the pad page changed a row's extra sources without a recording (one removed, or its
+    /// kind or input changed): keeps the slot's own row and pushes the rows, as a recording does,
+    /// so the engine reads the new sources at once.
+    /// </summary>
+    public void PushEditedSources(PadViewModel pad, MappingItem item)
+    {
+        DeviceService.KeepAuthoredRow(pad.PadIndex, pad.ActiveLayerMask, item.TargetSettingName, item.NegSettingName);
+        PushUiExtraSourcesIntoSlotMappingSets();
+    }
+
+    /// <summary>
     /// The stored source when the pushed one reads the same in every field, so what the engine
     /// holds for it (an Incremental or Ramped value) is kept; else the pushed one.
     /// </summary>
