@@ -175,6 +175,55 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     }
 
     [Fact]
+    public void ThePadPage_SaysALitDeviceLinkedToNothingCannotBeLit_WhileTheOpenRgbServerDoesNotAnswer()
+    {
+        const int slot = 1;
+        // The OpenRGB program runs, nothing answers on its port, and the keyboard row sits in no container.
+        var closed = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        var openRgb = new OpenRgbBackend(connect: null, containerOf: _ => Guid.Empty, ticks: null, runs: null,
+            address: () => new OpenRgbServerAddress(IPAddress.Loopback, port), idleTickMs: 20);
+        using var program = StartOpenRgbProgram();
+        using var executor = new PeripheralExecutor(() => [openRgb], () => [], null, new VendorProgramWatch());
+        using var discovery = new DeviceDiscovery();
+        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
+        Assert.True(discovery.AddRow(keyboard));
+        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = _ => Guid.Empty };
+        try
+        {
+            executor.Start();
+            SettingsManager.SlotCreated[slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
+            var input = new InputService(vm) { Peripherals = executor };
+            input.SyncDeviceRows();
+            var pad = vm.Pads[slot];
+            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+
+            var s = Strings.Instance;
+            var name = pad.SelectedMappedDevice!.DeviceName;
+            Assert.True(TouchSenseTests.WaitFor(() =>
+            {
+                engine.Poll();
+                PeripheralLightFeed.Feed();
+                input.SyncLightingRoutes();
+                return pad.LightingRoutes.SequenceEqual(
+                [
+                    new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, s.Dashboard_Port + " " + port),
+                    new(name, "", s.Pad_Lighting_RouteCannotLight),
+                ]);
+            }, 10000), string.Join(" | ", pad.LightingRoutes));
+        }
+        finally
+        {
+            executor.Stop();
+            program.Kill();
+        }
+    }
+
+    [Fact]
     public void ThePadPagesModePicker_TurnsAudioLightingOnWithAnAudioMode_AndOffWithALightbarMode_AndAPaletteResets()
     {
         SettingsManager.SlotCreated[2] = true;

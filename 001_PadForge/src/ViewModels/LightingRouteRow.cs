@@ -35,7 +35,7 @@ public sealed record LightingRouteRow(string Device, string Light, string Route,
                 rows.Add(new(name, unit?.Name ?? path.Key, route, viaOpenRgb ? port : ""));
             }
             if (openRgbSilent) rows.Add(new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, port));
-            else if (paths.Length == 0) rows.Add(new(name, "", s.Pad_Lighting_RouteCannotLight));
+            if (paths.Length == 0) rows.Add(new(name, "", s.Pad_Lighting_RouteCannotLight));
         }
         return rows;
     }
