@@ -325,26 +325,30 @@ public sealed partial class InputManager : IDisposable
         var devices = _discovery.Devices;
         var units = peripherals.Snapshot;
         var claims = PeripheralLinker.ClaimLevels(SettingsManager.Settings?.DeviceSlotConfigs);
-        var inputs = new LinkInputs(PeripheralOutputs.Hidpp, PeripheralOutputs.Presence)
+        var hidpp = PeripheralOutputs.Hidpp;
+        var presence = PeripheralOutputs.Presence;
+        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)
+            && ReferenceEquals(hidpp, _linkedHidpp) && ReferenceEquals(presence, _linkedPresence)
+            && claims.Count == _linkedClaims.Count && claims.All(c => _linkedClaims.GetValueOrDefault(c.Key, -1) == c.Value)) return;
+        var inputs = new LinkInputs(hidpp, presence)
         {
             Units = units.Units, DirectScanned = units.Scanned, ClaimLevels = claims,
             OpenRgbUnanswered = units.Unanswered.Contains(OutputFamily.OpenRgbDevice),
         };
-        if (ReferenceEquals(devices, _linkedDevices) && ReferenceEquals(units, _linkedUnits)
-            && ReferenceEquals(inputs.Hidpp, _linkedInputs?.Hidpp) && ReferenceEquals(inputs.Presence, _linkedInputs?.Presence)
-            && claims.Count == _linkedClaims.Count && claims.All(c => _linkedClaims.GetValueOrDefault(c.Key, -1) == c.Value)) return;
         if (!inputs.DirectScanned) return;
         _linkedDevices = devices;
         _linkedUnits = units;
         _linkedClaims = claims;
-        _linkedInputs = inputs;
+        _linkedHidpp = hidpp;
+        _linkedPresence = presence;
         PeripheralOutputs.SetLinks(PeripheralLinker.Build(devices, inputs, ContainerOf));
     }
 
     private IReadOnlyList<ISdlInputDevice>? _linkedDevices;
     private DirectSnapshot? _linkedUnits;
     private Dictionary<Guid, int> _linkedClaims = new();
-    private LinkInputs? _linkedInputs;
+    private HidppSnapshot? _linkedHidpp;
+    private PeripheralPresence? _linkedPresence;
 
     /// <summary>
     /// A row is opened for each TouchSense mouse bound to WinUSB, over a channel published in
