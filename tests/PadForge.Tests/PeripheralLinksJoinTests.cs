@@ -63,6 +63,48 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == mousePath ? mouse : null));
     }
 
+    /// <summary>
+    /// A keyboard row in <c>container</c> fed to slot 1 with its peripheral lighting on, joined as
+    /// MainWindow joins it: the engine links it over the started executor's units, the Devices page
+    /// assigns it and the pad page lists its lighting routes.
+    /// </summary>
+    private sealed class LitKeyboardSlot : IDisposable
+    {
+        private const int Slot = 1;
+        private readonly DeviceDiscovery _discovery = new();
+        private readonly InputManager _engine;
+        private readonly InputService _input;
+        public readonly SdlKeyboardWrapper Keyboard = new("kbd-path", "Keyboard", _ => false);
+        public readonly PadViewModel Pad;
+
+        public LitKeyboardSlot(PeripheralExecutor executor, Guid container)
+        {
+            Assert.True(_discovery.AddRow(Keyboard));
+            _engine = new InputManager(_discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+            executor.Start();
+            SettingsManager.SlotCreated[Slot] = true;
+            var vm = new MainViewModel();
+            new DeviceService(vm, null).AssignDeviceToSlot(Keyboard.InstanceGuid, Slot);
+            _input = new InputService(vm) { Peripherals = executor };
+            _input.SyncDeviceRows();
+            Pad = vm.Pads[Slot];
+            Pad.DeviceConfig!.PeripheralLightingEnabled = true;
+        }
+
+        /// <summary>The keyboard's name on the pad page.</summary>
+        public string Name => Pad.SelectedMappedDevice!.DeviceName;
+
+        /// <summary>Polls the engine, feeds the lights and lists the routes until <paramref name="done"/> holds or <paramref name="ms"/> pass.</summary>
+        public bool Pass(Func<bool> done, int ms = 10000) =>
+            TouchSenseTests.WaitFor(() => { _engine.Poll(); PeripheralLightFeed.Feed(); _input.SyncLightingRoutes(); return done(); }, ms);
+
+        public void Dispose()
+        {
+            _engine.Dispose();
+            _discovery.Dispose();
+        }
+    }
+
     [Fact]
     public void ASlotsLightbarColour_SetOnThePadPage_ReachesAHidFamilysWrite_AndTheOpenRgbServer()
     {
@@ -124,7 +166,6 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     [Fact]
     public void ThePadPage_ListsALitDevicesLightsWithTheirRoute_AndAnOpenRgbServerThatDoesNotAnswer()
     {
-        const int slot = 1;
         var container = Guid.NewGuid();
         // A G600 mouse in the container of the keyboard row that feeds the slot; the OpenRGB program
         // runs, but nothing answers on the port its server is looked for at.
@@ -137,35 +178,22 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             address: () => new OpenRgbServerAddress(IPAddress.Loopback, port), idleTickMs: 20);
         using var program = StartOpenRgbProgram();
         using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
-        using var discovery = new DeviceDiscovery();
-        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
-        Assert.True(discovery.AddRow(keyboard));
-        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        using var lit = new LitKeyboardSlot(executor, container);
         try
         {
-            executor.Start();
-            SettingsManager.SlotCreated[slot] = true;
-            var vm = new MainViewModel();
-            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
-            var input = new InputService(vm) { Peripherals = executor };
-            input.SyncDeviceRows();
-            var pad = vm.Pads[slot];
-            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+            var pad = lit.Pad;
 
             // The keyboard reaches the mouse directly, and says the OpenRGB server does not answer, with the port tried.
             var s = Strings.Instance;
-            var name = pad.SelectedMappedDevice!.DeviceName;
-            Assert.True(TouchSenseTests.WaitFor(() =>
+            var name = lit.Name;
+            Assert.True(lit.Pass(() =>
             {
-                engine.Poll();
-                PeripheralLightFeed.Feed();
-                input.SyncLightingRoutes();
-                return PeripheralOutputs.Links.For(keyboard.InstanceGuid)?.WaitsForOpenRgbServer == true && pad.LightingRoutes.SequenceEqual(
+                return PeripheralOutputs.Links.For(lit.Keyboard.InstanceGuid)?.WaitsForOpenRgbServer == true && pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, executor.Snapshot.Units.FirstOrDefault()?.Name ?? "", s.Pad_Lighting_RouteDirect),
                     new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, s.Dashboard_Port + " " + port),
                 ]);
-            }, 10000), string.Join(" | ", pad.LightingRoutes));
+            }), string.Join(" | ", pad.LightingRoutes));
         }
         finally
         {
@@ -177,7 +205,6 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     [Fact]
     public void WhileTheOpenRgbServerServesAMouse_TheHidBackendWritesItNoColour_AndThePadPageLeavesItToOpenRgb()
     {
-        const int slot = 1;
         var container = Guid.NewGuid();
         // The G600 mouse in the container of the keyboard row that feeds the slot, and an OpenRGB
         // server that lists the same mouse (its location is the mouse's HID path).
@@ -187,29 +214,18 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             address: () => new OpenRgbServerAddress(IPAddress.Loopback, server.Port), idleTickMs: 20);
         using var program = StartOpenRgbProgram();
         using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
-        using var discovery = new DeviceDiscovery();
-        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
-        Assert.True(discovery.AddRow(keyboard));
-        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        using var lit = new LitKeyboardSlot(executor, container);
         try
         {
-            executor.Start();
-            SettingsManager.SlotCreated[slot] = true;
-            var vm = new MainViewModel();
-            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
-            var input = new InputService(vm) { Peripherals = executor };
-            input.SyncDeviceRows();
-            var pad = vm.Pads[slot];
+            var pad = lit.Pad;
             var config = pad.DeviceConfig!;
             config.LightbarMode = LightbarMode.Static;
             (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x12, (byte)0x34, (byte)0x56);
-            config.PeripheralLightingEnabled = true;
 
-            bool Pass(Func<bool> done, int ms = 10000) => TouchSenseTests.WaitFor(() => { engine.Poll(); PeripheralLightFeed.Feed(); input.SyncLightingRoutes(); return done(); }, ms);
             bool ByOpenRgb(byte r) => OpenRgbTests.Sent(server, 1050).Any(p => p.Data.Length > 6 && p.Data[6] == r);
             var s = Strings.Instance;
-            var name = pad.SelectedMappedDevice!.DeviceName;
-            Assert.True(Pass(() => ByOpenRgb(0x12) && pad.LightingRoutes.SequenceEqual(
+            var name = lit.Name;
+            Assert.True(lit.Pass(() => ByOpenRgb(0x12) && pad.LightingRoutes.SequenceEqual(
             [
                 new(name, executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Name ?? "", s.Pad_Lighting_RouteLeftToOpenRgb),
                 new(name, "Test Keyboard", s.Pad_Lighting_RouteThroughOpenRgb, s.Dashboard_Port + " " + server.Port),
@@ -217,8 +233,8 @@ public sealed class PeripheralLinksJoinTests : IDisposable
 
             // A new colour goes to OpenRGB; the HID backend sends the mouse none.
             (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x65, (byte)0x43, (byte)0x21);
-            Assert.True(Pass(() => ByOpenRgb(0x65)), "OpenRGB");
-            Pass(() => false, 300);
+            Assert.True(lit.Pass(() => ByOpenRgb(0x65)), "OpenRGB");
+            lit.Pass(() => false, 300);
             Assert.DoesNotContain(mouse.Frames(), f => f[0] == 0xF1 && f[1] == 0x65);
         }
         finally
@@ -231,7 +247,6 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     [Fact]
     public void ThePadPage_SaysALitDeviceLinkedToNothingCannotBeLit_WhileTheOpenRgbServerDoesNotAnswer()
     {
-        const int slot = 1;
         // The OpenRGB program runs, nothing answers on its port, and the keyboard row sits in no container.
         var closed = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         closed.Start();
@@ -241,34 +256,21 @@ public sealed class PeripheralLinksJoinTests : IDisposable
             address: () => new OpenRgbServerAddress(IPAddress.Loopback, port), idleTickMs: 20);
         using var program = StartOpenRgbProgram();
         using var executor = new PeripheralExecutor(() => [openRgb], () => [], null, new VendorProgramWatch());
-        using var discovery = new DeviceDiscovery();
-        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
-        Assert.True(discovery.AddRow(keyboard));
-        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = _ => Guid.Empty };
+        using var lit = new LitKeyboardSlot(executor, Guid.Empty);
         try
         {
-            executor.Start();
-            SettingsManager.SlotCreated[slot] = true;
-            var vm = new MainViewModel();
-            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
-            var input = new InputService(vm) { Peripherals = executor };
-            input.SyncDeviceRows();
-            var pad = vm.Pads[slot];
-            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+            var pad = lit.Pad;
 
             var s = Strings.Instance;
-            var name = pad.SelectedMappedDevice!.DeviceName;
-            Assert.True(TouchSenseTests.WaitFor(() =>
+            var name = lit.Name;
+            Assert.True(lit.Pass(() =>
             {
-                engine.Poll();
-                PeripheralLightFeed.Feed();
-                input.SyncLightingRoutes();
                 return pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, "", s.Pad_Lighting_RouteOpenRgbServerNoAnswer, s.Dashboard_Port + " " + port),
                     new(name, "", s.Pad_Lighting_RouteCannotLight),
                 ]);
-            }, 10000), string.Join(" | ", pad.LightingRoutes));
+            }), string.Join(" | ", pad.LightingRoutes));
         }
         finally
         {
@@ -280,7 +282,6 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     [Fact]
     public void WhileTheMousesVendorProgramRuns_ThePadPageLeavesItsDeviceToIt()
     {
-        const int slot = 1;
         var container = Guid.NewGuid();
         // The G600 mouse and an OpenRGB keyboard in the container of the keyboard row that feeds the
         // slot, while Logitech G HUB (the mouse's program) runs.
@@ -291,34 +292,21 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         using var program = StartOpenRgbProgram();
         using var hub = StartOpenRgbProgram("lghub");
         using var executor = new PeripheralExecutor(() => [hid, openRgb], () => [collection], null, new VendorProgramWatch());
-        using var discovery = new DeviceDiscovery();
-        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
-        Assert.True(discovery.AddRow(keyboard));
-        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        using var lit = new LitKeyboardSlot(executor, container);
         try
         {
-            executor.Start();
-            SettingsManager.SlotCreated[slot] = true;
-            var vm = new MainViewModel();
-            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
-            var input = new InputService(vm) { Peripherals = executor };
-            input.SyncDeviceRows();
-            var pad = vm.Pads[slot];
-            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+            var pad = lit.Pad;
 
             var s = Strings.Instance;
-            var name = pad.SelectedMappedDevice!.DeviceName;
-            Assert.True(TouchSenseTests.WaitFor(() =>
+            var name = lit.Name;
+            Assert.True(lit.Pass(() =>
             {
-                engine.Poll();
-                PeripheralLightFeed.Feed();
-                input.SyncLightingRoutes();
                 return pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Name ?? "", s.Pad_Lighting_RouteLeftToProgram),
                     new(name, "Test Keyboard", s.Pad_Lighting_RouteLeftToProgram, s.Dashboard_Port + " " + server.Port),
                 ]);
-            }, 10000), string.Join(" | ", pad.LightingRoutes));
+            }), string.Join(" | ", pad.LightingRoutes));
         }
         finally
         {
@@ -331,7 +319,6 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     [Fact]
     public void WhileWindowsLightsTheDevicesLampArray_ThePadPageSaysWindowsLightsItsOtherLights()
     {
-        const int slot = 1;
         var container = Guid.NewGuid();
         // The G600 mouse and a LampArray that Windows' Dynamic Lighting lights, both in the container
         // of the keyboard row that feeds the slot.
@@ -346,35 +333,22 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         });
         var lampCollection = new HidCollectionInfo { Path = "lamp", VendorId = 0x1234, ProductId = 0x5678, UsagePage = 0x59, Usage = 0x01 };
         using var executor = new PeripheralExecutor(() => [hid, lampArray], () => [collection, lampCollection], null, new VendorProgramWatch());
-        using var discovery = new DeviceDiscovery();
-        var keyboard = new SdlKeyboardWrapper("kbd-path", "Keyboard", _ => false);
-        Assert.True(discovery.AddRow(keyboard));
-        using var engine = new InputManager(discovery) { Peripherals = executor, ContainerOf = p => p == "kbd-path" ? container : Guid.Empty };
+        using var lit = new LitKeyboardSlot(executor, container);
         try
         {
-            executor.Start();
-            SettingsManager.SlotCreated[slot] = true;
-            var vm = new MainViewModel();
-            new DeviceService(vm, null).AssignDeviceToSlot(keyboard.InstanceGuid, slot);
-            var input = new InputService(vm) { Peripherals = executor };
-            input.SyncDeviceRows();
-            var pad = vm.Pads[slot];
-            pad.DeviceConfig!.PeripheralLightingEnabled = true;
+            var pad = lit.Pad;
 
             var s = Strings.Instance;
-            var name = pad.SelectedMappedDevice!.DeviceName;
-            Assert.True(TouchSenseTests.WaitFor(() =>
+            var name = lit.Name;
+            Assert.True(lit.Pass(() =>
             {
-                engine.Poll();
-                PeripheralLightFeed.Feed();
-                input.SyncLightingRoutes();
                 var units = executor.Snapshot.Units;
                 return units.Count == 2 && pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, units[0].Name ?? "", s.Pad_Lighting_RouteWindowsLighting),
                     new(name, units[1].Name ?? "", s.Pad_Lighting_RouteWindowsLighting),
                 ]);
-            }, 10000), string.Join(" | ", pad.LightingRoutes));
+            }), string.Join(" | ", pad.LightingRoutes));
         }
         finally { executor.Stop(); }
     }
