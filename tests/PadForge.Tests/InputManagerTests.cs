@@ -643,6 +643,53 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
     }
 
+    [Fact]
+    public void One_pad_on_both_slots_of_an_imported_profile_drives_the_pad_and_the_mouse()
+    {
+        using var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
+        settings.Initialize();
+        using var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        // A presses B on the pad slot (0); the left stick's x moves the pointer and X turns the
+        // wheel down on the keyboard/mouse slot (1).
+        var path = Path.Combine(folder.Folder, "Both.rewasd");
+        File.WriteAllText(path, """
+            {
+              "schemaVersion": "3.1",
+              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] }, { "id": 2, "set": [ { "deviceId": 1, "buttonId": 3 } ] } ],
+              "mappings": [
+                { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 2 } } ] },
+                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } }, "hardware": { "stick": "mouse", "axis": "x" } },
+                { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "down" } } ] }
+              ]
+            }
+            """);
+        var profile = ForeignProfileImport.Read(path).Profile!;
+        settings.AddProfile(profile);
+        input.LoadProfile(profile.Id);
+        // The Devices page's buttons of both slots, for the one pad.
+        var (handle, device) = AttachGamepad();
+        var devices = new DeviceService(vm, settings);
+        devices.ToggleDeviceAssignment(device.InstanceGuid, 0);
+        devices.ToggleDeviceAssignment(device.InstanceGuid, 1);
+        var stick = (SDL_Joystick*)handle;
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, true);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
+        long now = 0;
+        _engine.Clock = () => now;
+        for (; now <= 500; now += 100) _engine.Poll();
+
+        // The pad report holds B; over the 500 ms the pointer went 500 pixels right and the wheel 5 detents down.
+        Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
+        var mouse = StandInHost.Devices.Last(d => d.Profile.Type == "mouse" && !d.Removed);
+        (int X, int Wheel) Moved() => (mouse.InputReports.Sum(r => (short)(r[1] | r[2] << 8)), mouse.InputReports.Sum(r => (sbyte)r[5]));
+        TouchSenseTests.WaitFor(() => Moved() == (500, -5));
+        Assert.Equal((500, -5), Moved());
+    }
+
     /// <summary>
     /// A reWASD profile whose pad button 1 (A) runs <paramref name="mapping"/>, imported as the main
     /// window does (the import dialog adds it, the profile switcher loads it), with a pad assigned

@@ -135,6 +135,7 @@ public sealed class InputServiceTests : IDisposable
 
         lock (SettingsManager.UserDevices.SyncRoot)
             SettingsManager.UserDevices.Items.RemoveAll(d => d.InstanceGuid == Pad);
+        new DeviceService(vm, null).ToggleDeviceAssignment(Other, 2);
         new DeviceService(vm, null).AssignDeviceToSlot(Other, 3);
         service.SyncDeviceRows();
 

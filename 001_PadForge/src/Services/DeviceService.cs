@@ -85,11 +85,11 @@ public sealed class DeviceService
     }
 
     /// <summary>
-    /// Assigns the device to the slot: its existing setting moves there, or a new one with an
-    /// empty pad setting is made. On a gamepad slot that maps nothing yet, a device without reads
-    /// of its own takes the default gamepad reads (<see cref="SettingsManager.AutoMapAssignedDevice"/>);
-    /// a device that comes from elsewhere leaves its sources on the slot it was on and brings its
-    /// own reads into this slot's rows.
+    /// Assigns the device to the slot, beside the other slots it is on: its setting for the slot, or
+    /// one assigned to no slot, goes there, or a new one with an empty pad setting is made. On a
+    /// gamepad slot that maps nothing yet, a device without reads of its own takes the default
+    /// gamepad reads (<see cref="SettingsManager.AutoMapAssignedDevice"/>); a device new to the slot
+    /// brings its own reads into this slot's rows.
     /// </summary>
     public void AssignDeviceToSlot(Guid instanceGuid, int padIndex)
     {
@@ -98,7 +98,7 @@ public sealed class DeviceService
         int from = -1;
         lock (SettingsManager.UserSettings.SyncRoot)
         {
-            setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid);
+            setting = SettingsManager.UserSettings.Items.FirstOrDefault(u => u != null && u.InstanceGuid == instanceGuid && (u.MapTo == padIndex || u.MapTo < 0));
             if (setting == null)
             {
                 setting = new UserSetting { InstanceGuid = instanceGuid };
@@ -127,7 +127,8 @@ public sealed class DeviceService
 
     /// <summary>
     /// The Devices page's slot toggle: a device assigned to the slot is taken off it, and its
-    /// sources off the slot's rows (its setting stays, assigned to no slot); any other is assigned to it.
+    /// sources off the slot's rows (its setting stays, assigned to no slot); any other is assigned to it
+    /// too, and stays on its other slots.
     /// </summary>
     public void ToggleDeviceAssignment(Guid instanceGuid, int padIndex)
     {
