@@ -133,15 +133,17 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(Step(6000));
     }
 
-    [Fact]
-    public void A_slot_copied_and_pasted_onto_one_of_its_type_keeps_its_shift_layers_and_menus_and_they_read_the_targets_own_device()
+    /// <summary>
+    /// Gamepads each on a new slot of the types, the first slot's page given, as recorded there on its pad, a layer
+    /// held by the left shoulder whose tab maps the south button onto B, and a keyboard menu opened by the Guide button.
+    /// </summary>
+    private (nint Stick, int Slot)[] DonorWithLayerAndMenu(params VirtualControllerType[] types)
     {
-        var ((donorStick, donor), (ownStick, own)) = (AttachGamepad(), AttachGamepad());
-        int from = _input.CreateSlot(VirtualControllerType.PlayStation), to = _input.CreateSlot(VirtualControllerType.PlayStation);
-        _input.Start();   // the first poll makes the two slots' controllers in slot order
-        _devices.AssignDeviceToSlot(donor, from);
-        _devices.AssignDeviceToSlot(own, to);
-        void Press(nint stick, SDL_GamepadButton button, bool down) => SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, down);
+        var pads = types.Select(_ => AttachGamepad()).ToArray();
+        var slots = types.Select(t => _input.CreateSlot(t)).ToArray();
+        _input.Start();   // the first poll makes the slots' controllers in slot order
+        for (int i = 0; i < pads.Length; i++) _devices.AssignDeviceToSlot(pads[i].Device, slots[i]);
+        var (donorStick, donor, from) = (pads[0].Stick, pads[0].Device, slots[0]);
         void Record(Action start, SDL_GamepadButton button, Func<bool> done)
         {
             start();
@@ -151,8 +153,6 @@ public sealed unsafe class PadPageMappingTests : IDisposable
             Press(donorStick, button, false);
         }
 
-        // On the donor's page: a layer held by the recorded left shoulder, whose tab maps the south button onto B,
-        // and a keyboard menu opened by the recorded Guide button.
         var page = _viewModel.Pads[from];
         page.AddLayerCommand.Execute(null);
         InputService.RefreshMappingsToViewModel(page);   // the layer's tab is shown
@@ -164,23 +164,18 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         var menu = page.SelectedMenu!;
         Record(() => _recorder.StartRecordingKeyboardRow(from, _ => { }, (guid, d) => menu.TryApplyKeyboardAxis(menu.KeyboardOpensWithRow, d, guid),
             press => menu.TryApplyKeyboardPress(menu.KeyboardOpensWithRow, press)), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, () => menu.Entry.KeyboardOpen != null);
+        return pads.Select((p, i) => (p.Stick, slots[i])).ToArray();
+    }
 
-        // As the main window's Copy writes the clipboard and its Paste reads it.
-        var copied = new PadSetting
-        {
-            SlotMultiSourceRows = InputService.ExtractAllRowsForSlot(from), SlotShiftActivatorsJson = InputService.BuildShiftLayerSnapshotJson(from),
-            SlotMenusJson = InputService.BuildMenusSnapshotJson(from),
-        };
-        var pasted = PadSetting.FromJson(copied.ToJson(_viewModel.Pads[from].OutputType, InputService.SlotLayoutOf(_viewModel.Pads[from]).IsExtended), out var type, out var flag)!;
-        var target = InputService.SlotLayoutOf(_viewModel.Pads[to]);
-        InputService.ApplySlotRowsFromClipboard(to, pasted, type, flag, target);
-        Assert.True(InputService.CopiesWhole(InputService.ClipboardSlotLayout(pasted, type, flag), target));
-        InputService.ApplyShiftLayerSnapshotJson(to, pasted.SlotShiftActivatorsJson);
-        InputService.ApplyMenusSnapshotJson(to, pasted.SlotMenusJson);
+    private static void Press(nint stick, SDL_GamepadButton button, bool down) => SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, down);
+
+    /// <summary>
+    /// The donor's south button presses Cross on its own slot only; the target's own pad presses it on the target,
+    /// Circle as well while its own left shoulder holds the layer, and its own Guide opens the menu.
+    /// </summary>
+    private void AssertTargetReadsItsOwnPad(nint donorStick, nint ownStick, int to)
+    {
         Assert.Equal("Shift1", Assert.Single(SettingsManager.SlotMappingSets[to].ShiftActivators).LayerMask);
-
-        // The donor's south button presses Cross on its own slot only; the target's own pad presses it on the target,
-        // Circle as well while its own left shoulder holds the layer, and its own Guide opens the menu.
         bool Reports(int nth, int button) => StandInHost.Devices.Where(d => d.Profile.Id == "dualshock-4-v2" && !d.Removed).ElementAtOrDefault(nth)
             is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[5] & button) != 0;
         const int cross = 0x20, circle = 0x40;
@@ -195,6 +190,49 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         Assert.True(TouchSenseTests.WaitFor(() => Reports(1, circle)));
         Press(ownStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, true);
         Assert.True(TouchSenseTests.WaitFor(() => _input.Engine!.Osk.IsOpen(to)));
+    }
+
+    [Fact]
+    public void A_slot_copied_and_pasted_onto_one_of_its_type_keeps_its_shift_layers_and_menus_and_they_read_the_targets_own_device()
+    {
+        var slots = DonorWithLayerAndMenu(VirtualControllerType.PlayStation, VirtualControllerType.PlayStation);
+        var ((donorStick, from), (ownStick, to)) = (slots[0], slots[1]);
+
+        // As the main window's Copy writes the clipboard and its Paste reads it.
+        var copied = new PadSetting
+        {
+            SlotMultiSourceRows = InputService.ExtractAllRowsForSlot(from), SlotShiftActivatorsJson = InputService.BuildShiftLayerSnapshotJson(from),
+            SlotMenusJson = InputService.BuildMenusSnapshotJson(from),
+        };
+        var pasted = PadSetting.FromJson(copied.ToJson(_viewModel.Pads[from].OutputType, InputService.SlotLayoutOf(_viewModel.Pads[from]).IsExtended), out var type, out var flag)!;
+        var target = InputService.SlotLayoutOf(_viewModel.Pads[to]);
+        InputService.ApplySlotRowsFromClipboard(to, pasted, type, flag, target);
+        Assert.True(InputService.CopiesWhole(InputService.ClipboardSlotLayout(pasted, type, flag), target));
+        InputService.ApplyShiftLayerSnapshotJson(to, pasted.SlotShiftActivatorsJson);
+        InputService.ApplyMenusSnapshotJson(to, pasted.SlotMenusJson);
+        AssertTargetReadsItsOwnPad(donorStick, ownStick, to);
+    }
+
+    [Fact]
+    public void Copy_from_a_slot_onto_one_of_its_type_or_of_another_type_reads_the_targets_own_device()
+    {
+        var slots = DonorWithLayerAndMenu(VirtualControllerType.PlayStation, VirtualControllerType.PlayStation, VirtualControllerType.Xbox);
+        var ((donorStick, from), (ownStick, to), (xboxStick, xbox)) = (slots[0], slots[1], slots[2]);
+
+        // As the main window's "Copy from" takes a donor slot: whole onto a slot of its layout, translated onto another.
+        var donor = InputService.SlotLayoutOf(_viewModel.Pads[from]);
+        Assert.True(InputService.CopiesWhole(donor, InputService.SlotLayoutOf(_viewModel.Pads[to])));
+        InputService.ReplaceSlotMappingSet(to, from, InputService.WireMoveOf(donor, InputService.SlotLayoutOf(_viewModel.Pads[to])));
+        Assert.False(InputService.CopiesWhole(donor, InputService.SlotLayoutOf(_viewModel.Pads[xbox])));
+        InputService.TranslateSlotMappingSet(xbox, from, donor, InputService.SlotLayoutOf(_viewModel.Pads[xbox]));
+        AssertTargetReadsItsOwnPad(donorStick, ownStick, to);
+
+        // The donor's south button, still held, leaves the Xbox slot's A off; that slot's own pad presses it.
+        bool ReportsA() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
+        Assert.False(ReportsA());
+        Press(xboxStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        Assert.True(TouchSenseTests.WaitFor(ReportsA));
     }
 
     private static PadSetting SettingOf(Guid device) =>

@@ -91,27 +91,30 @@ public sealed partial class InputService
 
     /// <summary>
     /// The target slot takes the source slot's mapping set whole: its rows, shift layers, menus
-    /// and set settings. A wire move (another profile of the type) keeps the target's own menus.
+    /// and set settings, reading the target's own devices as a paste does. A wire move (another
+    /// profile of the type) keeps the target's own menus.
     /// </summary>
     public static void ReplaceSlotMappingSet(int target, int source, bool wireMove)
     {
         if (!IsSlot(target) || !IsSlot(source) || target == source) return;
         var from = SetOf(source);
         var to = SetOf(target);
-        to.Rows = from.Rows.Where(r => r != null).Select(r => r.Clone()).ToList();
-        to.ShiftActivators = CloneJson(from.ShiftActivators) ?? new();
-        if (!wireMove) to.Menus = CloneJson(from.Menus) ?? new();
+        var own = OwnDevices(target);
+        to.Rows = from.Rows.Where(r => r != null).Select(r => Own(r, own)).ToList();
+        ApplyShiftLayerSnapshotJson(target, BuildShiftLayerSnapshotJson(source));
+        if (!wireMove) ApplyMenusSnapshotJson(target, BuildMenusSnapshotJson(source));
         CopyExtras(from, to);
     }
 
     /// <summary>
     /// The target slot takes the source slot's rows that exist on its own output type (see
-    /// <see cref="TargetFits"/>); its shift layers and menus stay its own.
+    /// <see cref="TargetFits"/>), reading its own devices; its shift layers and menus stay its own.
     /// </summary>
     public static void TranslateSlotMappingSet(int target, int source, SlotLayout from, SlotLayout to)
     {
         if (!IsSlot(target) || !IsSlot(source) || target == source) return;
-        var rows = SetOf(source).Rows.Where(r => r != null && TargetFits(r.Target, to.OutputType)).Select(r => r.Clone()).ToList();
+        var own = OwnDevices(target);
+        var rows = SetOf(source).Rows.Where(r => r != null && TargetFits(r.Target, to.OutputType)).Select(r => Own(r, own)).ToList();
         var set = SetOf(target);
         set.Rows = rows;
         set.Authoritative = SetOf(source).Authoritative;
@@ -131,18 +134,10 @@ public sealed partial class InputService
         var set = SetOf(slot);
         bool whole = CopiesWhole(new SlotLayout(sourceType, sourceFlag, default, copied.SlotProfileId, null), target);
         var own = OwnDevices(slot);
-        MappingRow Own(MappingRow row)
-        {
-            var copy = row.Clone();
-            if (own.Count > 0)
-                copy.Sources = copy.Sources.SelectMany(s => s == null || !Guid.TryParse(s.DeviceGuid, out var g) || own.Contains(g.ToString())
-                    ? new[] { s } : own.Select(d => { var c = s.Clone(); c.DeviceGuid = d; return c; })).ToList();
-            return copy;
-        }
         if (copied.SlotMultiSourceRows != null)
         {
             set.Rows = copied.SlotMultiSourceRows.Where(r => r != null && (whole || TargetFits(r.Target, target.OutputType)))
-                .Select(Own).ToList();
+                .Select(r => Own(r, own)).ToList();
             set.Authoritative = true;
         }
         else if (copied.DeviceScopedMultiSourceRows != null)
@@ -151,9 +146,19 @@ public sealed partial class InputService
             {
                 if (row == null || !(whole || TargetFits(row.Target, target.OutputType))) continue;
                 set.Rows.RemoveAll(r => r != null && r.Target == row.Target && r.LayerMask == row.LayerMask);
-                set.Rows.Add(Own(row));
+                set.Rows.Add(Own(row, own));
             }
         }
+    }
+
+    /// <summary>A copy of the row whose sources on a device the slot does not have read each of <paramref name="own"/> instead.</summary>
+    private static MappingRow Own(MappingRow row, List<string> own)
+    {
+        var copy = row.Clone();
+        if (own.Count > 0)
+            copy.Sources = copy.Sources.SelectMany(s => s == null || !Guid.TryParse(s.DeviceGuid, out var g) || own.Contains(g.ToString())
+                ? new[] { s } : own.Select(d => { var c = s.Clone(); c.DeviceGuid = d; return c; })).ToList();
+        return copy;
     }
 
     public static string? BuildShiftLayerSnapshotJson(int slot) =>
@@ -256,9 +261,6 @@ public sealed partial class InputService
             if (source != null && target != null) target.SetValue(to, source.GetValue(from));
         }
     }
-
-    private static T? CloneJson<T>(T value) where T : class =>
-        value == null ? null : JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value));
 
     // ----- Pad settings of a slot's device -----
 
