@@ -280,7 +280,7 @@ public sealed class PeripheralLinksJoinTests : IDisposable
     }
 
     [Fact]
-    public void WhileTheMousesVendorProgramRuns_ThePadPageLeavesItsDeviceToIt()
+    public void WhileTheMousesVendorProgramRuns_ThePadPageLeavesTheMouseToIt_AndOpenRgbLightsItsKeyboard()
     {
         var container = Guid.NewGuid();
         // The G600 mouse and an OpenRGB keyboard in the container of the keyboard row that feeds the
@@ -296,15 +296,19 @@ public sealed class PeripheralLinksJoinTests : IDisposable
         try
         {
             var pad = lit.Pad;
+            var config = pad.DeviceConfig!;
+            config.LightbarMode = LightbarMode.Static;
+            (config.LightbarRed, config.LightbarGreen, config.LightbarBlue) = ((byte)0x33, (byte)0x66, (byte)0x99);
 
             var s = Strings.Instance;
             var name = lit.Name;
             Assert.True(lit.Pass(() =>
             {
-                return pad.LightingRoutes.SequenceEqual(
+                return OpenRgbTests.Sent(server, 1050).Any(p => p.Data.Length > 8 && p.Data[6..9].SequenceEqual(new byte[] { 0x33, 0x66, 0x99 }))
+                    && pad.LightingRoutes.SequenceEqual(
                 [
                     new(name, executor.Snapshot.Units.First(u => u.Family == OutputFamily.HidLightingUnit).Name ?? "", s.Pad_Lighting_RouteLeftToProgram),
-                    new(name, "Test Keyboard", s.Pad_Lighting_RouteLeftToProgram, s.Dashboard_Port + " " + server.Port),
+                    new(name, "Test Keyboard", s.Pad_Lighting_RouteThroughOpenRgb, s.Dashboard_Port + " " + server.Port),
                 ]);
             }), string.Join(" | ", pad.LightingRoutes));
         }

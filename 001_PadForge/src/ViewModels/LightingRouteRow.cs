@@ -56,7 +56,7 @@ public sealed record LightingRouteRow(string Device, string Light, string Route,
         if (PeripheralOutputs.RefusalOf(path.Family) is { } refusal && (refusal.Keys == null || refusal.Keys.Contains(path.Key)))
             return refusal.SettingOff && path.Family == OutputFamily.IcueDevice ? s.Pad_Lighting_RouteIcueSdkOff : s.Pad_Lighting_RouteProgramRefused;
         if (!openRgb && PeripheralOutputs.TakenByOpenRgb(path)) return s.Pad_Lighting_RouteLeftToOpenRgb;
-        if (links.LeftToProgram != null || unit != null && unit.Programs.Any(PeripheralOutputs.Presence.Programs.Runs))
+        if (unit != null && unit.Programs.Any(PeripheralOutputs.Presence.Programs.Runs))
             return s.Pad_Lighting_RouteLeftToProgram;
         // The first lit row linked to the light claims it (PeripheralOutputs.TryResolveColor).
         var lit = PeripheralOutputs.Links.ByPath.GetValueOrDefault(path, []).Where(PeripheralOutputs.IsLit).ToList();
