@@ -709,6 +709,24 @@ public sealed unsafe class InputManagerTests : IDisposable
     }
 
     [Fact]
+    public void An_imported_held_sequence_let_go_mid_run_lets_go_of_its_keys_once_the_run_is_done()
+    {
+        long now = 0;
+        var pad = ImportWithPad("",
+            """{ "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "keyboard": { "buttonId": 59 } }, { "pause": { "value": 200 } }, { "keyboard": { "buttonId": 60 } } ] }""", () => now);
+        // The south button held 50 ms, polled every millisecond, then let go.
+        for (; now < 300; now++)
+        {
+            SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, now < 50);
+            _engine.Poll();
+        }
+
+        // F1 (0x70) down, F2 (0x71) down after the pause, then both up, in reverse.
+        Assert.Equal([(0x70, 0u), (0x71, 0u), (0x71, 2u), (0x70, 2u)],
+            _keyboardOut.SelectMany(b => b).Select(k => ((int)k.Vk, k.Flags)));
+    }
+
+    [Fact]
     public void A_device_trigger_fires_with_all_its_inputs_held_and_an_axis_past_its_threshold()
     {
         var (handle, device) = AttachGamepad();
