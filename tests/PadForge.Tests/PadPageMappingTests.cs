@@ -309,7 +309,7 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
-    public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_and_puts_it_back()
+    public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_past_its_shown_pad_page_and_a_save_and_puts_it_back()
     {
         var (handle, device) = AttachGamepad();
         var (_, other) = AttachGamepad();
@@ -323,10 +323,15 @@ public sealed unsafe class PadPageMappingTests : IDisposable
             is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
         Assert.True(TouchSenseTests.WaitFor(ReportsA));
 
-        // Taken off, the held button no longer reaches the slot's controller.
+        // Taken off with the slot's pad page shown, the held button no longer reaches the slot's
+        // controller, also after the save the auto-save runs.
+        InputService.RefreshMappingsToViewModel(_viewModel.Pads[slot]);
         _devices.ToggleDeviceAssignment(device, slot);
+        _settings.Save();
         Assert.Equal(-1, setting.MapTo);
         Assert.True(TouchSenseTests.WaitFor(() => !ReportsA() && _input.IsHmVcAt(slot)));
+        Thread.Sleep(50);
+        Assert.False(ReportsA());
         Assert.Equal("Gamepad ButtonA", setting.GetPadSetting()!.ButtonA);   // its setting stays
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Same(setting, SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot));

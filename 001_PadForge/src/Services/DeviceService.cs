@@ -116,6 +116,7 @@ public sealed class DeviceService
         if (from != padIndex)
         {
             if (from >= 0 && from < SettingsManager.MaxSlots) SettingsService.RefreshSlotRowsFromDevice(from, instanceGuid, new PadSetting());
+            if (from >= 0 && from < _viewModel.Pads.Count && _viewModel.Pads[from].MappingsViewLoaded) InputService.RefreshMappingsToViewModel(_viewModel.Pads[from]);
             if (!mapped && setting.GetPadSetting() is { HasAnyMapping: true } own) SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, own);
         }
         if ((mapped || from != padIndex) && padIndex < _viewModel.Pads.Count
@@ -139,6 +140,8 @@ public sealed class DeviceService
         }
         assigned.MapTo = -1;
         SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, new PadSetting());
+        if (padIndex < _viewModel.Pads.Count && _viewModel.Pads[padIndex].MappingsViewLoaded)
+            InputService.RefreshMappingsToViewModel(_viewModel.Pads[padIndex]);
         _settingsService?.MarkDirty();
         DeviceAssignmentChanged?.Invoke(this, EventArgs.Empty);
     }
