@@ -140,6 +140,7 @@ public sealed class DeviceHidingTests : IDisposable
         _service.ApplyDeviceHiding();
         _service.Dispose();
         Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program", "node:touchpad" }, _hidden);
+        Assert.Equal(new[] { @"\Device\HarddiskVolume2\Tools\other.exe" }, _allowed);
 
         // The next start puts the marked ones back; with the setting on they stay at exit.
         var next = new InputService(_viewModel) { InstanceIdOf = _service.InstanceIdOf, IsTouchpadNode = _service.IsTouchpadNode };
@@ -148,6 +149,40 @@ public sealed class DeviceHidingTests : IDisposable
         _viewModel.Settings.KeepHidHideCloaksBetweenLaunches = true;
         next.Dispose();
         Assert.Contains("node:pad", _hidden);
+    }
+
+    [Fact]
+    public void With_cloaks_kept_the_next_launch_on_the_same_settings_takes_a_kept_device_off_when_unmarked_or_when_hiding_goes_off()
+    {
+        using (var first = new SettingsService(_viewModel, _settings.File))
+        {
+            first.Initialize();
+            Device("pad", hidden: true);
+            Device("stick", hidden: true);
+            _viewModel.Settings.EnableInputHiding = true;
+            _viewModel.Settings.KeepHidHideCloaksBetweenLaunches = true;
+            _service.GiveBackTouchpadsNobodyKept(engineStarts: true);
+            first.Save();
+            _service.Dispose();
+        }
+        Assert.Contains("node:pad", _hidden);
+
+        // The next launch, as the main window starts it, on the same file and HidHide's same lists.
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, _settings.File);
+        settings.Initialize();
+        var next = new InputService(vm) { InstanceIdOf = _service.InstanceIdOf };
+        var devices = new DeviceService(vm, settings);
+        devices.WireEvents();
+        devices.DeviceHidingStateChanged += (_, _) => next.ApplyDeviceHiding();
+        next.GiveBackTouchpadsNobodyKept(vm.Settings.AutoStartEngine);
+        devices.SetDeviceHidden(SettingsManager.UserDevices.Items.Single(d => d.DevicePath == "path:pad").InstanceGuid, false);
+        Assert.DoesNotContain("node:pad", _hidden);
+        Assert.Contains("node:stick", _hidden);
+
+        vm.Settings.EnableInputHiding = false;
+        next.ApplyDeviceHiding();
+        Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program" }, _hidden);
     }
 
     [Fact]

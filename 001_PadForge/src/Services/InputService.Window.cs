@@ -576,13 +576,15 @@ public sealed partial class InputService
     private readonly HashSet<string> _allowed = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
-    /// At exit, unless the settings keep them between launches, the ids this program put on HidHide's
-    /// list come off it (the next start puts the marked ones back); a taken touchpad's is left to its
-    /// give-back task, which restarts the touchpad too.
+    /// At exit, unless the settings keep them between launches, the ids and program paths this program
+    /// put on HidHide's lists come off them (the next start puts them back); a taken touchpad's id is
+    /// left to its give-back task, which restarts the touchpad too.
     /// </summary>
     private void TakeCloaksOffForExit()
     {
-        if (_viewModel.Settings.KeepHidHideCloaksBetweenLaunches || _cloaked.Count == 0) return;
+        if (_viewModel.Settings.KeepHidHideCloaksBetweenLaunches) return;
+        if (_allowed.Count > 0) HidHideController.EditWhitelist(Array.Empty<string>(), _allowed);
+        if (_cloaked.Count == 0) return;
         var touchpads = TakenTouchpadNodes().Select(t => t.Node);
         HidHideController.RemoveFromBlacklist(_cloaked.Except(touchpads, StringComparer.OrdinalIgnoreCase).ToList(), out _);
     }
@@ -718,7 +720,8 @@ public sealed partial class InputService
     /// node restarted and its give-back task deleted. A kept one is taken again once its give-back
     /// task registers; when the engine will not start, or the task does not register, it is given
     /// back for this session alone and keeps its marks. A give-back that does not answer is owed and
-    /// tried again. Then hiding follows the marks.
+    /// tried again. Then hiding follows the marks; a device still marked hidden counts as this
+    /// program's own cloak (a previous launch put it there), so unmarking it takes it off.
     /// </summary>
     public void GiveBackTouchpadsNobodyKept(bool engineStarts)
     {
@@ -742,6 +745,7 @@ public sealed partial class InputService
             GiveBack(node);
         }
         if (changed) SettingsService?.MarkDirty();
+        _cloaked.UnionWith(RosterInstanceIds().Where(d => d.Device.HidHideEnabled).Select(d => d.Id));
         ApplyDeviceHiding();
     }
 
