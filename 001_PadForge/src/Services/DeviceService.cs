@@ -115,8 +115,6 @@ public sealed class DeviceService
         bool mapped = SettingsManager.AutoMapAssignedDevice(padIndex, setting);
         if (from != padIndex)
         {
-            if (from >= 0 && from < SettingsManager.MaxSlots) SettingsService.RefreshSlotRowsFromDevice(from, instanceGuid, new PadSetting());
-            if (from >= 0 && from < _viewModel.Pads.Count && _viewModel.Pads[from].MappingsViewLoaded) InputService.RefreshMappingsToViewModel(_viewModel.Pads[from]);
             if (!mapped && setting.GetPadSetting() is { HasAnyMapping: true } own) SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, own);
         }
         if ((mapped || from != padIndex) && padIndex < _viewModel.Pads.Count
