@@ -612,6 +612,97 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(0, _engine.GetOutputState(0).Buttons);
     }
 
+    /// <summary>
+    /// A reWASD file of the pad's button 1 (A) and 2 (B) imported from disk as the Profiles page
+    /// does (read, added, loaded), with a pad assigned to slot <paramref name="slot"/>; the engine's
+    /// clock is <paramref name="now"/>.
+    /// </summary>
+    private SDL_Joystick* ImportFile(string devices, string mappings, int slot, Func<long> now)
+    {
+        var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        var settings = new SettingsService(vm, folder.File);
+        var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        _owned.AddRange([input, settings, folder]);
+        var path = Path.Combine(folder.Folder, "Mouse.rewasd");
+        File.WriteAllText(path, $$"""
+            {
+              "schemaVersion": "3.1",
+              "devices": { {{devices}} },
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] }, { "id": 2, "set": [ { "deviceId": 1, "buttonId": 2 } ] } ],
+              "mappings": [ {{mappings}} ]
+            }
+            """);
+        var profile = ForeignProfileImport.Read(path).Profile!;
+        settings.AddProfile(profile);
+        input.LoadProfile(profile.Id);
+        var (handle, device) = AttachGamepad();
+        new DeviceService(vm, settings).AssignDeviceToSlot(device.InstanceGuid, slot);
+        _engine.Clock = now;
+        return (SDL_Joystick*)handle;
+    }
+
+    /// <summary>The virtual mouse's reports (no id: buttons, X and Y in 16 bits, wheel, pan), sent off the
+    /// poll thread, sum to <paramref name="moved"/> within 5 s.</summary>
+    private static void AssertMouseMoved((int X, int Y, int Wheel) moved)
+    {
+        (int, int, int) Sum()
+        {
+            var reports = StandInHost.Devices.Last(d => d.Profile.Type == "mouse" && !d.Removed).InputReports.Where(r => r.Length == 7).ToList();
+            return (reports.Sum(r => BitConverter.ToInt16(r, 1)), reports.Sum(r => BitConverter.ToInt16(r, 3)), reports.Sum(r => (sbyte)r[5]));
+        }
+        for (var until = DateTime.UtcNow.AddSeconds(5); Sum() != moved && DateTime.UtcNow < until;) Thread.Sleep(10);
+        Assert.Equal(moved, Sum());
+    }
+
+    [Fact]
+    public void Imported_accumulating_steps_push_the_stick_move_the_pointer_and_turn_the_wheel()
+    {
+        long now = 0;
+        // A pushes the left stick half right, added to it (absolute false); B's held sequence moves
+        // the mouse right, pauses 20 ms and turns the wheel up.
+        var pad = ImportFile(""" "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } """, """
+            { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 43, "value": 16384, "absolute": false } } ] },
+            { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "direction": "right" } }, { "pause": { "value": 20 } }, { "mouse": { "wheel": "up" } } ] }
+            """, 0, () => now);
+        // A and B held 300 ms, polled every millisecond.
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
+        var x = new List<ushort>();
+        for (; now < 300; now++)
+        {
+            _engine.Poll();
+            x.Add(BitConverter.ToUInt16(DeviceOf("xbox-360-wired").InputReports.Last(), 0));
+        }
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, false);
+        _engine.Poll();
+
+        // The wired Xbox 360 report's X: half right at every poll while held, at rest once let go.
+        Assert.Equal([0xC000], x.Distinct());
+        Assert.Equal(0x8000, BitConverter.ToUInt16(DeviceOf("xbox-360-wired").InputReports.Last(), 0));
+        // The sequence ran three times (at 0, 121 and 242 ms; a wheel tap holds its run 100 ms, a
+        // wheel row's time a detent): a pixel right and a detent up each time.
+        AssertMouseMoved((3, 0, 3));
+    }
+
+    [Fact]
+    public void Imported_mouse_up_and_wheel_up_move_the_pointer_up_and_turn_the_wheel_up()
+    {
+        long now = 0;
+        // No virtual pad: the keyboard/mouse slot is slot 0. A moves the mouse up, B turns the wheel up.
+        var pad = ImportFile("", """
+            { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "mouse": { "direction": "up" } } ] },
+            { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "up" } } ] }
+            """, 0, () => now);
+        // A and B held half a second, polled every 100 ms.
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
+        for (; now <= 500; now += 100) _engine.Poll();
+
+        // 500 pixels up (HID's Y negative) and 5 detents up (HID's wheel positive).
+        AssertMouseMoved((0, -500, 5));
+    }
+
     [Fact]
     public void Imported_gamepad_reads_are_read_on_the_slots_gamepad_only()
     {

@@ -35,6 +35,9 @@ public enum MacroActionType
     RumbleStop,
     RumbleTriggerStop,
     SetChromaColor,
+    AxisAdd,
+    MouseNudge,
+    MouseWheelTap,
 }
 
 /// <summary>When a macro's trigger fires it.</summary>

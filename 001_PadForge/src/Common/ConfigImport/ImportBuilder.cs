@@ -648,8 +648,9 @@ internal sealed class ImportBuilder
 
         // Operator precedence makes this "any KBM binding, or (macros or blocks exist and no pad
         // was declared)", so macros and blocks get a slot to live on when there is no pad to host
-        // them.
-        bool needsKbm = _bindings.Any(b => b.PadId == 0) || (_macros.Count > 0 || _blocks.Count > 0) && !_pads.Any();
+        // them; a macro that moves the pointer or turns the wheel needs the keyboard/mouse output it moves.
+        bool needsKbm = _bindings.Any(b => b.PadId == 0) || (_macros.Count > 0 || _blocks.Count > 0) && !_pads.Any()
+            || _macros.Any(m => m.Actions.Any(a => a?.Type is MacroActionType.MouseNudge or MacroActionType.MouseWheelTap));
 
         var slotOfPad = new Dictionary<int, int>();
         int next = 0;

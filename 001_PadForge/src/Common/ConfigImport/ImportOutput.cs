@@ -1,3 +1,4 @@
+using PadForge.Common.Input;
 using PadForge.Common.Input.Macro;
 using PadForge.Engine;
 using PadForge.Engine.Data;
@@ -64,14 +65,14 @@ internal sealed class ImportOutput
     public static ImportOutput MouseMove(bool horizontal, bool negative) => new()
     {
         Kind = ImportOutputKind.MouseMove, Negative = negative, Relative = true,
-        Target = horizontal ? "KbmMouseX" : "KbmMouseY",
+        Target = (horizontal ? "KbmMouseX" : "KbmMouseY") + (negative ? "Neg" : ""),
         Label = "Mouse " + (horizontal ? (negative ? "Left" : "Right") : (negative ? "Up" : "Down")),
     };
 
     public static ImportOutput MouseWheel(bool horizontal, bool negative) => new()
     {
         Kind = ImportOutputKind.MouseWheel, Negative = negative, Relative = true,
-        Target = horizontal ? "KbmWheelX" : "KbmWheelY",
+        Target = (horizontal ? "KbmWheelX" : "KbmWheelY") + (negative ? "Neg" : ""),
         Label = "Wheel " + (horizontal ? (negative ? "Left" : "Right") : (negative ? "Up" : "Down")),
     };
 
@@ -98,7 +99,8 @@ internal sealed class ImportOutput
         };
     }
 
-    /// <summary>The macro axis a trigger or stick output drives, and the value it holds there.</summary>
+    /// <summary>The macro axis a trigger or stick output drives (a mouse move or wheel: its X or Y), and the
+    /// value it holds there.</summary>
     public (MacroAxisTarget Axis, short Value) AxisPayload()
     {
         var axis = Target switch
@@ -109,6 +111,8 @@ internal sealed class ImportOutput
             "RightThumbAxisY" => MacroAxisTarget.RightStickY,
             "LeftTrigger" => MacroAxisTarget.LeftTrigger,
             "RightTrigger" => MacroAxisTarget.RightTrigger,
+            "KbmMouseX" or "KbmMouseXNeg" or "KbmWheelX" or "KbmWheelXNeg" => MacroAxisTarget.LeftStickX,
+            "KbmMouseY" or "KbmMouseYNeg" or "KbmWheelY" or "KbmWheelYNeg" => MacroAxisTarget.LeftStickY,
             _ => MacroAxisTarget.None,
         };
         var full = Scale > 0 ? Scale : 1.0;
@@ -141,9 +145,16 @@ internal sealed class ImportOutput
     /// <paramref name="ms"/>. Null where there is no tap.</summary>
     public ActionData? Pulse(int ms) => Kind is ImportOutputKind.TriggerValue or ImportOutputKind.StickX or ImportOutputKind.StickY ? null : Tap(ms);
 
-    /// <summary>An accumulating step held for <paramref name="ms"/>. The macro model has no action that
-    /// adds to an axis, a mouse move or the wheel, so this is null for now.</summary>
-    public ActionData? Add(int ms) => null;
+    /// <summary>An accumulating step held for <paramref name="ms"/>: a stick adds its push to its axis, a
+    /// mouse move nudges the pointer as far as a full push moves it in that time, and the wheel turns a
+    /// detent, held at least as long as a fully pushed wheel row takes for one.</summary>
+    public ActionData? Add(int ms) => Kind switch
+    {
+        ImportOutputKind.StickX or ImportOutputKind.StickY => Axis(MacroActionType.AxisAdd, ms),
+        ImportOutputKind.MouseMove => Axis(MacroActionType.MouseNudge, ms),
+        ImportOutputKind.MouseWheel => Axis(MacroActionType.MouseWheelTap, Math.Max(ms, (int)(1000 / InputManager.KbmWheelDetentsPerSecond))),
+        _ => null,
+    };
 
     private ActionData? Latch(MacroLatchDirection direction) => Kind switch
     {

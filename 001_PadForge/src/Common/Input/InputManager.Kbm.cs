@@ -108,6 +108,16 @@ public sealed partial class InputManager
         return rt;
     }
 
+    /// <summary>The keyboard/mouse output a macro of the slot moves the pointer and wheel of: the slot's
+    /// own, else the first keyboard/mouse slot's; null when no such slot runs.</summary>
+    private KbmRuntime? MacroMouse(int slot)
+    {
+        static bool Kbm(int s) => SettingsManager.SlotCreated[s] && SettingsManager.SlotEnabled[s]
+            && SettingsManager.SlotControllerTypes[s] == VirtualControllerType.KeyboardMouse;
+        int kbm = Kbm(slot) ? slot : Enumerable.Range(0, SettingsManager.MaxSlots).FirstOrDefault(Kbm, -1);
+        return kbm < 0 ? null : EnsureKbm(kbm);
+    }
+
     private void DestroyKbm(int slot)
     {
         var rt = _kbm[slot];

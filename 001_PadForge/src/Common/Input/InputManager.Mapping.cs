@@ -86,6 +86,8 @@ public sealed partial class InputManager
         public bool OnLayer;
         /// <summary>Axis scales the macro applies, each until its time runs out.</summary>
         public readonly Dictionary<MacroAxisTarget, (double Factor, long Until)> Scales = new();
+        /// <summary>Values the macro adds to axes, each until its time runs out.</summary>
+        public readonly Dictionary<MacroAxisTarget, (short Value, long Until)> Adds = new();
         public readonly List<(long At, ushort Vk)> PendingKeyUps = new();
         /// <summary>Output buttons a KeyPress presses, each until its time runs out.</summary>
         public readonly List<(long Until, ushort Buttons)> PressedButtons = new();
