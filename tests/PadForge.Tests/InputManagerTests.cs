@@ -734,6 +734,53 @@ public sealed unsafe class InputManagerTests : IDisposable
         Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
     }
 
+    [Fact]
+    public void One_pad_on_both_slots_of_an_imported_profile_drives_the_pad_and_the_mouse()
+    {
+        using var folder = new SettingsTestFolder();
+        var vm = new MainViewModel();
+        using var settings = new SettingsService(vm, folder.File);
+        settings.Initialize();
+        using var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
+        // A presses B on the pad slot (0); the left stick's x moves the pointer and X turns the
+        // wheel down on the keyboard/mouse slot (1).
+        var path = Path.Combine(folder.Folder, "Both.rewasd");
+        File.WriteAllText(path, """
+            {
+              "schemaVersion": "3.1",
+              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] }, { "id": 2, "set": [ { "deviceId": 1, "buttonId": 3 } ] } ],
+              "mappings": [
+                { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 2 } } ] },
+                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } }, "hardware": { "stick": "mouse", "axis": "x" } },
+                { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "down" } } ] }
+              ]
+            }
+            """);
+        var profile = ForeignProfileImport.Read(path).Profile!;
+        settings.AddProfile(profile);
+        input.LoadProfile(profile.Id);
+        // The Devices page's buttons of both slots, for the one pad.
+        var (handle, device) = AttachGamepad();
+        var devices = new DeviceService(vm, settings);
+        devices.ToggleDeviceAssignment(device.InstanceGuid, 0);
+        devices.ToggleDeviceAssignment(device.InstanceGuid, 1);
+        var stick = (SDL_Joystick*)handle;
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, true);
+        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
+        long now = 0;
+        _engine.Clock = () => now;
+        for (; now <= 500; now += 100) _engine.Poll();
+
+        // The pad report holds B; over the 500 ms the pointer went 500 pixels right and the wheel 5 detents down.
+        Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
+        var mouse = StandInHost.Devices.Last(d => d.Profile.Type == "mouse" && !d.Removed);
+        (int X, int Wheel) Moved() => (mouse.InputReports.Sum(r => (short)(r[1] | r[2] << 8)), mouse.InputReports.Sum(r => (sbyte)r[5]));
+        TouchSenseTests.WaitFor(() => Moved() == (500, -5));
+        Assert.Equal((500, -5), Moved());
+    }
+
     /// <summary>
     /// A reWASD profile whose pad button 1 (A) runs <paramref name="mapping"/>, imported as the main
     /// window does (the import dialog adds it, the profile switcher loads it), with a pad assigned
@@ -797,6 +844,24 @@ public sealed unsafe class InputManagerTests : IDisposable
         // X1 (0x05) tapped for 50 ms, again the poll after each release: at 0, 51, …, 357.
         var x1 = _keyboardOut.SelectMany(b => b).Where(k => k.Vk == 0x05).ToList();
         Assert.Equal((8, 8), (x1.Count(k => k.Flags == 0), x1.Count(k => k.Flags == 2)));
+    }
+
+    [Fact]
+    public void An_imported_held_sequence_let_go_mid_run_lets_go_of_its_keys_once_the_run_is_done()
+    {
+        long now = 0;
+        var pad = ImportWithPad("",
+            """{ "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "keyboard": { "buttonId": 59 } }, { "pause": { "value": 200 } }, { "keyboard": { "buttonId": 60 } } ] }""", () => now);
+        // The south button held 50 ms, polled every millisecond, then let go.
+        for (; now < 300; now++)
+        {
+            SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, now < 50);
+            _engine.Poll();
+        }
+
+        // F1 (0x70) down, F2 (0x71) down after the pause, then both up, in reverse.
+        Assert.Equal([(0x70, 0u), (0x71, 0u), (0x71, 2u), (0x70, 2u)],
+            _keyboardOut.SelectMany(b => b).Select(k => ((int)k.Vk, k.Flags)));
     }
 
     [Fact]
