@@ -614,10 +614,10 @@ public sealed unsafe class InputManagerTests : IDisposable
 
     /// <summary>
     /// A reWASD file of the pad's button 1 (A) and 2 (B) imported from disk as the Profiles page
-    /// does (read, added, loaded), with a pad assigned to slot <paramref name="slot"/>; the engine's
-    /// clock is <paramref name="now"/>.
+    /// does (read, added, loaded), with a pad put on each of <paramref name="slots"/> by the Devices
+    /// page's slot buttons; the engine's clock is <paramref name="now"/>.
     /// </summary>
-    private SDL_Joystick* ImportFile(string devices, string mappings, int slot, Func<long> now)
+    private SDL_Joystick* ImportFile(string devices, string mappings, Func<long> now, params int[] slots)
     {
         var folder = new SettingsTestFolder();
         var vm = new MainViewModel();
@@ -637,7 +637,8 @@ public sealed unsafe class InputManagerTests : IDisposable
         settings.AddProfile(profile);
         input.LoadProfile(profile.Id);
         var (handle, device) = AttachGamepad();
-        new DeviceService(vm, settings).AssignDeviceToSlot(device.InstanceGuid, slot);
+        var devicesPage = new DeviceService(vm, settings);
+        foreach (var slot in slots) devicesPage.ToggleDeviceAssignment(device.InstanceGuid, slot);
         _engine.Clock = now;
         return (SDL_Joystick*)handle;
     }
@@ -664,7 +665,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         var pad = ImportFile(""" "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } """, """
             { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 43, "value": 16384, "absolute": false } } ] },
             { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "direction": "right" } }, { "pause": { "value": 20 } }, { "mouse": { "wheel": "up" } } ] }
-            """, 0, () => now);
+            """, () => now, 0);
         // A and B held 300 ms, polled every millisecond.
         SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
         SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
@@ -693,7 +694,7 @@ public sealed unsafe class InputManagerTests : IDisposable
         var pad = ImportFile("", """
             { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "mouse": { "direction": "up" } } ] },
             { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "up" } } ] }
-            """, 0, () => now);
+            """, () => now, 0);
         // A and B held half a second, polled every 100 ms.
         SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
         SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
@@ -737,48 +738,22 @@ public sealed unsafe class InputManagerTests : IDisposable
     [Fact]
     public void One_pad_on_both_slots_of_an_imported_profile_drives_the_pad_and_the_mouse()
     {
-        using var folder = new SettingsTestFolder();
-        var vm = new MainViewModel();
-        using var settings = new SettingsService(vm, folder.File);
-        settings.Initialize();
-        using var input = new InputService(vm) { SettingsService = settings, SweepsCommonRows = false };
-        // A presses B on the pad slot (0); the left stick's x moves the pointer and X turns the
-        // wheel down on the keyboard/mouse slot (1).
-        var path = Path.Combine(folder.Folder, "Both.rewasd");
-        File.WriteAllText(path, """
-            {
-              "schemaVersion": "3.1",
-              "devices": { "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } },
-              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] }, { "id": 2, "set": [ { "deviceId": 1, "buttonId": 3 } ] } ],
-              "mappings": [
-                { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 2 } } ] },
-                { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } }, "hardware": { "stick": "mouse", "axis": "x" } },
-                { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "down" } } ] }
-              ]
-            }
-            """);
-        var profile = ForeignProfileImport.Read(path).Profile!;
-        settings.AddProfile(profile);
-        input.LoadProfile(profile.Id);
-        // The Devices page's buttons of both slots, for the one pad.
-        var (handle, device) = AttachGamepad();
-        var devices = new DeviceService(vm, settings);
-        devices.ToggleDeviceAssignment(device.InstanceGuid, 0);
-        devices.ToggleDeviceAssignment(device.InstanceGuid, 1);
-        var stick = (SDL_Joystick*)handle;
-        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
-        SDL_SetJoystickVirtualButton(stick, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST, true);
-        SDL_SetJoystickVirtualAxis(stick, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
         long now = 0;
-        _engine.Clock = () => now;
+        // A presses B on the pad slot (0); the left stick's x moves the pointer and B turns the
+        // wheel down on the keyboard/mouse slot (1). The Devices page's buttons of both slots, for the one pad.
+        var pad = ImportFile(""" "virtual": { "gamepads": [ { "id": 1, "type": "360" } ] } """, """
+            { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "gamepad": { "buttonId": 2 } } ] },
+            { "condition": { "shiftId": 0, "hardware": { "deviceId": 1, "stick": "left", "axis": "x" } }, "hardware": { "stick": "mouse", "axis": "x" } },
+            { "condition": { "shiftId": 0, "mask": { "id": 2 } }, "macros": [ { "mouse": { "wheel": "down" } } ] }
+            """, () => now, 0, 1);
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
+        SDL_SetJoystickVirtualButton(pad, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST, true);
+        SDL_SetJoystickVirtualAxis(pad, (int)SDL_GamepadAxis.SDL_GAMEPAD_AXIS_LEFTX, 32767);
         for (; now <= 500; now += 100) _engine.Poll();
 
         // The pad report holds B; over the 500 ms the pointer went 500 pixels right and the wheel 5 detents down.
         Assert.Equal(0x02, DeviceOf("xbox-360-wired").InputReports.Last()[10]);
-        var mouse = StandInHost.Devices.Last(d => d.Profile.Type == "mouse" && !d.Removed);
-        (int X, int Wheel) Moved() => (mouse.InputReports.Sum(r => (short)(r[1] | r[2] << 8)), mouse.InputReports.Sum(r => (sbyte)r[5]));
-        TouchSenseTests.WaitFor(() => Moved() == (500, -5));
-        Assert.Equal((500, -5), Moved());
+        AssertMouseMoved((500, 0, -5));
     }
 
     /// <summary>
