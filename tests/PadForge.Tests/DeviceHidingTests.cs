@@ -183,6 +183,7 @@ public sealed class DeviceHidingTests : IDisposable
         vm.Settings.EnableInputHiding = false;
         next.ApplyDeviceHiding();
         Assert.Equal(new[] { @"HID\VID_0001&PID_0001\hidden by another program" }, _hidden);
+        Assert.Equal(new[] { @"\Device\HarddiskVolume2\Tools\other.exe" }, _allowed);
     }
 
     [Fact]

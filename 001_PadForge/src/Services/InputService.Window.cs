@@ -723,7 +723,8 @@ public sealed partial class InputService
     /// task registers; when the engine will not start, or the task does not register, it is given
     /// back for this session alone and keeps its marks. A give-back that does not answer is owed and
     /// tried again. Then hiding follows the marks; a device still marked hidden counts as this
-    /// program's own cloak (a previous launch put it there), so unmarking it takes it off.
+    /// program's own cloak (a previous launch put it there), so unmarking it takes it off, and while
+    /// input hiding is on so do the program paths it lists.
     /// </summary>
     public void GiveBackTouchpadsNobodyKept(bool engineStarts)
     {
@@ -748,6 +749,7 @@ public sealed partial class InputService
         }
         if (changed) SettingsService?.MarkDirty();
         _cloaked.UnionWith(RosterInstanceIds().Where(d => d.Device.HidHideEnabled).Select(d => d.Id));
+        if (_viewModel.Settings.EnableInputHiding) _allowed.UnionWith(_viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>());
         ApplyDeviceHiding();
     }
 
