@@ -545,7 +545,7 @@ public sealed partial class InputService
     public void ApplyDeviceHiding()
     {
         bool hiding = _viewModel.Settings.EnableInputHiding;
-        var allow = hiding ? _viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>().ToList() : new List<string>();
+        var allow = hiding ? WhitelistWanted().ToList() : new List<string>();
         var revoke = _allowed.Except(allow, StringComparer.OrdinalIgnoreCase).ToList();
         var listed = HidHideController.ReadWhitelist() ?? new List<string>();
         if (allow.Count + revoke.Count > 0 && HidHideController.EditWhitelist(allow, revoke))
@@ -570,6 +570,9 @@ public sealed partial class InputService
         }
         RefreshDeviceList();
     }
+
+    /// <summary>The program paths input hiding puts on HidHide's whitelist: PadForge and the listed programs.</summary>
+    private IEnumerable<string> WhitelistWanted() => _viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>();
 
     /// <summary>The instance ids this program put on HidHide's list.</summary>
     private readonly HashSet<string> _cloaked = new(StringComparer.OrdinalIgnoreCase);
@@ -749,7 +752,7 @@ public sealed partial class InputService
         }
         if (changed) SettingsService?.MarkDirty();
         _cloaked.UnionWith(RosterInstanceIds().Where(d => d.Device.HidHideEnabled).Select(d => d.Id));
-        if (_viewModel.Settings.EnableInputHiding) _allowed.UnionWith(_viewModel.Settings.HidHideWhitelistPaths.Prepend(Environment.ProcessPath).OfType<string>());
+        if (_viewModel.Settings.EnableInputHiding) _allowed.UnionWith(WhitelistWanted());
         ApplyDeviceHiding();
     }
 
