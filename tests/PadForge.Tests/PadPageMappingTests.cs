@@ -144,27 +144,29 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         _input.Start();   // the first poll makes the slots' controllers in slot order
         for (int i = 0; i < pads.Length; i++) _devices.AssignDeviceToSlot(pads[i].Device, slots[i]);
         var (donorStick, donor, from) = (pads[0].Stick, pads[0].Device, slots[0]);
-        void Record(Action start, SDL_GamepadButton button, Func<bool> done)
-        {
-            start();
-            Thread.Sleep(100);
-            Press(donorStick, button, true);
-            Assert.True(TouchSenseTests.WaitFor(done));
-            Press(donorStick, button, false);
-        }
 
         var page = _viewModel.Pads[from];
         page.AddLayerCommand.Execute(null);
         InputService.RefreshMappingsToViewModel(page);   // the layer's tab is shown
         Record(() => _recorder.StartRecordingFreeform(from, page.ApplyRecordedLayerActivator),
-            SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, () => page.ActiveLayerActivator!.Descriptor.Length > 0);
+            donorStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, () => page.ActiveLayerActivator!.Descriptor.Length > 0);
         Record(() => _recorder.StartRecording(page.Mappings.Single(m => m.TargetSettingName == nameof(PadSetting.ButtonB)), from, donor),
-            SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, () => SettingsManager.SlotMappingSets[from].Rows.Any(r => r.LayerMask == "Shift1"));
+            donorStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, () => SettingsManager.SlotMappingSets[from].Rows.Any(r => r.LayerMask == "Shift1"));
         page.AddKeyboardMenuCommand.Execute(null);
         var menu = page.SelectedMenu!;
         Record(() => _recorder.StartRecordingKeyboardRow(from, _ => { }, (guid, d) => menu.TryApplyKeyboardAxis(menu.KeyboardOpensWithRow, d, guid),
-            press => menu.TryApplyKeyboardPress(menu.KeyboardOpensWithRow, press)), SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, () => menu.Entry.KeyboardOpen != null);
+            press => menu.TryApplyKeyboardPress(menu.KeyboardOpensWithRow, press)), donorStick, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_GUIDE, () => menu.Entry.KeyboardOpen != null);
         return pads.Select((p, i) => (p.Stick, slots[i])).ToArray();
+    }
+
+    /// <summary>Starts a recording, then holds the pad's button until it is done.</summary>
+    private static void Record(Action start, nint stick, SDL_GamepadButton button, Func<bool> done)
+    {
+        start();
+        Thread.Sleep(100);
+        Press(stick, button, true);
+        Assert.True(TouchSenseTests.WaitFor(done));
+        Press(stick, button, false);
     }
 
     private static void Press(nint stick, SDL_GamepadButton button, bool down) => SDL_SetJoystickVirtualButton((SDL_Joystick*)stick, (int)button, down);
@@ -347,30 +349,61 @@ public sealed unsafe class PadPageMappingTests : IDisposable
     }
 
     [Fact]
-    public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_past_its_shown_pad_page_and_a_save_and_puts_it_back()
+    public void The_devices_pages_slot_toggle_takes_an_assigned_device_off_its_rows_and_layers_past_its_shown_pad_page_and_a_save_and_puts_it_back()
     {
         var (handle, device) = AttachGamepad();
-        var (_, other) = AttachGamepad();
+        var (otherHandle, other) = AttachGamepad();
         _input.Start();
         int slot = _input.CreateSlot(VirtualControllerType.Xbox);
         _devices.ToggleDeviceAssignment(device, slot);
         _devices.ToggleDeviceAssignment(other, slot);   // keeps the slot's controller while the first is off it
         var setting = SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot)!;
-        SDL_SetJoystickVirtualButton((SDL_Joystick*)handle, (int)SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, true);
-        bool ReportsA() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
-            is { } vc && vc.InputReports.Count > 0 && (vc.InputReports.Last()[10] & 0x01) != 0;
-        Assert.True(TouchSenseTests.WaitFor(ReportsA));
+        byte[]? Report() => StandInHost.Devices.LastOrDefault(d => d.Profile.Id == "xbox-360-wired" && !d.Removed)
+            is { } vc && vc.InputReports.Count > 0 ? vc.InputReports.Last() : null;
+        bool Reports(int button) => Report() is { } r && (r[10] & button) != 0;
+        bool ReportsA() => Reports(0x01);
+        int Hat() => Report() is { } r ? (r[11] >> 2) & 0x0F : 0;   // 1 up, 5 down, 0 centred
+        const SDL_GamepadButton south = SDL_GamepadButton.SDL_GAMEPAD_BUTTON_SOUTH, west = SDL_GamepadButton.SDL_GAMEPAD_BUTTON_WEST,
+            east = SDL_GamepadButton.SDL_GAMEPAD_BUTTON_EAST;
 
-        // Taken off with the slot's pad page shown, the held button no longer reaches the slot's
-        // controller, also after the save the auto-save runs.
-        InputService.RefreshMappingsToViewModel(_viewModel.Pads[slot]);
+        // Recorded on the pad page: a layer held by this pad's right shoulder whose West button presses
+        // DPadUp, one held by the other pad's left shoulder whose West button presses DPadDown, and
+        // on the base layer B from the other pad's East button.
+        var page = _viewModel.Pads[slot];
+        void RecordRow(nint stick, Guid pad, SDL_GamepadButton button, string target)
+        {
+            var row = page.Mappings.Single(m => m.TargetSettingName == target);
+            Record(() => _recorder.StartRecording(row, slot, pad), stick, button, () => row.PrimarySourceDeviceGuid == pad.ToString());
+        }
+        foreach (var (stick, pad, shoulder, target) in new[] { (handle, device, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_RIGHT_SHOULDER, nameof(PadSetting.DPadUp)),
+            (otherHandle, other, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, nameof(PadSetting.DPadDown)) })
+        {
+            page.AddLayerCommand.Execute(null);
+            InputService.RefreshMappingsToViewModel(page);   // the layer's tab is shown
+            Record(() => _recorder.StartRecordingFreeform(slot, page.ApplyRecordedLayerActivator), stick, shoulder, () => page.ActiveLayerActivator!.Descriptor.Length > 0);
+            RecordRow(stick, pad, west, target);
+        }
+        page.ActiveLayerMask = "";
+        InputService.RefreshMappingsToViewModel(page);   // the base tab is shown
+        RecordRow(otherHandle, other, east, nameof(PadSetting.ButtonB));
+        foreach (var button in new[] { SDL_GamepadButton.SDL_GAMEPAD_BUTTON_RIGHT_SHOULDER, west, south }) Press(handle, button, true);
+        Assert.True(TouchSenseTests.WaitFor(() => ReportsA() && Hat() == 1));
+
+        // Taken off with the slot's pad page shown, the held buttons no longer reach the slot's
+        // controller on any layer, also after the save the auto-save runs.
         _devices.ToggleDeviceAssignment(device, slot);
         _settings.Save();
         Assert.Equal(-1, setting.MapTo);
-        Assert.True(TouchSenseTests.WaitFor(() => !ReportsA() && _input.IsHmVcAt(slot)));
+        Assert.True(TouchSenseTests.WaitFor(() => !ReportsA() && Hat() == 0 && _input.IsHmVcAt(slot)));
         Thread.Sleep(50);
-        Assert.False(ReportsA());
+        Assert.Equal((false, 0, InputManager.BaseLayer), (ReportsA(), Hat(), _input.Engine!.GetActiveLayer(slot)));
         Assert.Equal("Gamepad ButtonA", setting.GetPadSetting()!.ButtonA);   // its setting stays
+        // The other pad keeps its own base row and layer.
+        var others = new[] { SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, west, east };
+        foreach (var button in others) Press(otherHandle, button, true);
+        Assert.True(TouchSenseTests.WaitFor(() => Reports(0x02) && Hat() == 5));
+        foreach (var button in others) Press(otherHandle, button, false);
+
         _devices.ToggleDeviceAssignment(device, slot);
         Assert.Same(setting, SettingsManager.FindSettingByInstanceGuidAndSlot(device, slot));
         Assert.True(TouchSenseTests.WaitFor(ReportsA));

@@ -125,8 +125,9 @@ public sealed class DeviceService
     }
 
     /// <summary>
-    /// The Devices page's slot toggle: a device assigned to the slot is taken off it, and its
-    /// sources off the slot's rows (its setting stays, assigned to no slot); any other is assigned to it
+    /// The Devices page's slot toggle: a device assigned to the slot is taken off it, its sources
+    /// off the slot's rows on every layer, and its inputs off the slot's layer activators and menus
+    /// (its setting stays, assigned to no slot); any other is assigned to it
     /// too, and stays on its other slots.
     /// </summary>
     public void ToggleDeviceAssignment(Guid instanceGuid, int padIndex)
@@ -139,6 +140,7 @@ public sealed class DeviceService
         }
         assigned.MapTo = -1;
         SettingsService.RefreshSlotRowsFromDevice(padIndex, instanceGuid, new PadSetting());
+        FreedButtonCleanup.ClearSet(SettingsManager.SlotMappingSets[padIndex], (g, d) => !string.IsNullOrEmpty(d) && Guid.TryParse(g, out var named) && named == instanceGuid);
         if (padIndex < _viewModel.Pads.Count && _viewModel.Pads[padIndex].MappingsViewLoaded)
             InputService.RefreshMappingsToViewModel(_viewModel.Pads[padIndex]);
         _settingsService?.MarkDirty();
