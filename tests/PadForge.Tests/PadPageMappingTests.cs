@@ -372,8 +372,9 @@ public sealed unsafe class PadPageMappingTests : IDisposable
         var page = _viewModel.Pads[slot];
         void RecordRow(nint stick, Guid pad, SDL_GamepadButton button, string target)
         {
-            var row = page.Mappings.Single(m => m.TargetSettingName == target);
-            Record(() => _recorder.StartRecording(row, slot, pad), stick, button, () => row.PrimarySourceDeviceGuid == pad.ToString());
+            Record(() => _recorder.StartRecording(page.Mappings.Single(m => m.TargetSettingName == target), slot, pad), stick, button,
+                () => SettingsManager.SlotMappingSets[slot].Rows.Any(r => r.Target == target && (r.LayerMask ?? "") == page.ActiveLayerMask
+                    && r.Sources.FirstOrDefault()?.DeviceGuid == pad.ToString()));
         }
         foreach (var (stick, pad, shoulder, target) in new[] { (handle, device, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_RIGHT_SHOULDER, nameof(PadSetting.DPadUp)),
             (otherHandle, other, SDL_GamepadButton.SDL_GAMEPAD_BUTTON_LEFT_SHOULDER, nameof(PadSetting.DPadDown)) })
