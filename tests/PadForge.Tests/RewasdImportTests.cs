@@ -98,6 +98,22 @@ public sealed class RewasdImportTests : IDisposable
         Assert.Equal("No such pad button: Paddle.", string.Format(Strings.Get(skipped.ReasonKey), skipped.ReasonArgs.Cast<object>().ToArray()));
     }
 
+    [Fact]
+    public void Import_KeypadEnter_PressesEnter()
+    {
+        // The pad's A types the keypad Enter (DirectInput scan code 0x9C).
+        var result = Import("""
+            {
+              "schemaVersion": "3.1",
+              "masks": [ { "id": 1, "set": [ { "deviceId": 1, "buttonId": 1 } ] } ],
+              "mappings": [ { "condition": { "shiftId": 0, "mask": { "id": 1 } }, "macros": [ { "keyboard": { "buttonId": 156 } } ] } ]
+            }
+            """);
+
+        var row = Assert.Single(result.Profile!.SlotMappingSets!.SelectMany(s => s.Rows));
+        Assert.Equal(("KbmKey13", "Gamepad ButtonA"), (row.Target, Assert.Single(row.Sources).Descriptor));
+    }
+
     [Theory]
     [InlineData("""{ "schemaVersion": 4, "mappings": [] }""", "Import_Tr_RewasdOtherVersion")]
     [InlineData("""{ "mappings": [] }""", "Import_Tr_RewasdOtherVersion")]

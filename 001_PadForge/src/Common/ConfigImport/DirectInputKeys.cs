@@ -173,7 +173,7 @@ internal static class DirectInputKeys
         [0x7B] = 0x1D,  // KEY_NOCONVERT          (Japanese keyboard)         VK_NONCONVERT
         [0x90] = 0xB1,  // KEY_PREVTRACK          VK_MEDIA_PREV_TRACK
         [0x99] = 0xB0,  // KEY_NEXTTRACK          VK_MEDIA_NEXT_TRACK
-        [0x9C] = 0x88,  // KEY_NUMPADENTER
+        [0x9C] = 0x0D,  // KEY_NUMPADENTER        VK_RETURN
         [0x9D] = 0xA3,  // KEY_RCONTROL           VK_RCONTROL
         [0xA0] = 0xAD,  // KEY_MUTE               VK_VOLUME_MUTE
         [0xA1] = 0xB7,  // KEY_CALCULATOR         VK_LAUNCH_APP2
