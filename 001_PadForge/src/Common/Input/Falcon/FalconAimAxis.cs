@@ -34,7 +34,7 @@ internal sealed class FalconAimAxis
     /// <summary>Cutoff ceiling of the top band.</summary>
     public const double FcMax = 55.0;
 
-    /// <summary>Speed coordinate of the top band's ramp.</summary>
+    /// <summary>Speed span of the top band's ramp above <see cref="BlendHigh"/>.</summary>
     public const double FcSpeedCeil = 0.06;
 
     /// <summary>Fc multiplier while the rate is releasing.</summary>
@@ -110,7 +110,7 @@ internal sealed class FalconAimAxis
         else if (m < BlendHigh)
             velFc = FcLow + (FcHigh - FcLow) * FalconMath.Smoothstep((m - BlendLow) / (BlendHigh - BlendLow));
         else
-            velFc = FcHigh + (FcMax - FcHigh) * FalconMath.Clamp01((m - BlendHigh) / (FcSpeedCeil - BlendHigh));
+            velFc = FcHigh + (FcMax - FcHigh) * FalconMath.Clamp01((m - BlendHigh) / FcSpeedCeil);
 
         // A releasing rate settles ReleaseMult times faster.
         SmoothVel += FalconMath.Alpha(
