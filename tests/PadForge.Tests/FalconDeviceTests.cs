@@ -87,6 +87,15 @@ public sealed class FalconDeviceTests
     }
 
     [Fact]
+    public void ASteadyHandleMotionReadsItsFullSpeed()
+    {
+        // 0.05 a second, a sample each millisecond.
+        var feel = new FalconJoystickFeel();
+        for (int i = 0; i <= 200; i++) feel.Update(0.05 * i * 0.001, 0, 0.001);
+        Assert.Equal(0.05, feel.VelocityY, 4);
+    }
+
+    [Fact]
     public void ThreeFailedReadsCloseTheDeviceWithItsForceZeroed()
     {
         var link = new FakeFalcon();

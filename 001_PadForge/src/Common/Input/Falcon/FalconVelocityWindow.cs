@@ -45,14 +45,14 @@ internal sealed class FalconVelocityWindow
 
         double oldest = _pos[_index];
         double total = 0;
-        for (int i = 0; i < Samples; i++) total += _dt[i];
+        for (int i = 0; i < Samples; i++) if (i != _index) total += _dt[i];
 
         // Tiny positive steps are not floored, so the sum can still fall under 1e-4. The velocity
         // then reads zero instead of dividing by near zero.
         average = total > 1e-4 ? (pos - oldest) / total : 0.0;
 
-        int recent = (_index + Samples - 2) % Samples;
-        double shortDt = _dt[(_index + Samples - 1) % Samples] + _dt[recent];
+        int recent = (_index + Samples - 3) % Samples;
+        double shortDt = _dt[(_index + Samples - 1) % Samples] + _dt[(_index + Samples - 2) % Samples];
         shortTerm = shortDt > 1e-4 ? (pos - _pos[recent]) / shortDt : 0.0;
     }
 
