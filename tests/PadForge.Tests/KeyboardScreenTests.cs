@@ -202,6 +202,7 @@ public class KeyboardScreenTests
         public readonly List<string> Resets = [];
         public Action<byte[], int>? Keys;
         public bool ReaderAttached = true;
+        public bool ReaderOpens = true;
 
         private sealed class Reader(MemoryG510 owner) : G15HidScreens.IKeyReader
         {
@@ -224,6 +225,7 @@ public class KeyboardScreenTests
                 : new G15HidScreens.Caps(0, 5, 0xFF00, 0x0002),
             OpenReader = (path, pid, length, onReport) =>
             {
+                if (!ReaderOpens) return null;
                 Keys = onReport;
                 return new Reader(this);
             },
@@ -316,6 +318,25 @@ public class KeyboardScreenTests
         Assert.Empty(screens.Screens);
         KeyboardScreenKeys.Read(MemoryG510.ScreenId, buttons, 0);
         Assert.All(buttons, Assert.False);
+    }
+
+    [Fact]
+    public void Monochrome_key_reader_that_failed_to_open_is_opened_again_on_the_next_scan()
+    {
+        KeyboardScreenKeys.ClearAll();
+        var g510 = new MemoryG510 { ReaderOpens = false };
+        using var screens = new G15HidScreens(g510.Hid);
+        (byte[]? Frame, long Version) FrameOf(string id) => (null, 0);
+
+        screens.Step(FrameOf, draw: false, appletKeyOnly: false, now: 0);
+        Assert.Null(g510.Keys);
+        g510.ReaderOpens = true;
+        screens.Step(FrameOf, draw: false, appletKeyOnly: false, now: G15HidScreens.ScanMs);
+
+        g510.Keys!([3, 0, 0, 0, 0x02], 5);
+        var buttons = new bool[8];
+        KeyboardScreenKeys.Read(MemoryG510.ScreenId, buttons, Environment.TickCount64);
+        Assert.True(buttons[0]);
     }
 
     [Fact]

@@ -160,7 +160,7 @@ internal sealed class G15HidScreens : IDisposable
         foreach (var (path, productId, screenId) in _io.Paths())
         {
             present.Add(path);
-            // Known paths are never reprobed; only a detached reader is revived.
+            // Known paths are never reprobed; only a detached or unopened reader is revived.
             if (_collections.TryGetValue(path, out var col))
             {
                 if (col.Reader is { IsAttached: false })
@@ -180,6 +180,8 @@ internal sealed class G15HidScreens : IDisposable
                     }
                     OpenReader(col);
                 }
+                // A reader that failed to open retries here; OpenReader skips collections without keys.
+                else if (col.Reader == null) OpenReader(col);
                 continue;
             }
 
