@@ -154,6 +154,40 @@ public sealed unsafe class KeyboardScreenServiceTests
     }
 
     [Fact]
+    public void A_host_let_go_after_a_newer_host_took_over_leaves_the_newer_hosts_listing()
+    {
+        var entered = new ManualResetEventSlim();
+        var stuck = new ManualResetEventSlim();
+        var old = new KeyboardScreenHost(null!, 0, 0, null!)
+        {
+            Lgs = new LgsLcdScreens(_ => null, () => []),
+            JoinMs = 50,
+            PassForTest = () => { entered.Set(); stuck.Wait(); },
+        };
+        var host = new KeyboardScreenHost(null!, 0, 0, null!)
+        {
+            Hid = new G15HidScreens(new MemoryG510().Hid),
+            Lgs = new LgsLcdScreens(_ => null, () => []),
+            PredecessorWaitMs = 50,
+        };
+        old.Start();
+        Assert.True(entered.Wait(5000));
+        host.Start();
+        try
+        {
+            Assert.True(SpinWait.SpinUntil(() => KeyboardScreensRuntime.Screens.Length > 0, 5000));
+            // The old worker is stuck, so its wait times out and the newer host holds the screens.
+            old.Dispose();
+            Assert.NotEmpty(KeyboardScreensRuntime.Screens);
+        }
+        finally
+        {
+            stuck.Set();
+            host.Dispose();
+        }
+    }
+
+    [Fact]
     public void A_lightbar_screen_with_no_colour_for_its_slot_is_blank_and_overlay_rows_are_screens_too()
     {
         LightbarColors.Clear();

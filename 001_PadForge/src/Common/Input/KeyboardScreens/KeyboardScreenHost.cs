@@ -279,9 +279,13 @@ internal sealed class KeyboardScreenHost : IDisposable
             joined = thread.Join(JoinMs);
 
         // Done even when the join timed out, so the listing and held keys are gone once Dispose
-        // returns.
-        KeyboardScreensRuntime.Screens = [];
-        KeyboardScreenKeys.ClearAll();
+        // returns, unless a newer host holds the panels and owns them.
+        KeyboardScreenHost holder = Volatile.Read(ref s_holder);
+        if (holder == null || ReferenceEquals(holder, this))
+        {
+            KeyboardScreensRuntime.Screens = [];
+            KeyboardScreenKeys.ClearAll();
+        }
 
         // Left to a finalizer when the worker was still running: the thread may still be
         // using it.
