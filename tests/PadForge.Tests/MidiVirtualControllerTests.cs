@@ -61,6 +61,26 @@ public sealed class MidiVirtualControllerTests : IDisposable
     }
 
     [Fact]
+    public void A_started_uninstaller_keeps_the_inputs_down_until_it_exits()
+    {
+        MidiVirtualController.BackendFactory = () => new FakeBackend(0);
+        Assert.True(MidiVirtualController.IsAvailable());
+
+        int down = 0, up = 0, refreshed = 0;
+        var exited = new TaskCompletionSource();
+        MidiRuntimeSwitch.RunUninstall(() => (true, exited.Task), () => down++, () => up++, () => refreshed++);
+        Assert.Equal((1, 0), (down, up));
+        Assert.True(MidiRuntimeSwitch.UninstallerRunning);
+        Assert.True(MidiVirtualController.IsHeldForUninstall);
+
+        exited.SetResult();
+        Assert.True(TouchSenseTests.WaitFor(() => refreshed == 1));
+        Assert.Equal(1, up);
+        Assert.False(MidiRuntimeSwitch.UninstallerRunning);
+        Assert.False(MidiVirtualController.IsHeldForUninstall);
+    }
+
+    [Fact]
     public void A_probe_that_does_not_answer_leaves_midi_off_and_says_so()
     {
         MidiVirtualController.ConnectTimeoutMs = 50;

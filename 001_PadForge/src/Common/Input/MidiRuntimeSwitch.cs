@@ -352,9 +352,9 @@ internal static class MidiRuntimeSwitch
         }
         // Counted from here until the uninstaller has exited.
         Interlocked.Increment(ref s_uninstallersRunning);
-        // True by default, so if uninstall throws, the finally takes the first branch: the count
+        // False by default, so if uninstall throws, the finally takes the first branch: the count
         // drops and the hold ends before the exception propagates.
-        var started = true;
+        var started = false;
         Task exited = null;
         try
         {
@@ -362,7 +362,7 @@ internal static class MidiRuntimeSwitch
         }
         finally
         {
-            if (started)
+            if (!started)
             {
                 Interlocked.Decrement(ref s_uninstallersRunning);
                 EndUninstall(hold, resumeInputs);
