@@ -96,4 +96,19 @@ public sealed class LightingFamiliesTests
         Assert.Equal((4, 2, 1, 3), ((int)session.State.Mode, (int)session.State.Brightness, (int)session.State.Speed, (int)session.State.ColorIndex));
         Assert.Equal(new byte[] { 6, 7, 8 }, session.State.Palette[6]);
     }
+
+    [Fact]
+    public void TheLightingNode_SendsEachColourPlaneAtFullValue()
+    {
+        // An LT100 answers its firmware request; every direct frame carries its plane's byte unchanged.
+        var model = HidLightingFamilies.Match(Collection(0x1B1C, 0x0C23, 0, 0xFF42, 0x01));
+        Assert.Equal("Corsair LT100", model!.Name);
+        var io = new ScriptedChannel();
+        io.Answers[0x00] = [[0, 0x02, 0x00, 0x0A]];
+        var session = model.Begin(io, _ => { });
+        Assert.Equal(HidLightingPaint.Sent, session!.Paint(io, _ => { }, model.Map.Lights, model.Map.Lights.Select(_ => 0xFF8040).ToArray()));
+        var direct = io.Written.Where(f => f[1] == 0x32).ToList();
+        Assert.Equal(9, direct.Count);
+        Assert.All(direct, f => Assert.Equal(new byte[] { 0xFF, 0x80, 0x40 }[f[5]], f[6 + f[4] - 1]));
+    }
 }

@@ -135,7 +135,7 @@ internal sealed class CorsairLightingNodeLighting : IHidLightingFamily
         // Plane 0 takes bits 16-23 (red), plane 1 bits 8-15 (green), plane 2 bits 0-7 (blue).
         int shift = 16 - 8 * color;
         for (int i = 0; i < count; i++)
-            report[6 + i] = (byte)(((leds[start + i] >> shift) & 0xff) >> 1);
+            report[6 + i] = (byte)((leds[start + i] >> shift) & 0xff);
         return report;
     }
 
