@@ -144,6 +144,17 @@ public sealed class PeripheralLightingTests
     }
 
     [Fact]
+    public void Executor_BeforeAnyBackendReports_HasNotScanned()
+    {
+        var lamp = new RecordingBackend(OutputFamily.LampArrayUnit, new List<string>());
+        var executor = new PeripheralExecutor(() => new IDirectUnitBackend[] { lamp }, () => Array.Empty<HidCollectionInfo>(), () => 0);
+
+        executor.Start();
+        try { Assert.False(executor.Snapshot.Scanned); }
+        finally { executor.Stop(); }
+    }
+
+    [Fact]
     public void DirectBackends_ABackendThatCannotBeMade_IsLeftOut_AndTheRestKeepTheirOrder()
     {
         var log = new List<string>();

@@ -71,7 +71,7 @@ internal sealed class DirectSnapshot
     /// <summary>No pass has settled: joiners do not place, and the executor holds
     /// its last distribution rather than parking the devices again.</summary>
     public static readonly DirectSnapshot Empty = new(Array.Empty<DirectUnit>(),
-        Array.Empty<OutputFamily>(), true);
+        Array.Empty<OutputFamily>(), false);
 
     public IReadOnlyList<DirectUnit> Units { get; }
     public IReadOnlyList<OutputFamily> Families { get; }
