@@ -407,8 +407,13 @@ internal sealed class KeyboardLayoutManager
             {
                 return; // The key doesn't exist and the edit doesn't require a new key made.
             }
-            _keymap.Insert(ix == 0 ? 0 : ix - 1, key);
+            _keymap.Insert(ix, key);
             return;
+        }
+        // A named key placed after every existing key goes at the end.
+        if (key.Name.Length != 0)
+        {
+            _keymap.Add(key);
         }
     }
 
