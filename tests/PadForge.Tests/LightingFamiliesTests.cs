@@ -1,5 +1,6 @@
 using PadForge.Common.Input;
 using PadForge.Common.Input.Peripherals;
+using PadForge.Common.Input.Peripherals.HidFamilies;
 
 namespace PadForge.Tests;
 
@@ -110,5 +111,16 @@ public sealed class LightingFamiliesTests
         var direct = io.Written.Where(f => f[1] == 0x32).ToList();
         Assert.Equal(9, direct.Count);
         Assert.All(direct, f => Assert.Equal(new byte[] { 0xFF, 0x80, 0x40 }[f[5]], f[6 + f[4] - 1]));
+    }
+
+    [Fact]
+    public void AQmkOpenRgbKeyboard_IsSwitchedToTheDirectModeItLists()
+    {
+        // Revision B, one LED, and modes 2, 1 (direct) and 3 enabled: the mode set is direct's id, 1.
+        var io = new ScriptedChannel();
+        io.Answers[0x00] = [[0, 0x01, 0x0B], [0, 0x03, 1, 1], [0, 0x04, 2, 1, 10, 20, 30], [0, 0x06, 2, 1, 3], [0, 0x05, 4, 5, 0x04, 0, 0, 0, 7]];
+        var session = QmkRawHidLighting.Begin(io, _ => { }, "qmk:FEED:0001");
+        Assert.Equal(HidLightingPaint.Sent, session!.Paint(io, _ => { }, session.Map.Lights, [0x112233]));
+        Assert.Equal(QmkRawHidLighting.OpenRgbProtocolSession.SetMode(0, 0xFF, 0xFF, 1, 0x7F), io.Written[5]);
     }
 }

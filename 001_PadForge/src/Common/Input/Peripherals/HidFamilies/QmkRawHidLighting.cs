@@ -467,15 +467,13 @@ internal sealed class QmkRawHidLighting : IHidLightingFamily
 
             var listing = Ask(io, CmdModes);
             if (listing is null) return 0;
-            int found = 0;
             bool direct = false;
             // The listing ends at the first zero byte or at the end of the reply.
             for (int at = 1; at < listing.Length && listing[at] is not 0x00; at++)
             {
-                found++;
                 direct |= listing[at] == DirectModeId;
             }
-            return direct ? (byte)found : (byte)0;
+            return direct ? DirectModeId : (byte)0;
         }
 
         /// <summary>
