@@ -88,6 +88,57 @@ public sealed class PeripheralLightingTests
         PeripheralOutputs.ResetForTest();
     }
 
+    /// <summary>A family whose session hands nothing back, and then throws when asked what it owes.</summary>
+    private sealed class UnsettledFamily : IHidLightingFamily
+    {
+        public volatile bool Painted;
+        public string Name => "Unsettled";
+        public HidLightingModel Match(HidCollectionInfo collection) => new()
+        {
+            Family = this, Map = new LightMap(new[] { new LightInfo(0, LightKind.Zone, 0, LightKeySource.None) }, "Unsettled"),
+            Begin = (_, _) => new Session(this),
+        };
+
+        private sealed class Session(UnsettledFamily family) : HidLightingSession
+        {
+            private volatile bool _askedBack;
+            public override bool Feature => true;
+            public override HidLightingPaint Paint(IHidReportChannel io, Action<int> wait, IReadOnlyList<LightInfo> lights, IReadOnlyList<int> colors)
+            { family.Painted = true; return HidLightingPaint.Sent; }
+            public override bool HandBack(IHidReportChannel io, Action<int> wait) { _askedBack = true; return false; }
+            public override byte[][] CrashFrames => _askedBack ? throw new InvalidOperationException() : [];
+        }
+    }
+
+    [Fact]
+    public void HidLighting_ASessionThatThrowsAtTheHandBack_StillHasItsDeviceClosedOnStop()
+    {
+        PeripheralOutputs.ResetForTest();
+        const string path = @"\\?\hid#vid_1234&pid_5678#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+        var device = new MemoryChannel { Path = path };
+        var family = new UnsettledFamily();
+        var row = Guid.NewGuid();
+        PeripheralOutputs.SetLinks(new LinkTable(new[]
+        {
+            new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, path) } },
+        }));
+        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
+        var backend = new HidLightingBackend(new IHidLightingFamily[] { family },
+            open: p => p == path ? device : null, containerOf: _ => Guid.Empty, ticks: null,
+            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
+            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10);
+        try
+        {
+            backend.Start();
+            backend.Rescan(new[] { new HidCollectionInfo { Path = path, VendorId = 0x1234, ProductId = 0x5678 } });
+            Assert.True(WaitFor(() => family.Painted), "painted");
+        }
+        finally { backend.Stop(); }
+
+        Assert.True(WaitFor(() => device.Disposed), "closed");
+        PeripheralOutputs.ResetForTest();
+    }
+
     /// <summary>A backend that records what the executor asks of it.</summary>
     private sealed class RecordingBackend : IDirectUnitBackend
     {

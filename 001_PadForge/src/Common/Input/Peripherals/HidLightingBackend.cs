@@ -364,9 +364,16 @@ internal sealed class HidLightingBackend : IDirectUnitBackend, IDisposable
           var released = false;
           if (owns) { try { released = Release(unit); } catch (Exception) { } }
           // A hand-back the session did not take is still owed: its crash frames are written once more directly.
-          var owe = released ? null : unit.Session?.CrashFrames;
-          var feature = unit.Session?.Feature ?? true;
-          var owePath = unit.Session?.CrashPath ?? unit.Path;
+          byte[][] owe = null;
+          var feature = true;
+          var owePath = unit.Path;
+          try
+          {
+            owe = released ? null : unit.Session?.CrashFrames;
+            feature = unit.Session?.Feature ?? true;
+            owePath = unit.Session?.CrashPath ?? unit.Path;
+          }
+          catch (Exception) { }
           var ownWrite = unit.Own != null ? unit.Model.WriteOnce : null;
           Close(unit);
           if (owe != null && owns)
