@@ -710,7 +710,7 @@ internal sealed class QmkLighting : IHidLightingFamily
                 byte[] info = VialCheck(io, ViaGetValue, VialRgbGetLedInfo, (byte)led, (byte)(led >> 8)) ?? new byte[6];
                 byte x = info[0], y = info[1], flags = info[2];
                 byte[] response = VialCheck(io, ViaGetKeycode, 0, info[3], info[4]) ?? new byte[5];
-                ushort keycode = (ushort)(response[3] | (response[4] << 8));
+                ushort keycode = (ushort)((response[2] << 8) | response[3]);
                 // 0xFF in either matrix byte marks an LED not on a key.
                 bool onKey = info[3] != 0xFF && info[4] != 0xFF;
                 lights.Add(Light(led, onKey, keycode, flags) with { X = x, Y = y, HasPosition = true });
