@@ -268,9 +268,9 @@ internal sealed class SkydimoSerialLighting : IOwnLookFamily, IHidLightingFamily
             }
         }
         // This is reached whenever the port stayed open and took the write, even if nothing came
-        // back. A silent or partial reply is therefore counted as answered, and only ModelOf
-        // decides.
-        failed = false;
+        // back. A silent reply is counted as unanswered; a partial one is counted as answered,
+        // and only ModelOf decides.
+        failed = answer.Count == 0;
         return ModelOf(answer);
     }
 
