@@ -206,6 +206,22 @@ public sealed class PeripheralLightingTests
     }
 
     [Fact]
+    public void Succession_ARunThatExited_LeavesItsHandBackToTheNextRun()
+    {
+        var workers = new WorkerSuccession();
+        var first = new WorkerRun();
+        var worker = new Thread(() => { workers.Enter(first, 1000, "Test"); workers.NoteHandBack("dev", first, "colours"); });
+        worker.Start();
+        worker.Join();
+
+        var next = new WorkerRun();
+        workers.Enter(next, 1000, "Test");
+
+        Assert.True(workers.TakeHandBack<string>("dev", next, out var back));
+        Assert.Equal("colours", back);
+    }
+
+    [Fact]
     public void DirectBackends_ABackendThatCannotBeMade_IsLeftOut_AndTheRestKeepTheirOrder()
     {
         var log = new List<string>();

@@ -41,7 +41,8 @@ internal sealed class WorkerSuccession
         foreach (var pair in _handBacks)
         {
             var owner = pair.Value.Owner.Worker;
-            if (owner == null || !owner.IsAlive)
+            // The predecessor's hand-backs are meant for this run, so they stay to be taken.
+            if (owner == null || (!owner.IsAlive && !ReferenceEquals(owner, predecessor)))
                 _handBacks.TryRemove(pair.Key, out _);
         }
 
