@@ -82,4 +82,26 @@ public class StringsTests
             CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
         }
     }
+
+    [Fact]
+    public void ChangeCulture_SkipsAHandlerThatWasRemoved()
+    {
+        CultureInfo before = CultureInfo.CurrentUICulture;
+        CultureInfo? defaultBefore = CultureInfo.DefaultThreadCurrentUICulture;
+        int cultureChanged = 0;
+        Action onCulture = () => cultureChanged++;
+        Strings.CultureChanged += onCulture;
+        Strings.CultureChanged -= onCulture;
+        try
+        {
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("de-DE"));
+            Assert.Equal(0, cultureChanged);
+        }
+        finally
+        {
+            GC.KeepAlive(onCulture);
+            CultureInfo.CurrentUICulture = before;
+            CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
+        }
+    }
 }

@@ -30,6 +30,17 @@ namespace PadForge.Resources.Strings {
                 lock (_cultureLock) {
                     if (value.Target == null) {
                         _staticCultureHandlers.Remove(value);
+                    } else {
+                        for (int i = _weakCultureHandlers.Count - 1; i >= 0; i--) {
+                            var entry = _weakCultureHandlers[i];
+                            object target;
+                            if (Equals(entry.Method, value.Method)
+                                && entry.TargetRef.TryGetTarget(out target)
+                                && ReferenceEquals(target, value.Target)) {
+                                _weakCultureHandlers.RemoveAt(i);
+                                break;
+                            }
+                        }
                     }
                 }
             }
