@@ -153,6 +153,8 @@ sealed class KeyLightsView : UserControl
             InputLanguageManager.Current.InputLanguageChanged += OnInputLanguageChanged;
             ApplicationThemeManager.Changed -= OnThemeChanged;
             ApplicationThemeManager.Changed += OnThemeChanged;
+            Strings.CultureChanged -= OnCultureChanged;
+            Strings.CultureChanged += OnCultureChanged;
             Listen(true);
             Rebuild();
         };
@@ -160,10 +162,9 @@ sealed class KeyLightsView : UserControl
         {
             InputLanguageManager.Current.InputLanguageChanged -= OnInputLanguageChanged;
             ApplicationThemeManager.Changed -= OnThemeChanged;
+            Strings.CultureChanged -= OnCultureChanged;
             Listen(false);
         };
-
-        Strings.CultureChanged += OnCultureChanged;
     }
 
     void Attach(IKeyLightsSource source)
