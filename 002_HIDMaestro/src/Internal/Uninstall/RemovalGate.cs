@@ -61,8 +61,8 @@ internal static class RemovalGate
             return false;
         }
 
-        // The owner, and any unprivileged process, runs the removal at once, taking neither lock.
-        if (MachineClaims.HoldsOwnerClaim || !Environment.IsPrivilegedProcess)
+        // The owner runs the removal at once, taking neither lock.
+        if (MachineClaims.HoldsOwnerClaim)
         {
             claim();
             return true;
