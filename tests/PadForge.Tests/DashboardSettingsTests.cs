@@ -37,7 +37,7 @@ public sealed class DashboardSettingsTests : IDisposable
         ChatCommandRegistry.LoadRegistry(null!);
     }
 
-    /// <summary>The Dashboard names the main window marks the settings dirty for (MainWindow.3).</summary>
+    /// <summary>The Dashboard names the main window marks the settings dirty for (MainWindow.Constructor).</summary>
     private static readonly string[] DashboardAutoSaveList =
     [
         "EnableDsuMotionServer", "HeadTrackingFreeTrack", "SelectedOpenXrRuntime", "HeadTrackingRangeRoll",
