@@ -50,7 +50,7 @@ internal static class GameInputMapping
                 if (f.Constant) continue;
                 // Buttons add the field's Count, not its usage count, toward the minimum of 10.
                 if (f.UsagePage == 0x09 && AllOnPage(f, 0x09)) buttonTotal += f.Count;
-                else if (f.Usages.Length > 0 && AllOnPage(f, (ushort)0x01))
+                else if (f.Usages.Length > 0 && AllOnPage(f, 0x01))
                 {
                     var ids2 = new uint[f.UsageCount];
                     // IdOf drops the page, so the groups in `order` hold bare usage IDs.

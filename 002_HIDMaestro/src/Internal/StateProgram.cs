@@ -117,12 +117,12 @@ internal sealed class StateProgram
     /// </summary>
     private static unsafe (byte v, bool held) Pressure(GpPressure p, in HMGamepadState st, float* sl) => p switch
     {
-        GpPressure.A => (st.PressureA, ((HMButton)st.Buttons & HMButton.A) != 0),
-        GpPressure.B => (st.PressureB, ((HMButton)st.Buttons & HMButton.B) != 0),
-        GpPressure.X => (st.PressureX, ((HMButton)st.Buttons & HMButton.X) != 0),
-        GpPressure.Y => (st.PressureY, ((HMButton)st.Buttons & HMButton.Y) != 0),
-        GpPressure.LeftBumper => (st.PressureLeftBumper, ((HMButton)st.Buttons & HMButton.LeftBumper) != 0),
-        GpPressure.RightBumper => (st.PressureRightBumper, ((HMButton)st.Buttons & HMButton.RightBumper) != 0),
+        GpPressure.A => (st.PressureA, (st.Buttons & HMButton.A) != 0),
+        GpPressure.B => (st.PressureB, (st.Buttons & HMButton.B) != 0),
+        GpPressure.X => (st.PressureX, (st.Buttons & HMButton.X) != 0),
+        GpPressure.Y => (st.PressureY, (st.Buttons & HMButton.Y) != 0),
+        GpPressure.LeftBumper => (st.PressureLeftBumper, (st.Buttons & HMButton.LeftBumper) != 0),
+        GpPressure.RightBumper => (st.PressureRightBumper, (st.Buttons & HMButton.RightBumper) != 0),
         GpPressure.DpadUp => (st.PressureDpadUp, Holds(GpFlag.DpadUp, st, sl)),
         GpPressure.DpadRight => (st.PressureDpadRight, Holds(GpFlag.DpadRight, st, sl)),
         GpPressure.DpadDown => (st.PressureDpadDown, Holds(GpFlag.DpadDown, st, sl)),

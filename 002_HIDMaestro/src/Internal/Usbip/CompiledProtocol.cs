@@ -1229,7 +1229,7 @@ internal sealed class CompiledProtocol
         // which means no cap.
         if (s.Max < 0) throw Fail($"{at}.max must be 0 or more.");
         if (s.Value is { } value)
-            return new NumberSource(NumberSource.Fixed, 0, (uint)value.Value, max);
+            return new NumberSource(NumberSource.Fixed, 0, value.Value, max);
         int kind = s.Le32 is not null ? NumberSource.Le32 :
             s.Le16 is not null ? NumberSource.Le16 : NumberSource.Byte;
         int offset = s.Le32 ?? s.Le16 ?? s.Byte!.Value;

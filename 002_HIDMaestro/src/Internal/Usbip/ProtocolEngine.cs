@@ -642,7 +642,7 @@ internal sealed partial class ProtocolEngine
         {
             // This clears the bits set in both the command byte and the mask register. It only
             // clears, so no width mask is needed.
-            _regs[reg] &= (uint)~(cmd[from] & _regs[maskReg]);
+            _regs[reg] &= ~(cmd[from] & _regs[maskReg]);
         }
 
         // Writes, each through the memory's own modulus, and each
@@ -909,7 +909,7 @@ internal sealed partial class ProtocolEngine
         var segments = _segments[memory];
         for (var i = 0; i < dst.Length; i++)
         {
-            var at = (uint)(((uint)((int)address + i)) % (uint)image.Size);
+            var at = (uint)((int)address + i) % (uint)image.Size;
             var value = image.Fill;
             // Without an image, each byte is looked up in the segments and the first segment
             // covering the address wins. An address that no segment covers reads as the fill.
@@ -990,7 +990,7 @@ internal sealed partial class ProtocolEngine
                 // The memory path writes EmitSize bytes: the id, then EmitSize - 1 bytes from
                 // address 0.
                 dst[0] = rule.EmitReportId;
-                ReadMemoryLocked((int)rule.EmitMemory, 0, dst.Slice(1, rule.EmitSize - 1));
+                ReadMemoryLocked(rule.EmitMemory, 0, dst.Slice(1, rule.EmitSize - 1));
             }
 
             return rule.EmitSize;

@@ -80,7 +80,7 @@ internal static partial class TcpConnectionOwner
         var size = Volatile.Read(in s_lastSize);
         // With no remembered size, the first call passes no buffer and gets back the size it
         // needs.
-        var table = (void*)(size > 0 ? NativeMemory.Alloc(size) : null);
+        var table = size > 0 ? NativeMemory.Alloc(size) : null;
         try
         {
             for (var reads = 0;; reads++)
