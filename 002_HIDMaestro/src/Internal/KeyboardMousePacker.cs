@@ -132,8 +132,8 @@ internal sealed class KeyboardMousePacker
     }
 
     private static bool IsSystemCollection(HidCollection c) =>
-        (c.UsagePage == 0x01 && c.Usage is 0x02 or 0x06 or 0x80) || // mouse, keyboard, system control
-        (c.UsagePage == 0x0C && c.Usage == 0x01);
+        (c.UsagePage == PageGenericDesktop && c.Usage is 0x02 or 0x06 or 0x80) || // mouse, keyboard, system control
+        (c.UsagePage == PageConsumer && c.Usage == 0x01);
 
     private static bool HasPage(HidReportLayout r, HidCollection c, ushort page)
     {

@@ -407,7 +407,7 @@ internal sealed class FeatureStubTable
                 $"{messageChannels.Count} reports carry messages, past the {MaxOnReports} the driver keeps.");
         // The whole blob must fit the largest one the driver takes: 16 + 64 * 16 + 16384 = 17424
         // bytes. This sum matches what ToBlob allocates for the same entries.
-        if (16 + spec.Reports.Count * 16 + taken > BlobHeader + MaxEntries * BlobEntry + MaxArena)
+        if (BlobHeader + spec.Reports.Count * BlobEntry + taken > BlobHeader + MaxEntries * BlobEntry + MaxArena)
             throw new ProfileDefectException("$.featureStubs.reports",
                 $"the answers take {taken} bytes, past the {MaxArena} the driver holds.");
 
