@@ -9,7 +9,7 @@ namespace PadForge.Views
     /// <summary>
     /// Modal keep-or-give-back prompt shown after an emulated/mapped device's
     /// virtual driver comes up, so a misbehaving driver can be rolled back
-    /// before it is committed (#348). The driver is only kept when the user
+    /// before it is committed. The driver is only kept when the user
     /// confirms with Keep before the countdown runs out; closing the prompt
     /// any other way, or letting the timeout pass, gives it back.
     /// <paramref name="mouse"/> / <paramref name="touchpad"/> select the
