@@ -46,14 +46,14 @@ namespace PadForge.Common.Input.Peripherals
             string serviceFolder = MysticLightNative.ServiceFolder();
             if (serviceFolder == null)
                 return null;
-            string[] strArray = new string[2] { serviceFolder, System.IO.Path.Combine(serviceFolder, "Lib") };
-            foreach (string path1 in strArray)
+            string[] folders = new string[2] { serviceFolder, System.IO.Path.Combine(serviceFolder, "Lib") };
+            foreach (string folder in folders)
             {
                 foreach (string libraryName in MysticLightNative.LibraryNames)
                 {
-                    string path2 = System.IO.Path.Combine(path1, libraryName);
-                    if (MysticLightNative.IsX64Library(path2))
-                        return path2;
+                    string candidate = System.IO.Path.Combine(folder, libraryName);
+                    if (MysticLightNative.IsX64Library(candidate))
+                        return candidate;
                 }
             }
             return null;
@@ -85,23 +85,23 @@ namespace PadForge.Common.Input.Peripherals
         {
             if (string.IsNullOrWhiteSpace(imagePath))
                 return (string)null;
-            string str1 = imagePath.Trim();
-            string str2;
-            if (str1.StartsWith("\"", StringComparison.Ordinal))
+            string trimmed = imagePath.Trim();
+            string file;
+            if (trimmed.StartsWith("\"", StringComparison.Ordinal))
             {
-                int num = str1.IndexOf('"', 1);
-                if (num < 0)
+                int end = trimmed.IndexOf('"', 1);
+                if (end < 0)
                     return (string)null;
-                str2 = str1.Substring(1, num - 1);
+                file = trimmed.Substring(1, end - 1);
             }
             else
             {
-                int num = str1.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
-                str2 = num < 0 ? str1 : str1.Substring(0, num + 4);
+                int end = trimmed.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+                file = end < 0 ? trimmed : trimmed.Substring(0, end + 4);
             }
             // Expands variables such as %SystemRoot% before taking the directory. An invalid path
             // makes GetDirectoryName throw, and that case returns null.
-            string path = Environment.ExpandEnvironmentVariables(str2);
+            string path = Environment.ExpandEnvironmentVariables(file);
             try
             {
                 return System.IO.Path.GetDirectoryName(path);
@@ -132,13 +132,13 @@ namespace PadForge.Common.Input.Peripherals
                         return false;
                     // Offset 60 holds the file offset of the PE header. It must be positive and
                     // leave room for the 4-byte "PE\0\0" signature plus the 2-byte machine field.
-                    int int32 = BitConverter.ToInt32(buffer, 60);
-                    if (int32 <= 0 || (long)int32 > fileStream.Length - 6L)
+                    int peOffset = BitConverter.ToInt32(buffer, 60);
+                    if (peOffset <= 0 || (long)peOffset > fileStream.Length - 6L)
                         return false;
-                    fileStream.Position = (long)int32;
-                    byte[] numArray = new byte[6];
+                    fileStream.Position = (long)peOffset;
+                    byte[] signature = new byte[6];
                     // 34404 is 0x8664, the AMD64 machine type.
-                    return fileStream.Read(numArray, 0, 6) == 6 && (int)numArray[0] == 80 && (int)numArray[1] == 69 && (int)numArray[2] == 0 && (int)numArray[3] == 0 && (int)BitConverter.ToUInt16(numArray, 4) == 34404;
+                    return fileStream.Read(signature, 0, 6) == 6 && (int)signature[0] == 80 && (int)signature[1] == 69 && (int)signature[2] == 0 && (int)signature[3] == 0 && (int)BitConverter.ToUInt16(signature, 4) == 34404;
                 }
             }
             catch
@@ -167,7 +167,7 @@ namespace PadForge.Common.Input.Peripherals
             MysticLightNative.LoadState state;
             // Stays as the reported detail only when the bundled copy loads. Otherwise it is
             // replaced by the found path.
-            string str = "MysticLight_SDK_x64.dll (PadForge's copy)";
+            string library = "MysticLight_SDK_x64.dll (PadForge's copy)";
             state.module = IntPtr.Zero;
             if (RuntimeInformation.ProcessArchitecture == Architecture.X64)
             {
@@ -182,42 +182,42 @@ namespace PadForge.Common.Input.Peripherals
             }
             if (state.module == IntPtr.Zero)
             {
-                str = MysticLightNative.FindLibrary();
-                if (str == null)
+                library = MysticLightNative.FindLibrary();
+                if (library == null)
                 {
                     detail = "MysticLight_SDK not found";
                     return false;
                 }
-                if (!NativeLibrary.TryLoad(str, out state.module))
+                if (!NativeLibrary.TryLoad(library, out state.module))
                 {
-                    detail = "LoadLibrary failed for " + str;
+                    detail = "LoadLibrary failed for " + library;
                     return false;
                 }
             }
-            MysticLightNative.InitializeFn fi = MysticLightNative.GetExport<MysticLightNative.InitializeFn>("MLAPI_Initialize", ref state);
-            MysticLightNative.GetDeviceInfoFn bi = MysticLightNative.GetExport<MysticLightNative.GetDeviceInfoFn>("MLAPI_GetDeviceInfo", ref state);
-            MysticLightNative.GetLedStyleFn gi = MysticLightNative.GetExport<MysticLightNative.GetLedStyleFn>("MLAPI_GetLedStyle", ref state);
-            MysticLightNative.GetLedColorFn ei = MysticLightNative.GetExport<MysticLightNative.GetLedColorFn>("MLAPI_GetLedColor", ref state);
-            MysticLightNative.SetLedStyleFn ti = MysticLightNative.GetExport<MysticLightNative.SetLedStyleFn>("MLAPI_SetLedStyle", ref state);
-            MysticLightNative.SetLedColorFn ci = MysticLightNative.GetExport<MysticLightNative.SetLedColorFn>("MLAPI_SetLedColor", ref state);
+            MysticLightNative.InitializeFn initialize = MysticLightNative.GetExport<MysticLightNative.InitializeFn>("MLAPI_Initialize", ref state);
+            MysticLightNative.GetDeviceInfoFn getDeviceInfo = MysticLightNative.GetExport<MysticLightNative.GetDeviceInfoFn>("MLAPI_GetDeviceInfo", ref state);
+            MysticLightNative.GetLedStyleFn getLedStyle = MysticLightNative.GetExport<MysticLightNative.GetLedStyleFn>("MLAPI_GetLedStyle", ref state);
+            MysticLightNative.GetLedColorFn getLedColor = MysticLightNative.GetExport<MysticLightNative.GetLedColorFn>("MLAPI_GetLedColor", ref state);
+            MysticLightNative.SetLedStyleFn setLedStyle = MysticLightNative.GetExport<MysticLightNative.SetLedStyleFn>("MLAPI_SetLedStyle", ref state);
+            MysticLightNative.SetLedColorFn setLedColor = MysticLightNative.GetExport<MysticLightNative.SetLedColorFn>("MLAPI_SetLedColor", ref state);
             // All six exports are required. If any is missing, the module is freed so no handle is
             // left without its delegates.
-            if (fi == null || bi == null || gi == null || ei == null || ti == null || ci == null)
+            if (initialize == null || getDeviceInfo == null || getLedStyle == null || getLedColor == null || setLedStyle == null || setLedColor == null)
             {
                 NativeLibrary.Free(state.module);
-                detail = "required MLAPI exports missing in " + str;
+                detail = "required MLAPI exports missing in " + library;
                 return false;
             }
             this._module = state.module;
-            this._initialize = fi;
-            this._getDeviceInfo = bi;
-            this._getLedStyle = gi;
-            this._getLedColor = ei;
-            this._setLedStyle = ti;
-            this._setLedColor = ci;
+            this._initialize = initialize;
+            this._getDeviceInfo = getDeviceInfo;
+            this._getLedStyle = getLedStyle;
+            this._getLedColor = getLedColor;
+            this._setLedStyle = setLedStyle;
+            this._setLedColor = setLedColor;
             // Release is optional. A null here makes Release() return 0.
             this._release = MysticLightNative.GetExport<MysticLightNative.InitializeFn>("MLAPI_Release", ref state);
-            detail = str;
+            detail = library;
             return true;
         }
 
