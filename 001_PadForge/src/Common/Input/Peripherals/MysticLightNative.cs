@@ -72,7 +72,7 @@ namespace PadForge.Common.Input.Peripherals
             }
             catch
             {
-                return (string)null;
+                return null;
             }
         }
 
@@ -84,14 +84,14 @@ namespace PadForge.Common.Input.Peripherals
         internal static string FolderOfImagePath(string imagePath)
         {
             if (string.IsNullOrWhiteSpace(imagePath))
-                return (string)null;
+                return null;
             string trimmed = imagePath.Trim();
             string file;
             if (trimmed.StartsWith("\"", StringComparison.Ordinal))
             {
                 int end = trimmed.IndexOf('"', 1);
                 if (end < 0)
-                    return (string)null;
+                    return null;
                 file = trimmed.Substring(1, end - 1);
             }
             else
@@ -108,7 +108,7 @@ namespace PadForge.Common.Input.Peripherals
             }
             catch
             {
-                return (string)null;
+                return null;
             }
         }
 
@@ -128,17 +128,17 @@ namespace PadForge.Common.Input.Peripherals
                     byte[] buffer = new byte[64];
                     // The first 64 bytes are the DOS header and must start with "MZ". A shorter
                     // file is rejected.
-                    if (fileStream.Read(buffer, 0, buffer.Length) != buffer.Length || (int)buffer[0] != 77 || (int)buffer[1] != 90)
+                    if (fileStream.Read(buffer, 0, buffer.Length) != buffer.Length || buffer[0] != 77 || buffer[1] != 90)
                         return false;
                     // Offset 60 holds the file offset of the PE header. It must be positive and
                     // leave room for the 4-byte "PE\0\0" signature plus the 2-byte machine field.
                     int peOffset = BitConverter.ToInt32(buffer, 60);
-                    if (peOffset <= 0 || (long)peOffset > fileStream.Length - 6L)
+                    if (peOffset <= 0 || peOffset > fileStream.Length - 6L)
                         return false;
-                    fileStream.Position = (long)peOffset;
+                    fileStream.Position = peOffset;
                     byte[] signature = new byte[6];
                     // 34404 is 0x8664, the AMD64 machine type.
-                    return fileStream.Read(signature, 0, 6) == 6 && (int)signature[0] == 80 && (int)signature[1] == 69 && (int)signature[2] == 0 && (int)signature[3] == 0 && (int)BitConverter.ToUInt16(signature, 4) == 34404;
+                    return fileStream.Read(signature, 0, 6) == 6 && signature[0] == 80 && signature[1] == 69 && signature[2] == 0 && signature[3] == 0 && BitConverter.ToUInt16(signature, 4) == 34404;
                 }
             }
             catch
@@ -251,13 +251,13 @@ namespace PadForge.Common.Input.Peripherals
         {
             nint module = this._module;
             this._module = IntPtr.Zero;
-            this._initialize = (MysticLightNative.InitializeFn)null;
-            this._getDeviceInfo = (MysticLightNative.GetDeviceInfoFn)null;
-            this._getLedStyle = (MysticLightNative.GetLedStyleFn)null;
-            this._getLedColor = (MysticLightNative.GetLedColorFn)null;
-            this._setLedStyle = (MysticLightNative.SetLedStyleFn)null;
-            this._setLedColor = (MysticLightNative.SetLedColorFn)null;
-            this._release = (MysticLightNative.InitializeFn)null;
+            this._initialize = null;
+            this._getDeviceInfo = null;
+            this._getLedStyle = null;
+            this._getLedColor = null;
+            this._setLedStyle = null;
+            this._setLedColor = null;
+            this._release = null;
             if (module == IntPtr.Zero)
                 return;
             try
