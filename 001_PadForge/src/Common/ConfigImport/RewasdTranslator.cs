@@ -37,11 +37,11 @@ namespace PadForge.Common.ConfigImport
             public bool EightWay;
 
             /// <summary>The per-axis range the sensitivity was measured against.</summary>
-            public int RangeX = 13573;
-            public int RangeY = 13573;
+            public int RangeX = DefaultAxisRange;
+            public int RangeY = DefaultAxisRange;
 
             /// <summary>Where a direction has to be for its mapping to fire, in percent.</summary>
-            public int Low = 30, Med = 66, High = 85;
+            public int Low = DefaultLowZone, Med = DefaultMedZone, High = DefaultHighZone;
 
             /// <summary>The stick's rotation, in degrees.</summary>
             public double RotationDeg;

@@ -64,7 +64,7 @@ internal static class Ds4BtAudio
     /// 39.5, which rounds to 40; 33 gives 26.
     /// </summary>
     public static byte HeadphoneVolumeByte(int percent) =>
-        (byte)Math.Round(Math.Clamp(percent, 0, 100) * 79 / 100.0);
+        (byte)Math.Round(Math.Clamp(percent, 0, 100) * VolumeMax / 100.0);
 
     // ---- Standard routed streams ----
     // Stream header: report id 0x14 (0x17 for four frames) at [0], length byte 0x40 at [1],
@@ -132,7 +132,7 @@ internal static class Ds4BtAudio
         var r = new byte[ControlReportSize];
         r[0] = (byte)0x11;
         r[1] = 0xc0;                                     // protocol bits 0x80 | length 0x40
-        r[2] = armed ? (byte)0xa1 : (byte)0xa0;
+        r[2] = armed ? ModeMicrophone : ModeSpeaker;
         // Arming sets only the 0x40 bits at +3 and +23. The 0xb0 padding that BuildControlReport
         // writes stays clear.
         if (armed) { r[3] = 0x40; r[23] = 0x40; }        // Legacy uplink bit, all other bits clear
@@ -328,5 +328,5 @@ internal static class Ds4BtAudio
     }
 
     /// <summary>Any microphone target: 0x01 Genuine, 0x03 legacy.</summary>
-    private static bool IsMicTarget(byte target) => target is 0x01 or 0x03;
+    private static bool IsMicTarget(byte target) => target is MicTargetGenuine or MicTargetLegacy;
 }

@@ -84,7 +84,7 @@ internal static class KbmExtraKeys
         var s = Strings.Instance;
         // 0x7C-0x87 is the twelve-key run BuildVks adds. Example: 0x7E gives 0x7E - 0x7C + 13 =
         // 15, so "F15". Invariant culture keeps the digits ASCII.
-        if (vk is >= 0x7C and <= 0x87) return "F" + (vk - 0x7C + 13).ToString(CultureInfo.InvariantCulture);
+        if (vk is >= VK_F13 and <= 0x87) return "F" + (vk - VK_F13 + 13).ToString(CultureInfo.InvariantCulture);
         // Every key in Vks has a case. Any other vk falls back to "Key 0x" plus two uppercase hex
         // digits, so 0x0A gives "Key 0x0A".
         return vk switch

@@ -56,7 +56,7 @@ internal sealed record class FalconSettings(
             BraceButton: Math.Clamp(ParseInt(ps.FalconBraceButton, 0), 0, 4),
             PreloadButton: Math.Clamp(ParseInt(ps.FalconPreloadButton, 0), 0, 4),
             Gravity: Math.Clamp(ParseInt(ps.FalconGravity, 100), 0, 200) / 100.0,
-            ForceCap: Math.Clamp(ParseDouble(ps.FalconForceCap, 8.0), 1.0, 8.0),
+            ForceCap: Math.Clamp(ParseDouble(ps.FalconForceCap, 8.0), 1.0, RatedForceN),
             Overall: Math.Clamp(ParseInt(ps.ForceOverall, 100), 0, 100) / 100.0);
     }
 
@@ -99,7 +99,7 @@ internal sealed record class FalconSettings(
         BraceButton: Math.Min(t.BraceButton, (byte)4),
         PreloadButton: Math.Min(t.PreloadButton, (byte)4),
         Gravity: Math.Min(t.Gravity, (byte)200) / 100.0,
-        ForceCap: Math.Clamp(t.ForceCapTenths / 10.0, 1.0, 8.0),
+        ForceCap: Math.Clamp(t.ForceCapTenths / 10.0, 1.0, RatedForceN),
         Overall: Math.Min(t.Overall, (byte)100) / 100.0);
 
     /// <summary>

@@ -190,17 +190,17 @@ internal static class KeyboardScreenFormats
     /// <summary>A monochrome screen's key report, by product id; -1 when it is not a key report.</summary>
     public static int DecodeMonoKeys(ushort productId, ReadOnlySpan<byte> report) => productId switch
     {
-        0x0A07 or 0xC222 or 0xC251 => report.Length < 9 || report[0] != 2 ? -1
+        KeyboardScreenDevices.Z10 or KeyboardScreenDevices.G15 or KeyboardScreenDevices.GamePanel => report.Length < 9 || report[0] != 2 ? -1
             : Bit(report[2], 0x80, 0) | Bit(report[3], 0x80, 1) | Bit(report[4], 0x80, 2)
             | Bit(report[5], 0x80, 3) | Bit(report[8], 0x80, 4),
 
-        0xC227 => report.Length < 5 || report[0] != 2 ? -1
+        KeyboardScreenDevices.G15V2 => report.Length < 5 || report[0] != 2 ? -1
             : FourKeysFromBit1(report[2]) | Bit(report[2], 0x80, 4),
 
-        0xC22D or 0xC22E => report.Length < 5 || report[0] != 3 ? -1
+        KeyboardScreenDevices.G510 or KeyboardScreenDevices.G510Audio => report.Length < 5 || report[0] != 3 ? -1
             : FourKeysFromBit1(report[4]) | Bit(report[4], 0x01, 4),
 
-        0xC21C => report.Length < 8 || report[0] != 1 ? -1 : FourKeysFromBit1(report[6]) | Bit(report[6], 0x01, 4),
+        KeyboardScreenDevices.G13 => report.Length < 8 || report[0] != 1 ? -1 : FourKeysFromBit1(report[6]) | Bit(report[6], 0x01, 4),
 
         _ => -1,
     };

@@ -106,7 +106,7 @@ internal sealed class KeyboardScreenHost : IDisposable
     /// How long <see cref="Run"/> waits for the previous host's worker to stop before it
     /// starts anyway.
     /// </summary>
-    internal int PredecessorWaitMs = 5000;
+    internal int PredecessorWaitMs = PredecessorJoinMs;
     private readonly CancellationTokenSource _stopping = new();
 
     /// <summary>

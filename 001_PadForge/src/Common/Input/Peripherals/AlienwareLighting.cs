@@ -300,7 +300,7 @@ internal sealed class AlienwareLighting : IHidLightingFamily
             return null;
 
         wait(AlienwareLighting.ReportWaitMs);
-        var buffer = new byte[34];
+        var buffer = new byte[ReportSize];
         return io.GetFeature(0, buffer) ? buffer : null;
     }
     internal static bool Took(byte[] report, byte[] answer)

@@ -67,7 +67,7 @@ namespace PadForge.Common.Input.Peripherals
         {
             try
             {
-                using (Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\Mystic_Light_Service"))
+                using (Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(ServiceKey))
                     return MysticLightNative.FolderOfImagePath(registryKey?.GetValue("ImagePath")?.ToString());
             }
             catch
@@ -173,7 +173,7 @@ namespace PadForge.Common.Input.Peripherals
             {
                 try
                 {
-                    NativeLibrary.TryLoad("MysticLight_SDK_x64.dll", typeof(MysticLightNative).Assembly, new DllImportSearchPath?(DllImportSearchPath.AssemblyDirectory), out state.module);
+                    NativeLibrary.TryLoad(BundledName, typeof(MysticLightNative).Assembly, new DllImportSearchPath?(DllImportSearchPath.AssemblyDirectory), out state.module);
                 }
                 catch
                 {

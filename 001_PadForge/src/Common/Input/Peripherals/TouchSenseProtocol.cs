@@ -11,9 +11,9 @@ namespace PadForge.Common.Input.Peripherals
         /// </summary>
         internal static readonly (ushort Vendor, ushort Product, string Name)[] Mice =
         {
-            (1133, 0xC030, "Logitech iFeel Mouse"),
-            (1133, 0xC032, "Logitech iFeel MouseMan"),
-            (1133, 0xC031, "Logitech iFeel Mouse"),
+            (LogitechVid, IFeelMousePid, "Logitech iFeel Mouse"),
+            (LogitechVid, IFeelMouseManPid, "Logitech iFeel MouseMan"),
+            (LogitechVid, IFeelMouse2Pid, "Logitech iFeel Mouse"),
         };
 
         public const ushort LogitechVid = 1133;

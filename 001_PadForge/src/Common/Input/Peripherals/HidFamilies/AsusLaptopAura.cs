@@ -392,11 +392,11 @@ internal static class AsusLaptopAura
         Kind kind = KindOf(answer, machine, row);
 
         byte features1 = answer?.Features1 ?? 0;
-        bool rearStrip = kind == Kind.PerKey && (features1 & 0x80) != 0;
+        bool rearStrip = kind == Kind.PerKey && (features1 & FeatureRearStrip) != 0;
 
         LightMap map = kind switch
         {
-            Kind.Zones => ZonesMap(productId, (features1 & 0x02) != 0 || OldStrix(answer, machine)),
+            Kind.Zones => ZonesMap(productId, (features1 & FeatureLightbar) != 0 || OldStrix(answer, machine)),
             Kind.PerKey => PerKeyMap(productId, PerKeyTable(row), answer?.Layout == 2, rearStrip),
             _ => WholeMap(productId)
         };
