@@ -17,7 +17,6 @@ using PadForge.Engine;
 using PadForge.Engine.Data;
 using PadForge.Services;
 using PadForge.ViewModels;
-using PadMapping = PadForge.Engine.Data.PadSetting;
 using PadForge.Resources.Strings;
 
 namespace PadForge;
@@ -580,13 +579,13 @@ public partial class MainWindow : FluentWindow
 
     private void OnPasteSettings(PadViewModel padVm)
     {
-        PadMapping parsedSetting;
+        PadSetting parsedSetting;
         VirtualControllerType sourceOutputType = default;
         bool sourceWantSlotWide = default;
         try
         {
             var json = System.Windows.Clipboard.GetText();
-            parsedSetting = PadMapping.FromJson(json, out sourceOutputType, out sourceWantSlotWide);
+            parsedSetting = PadSetting.FromJson(json, out sourceOutputType, out sourceWantSlotWide);
             if (parsedSetting == null)
             {
                 _viewModel.SetStatus(Strings.Instance.Status_InvalidClipboard, isError: true);
