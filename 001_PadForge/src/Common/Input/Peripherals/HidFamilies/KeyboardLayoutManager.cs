@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NEnum = System.Enum;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
 

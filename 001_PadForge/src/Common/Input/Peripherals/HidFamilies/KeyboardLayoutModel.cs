@@ -1,6 +1,5 @@
 using PadForge.Common.Input;
 using System;
-using NEnum = System.Enum;
 
 namespace PadForge.Common.Input.Peripherals.HidFamilies;
 
