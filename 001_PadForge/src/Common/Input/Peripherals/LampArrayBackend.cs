@@ -988,8 +988,8 @@ internal sealed class LampArrayBackend : IDirectUnitBackend, IDisposable
         for (var i = 0; i < count; i++)
         {
             // The rotation order, for example with 10 lamps and PaintFrom 7: 7, 8, 9, 0, 1, ... 6.
-            var lamp_i = (lamp.PaintFrom + i) % count;
-            if (shown[lamp_i] != colors[lamp_i]) changed.Add(lamp_i);
+            var lampIndex = (lamp.PaintFrom + i) % count;
+            if (shown[lampIndex] != colors[lampIndex]) changed.Add(lampIndex);
         }
         if (changed.Count == 0)
         {
@@ -1014,12 +1014,12 @@ internal sealed class LampArrayBackend : IDirectUnitBackend, IDisposable
         }
         for (var i = 0; i < reports.Count; i++)
         {
-            var now2 = _ticks();
+            var tick = _ticks();
             // At most BackToBack reports go out per interval window. The window restarts once an
             // interval has passed since it opened.
-            if (now2 - lamp.WindowAt >= interval)
+            if (tick - lamp.WindowAt >= interval)
             {
-                lamp.WindowAt = now2;
+                lamp.WindowAt = tick;
                 lamp.WindowReports = 0;
             }
             if (lamp.WindowReports >= backToBack)
@@ -1032,12 +1032,12 @@ internal sealed class LampArrayBackend : IDirectUnitBackend, IDisposable
             // was last written.
             for (var l = 0; l < reports[i].Lamps; l++)
                 gate = Math.Max(gate, lamp.LampSentAt[changed[offset + l]] + interval);
-            if (now2 < gate)
+            if (tick < gate)
             {
                 pass.DueAt(gate);
                 return true;
             }
-            var refilled = now2 - lamp.SentAt >= interval;
+            var refilled = tick - lamp.SentAt >= interval;
             var last = i == reports.Count - 1;
             // The last report waits until it may close the update, so the final write of a list
             // never leaves the update open.
@@ -1050,7 +1050,7 @@ internal sealed class LampArrayBackend : IDirectUnitBackend, IDisposable
             // since the last complete update has passed and it is the last
             // report, the pass has run an interval long, or the window of
             // back-to-back reports is full.
-            var close = refilled && (last || now2 - now >= interval
+            var close = refilled && (last || tick - now >= interval
                 || lamp.WindowReports + 1 >= backToBack);
             var write = reports[i];
             if (close) LampArrayProtocol.MarkComplete(unit, write.Frame);
@@ -1066,7 +1066,7 @@ internal sealed class LampArrayBackend : IDirectUnitBackend, IDisposable
             for (var l = 0; l < write.Lamps; l++)
             {
                 shown[changed[offset + l]] = colors[changed[offset + l]];
-                lamp.LampSentAt[changed[offset + l]] = now2;
+                lamp.LampSentAt[changed[offset + l]] = tick;
             }
             offset += write.Lamps;
             // The next paint starts after the last lamp this report carried.
