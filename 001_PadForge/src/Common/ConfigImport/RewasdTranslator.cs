@@ -1342,10 +1342,10 @@ namespace PadForge.Common.ConfigImport
             if (stick == "mouse" && unmap) { _mouseMoves++; return; }
             if (stick == "additional") { _b.Skipped(nameof(Strings.Import_Tr_ThirdStick), PathOf(shift, what), what, what); return; }
 
-            var from1 = "gp:stick:" + stick + ":" + axisName;
+            var control = "gp:stick:" + stick + ":" + axisName;
             // Removed before binding, so an unmap leaves the axis silent and a remap replaces the
             // pass-through row.
-            _b.Remove(layer, from1);
+            _b.Remove(layer, control);
             if (unmap) { _b.Clean(PathOf(shift, what), "Unmapped"); return; }
 
             if (!Has(to, "stick", out _)) { _b.Skipped(nameof(Strings.Import_Tr_UnknownOutput), PathOf(shift, what), what, what); return; }
@@ -1391,11 +1391,11 @@ namespace PadForge.Common.ConfigImport
             if (toStick == "mouse")
             {
                 // Pad id 0 here: the mouse output belongs to no virtual pad.
-                _b.Bind(layer, from1, "KbmMouse" + toAxis, source, 0);
+                _b.Bind(layer, control, "KbmMouse" + toAxis, source, 0);
             }
             else if (toStick is "left" or "right")
             {
-                _b.Bind(layer, from1, (toStick == "left" ? "Left" : "Right") + "ThumbAxis" + toAxis, source, _firstVirtualId);
+                _b.Bind(layer, control, (toStick == "left" ? "Left" : "Right") + "ThumbAxis" + toAxis, source, _firstVirtualId);
             }
             else if (toStick == "gyro")
             {
@@ -1403,7 +1403,7 @@ namespace PadForge.Common.ConfigImport
                 if (_b.PadTypeOf(_firstVirtualId) is not (VirtualControllerType.DualShock4 or VirtualControllerType.SwitchPro))
                 { _b.Skipped(nameof(Strings.Import_Tr_MotionOutput), PathOf(shift, what), toStick); return; }
                 // On a motion target, x drives yaw and y pitch.
-                _b.Bind(layer, from1, toAxis == "X" ? "MotionYaw" : "MotionPitch", source, _firstVirtualId);
+                _b.Bind(layer, control, toAxis == "X" ? "MotionYaw" : "MotionPitch", source, _firstVirtualId);
             }
             else
             {

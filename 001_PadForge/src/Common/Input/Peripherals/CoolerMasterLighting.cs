@@ -266,15 +266,15 @@ internal sealed partial class CoolerMasterLighting : IHidLightingFamily
     // The mouse's hand-back: its saved custom colours, then the mode it was in.
     internal static byte[][] MmHandBack(byte[] custom, byte mode)
     {
-        var frames2 = new List<byte[]> { RestoreCustomColors(custom) };
+        var frames = new List<byte[]> { RestoreCustomColors(custom) };
         // Custom and multilayer modes need their zone selection back. Other modes are
         // reinitialised instead.
         if (mode is CoolerMasterLighting.MmCustom or CoolerMasterLighting.MmMultilayer)
-            frames2.Add(MmUsingZones(mode));
+            frames.Add(MmUsingZones(mode));
         else
-            frames2.Add(MmInit());
-        frames2.Add(MmApply(mode));
-        return [.. frames2];
+            frames.Add(MmInit());
+        frames.Add(MmApply(mode));
+        return [.. frames];
     }
 
     public CoolerMasterLighting() { }

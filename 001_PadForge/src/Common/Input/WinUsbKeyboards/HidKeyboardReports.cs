@@ -109,9 +109,9 @@ namespace PadForge.Common.Input.WinUsbKeyboards
                             {
                                 var key = (tag, g.ReportId);
                                 bits.TryGetValue(key, out int offset);
-                                int size1 = (int)Math.Min(g.ReportSize, int.MaxValue / 2);
+                                int reportSize = (int)Math.Min(g.ReportSize, int.MaxValue / 2);
                                 int count = (int)Math.Min(g.ReportCount, int.MaxValue / 2);
-                                bits[key] = (int)Math.Min((long)offset + (long)size1 * count, int.MaxValue / 2);
+                                bits[key] = (int)Math.Min((long)offset + (long)reportSize * count, int.MaxValue / 2);
                                 bool constant = (data & 1) != 0;
                                 bool variable = (data & 2) != 0;
                                 if (constant) break;
@@ -124,7 +124,7 @@ namespace PadForge.Common.Input.WinUsbKeyboards
                                     if (carries(fieldUsages))
                                         fields.Add(new Field
                                         {
-                                            ReportId = g.ReportId, BitOffset = offset, Size = size1, Count = count,
+                                            ReportId = g.ReportId, BitOffset = offset, Size = reportSize, Count = count,
                                             LogicalMinimum = logicalMin, LogicalMaximum = logicalMax,
                                             IsVariable = variable, IsRelative = (data & 4) != 0, Usages = fieldUsages,
                                         });
@@ -140,7 +140,7 @@ namespace PadForge.Common.Input.WinUsbKeyboards
                                         if (fieldUsages[i] == ResolutionMultiplierUsage)
                                             multipliers.Add(new Multiplier
                                             {
-                                                ReportId = g.ReportId, BitOffset = offset + i * size1, Size = size1,
+                                                ReportId = g.ReportId, BitOffset = offset + i * reportSize, Size = reportSize,
                                                 LogicalMinimum = logicalMin, LogicalMaximum = logicalMax,
                                                 PhysicalMinimum = physicalMin, PhysicalMaximum = physicalMax,
                                                 LogicalCollection = logical,

@@ -341,9 +341,9 @@ internal static class AsusLaptopAura
         // and hold 16, 16 and 7 colours.
         for (int first = 0; first < RearStripLeds; first += RearStripPerFrame)
         {
-            int count2 = Math.Min(RearStripPerFrame, RearStripLeds - first);
-            byte[] frame = Frame(Report, 0xBC, 0x00, 0x01, 0x05, 0x00, (byte)(first + 1), (byte)count2);
-            for (int entry = 0; entry < count2; entry++)
+            int inFrame = Math.Min(RearStripPerFrame, RearStripLeds - first);
+            byte[] frame = Frame(Report, 0xBC, 0x00, 0x01, 0x05, 0x00, (byte)(first + 1), (byte)inFrame);
+            for (int entry = 0; entry < inFrame; entry++)
                 AsusAuraUsbLighting.Put(frame, 9 + (entry * 3), newer[first + entry]);
             frames.Add(frame);
         }
