@@ -1,4 +1,4 @@
-// A first-commit row of PluginDeviceLighting.2.cs (AlienwareDevices), kept out of the build
+// A first-commit row of PluginDeviceLighting.StepsAlienwareAsus.cs (AlienwareDevices), kept out of the build
 // (PadForge.csproj): the Alienware 15 R3 waits for Alienware15Picture, its colour reports, which no
 // file gives.
 using System;

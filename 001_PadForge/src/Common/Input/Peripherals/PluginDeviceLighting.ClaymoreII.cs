@@ -1,4 +1,4 @@
-// First-commit rows of PluginDeviceLighting.2.cs (AsusDevices), kept out of the build
+// First-commit rows of PluginDeviceLighting.StepsAlienwareAsus.cs (AsusDevices), kept out of the build
 // (PadForge.csproj): the ASUS ROG Claymore II waits for its key table
 // (PluginKeyTables.ClaymoreIiRight), ClaymoreSlots, ClaymorePictureWith, ClaymoreStartsLeft and
 // ClaymoreOwnEffect, which no file gives.

@@ -1,4 +1,4 @@
-// First-commit rows of PluginDeviceLighting.3.cs (HyperxPlugins), kept out of the build
+// First-commit rows of PluginDeviceLighting.CorsairHyperxMountain.cs (HyperxPlugins), kept out of the build
 // (PadForge.csproj): the HyperX Pulsefire Haste Wireless waits for HasteStart and HastePicture, its
 // start and colour reports, which no file gives.
 using System;

@@ -1,4 +1,4 @@
-// The second RamaPicture of the first commit (PluginDeviceLighting.2.cs): one 65-byte frame of
+// The second RamaPicture of the first commit (PluginDeviceLighting.StepsAlienwareAsus.cs): one 65-byte frame of
 // twelve colours. The Rama M65-B row, its only caller, sends 64-byte reports of nine colours, which
 // the RamaPicture in PluginDeviceLighting.cs writes; this body stays out of the build (PadForge.csproj).
 using System.Collections.Generic;

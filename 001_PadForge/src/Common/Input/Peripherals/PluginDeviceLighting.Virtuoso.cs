@@ -1,4 +1,4 @@
-// First-commit rows of PluginDeviceLighting.3.cs (CorsairHeadsetPlugins), kept out of the build
+// First-commit rows of PluginDeviceLighting.CorsairHyperxMountain.cs (CorsairHeadsetPlugins), kept out of the build
 // (PadForge.csproj): the Corsair Virtuoso and HS80 headsets wait for VirtuosoPicture, their colour
 // reports, which no file gives.
 using System;
