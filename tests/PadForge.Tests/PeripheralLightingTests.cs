@@ -42,6 +42,23 @@ public sealed class PeripheralLightingTests
 
     private static bool WaitFor(Func<bool> done, int ms = 5000) => TouchSenseTests.WaitFor(done, ms);
 
+    /// <summary>A HID lighting backend of the one family over <paramref name="device"/>, whose light a
+    /// new row links and lights 0xFF8000.</summary>
+    private static HidLightingBackend LitBackend(IHidLightingFamily family, MemoryChannel device, out Guid row)
+    {
+        string path = device.Path;
+        row = Guid.NewGuid();
+        PeripheralOutputs.SetLinks(new LinkTable(new[]
+        {
+            new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, path) } },
+        }));
+        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
+        return new HidLightingBackend(new IHidLightingFamily[] { family },
+            open: p => p == path ? device : null, containerOf: _ => Guid.Empty, ticks: null,
+            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
+            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == path ? device : null);
+    }
+
     [Fact]
     public void HidLighting_MatchesTheFamily_PaintsRepaintsOnAChange_AndHandsBackOnStop()
     {
@@ -56,17 +73,7 @@ public sealed class PeripheralLightingTests
         var device = new MemoryChannel { Path = path, FeatureReportLength = 154 };
         device.Answers[0xF0] = new byte[] { 0xF0, 0x10 };                              // profile 1 is active
         device.Answers[0xF4] = new byte[] { 0xF4, 0x11, 0x22, 0x33, 0x01, 0x02 };      // and shows this
-        var row = Guid.NewGuid();
-        PeripheralOutputs.SetLinks(new LinkTable(new[]
-        {
-            new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, path) } },
-        }));
-        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
-
-        var backend = new HidLightingBackend(new IHidLightingFamily[] { LogitechG600Lighting.Instance },
-            open: p => p == path ? device : null, containerOf: _ => Guid.Empty, ticks: null,
-            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
-            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10, query: p => p == path ? device : null);
+        var backend = LitBackend(LogitechG600Lighting.Instance, device, out var row);
         try
         {
             backend.Start();
@@ -117,16 +124,7 @@ public sealed class PeripheralLightingTests
         const string path = @"\\?\hid#vid_1234&pid_5678#7&1a2b3c4d&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
         var device = new MemoryChannel { Path = path };
         var family = new UnsettledFamily();
-        var row = Guid.NewGuid();
-        PeripheralOutputs.SetLinks(new LinkTable(new[]
-        {
-            new DeviceLinks { Device = row, Lighting = new[] { new OutputPath(OutputFamily.HidLightingUnit, path) } },
-        }));
-        PeripheralOutputs.SetLight(row, new PeripheralOutputs.RowLight(0xFF8000));
-        var backend = new HidLightingBackend(new IHidLightingFamily[] { family },
-            open: p => p == path ? device : null, containerOf: _ => Guid.Empty, ticks: null,
-            setFeatureOnce: (_, _, _) => false, writeOutputOnce: (_, _, _) => false,
-            wait: ms => Thread.Sleep(Math.Min(ms, 5)), idleTickMs: 10);
+        var backend = LitBackend(family, device, out _);
         try
         {
             backend.Start();
