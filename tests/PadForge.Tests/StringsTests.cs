@@ -55,7 +55,7 @@ public class StringsTests
         var raised = new List<string?>();
         int cultureChanged = 0;
         PropertyChangedEventHandler onProperty = (_, e) => raised.Add(e.PropertyName);
-        // A handler with a target is held weakly, so the test keeps it alive itself.
+        // A closure like this one is held strongly (other targets weakly); the test keeps it alive anyway.
         Action onCulture = () => cultureChanged++;
         Strings.Instance.PropertyChanged += onProperty;
         Strings.CultureChanged += onCulture;
@@ -103,5 +103,38 @@ public class StringsTests
             CultureInfo.CurrentUICulture = before;
             CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
         }
+    }
+
+    [Fact]
+    public void ChangeCulture_StillCallsALambdaHandlerAfterACollection()
+    {
+        CultureInfo before = CultureInfo.CurrentUICulture;
+        CultureInfo? defaultBefore = CultureInfo.DefaultThreadCurrentUICulture;
+        var calls = new List<Action>();
+        SubscribeLambda(calls);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        try
+        {
+            Strings.ChangeCulture(CultureInfo.GetCultureInfo("de-DE"));
+            Assert.Single(calls);
+        }
+        finally
+        {
+            foreach (Action handler in calls) Strings.CultureChanged -= handler;
+            CultureInfo.CurrentUICulture = before;
+            CultureInfo.DefaultThreadCurrentUICulture = defaultBefore;
+        }
+    }
+
+    // Only the subscription holds the lambda's closure once this returns; the handler hands
+    // itself to the test when it runs, so the test can remove it.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void SubscribeLambda(List<Action> calls)
+    {
+        Action? handler = null;
+        handler = () => calls.Add(handler!);
+        Strings.CultureChanged += handler;
     }
 }

@@ -10,7 +10,10 @@ namespace PadForge.Resources.Strings {
             add {
                 if (value == null) return;
                 lock (_cultureLock) {
-                    if (value.Target == null) {
+                    // A lambda's closure object is held only by its delegate, so a weak entry would
+                    // let it be collected; it is held strongly, like a static handler.
+                    if (value.Target == null || value.Target.GetType().IsDefined(
+                            typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) {
                         _staticCultureHandlers.Add(value);
                     } else {
                         // Sweep stale weak entries periodically.
@@ -28,7 +31,8 @@ namespace PadForge.Resources.Strings {
             remove {
                 if (value == null) return;
                 lock (_cultureLock) {
-                    if (value.Target == null) {
+                    if (value.Target == null || value.Target.GetType().IsDefined(
+                            typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) {
                         _staticCultureHandlers.Remove(value);
                     } else {
                         for (int i = _weakCultureHandlers.Count - 1; i >= 0; i--) {
