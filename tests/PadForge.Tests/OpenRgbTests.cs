@@ -215,6 +215,29 @@ public sealed class OpenRgbTests
     }
 
     [Fact]
+    public void MatrixZone_TwoRowsOfThree_PlacesEachLedInItsRowAndColumn()
+    {
+        var b = new List<byte>();
+        void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
+        void U(uint v) { b.Add((byte)v); b.Add((byte)(v >> 8)); b.Add((byte)(v >> 16)); b.Add((byte)(v >> 24)); }
+        void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+        U(0); U(5); S("K"); S("V"); S("D"); S("1"); S("S"); S("L");
+        U16(0); U(0);
+        // A matrix zone of 6 LEDs, 2 rows (height, sent first) by 3 columns (width), cells row by row.
+        U16(1); S("Z"); U(2); U(6); U(6); U(6); U16(32); U(2); U(3); U(0); U(1); U(2); U(3); U(4); U(5);
+        U16(0); U(0);
+        U16(6); foreach (var key in "ABCDEF") { S("Key: " + key); U(0); }
+        U16(6); for (var i = 0; i < 6; i++) U(0);
+        U16(0); U(0);
+
+        var map = OpenRgbDevices.Map(OpenRgbProtocol.ReadController(b.ToArray(), 5));
+
+        // Key D is LED 3, the first cell of the second row.
+        Assert.Equal((0, 1), (map.Lights[3].X, map.Lights[3].Y));
+        Assert.Equal((2, 1), (map.Lights[5].X, map.Lights[5].Y));
+    }
+
+    [Fact]
     public void Session_WhenTheServerCloses_DoesNotBegin()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -377,10 +377,11 @@ internal static class OpenRgbProtocol
         // are read.
         if (matrixLength > 0)
         {
-            width = reader.UInt();
+            // The server sends the height (rows) before the width (columns).
             height = reader.UInt();
+            width = reader.UInt();
             // Multiplied as ulong so width times height cannot overflow. A 3×2 matrix has 6 cells
-            // and must announce 6·4+8 = 32, the 8 being width and height.
+            // and must announce 6·4+8 = 32, the 8 being height and width.
             var cells = (ulong)width * height;
             // A size that disagrees with the cells it announces would misalign
             // every field that follows, so the whole controller is refused.
