@@ -10,10 +10,7 @@ namespace PadForge.Resources.Strings {
             add {
                 if (value == null) return;
                 lock (_cultureLock) {
-                    // A lambda's closure object is held only by its delegate, so a weak entry would
-                    // let it be collected; it is held strongly, like a static handler.
-                    if (value.Target == null || value.Target.GetType().IsDefined(
-                            typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) {
+                    if (HeldStrongly(value)) {
                         _staticCultureHandlers.Add(value);
                     } else {
                         // Sweep stale weak entries periodically.
@@ -31,8 +28,7 @@ namespace PadForge.Resources.Strings {
             remove {
                 if (value == null) return;
                 lock (_cultureLock) {
-                    if (value.Target == null || value.Target.GetType().IsDefined(
-                            typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) {
+                    if (HeldStrongly(value)) {
                         _staticCultureHandlers.Remove(value);
                     } else {
                         for (int i = _weakCultureHandlers.Count - 1; i >= 0; i--) {
@@ -49,6 +45,12 @@ namespace PadForge.Resources.Strings {
                 }
             }
         }
+
+        // A static handler has no target to weaken, and a lambda's closure object is held only by its
+        // delegate, so a weak entry would let it be collected; both are held strongly.
+        private static bool HeldStrongly(Action handler) =>
+            handler.Target == null || handler.Target.GetType().IsDefined(
+                typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false);
 
         private static void RaiseCultureChanged() {
             List<Action> handlers;
