@@ -14,6 +14,15 @@ namespace PadForge.Tests;
 public sealed class OpenRgbTests
 {
     /// <summary>A one-controller SDK server speaking protocol version 5 on a port of its own.</summary>
+    /// <summary>Writes SDK fields little-endian: 16- and 32-bit numbers, and strings with their length and closing zero.</summary>
+    private sealed class SdkWriter
+    {
+        public readonly List<byte> Bytes = [];
+        public void U16(int v) { Bytes.Add((byte)v); Bytes.Add((byte)(v >> 8)); }
+        public void U(uint v) { Bytes.Add((byte)v); Bytes.Add((byte)(v >> 8)); Bytes.Add((byte)(v >> 16)); Bytes.Add((byte)(v >> 24)); }
+        public void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); Bytes.AddRange(t); }
+    }
+
     internal sealed class SdkServer : IDisposable
     {
         private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
@@ -99,10 +108,8 @@ public sealed class OpenRgbTests
         /// <summary>A version-5 controller block: a keyboard with one direct mode, one zone, three LEDs.</summary>
         private static byte[] Controller(string location)
         {
-            var b = new List<byte>();
-            void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
-            void U(uint v) => b.AddRange(U32(v));
-            void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+            var w = new SdkWriter();
+            var U16 = w.U16; var U = w.U; var S = w.S;
             U(0); // the block's length, set below
             U(5); // keyboard
             S("Test Keyboard"); S("Maker"); S("A keyboard"); S("1.0"); S("SN1"); S(location);
@@ -113,7 +120,7 @@ public sealed class OpenRgbTests
             U16(3); S("Key: A"); U(0); S("Key: B"); U(0); S("Key: C"); U(0); // names and values
             U16(3); U(0); U(0); U(0);
             U16(0); U(0); // no alternate names, no flags
-            var block = b.ToArray();
+            var block = w.Bytes.ToArray();
             BinaryPrimitives.WriteUInt32LittleEndian(block, (uint)block.Length);
             return block;
         }
@@ -200,10 +207,8 @@ public sealed class OpenRgbTests
     [Fact]
     public void Controller_WhoseMatrixSizeDisagreesWithItsCells_IsRefused()
     {
-        var b = new List<byte>();
-        void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
-        void U(uint v) { b.Add((byte)v); b.Add((byte)(v >> 8)); b.Add((byte)(v >> 16)); b.Add((byte)(v >> 24)); }
-        void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+        var w = new SdkWriter();
+        var U16 = w.U16; var U = w.U; var S = w.S;
         U(0); U(5); S("K"); S("V"); S("D"); S("1"); S("S"); S("L");
         U16(0); U(0);
         // A matrix zone announcing 2x2 cells (24 bytes) in a 40-byte matrix field.
@@ -211,16 +216,14 @@ public sealed class OpenRgbTests
         U16(0); U(0);
         U16(0); U16(0); U16(0); U(0);
 
-        Assert.Null(OpenRgbProtocol.ReadController(b.ToArray(), 5));
+        Assert.Null(OpenRgbProtocol.ReadController(w.Bytes.ToArray(), 5));
     }
 
     [Fact]
     public void MatrixZone_TwoRowsOfThree_PlacesEachLedInItsRowAndColumn()
     {
-        var b = new List<byte>();
-        void U16(int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
-        void U(uint v) { b.Add((byte)v); b.Add((byte)(v >> 8)); b.Add((byte)(v >> 16)); b.Add((byte)(v >> 24)); }
-        void S(string s) { var t = Encoding.UTF8.GetBytes(s + "\0"); U16(t.Length); b.AddRange(t); }
+        var w = new SdkWriter();
+        var U16 = w.U16; var U = w.U; var S = w.S;
         U(0); U(5); S("K"); S("V"); S("D"); S("1"); S("S"); S("L");
         U16(0); U(0);
         // A matrix zone of 6 LEDs, 2 rows (height, sent first) by 3 columns (width), cells row by row.
@@ -230,7 +233,7 @@ public sealed class OpenRgbTests
         U16(6); for (var i = 0; i < 6; i++) U(0);
         U16(0); U(0);
 
-        var map = OpenRgbDevices.Map(OpenRgbProtocol.ReadController(b.ToArray(), 5));
+        var map = OpenRgbDevices.Map(OpenRgbProtocol.ReadController(w.Bytes.ToArray(), 5));
 
         // Key D is LED 3, the first cell of the second row.
         Assert.Equal((0, 1), (map.Lights[3].X, map.Lights[3].Y));
